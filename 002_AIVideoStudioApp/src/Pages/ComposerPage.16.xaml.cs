@@ -1,0 +1,134 @@
+using AIVideoStudio.App;
+using AIVideoStudio.App.ViewModels;
+using AIVideoStudio.App.Platform;
+using AIVideoStudio.Core.Batch;
+using AIVideoStudio.Core.Config;
+using AIVideoStudio.Core.Fal;
+using AIVideoStudio.Core.Jobs;
+using AIVideoStudio.Core.Prompts;
+using AIVideoStudio.Core.Prompts.Builtins;
+using AIVideoStudio.Core.Production;
+using AIVideoStudio.Core.Jimeng;
+using AIVideoStudio.Core.Services;
+using AIVideoStudio.Core.Settings;
+using AIVideoStudio.Core.Storyboards;
+using AIVideoStudio.Core.Subtitles;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Navigation;
+using System.Text.Json;
+
+namespace AIVideoStudio.App.Pages;
+
+public sealed partial class ComposerPage : Page, Microsoft.UI.Xaml.Markup.IComponentConnector
+{
+    /// <summary>
+    /// ChunkIndex is kept separately from UnitIndex, so one unit can spread across several jobs.
+    /// </summary>
+    private sealed record ReferenceBatchJob(
+        string Id,
+        PhotoBatchUnit Unit,
+        int UnitIndex,
+        IReadOnlyList<string> References,
+        int ChunkIndex,
+        bool Replicate,
+        int Count);
+
+    private sealed record PhotoStyleChoice(
+        string Id,
+        string Name,
+        int PhotoCount,
+        bool IsPublic,
+        StyleLibraryStyle? Private,
+        PublicStyle? Public,
+        bool HasBackground,
+        string? SourceStyleName = null);
+
+    /// <summary>
+    /// Every control is required, so an editor cannot be created unless all seven controls are
+    /// supplied in its initializer.
+    /// </summary>
+    private sealed class ProductVideoShotEditor
+    {
+        public required Microsoft.UI.Xaml.Controls.NumberBox Seconds { get; init; }
+        public required Microsoft.UI.Xaml.Controls.TextBox Visual { get; init; }
+        public required Microsoft.UI.Xaml.Controls.TextBox Action { get; init; }
+        public required Microsoft.UI.Xaml.Controls.TextBox Camera { get; init; }
+        public required Microsoft.UI.Xaml.Controls.TextBox Focus { get; init; }
+        public required Microsoft.UI.Xaml.Controls.TextBox Dialogue { get; init; }
+        public required Microsoft.UI.Xaml.Controls.TextBox Speaker { get; init; }
+    }
+
+    private sealed record WorkflowMaterial(
+        string Role,
+        string SourceJobId,
+        string Url,
+        string? AssetId = null,
+        string? LocalPath = null,
+        string? Label = null)
+    {
+        /// <summary>
+        /// Label takes priority. Without it, the file name of LocalPath is shown, and the fixed
+        /// text is used only when both are null.
+        /// </summary>
+        public override string ToString()
+            => Label ?? (LocalPath is null ? "已归档视频" : System.IO.Path.GetFileName(LocalPath));
+    }
+
+    private sealed class WhiteModelJobState
+    {
+        /// <summary>
+        /// A new job starts as Running with its own cancellation source and a local start time, so
+        /// callers need not set these after construction.
+        /// </summary>
+        public WhiteModelJobState(
+            int slot,
+            string name,
+            string? sourcePath,
+            string styleId)
+        {
+            Slot = slot;
+            Name = name;
+            SourcePath = sourcePath;
+            StyleId = styleId;
+            StartedAt = DateTimeOffset.Now;
+            Cancellation = new System.Threading.CancellationTokenSource();
+            Status = "正在准备白模生成…";
+            Running = true;
+        }
+
+        public int Slot { get; }
+        public string Name { get; }
+        public string? SourcePath { get; }
+        public string StyleId { get; }
+        public DateTimeOffset StartedAt { get; }
+        /// <summary>
+        /// Each job owns its own source, so cancelling one slot does not affect other running jobs.
+        /// </summary>
+        public System.Threading.CancellationTokenSource Cancellation { get; }
+        public string Status { get; set; }
+        public bool Running { get; set; }
+        public bool Cancelling { get; set; }
+        public PhotoWhiteModelEntry? Entry { get; set; }
+        public string? Error { get; set; }
+    }
+
+    /// <summary>
+    /// Parsed from a XAML string at runtime, so a markup error or wrong binding name only shows up
+    /// when this runs. Bound items need ThumbnailPath, Name and Detail properties, and the platform
+    /// prefix must map to the namespace that defines AsyncImage.
+    /// </summary>
+    private static DataTemplate CreatePhotoBatchSelectionTemplate()
+        => (DataTemplate)Microsoft.UI.Xaml.Markup.XamlReader.Load(
+            """
+            <DataTemplate
+                xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                xmlns:platform="using:AIVideoStudio.App.Platform">
+                <StackPanel>
+                    <Image platform:AsyncImage.Path="{Binding ThumbnailPath}" />
+                    <TextBlock Text="{Binding Name}" />
+                    <TextBlock Text="{Binding Detail}" />
+                </StackPanel>
+            </DataTemplate>
+            """);
+}

@@ -1,0 +1,73 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Markup;
+
+namespace AIVideoStudio.App.Pages;
+
+public sealed partial class ComposerPage
+{
+    /// <summary>
+    /// Problem message of an extra image slot (ExtraImageSlot), visible only
+    /// while the slot reports a problem.
+    /// </summary>
+    private static TextBlock CreateExtraImageSlotMessage() => (TextBlock)XamlReader.Load("""
+        <TextBlock xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                   Text="{Binding Message}"
+                   Visibility="{Binding HasProblem, Converter={StaticResource BoolToVisibility}}" />
+        """);
+
+    /// <summary>
+    /// Thumbnail of a local image (LocalImageItem); the root and its button carry
+    /// the item itself in Tag.
+    /// </summary>
+    private static DataTemplate CreateLocalImageItemTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                      xmlns:platform="using:AIVideoStudio.App.Platform">
+            <Grid Tag="{Binding Mode=OneTime}">
+                <Button Tag="{Binding Mode=OneTime}" />
+                <Image platform:AsyncImage.Path="{Binding Path, Mode=OneTime}" />
+            </Grid>
+        </DataTemplate>
+        """);
+
+    /// <summary>
+    /// Video source tile (VideoSourceTile): select button, selection marker,
+    /// menu button carrying the file path, and the thumbnail.
+    /// </summary>
+    private static DataTemplate CreateVideoSourceTileTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                      xmlns:platform="using:AIVideoStudio.App.Platform">
+            <Grid>
+                <Button Tag="{Binding Index, Mode=OneTime}"
+                        AutomationProperties.Name="{Binding Name, Mode=OneTime}" />
+                <Border Visibility="{Binding IsSelected, Mode=OneTime, Converter={StaticResource BoolToVisibility}}" />
+                <Button Tag="{Binding Path, Mode=OneTime}">
+                    <Button.Flyout>
+                        <MenuFlyout>
+                            <MenuFlyoutItem Tag="{Binding Index, Mode=OneTime}" />
+                            <MenuFlyoutItem Tag="{Binding Index, Mode=OneTime}" />
+                        </MenuFlyout>
+                    </Button.Flyout>
+                </Button>
+                <Image platform:AsyncImage.Path="{Binding Path, Mode=OneTime}" />
+            </Grid>
+        </DataTemplate>
+        """);
+
+    /// <summary>
+    /// Row of the batch photo picker (PhotoBatchSelection): a check box bound two-way
+    /// to the selection, the thumbnail, the name and the live detail line.
+    /// </summary>
+    private static DataTemplate CreatePhotoBatchSelectionTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                      xmlns:platform="using:AIVideoStudio.App.Platform">
+            <Grid>
+                <CheckBox IsChecked="{Binding IsSelected, Mode=TwoWay}"
+                          IsEnabled="{Binding CanSelect}" />
+                <Image platform:AsyncImage.Path="{Binding ThumbnailPath, Mode=OneTime}" />
+                <TextBlock Text="{Binding Name, Mode=OneTime}" />
+                <TextBlock Text="{Binding Detail}" />
+            </Grid>
+        </DataTemplate>
+        """);
+}

@@ -1,0 +1,7 @@
+using Microsoft.UI.Xaml.Controls;
+
+namespace AIVideoStudio.App.Pages;
+
+public sealed partial class GarmentLibraryPage : Page
+{
+}

@@ -1,0 +1,5 @@
+namespace AIVideoStudio.App.Pages;
+
+public sealed partial class PrintCenterPage
+{
+}
