@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;

@@ -1,7 +1,7 @@
 using System.Numerics;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 
 namespace AIVideoStudio.App.Controls;
 

@@ -5,7 +5,7 @@ using Microsoft.UI.Xaml.Media;
 using Windows.Media.Core;
 using Windows.Media.Playback;
 using Windows.System;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 
 namespace AIVideoStudio.App.Controls;
 // 操作视频点开播放（视频不嵌进按钮气泡），关闭对话框即暂停并释放播放器。

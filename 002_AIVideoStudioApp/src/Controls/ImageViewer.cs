@@ -13,7 +13,7 @@ using System.Runtime.InteropServices;
 using Windows.Storage.Streams;
 using WinRT.Interop;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 
 namespace AIVideoStudio.App.Controls;
 

@@ -2,14 +2,13 @@ using AIVideoStudio.App.Pages;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Models;
-using AIVideoStudio.Core.Services.LongVideo;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using System;
 using System.ComponentModel;
 using Windows.Storage.Pickers;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 
 namespace AIVideoStudio.App.Controls;
 

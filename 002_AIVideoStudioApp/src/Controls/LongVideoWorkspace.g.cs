@@ -1,8 +1,7 @@
 #pragma warning disable CS0105
-using AIVideoStudio.App.Automation;
 using AIVideoStudio.App.Pages;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using Microsoft.UI;
 using Microsoft.UI.Composition;
 using Microsoft.UI.Composition.SystemBackdrops;

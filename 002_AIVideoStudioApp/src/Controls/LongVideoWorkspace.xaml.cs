@@ -12,7 +12,6 @@ using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Shared.Events;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -1,7 +1,5 @@
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.Controls;
-using AIVideoStudio.Core.Generation;
-using AIVideoStudio.Core.Jobs;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Xaml;

@@ -1,4 +1,3 @@
-using AIVideoStudio.App.Components;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Models;
@@ -8,7 +7,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
-using SkiaSharp.Views.Windows;
 
 namespace AIVideoStudio.App.Pages;
 

@@ -1,11 +1,6 @@
-using AIVideoStudio.App.Components;
 using AIVideoStudio.App.ViewModels;
-using AIVideoStudio.App.Services;
-using AIVideoStudio.App.ASR;
-using AIVideoStudio.App.FFmpeg;
-using AIVideoStudio.App.Models;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.Ffmpeg;
 using AIVideoStudio.Core.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.UI.Xaml;
@@ -14,11 +9,6 @@ using Microsoft.UI.Xaml.Media;
 using System.Collections.Concurrent;
 using System.Text.Json;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Pages.Tts;
-using AIVideoStudio.App.Services.ImageAudit;
-using AIVideoStudio.App.Services.Quota;
-using AIVideoStudio.Shared.Agent;
-using AIVideoStudio.Shared.Quota;
 
 namespace AIVideoStudio.App.Pages;
 

@@ -8,12 +8,10 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media.Imaging;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.Platform.StyleShootV2;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Batch;
-using AIVideoStudio.Core.Cloud;
 using AIVideoStudio.Core.Models;
-using AIVideoStudio.Core.RunningHub;
 using AIVideoStudio.Core.Services;
 using WinUiApplication = Microsoft.UI.Xaml.Application;
 

@@ -1,17 +1,9 @@
 using System;
 using System.IO;
 using AIVideoStudio.App;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.ViewModels;
-using AIVideoStudio.Core.Audio;
-using AIVideoStudio.Core.Composer;
-using AIVideoStudio.Core.Compose;
-using AIVideoStudio.Core.Image;
-using AIVideoStudio.Core.Ecommerce;
-using AIVideoStudio.Core.Ecommerce.Stages;
-using AIVideoStudio.Core.Marketing;
 using AIVideoStudio.Core.Models;
-using AIVideoStudio.Core.Records;
 using AIVideoStudio.Platform.Windows;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Xaml;

@@ -1,4 +1,3 @@
-using AIVideoStudio.Core.Config;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using CommunityToolkit.Mvvm.ComponentModel;

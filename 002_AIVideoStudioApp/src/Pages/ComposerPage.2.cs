@@ -2,7 +2,6 @@ using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Batch;
-using AIVideoStudio.Core.Http;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;

@@ -11,7 +11,7 @@ using WinRT.Interop;
 using AIVideoStudio.Core.Contracts;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.ViewModels;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Storage;

@@ -1,4 +1,3 @@
-using AIVideoStudio.App.Infrastructure;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
 using CommunityToolkit.Mvvm.Input;

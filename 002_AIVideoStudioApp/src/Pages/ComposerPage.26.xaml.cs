@@ -8,7 +8,7 @@ using Microsoft.UI.Xaml.Input;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Foundation;
 using AIVideoStudio.App.Controls;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 

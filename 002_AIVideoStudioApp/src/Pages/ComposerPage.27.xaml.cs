@@ -4,7 +4,7 @@ using System.Net.Http.Json;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Converters;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI;

@@ -4,7 +4,7 @@ using System.Text.Json.Serialization;
 using System.Net.Http;
 using Windows.Media.Playback;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Text;

@@ -1,9 +1,7 @@
 using AIVideoStudio.App.Controls;
-using AIVideoStudio.App.Models;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Platform.Windows.Services;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;

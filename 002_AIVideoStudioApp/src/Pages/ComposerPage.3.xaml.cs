@@ -1,6 +1,5 @@
 using System.IO;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Shell;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Batch;
 using AIVideoStudio.Core.Models;

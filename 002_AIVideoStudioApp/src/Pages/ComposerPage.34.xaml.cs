@@ -1,5 +1,4 @@
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.Core.Config;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -16,7 +16,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Windows.Media.Core;
 using Windows.Media.Playback;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 
 namespace AIVideoStudio.App.Pages
 {

@@ -10,7 +10,6 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using AIVideoStudio.Platform.Windows.Controls;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Dispatching;

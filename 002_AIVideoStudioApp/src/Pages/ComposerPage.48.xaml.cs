@@ -8,7 +8,6 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Security.Cryptography;
 using System.Text.Json;
 using AIVideoStudio.Core.Models;
-using AIVideoStudio.Core.Protocol;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.Shared;

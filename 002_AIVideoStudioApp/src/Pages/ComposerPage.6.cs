@@ -1,6 +1,5 @@
 using AIVideoStudio.App;
 using AIVideoStudio.App.Controls;
-using AIVideoStudio.App.Design;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core;
 using AIVideoStudio.Core.Models;

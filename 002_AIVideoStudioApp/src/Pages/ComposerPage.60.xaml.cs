@@ -1,6 +1,5 @@
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Batch;
-using AIVideoStudio.Core.Catalog;
 using AIVideoStudio.Core.Models;
 using Microsoft.UI;
 using Microsoft.UI.Input;

@@ -2,7 +2,6 @@ using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Models;
-using AIVideoStudio.Core.Providers;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.Platform.StyleShootV2;
 using AIVideoStudio.App.ViewModels;
-using AIVideoStudio.App.Windows;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Core.Services.StyleShootV2;

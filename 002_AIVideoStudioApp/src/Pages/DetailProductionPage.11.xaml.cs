@@ -1,7 +1,6 @@
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.Services.Contracts;
 using AIVideoStudio.Platform.Windows;
 using Microsoft.UI;
 using Microsoft.UI.Text;

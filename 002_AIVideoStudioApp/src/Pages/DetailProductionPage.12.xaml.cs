@@ -1,5 +1,5 @@
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;

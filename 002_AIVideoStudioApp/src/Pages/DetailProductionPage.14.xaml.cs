@@ -1,5 +1,4 @@
-using AIVideoStudio.App.Dialogs;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Microsoft.UI;

@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;

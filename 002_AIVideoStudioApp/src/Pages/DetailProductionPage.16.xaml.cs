@@ -1,8 +1,5 @@
-using AIVideoStudio.App.Services;
-using AIVideoStudio.Core.Content;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.Users;
-using AIVideoStudio.Core.Providers;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;

@@ -1,9 +1,5 @@
 using AIVideoStudio.Core.Models;
-using AIVideoStudio.Core.Persistence;
-using AIVideoStudio.Core.Platform;
-using AIVideoStudio.Core.Security;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.Serialization;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -1,5 +1,5 @@
 using System.Text.Json;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using Microsoft.UI;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;

@@ -1,8 +1,7 @@
 using AIVideoStudio.App;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
-using AIVideoStudio.Core.Messages;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Text;

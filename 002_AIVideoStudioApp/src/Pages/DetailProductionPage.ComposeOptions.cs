@@ -1,5 +1,4 @@
 using AIVideoStudio.App.ViewModels;
-using AIVideoStudio.Core.Database;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI;

@@ -1,6 +1,5 @@
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Platform.Services;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI;
 using Microsoft.UI.Input;
@@ -13,8 +12,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
-using static AIVideoStudio.Shared.Diagnostics.DebugCollector;
-using static AIVideoStudio.App.Services.CloudGarmentWorkflow;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using WinRT.Interop;

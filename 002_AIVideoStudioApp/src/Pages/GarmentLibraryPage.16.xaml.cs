@@ -1,4 +1,4 @@
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;

@@ -15,7 +15,6 @@ using Windows.Storage;
 using Windows.Storage.Streams;
 using AIVideoStudio.App;
 using AIVideoStudio.Core.Services;
-using static AIVideoStudio.App.Editor.EditorIcons;
 using static AIVideoStudio.Core.Services.CloudGarmentClient;
 
 namespace AIVideoStudio.App.Pages;

@@ -1,5 +1,5 @@
 using System.Text.Json;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;

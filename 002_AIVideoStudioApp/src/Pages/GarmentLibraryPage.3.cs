@@ -12,7 +12,7 @@ using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using Shapes = Microsoft.UI.Xaml.Shapes;
 
 namespace AIVideoStudio.App.Pages;

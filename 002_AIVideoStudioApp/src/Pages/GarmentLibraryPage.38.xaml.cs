@@ -3,14 +3,12 @@ using System.Runtime;
 using System.Net.Http.Headers;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Platform.Windows;
-using AIVideoStudio.Shared.Models;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using Services;
 using System.Text.Json;
 using Windows.Graphics.Display;
 

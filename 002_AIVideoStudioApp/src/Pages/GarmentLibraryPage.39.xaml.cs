@@ -1,5 +1,5 @@
 using AIVideoStudio.App;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;

@@ -1,4 +1,4 @@
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.UI;
 using Microsoft.UI.Text;

@@ -1,6 +1,4 @@
-using AIVideoStudio.App.Services;
-using AIVideoStudio.Core.Clients;
-using AIVideoStudio.Core.ViewModels;
+using static AIVideoStudio.App.Services;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using AIVideoStudio.App.Dialogs;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Shared;
 using Microsoft.UI;

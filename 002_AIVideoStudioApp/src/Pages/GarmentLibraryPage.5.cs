@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Media;
 using Windows.Foundation;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Shared.Contracts;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;

@@ -1,6 +1,5 @@
-using AIVideoStudio.App.Astrolabe.Settings;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core;
 using AIVideoStudio.Core.Services;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -2,10 +2,9 @@ using System.Text.Json;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Windows.UI;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.Jobs;
 using System.Collections.Concurrent;
 
 namespace AIVideoStudio.App.Pages;

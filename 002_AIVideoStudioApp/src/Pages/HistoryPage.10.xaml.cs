@@ -1,7 +1,6 @@
 using System.Text.Json;
 using AIVideoStudio.App.Converters;
 using AIVideoStudio.App.ViewModels;
-using AIVideoStudio.Core.Helpers;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Platform.Windows;

@@ -1,8 +1,7 @@
 using System.Runtime.CompilerServices;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.ViewModels;
 using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;

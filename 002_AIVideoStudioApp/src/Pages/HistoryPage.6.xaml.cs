@@ -1,5 +1,4 @@
 using AIVideoStudio.App.Controls;
-using AIVideoStudio.App.Infrastructure;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI;

@@ -1,10 +1,8 @@
 using System.Security.Cryptography;
 using System.Text;
-using AIVideoStudio.App.Models;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Converters;
-using AIVideoStudio.App.NativeUi;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;

@@ -4,7 +4,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -1,9 +1,6 @@
-using AIVideoStudio.App.AiJobs;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
-using AIVideoStudio.Models;
-using AIVideoStudio.Vendors;
+using static AIVideoStudio.App.Services;
 using Microsoft.UI;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;

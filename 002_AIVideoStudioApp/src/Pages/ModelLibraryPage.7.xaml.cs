@@ -1,4 +1,4 @@
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Shared;
 using Microsoft.UI.Xaml;

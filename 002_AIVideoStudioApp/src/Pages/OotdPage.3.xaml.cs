@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using CoreDownloader = AIVideoStudio.Core.Services.Downloader;
@@ -16,7 +16,6 @@ using Windows.Storage.Pickers;
 using WinRT.Interop;
 using AIVideoStudio.App.Platform;
 using CommunityToolkit.Mvvm.Messaging;
-using AIVideoStudio.App.Messaging;
 
 namespace AIVideoStudio.App.Pages;
 

@@ -1,7 +1,4 @@
-using AIVideoStudio.App.Services;
-using AIVideoStudio.Core.Domain.Entities;
-using AIVideoStudio.Core.Infrastructure;
-using AIVideoStudio.Core.Infrastructure.Services;
+using static AIVideoStudio.App.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;

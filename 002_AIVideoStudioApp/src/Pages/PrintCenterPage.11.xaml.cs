@@ -2,8 +2,6 @@ using System;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using AIVideoStudio.App.Features.Print;
-using AIVideoStudio.App.Infrastructure;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;

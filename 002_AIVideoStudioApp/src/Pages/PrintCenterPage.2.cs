@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Shapes;
 using Microsoft.Win32;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.Utilities;
 using System.Linq;
 using SkiaSharp;
 using System.Diagnostics;

@@ -1,6 +1,6 @@
 using System.Text.Json;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;

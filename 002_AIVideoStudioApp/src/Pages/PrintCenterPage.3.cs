@@ -1,6 +1,5 @@
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.Services.PrintOps;
 using AIVideoStudio.Shared;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.UI;

@@ -7,12 +7,10 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.Web.WebView2.Core;
-using Quarito.AIVideoStudio.Shared;
 using System.Net.Http.Headers;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text.Json;
-using AIVideoStudio.App.Services;
-using AIVideoStudio.App.Theming;
+using static AIVideoStudio.App.Services;
 
 namespace AIVideoStudio.App.Pages;
 

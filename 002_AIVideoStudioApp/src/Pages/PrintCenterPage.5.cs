@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Shapes;
 using System.Net.Http;
 using System.Text.Json;
 using Windows.Foundation;
-using AIVideoStudio.App.Desktop;
 
 namespace AIVideoStudio.App.Pages;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.Json;
-using AIVideoStudio.Core.Api;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Windows.Storage;

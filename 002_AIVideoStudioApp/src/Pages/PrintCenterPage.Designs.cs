@@ -1,7 +1,5 @@
 using System.Text.Json;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.Core.Json;
-using AIVideoStudio.Core.Net;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text.Json;
-using AIVideoStudio.Core.Platform.Transport;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using System.IO;
 using System.Linq;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using System.Diagnostics;
 using System.Threading;

@@ -1,14 +1,10 @@
 using System.ComponentModel;
 using System.Threading;
-using AIVideoStudio.App.Diagnostics;
-using AIVideoStudio.App.Interop;
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Imaging;
-using AIVideoStudio.Core.Api;
-using AIVideoStudio.Core.Auth;
 using AIVideoStudio.Core.Services;
 using Windows.Graphics.Imaging;
 using Windows.Storage.Streams;

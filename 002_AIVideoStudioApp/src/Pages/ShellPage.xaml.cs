@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using AIVideoStudio.App.Themes;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Services;

@@ -1,8 +1,7 @@
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.Platform.StyleShootV2;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.ViewModels;
-using AIVideoStudio.Core.Media;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Core.Services.StyleShootV2;

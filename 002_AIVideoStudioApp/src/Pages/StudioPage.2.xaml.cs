@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;

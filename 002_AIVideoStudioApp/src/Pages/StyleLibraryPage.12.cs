@@ -1,4 +1,4 @@
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;

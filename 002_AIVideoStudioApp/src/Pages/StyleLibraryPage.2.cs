@@ -1,6 +1,4 @@
-using AIVideoStudio.Core.Api;
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Core.Support;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;

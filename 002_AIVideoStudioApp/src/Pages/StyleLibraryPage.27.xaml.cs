@@ -1,4 +1,3 @@
-using AIVideoStudio.App.Adapters;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;

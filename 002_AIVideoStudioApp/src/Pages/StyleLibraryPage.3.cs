@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Navigation;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Pages.Components;
 using NAV = Microsoft.UI.Xaml.Navigation;
 using WinRT.Interop;
 

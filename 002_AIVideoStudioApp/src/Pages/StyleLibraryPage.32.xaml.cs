@@ -1,5 +1,4 @@
 using AIVideoStudio.Core.Services;
-using AIVideoStudio.Shared.Messages;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
-using AIVideoStudio.App.Services;
+using static AIVideoStudio.App.Services;
 using AIVideoStudio.Core.Services;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Dispatching;

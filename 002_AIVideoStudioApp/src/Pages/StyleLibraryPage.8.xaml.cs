@@ -1,6 +1,5 @@
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core;
-using AIVideoStudio.Core.Generation;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI;
 using Microsoft.UI.Windowing;

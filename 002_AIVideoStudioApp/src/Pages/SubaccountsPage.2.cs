@@ -1,4 +1,3 @@
-using AIVideoStudio.App.Core;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Services;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using AIVideoStudio.App.Core;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Services;

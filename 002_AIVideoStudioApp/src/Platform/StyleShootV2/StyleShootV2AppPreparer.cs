@@ -3,7 +3,6 @@ using System.Linq;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Core.Services.StyleShootV2;
-using AIVideoStudio.Core.Services.PhotoEnglish;
 using AIVideoStudio.App.ViewModels;
 
 namespace AIVideoStudio.App.Platform.StyleShootV2;

@@ -1,0 +1,9 @@
+// Stand-in: maps every domain's endpoints of the cloud backend.
+namespace CloudStandIn;
+
+internal static class Endpoints
+{
+    public static void Map(WebApplication app)
+    {
+    }
+}
