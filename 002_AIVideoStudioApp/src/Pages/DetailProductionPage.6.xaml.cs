@@ -408,7 +408,7 @@ public sealed partial class DetailProductionPage
     }
 
     private static bool IsTemplateVisible(DetailProductionTemplate template) =>
-        template.IsVisibleTo(CloudIdentity.SignedInEmail(App.Services.Settings), CloudIdentity.ParentAccountEmail(App.Services.Settings));
+        template.IsVisibleTo(CloudIdentity.SignedInEmail(Services.Settings), CloudIdentity.ParentAccountEmail(Services.Settings));
 
     private DetailProductionTemplate? FindTemplate(string? templateId)
     {

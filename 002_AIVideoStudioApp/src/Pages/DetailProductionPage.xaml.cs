@@ -93,7 +93,7 @@ public sealed partial class DetailProductionPage : Page
             // The file is saved only after the whole cloud state is applied, so a failed download
             // or hash check earlier never writes a half-merged file.
             DetailProductionMediaSettingsStore.Save(MediaSettingsPath, _mediaSettings);
-            App.Services.Logger.Write("详情品牌设置：已从云端同步。");
+            Services.Logger.Write("详情品牌设置：已从云端同步。");
         }
         catch (OperationCanceledException)
         {
@@ -102,7 +102,7 @@ public sealed partial class DetailProductionPage : Page
         catch (Exception ex)
         {
             // Sync problems must never invent logo state locally.
-            App.Services.Logger.Write("详情品牌设置：云端同步失败，保留本机设置：" + ex.Message);
+            Services.Logger.Write("详情品牌设置：云端同步失败，保留本机设置：" + ex.Message);
         }
         finally
         {
@@ -150,7 +150,7 @@ public sealed partial class DetailProductionPage : Page
             };
             _mediaSettings = _mediaSettings.Normalized();
             DetailProductionMediaSettingsStore.Save(MediaSettingsPath, _mediaSettings);
-            App.Services.Logger.Write("详情品牌设置：已同步到云端。");
+            Services.Logger.Write("详情品牌设置：已同步到云端。");
             return true;
         }
         catch (OperationCanceledException)
@@ -161,7 +161,7 @@ public sealed partial class DetailProductionPage : Page
         }
         catch (Exception ex)
         {
-            App.Services.Logger.Write("详情品牌设置：云端同步失败，保留本机设置：" + ex.Message);
+            Services.Logger.Write("详情品牌设置：云端同步失败，保留本机设置：" + ex.Message);
             // On failure the local settings are left as they were; the caller gets false.
             return false;
         }

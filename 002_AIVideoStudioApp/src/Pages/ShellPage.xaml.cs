@@ -18,11 +18,11 @@ public sealed partial class ShellPage : Page
 {
     private async void OnOpenAccountAccess(object? sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
-        if (!CloudAdmin.IsSignedInAsAdmin(App.Services.Settings)) return;
-        var token = App.Services.Settings.CloudAccountToken;
+        if (!CloudAdmin.IsSignedInAsAdmin(Services.Settings)) return;
+        var token = Services.Settings.CloudAccountToken;
         if (string.IsNullOrWhiteSpace(token)) return;
-        var baseUrl = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? App.Services.Settings.CloudBaseUrl;
-        var client = new CloudEntitlementsClient(App.Services.HttpClient, baseUrl, token, App.Services.Logger.Write);
+        var baseUrl = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;
+        var client = new CloudEntitlementsClient(Services.HttpClient, baseUrl, token, Services.Logger.Write);
         var search = new TextBox { Header = "搜索账号", PlaceholderText = "邮箱或名称", MaxLength = 120 };
         var list = new StackPanel { Spacing = 6 };
         var scroller = new ScrollViewer { Content = list, MinHeight = 160, MaxHeight = 380,
@@ -144,9 +144,9 @@ public sealed partial class ShellPage : Page
         // Runs again on Loaded because `IsLoaded` is false during the first call, which skips
         // restoring navigation.
         Loaded += (_, _) => ApplyClientAccess();
-        App.Services.SettingsChanged += OnClientAccessSettingsChanged;
+        Services.SettingsChanged += OnClientAccessSettingsChanged;
         // This unsubscribes on unload so the app-wide event does not keep the page alive.
-        Unloaded += (_, _) => App.Services.SettingsChanged -= OnClientAccessSettingsChanged;
+        Unloaded += (_, _) => Services.SettingsChanged -= OnClientAccessSettingsChanged;
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ public sealed partial class ShellPage : Page
 
     private void ApplyClientAccess()
     {
-        var signedIn = CloudIdentity.IsSignedIn(App.Services.Settings);
+        var signedIn = CloudIdentity.IsSignedIn(Services.Settings);
         foreach (var item in Nav.MenuItems.OfType<NavigationViewItem>())
             item.IsEnabled = signedIn;
         // The contact button stays usable while signed out. Everything else follows the sign-in
@@ -197,7 +197,7 @@ public sealed partial class ShellPage : Page
 
     private bool RequireClientSignIn()
     {
-        if (CloudIdentity.IsSignedIn(App.Services.Settings)) return true;
+        if (CloudIdentity.IsSignedIn(Services.Settings)) return true;
         ViewModel.StatusBar = "请先登录或注册账号，再使用创作功能。操作引导仍可打开。";
         if (_guideLoaded)
             StartGuidedTour("account");
@@ -218,13 +218,13 @@ public sealed partial class ShellPage : Page
         GuidePanel.ShowCenter(
             _guideDocument,
             GuideDestination,
-            CloudIdentity.IsSignedIn(App.Services.Settings),
+            CloudIdentity.IsSignedIn(Services.Settings),
             GuideDestination == "shoot-photo" && ViewModel.Composer.IsProductPhoto ? "flatlay" : null);
     }
 
     private void UpdateGuideInvitation()
     {
-        var signedIn = CloudIdentity.IsSignedIn(App.Services.Settings);
+        var signedIn = CloudIdentity.IsSignedIn(Services.Settings);
         GuideInvitation.Title = signedIn ? "跟着操作，快速开始" : "第一步：登录或注册";
         GuideInvitation.Message = signedIn
             ? "选择一个任务，边操作边学习；也可以先免费演练。以后随时点“带我操作”。"
@@ -233,14 +233,14 @@ public sealed partial class ShellPage : Page
 
     private void OnGuideInvitationStart(object? sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
-        if (CloudIdentity.IsSignedIn(App.Services.Settings)) OpenGuidedHelp();
+        if (CloudIdentity.IsSignedIn(Services.Settings)) OpenGuidedHelp();
         else StartGuidedTour("account");
     }
 
     private async void OpenGuidedAccount(bool register)
     {
         EnsureGuideScope();
-        if (CloudIdentity.IsSignedIn(App.Services.Settings))
+        if (CloudIdentity.IsSignedIn(Services.Settings))
         {
             RenderGuidedTour();
             return;
@@ -304,7 +304,7 @@ public sealed partial class ShellPage : Page
             _guideTimer.Stop();
             CloseGuideTip();
             PersistGuidedHelp();
-            App.Services.SettingsChanged -= OnGuideSettingsChanged;
+            Services.SettingsChanged -= OnGuideSettingsChanged;
             if (_guideModels != null) _guideModels.SelectionUpdated -= OnGuidedModelSelectionUpdated;
         };
         ContentFrame.Navigated += (_, _) =>
@@ -332,18 +332,18 @@ public sealed partial class ShellPage : Page
         // Subscription and first scope setup happen only once.
         if (_guideLoaded) return;
         _guideLoaded = true;
-        App.Services.SettingsChanged += OnGuideSettingsChanged;
+        Services.SettingsChanged += OnGuideSettingsChanged;
         EnsureGuideScope();
         GuideInvitation.IsOpen = !_guideDocument.InvitationDismissed;
     }
 
     private void EnsureGuideScope()
     {
-        var scope = GuidedTourScope.ForSettings(App.Services.Settings);
+        var scope = GuidedTourScope.ForSettings(Services.Settings);
         // The scope comes from settings. When it is unchanged and a store already exists, nothing
         // is reloaded, so this method is cheap enough to call at the top of every guide action.
         if (scope == _guideScope && _guideStore != null) return;
-        var signedIn = CloudIdentity.IsSignedIn(App.Services.Settings);
+        var signedIn = CloudIdentity.IsSignedIn(Services.Settings);
         // This must be computed before `_guideSignedIn` and `_guideSession` are overwritten below.
         // It is true only when an account tour was running while signed out and the settings now
         // show a signed-in user. In that case the account tour is resumed in the new scope instead
@@ -362,7 +362,7 @@ public sealed partial class ShellPage : Page
         catch (Exception ex)
         {
             _guideDocument = new GuidedTourDocument();
-            App.Services.Logger.Write("读取引导进度失败：" + ex.Message);
+            Services.Logger.Write("读取引导进度失败：" + ex.Message);
             ViewModel.StatusBar = "引导进度暂时无法读取，仍可使用引导。";
         }
         // A scope change always discards the running session, pause state and rehearsal. Only the
@@ -409,7 +409,7 @@ public sealed partial class ShellPage : Page
         try { _guideStore.Save(_guideScope, _guideDocument); }
         catch (Exception ex)
         {
-            App.Services.Logger.Write("保存引导进度失败：" + ex.Message);
+            Services.Logger.Write("保存引导进度失败：" + ex.Message);
             ViewModel.StatusBar = "引导进度未能保存；当前操作不受影响，稍后可重新打开引导。";
         }
     }
@@ -439,7 +439,7 @@ public sealed partial class ShellPage : Page
 
     private void OnContextGuide(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
-        if (!CloudIdentity.IsSignedIn(App.Services.Settings))
+        if (!CloudIdentity.IsSignedIn(Services.Settings))
         {
             StartGuidedTour("account");
             return;
@@ -460,7 +460,7 @@ public sealed partial class ShellPage : Page
         EnsureGuideScope();
         // While signed out, every tour request is redirected to the account tour, whatever id was
         // asked for.
-        if (!CloudIdentity.IsSignedIn(App.Services.Settings))
+        if (!CloudIdentity.IsSignedIn(Services.Settings))
             id = "account";
         var definition = GuidedTours.Find(id);
         if (definition == null) return;
@@ -547,7 +547,7 @@ public sealed partial class ShellPage : Page
     private HashSet<string> GuideObservations()
     {
         var observations = new HashSet<string>(StringComparer.Ordinal);
-        if (!CloudIdentity.IsSignedIn(App.Services.Settings)) return observations;
+        if (!CloudIdentity.IsSignedIn(Services.Settings)) return observations;
         observations.Add("account.signed-in");
         var composer = ViewModel.Composer;
         if (composer.IsImageTask && composer.IsProductPhoto)

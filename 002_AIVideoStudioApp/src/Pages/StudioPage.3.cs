@@ -162,8 +162,8 @@ public sealed partial class StudioPage : Page
         _styleSessionToken = token;
         _styleSessionUrl = url;
         // The remove-then-add pair keeps one handler across repeated loads.
-        Settings.SettingsChanged -= OnStyleSessionChanged;
-        Settings.SettingsChanged += OnStyleSessionChanged;
+        Services.SettingsChanged -= OnStyleSessionChanged;
+        Services.SettingsChanged += OnStyleSessionChanged;
         _styleSessionSubscribed = true;
 
         if (!_stylesLoaded)
@@ -176,7 +176,7 @@ public sealed partial class StudioPage : Page
     {
         if (_styleSessionSubscribed)
         {
-            Settings.SettingsChanged -= OnStyleSessionChanged;
+            Services.SettingsChanged -= OnStyleSessionChanged;
             _styleSessionSubscribed = false;
         }
         _vm.PropertyChanged -= OnComposerPropertyChanged;

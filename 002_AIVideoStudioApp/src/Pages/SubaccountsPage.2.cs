@@ -136,7 +136,7 @@ public sealed partial class SubaccountsPage : Page
             if (IsImage(asset)) { image.Source = new BitmapImage(new Uri(await CachedAsset(asset))); return; }
             // The thumbnail file is keyed only by asset id, so it is reused across sessions and
             // rows.
-            var path = Path.Combine(Services.AppPaths.TempDir, $"subaccount-job-{asset.Id}.jpg");
+            var path = Path.Combine(AppPaths.TempDir, $"subaccount-job-{asset.Id}.jpg");
             // Cancellation has to cover the ffmpeg renderer: fast virtualized-row navigation would
             // otherwise queue hundreds of full-video decodes, keeping the main panel empty for minutes.
             if (!File.Exists(path) || new FileInfo(path).Length < 512)
@@ -165,7 +165,7 @@ public sealed partial class SubaccountsPage : Page
             // Extension follows the asset kind so the shell and preview pick a suitable handler;
             // unknown kinds are treated as video.
             var ext = asset.Kind.ToLowerInvariant() switch { "image" or "avatar" => ".png", "audio" => ".mp3", _ => ".mp4" };
-            var path = Path.Combine(Services.AppPaths.TempDir, $"subaccount-{asset.Id}{ext}");
+            var path = Path.Combine(AppPaths.TempDir, $"subaccount-{asset.Id}{ext}");
             // An existing temp file is reused without checking whether it is complete.
             if (!File.Exists(path)) await _model.DownloadAssetAsync(asset, path);
             if (preview) { App.PreviewVideo.Source = null; App.PreviewWeb.Source = new Uri(path); App.PreviewWeb.Visibility = Visibility.Visible; NavigationHelper.NavigateTo(App.MainPage!, "PreviewPage"); }
