@@ -7,7 +7,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using PickerHelpers = AIVideoStudio.App.Platform.PickerHelpers;
+using PickerHelpers = AIVideoStudio.App.Platform.FilePickerHelpers;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage;
 
