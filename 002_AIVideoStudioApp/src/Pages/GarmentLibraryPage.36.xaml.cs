@@ -73,7 +73,7 @@ public sealed partial class GarmentLibraryPage : Page
             {
                 var path = await CacheOriginalAsync(original);
                 var locator = HeadCrop.Faces ?? throw new InvalidOperationException("人脸检测暂不可用，请稍后重试。");
-                var faces = await Task.Run(() => locator(path), _lifetime.Token);
+                var faces = await Task.Run(() => locator.Locate(path), _lifetime.Token);
                 current = path;
                 // With no faces the original path goes straight into the cache, and no dialog is
                 // shown.
