@@ -24,5 +24,5 @@ public sealed class ImagePreview
     /// <summary>The technical reason, for the log.</summary>
     public string? Failure { get; init; }
 
-    public static ImagePreview Failed(string message, string failure) => new() { Message = message, Failure = failure };
+    internal static ImagePreview Failed(string message, string failure) => new() { Message = message, Failure = failure };
 }

@@ -32,6 +32,17 @@ public static class ImagePreviewFactory
         return full.StartsWith(@"\\", StringComparison.Ordinal) ? @"\\?\UNC\" + full[2..] : @"\\?\" + full;
     }
 
+    /// <summary>The format that the leading bytes tell, whatever the file name says.</summary>
+    public static ImageFormatKind Detect(ReadOnlySpan<byte> data) => data switch
+    {
+        [0x89, (byte)'P', (byte)'N', (byte)'G', ..] => ImageFormatKind.Png,
+        [0xFF, 0xD8, 0xFF, ..] => ImageFormatKind.Jpeg,
+        [(byte)'G', (byte)'I', (byte)'F', (byte)'8', ..] => ImageFormatKind.Gif,
+        [(byte)'B', (byte)'M', ..] => ImageFormatKind.Bmp,
+        [(byte)'R', (byte)'I', (byte)'F', (byte)'F', _, _, _, _, (byte)'W', (byte)'E', (byte)'B', (byte)'P', ..] => ImageFormatKind.WebP,
+        _ => ImageFormatKind.Unknown,
+    };
+
     public static async Task<ImagePreview> LoadAsync(string path, int maxEdge, CancellationToken ct = default)
     {
         ct.ThrowIfCancellationRequested();

@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using System.Text;
-using SkiaSharp;
 
 namespace AIVideoStudio.Core.Services;
 
@@ -32,17 +31,13 @@ public static class ImagePreviewService
         return path;
     }
 
-    private static string Extension(byte[] data)
+    private static string Extension(byte[] data) => ImagePreviewFactory.Detect(data) switch
     {
-        using var codec = SKCodec.Create(new SKMemoryStream(data));
-        return codec?.EncodedFormat switch
-        {
-            SKEncodedImageFormat.Jpeg => ".jpg",
-            SKEncodedImageFormat.Webp => ".webp",
-            SKEncodedImageFormat.Gif => ".gif",
-            SKEncodedImageFormat.Bmp => ".bmp",
-            SKEncodedImageFormat.Png => ".png",
-            _ => throw new InvalidDataException("下载的原图不是可识别的图片。"),
-        };
-    }
+        ImageFormatKind.Jpeg => ".jpg",
+        ImageFormatKind.WebP => ".webp",
+        ImageFormatKind.Gif => ".gif",
+        ImageFormatKind.Bmp => ".bmp",
+        ImageFormatKind.Png => ".png",
+        _ => throw new InvalidDataException("下载的原图不是可识别的图片。"),
+    };
 }
