@@ -9,7 +9,7 @@ public static partial class Services
     private static AppSettings? _settings;
 
     /// <summary>The app log, on this machine (not in the movable data folder).</summary>
-    public static FileLogger Logger { get; } = new(Path.Combine(AppPaths.LocalDirectory, "logs", "app.log"));
+    public static FileLogger Logger => LogManager.Log;
 
     public static HttpClient HttpClient { get; } = new();
 

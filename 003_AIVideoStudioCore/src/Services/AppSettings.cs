@@ -38,6 +38,7 @@ public sealed class AppSettings
     // Updates and help.
     public bool AutoCheckUpdates { get; set; } = true;
     public bool AutoUpdate { get; set; }
+    public string? SeenReleaseIntroVersion { get; set; }
     public string? GuideUrl { get; set; }
 
     /// <summary>A deep copy, edited by callers and handed back through <c>Services.SaveSettings</c>.</summary>

@@ -1,0 +1,13 @@
+using System.Security.Cryptography;
+
+namespace AIVideoStudio.Core.Services;
+
+public static class FileFingerprint
+{
+    /// <summary>The file's SHA-256 as lower-case hex.</summary>
+    public static string Sha256(string path)
+    {
+        using var stream = File.OpenRead(path);
+        return Convert.ToHexStringLower(SHA256.HashData(stream));
+    }
+}
