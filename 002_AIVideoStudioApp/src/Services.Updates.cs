@@ -5,7 +5,10 @@ namespace AIVideoStudio.App;
 
 public static partial class Services
 {
-    public static UpdateService Updates { get; } = new(HttpClient, () => Settings.CloudBaseUrl);
+    private static UpdateService? _updates;
+
+    // Created on first use: static initializers of the other partial files may not have run yet.
+    public static UpdateService Updates => _updates ??= new(HttpClient, () => Settings.CloudBaseUrl);
 
     /// <summary>Raised with a check that found a newer release, for the shell to offer it.</summary>
     public static event Action<UpdateCheckResult>? UpdateAvailable;

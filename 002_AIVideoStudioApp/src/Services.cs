@@ -13,6 +13,12 @@ public static partial class Services
 
     public static HttpClient HttpClient { get; } = new();
 
+    /// <summary>The shared <see cref="Services.HttpClient"/>, under the name the upload and download code uses.</summary>
+    public static class HttpClientProvider
+    {
+        public static HttpClient Shared => HttpClient;
+    }
+
     /// <summary>The live settings, read from the data folder on first use (after any data-folder move has run).</summary>
     public static AppSettings Settings
     {
