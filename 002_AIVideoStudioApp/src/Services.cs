@@ -9,9 +9,15 @@ public static partial class Services
     private static AppSettings? _settings;
 
     /// <summary>The app log, on this machine (not in the movable data folder).</summary>
-    public static FileLogger Logger { get; } = new(Path.Combine(AppPaths.LocalDirectory, "logs", "app.log"));
+    public static FileLogger Logger => LogManager.Log;
 
     public static HttpClient HttpClient { get; } = new();
+
+    /// <summary>The shared <see cref="Services.HttpClient"/>, under the name the upload and download code uses.</summary>
+    public static class HttpClientProvider
+    {
+        public static HttpClient Shared => HttpClient;
+    }
 
     /// <summary>The live settings, read from the data folder on first use (after any data-folder move has run).</summary>
     public static AppSettings Settings
