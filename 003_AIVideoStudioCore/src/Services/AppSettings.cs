@@ -30,6 +30,7 @@ public sealed class AppSettings
     public string? WorkflowMode { get; set; }
     public string DefaultVideoResolution { get; set; } = "720p";
     public string? SelectedLongformVoiceId { get; set; }
+    public List<VideoAccessory> RemovedVideoAccessories { get; set; } = [];
     public List<string> RemovedVideoAccessoriesCustom { get; set; } = [];
     public int MaxConcurrentJobs { get; set; } = 2;
     public int DetailProductionConcurrency { get; set; } = 2;
