@@ -35,6 +35,7 @@ internal static class VideoEndpoints
     private static readonly ConcurrentDictionary<string, string> Separations = new();
     private static readonly ConcurrentDictionary<string, JsonObject> Speech = new();
     private static readonly ConcurrentDictionary<string, JsonObject> Workflows = new();
+    private static readonly ConcurrentDictionary<string, Segment> Segments = new();
     private static readonly string[] Catalogue = ["温柔女声", "沉稳男声"];
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
 
@@ -243,7 +244,40 @@ internal static class VideoEndpoints
             };
             return Results.Json(new { plan = JsonSerializer.Serialize(plan, Json), chargedCent = 0 });
         });
+        app.MapPost(Root + "/long-video/segments", async (HttpRequest request) =>
+        {
+            var form = await request.ReadFormAsync();
+            if (form.Files.GetFile("video") is not { } video || form["prompt"].ToString().Trim().Length == 0) return Error(400, "缺少参考片段或提示词。");
+            using var buffer = new MemoryStream();
+            await video.CopyToAsync(buffer);
+            var chain = form["requestId"].ToString();
+            var id = Guid.NewGuid().ToString("N");
+            var root = Segments.Values.Where(item => item.Chain == chain).OrderBy(item => item.Created).FirstOrDefault()?.Id ?? id;
+            var segment = Segments[id] = new Segment(id, chain, root, buffer.ToArray(), form["referenceAudio"] == "true",
+                form.Files.GetFile("referenceImage") is null ? "reference_video" : "reference_video_image", DateTime.UtcNow);
+            return Results.Json(Describe(segment));
+        });
+        app.MapGet(Root + "/long-video/segments/{id}", async (string id) =>
+        {
+            if (!Segments.TryGetValue(id, out var segment)) return Error(404, "分段任务不存在。");
+            if (segment.Output is null)
+                segment.Output = Store(await FfmpegAsync(segment.Clip, "mp4",
+                    ["-t", "15", "-vf", "drawbox=c=black:t=fill", "-c:v", "libx264", "-pix_fmt", "yuv420p", .. segment.ReferenceAudio ? new[] { "-c:a", "aac" } : ["-an"]]), "video/mp4");
+            return Results.Json(Describe(segment));
+        });
     }
+
+    private sealed record Segment(string Id, string Chain, string Root, byte[] Clip, bool ReferenceAudio, string Mode, DateTime Created)
+    {
+        public string? Output { get; set; }
+    }
+
+    private static object Describe(Segment segment) => new
+    {
+        id = segment.Id, chainId = segment.Chain, rootId = segment.Root, mode = segment.Mode, model = "video-gen-std",
+        status = segment.Output is null ? "running" : "succeeded", message = segment.Output is null ? "已提交" : "完成",
+        outputUrl = segment.Output is null ? null : FileUrl(segment.Output),
+    };
 
     /// <summary>Video workflows: created analyzing, recommended when next read, with two plans built from the request.</summary>
     private static void MapWorkflows(WebApplication app)
