@@ -196,11 +196,11 @@ internal static class VideoEndpoints
         }));
         app.MapGet(Root + "/speech/syntheses/{id}", (string id) => Speech.TryGetValue(id, out var item)
             ? Results.Json(item["payload"]) : Error(404, "任务不存在。"));
-        app.MapPost(Root + "/speech/measure", (JsonElement body) => Results.Json(new
+        app.MapPost(Root + "/speech/measure", (JsonElement body) =>
         {
-            configurationVersion = Text(body, "configurationVersion"),
-            estimated_seconds = Math.Max(1, (body.TryGetProperty("images", out var images) ? images.GetArrayLength() : 0) + 3),
-        }));
+            var script = Text(body, "script");
+            return Results.Json(new { configurationVersion = Text(body, "configurationVersion"), char_count = script.Length, estimated_seconds = ReadingSeconds(script, 1) });
+        });
     }
 
     /// <summary>

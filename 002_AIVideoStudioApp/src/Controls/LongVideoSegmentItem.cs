@@ -181,9 +181,9 @@ public sealed class LongVideoSegmentItem : INotifyPropertyChanged
 	/// Clears both the analyzed prompt and its signature, so the next submit cannot reuse a stale
 	/// analysis. The edited flag is only ever set here, never cleared.
 	/// </summary>
-	public void InvalidateAnalysis(bool edited)
+	public void InvalidateAnalysis(bool promoteManual)
 	{
-		if (edited) IsPlanEdited = true;
+		if (promoteManual) IsPlanEdited = true;
 		AnalyzedPrompt = "";
 		AnalyzedSignature = "";
 	}

@@ -17,7 +17,7 @@ namespace AIVideoStudio.App.Pages
     {
         private async Task ConfirmAndGenerateLongVideoAsync(bool skipConfirmation, bool regenerate)
         {
-            LongVideoProject project = LongVideoWorkspaceControl.Project;
+            LongVideoWorkspaceViewModel project = LongVideoWorkspaceControl.Project;
             // A submission round already in flight blocks a second one, so two rounds never race
             // on the same project or session.
             if (project.IsSubmittingSegments)

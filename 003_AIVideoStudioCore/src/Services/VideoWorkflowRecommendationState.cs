@@ -3,11 +3,14 @@ using System.Text.Json;
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>
-/// The selected recommendation of a workflow as speech sees it: the script actually spoken (the
-/// narration when written, else the plan's), its voices, and the token of the speech measured for it.
+/// The selected plan (Scenario) of a workflow as speech sees it: the script actually spoken (the
+/// narration when written, else the plan's), its voices, and the tokens of the speech measured for
+/// it (the measurement's result and the audio asset it made).
 /// </summary>
-public sealed record VideoWorkflowRecommendationState(string RecommendationId, string EffectiveScript, IReadOnlyList<string> VoiceIds, string SpeechResultToken)
+public sealed record VideoWorkflowRecommendationState(string Scenario, string EffectiveScript, IReadOnlyList<string> VoiceIds, string SpeechResultToken)
 {
+    public string SpeechToken { get; init; } = "";
+
     public static VideoWorkflowRecommendationState Read(JsonElement workflow)
     {
         static string Text(JsonElement value, string name) =>
@@ -20,13 +23,17 @@ public sealed record VideoWorkflowRecommendationState(string RecommendationId, s
         if (script.Length == 0)
             script = VideoWorkflowPresentation.GetChoices(workflow).FirstOrDefault(choice => choice.Id == id)?.Script ?? "";
         var voice = Text(narration, "voiceId");
-        return new VideoWorkflowRecommendationState(id, script.Trim(), voice.Length > 0 ? [voice] : [], Text(Field(workflow, "speechTiming"), "resultToken"));
+        var timing = Field(workflow, "speechTiming");
+        return new VideoWorkflowRecommendationState(id, script.Trim(), voice.Length > 0 ? [voice] : [], Text(timing, "resultToken"))
+        {
+            SpeechToken = Text(timing, "assetToken"),
+        };
     }
 
     /// <summary>Throws when <paramref name="expected"/> is another plan, so speech is never applied to the wrong one.</summary>
     public void EnsureMatches(VideoWorkflowRecommendationState expected)
     {
-        if (RecommendationId != expected.RecommendationId)
+        if (Scenario != expected.Scenario)
             throw new InvalidOperationException("所选方案已变化，请重新试听并测时。");
     }
 }
