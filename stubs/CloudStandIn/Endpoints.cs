@@ -6,5 +6,8 @@ internal static class Endpoints
     public static void Map(WebApplication app)
     {
         UpdateEndpoints.Map(app);
+        AccountEndpoints.Map(app);
+        BillingEndpoints.Map(app);
+        ManagementEndpoints.Map(app);
     }
 }

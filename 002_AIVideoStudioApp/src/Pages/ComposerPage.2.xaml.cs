@@ -8,7 +8,6 @@ using Windows.ApplicationModel.DataTransfer;
 using VirtualKey = Windows.System.VirtualKey;
 using Windows.ApplicationModel;
 using WinRT.Interop;
-using AIVideoStudio.Core.Contracts;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using static AIVideoStudio.App.Services;

@@ -7,7 +7,6 @@ using System.IO.Pipes;
 using System.Net.Http.Json;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text.Json;
-using EI = AIVideoStudio.Core.Contracts.Endpoints.ImageGenerationEndpoints;
 using System.Text.Json.Nodes;
 using System.Security.Cryptography;
 using Microsoft.UI.Input;
