@@ -1,10 +1,13 @@
 // Stand-in for the cloud's video workflow service (api/video-workflows): uploaded materials and
 // voice samples, the built-in voice catalogue and each account's saved voices (a voice is made
 // from its sample when first polled), narration and talking-video speech (a tone as long as the
-// text takes to read, made with ffmpeg), background-music separation (the reference track with
+// text takes to read, made with ffmpeg), narration scripts (lines as long as their segments play,
+// made of the segments' looks and prompts), background-music separation (the reference track with
 // its centre channel cancelled, by ffmpeg), long-video analysis (a plan built from the uploaded
-// video's length and the images' stated roles) and video workflows (recommendations built from
-// the request, which finish when polled). Everything is kept in memory.
+// video's length and the images' stated roles), long-video segments (a blank video as long as the
+// uploaded clip, made with ffmpeg when first polled) and video workflows (recommendations built
+// from the request, made when polled); and the image line (relay/v1/images) a billing
+// authorization can point to, whose tasks give a white PNG of the requested shape. All in memory.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
@@ -53,6 +56,8 @@ internal static class VideoEndpoints
         MapNarration(app);
         MapSpeech(app);
         MapLongVideo(app);
+        MapNarrationScripts(app);
+        MapImageRelay(app);
         MapWorkflows(app);
     }
 
@@ -65,6 +70,15 @@ internal static class VideoEndpoints
             if (seconds < 5) return Error(400, "声音样本不足 5 秒。");
             return Results.Json(new { sampleId = Store(bytes, "audio/wav"), durationSeconds = seconds });
         });
+        app.MapGet(Root + "/models", () => Results.Json(new[]
+        {
+            new
+            {
+                id = "volcano-tts",
+                voiceReferenceUploadAudit = new Dictionary<string, string> { ["status"] = "passed" },
+                supportedVoiceFeatures = new Dictionary<string, string> { ["volcano_tts_voice_reuse"] = "by_idempotency_key" },
+            },
+        }));
         app.MapGet(Root + "/voices", () =>
         {
             var items = Catalogue.Select((label, index) => new { voiceId = "builtin-" + (index + 1), label, state = "ready", owned = false }).ToArray();
@@ -265,6 +279,39 @@ internal static class VideoEndpoints
                     ["-t", "15", "-vf", "drawbox=c=black:t=fill", "-c:v", "libx264", "-pix_fmt", "yuv420p", .. segment.ReferenceAudio ? new[] { "-c:a", "aac" } : ["-an"]]), "video/mp4");
             return Results.Json(Describe(segment));
         });
+    }
+
+    /// <summary>One narration line per segment, as many characters as the segment plays at about 4.5 a second, made of its look and prompt.</summary>
+    private static void MapNarrationScripts(WebApplication app) =>
+        app.MapPost(Root + "/long-video/narration-scripts", (JsonElement body) =>
+        {
+            if (!body.TryGetProperty("segments", out var segments) || segments.GetArrayLength() == 0) return Error(400, "没有分段。");
+            return Results.Json(new
+            {
+                lines = segments.EnumerateArray().Select(segment =>
+                {
+                    var source = (Text(segment, "look") + Text(segment, "prompt")).Where(char.IsLetterOrDigit).ToArray();
+                    var length = Math.Max(4, (int)Math.Round(Number(segment, "seconds") * 4.5));
+                    var text = source.Length == 0 ? new string('好', length) : new string(Enumerable.Range(0, length).Select(i => source[i % source.Length]).ToArray());
+                    return new { segment = Number(segment, "index"), start = Number(segment, "start"), end = Number(segment, "end"), text = text + "。" };
+                }).ToArray(),
+            });
+        });
+
+    /// <summary>The image line a billing authorization points to: a task finishes when read, with a white PNG of the requested shape.</summary>
+    private static void MapImageRelay(WebApplication app)
+    {
+        app.MapPost("/relay/v1/images/generations", async (JsonElement body) =>
+        {
+            var (width, height) = Text(body, "aspect_ratio").Split(':') is [var w, var h] && int.TryParse(w, out var x) && int.TryParse(h, out var y) && x > 0 && y > 0
+                ? (1024 * x / Math.Max(x, y), 1024 * y / Math.Max(x, y)) : (1024, 1024);
+            var id = Store(await FfmpegAsync(null, "png", ["-frames:v", "1"], ["-f", "lavfi", "-i", $"color=c=white:s={width}x{height}"]), "image/png");
+            return Results.Json(new { task_id = id });
+        });
+        app.MapGet("/relay/v1/images/tasks/{id}", (string id) => Files.ContainsKey(id)
+            ? Results.Json(new { status = "succeeded", url = $"files/{id}" }) : Error(404, "任务不存在。"));
+        app.MapGet("/relay/files/{id}", (string id) => Files.TryGetValue(id, out var file)
+            ? Results.File(file.Bytes, file.ContentType) : Error(404, "文件不存在。"));
     }
 
     private sealed record Segment(string Id, string Chain, string Root, byte[] Clip, bool ReferenceAudio, string Mode, DateTime Created)

@@ -96,6 +96,21 @@ public sealed class CloudVideoWorkflowClient
     public Task DownloadVoicePreviewAsync(string url, string target, CancellationToken cancellationToken) =>
         DownloadAsync(url, target, cancellationToken);
 
+    /// <summary>The voice models the cloud offers; string feature values come as strings.</summary>
+    public async Task<IReadOnlyList<CloudOnlineModelInfo>> GetModelsAsync(CancellationToken cancellationToken)
+    {
+        var root = await JsonAsync(HttpMethod.Get, "models", null, cancellationToken);
+        return root.ValueKind != JsonValueKind.Array ? [] : root.EnumerateArray().Select(model => new CloudOnlineModelInfo
+        {
+            VoiceReferenceUploadAudit = model.TryGetProperty("voiceReferenceUploadAudit", out var audit) && audit.ValueKind == JsonValueKind.Object
+                ? audit.EnumerateObject().ToDictionary(item => item.Name, item => item.Value.ValueKind == JsonValueKind.String ? item.Value.GetString() : item.Value.GetRawText())
+                : [],
+            SupportedVoiceFeatures = model.TryGetProperty("supportedVoiceFeatures", out var features) && features.ValueKind == JsonValueKind.Object
+                ? features.EnumerateObject().ToDictionary(item => item.Name, item => item.Value.ValueKind == JsonValueKind.String ? item.Value.GetString() : (object?)item.Value.Clone())
+                : null,
+        }).ToList();
+    }
+
     /// <summary>The user's saved voices.</summary>
     public Task<ObservableCollection<VoiceLibraryItem>> ListVoicesAsync(CancellationToken cancellationToken) =>
         VoiceCallAsync(async () =>

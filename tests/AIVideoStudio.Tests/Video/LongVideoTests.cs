@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using AIVideoStudio.Core.Services;
 
 namespace AIVideoStudio.Tests.Video;
@@ -58,6 +59,50 @@ public sealed class LongVideoTests : IDisposable
         Assert.NotEqual(state.Segments[1].OutputPath, again.Segments[1].OutputPath);
         Assert.Equal(state.Segments[0].OutputPath, again.Segments[0].OutputPath);
         Assert.Empty(LongVideoGenerationStore.Load(Path.Combine(_folder, "none")).Segments);
+    }
+
+    /// <summary>
+    /// The reference video and its numbered images go to the paid whole-video analysis; its plan is
+    /// kept in the analysis folder with the inputs, and the newest analysis of the video is restored.
+    /// </summary>
+    [Fact]
+    public async Task ReferenceVideoIsAnalysedIntoAPlanThatIsSavedAndRestored()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var signIn = await Account.AccountTests.RegisterAsync(standIn, "long@example.com");
+        var settings = SettingsStore.Load();
+        settings.CloudBaseUrl = standIn.BaseUrl;
+        CloudIdentity.ApplyMainAccount(settings, signIn.Token, "long@example.com");
+        SettingsStore.Save(settings);
+        using var http = new HttpClient();
+        (await http.PostAsync(standIn.BaseUrl + "api/test/balance", JsonContent.Create(new { email = "long@example.com", balanceCent = 1000 }))).EnsureSuccessStatusCode();
+        var reference = await TestMedia.VideoAsync(_folder, 12);
+        var images = new[] { "identity.jpg", "look-a.jpg", "look-b.jpg" }.Select(name => Path.Combine(_folder, name)).ToList();
+        foreach (var image in images)
+            await BundledFfmpeg.RunAsync(BundledFfmpeg.Locate()!, ["-y", "-f", "lavfi", "-i", "color=c=gray:s=64x96", "-frames:v", "1", image], CancellationToken.None);
+        string[] roles = ["explicit identity portrait; face and hair only; not a look", "supplied reference image; role unknown; classify by content", "supplied reference image; role unknown; classify by content"];
+        var billing = new CloudBillingClient(http, () => settings, null);
+        var preparation = new JointVideoPreparation(http, billing, new FfmpegVideoFrameSource(BundledFfmpeg.Locate()!), null);
+        var root = Path.Combine(_folder, "analyses");
+        var directory = Path.Combine(root, "20260101-120000");
+
+        var result = await preparation.PrepareAsync(reference, "qwen", "qwen-vl", images, roles, "分析整段参考视频", directory, CancellationToken.None);
+        var plan = LongVideoIntentPlan.Parse(result.Plan.RawJson);
+        Assert.Equal(12 * 20, result.ChargedCent);
+        Assert.Equal([(0d, 6d, "look1"), (6d, 12d, "look2")], plan.Segments.Select(segment => (segment.Start, segment.End, segment.Look)));
+        Assert.Equal(1, plan.IdentityImageNumber);
+        Assert.Equal([2], plan.LookImages["look1"]);
+        Assert.Equal("identity", plan.ImageRoles[1]);
+
+        LongVideoAnalysisStore.SaveProject(directory, new LongVideoAnalysisProject { ReferenceVideoPath = reference, IdentityImagePath = images[0], IdentityIncluded = true, ImagePaths = images[1..] });
+        Assert.True(LongVideoAnalysisStore.Exists(directory));
+        Assert.True(LongVideoAnalysisStore.SameAnalysisDirectory(directory + Path.DirectorySeparatorChar, directory.ToUpperInvariant()));
+        var restored = LongVideoAnalysisStore.TryRestoreAnalysis(root, reference);
+        Assert.NotNull(restored);
+        Assert.Equal(directory, restored.Directory);
+        Assert.Equal(images[1..], restored.Project.ImagePaths);
+        Assert.Equal(2, restored.Plan.Segments.Count);
+        Assert.Null(LongVideoAnalysisStore.TryRestoreAnalysis(root, Path.Combine(_folder, "other.mp4")));
     }
 
     [Fact]
