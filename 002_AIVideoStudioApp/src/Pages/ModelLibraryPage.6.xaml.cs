@@ -1,5 +1,6 @@
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
+using AIVideoStudio.Core.Services;
 using static AIVideoStudio.App.Services;
 using Microsoft.UI;
 using Microsoft.UI.Text;

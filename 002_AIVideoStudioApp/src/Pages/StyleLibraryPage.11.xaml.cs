@@ -19,7 +19,7 @@ public sealed partial class StyleLibraryPage : Page
         public bool forceRefresh;
         public bool legacy;
         public StyleAnalysisSubmissionJournal journal = null!;
-        public int? retryFromJobId;
+        public string? retryFromJobId;
         public int analysisPrice;
         public int depthVersion;
         public bool quoteChanged;

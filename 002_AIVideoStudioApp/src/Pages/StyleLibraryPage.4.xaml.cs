@@ -106,7 +106,7 @@ public sealed partial class StyleLibraryPage : Page
                     CheckSession();
                     // Takes the name the server returns rather than the typed text, so whatever
                     // the server stores is what the card shows.
-                    board.Name = await _client!.RenameBoardAsync(board.BoardId, name, _lifetime!.Token);
+                    board.Name = (await _client!.RenameBoardAsync(board.BoardId, name, _lifetime!.Token)).Name;
                     CheckSession();
                     await LoadBoardsAsync();
                     Status.Text = "搭配板名称已保存。";

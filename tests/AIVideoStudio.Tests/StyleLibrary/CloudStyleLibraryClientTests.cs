@@ -1,0 +1,190 @@
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using AIVideoStudio.Core.Services;
+
+namespace AIVideoStudio.Tests.StyleLibrary;
+
+public class CloudStyleLibraryClientTests
+{
+    private static readonly string Folder = Path.Combine(AppPaths.TempDir, "style-library-tests", Guid.NewGuid().ToString("N"));
+
+    private static string Token(string subject, params string[] roles) =>
+        "h." + Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(new { sub = subject, kind = "account", roles })))
+            .TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".s";
+
+    private static CloudStyleLibraryClient Client(CloudStandIn.StandIn standIn, string token) =>
+        new(new HttpClient(), standIn.BaseUrl, token, Path.Combine(Folder, "cache", Guid.NewGuid().ToString("N")));
+
+    private static string Image(string name)
+    {
+        var path = Path.Combine(Folder, Guid.NewGuid().ToString("N") + "-" + name + ".png");
+        Directory.CreateDirectory(Folder);
+        File.WriteAllBytes(path, [137, 80, 78, 71, .. Encoding.UTF8.GetBytes(name + Guid.NewGuid())]);
+        return path;
+    }
+
+    /// <summary>A style made from photos the way the edit dialog uploads them: initialise, send, finalise.</summary>
+    private static async Task<StyleLibraryStyle> StyleWithPhotosAsync(CloudStyleLibraryClient client, int count)
+    {
+        var id = Guid.NewGuid().ToString();
+        StyleLibraryStyle? style = null;
+        for (var i = 0; i < count; i++)
+        {
+            var path = Image("photo" + i);
+            var file = NativeFile.InspectFile(path, 20L * 1024 * 1024);
+            var init = await client.CreateUploadInitializationAsync(id, file.Hash, file.SizeBytes, file.Hash, default);
+            await client.UploadPreparedSessionAsync(init.Session!, path, path, file.SizeBytes, file.Hash, default);
+            style = (await client.FinalizeStyleUploadAsync(init.Session! with { Photo = init.Photo }, default))!.Style;
+        }
+        return style!;
+    }
+
+    [Fact]
+    public async Task AStyleWithPhotosGetsItsHeroAndCoverAndGoesToTheTrashAndBack()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var client = Client(standIn, Token("7"));
+        var style = await StyleWithPhotosAsync(client, 2);
+        style = await client.PatchAsync(style.StyleId, new StyleLibraryPhotoChanges { Revision = style.Revision, Name = "通勤" });
+        Assert.Equal(2, style.Photos.Count);
+
+        var hero = style.Photos[1];
+        style = await client.SetHeroAsync(style.StyleId, hero.PhotoId, "full", default);
+        Assert.Equal(hero.PhotoId, style.HeroPhotoId);
+        Assert.Contains("full_body_hero", style.Photos[1].EffectiveReferenceRoles);
+        Assert.Equal(hero.Sha256, FileFingerprint.Sha256(await client.PhotoAsync(style.StyleId, hero, false, default)));
+
+        var cover = Image("cover");
+        style = await client.UploadCoverAsync(style.StyleId, cover, default);
+        Assert.Equal(FileFingerprint.Sha256(cover), style.Cover!.Sha256);
+        Assert.Equal(File.ReadAllBytes(cover), File.ReadAllBytes(await client.CoverAsync(style.StyleId, style.Cover, default)));
+
+        Assert.Equal("通勤", Assert.Single(await client.ListAsync(default)).Name);
+        await client.DeleteAsync(style.StyleId, default);
+        Assert.Empty(await client.ListAsync(default));
+        Assert.True(Assert.Single(await client.TrashAsync(default)).DeletedAt > 0);
+        await client.RestoreAsync(style.StyleId, default);
+        Assert.Equal(style.StyleId, Assert.Single(await client.ListAsync(default)).StyleId);
+        Assert.Empty(await client.TrashAsync(default));
+    }
+
+    [Fact]
+    public async Task AChangeMadeAgainstAnOlderRevisionIsRefused()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var client = Client(standIn, Token("7"));
+        var style = await StyleWithPhotosAsync(client, 1);
+        await client.PatchAsync(style.StyleId, new StyleLibraryPhotoChanges { Revision = style.Revision, Name = "A" });
+
+        var refused = await Assert.ThrowsAsync<StyleLibraryRequestException>(() =>
+            client.PatchAsync(style.StyleId, new StyleLibraryPhotoChanges { Revision = style.Revision, Name = "B" }));
+        Assert.Equal(HttpStatusCode.Conflict, refused.StatusCode);
+        Assert.Equal("A", (await client.GetAsync(style.StyleId, default)).Name);
+    }
+
+    [Fact]
+    public async Task ABoardIsCreatedRenamedPublishedAndRemoved()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var owner = Client(standIn, Token("7"));
+        var other = Client(standIn, Token("8"));
+        var image = Image("board");
+        var board = await owner.CreateBoardAsync(image, "搭配板 1", [new StyleLibraryBoardItem("i1", "小白鞋", "SHOES", "")], default);
+
+        board = await owner.RenameBoardAsync(board.BoardId, "周末", default);
+        Assert.Equal("周末", board.Name);
+        Assert.Empty(await other.PublicBoardsAsync(default));
+        await owner.PublishBoardAsync(board.BoardId, default);
+        var shared = Assert.Single(await other.PublicBoardsAsync(default));
+        Assert.Equal("周末", shared.Name);
+        Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(await other.BoardPhotoAsync(shared, false, default)));
+        await Assert.ThrowsAsync<StyleLibraryRequestException>(() => other.DeleteBoardAsync(board.BoardId, default));
+
+        await owner.RemoveBoardAsync(board.BoardId, default);
+        Assert.Empty(await owner.BoardsAsync(default));
+        Assert.Empty(await other.PublicBoardsAsync(default));
+    }
+
+    [Fact]
+    public async Task AnExtractionIsJournaledPaidSubmittedOnceAndCompleted()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var client = Client(standIn, Token("7"));
+        var style = await StyleWithPhotosAsync(client, 2);
+        var journal = new StyleExtractionJournal(Path.Combine(Folder, "requests"), "session-7", 20);
+        var photoIds = style.Photos.Select(p => p.PhotoId).ToArray();
+        var pending = new StyleExtractionSubmission(style.StyleId, photoIds, Guid.NewGuid().ToString(), 3, null, null);
+        await journal.WriteAsync(pending, default);
+        Assert.Equal(pending.Key, (await journal.ReadAsync(style.StyleId, default))!.Key);
+
+        var unpaid = await Assert.ThrowsAsync<StyleLibraryRequestException>(() =>
+            client.ExtractAccessoriesAsync(style.StyleId, pending.PhotoIds, pending.Key, default));
+        Assert.Equal(HttpStatusCode.PaymentRequired, unpaid.StatusCode);
+
+        var paymentUrl = await client.PrepareAccessoryAssistPaymentAsync(style.StyleId, pending.BatchId, pending.PhotoIds, default);
+        using (var http = new HttpClient()) (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+        Assert.Contains(pending.Key, (await client.RefreshEntitlementAsync(default)).PaidBatchIds);
+
+        var submitted = await client.ExtractAccessoriesAsync(style.StyleId, pending.PhotoIds, pending.Key, default);
+        Assert.All(submitted.Photos, photo => Assert.Equal("QUEUED", photo.Status));
+        // The answer may have been lost: the same request is confirmed again, not charged again.
+        await client.ExtractAccessoriesAsync(style.StyleId, pending.PhotoIds, pending.Key, default);
+        await journal.ClearAsync(style.StyleId, pending.Key, default);
+        Assert.Null(await journal.ReadAsync(style.StyleId, default));
+
+        StyleLibraryStyle latest;
+        var polls = 0;
+        do latest = await client.GetAsync(style.StyleId, default);
+        while (latest.Photos.Any(photo => photo.Status != "SUCCEEDED") && ++polls < 5);
+        Assert.All(latest.Photos, photo => Assert.Equal("SUCCEEDED", photo.Status));
+        var extracted = await client.AccessoriesAsync(default);
+        Assert.Equal(photoIds.Order(), extracted.Select(item => item.PhotoId).Order());
+        Assert.All(extracted, item => Assert.False(item.Saved));
+    }
+
+    [Fact]
+    public async Task AnAnalysisStaysInTheJournalUntilTheServiceHasTakenIt()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var client = Client(standIn, Token("7"));
+        var style = await StyleWithPhotosAsync(client, 1);
+        var journal = new StyleExtractionJournal(Path.Combine(Folder, "analyses"), "session-7", 20);
+        var photoIds = style.Photos.Select(p => p.PhotoId).ToArray();
+
+        var stale = new StyleExtractionSubmission(style.StyleId, photoIds, Guid.NewGuid().ToString(), 5, 0, null);
+        var changed = await client.SubmitAnalysisAsync(stale, journal, false, default);
+        Assert.True(changed.QuoteChanged);
+        Assert.Null(await journal.ReadAsync(style.StyleId, default));
+
+        var pending = stale with { Key = Guid.NewGuid().ToString(), ExpectedPriceCent = 50 };
+        await Assert.ThrowsAsync<StyleLibraryRequestException>(() => client.SubmitAnalysisAsync(pending, journal, false, default));
+        Assert.Equal(pending.Key, (await journal.ReadAsync(style.StyleId, default))!.Key);
+
+        var paymentUrl = await client.PrepareImageStyleAnalysisPaymentAsync(style.StyleId, pending.BatchId, pending.PhotoIds,
+            pending.DepthVersion, 50, null, default);
+        using (var http = new HttpClient()) (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+        var taken = await client.SubmitAnalysisAsync((await journal.ReadAsync(style.StyleId, default))!, journal, true, default);
+        Assert.False(taken.QuoteChanged);
+        Assert.Null(await journal.ReadAsync(style.StyleId, default));
+        StyleLibraryStyle latest;
+        var polls = 0;
+        do latest = await client.GetAsync(style.StyleId, default);
+        while (latest.Analysis.ValueKind != JsonValueKind.Object && ++polls < 5);
+        Assert.Equal("SUCCEEDED", latest.Photos[0].AnalysisStatus);
+        Assert.Single(StylePhotoBrief.TraitsFromAnalysis(latest.Analysis));
+    }
+
+    [Fact]
+    public async Task ARefusedRequestSurfacesAsAStyleLibraryRequestException()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var client = Client(standIn, Token("7"));
+
+        var missing = await Assert.ThrowsAsync<StyleLibraryRequestException>(() => client.BatchAsync("no-such-batch", default));
+        Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+        var forbidden = await Assert.ThrowsAsync<StyleLibraryRequestException>(() => client.PublicManageAsync(default));
+        Assert.Equal(HttpStatusCode.Forbidden, forbidden.StatusCode);
+        Assert.Empty(await Client(standIn, Token("1", "admin")).PublicManageAsync(default));
+    }
+}
