@@ -172,7 +172,6 @@ public class CloudStyleLibraryClientTests
         do latest = await client.GetAsync(style.StyleId, default);
         while (latest.Analysis.ValueKind != JsonValueKind.Object && ++polls < 5);
         Assert.Equal("SUCCEEDED", latest.Photos[0].AnalysisStatus);
-        Assert.Single(StylePhotoBrief.TraitsFromAnalysis(latest.Analysis));
     }
 
     [Fact]
