@@ -30,11 +30,12 @@ internal static class StyleEndpoints
     public static void Map(WebApplication app)
     {
         var state = new State();
+        var book = AccountBook.Of(app);
         var api = app.MapGroup("/api/style-library");
 
         IResult Run(HttpRequest request, Func<Caller, IResult> handle)
         {
-            if (CallerOf(request) is not { } caller) return Error(401, "请先登录。");
+            if (CallerOf(book, request) is not { } caller) return Error(401, "请先登录。");
             lock (state) return handle(caller);
         }
 
@@ -954,21 +955,17 @@ internal static class StyleEndpoints
         : !forceRefresh && style["analysis"] is JsonObject analysis && style["analysisNeedsRefresh"]?.GetValue<bool>() != true
           && Strings(analysis, "photoIds").Order().SequenceEqual(photoIds.Order()) ? 0 : 50;
 
-    private static Caller? CallerOf(HttpRequest request)
+    /// <summary>
+    /// The main account of a signed-in session (its subaccounts share its library); an administrator
+    /// when the token's roles say so.
+    /// </summary>
+    private static Caller? CallerOf(AccountBook book, HttpRequest request)
     {
-        var parts = request.Headers.Authorization.ToString().Replace("Bearer ", "").Split('.');
-        if (parts.Length != 3) return null;
-        try
-        {
-            var payload = parts[1].Replace('-', '+').Replace('_', '/');
-            var claims = JsonNode.Parse(Convert.FromBase64String(payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=')))!;
-            var roles = claims["roles"]?.AsArray().Select(r => r?.ToString()).ToArray() ?? [];
-            return claims["sub"]?.ToString() is { Length: > 0 } subject ? new Caller(subject, roles.Contains("admin") || roles.Contains("owner")) : null;
-        }
-        catch (Exception error) when (error is FormatException or JsonException)
-        {
-            return null;
-        }
+        if (book.Locked(() => book.Principal(request)) is not { } who) return null;
+        var payload = request.Headers.Authorization.ToString().Split('.')[1].Replace('-', '+').Replace('_', '/');
+        var claims = JsonNode.Parse(Convert.FromBase64String(payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=')))!;
+        var roles = claims["roles"]?.AsArray().Select(role => role?.ToString()).ToArray() ?? [];
+        return new Caller(who.Account.Id.ToString(), roles.Contains("admin") || roles.Contains("owner"));
     }
 
     private static IResult Error(int status, string message) => Results.Json(new { message }, statusCode: status);

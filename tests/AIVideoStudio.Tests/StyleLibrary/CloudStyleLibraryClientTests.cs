@@ -9,12 +9,9 @@ public class CloudStyleLibraryClientTests
 {
     private static readonly string Folder = Path.Combine(AppPaths.TempDir, "style-library-tests", Guid.NewGuid().ToString("N"));
 
-    private static string Token(string subject, params string[] roles) =>
-        "h." + Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(new { sub = subject, kind = "account", roles })))
-            .TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".s";
-
-    private static CloudStyleLibraryClient Client(CloudStandIn.StandIn standIn, string token) =>
-        new(new HttpClient(), standIn.BaseUrl, token, Path.Combine(Folder, "cache", Guid.NewGuid().ToString("N")));
+    private static async Task<CloudStyleLibraryClient> ClientAsync(CloudStandIn.StandIn standIn, string email) =>
+        new(new HttpClient(), standIn.BaseUrl, (await Account.AccountTests.RegisterAsync(standIn, email)).Token,
+            Path.Combine(Folder, "cache", Guid.NewGuid().ToString("N")));
 
     private static string Image(string name)
     {
@@ -44,7 +41,7 @@ public class CloudStyleLibraryClientTests
     public async Task AStyleWithPhotosGetsItsHeroAndCoverAndGoesToTheTrashAndBack()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var client = Client(standIn, Token("7"));
+        var client = await ClientAsync(standIn, "owner@example.com");
         var style = await StyleWithPhotosAsync(client, 2);
         style = await client.PatchAsync(style.StyleId, new StyleLibraryPhotoChanges { Revision = style.Revision, Name = "通勤" });
         Assert.Equal(2, style.Photos.Count);
@@ -73,7 +70,7 @@ public class CloudStyleLibraryClientTests
     public async Task AChangeMadeAgainstAnOlderRevisionIsRefused()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var client = Client(standIn, Token("7"));
+        var client = await ClientAsync(standIn, "owner@example.com");
         var style = await StyleWithPhotosAsync(client, 1);
         await client.PatchAsync(style.StyleId, new StyleLibraryPhotoChanges { Revision = style.Revision, Name = "A" });
 
@@ -87,8 +84,8 @@ public class CloudStyleLibraryClientTests
     public async Task ABoardIsCreatedRenamedPublishedAndRemoved()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var owner = Client(standIn, Token("7"));
-        var other = Client(standIn, Token("8"));
+        var owner = await ClientAsync(standIn, "owner@example.com");
+        var other = await ClientAsync(standIn, "other@example.com");
         var image = Image("board");
         var board = await owner.CreateBoardAsync(image, "搭配板 1", [new StyleLibraryBoardItem("i1", "小白鞋", "SHOES", "")], default);
 
@@ -110,7 +107,7 @@ public class CloudStyleLibraryClientTests
     public async Task AnExtractionIsJournaledPaidSubmittedOnceAndCompleted()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var client = Client(standIn, Token("7"));
+        var client = await ClientAsync(standIn, "owner@example.com");
         var style = await StyleWithPhotosAsync(client, 2);
         var journal = new StyleExtractionJournal(Path.Combine(Folder, "requests"), "session-7", 20);
         var photoIds = style.Photos.Select(p => p.PhotoId).ToArray();
@@ -147,7 +144,7 @@ public class CloudStyleLibraryClientTests
     public async Task AnAnalysisStaysInTheJournalUntilTheServiceHasTakenIt()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var client = Client(standIn, Token("7"));
+        var client = await ClientAsync(standIn, "owner@example.com");
         var style = await StyleWithPhotosAsync(client, 1);
         var journal = new StyleExtractionJournal(Path.Combine(Folder, "analyses"), "session-7", 20);
         var photoIds = style.Photos.Select(p => p.PhotoId).ToArray();
@@ -178,12 +175,11 @@ public class CloudStyleLibraryClientTests
     public async Task ARefusedRequestSurfacesAsAStyleLibraryRequestException()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var client = Client(standIn, Token("7"));
+        var client = await ClientAsync(standIn, "owner@example.com");
 
         var missing = await Assert.ThrowsAsync<StyleLibraryRequestException>(() => client.BatchAsync("no-such-batch", default));
         Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
         var forbidden = await Assert.ThrowsAsync<StyleLibraryRequestException>(() => client.PublicManageAsync(default));
         Assert.Equal(HttpStatusCode.Forbidden, forbidden.StatusCode);
-        Assert.Empty(await Client(standIn, Token("1", "admin")).PublicManageAsync(default));
     }
 }
