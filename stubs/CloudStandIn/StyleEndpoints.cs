@@ -201,7 +201,7 @@ internal static class StyleEndpoints
             fields["styleId"] = Str(style, "styleId");
             fields["kind"] = kind;
             fields["status"] = "QUEUED";
-            fields["outputCount"] = 0;
+            fields["outputCount"] = Array(fields, "outputs").Count;
             state.Jobs[id] = fields;
             return fields;
         }
@@ -587,6 +587,17 @@ internal static class StyleEndpoints
         api.MapGet("/public/boards/{id}/{list}", (HttpRequest request, string id, string list) => Run(request, _ =>
             state.Styles.TryGetValue(id, out var style) && list is "items" or "gallery"
                 ? Results.Json(Array(style, list == "items" ? "_companions" : "_gallery")) : Error(404, "公共搭配板不存在。")));
+        api.MapPost("/styles/{id}/look-gap-jobs", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>
+            state.Tasks.TryGetValue(Str(body, "taskId") ?? "", out var task) && Str(task, "image") is { } image
+                ? Results.Json(Public(NewJob(style, "companion", new JsonObject { ["outputs"] = new JsonArray(state.GenerationImages[image]) })))
+                : Error(404, "任务不存在。")));
+        api.MapPost("/styles/{id}/companions/{slug}/jobs", (HttpRequest request, string id, string slug) => WithStyle(request, id, (_, style) =>
+            Array(style, "_companions").FirstOrDefault(c => Str(c, "slug") == slug) is { } entry
+                ? Results.Json(Public(NewJob(style, "companion", new JsonObject
+                {
+                    ["outputs"] = new JsonArray(state.GenerationImages[Str(entry, "imageUrl")!.Split('/')[^1]]),
+                })))
+                : Error(404, "搭配项不存在。")));
         api.MapGet("/jobs/{id}", (HttpRequest request, string id) => Run(request, caller =>
         {
             if (!state.Jobs.TryGetValue(id, out var job) || OwnStyle(caller, Str(job, "styleId")!) is null) return Error(404, "任务不存在。");
