@@ -112,7 +112,7 @@ public sealed partial class GarmentLibraryPage
         // styles are discarded rather than rendered over the new one.
         var scope = _scope;
         await RunAsync(async () =>
-        { var styles = await client.ListStylesAsync("SIDE", garment.Id, CancellationToken.None); if (_scope != scope) return; _styles = styles; RenderStyles(); }, reload: true);
+        { var styles = await client.ListStylesAsync("SIDE", garment, CancellationToken.None); if (_scope != scope) return; _styles = styles; RenderStyles(); }, reload: true);
     }
 
     FrameworkElement CreateStyleChoiceCard(JsonElement style, bool generated)

@@ -110,7 +110,7 @@ public sealed partial class GarmentLibraryPage : Page {
             // GET.
             var response = string.IsNullOrEmpty(request.Operation)
                 ? await _client.FindOperationAsync(request.Garment, request.Key, _lifetime.Token)
-                : await _client.SendAsync(request.Kind == "MATERIAL_REUSE" ? System.Net.Http.HttpMethod.Post : System.Net.Http.HttpMethod.Get, $"garments/{request.Garment}/operations/{request.Operation}{(request.Kind == "MATERIAL_REUSE" ? "/resume" : "")}", cancellationToken: _lifetime.Token);
+                : await _client.SendAsync(request.Kind == "MATERIAL_REUSE" ? System.Net.Http.HttpMethod.Post : System.Net.Http.HttpMethod.Get, $"garments/{request.Garment}/operations/{request.Operation}{(request.Kind == "MATERIAL_REUSE" ? "/resume" : "")}", ct: _lifetime.Token);
             CheckIdentity(); if (response != null) StoreResult(request, response.Value);
             else StoreQueryError(request, "云端尚未确认原请求，保留原请求编号；未重新生成或扣费。");
         } catch (OperationCanceledException) { } catch (Exception e) {

@@ -34,6 +34,8 @@ public sealed class AppSettings
     public int MaxConcurrentJobs { get; set; } = 2;
     public int DetailProductionConcurrency { get; set; } = 2;
     public string? OutputDirectory { get; set; }
+    /// <summary>The gender styled for in the garment library, per customer (see <see cref="GarmentStylingPreferences"/>).</summary>
+    public Dictionary<string, string> StylingGenders { get; set; } = [];
 
     // Updates and help.
     public bool AutoCheckUpdates { get; set; } = true;
