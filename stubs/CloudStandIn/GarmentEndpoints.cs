@@ -1,11 +1,13 @@
 // Stand-in for the cloud garment library (api/v3): product groups, products and their records
 // (source photos, styles, looks, boards, model photos, videos), attributes and their recognition,
 // generation operations and paid jobs, director sessions, material packages, uploads and files.
-// Data is kept in memory per bearer token. Generation keeps each operation or job pending until it
+// Only signed-in sessions of the account stand-in are served; data is kept in memory per main account,
+// shared by its subaccounts (the team library). Generation keeps each operation or job pending until it
 // is read, then finishes it with outputs built from the request: blank PNGs, style records named
 // from the request, a blank video made with ffmpeg.
 using System.Diagnostics;
 using System.IO.Compression;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -33,7 +35,8 @@ internal static class GarmentEndpoints
         public long Now() => Clock = Math.Max(Clock + 1, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
     }
 
-    private static readonly Dictionary<string, Account> Accounts = [];
+    private static readonly ConditionalWeakTable<AccountBook.Account, Account> Accounts = new();
+    private static readonly ConditionalWeakTable<StandInState, AccountBook> Books = new();
 
     private static string NewId() => Guid.NewGuid().ToString("N");
     private static string S(JsonNode? node, string name) => node?[name]?.ToString() ?? "";
@@ -46,21 +49,21 @@ internal static class GarmentEndpoints
     private static IResult NotFound(string what) => Results.Json(new { message = what + "不存在。" }, statusCode: 404);
     private static IResult Conflict(string message) => Results.Json(new { message }, statusCode: 409);
 
+    /// <summary>The library of the session's main account (an access_token in the query stands for the header).</summary>
     private static Account? For(HttpRequest request)
     {
-        var header = request.Headers.Authorization.ToString();
-        var token = header.StartsWith("Bearer ", StringComparison.Ordinal) ? header[7..] : request.Query["access_token"].ToString();
-        if (token.Length == 0) return null;
-        lock (Accounts)
+        if (request.Query["access_token"].ToString() is { Length: > 0 } token) request.Headers.Authorization = "Bearer " + token;
+        var book = Books.GetValue(request.HttpContext.RequestServices.GetRequiredService<StandInState>(), _ => throw new InvalidOperationException());
+        if (book.Locked(() => book.Principal(request)) is not { } who) return null;
+        return Accounts.GetValue(who.Account, _ =>
         {
-            if (Accounts.TryGetValue(token, out var account)) return account;
-            account = Accounts[token] = new Account();
+            var account = new Account();
             account.Groups.Add(new JsonObject { ["group_id"] = NewId(), ["name"] = "历史商品", ["system_default"] = true });
             return account;
-        }
+        });
     }
 
-    /// <summary>Runs the handler on the caller's account under its lock; 401 without a token.</summary>
+    /// <summary>Runs the handler on the caller's library under its lock; 401 without a signed-in session.</summary>
     private static IResult With(HttpRequest request, Func<Account, IResult> handler)
     {
         if (For(request) is not { } account) return Results.Json(new { message = "请先登录。" }, statusCode: 401);
@@ -72,6 +75,7 @@ internal static class GarmentEndpoints
 
     public static void Map(WebApplication app)
     {
+        Books.AddOrUpdate(app.Services.GetRequiredService<StandInState>(), AccountBook.Of(app));
         var api = app.MapGroup("/api/v3");
         MapLibrary(api);
         MapRecords(api);

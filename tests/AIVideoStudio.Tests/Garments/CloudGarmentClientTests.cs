@@ -17,7 +17,7 @@ public sealed class CloudGarmentClientTests : IAsyncLifetime
     {
         Directory.CreateDirectory(_folder);
         _standIn = await CloudStandIn.StandIn.StartAsync();
-        _client = Client("team-token");
+        _client = Client((await Account.AccountTests.RegisterAsync(_standIn, "owner@example.com")).Token);
     }
 
     public async Task DisposeAsync()
@@ -165,6 +165,8 @@ public sealed class CloudGarmentClientTests : IAsyncLifetime
         var cached = await _client.ReadCachedListAsync("garments", None);
         Assert.Equal(listed.Select(p => Text(p, "garment_id")), cached!.Items.Select(p => Text(p, "garment_id")));
         Assert.True(cached.IsFresh(TimeSpan.FromMinutes(1)));
-        Assert.Null(await Client("other-token").ReadCachedListAsync("garments", None));
+        var other = Client((await Account.AccountTests.RegisterAsync(_standIn, "other@example.com")).Token);
+        Assert.Null(await other.ReadCachedListAsync("garments", None));
+        Assert.Empty(await other.ListPagesAsync("garments", 30));
     }
 }
