@@ -9,5 +9,6 @@ internal static class Endpoints
         AccountEndpoints.Map(app);
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
+        GarmentEndpoints.Map(app);
     }
 }
