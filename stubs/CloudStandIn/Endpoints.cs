@@ -9,6 +9,7 @@ internal static class Endpoints
         AccountEndpoints.Map(app);
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
+        GarmentEndpoints.Map(app);
         StyleEndpoints.Map(app);
     }
 }
