@@ -84,7 +84,7 @@ internal static class StyleEndpoints
             foreach (var (key, value) in style)
                 if (!key.StartsWith('_')) view[key] = value?.DeepClone();
             view["linkedItems"] = new JsonArray(Strings(style, "_linked").Where(state.Items.ContainsKey)
-                .Select(id => (JsonNode)state.Items[id].DeepClone()).ToArray());
+                .Select(id => (JsonNode)Public(state.Items[id])).ToArray());
             view["background"] = Array(style, "backgrounds").FirstOrDefault(b => b!["active"]!.GetValue<bool>())?.DeepClone();
             return view;
         }
@@ -168,6 +168,7 @@ internal static class StyleEndpoints
                             ["sourceStyleName"] = name, ["photoId"] = Str(photo, "photoId"), ["sha256"] = Str(photo, "sha256"),
                             ["mime"] = Str(photo, "mime"), ["saved"] = false, ["_owner"] = Str(style, "_owner"),
                         };
+                        Array(photo, "items").Add(Public(state.Items[id]));
                     }
                     break;
                 case "analysis":
@@ -470,7 +471,7 @@ internal static class StyleEndpoints
             {
                 ["itemId"] = id, ["name"] = Str(fields, "name") ?? "", ["nameEnglish"] = Str(fields, "nameEnglish"),
                 ["category"] = Str(fields, "category"), ["styleId"] = Str(style, "styleId") ?? "", ["sourceStyleName"] = Str(style, "name") ?? "",
-                ["photoId"] = "", ["sha256"] = sha, ["mime"] = state.Blobs[sha].Mime, ["saved"] = true,
+                ["photoId"] = "", ["sha256"] = sha, ["mime"] = state.Blobs[sha].Mime, ["saved"] = true, ["uploaded"] = true,
                 ["thumbnailUrl"] = $"items/{id}/image?thumbnail=true", ["_owner"] = caller.Id,
             };
             state.Items[id] = item;
@@ -529,7 +530,7 @@ internal static class StyleEndpoints
             var companion = state.Publics.TryGetValue(Str(body, "publicId") ?? "", out var snapshot)
                 ? Array(snapshot, "companions").FirstOrDefault(c => Str(c, "itemId") == Str(body, "itemId"))?.AsObject() : null;
             if (companion is null) return Error(404, "公共搭配品不存在。");
-            NewItem(caller, companion, Str(companion, "sha256")!, style);
+            NewItem(caller, companion, Str(companion, "sha256")!, style)["uploaded"] = false;
             return StyleResult(style);
         }));
         api.MapPut("/styles/{id}/item-policy", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>

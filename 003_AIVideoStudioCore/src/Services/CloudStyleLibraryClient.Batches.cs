@@ -17,9 +17,9 @@ public sealed partial class CloudStyleLibraryClient
         CancellationToken cancellationToken) =>
         PreviewBatchWithPersonAsync(styleId, groupId, duplicateMode, gender, null, cancellationToken);
 
-    /// <summary><see cref="PreviewBatchAsync"/> with the model (a board model reference) the products are worn by.</summary>
+    /// <summary><see cref="PreviewBatchAsync"/> with the model the products are worn by.</summary>
     public Task<JsonElement> PreviewBatchWithPersonAsync(string styleId, string groupId, string duplicateMode, string gender,
-        object? model, CancellationToken cancellationToken) =>
+        CloudGarmentClient.BoardModelReference? model, CancellationToken cancellationToken) =>
         SendAsync<JsonElement>(HttpMethod.Post, $"styles/{Id(styleId)}/batch-previews",
             new { groupId, duplicateMode, gender, model }, cancellationToken);
 

@@ -16,6 +16,7 @@ public sealed record PublicStyle
     public IEnumerable<string> EffectiveTags => Tags.Where(tag => !string.IsNullOrWhiteSpace(tag)).Select(tag => tag.Trim()).Distinct();
     /// <summary>The private style it was published from; null once that is gone.</summary>
     public string? SourceStyleId { get; init; }
+    public string? StyleId => SourceStyleId;
     public long SourceCreatedAt { get; init; }
     public long PublishedAt { get; init; }
     /// <summary>When the style was taken off the square; 0 while it is on it.</summary>

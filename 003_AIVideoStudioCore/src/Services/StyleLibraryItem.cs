@@ -41,6 +41,10 @@ public sealed record StyleLibraryItem
     public string Mime { get; init; } = "image/png";
     /// <summary>Kept in "my accessories"; unsaved ones are extraction candidates.</summary>
     public bool Saved { get; init; }
+    /// <summary>Uploaded by the user rather than extracted or generated.</summary>
+    public bool Uploaded { get; init; }
+    /// <summary>The outfit job that generated it, if one did.</summary>
+    public string? OutfitJobId { get; init; }
     public string? Slug { get; init; }
     public string ImageUrl { get; init; } = "";
     public string ImagePath { get; init; } = "";

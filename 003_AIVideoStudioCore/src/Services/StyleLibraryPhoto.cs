@@ -43,6 +43,11 @@ public sealed record StyleLibraryPhoto
     public IReadOnlyList<string> AllowedBackgroundIds { get; init; } = [];
     /// <summary>The photo was set aside as a background source.</summary>
     public bool Discarded { get; init; }
-    /// <summary>A small inline preview (data: URL), when the service sends one.</summary>
+    /// <summary>Inline previews (data: URLs), when the service sends them.</summary>
     public string? ImageDataUrl { get; init; }
+    public string? ThumbnailDataUrl { get; init; }
+    /// <summary>The hash of its small version, when the service has made one.</summary>
+    public string? Thumb { get; init; }
+    /// <summary>The accessories extracted from this photo.</summary>
+    public IReadOnlyList<StyleLibraryItem> Items { get; init; } = [];
 }

@@ -15,6 +15,8 @@ public sealed record StyleLibraryStyle
     public string BaseSummary { get; init; } = "";
     public string? Description { get; init; }
     public string? Style { get; init; }
+    /// <summary>Mood words of the style, searched with its name.</summary>
+    public IReadOnlyList<string>? Vibes { get; init; }
     public string? StyleSubcategory { get; init; }
     public int? OutfitCount { get; init; }
     public double? UncertainTolerance { get; init; }

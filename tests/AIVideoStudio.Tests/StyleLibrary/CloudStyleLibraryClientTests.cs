@@ -134,7 +134,7 @@ public class CloudStyleLibraryClientTests
         var polls = 0;
         do latest = await client.GetAsync(style.StyleId, default);
         while (latest.Photos.Any(photo => photo.Status != "SUCCEEDED") && ++polls < 5);
-        Assert.All(latest.Photos, photo => Assert.Equal("SUCCEEDED", photo.Status));
+        Assert.All(latest.Photos, photo => Assert.Equal(photo.PhotoId, Assert.Single(photo.Items).PhotoId));
         var extracted = await client.AccessoriesAsync(default);
         Assert.Equal(photoIds.Order(), extracted.Select(item => item.PhotoId).Order());
         Assert.All(extracted, item => Assert.False(item.Saved));
