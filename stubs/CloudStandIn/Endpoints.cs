@@ -10,5 +10,6 @@ internal static class Endpoints
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
         GarmentEndpoints.Map(app);
+        StyleEndpoints.Map(app);
     }
 }
