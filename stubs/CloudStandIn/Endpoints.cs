@@ -9,6 +9,8 @@ internal static class Endpoints
         AccountEndpoints.Map(app);
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
+        GarmentEndpoints.Map(app);
+        StyleEndpoints.Map(app);
         VideoEndpoints.Map(app);
     }
 }
