@@ -32,10 +32,7 @@ public sealed class CloudVideoWorkflowClient
         _token = token;
     }
 
-    /// <summary>
-    /// Reads the base URL (AIVIDEO_CLOUD_BASE_URL first) and the signed-in account, the subaccount
-    /// before the main account, from the settings at each call; failed calls are logged.
-    /// </summary>
+    /// <summary>Reads the base URL and the identity in use from the settings at each call; failed calls are logged.</summary>
     public CloudVideoWorkflowClient(HttpClient http, Func<AppSettings> settings, Action<string> log)
     {
         _http = http;
@@ -43,22 +40,12 @@ public sealed class CloudVideoWorkflowClient
         _log = log;
     }
 
-    public string BaseUrl => _settings is null
-        ? _baseUrl
-        : Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? _settings().CloudBaseUrl ?? "";
+    public string BaseUrl => _settings is null ? _baseUrl : CloudEndpointConfiguration.RequireConfiguredBaseUrl(_settings().CloudBaseUrl);
 
     /// <summary>Where speech made for talking videos is kept on this machine.</summary>
     public string GeneratedRoot => Path.Combine(AppPaths.RootDirectory, "generated", "video-workflow");
 
-    private string Token
-    {
-        get
-        {
-            if (_settings is null) return _token;
-            var settings = _settings();
-            return string.IsNullOrWhiteSpace(settings.CloudSubaccountToken) ? settings.CloudAccountToken ?? "" : settings.CloudSubaccountToken;
-        }
-    }
+    private string Token => _settings is null ? _token : CloudIdentity.ActiveToken(_settings()) ?? "";
 
     public Task<JsonElement> SendAsync(HttpMethod method, string path, object? body, CancellationToken cancellationToken) =>
         JsonAsync(method, path, body, cancellationToken);

@@ -24,9 +24,8 @@ public sealed class LongVideoGenerationService : ILongVideoAiVideoService
         string? CloudAccount = null)
     {
         var settings = SettingsStore.Load();
-        var baseUrl = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? settings.CloudBaseUrl
-            ?? throw new InvalidOperationException("还没有配置云端地址。");
-        var token = CloudAccount ?? (string.IsNullOrWhiteSpace(settings.CloudSubaccountToken) ? settings.CloudAccountToken : settings.CloudSubaccountToken);
+        var baseUrl = CloudEndpointConfiguration.RequireConfiguredBaseUrl(settings.CloudBaseUrl);
+        var token = CloudAccount ?? CloudIdentity.ActiveToken(settings);
         var clip = ReferenceVideoPath;
         double seconds;
         if (PrepareReferenceVideo)
