@@ -6,5 +6,7 @@ internal static class Endpoints
     public static void Map(WebApplication app)
     {
         UpdateEndpoints.Map(app);
+        ModelEndpoints.Map(app);
+        VisionEndpoints.Map(app);
     }
 }

@@ -627,7 +627,7 @@ public static class ModelIdentityLookPicker
                 try
                 {
                     await ModelGroomingPreviewStore.SyncAsync(
-                        modelClient, model, Services.Logger.Write);
+                        modelClient, model, Services.Logger.Write, CancellationToken.None);
                     // Checked before reading the store again, so a sync that finishes late does no
                     // further work for a model that is no longer selected.
                     if (version != selectionVersion) return;
@@ -926,7 +926,7 @@ public static class ModelIdentityLookPicker
                 }
                 else
                 {
-                    path = await ModelLibraryIdentity.ResolveForAppAsync(selectedModel);
+                    path = await ModelLibraryIdentity.ResolveForAppAsync(selectedModel, "", CancellationToken.None);
                 }
                 // Without a dispatcher there is no way to set the result, so the deferral is
                 // completed while Cancel is still true.

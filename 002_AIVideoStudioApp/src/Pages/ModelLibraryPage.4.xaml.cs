@@ -146,7 +146,7 @@ public sealed partial class ModelLibraryPage : Page
     /// <summary>以对话框形式打开模特库的选择视图，返回选中的模特及其图片；取消时为 null。</summary>
     public static async Task<(LibraryModel, string)?> PickAsync(XamlRoot root)
     {
-        ModelPick pick = new();
+        PhotoPickerScope pick = new();
         pick.selection = new CancellationTokenSource();
         // Disposed after the inner finally, once the dialog has closed and the handlers no longer
         // need it.
@@ -171,12 +171,12 @@ public sealed partial class ModelLibraryPage : Page
             // Raises the dialog's own width cap to fit the page. A 1200-wide root gives 1120,
             // capped to 960; a 400-wide root gives 320, raised to 360.
             pick.dialog.Resources["ContentDialogMaxWidth"] = Math.Clamp(root.Size.Width - 80, 360, 960);
-            pick.page.SelectionUpdated += pick.OnSelectionUpdated;
-            pick.dialog.CloseButtonClick += pick.OnCloseClick;
+            pick.page.SelectionUpdated += pick.UpdatePrimaryButton;
+            pick.dialog.CloseButtonClick += pick.OnCloseButtonClick;
             // Stays null unless the primary-button handler sets it, so closing or cancelling
             // returns null.
             pick.selected = null;
-            pick.dialog.PrimaryButtonClick += pick.OnPrimaryClick;
+            pick.dialog.PrimaryButtonClick += pick.OnPrimaryButtonClick;
             try
             {
                 await pick.dialog.ShowAsync();
@@ -197,7 +197,7 @@ public sealed partial class ModelLibraryPage : Page
     /// <summary>同上，allowLooks 为 true 时还可以选妆发图。</summary>
     public static async Task<ModelLibraryPickResult> PickAsync(XamlRoot root, bool allowLooks)
     {
-        ModelOrLookPick pick = new();
+        PickResultScope pick = new();
         pick.selection = new CancellationTokenSource();
         using (pick.selection)
         {
@@ -220,10 +220,10 @@ public sealed partial class ModelLibraryPage : Page
             };
             pick.dialog.PrimaryButtonStyle = (Style)Application.Current.Resources["PrimaryActionButtonStyle"];
             pick.dialog.Resources["ContentDialogMaxWidth"] = Math.Clamp(root.Size.Width - 80, 360, 960);
-            pick.page.SelectionUpdated += pick.OnSelectionUpdated;
-            pick.dialog.CloseButtonClick += pick.OnCloseClick;
+            pick.page.SelectionUpdated += pick.UpdatePrimaryButton;
+            pick.dialog.CloseButtonClick += pick.CancelClick;
             pick.selected = null;
-            pick.dialog.PrimaryButtonClick += pick.OnPrimaryClick;
+            pick.dialog.PrimaryButtonClick += pick.StartClick;
             try
             {
                 await pick.dialog.ShowAsync();

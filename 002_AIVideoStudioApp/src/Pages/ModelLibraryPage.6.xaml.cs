@@ -21,11 +21,11 @@ public sealed partial class ModelLibraryPage
     {
         public ModelLibraryPage Owner = null!;
 
-        public ModelLibraryItem Model = null!;
+        public Core.Services.LibraryModel Model = null!;
 
         public Task<IReadOnlyList<StyleLibraryItem>> StylesTask = null!;
 
-        public ModelLibraryCloudClient? Cloud;
+        public Core.Services.CloudModelLibraryClient? Cloud;
 
         public StyleLibraryClient StyleClient = null!;
 

@@ -13,7 +13,7 @@ public sealed partial class ModelLibraryPage : Page
 {
     async Task EditInternalAsync(ModelLibraryCard? card)
     {
-        ModelEditSession edit = new()
+        ModelEditorScope edit = new()
         {
             page = this,
             card = card
@@ -106,7 +106,7 @@ public sealed partial class ModelLibraryPage : Page
             preview.IsTabStop = !edit.nameOnly;
             if (!edit.nameOnly)
             {
-                ClipboardImagePaste.Attach(preview, edit.PastePhotoAsync, true);
+                ClipboardImagePaste.Attach(preview, edit.ShowChosenAsync, true);
             }
             edit.dialog = new ContentDialog
             {
@@ -118,13 +118,13 @@ public sealed partial class ModelLibraryPage : Page
                 CloseButtonText = "取消",
                 DefaultButton = ContentDialogButton.Primary
             };
-            edit.upload.Click += edit.UploadClick;
+            edit.upload.Click += edit.PickPhoto;
             // Both flags are reset before ShowAsync because the click handlers set them while the
             // dialog is showing.
             edit.saved = false;
             edit.saving = false;
-            edit.dialog.CloseButtonClick += edit.CloseClick;
-            edit.dialog.PrimaryButtonClick += edit.SaveClick;
+            edit.dialog.CloseButtonClick += edit.OnCloseButtonClick;
+            edit.dialog.PrimaryButtonClick += edit.OnPrimaryButtonClick;
             await edit.dialog.ShowAsync();
             if (edit.saved)
             {
@@ -199,7 +199,7 @@ public sealed partial class ModelLibraryPage : Page
             PortraitStatus.Visibility = Visibility.Visible;
         }
     }
-    sealed partial class ModelPickSession
+    sealed partial class PickResultScope
     {
         internal void CancelClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
         {

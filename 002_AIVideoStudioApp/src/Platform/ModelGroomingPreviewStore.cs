@@ -72,7 +72,7 @@ public static class ModelGroomingPreviewStore
     }
 
     /// <summary>按需取一张妆发原图到本地缓存（校验 sha256）。本地已存在直接返回路径。</summary>
-    public static async Task<string?> EnsureImageAsync(CloudModelLibraryClient client, LibraryModel model, ModelGroomingPreview preview, CancellationToken cancellationToken)
+    public static async Task<string?> EnsureImageAsync(CloudModelLibraryClient client, LibraryModel model, ModelGroomingPreview preview, CancellationToken cancellationToken = default)
     {
         if (MatchesContentHash(preview.Path, preview.Sha256)) return preview.Path;
         if (!preview.Remote) return null;

@@ -34,6 +34,7 @@ public sealed class AppSettings
     public int MaxConcurrentJobs { get; set; } = 2;
     public int DetailProductionConcurrency { get; set; } = 2;
     public string? OutputDirectory { get; set; }
+    public PhotoFinishSettings? PhotoFinish { get; set; }
 
     // Updates and help.
     public bool AutoCheckUpdates { get; set; } = true;

@@ -1,0 +1,35 @@
+namespace AIVideoStudio.Core.Services;
+
+/// <summary>Where the person in a model photo comes from; jobs record it so a rerun resolves the same identity.</summary>
+public enum ModelPhotoIdentitySource
+{
+    Auto,
+    None,
+    Specified,
+    Random,
+    RandomGenerated,
+    RandomModel,
+    RandomSynthetic,
+    RandomVirtual,
+    AiGenerated,
+    AIGeneratedHeadshot,
+    Model,
+    ModelPhoto,
+    SelectedModel,
+    AppearanceImage,
+    AppearanceProfile,
+    AnchoredConfirmed,
+    Outfit,
+    OutfitIdentity,
+    WearingIdentity,
+    TargetPerson,
+    ProductImage,
+    CurrentLook,
+    LookBoard,
+    Scratch,
+    FirstReferenceImage,
+    PerReference,
+    PhotographyReference,
+    ReferenceFace,
+    ReferenceRead,
+}

@@ -1,0 +1,57 @@
+// Stand-in for the vision language model behind the analysis routes (an OpenAI-style chat endpoint). The
+// answer is built from the request: the model, the images and their labels, and the request text. A test may
+// queue failures (an HTTP status and message) that the next calls answer with.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace CloudStandIn;
+
+internal static class VisionEndpoints
+{
+    private sealed record Failure(int Status, string Message, int Times);
+
+    public static void Map(WebApplication app)
+    {
+        var failures = new Queue<(int Status, string Message)>();
+
+        app.MapPost("/api/vision/v1/stand-in/failures", (Failure failure) =>
+        {
+            lock (failures)
+                for (var i = 0; i < failure.Times; i++) failures.Enqueue((failure.Status, failure.Message));
+            return Results.NoContent();
+        });
+
+        app.MapPost("/api/vision/v1/chat/completions", (JsonObject request) =>
+        {
+            lock (failures)
+                if (failures.TryDequeue(out var failure))
+                    return Results.Json(new { message = failure.Message }, statusCode: failure.Status);
+            var model = request["model"]?.GetValue<string>() ?? "";
+            var parts = request["messages"]?.AsArray().LastOrDefault()?["content"] as JsonArray ?? [];
+            var texts = parts.Where(part => part?["type"]?.GetValue<string>() == "text")
+                .Select(part => part!["text"]!.GetValue<string>()).ToList();
+            var images = parts.Count(part => part?["type"]?.GetValue<string>() == "image_url");
+            var wantsJson = request["response_format"]?["type"]?.GetValue<string>() == "json_object";
+            var requestText = texts.FirstOrDefault() ?? "";
+            JsonNode? requestJson = null;
+            try { requestJson = JsonNode.Parse(requestText); }
+            catch (JsonException) { }
+            var answer = wantsJson
+                ? new JsonObject
+                {
+                    ["model"] = model,
+                    ["images"] = images,
+                    ["labels"] = new JsonArray(texts.Skip(1).Select(text => (JsonNode?)text).ToArray()),
+                    ["request"] = requestJson ?? requestText,
+                }.ToJsonString()
+                : $"{model} 看到 {images} 张图（{string.Join("、", texts.Skip(1))}）：{requestText}";
+            var promptTokens = request.ToJsonString().Length / 4;
+            return Results.Json(new
+            {
+                model,
+                choices = new[] { new { index = 0, finish_reason = "stop", message = new { role = "assistant", content = answer } } },
+                usage = new { prompt_tokens = promptTokens, completion_tokens = answer.Length / 4, total_tokens = promptTokens + answer.Length / 4 },
+            });
+        });
+    }
+}
