@@ -6,6 +6,9 @@ internal static class Endpoints
     public static void Map(WebApplication app)
     {
         UpdateEndpoints.Map(app);
+        AccountEndpoints.Map(app);
+        BillingEndpoints.Map(app);
+        ManagementEndpoints.Map(app);
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
     }
