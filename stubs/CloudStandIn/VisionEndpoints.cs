@@ -1,6 +1,7 @@
-// Stand-in for the vision language model behind the analysis routes (an OpenAI-style chat endpoint). The
-// answer is built from the request: the model, the images and their labels, and the request text. A test may
-// queue failures (an HTTP status and message) that the next calls answer with.
+// Stand-in for the vision language model behind the analysis routes (an OpenAI-style chat endpoint), and
+// for the list of those routes that billing hands out. The answer is built from the request: the model, the
+// images and their labels, and the request text. A test may queue failures (an HTTP status and message) that
+// the next calls answer with.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -13,6 +14,22 @@ internal static class VisionEndpoints
     public static void Map(WebApplication app)
     {
         var failures = new Queue<(int Status, string Message)>();
+
+        // Two routes of this stand-in model, one for whole videos and one for cheap calls, and the relay in front.
+        app.MapGet("/api/billing/analysis-options", (HttpRequest request) =>
+        {
+            var vision = $"{request.Scheme}://{request.Host}{request.PathBase}/api/vision/v1/";
+            return Results.Json(new
+            {
+                options = new[]
+                {
+                    new { optionId = "vision-max", providerId = "stand-in", modelId = "vision-max", baseUrl = vision, hasApiKey = true, purposes = new[] { "whole-video" } },
+                    new { optionId = "vision-lite", providerId = "stand-in", modelId = "vision-lite", baseUrl = vision, hasApiKey = true, purposes = new[] { "economy" } },
+                },
+                providerHasApiKey = new Dictionary<string, bool> { ["relay"] = true },
+                relayBaseUrl = vision,
+            });
+        });
 
         app.MapPost("/api/vision/v1/stand-in/failures", (Failure failure) =>
         {

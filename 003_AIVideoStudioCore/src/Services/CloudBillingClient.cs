@@ -93,6 +93,11 @@ public sealed class CloudBillingClient
         await Send<List<CloudRelayTask>>(HttpMethod.Get, "api/billing/image-tasks?jobId=" + Uri.EscapeDataString(jobId), null,
             cancellationToken) ?? [];
 
+    /// <summary>The analysis routes (vision models) the account may use, with the paid relay behind them.</summary>
+    public async Task<AnalysisOptionSet> GetAnalysisOptionsAsync(CancellationToken cancellationToken) =>
+        await Send<AnalysisOptionSet>(HttpMethod.Get, "api/billing/analysis-options", null, cancellationToken)
+        ?? throw new InvalidDataException("云端没有返回分析线路。");
+
     /// <summary>A fresh ticket for uploading one reference file.</summary>
     public async Task<AssetUploadConfig> GetUploadConfigAsync(CancellationToken cancellationToken) =>
         await Send<AssetUploadConfig>(HttpMethod.Get, "api/billing/upload-config", null, cancellationToken)
