@@ -299,7 +299,7 @@ public sealed class BatchPersonSelector
                 if (picked == null) continue;
 
                 var photoPath = await ModelLibraryIdentity.ResolveThumbnailForAppAsync(
-                    picked.Value.Model, picked.Value.SelectionSha256, ct);
+                    picked.Value.Model, picked.Value.Path, ct);
                 ct.ThrowIfCancellationRequested();
                 checkIdentity();
                 // Decode at a larger size for the large preview; both sizes exceed the displayed

@@ -144,7 +144,7 @@ public sealed partial class ModelLibraryPage : Page
     }
 
     /// <summary>以对话框形式打开模特库的选择视图，返回选中的模特及其图片；取消时为 null。</summary>
-    public static async Task<(LibraryModel, string)?> PickAsync(XamlRoot root)
+    public static async Task<(LibraryModel Model, string Path)?> PickAsync(XamlRoot root)
     {
         PhotoPickerScope pick = new();
         pick.selection = new CancellationTokenSource();
