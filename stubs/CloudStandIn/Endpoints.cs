@@ -12,5 +12,6 @@ internal static class Endpoints
         GarmentEndpoints.Map(app);
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
+        StyleEndpoints.Map(app);
     }
 }
