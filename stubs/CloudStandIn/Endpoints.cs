@@ -10,6 +10,8 @@ internal static class Endpoints
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
         GarmentEndpoints.Map(app);
+        ModelEndpoints.Map(app);
+        VisionEndpoints.Map(app);
         StyleEndpoints.Map(app);
     }
 }
