@@ -19,8 +19,11 @@ public sealed class JointVideoPreparation(HttpClient http, CloudBillingClient bi
 
     public sealed record Result(Plan Plan, int ChargedCent);
 
-    /// <summary><paramref name="roles"/> says, per image in <paramref name="images"/>, what the analysis is to read it as.</summary>
-    public async Task<Result> PrepareAsync(string referenceVideoPath, string providerId, string modelId, IReadOnlyList<string> images,
+    /// <summary>
+    /// Analyses on the route <paramref name="option"/>; <paramref name="roles"/> says, per image in
+    /// <paramref name="images"/>, what the analysis is to read it as.
+    /// </summary>
+    public async Task<Result> PrepareAsync(string referenceVideoPath, AnalysisOption option, IReadOnlyList<string> images,
         IReadOnlyList<string> roles, string prompt, string directory, CancellationToken cancellationToken)
     {
         var seconds = frames.GetDurationSeconds(referenceVideoPath);
@@ -30,7 +33,7 @@ public sealed class JointVideoPreparation(HttpClient http, CloudBillingClient bi
         var video = await System.IO.File.ReadAllBytesAsync(referenceVideoPath, cancellationToken);
         var key = "long-video-analysis-" + Convert.ToHexString(SHA256.HashData(
             Encoding.UTF8.GetBytes(Convert.ToHexString(SHA256.HashData(video)) + "|" + prompt + "|" + string.Join("|", images.Zip(roles)))))[..24];
-        var authorization = await billing.AuthorizeAsync(new BillingAuthorizeRequest(providerId, modelId, 1, key, BillingMode.Usage,
+        var authorization = await billing.AuthorizeAsync(new BillingAuthorizeRequest(option.ProviderId, option.ModelId, 1, key, BillingMode.Usage,
             Seconds: billedSeconds, TaskKind: "long_video_analysis"), cancellationToken);
         string plan;
         try
@@ -38,6 +41,7 @@ public sealed class JointVideoPreparation(HttpClient http, CloudBillingClient bi
             using var form = new MultipartFormDataContent
             {
                 { new StringContent(prompt), "prompt" },
+                { new StringContent(option.OptionId), "optionId" },
                 { new StringContent(authorization.UsageId.ToString(CultureInfo.InvariantCulture)), "usageId" },
                 { new StringContent($"{width}x{height}"), "size" },
                 { FileContent(video), "video", Path.GetFileName(referenceVideoPath) },

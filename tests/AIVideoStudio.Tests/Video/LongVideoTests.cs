@@ -86,7 +86,8 @@ public sealed class LongVideoTests : IDisposable
         var root = Path.Combine(_folder, "analyses");
         var directory = Path.Combine(root, "20260101-120000");
 
-        var result = await preparation.PrepareAsync(reference, "qwen", "qwen-vl", images, roles, "分析整段参考视频", directory, CancellationToken.None);
+        var option = (await billing.GetAnalysisOptionsAsync(CancellationToken.None)).ResolveWholeVideo()!;
+        var result = await preparation.PrepareAsync(reference, option, images, roles, "分析整段参考视频", directory, CancellationToken.None);
         var plan = LongVideoIntentPlan.Parse(result.Plan.RawJson);
         Assert.Equal(12 * 20, result.ChargedCent);
         Assert.Equal([(0d, 6d, "look1"), (6d, 12d, "look2")], plan.Segments.Select(segment => (segment.Start, segment.End, segment.Look)));
