@@ -1,0 +1,84 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace AIVideoStudio.Core.Services;
+
+/// <summary>
+/// Group-style batches recorded on this machine before they are sent, so a batch whose answer was
+/// lost can be found again: one JSON file per batch in the folder. An entry stays until it is
+/// acknowledged (or removed); a batch found finished is marked covered and no longer loaded.
+/// </summary>
+public sealed class GroupStyleBatchJournal(string directory)
+{
+    private string PathOf(string batchId) =>
+        Path.Combine(directory, string.Concat(batchId.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c)) + ".json");
+
+    private void Write(string batchId, JsonObject entry)
+    {
+        Directory.CreateDirectory(directory);
+        var path = PathOf(batchId);
+        File.WriteAllText(path + ".tmp", entry.ToJsonString());
+        File.Move(path + ".tmp", path, true);
+    }
+
+    private JsonObject? Read(string batchId) =>
+        File.Exists(PathOf(batchId)) ? JsonNode.Parse(File.ReadAllText(PathOf(batchId))) as JsonObject : null;
+
+    /// <summary>Records the batch as about to be sent; the entry carries its id as batch_id.</summary>
+    public void Save(string batchId, JsonElement entry)
+    {
+        var node = JsonNode.Parse(entry.GetRawText()) as JsonObject ?? [];
+        node["batch_id"] = batchId;
+        node["recorded_at"] = DateTimeOffset.UtcNow.ToString("O");
+        Write(batchId, node);
+    }
+
+    /// <summary>Records a job awaiting its result under the sign-in scope it was started in.</summary>
+    public Task SaveAsync(string scope, GroupStyleBatchSnapshot snapshot, CancellationToken ct) => Task.Run(() =>
+    {
+        var confirmation = snapshot.Confirmation;
+        Write(confirmation.Id, new JsonObject
+        {
+            ["batch_id"] = confirmation.Id, ["scope"] = scope, ["group_id"] = snapshot.GroupId,
+            ["generate_count"] = confirmation.GenerateCount, ["numbering_start_at"] = confirmation.Numbering.StartAt,
+            ["numbering_missing_numbers"] = new JsonArray([.. confirmation.Numbering.MissingNumbers.Select(n => (JsonNode?)n)]),
+            ["numbering_overflow_count"] = confirmation.Numbering.OverflowCount, ["recorded_at"] = DateTimeOffset.UtcNow.ToString("O"),
+        });
+    }, ct);
+
+    /// <summary>The entries not yet acknowledged or found finished, oldest first.</summary>
+    public List<JsonElement> Load()
+    {
+        if (!Directory.Exists(directory)) return [];
+        return [.. Directory.EnumerateFiles(directory, "*.json")
+            .Select(file =>
+            {
+                using var document = JsonDocument.Parse(File.ReadAllText(file));
+                return document.RootElement.Clone();
+            })
+            .Where(entry => !(entry.TryGetProperty("journal_state", out var state) && state.GetString() == "COVERED"))
+            .OrderBy(entry => entry.TryGetProperty("recorded_at", out var at) ? at.GetString() : "", StringComparer.Ordinal)];
+    }
+
+    /// <summary>The server has the batch: the entry is no longer needed.</summary>
+    public void Acknowledge(string batchId) => File.Delete(PathOf(batchId));
+
+    /// <summary>Drops the entry of a job discarded under <paramref name="scope"/>; an entry of another scope stays.</summary>
+    public void Remove(string scope, string batchId)
+    {
+        if (Read(batchId) is { } entry && (entry["scope"]?.ToString() ?? scope) == scope) File.Delete(PathOf(batchId));
+    }
+
+    /// <summary>The batch is known finished; it is kept on file but no longer loaded.</summary>
+    public void MarkCovered(string batchId) => Mark(batchId, "COVERED");
+
+    /// <summary>The server does not know the batch; the entry stays, marked, and blocks nothing.</summary>
+    public void MarkMissingUnknown(string batchId) => Mark(batchId, "MISSING_UNKNOWN");
+
+    private void Mark(string batchId, string state)
+    {
+        if (Read(batchId) is not { } entry) return;
+        entry["journal_state"] = state;
+        Write(batchId, entry);
+    }
+}
