@@ -1,5 +1,6 @@
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
+using AIVideoStudio.Core.Services;
 using static AIVideoStudio.App.Services;
 using Microsoft.UI;
 using Microsoft.UI.Text;
@@ -21,11 +22,11 @@ public sealed partial class ModelLibraryPage
     {
         public ModelLibraryPage Owner = null!;
 
-        public ModelLibraryItem Model = null!;
+        public Core.Services.LibraryModel Model = null!;
 
         public Task<IReadOnlyList<StyleLibraryItem>> StylesTask = null!;
 
-        public ModelLibraryCloudClient? Cloud;
+        public Core.Services.CloudModelLibraryClient? Cloud;
 
         public StyleLibraryClient StyleClient = null!;
 
