@@ -10,6 +10,7 @@ internal static class Endpoints
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
         GarmentEndpoints.Map(app);
+        CatalogEndpoints.Map(app);
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
         StyleEndpoints.Map(app);

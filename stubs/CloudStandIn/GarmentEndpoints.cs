@@ -17,7 +17,7 @@ namespace CloudStandIn;
 
 internal static class GarmentEndpoints
 {
-    private sealed class Account
+    internal sealed class Account
     {
         public readonly List<JsonObject> Groups = [];
         public readonly List<JsonObject> Garments = [];
@@ -64,7 +64,7 @@ internal static class GarmentEndpoints
     }
 
     /// <summary>Runs the handler on the caller's library under its lock; 401 without a signed-in session.</summary>
-    private static IResult With(HttpRequest request, Func<Account, IResult> handler)
+    internal static IResult With(HttpRequest request, Func<Account, IResult> handler)
     {
         if (For(request) is not { } account) return Results.Json(new { message = "请先登录。" }, statusCode: 401);
         lock (account) return handler(account);
@@ -489,7 +489,7 @@ internal static class GarmentEndpoints
         return operation;
     }
 
-    private static string Board(Account a, string garment, string operation, string style, string[] sources, string session)
+    internal static string Board(Account a, string garment, string operation, string style, string[] sources, string session)
     {
         var look = NewRecord(a, garment, "LOOK", "", "", new JsonObject
         {

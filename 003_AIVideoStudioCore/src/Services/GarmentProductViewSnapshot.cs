@@ -13,9 +13,17 @@ public sealed record GarmentProductViewSnapshot(JsonElement Product, List<JsonEl
         var records = client.ListAsync(path + "/records?include_deleted=true", ct);
         var attributes = client.GetAttributesAsync(garment, ct);
         var packages = client.MaterialPackagesAsync(garment, ct);
-        await Task.WhenAll(product, records, attributes, packages);
+        var activity = ActivityAsync(client, garment, ct);
+        await Task.WhenAll(product, records, attributes, packages, activity);
         var items = packages.Result.ValueKind == JsonValueKind.Object && packages.Result.TryGetProperty("items", out var list)
             ? list.EnumerateArray().ToList() : [];
-        return new GarmentProductViewSnapshot(product.Result, records.Result, attributes.Result, items);
+        return new GarmentProductViewSnapshot(product.Result, records.Result, attributes.Result, items, activity.Result);
+    }
+
+    /// <summary>The product's group-style activity; null when it cannot be read, which leaves the rest of the view standing.</summary>
+    private static async Task<JsonElement?> ActivityAsync(CloudGarmentClient client, string garment, CancellationToken ct)
+    {
+        try { return await client.GetGroupStyleActivityAsync(garment, ct); }
+        catch (HttpRequestException) { return null; }
     }
 }

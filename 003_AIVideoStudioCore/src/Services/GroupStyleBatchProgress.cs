@@ -18,7 +18,8 @@ public static class GroupStyleBatchProgress
         var items = batch.ValueKind == JsonValueKind.Object && batch.TryGetProperty("items", out var list) && list.ValueKind == JsonValueKind.Array ? list.EnumerateArray().ToArray() : [];
         var unknown = items.Count(item => item.TryGetProperty("state", out var state) && state.ToString() == "UNKNOWN");
         var failed = Count(batch, "failed");
-        var remaining = Count(batch, "generate_count") - Count(batch, "succeeded") - failed - Count(batch, "skipped") - active;
+        // Skipped rows were never planned, so they do not count against the plan.
+        var remaining = Count(batch, "generate_count") - Count(batch, "succeeded") - failed - active;
         var notice = unknown > 0 ? $"有 {unknown} 项结果待确认，续查后再决定是否重试。"
             : failed > 0 ? $"{failed} 项失败，可单独重试。"
             : "";

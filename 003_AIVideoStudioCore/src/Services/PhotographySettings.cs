@@ -9,7 +9,7 @@ public sealed class PhotographySettings
     public PhotoStyleReference? Style { get; init; }
     public PhotoOptions Photo { get; init; } = new();
 
-    public sealed class PhotoOptions
+    public sealed record PhotoOptions
     {
         public int Count { get; init; } = 1;
         public ModelPhotoIdentitySource IdentitySource { get; init; }
@@ -19,5 +19,7 @@ public sealed class PhotographySettings
         public bool Replicate { get; init; }
         public string? AccessorySource { get; init; }
         public PhotoFinishSettings? PhotoFinish { get; init; }
+        public int PhotoCreativeVersion { get; init; }
+        public bool IsClientShoot { get; init; }
     }
 }

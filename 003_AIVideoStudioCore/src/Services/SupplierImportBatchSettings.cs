@@ -6,6 +6,8 @@ public sealed class SupplierImportBatchSettings
     public SupplierImportBatchScope Scope { get; set; }
     /// <summary>The supplier named on the products; empty to take it from the file names.</summary>
     public string Supplier { get; set; } = "";
+    /// <summary>How the facts read from the supplier's files fill the product's own.</summary>
+    public SkillFill FileSkill { get; set; }
     public bool EnableVisionFill { get; set; } = true;
     public SupplierImportBatchStaging Staging { get; set; }
     /// <summary>Save files under generated names (style number, view, season, category).</summary>
