@@ -10,5 +10,8 @@ internal static class Endpoints
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
         GarmentEndpoints.Map(app);
+        BuyerShowEndpoints.Map(app);
+        QianchuanEndpoints.Map(app);
+        DouyinEndpoints.Map(app);
     }
 }

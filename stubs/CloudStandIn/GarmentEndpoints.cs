@@ -864,7 +864,7 @@ internal static class GarmentEndpoints
     }
 
     /// <summary>A white 9:16 video of the given length made with ffmpeg; null when ffmpeg cannot run.</summary>
-    private static byte[]? BlankVideo(int seconds)
+    internal static byte[]? BlankVideo(int seconds)
     {
         var path = Path.Combine(Path.GetTempPath(), "standin-" + NewId() + ".mp4");
         try
