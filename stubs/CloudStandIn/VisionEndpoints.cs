@@ -1,7 +1,7 @@
 // Stand-in for the vision language model behind the analysis routes (an OpenAI-style chat endpoint), and
 // for the list of those routes that billing hands out. The answer is built from the request: the model, the
-// images and their labels, and the request text. A test may queue failures (an HTTP status and message) that
-// the next calls answer with.
+// images and their labels, and the request text. A test may queue failures (an HTTP status and message), or
+// the model's own answers, that the next calls answer with.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -10,10 +10,12 @@ namespace CloudStandIn;
 internal static class VisionEndpoints
 {
     private sealed record Failure(int Status, string Message, int Times);
+    private sealed record Answer(string Content);
 
     public static void Map(WebApplication app)
     {
         var failures = new Queue<(int Status, string Message)>();
+        var answers = new Queue<string>();
 
         // Two routes of this stand-in model, one for whole videos and one for cheap calls, and the relay in front.
         app.MapGet("/api/billing/analysis-options", (HttpRequest request) =>
@@ -38,6 +40,12 @@ internal static class VisionEndpoints
             return Results.NoContent();
         });
 
+        app.MapPost("/api/vision/v1/stand-in/answers", (Answer answer) =>
+        {
+            lock (answers) answers.Enqueue(answer.Content);
+            return Results.NoContent();
+        });
+
         app.MapPost("/api/vision/v1/chat/completions", (JsonObject request) =>
         {
             lock (failures)
@@ -53,7 +61,9 @@ internal static class VisionEndpoints
             JsonNode? requestJson = null;
             try { requestJson = JsonNode.Parse(requestText); }
             catch (JsonException) { }
-            var answer = wantsJson
+            string? queued;
+            lock (answers) answers.TryDequeue(out queued);
+            var answer = queued ?? (wantsJson
                 ? new JsonObject
                 {
                     ["model"] = model,
@@ -61,7 +71,7 @@ internal static class VisionEndpoints
                     ["labels"] = new JsonArray(texts.Skip(1).Select(text => (JsonNode?)text).ToArray()),
                     ["request"] = requestJson ?? requestText,
                 }.ToJsonString()
-                : $"{model} 看到 {images} 张图（{string.Join("、", texts.Skip(1))}）：{requestText}";
+                : $"{model} 看到 {images} 张图（{string.Join("、", texts.Skip(1))}）：{requestText}");
             var promptTokens = request.ToJsonString().Length / 4;
             return Results.Json(new
             {
