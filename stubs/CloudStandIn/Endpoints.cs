@@ -9,5 +9,7 @@ internal static class Endpoints
         AccountEndpoints.Map(app);
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
+        DetailEndpoints.Map(app);
+        PrintEndpoints.Map(app);
     }
 }

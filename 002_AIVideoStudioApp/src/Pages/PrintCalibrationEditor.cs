@@ -87,7 +87,7 @@ internal sealed class PrintCalibrationEditor : Grid
         canvas.PointerMoved += (_, e) =>
         {
             if (!dragging || state is null) return;
-            var p = Pixel(e.GetCurrentPoint(canvas).Position), dx = p.X - start.X, dy = p.Y - start.Y;
+            var p = Pixel(e.GetCurrentPoint(canvas).Position); double dx = p.X - start.X, dy = p.Y - start.Y;
             // The pan offset is the screen distance moved since the press, added to the pan at
             // that time.
             if (hit == "平移")

@@ -26,7 +26,7 @@ internal sealed class WindowsDetailProductionPdfPageReader : IDetailProductionPd
         string pdfPath, string cacheDirectory, string fileId, CancellationToken token)
     {
         var file = await StorageFile.GetFileFromPathAsync(Path.GetFullPath(pdfPath));
-        using var document = await PdfDocument.LoadFromFileAsync(file);
+        var document = await PdfDocument.LoadFromFileAsync(file);
         // Only documents with 1 to 40 pages are accepted. Any other page count fails before a
         // single page is rendered.
         if (document.PageCount is < 1 or > 40)

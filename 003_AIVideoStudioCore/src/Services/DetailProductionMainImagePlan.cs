@@ -1,0 +1,33 @@
+namespace AIVideoStudio.Core.Services;
+
+/// <summary>The photo order of each main-image format: the saved manual order where there is one, else the automatic one.</summary>
+public static class DetailProductionMainImagePlan
+{
+    /// <summary>
+    /// One order per format, with paths relative to the product folder. A saved order keeps its
+    /// photos that are still sources, followed by sources added since.
+    /// </summary>
+    public static IReadOnlyList<DetailProductionMainImageOrder> Build(DetailProductionFacts facts, DetailProductionFolderInput input, IReadOnlyList<string> sourceFiles)
+    {
+        var relative = sourceFiles.Select(path => Path.GetRelativePath(input.Folder, path).Replace('\\', '/')).ToArray();
+        return MainImageComposer.OutputSizes.Select(size =>
+        {
+            var saved = facts.MainImageOrders?.FirstOrDefault(order => string.Equals(order.Size, size.Key, StringComparison.OrdinalIgnoreCase));
+            if (saved is null) return new DetailProductionMainImageOrder { Size = size.Key, SourceFiles = relative, Source = "automatic" };
+            var kept = saved.SourceFiles.Where(file => relative.Contains(file, StringComparer.OrdinalIgnoreCase)).ToArray();
+            return new DetailProductionMainImageOrder
+            {
+                Size = size.Key,
+                SourceFiles = kept.Concat(relative.Where(file => !kept.Contains(file, StringComparer.OrdinalIgnoreCase))).ToArray(),
+                Source = saved.Source,
+            };
+        }).ToArray();
+    }
+
+    /// <summary>The orders the composer follows, with absolute paths.</summary>
+    public static IReadOnlyList<DetailProductionMainImageOrder> ComposeOrders(DetailProductionFacts facts, DetailProductionFolderInput input, IReadOnlyList<string> sources) =>
+        Build(facts, input, sources).Select(order => order with
+        {
+            SourceFiles = order.SourceFiles.Select(file => DetailProductionMainImageSources.Absolute(input, file)).ToArray(),
+        }).ToArray();
+}
