@@ -9,6 +9,11 @@ internal static class Endpoints
         AccountEndpoints.Map(app);
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
+        GarmentEndpoints.Map(app);
+        CatalogEndpoints.Map(app);
+        ModelEndpoints.Map(app);
+        VisionEndpoints.Map(app);
+        StyleEndpoints.Map(app);
         DetailEndpoints.Map(app);
         PrintEndpoints.Map(app);
     }
