@@ -9,6 +9,17 @@ namespace AIVideoStudio.Core.Services;
 /// </summary>
 public sealed record ProductFitEvidence(string AuthorEvidence, string PromptLock)
 {
+    /// <summary>The fit evidence of garment <paramref name="garmentId"/>; null when its attributes say nothing about fit or cannot be read.</summary>
+    public static async Task<ProductFitEvidence?> LoadAsync(CloudGarmentClient client, string garmentId, Action<string> log, CancellationToken cancellationToken)
+    {
+        try { return FromAttributes(await client.GetAttributesAsync(garmentId, cancellationToken)); }
+        catch (HttpRequestException error)
+        {
+            log($"商品尺码依据读取失败，按通用描述继续：{error.Message}");
+            return null;
+        }
+    }
+
     /// <summary>The evidence of the attributes (nested under "attributes" or at the root); null when they say nothing about fit.</summary>
     public static ProductFitEvidence? FromAttributes(JsonElement root)
     {
@@ -25,7 +36,7 @@ public sealed record ProductFitEvidence(string AuthorEvidence, string PromptLock
                         .Select(item => $"{item.Name} {Number(item.Value)!.Value.ToString("0.#", CultureInfo.InvariantCulture)}cm").ToArray();
                     if (size.Length > 0 && measures.Length > 0) rows.Add($"{size}：{string.Join("，", measures)}");
                 }
-        var fit = attributes.TryGetProperty("fit", out var fitValue) && fitValue.ValueKind == JsonValueKind.String ? fitValue.GetString()!.Trim() : "";
+        var fit = ProductAttributeEvidence.Known(attributes, "fit");
         if (rows.Count == 0 && fit.Length == 0) return null;
         var author = string.Join("\n", new[] { rows.Count > 0 ? "商品尺码表（平铺实测）：" + string.Join("；", rows) : "", fit.Length > 0 ? "版型：" + fit : "" }
             .Where(line => line.Length > 0));
