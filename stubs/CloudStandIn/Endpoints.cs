@@ -14,5 +14,7 @@ internal static class Endpoints
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
         StyleEndpoints.Map(app);
+        DetailEndpoints.Map(app);
+        PrintEndpoints.Map(app);
     }
 }
