@@ -14,6 +14,8 @@ internal static class Endpoints
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
         StyleEndpoints.Map(app);
+        DetailEndpoints.Map(app);
+        PrintEndpoints.Map(app);
         BuyerShowEndpoints.Map(app);
         QianchuanEndpoints.Map(app);
         DouyinEndpoints.Map(app);
