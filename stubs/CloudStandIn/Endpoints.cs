@@ -13,5 +13,6 @@ internal static class Endpoints
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
         StyleEndpoints.Map(app);
+        StyleMatchEndpoints.Map(app);
     }
 }

@@ -4,7 +4,7 @@ using System.Text.Json;
 namespace AIVideoStudio.Core.Services;
 
 // Style analysis and accessory extraction, the recovery of finished jobs, and their payment.
-public sealed partial class CloudStyleLibraryClient
+public partial class CloudStyleLibraryClient
 {
     /// <summary>Legacy extraction, one charge per photo; the request is made once under <paramref name="key"/>.</summary>
     public Task<StyleLibraryStyle> ExtractAsync(string styleId, IReadOnlyList<string> photoIds, string key, CancellationToken cancellationToken) =>

@@ -1,7 +1,7 @@
 namespace AIVideoStudio.Core.Services;
 
 // A style's cover, backgrounds and grooming board.
-public sealed partial class CloudStyleLibraryClient
+public partial class CloudStyleLibraryClient
 {
     public Task<string> CoverAsync(string styleId, StyleCover cover, CancellationToken cancellationToken) =>
         CoverAsync(styleId, cover, false, cancellationToken);

@@ -4,7 +4,7 @@ namespace AIVideoStudio.Core.Services;
 
 // Batches: a style applied to every product of a garment group, and recipe batches. They come as
 // the service's JSON (snake_case: batch_id, style_id, generate_count, fingerprint…).
-public sealed partial class CloudStyleLibraryClient
+public partial class CloudStyleLibraryClient
 {
     public Task<IReadOnlyList<JsonElement>> BatchesAsync(CancellationToken cancellationToken) =>
         SendAsync<IReadOnlyList<JsonElement>>(HttpMethod.Get, "batches", null, cancellationToken);

@@ -1,7 +1,7 @@
 namespace AIVideoStudio.Core.Services;
 
 // Outfit boards (搭配板): the user's own and the public ones.
-public sealed partial class CloudStyleLibraryClient
+public partial class CloudStyleLibraryClient
 {
     public Task<List<StyleLibraryBoard>> BoardsAsync(CancellationToken cancellationToken) =>
         SendAsync<List<StyleLibraryBoard>>(HttpMethod.Get, "boards", null, cancellationToken);

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 namespace AIVideoStudio.Core.Services;
 
 // The public style square: published snapshots of styles, their images, and their management.
-public sealed partial class CloudStyleLibraryClient
+public partial class CloudStyleLibraryClient
 {
     public Task<List<PublicStyle>> PublicListAsync(CancellationToken cancellationToken) =>
         SendAsync<List<PublicStyle>>(HttpMethod.Get, "public/styles", null, cancellationToken);

@@ -12,7 +12,7 @@ namespace AIVideoStudio.Core.Services;
 /// batches. Images are downloaded once into <c>cacheDirectory</c>, named by their content hash.
 /// A refused request throws <see cref="StyleLibraryRequestException"/>.
 /// </summary>
-public sealed partial class CloudStyleLibraryClient(HttpClient http, string baseUrl, string? token, string cacheDirectory)
+public partial class CloudStyleLibraryClient(HttpClient http, string baseUrl, string? token, string cacheDirectory)
 {
     private const string Api = "api/style-library/";
 

@@ -25,6 +25,7 @@ public sealed record PublicStyle
     public StyleBackground? Background { get; init; }
     public StyleCover? Cover { get; init; }
     public StyleGrooming? Grooming { get; init; }
+    public StyleBodyProfile? BodyProfile { get; init; }
     /// <summary>The snapshot's main reference photo (the style's hero).</summary>
     public StyleLibraryPhoto? Reference { get; init; }
     /// <summary>All reference photos of the snapshot.</summary>

@@ -53,6 +53,7 @@ public sealed record StyleLibraryStyle
     public StyleBackground? Background { get; init; }
     public StyleCover? Cover { get; init; }
     public StyleGrooming? Grooming { get; init; }
+    public StyleBodyProfile? BodyProfile { get; init; }
     public JsonElement Analysis { get; init; }
     /// <summary>An older (V3/V4) analysis kept beside the current one.</summary>
     public JsonElement LegacyAnalysis { get; init; }

@@ -15,6 +15,12 @@ public sealed record StylePhotoBrief(string? Summary, IReadOnlyList<string>? Tra
             .Any(list => list?.Any(text => !string.IsNullOrWhiteSpace(text)) == true)
         || CameraSignature?.HasContent == true;
 
+    /// <summary>The brief a lightweight analysis gives; it does not count the photos.</summary>
+    public static StylePhotoBrief From(StyleLightweightAnalysis analysis) =>
+        new(analysis.Summary, null, analysis.StyleKeywords, analysis.Photography, analysis.HairMakeupAndMood,
+            analysis.ColorRelationships, analysis.SilhouetteAndWearing, analysis.KeyElements, null, null,
+            analysis.CameraSignature, null, 0, 0);
+
     /// <summary>The "traits" of a stored style analysis; empty when it has none.</summary>
     public static IReadOnlyList<string> TraitsFromAnalysis(JsonElement analysis) =>
         analysis.ValueKind == JsonValueKind.Object && analysis.TryGetProperty("traits", out var traits)
