@@ -16,5 +16,6 @@ internal static class Endpoints
         StyleEndpoints.Map(app);
         DetailEndpoints.Map(app);
         PrintEndpoints.Map(app);
+        StyleMatchEndpoints.Map(app);
     }
 }
