@@ -16,6 +16,7 @@ internal static class Endpoints
         StyleEndpoints.Map(app);
         DetailEndpoints.Map(app);
         PrintEndpoints.Map(app);
+        StyleMatchEndpoints.Map(app);
         BuyerShowEndpoints.Map(app);
         QianchuanEndpoints.Map(app);
         DouyinEndpoints.Map(app);
