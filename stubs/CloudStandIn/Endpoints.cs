@@ -17,5 +17,8 @@ internal static class Endpoints
         DetailEndpoints.Map(app);
         PrintEndpoints.Map(app);
         StyleMatchEndpoints.Map(app);
+        BuyerShowEndpoints.Map(app);
+        QianchuanEndpoints.Map(app);
+        DouyinEndpoints.Map(app);
     }
 }
