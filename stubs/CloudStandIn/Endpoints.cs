@@ -14,6 +14,12 @@ internal static class Endpoints
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
         StyleEndpoints.Map(app);
+        DetailEndpoints.Map(app);
+        PrintEndpoints.Map(app);
+        StyleMatchEndpoints.Map(app);
+        BuyerShowEndpoints.Map(app);
+        QianchuanEndpoints.Map(app);
+        DouyinEndpoints.Map(app);
         VideoEndpoints.Map(app);
     }
 }
