@@ -28,7 +28,7 @@ public sealed partial class ComposerPage : Page
         PhotographySettings settings, IReadOnlyList<PhotoFraming> baseFramingPlan,
         bool identityLook, string? identityLookPath, string? identityLookDescription,
         string? fallbackModelPath, string? fallbackModelId,
-        ClientShootPreparing preparing, StyleShootV2RunCache? v2RunCache = null,
+        JobRecord preparing, StyleShootV2RunCache? v2RunCache = null,
         StyleOutfitBatchShotLedger? batchShotLedger = null,
         CancellationToken cancellationToken = default)
     {
@@ -372,16 +372,16 @@ public sealed partial class ComposerPage : Page
                                 settings.Photo.Resolution,
                                 ViewModel.PhotoLineSetFor(settings.CaptureMode),
                                 null,
-                                WearingRoleOverride: unit.LookBoard,
-                                BaseLayerOverride: false,
-                                ExplicitCompleteOutfitPath: targetPlan.LookPath == null
+                                LookBoard: unit.LookBoard,
+                                WhiteBoard: false,
+                                MakeupPath: targetPlan.LookPath == null
                                     ? assignedMakeupPath
                                     : null,
-                                ExplicitCompleteOutfitDescription: targetPlan.LookPath == null &&
+                                MakeupDescription: targetPlan.LookPath == null &&
                                     assignedMakeupPath != null
                                     ? styleMakeupDescription
                                     : null,
-                                V2RunCache: v2RunCache,
+                                RunCache: v2RunCache,
                                 Log: v2ReferenceLog),
                             cancellationToken);
                         if (v2.Job is JobRecord v2Job)
