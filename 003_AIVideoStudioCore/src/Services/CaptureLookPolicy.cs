@@ -11,7 +11,7 @@ public static class CaptureLookPolicy
     [
         (CaptureLook.PhoneSelfie, ["selfie", "自拍", "mirror", "对镜", "镜前", "front camera", "前置"]),
         (CaptureLook.PhoneInfluencer, ["influencer", "博主", "网红", "instagram", "tiktok", "小红书", "ootd"]),
-        (CaptureLook.PhoneSnapshot, ["phone", "手机", "iphone", "snapshot", "随手拍", "抓拍", "handheld"]),
+        (CaptureLook.PhoneSnapshot, ["phone", "手机", "iphone", "snapshot", "随手拍", "抓拍"]),
         (CaptureLook.CameraFilm, ["film", "胶片", "35mm", "grain", "颗粒", "halation", "portra", "kodak"]),
         (CaptureLook.CameraStudio, ["studio", "影棚", "棚拍", "白棚", "softbox", "strobe", "seamless", "catalog"]),
         (CaptureLook.CameraEditorial, ["editorial", "杂志", "大片", "magazine", "campaign", "lookbook"]),
@@ -56,7 +56,7 @@ public static class CaptureLookPolicy
         var texts = (cues ?? []).Append(photography).Where(text => !string.IsNullOrWhiteSpace(text)).ToArray();
         if (signature is not null)
         {
-            var medium = string.Join(" ", signature.Medium, signature.Handheld, signature.Flash, signature.Evidence);
+            var medium = string.Join(" ", signature.Medium, signature.Evidence);
             if (Detect(medium) is { } fromSignature)
             {
                 // A phone medium keeps the kind of phone shot the photos show; a camera medium keeps the camera kind.
