@@ -36,6 +36,7 @@ public sealed class AppSettings
     public string? OutputDirectory { get; set; }
     /// <summary>The gender styled for in the garment library, per customer (see <see cref="GarmentStylingPreferences"/>).</summary>
     public Dictionary<string, string> StylingGenders { get; set; } = [];
+    public PhotoFinishSettings? PhotoFinish { get; set; }
 
     // Updates and help.
     public bool AutoCheckUpdates { get; set; } = true;
