@@ -8,7 +8,7 @@ namespace AIVideoStudio.Core.Services;
 /// <summary>
 /// Has the analysis model write the English brief of a shoot (one paid call). A brief is kept in
 /// its project folder under its cache key, so the same inputs are never paid for twice, and the
-/// key doubles as the billing idempotency key of the call that writes it.
+/// key (with the number of failed attempts) is the billing idempotency key of the call that writes it.
 /// </summary>
 public static class ShootEnglishAuthor
 {
@@ -50,10 +50,23 @@ public static class ShootEnglishAuthor
         }
         var options = await billing.GetAnalysisOptionsAsync(cancellationToken);
         var option = options.ResolveForUsage(false, null) ?? throw new InvalidOperationException("云端没有可用的分析模型。");
-        var content = await ShootAnalysisCall.AskAsync(http, billing, option, "shoot-author-" + cacheKey, CoverInstructions,
-            new { style_name = styleName, direction = directionText }, [styleReferencePath],
-            json => Read(json, styleName, "cover"), log, cancellationToken);
         Directory.CreateDirectory(projectDirectory);
+        // A failed or cancelled attempt was voided and needs a new key; one cut off with the app
+        // keeps its key, so retrying it takes up the authorization it still holds.
+        var attemptPath = Path.Combine(projectDirectory, cacheKey + ".attempt");
+        var attempt = File.Exists(attemptPath) ? int.Parse(await File.ReadAllTextAsync(attemptPath, cancellationToken)) : 0;
+        ShootEnglishContent content;
+        try
+        {
+            content = await ShootAnalysisCall.AskAsync(http, billing, option, $"shoot-author-{cacheKey}-{attempt}", CoverInstructions,
+                new { style_name = styleName, direction = directionText }, [styleReferencePath],
+                json => Read(json, styleName, "cover"), log, cancellationToken);
+        }
+        catch
+        {
+            await File.WriteAllTextAsync(attemptPath, (attempt + 1).ToString(), CancellationToken.None);
+            throw;
+        }
         await File.WriteAllTextAsync(cachePath, JsonSerializer.Serialize(content, CloudHttp.Json), cancellationToken);
         log($"封面英文方案：{content.DirectionName} / {content.CoverTitle}");
         return content;
