@@ -10,8 +10,12 @@ internal static class Endpoints
         BillingEndpoints.Map(app);
         ManagementEndpoints.Map(app);
         GarmentEndpoints.Map(app);
+        CatalogEndpoints.Map(app);
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
         StyleEndpoints.Map(app);
+        DetailEndpoints.Map(app);
+        PrintEndpoints.Map(app);
+        StyleMatchEndpoints.Map(app);
     }
 }
