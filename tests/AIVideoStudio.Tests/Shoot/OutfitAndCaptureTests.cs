@@ -50,16 +50,5 @@ public sealed class OutfitAndCaptureTests : IDisposable
     }
 
     private StyleShootV2Companion Piece(string id, string name, string category, StyleShootV2CompanionSource source, string? english = null) =>
-        new(id, name, category, Picture(id, SKColors.SkyBlue), source, english);
-
-    private string Picture(string name, SKColor color)
-    {
-        var path = Path.Combine(_folder, name + ".png");
-        if (File.Exists(path)) return path;
-        using var bitmap = new SKBitmap(300, 400);
-        bitmap.Erase(color);
-        using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-        File.WriteAllBytes(path, data.ToArray());
-        return path;
-    }
+        new(id, name, category, Pictures.Png(_folder, id + ".png", SKColors.SkyBlue), source, english);
 }

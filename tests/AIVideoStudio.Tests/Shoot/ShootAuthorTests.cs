@@ -25,9 +25,7 @@ public sealed class ShootAuthorTests : IDisposable
         var billing = new CloudBillingClient(Http, () => settings, null);
         async Task<int> BalanceAsync() =>
             (await new CloudAccountClient(Http).MeAsync(standIn.BaseUrl, settings.CloudAccountToken!)).Account.BalanceCent;
-        var reference = Path.Combine(_folder, "style.png");
-        using (var bitmap = new SKBitmap(40, 60))
-        using (var file = File.Create(reference)) bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+        var reference = Pictures.Png(_folder, "style.png", SKColors.Beige);
         var key = ShootEnglishAuthor.CacheKey(CreativeDirectionKind.Style, "City Walk", "{}", "COVER", "", [], [reference], 1, false);
         Task<ShootEnglishContent> AuthorAsync() => ShootEnglishAuthor.AuthorCoverAsync(Http, billing,
             Path.Combine(_folder, "author"), key, "City Walk", "{}", reference, _ => { }, CancellationToken.None);
