@@ -6,5 +6,6 @@ internal static class Endpoints
     public static void Map(WebApplication app)
     {
         UpdateEndpoints.Map(app);
+        GenerationEndpoints.Map(app);
     }
 }

@@ -100,7 +100,7 @@ public sealed partial class HistoryPage : Page
                 // without touching the page.
                 if (!IsLoaded || owner != OwnerNow()) { dialog.Hide(); return; }
                 status.Text = "正在生成调试包…";
-                string snapshot = TaskDiagnostics.Snapshot(job);
+                string snapshot = TaskDiagnostics.Snapshot(job.Record);
                 // A missing token becomes an empty string so the array passed to Export never
                 // holds null.
                 string[] secrets = [Services.Settings.CloudAccountToken ?? ""];

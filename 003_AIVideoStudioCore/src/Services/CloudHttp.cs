@@ -62,6 +62,18 @@ public static class CloudHttp
         }
     }
 
+    /// <summary>Saves what <paramref name="path"/> answers to <paramref name="file"/>, through a ".part" file.</summary>
+    public static async Task DownloadToFileAsync(HttpClient http, string baseUrl, string path, string? token, string file,
+        CancellationToken cancellationToken)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file))!);
+        var partial = file + ".part";
+        using (var response = await SendRawAsync(http, HttpMethod.Get, baseUrl, path, token, null, cancellationToken))
+        await using (var target = File.Create(partial))
+            await response.Content.CopyToAsync(target, cancellationToken);
+        File.Move(partial, file, overwrite: true);
+    }
+
     /// <summary>The "message" or "error" of a JSON error body, else the body, else the status.</summary>
     private static string ErrorMessage(string text, HttpResponseMessage response)
     {

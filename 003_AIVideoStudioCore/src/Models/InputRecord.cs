@@ -1,0 +1,9 @@
+namespace AIVideoStudio.Core.Models;
+
+/// <summary>One input file of a job, copied into its work folder.</summary>
+public sealed class InputRecord
+{
+    public string Kind { get; set; } = "";
+    public string LocalPath { get; set; } = "";
+    public int SortIndex { get; set; }
+}

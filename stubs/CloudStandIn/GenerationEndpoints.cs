@@ -1,0 +1,109 @@
+// Stand-in for the cloud's AI generation tasks (api/generation/tasks): each submitted task is kept
+// in memory and finishes when it is first read. An image task gives a blank PNG and a video task a
+// short blank MP4 (made with ffmpeg), both at the size the request's aspect ratio and resolution
+// give; a request with an aspect ratio or resolution the service doesn't take fails with the reason.
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.Text.Json;
+
+namespace CloudStandIn;
+
+internal static class GenerationEndpoints
+{
+    private sealed record Request(string JobId, int Shot, string Kind, string Prompt, string AspectRatio, string Resolution, double Seconds);
+
+    private sealed class GenerationTask(string id, Request request)
+    {
+        public string Id { get; } = id;
+        public Request Request { get; } = request;
+        public string Status { get; set; } = "running";
+        public string? Error { get; set; }
+        public byte[]? Output { get; set; }
+    }
+
+    private static readonly ConcurrentDictionary<string, GenerationTask> Tasks = new();
+    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
+
+    public static void Map(WebApplication app)
+    {
+        app.MapPost("/api/generation/tasks", async (HttpRequest http) =>
+        {
+            var form = await http.ReadFormAsync();
+            var request = JsonSerializer.Deserialize<Request>(form["request"].ToString(), Json);
+            if (request is null || request.Kind is not ("image" or "video"))
+                return Results.Json(new { message = "请求无法识别。" }, statusCode: 400);
+            var task = new GenerationTask(Guid.NewGuid().ToString("N"), request);
+            Tasks[task.Id] = task;
+            return Results.Json(Describe(task));
+        });
+        app.MapGet("/api/generation/tasks/{id}", async (string id) =>
+        {
+            if (!Tasks.TryGetValue(id, out var task)) return Results.NotFound(new { message = "任务不存在。" });
+            if (task.Status == "running") await FinishAsync(task);
+            return Results.Json(Describe(task));
+        });
+        app.MapPost("/api/generation/tasks/{id}/cancel", (string id) =>
+        {
+            if (!Tasks.TryGetValue(id, out var task)) return Results.NotFound(new { message = "任务不存在。" });
+            if (task.Status == "running") task.Status = "cancelled";
+            return Results.Json(Describe(task));
+        });
+        app.MapGet("/api/generation/tasks/{id}/outputs/0", (string id) =>
+            Tasks.TryGetValue(id, out var task) && task.Output is { } output
+                ? Results.File(output, task.Request.Kind == "video" ? "video/mp4" : "image/png")
+                : Results.NotFound(new { message = "结果不存在。" }));
+    }
+
+    private static object Describe(GenerationTask task) => new
+    {
+        id = task.Id,
+        status = task.Status,
+        error = task.Error,
+        outputs = task.Output is null ? Array.Empty<string>() : [$"api/generation/tasks/{task.Id}/outputs/0"]
+    };
+
+    private static async Task FinishAsync(GenerationTask task)
+    {
+        var request = task.Request;
+        var size = Size(request);
+        if (size is not { } pixels)
+        {
+            task.Status = "failed";
+            task.Error = $"不支持的画幅或清晰度：{request.AspectRatio} / {request.Resolution}";
+            return;
+        }
+        var file = Path.Combine(Path.GetTempPath(), $"standin-generation-{task.Id}" + (request.Kind == "video" ? ".mp4" : ".png"));
+        var output = request.Kind == "video"
+            ? $"-t {Math.Clamp(request.Seconds, 1, 15).ToString(CultureInfo.InvariantCulture)} -pix_fmt yuv420p"
+            : "-frames:v 1";
+        using var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg",
+            $"-v error -y -f lavfi -i color=c=white:s={pixels.Width}x{pixels.Height} {output} \"{file}\"")
+        { RedirectStandardError = true })!;
+        var error = await ffmpeg.StandardError.ReadToEndAsync();
+        await ffmpeg.WaitForExitAsync();
+        if (ffmpeg.ExitCode != 0) throw new InvalidOperationException("ffmpeg: " + error);
+        task.Output = await File.ReadAllBytesAsync(file);
+        File.Delete(file);
+        task.Status = "succeeded";
+    }
+
+    /// <summary>
+    /// The pixel size: images take the long edge from 1K/2K/4K, videos the short edge from
+    /// 480p/720p/1080p, the other edge from the aspect ratio (W:H), rounded to even.
+    /// </summary>
+    private static (int Width, int Height)? Size(Request request)
+    {
+        var parts = request.AspectRatio.Split(':');
+        if (parts.Length != 2 || !int.TryParse(parts[0], out var w) || !int.TryParse(parts[1], out var h) || w <= 0 || h <= 0) return null;
+        int? edge = request.Kind == "video"
+            ? request.Resolution switch { "480p" => 480, "720p" => 720, "1080p" => 1080, _ => null }
+            : request.Resolution switch { "1K" => 1024, "2K" => 2048, "4K" => 4096, _ => null };
+        if (edge is not { } e) return null;
+        var longEdge = request.Kind == "video" ? e * Math.Max(w, h) / Math.Min(w, h) : e;
+        var other = longEdge * Math.Min(w, h) / Math.Max(w, h);
+        longEdge -= longEdge % 2;
+        other -= other % 2;
+        return w >= h ? (longEdge, other) : (other, longEdge);
+    }
+}

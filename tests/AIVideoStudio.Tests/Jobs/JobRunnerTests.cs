@@ -1,0 +1,133 @@
+using AIVideoStudio.Core.Models;
+using AIVideoStudio.Core.Services;
+
+namespace AIVideoStudio.Tests.Jobs;
+
+public class JobRunnerTests
+{
+    private readonly string _root = Path.Combine(Path.GetTempPath(), "aivideo-jobs-tests", Guid.NewGuid().ToString("N"));
+
+    private JobRunner Runner(CloudStandIn.StandIn standIn, JobStore? store = null) =>
+        new(store ?? new JobStore(_root), new HttpClient(), () => new AppSettings { CloudBaseUrl = standIn.BaseUrl },
+            () => Path.Combine(_root, "output")) { PollInterval = TimeSpan.FromMilliseconds(20) };
+
+    private static JobRecord ImageJob(int count = 1, string aspect = "1:1") => new()
+    {
+        Id = Guid.NewGuid().ToString("N"),
+        Title = "白T恤",
+        TaskKind = JobTaskKind.Image,
+        ImageGenerationCount = count,
+        AspectRatioOverride = aspect,
+        ImageResolution = "1K"
+    };
+
+    /// <summary>The job once <paramref name="reached"/> holds for it, as the runner reports it.</summary>
+    private static async Task<JobRecord> UntilAsync(JobRunner runner, string id, Func<JobRecord, bool> reached, Action start)
+    {
+        var seen = new TaskCompletionSource<JobRecord>(TaskCreationOptions.RunContinuationsAsynchronously);
+        runner.JobUpdated += job =>
+        {
+            if (job.Id == id && reached(job)) seen.TrySetResult(job);
+        };
+        start();
+        return await seen.Task.WaitAsync(TimeSpan.FromSeconds(60));
+    }
+
+    private static (int Width, int Height) PngSize(string path)
+    {
+        var header = File.ReadAllBytes(path)[16..24];
+        return ((header[0] << 24) | (header[1] << 16) | (header[2] << 8) | header[3], (header[4] << 24) | (header[5] << 16) | (header[6] << 8) | header[7]);
+    }
+
+    [Fact]
+    public async Task AQueuedJobRunsToDoneWithItsOutputsDownloaded()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        using var runner = Runner(standIn);
+        var job = ImageJob(count: 2, aspect: "3:4");
+
+        var done = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.Enqueue(job));
+
+        Assert.Equal(JobStatus.Completed, done.Status);
+        Assert.Equal(2, done.ImageOutputPaths.Count);
+        Assert.All(done.ImageOutputPaths, path => Assert.Equal((768, 1024), PngSize(path)));
+        Assert.StartsWith(Path.Combine(_root, "output"), done.ImageOutputDirectory);
+        Assert.Equal(JobStatus.Completed, JobStore.Read(_root).Single(saved => saved.Id == job.Id).Status);
+    }
+
+    [Fact]
+    public async Task AFailedTaskMarksTheJobFailedWithItsReason()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        using var runner = Runner(standIn);
+        var job = ImageJob(aspect: "wide");
+
+        var failed = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.Enqueue(job));
+
+        Assert.Equal(JobStatus.Failed, failed.Status);
+        Assert.Contains("wide", failed.ErrorMessage);
+        Assert.Empty(failed.ImageOutputPaths);
+    }
+
+    [Fact]
+    public async Task AnInterruptedJobResumesAfterTheStoreIsReloadedWithoutSubmittingAgain()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var job = ImageJob();
+        var first = Runner(standIn);
+        // The app closes once the shot has been submitted, before its result has been read.
+        first.JobUpdated += j =>
+        {
+            if (j.Status == JobStatus.Generating) first.Dispose();
+        };
+        await UntilAsync(first, job.Id, j => j.Status == JobStatus.Generating, () => first.Enqueue(job));
+        while (first.IsRunning(job.Id)) await Task.Delay(10);
+        var taskId = job.ImageShotTaskIds[0];
+
+        using var second = Runner(standIn, new JobStore(_root));
+        Assert.Equal(JobStatus.Generating, second.Jobs.Single().Status);
+        var done = await UntilAsync(second, job.Id, j => j.Status >= JobStatus.Completed, () => Assert.Equal(1, second.ResumeInterrupted()));
+
+        Assert.Equal(JobStatus.Completed, done.Status);
+        Assert.Equal(taskId, done.ImageShotTaskIds[0]);
+        Assert.Single(done.Attempts);
+        Assert.True(File.Exists(done.ImageOutputPaths.Single()));
+    }
+
+    [Fact]
+    public async Task ASubmissionThatWasNeverConfirmedIsNotSentAgainOnResume()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var store = new JobStore(_root);
+        var job = ImageJob();
+        job.Status = JobStatus.Submitting;
+        job.ImageSubmissionUnconfirmed = true;
+        store.Save(job);
+        using var runner = Runner(standIn, store);
+
+        var failed = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.ResumeInterrupted());
+
+        Assert.Equal(JobStatus.Failed, failed.Status);
+        Assert.Empty(failed.ImageShotTaskIds);
+        Assert.True(JobRetryFactory.HasUnconfirmedImageSubmission(failed));
+    }
+
+    [Fact]
+    public async Task CancellingARunningJobStopsItAndItsCloudTask()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        using var runner = Runner(standIn);
+        var job = ImageJob();
+        runner.JobUpdated += j =>
+        {
+            if (j.Status == JobStatus.Generating) runner.Cancel(j.Id);
+        };
+
+        var cancelled = await UntilAsync(runner, job.Id, j => j.Status == JobStatus.Cancelled, () => runner.Enqueue(job));
+
+        Assert.Empty(cancelled.ImageOutputPaths);
+        using var http = new HttpClient();
+        var task = await new CloudGenerationClient(http, standIn.BaseUrl, null).GetAsync(cancelled.ImageShotTaskIds[0], CancellationToken.None);
+        Assert.Equal("cancelled", task.Status);
+    }
+}
