@@ -32,7 +32,7 @@ public sealed class JobRunner : IDisposable
     /// <summary>How long to wait between reads of a cloud task.</summary>
     public TimeSpan PollInterval { get; init; } = TimeSpan.FromSeconds(3);
 
-    /// <summary>Raised, on the runner's thread, after each change to a job has been saved.</summary>
+    /// <summary>Raised, on the thread that made it, after each change to a job has been saved.</summary>
     public event Action<JobRecord>? JobUpdated;
 
     /// <summary>Every job this machine knows, newest first.</summary>

@@ -1,4 +1,5 @@
 using System.IO.Compression;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using AIVideoStudio.Core.Models;
 
@@ -10,7 +11,8 @@ namespace AIVideoStudio.Core.Services;
 /// </summary>
 public static class TaskDiagnostics
 {
-    private static readonly JsonSerializerOptions Options = new() { WriteIndented = true };
+    // Unescaped, so the bundle reads as written and secrets inside it are found to blank.
+    private static readonly JsonSerializerOptions Options = new() { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     private static readonly object Gate = new();
 
     /// <summary>Appends the job's current state to its log.</summary>
