@@ -73,6 +73,7 @@ public sealed class JobRecord
     public string RandomIdentitySummary { get; set; } = "";
     public string RandomIdentityGender { get; set; } = "";
     public string RandomIdentitySeed { get; set; } = "";
+    public CatalogGenerationSource? CatalogSource { get; set; }
     public string CatalogProductFacts { get; set; } = "";
     public string CatalogFitEvidence { get; set; } = "";
     public string CatalogFitLock { get; set; } = "";

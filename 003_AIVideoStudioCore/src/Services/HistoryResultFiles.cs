@@ -9,4 +9,11 @@ public static class HistoryResultFiles
         ? []
         : job.ImageOutputPaths.Concat(job.OotdVideoPaths).Append(job.OutputVideoPath).Append(job.LookCardPath)
             .Where(path => !string.IsNullOrWhiteSpace(path)).Select(path => path!);
+
+    /// <summary>Whether the cloud file is one the local job already holds: its saved copy or a result of the same name.</summary>
+    public static bool MatchesLocal(JobRecord? job, CloudJobAsset asset) =>
+        LocalOutputs(job).Any(path =>
+            string.Equals(path, asset.LocalPath, StringComparison.OrdinalIgnoreCase)
+            || !string.IsNullOrWhiteSpace(asset.FileName)
+            && string.Equals(Path.GetFileName(path), Path.GetFileName(asset.FileName), StringComparison.OrdinalIgnoreCase));
 }
