@@ -285,9 +285,9 @@ public sealed partial class StyleLibraryPage
                 backgroundsHost.Children.Clear();
                 // The progress line shows only while a job for this same style is active; a job
                 // for another style is ignored.
-                if (_backgroundJob?.Style.StyleId == current.StyleId && _backgroundJob.IsActive)
+                if (_backgroundJob?.StyleId == current.StyleId && _backgroundJob.Running)
                 {
-                    var jobSummary = Text($"已提交 {_backgroundJob.SubmittedCount} 个扩图任务，完成后会直接加入下方背景。完成数量：{_backgroundJob.SucceededCount}。", 11);
+                    var jobSummary = Text($"已提交 {_backgroundJob.Items.Count} 个扩图任务，完成后会直接加入下方背景。完成数量：{_backgroundJob.SuccessCount}。", 11);
                     jobSummary.Foreground = (Brush)Application.Current.Resources["JadeBrush"];
                     backgroundsHost.Children.Add(jobSummary);
                 }
