@@ -65,6 +65,14 @@ public sealed class JobRecord
     public string PhotoTextCompanions { get; set; } = "";
     public int PhotoShotScript { get; set; }
     public bool ImageReplicatePose { get; set; }
+    public PhotoCaptureMode PhotoCaptureMode { get; set; }
+    public PhotoStyleReference? PhotoStyleReference { get; set; }
+    public PhotoFinishSettings? PhotoFinish { get; set; }
+    public ModelPhotoIdentitySource ImageIdentitySource { get; set; }
+    public string? ImageAccessorySource { get; set; }
+    /// <summary>The framing of each shot, in order.</summary>
+    public List<PhotoFraming> ImageFramingPlan { get; set; } = [];
+    public GenerationMode GenerationMode { get; set; }
     public string? ImageIdentitySourceKind { get; set; }
     public bool ImageIdentityPerReference { get; set; }
     public int? ImageOutfitIdentityIndex { get; set; }
