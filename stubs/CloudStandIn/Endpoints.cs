@@ -14,6 +14,9 @@ internal static class Endpoints
         ModelEndpoints.Map(app);
         VisionEndpoints.Map(app);
         StyleEndpoints.Map(app);
+        DetailEndpoints.Map(app);
+        PrintEndpoints.Map(app);
+        StyleMatchEndpoints.Map(app);
         GenerationEndpoints.Map(app);
     }
 }
