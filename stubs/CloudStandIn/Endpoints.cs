@@ -17,6 +17,9 @@ internal static class Endpoints
         DetailEndpoints.Map(app);
         PrintEndpoints.Map(app);
         StyleMatchEndpoints.Map(app);
+        BuyerShowEndpoints.Map(app);
+        QianchuanEndpoints.Map(app);
+        DouyinEndpoints.Map(app);
         GenerationEndpoints.Map(app);
     }
 }
