@@ -20,5 +20,6 @@ internal static class Endpoints
         BuyerShowEndpoints.Map(app);
         QianchuanEndpoints.Map(app);
         DouyinEndpoints.Map(app);
+        GenerationEndpoints.Map(app);
     }
 }
