@@ -111,6 +111,10 @@ public sealed class JobRecord
     public string? BuyerShowGradeProfile { get; set; }
     public string? BuyerShowStylingPlan { get; set; }
 
+    // Client shoots.
+    /// <summary>The prepared shots of a client shoot and what they were prepared from.</summary>
+    public ClientShootJobSpec? ClientShoot { get; set; }
+
     // Batches.
     public string? BatchId { get; set; }
     public int BatchIndex { get; set; }

@@ -159,6 +159,7 @@ public sealed class JobRunner : IDisposable
             }
             if (video) job.RemoteTaskId = taskId;
             else job.ImageShotTaskIds[shot.Index] = taskId;
+            if (!video && job.ClientShoot?.Shots.ElementAtOrDefault(shot.Index) is { } prepared) prepared.TaskId = taskId;
             job.Attempts.Add(new JobAttempt(taskId, shot.References.FirstOrDefault(), DateTimeOffset.Now));
             SetUnconfirmed(job, video, false);
         }
@@ -216,6 +217,10 @@ public sealed class JobRunner : IDisposable
         var prompt = string.IsNullOrWhiteSpace(job.AuthoredPrompt) ? job.Title : job.AuthoredPrompt;
         return job.TaskKind switch
         {
+            // A prepared client shoot sends each shot with its own prompt, pictures and aspect.
+            JobTaskKind.ClientShoot when job.ClientShoot is { Shots.Count: > 0 } spec =>
+                spec.Shots.Select((shot, index) => new Shot(index, false, shot.Prompt, shot.ReferencePaths.Where(File.Exists).ToList(),
+                    ClientShootAspect.ForShot(job.AspectRatioOverride, shot.AspectRatio), job.ImageResolution ?? "2K", 0)).ToList(),
             JobTaskKind.Image or JobTaskKind.ClientShoot or JobTaskKind.StyleImage =>
                 Enumerable.Range(0, Math.Max(1, job.ImageGenerationCount))
                     .Select(index => new Shot(index, false, prompt, references, job.AspectRatioOverride ?? "3:4", job.ImageResolution ?? "2K", 0))

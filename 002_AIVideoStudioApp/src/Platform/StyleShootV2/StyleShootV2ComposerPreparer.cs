@@ -29,11 +29,11 @@ public static class StyleShootV2ComposerPreparer
             randomIdentityProfile: input.RandomIdentityProfile, randomIdentitySummary: input.RandomIdentitySummary,
             randomIdentityGender: input.RandomIdentityGender, randomIdentitySeed: input.RandomIdentitySeed,
             productFitLock: input.ProductFitLock).ConfigureAwait(false);
-        if (result.Job is { } job)
+        if (result.Job is { ClientShoot: { } spec } job)
         {
             job.CatalogSource = input.CatalogSource;
-            job.ClientShoot.HidePrivateStyleInputs = input.HidePrivateStyleInputs;
-            job.ClientShoot.PublicStylePreviewPath = input.HidePrivateStyleInputs ? input.PublicStylePreviewPath : null;
+            spec.HidePrivateStyleInputs = input.HidePrivateStyleInputs;
+            spec.PublicStylePreviewPath = input.HidePrivateStyleInputs ? input.PublicStylePreviewPath : null;
         }
         return result;
     }
