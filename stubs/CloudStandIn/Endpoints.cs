@@ -20,6 +20,7 @@ internal static class Endpoints
         BuyerShowEndpoints.Map(app);
         QianchuanEndpoints.Map(app);
         DouyinEndpoints.Map(app);
+        GenerationEndpoints.Map(app);
         VideoEndpoints.Map(app);
     }
 }
