@@ -1,4 +1,5 @@
 using System.Text.Json;
+using AIVideoStudio.Core.Models;
 
 namespace AIVideoStudio.Core.Services;
 
@@ -23,6 +24,10 @@ public static class LongVideoAnalysisStore
         static string Normalize(string path) => Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
         return string.Equals(Normalize(left), Normalize(right), StringComparison.OrdinalIgnoreCase);
     }
+
+    /// <summary>The job was made for a segment of the analysis in <paramref name="analysisDirectory"/>.</summary>
+    public static bool JobBelongsToAnalysis(JobRecord record, string? analysisDirectory) =>
+        SameAnalysisDirectory(record.LongVideoAnalysisDirectory, analysisDirectory);
 
     public static void SaveProject(string analysisDirectory, LongVideoAnalysisProject project) =>
         SettingsStore.WriteAtomic(Path.Combine(analysisDirectory, ProjectFileName),

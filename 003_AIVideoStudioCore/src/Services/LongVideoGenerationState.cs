@@ -1,3 +1,5 @@
+using AIVideoStudio.Core.Models;
+
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>What was generated for one long-video analysis, saved beside it.</summary>
@@ -7,6 +9,8 @@ public sealed class LongVideoGenerationState
     public bool SegmentsEdited { get; set; }
     public string? FinalOutputPath { get; set; }
     public string? BackgroundImagePath { get; set; }
+    /// <summary>The extra people, pets and objects the video is generated with.</summary>
+    public List<JobSubject> Subjects { get; set; } = [];
     /// <summary>The older form that kept only pet reference images.</summary>
     public List<string> PetImagePaths { get; set; } = [];
     public LongVideoNarrationState? Narration { get; set; }

@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 
 namespace AIVideoStudio.Tests.Video;
@@ -43,12 +44,15 @@ public sealed class LongVideoTests : IDisposable
             };
         }
 
-        var state = new LongVideoGenerationState();
+        var pet = new JobSubject { Kind = "pet", Label = "小狗", ImagePaths = [reference], SegmentIndexes = [2] };
+        var state = new LongVideoGenerationState { Subjects = [pet] };
         foreach (var segment in plan.Segments) state.Segments.Add(await GenerateAsync(segment));
         LongVideoGenerationStore.Save(analysis, state);
 
         var saved = LongVideoGenerationStore.Load(analysis);
         Assert.Equal(["look1", "look2"], saved.Segments.Select(segment => segment.Look));
+        Assert.Empty(LongVideoSubjectRouting.ActiveForSegment(saved.Subjects, 1));
+        Assert.Equal("小狗", Assert.Single(LongVideoSubjectRouting.ActiveForSegment(saved.Subjects, 2)).Label);
         Assert.All(saved.Segments, segment => Assert.Equal(6, MediaProbe.Probe(segment.OutputPath!).DurationSeconds, 0));
 
         var first = saved.Segments[1].JobId;
@@ -87,7 +91,10 @@ public sealed class LongVideoTests : IDisposable
         var directory = Path.Combine(root, "20260101-120000");
 
         var option = (await billing.GetAnalysisOptionsAsync(CancellationToken.None)).ResolveWholeVideo()!;
-        var result = await preparation.PrepareAsync(reference, option, images, roles, "分析整段参考视频", directory, CancellationToken.None);
+        var prompt = LongVideoIntentPrompt.Build(3, true, [VideoAccessory.Hat], ["胸针"], 0, []);
+        Assert.Contains("@Image2 to @Image3 are supplied", prompt);
+        Assert.Contains("帽子、胸针", prompt);
+        var result = await preparation.PrepareAsync(reference, option, images, roles, prompt, directory, CancellationToken.None);
         var plan = LongVideoIntentPlan.Parse(result.Plan.RawJson);
         Assert.Equal(12 * 20, result.ChargedCent);
         Assert.Equal([(0d, 6d, "look1"), (6d, 12d, "look2")], plan.Segments.Select(segment => (segment.Start, segment.End, segment.Look)));
