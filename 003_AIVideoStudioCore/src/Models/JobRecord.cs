@@ -46,6 +46,8 @@ public sealed class JobRecord
     public List<string> RemovedVideoAccessoriesCustom { get; set; } = [];
     public string? VideoIdentityDescriptionJson { get; set; }
     public string? LongVideoAnalysisDirectory { get; set; }
+    /// <summary>The scene change the video is made with, if the user applied one.</summary>
+    public VideoSceneEdit? SceneEdit { get; set; }
 
     /// <summary>Every input image the job was made from, in order.</summary>
     public IEnumerable<string> AllImagePaths =>
