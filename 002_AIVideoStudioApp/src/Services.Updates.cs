@@ -13,6 +13,9 @@ public static partial class Services
     /// <summary>Raised with a check that found a newer release, for the shell to offer it.</summary>
     public static event Action<UpdateCheckResult>? UpdateAvailable;
 
+    /// <summary>Hands a check that found a newer release to the shell (<see cref="UpdateAvailable"/>).</summary>
+    public static void AnnounceUpdate(UpdateCheckResult result) => UpdateAvailable?.Invoke(result);
+
     /// <summary>Installed by the setup program (its uninstaller sits beside the app), so it can be updated in place.</summary>
     public static bool IsInstalledCopy => File.Exists(Path.Combine(AppContext.BaseDirectory, "unins000.exe"));
 

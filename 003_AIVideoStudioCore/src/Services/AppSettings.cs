@@ -33,6 +33,14 @@ public sealed class AppSettings
     public List<string> RemovedVideoAccessoriesCustom { get; set; } = [];
     public int MaxConcurrentJobs { get; set; } = 2;
     public int DetailProductionConcurrency { get; set; } = 2;
+    /// <summary>How many outfit boards are generated at once.</summary>
+    public int BoardConcurrency { get; set; } = 2;
+    public int DefaultImageGenerationCount { get; set; } = 4;
+    public string DefaultImageResolution { get; set; } = "2K";
+    /// <summary>The composer starts in image mode rather than video mode.</summary>
+    public bool DefaultImageMode { get; set; }
+    /// <summary>Photos default to the refined style (精修) rather than the standard one.</summary>
+    public bool RefinedPhotoStyle { get; set; }
     public string? OutputDirectory { get; set; }
     /// <summary>The gender styled for in the garment library, per customer (see <see cref="GarmentStylingPreferences"/>).</summary>
     public Dictionary<string, string> StylingGenders { get; set; } = [];

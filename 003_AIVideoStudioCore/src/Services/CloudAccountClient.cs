@@ -63,6 +63,10 @@ public sealed class CloudAccountClient(HttpClient http, Action<string>? log = nu
     public Task<CloudSubaccountInfo> SetSubaccountEnabledAsync(string baseUrl, string token, int id, bool enabled,
         CancellationToken cancellationToken = default) => Patch(baseUrl, token, id, new { enabled }, cancellationToken);
 
+    /// <summary>Lets the subaccount manage all of the main account's garments, or only those it created.</summary>
+    public Task<CloudSubaccountInfo> SetSubaccountGarmentManageAllAsync(string baseUrl, string token, int id, bool garmentManageAll,
+        CancellationToken cancellationToken = default) => Patch(baseUrl, token, id, new { garmentManageAll }, cancellationToken);
+
     /// <summary>Sets the sign-in email and, when <paramref name="password"/> is not empty, the password.</summary>
     public Task<CloudSubaccountInfo> UpdateSubaccountCredentialsAsync(string baseUrl, string token, int id, string email, string? password,
         CancellationToken cancellationToken = default) =>

@@ -1,0 +1,122 @@
+using AIVideoStudio.App;
+using AIVideoStudio.App.Platform;
+using AIVideoStudio.App.ViewModels;
+using AIVideoStudio.Core.Models;
+using AIVideoStudio.Core.Services;
+using CloudStandIn;
+
+namespace AIVideoStudio.Tests.ViewModels;
+
+/// <summary>The UI thread of a test: work posted to it runs at once.</summary>
+internal sealed class TestUi : IUiDispatcher
+{
+    public bool HasThreadAccess => true;
+
+    public void Post(Action action) => action();
+}
+
+[Collection("DataFolder")]
+public class MainViewModelTests
+{
+    /// <summary>Signs <paramref name="email"/> in as a main account in the app's settings, against the stand-in.</summary>
+    internal static async Task SignInAsync(StandIn standIn, string email)
+    {
+        var signIn = await Account.AccountTests.RegisterAsync(standIn, email);
+        var settings = Services.CloneCurrentSettings();
+        settings.CloudBaseUrl = standIn.BaseUrl;
+        CloudIdentity.ApplyMainAccount(settings, signIn.Token, email);
+        Services.SaveSettings(settings);
+    }
+
+    private static JobRecord PhotoJob() => new()
+    {
+        Id = Guid.NewGuid().ToString("N"),
+        Title = "白T恤",
+        TaskKind = JobTaskKind.ClientShoot,
+        ImageGenerationCount = 1,
+        AspectRatioOverride = "1:1",
+        ImageResolution = "1K"
+    };
+
+    private static async Task UntilAsync(Func<bool> reached)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(60);
+        while (!reached())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "the job did not finish in time");
+            await Task.Delay(50);
+        }
+    }
+
+    [Fact]
+    public async Task AnEnqueuedJobRunsToDoneInTheJobList()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await SignInAsync(standIn, "shop@example.com");
+        var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+        var job = PhotoJob();
+
+        main.EnqueueClientShoot(job);
+        var item = main.Jobs.First();
+        Assert.Equal(job.Id, item.Id);
+        Assert.True(main.IsRunning);
+        await UntilAsync(() => item.Status >= JobStatus.Completed);
+
+        Assert.True(item.IsComplete);
+        Assert.Equal(1, item.ImageShotsDone);
+        Assert.False(main.IsRunning);
+        Assert.Contains(Services.JobStore.Jobs, saved => saved.Id == job.Id && saved.Status == JobStatus.Completed);
+    }
+
+    [Fact]
+    public async Task AnUnconfirmedSubmissionIsOnlySentAgainOnRetry()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await SignInAsync(standIn, "retry@example.com");
+        var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+        var job = PhotoJob();
+        job.Status = JobStatus.Failed;
+        job.ImageSubmissionUnconfirmed = true;
+        main.RegisterOrUpdateOotdJob(job);
+        var item = main.Jobs.First();
+
+        Assert.False(await main.GenerateMissingImagesAsync(item));
+        Assert.Equal(JobStatus.Failed, item.Status);
+        Assert.True(await main.GenerateMissingImagesAsync(item, retry: true));
+        await UntilAsync(() => item.Status is JobStatus.Completed or JobStatus.Failed);
+        Assert.True(item.IsComplete);
+    }
+
+    [Fact]
+    public async Task SigningOutForgetsTheSessionButKeepsTheEmail()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await SignInAsync(standIn, "leave@example.com");
+        var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+        await main.RefreshAccountCommand.ExecuteAsync(null);
+        Assert.Equal(("leave@example.com", "¥0.00"), (main.AccountEmailText, main.AccountBalanceText));
+
+        main.SignOutCommand.Execute(null);
+
+        Assert.False(main.IsSignedIn);
+        Assert.Null(Services.Settings.CloudAccountToken);
+        Assert.Equal("leave@example.com", CloudIdentity.LoginEmailPrefill(Services.Settings));
+        Assert.Equal("未登录", main.AccountEmailText);
+    }
+
+    [Fact]
+    public void TheSettingsPageSavesTheOutputFolderAndBoundedConcurrency()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "aivideo-output-" + Guid.NewGuid().ToString("N"));
+        var settings = new SettingsViewModel { OutputDirectory = folder, MaxConcurrentJobs = 50, BoardConcurrency = 0 };
+
+        settings.SaveOutputDirectory();
+        settings.SaveCommand.Execute(null);
+        settings.ImageResolutionIndex = 1;
+
+        Assert.Equal(folder, Services.ResolveOutputDirectory());
+        Assert.Equal((8, 1, "4K"), (Services.Settings.MaxConcurrentJobs, Services.Settings.BoardConcurrency, Services.Settings.DefaultImageResolution));
+        Assert.Equal((8d, 1d), (settings.MaxConcurrentJobs, settings.BoardConcurrency));
+        Assert.Equal(1, new SettingsViewModel().ImageResolutionIndex);
+    }
+}
