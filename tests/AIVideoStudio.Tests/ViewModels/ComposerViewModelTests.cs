@@ -1,0 +1,138 @@
+using AIVideoStudio.App;
+using AIVideoStudio.App.ViewModels;
+using AIVideoStudio.Core.Models;
+using AIVideoStudio.Core.Services;
+using AIVideoStudio.Tests.Video;
+using CloudStandIn;
+using SkiaSharp;
+
+namespace AIVideoStudio.Tests.ViewModels;
+
+/// <summary>The shooting workspace as the pages fill and submit it, queued to a runner against the stand-in.</summary>
+[Collection("DataFolder")]
+public sealed class ComposerViewModelTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("aivs-composer-").FullName;
+    private readonly AppSettings _before = Services.CloneCurrentSettings();
+
+    public void Dispose()
+    {
+        Services.SaveSettings(_before);
+        Directory.Delete(_folder, true);
+    }
+
+    private JobRunner Runner(StandIn standIn)
+    {
+        var settings = Services.CloneCurrentSettings();
+        settings.CloudBaseUrl = standIn.BaseUrl;
+        Services.SaveSettings(settings);
+        return new JobRunner(new JobStore(_folder), new HttpClient(), () => settings, () => Path.Combine(_folder, "output"))
+        {
+            PollInterval = TimeSpan.FromMilliseconds(20)
+        };
+    }
+
+    /// <summary>A workspace whose jobs are noted in <paramref name="queued"/> and run by <paramref name="runner"/>.</summary>
+    private static ComposerViewModel Composer(JobRunner runner, List<JobRecord> queued) => new(job =>
+    {
+        queued.Add(job);
+        runner.Enqueue(job);
+    });
+
+    /// <summary>The one job the submission queued, once the runner has finished it.</summary>
+    private static async Task<JobRecord> SubmitAsync(JobRunner runner, Func<Task> submit, List<JobRecord> queued)
+    {
+        var done = new TaskCompletionSource<JobRecord>(TaskCreationOptions.RunContinuationsAsynchronously);
+        runner.JobUpdated += job =>
+        {
+            if (job.Status >= JobStatus.Completed) done.TrySetResult(job);
+        };
+        await submit();
+        Assert.Single(queued);
+        return await done.Task.WaitAsync(TimeSpan.FromSeconds(60));
+    }
+
+    [Fact]
+    public async Task ProductPhotosAndAModelAreShotAsAPhotoJobThatTheRunnerCompletes()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        using var runner = Runner(standIn);
+        var queued = new List<JobRecord>();
+        var composer = Composer(runner, queued);
+        composer.IsImageMode = true;
+        composer.ImageGenerationCount = 2;
+        composer.SetImagePath(Pictures.Png(_folder, "model.png", SKColors.Beige));
+        var products = composer.AppendProductImagePathsDetailed(
+            [Pictures.Png(_folder, "top.png", SKColors.Navy), Pictures.Png(_folder, "skirt.png", SKColors.Olive)]);
+
+        var done = await SubmitAsync(runner, () => composer.ImageSubmitCommand.ExecuteAsync(null), queued);
+
+        Assert.Equal((2, 0), (products.Accepted, products.DroppedByLimit));
+        Assert.Equal(JobStatus.Completed, done.Status);
+        Assert.Equal(JobTaskKind.Image, done.TaskKind);
+        Assert.Equal("model.png", Path.GetFileName(done.ImagePath));
+        Assert.Equal(["top.png", "skirt.png"], done.ProductImagePaths.Select(Path.GetFileName));
+        Assert.Equal(3, done.Inputs.Count(input => File.Exists(input.LocalPath)));
+        Assert.Equal(2, done.ImageOutputPaths.Count(File.Exists));
+        Assert.False(composer.IsSubmitting);
+    }
+
+    [Fact]
+    public async Task AReferenceVideoAndAPickedModelAreMadeIntoAVideoJob()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        using var runner = Runner(standIn);
+        var queued = new List<JobRecord>();
+        var composer = Composer(runner, queued);
+        composer.VideoIdentityIndex = 1;
+        composer.SetImagePath(Pictures.Png(_folder, "outfit.png", SKColors.Coral));
+        composer.SetVideoPath(await TestMedia.VideoAsync(_folder, 2));
+        composer.SetAppearanceImagePath(Pictures.Png(_folder, "face.png", SKColors.Tan), "模特 A");
+
+        var done = await SubmitAsync(runner, () => composer.SubmitCommand.ExecuteAsync(null), queued);
+
+        Assert.Equal(JobStatus.Completed, done.Status);
+        Assert.Equal(JobTaskKind.Video, done.TaskKind);
+        Assert.Equal("face.png", Path.GetFileName(done.AppearanceImagePath));
+        Assert.Equal(composer.CurrentPreparedVideo!.Path, done.VideoPath);
+        Assert.InRange(done.ReferenceSeconds, 1.5, 2.5);
+        Assert.True(File.Exists(done.OutputVideoPath));
+    }
+
+    [Fact]
+    public async Task AnEmptySubmissionIsRefusedBeforeThePageChecksRun()
+    {
+        var settings = Services.CloneCurrentSettings();
+        settings.CloudBaseUrl = "http://127.0.0.1:9/";
+        Services.SaveSettings(settings);
+        var queued = new List<JobRecord>();
+        var pageChecked = false;
+        var composer = new ComposerViewModel(queued.Add)
+        {
+            IsImageMode = true,
+            BeforeImageSubmitAsync = _ =>
+            {
+                pageChecked = true;
+                return Task.FromResult(true);
+            }
+        };
+
+        await composer.ImageSubmitCommand.ExecuteAsync(null);
+
+        Assert.Empty(queued);
+        Assert.False(pageChecked);
+        Assert.Equal("请先添加模特图或产品图。", composer.SubmitError);
+        Assert.False(composer.CanRun);
+    }
+
+    [Fact]
+    public void ShotsAreSplitByTheFramingShareTheDialogSets()
+    {
+        Assert.Equal([PhotoFraming.FullBody, PhotoFraming.FullBody, PhotoFraming.HalfBody],
+            ComposerViewModel.BuildFramingPlan([0, 50, 0, 50, 0, 0], 3));
+        // What the shares leave below 100% follows the reference.
+        Assert.Equal([PhotoFraming.Auto, PhotoFraming.Auto, PhotoFraming.Auto, PhotoFraming.FullBody],
+            ComposerViewModel.BuildFramingPlan([0, 30, 0, 0, 0, 0], 4));
+        Assert.Equal(Enumerable.Repeat(PhotoFraming.CloseUp, 5), ComposerViewModel.BuildFramingPlan([0, 0, 0, 0, 0, 100], 5));
+    }
+}
