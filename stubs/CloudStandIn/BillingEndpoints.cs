@@ -141,8 +141,17 @@ internal static class BillingEndpoints
         }));
     }
 
+    /// <summary>Takes <paramref name="amount"/> for a step the cloud runs itself; null when taken, else the refusal.</summary>
+    internal static IResult? Deduct(Ledger ledger, AccountBook.Who who, int amount)
+    {
+        if (Refusal(ledger, who, amount) is { } refused) return refused;
+        ledger.Deductions.Add(new Deduction(Guid.NewGuid().ToString("N"), who, amount));
+        Move(who, -amount);
+        return null;
+    }
+
     /// <summary>Why <paramref name="amount"/> cannot be held: a subaccount's cap, or the main balance less what is already held.</summary>
-    private static IResult? Refusal(Ledger ledger, AccountBook.Who who, int amount)
+    internal static IResult? Refusal(Ledger ledger, AccountBook.Who who, int amount)
     {
         if (who.Sub is { QuotaCent: > 0 } sub && sub.SpentCent + sub.ReservedCent + amount > sub.QuotaCent)
             return Fail(402, "子账号额度不足。");

@@ -22,5 +22,6 @@ internal static class Endpoints
         DouyinEndpoints.Map(app);
         GenerationEndpoints.Map(app);
         VideoEndpoints.Map(app);
+        ProductVideoEndpoints.Map(app);
     }
 }

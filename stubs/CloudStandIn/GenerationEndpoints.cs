@@ -73,19 +73,24 @@ internal static class GenerationEndpoints
             task.Error = $"不支持的画幅或清晰度：{request.AspectRatio} / {request.Resolution}";
             return;
         }
-        var file = Path.Combine(Path.GetTempPath(), $"standin-generation-{task.Id}" + (request.Kind == "video" ? ".mp4" : ".png"));
-        var output = request.Kind == "video"
-            ? $"-t {Math.Clamp(request.Seconds, 1, 15).ToString(CultureInfo.InvariantCulture)} -pix_fmt yuv420p"
-            : "-frames:v 1";
+        task.Output = await BlankAsync(pixels.Width, pixels.Height, request.Kind == "video" ? Math.Clamp(request.Seconds, 1, 15) : null);
+        task.Status = "succeeded";
+    }
+
+    /// <summary>A white PNG, or with <paramref name="seconds"/> a white MP4, of the given size, made with ffmpeg.</summary>
+    internal static async Task<byte[]> BlankAsync(int width, int height, double? seconds)
+    {
+        var file = Path.Combine(Path.GetTempPath(), $"standin-generation-{Guid.NewGuid():N}" + (seconds is null ? ".png" : ".mp4"));
+        var output = seconds is { } length ? $"-t {length.ToString(CultureInfo.InvariantCulture)} -pix_fmt yuv420p" : "-frames:v 1";
         using var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg",
-            $"-v error -y -f lavfi -i color=c=white:s={pixels.Width}x{pixels.Height} {output} \"{file}\"")
+            $"-v error -y -f lavfi -i color=c=white:s={width}x{height} {output} \"{file}\"")
         { RedirectStandardError = true })!;
         var error = await ffmpeg.StandardError.ReadToEndAsync();
         await ffmpeg.WaitForExitAsync();
         if (ffmpeg.ExitCode != 0) throw new InvalidOperationException("ffmpeg: " + error);
-        task.Output = await File.ReadAllBytesAsync(file);
+        var bytes = await File.ReadAllBytesAsync(file);
         File.Delete(file);
-        task.Status = "succeeded";
+        return bytes;
     }
 
     /// <summary>
