@@ -57,7 +57,6 @@ public sealed partial class ProductVideoViewModel : ObservableObject
         MaterialPaths.CollectionChanged += (_, _) => InputsChanged(nameof(MaterialPaths));
         SelectedSession = NewDraft(new ProductVideoInputs());
         LoadInputs(SelectedSession.Inputs!);
-        ShowRail();
     }
 
     // Inputs of the selected session.
@@ -365,6 +364,7 @@ public sealed partial class ProductVideoViewModel : ObservableObject
     {
         var session = new ProductVideoSession { Inputs = inputs };
         _sessions.Insert(0, session);
+        ShowRail();
         return session;
     }
 
@@ -381,7 +381,7 @@ public sealed partial class ProductVideoViewModel : ObservableObject
         SelectedSession = session;
         LoadInputs(session.Inputs ?? new ProductVideoInputs());
         Project = session.View;
-        ShowRail();
+        OnPropertyChanged(string.Empty);
         Save();
     }
 
@@ -449,12 +449,9 @@ public sealed partial class ProductVideoViewModel : ObservableObject
     private void Remove(ProductVideoSession session)
     {
         _sessions.Remove(session);
+        ShowRail();
         if (session == SelectedSession) ActivateSession(_sessions.FirstOrDefault() ?? NewDraft(new ProductVideoInputs()));
-        else
-        {
-            ShowRail();
-            Save();
-        }
+        else Save();
     }
 
     /// <summary>The account's projects, after deleting those the cloud could not delete before.</summary>
@@ -544,6 +541,7 @@ public sealed partial class ProductVideoViewModel : ObservableObject
         }));
         _hidden.UnionWith(saved.Hidden);
         _pendingDeletes.UnionWith(saved.PendingDeletes);
+        ShowRail();
         ActivateSession(_sessions.FirstOrDefault(session => session.Key == saved.Active) ?? _sessions.FirstOrDefault()
             ?? NewDraft(new ProductVideoInputs()));
         if (SelectedSession!.HasProject) await RefreshAsync(SelectedSession);

@@ -48,6 +48,8 @@ public sealed class JobRecord
     public string? LongVideoAnalysisDirectory { get; set; }
     /// <summary>The scene change the video is made with, if the user applied one.</summary>
     public VideoSceneEdit? SceneEdit { get; set; }
+    /// <summary>A LIVE video's reference and product photos, and its clips.</summary>
+    public LiveVideoSpec? LiveVideo { get; set; }
 
     /// <summary>Every input image the job was made from, in order.</summary>
     public IEnumerable<string> AllImagePaths =>
