@@ -588,10 +588,13 @@ internal static class StyleEndpoints
         api.MapGet("/public/boards/{id}/{list}", (HttpRequest request, string id, string list) => Run(request, _ =>
             state.Styles.TryGetValue(id, out var style) && list is "items" or "gallery"
                 ? Results.Json(Array(style, list == "items" ? "_companions" : "_gallery")) : Error(404, "公共搭配板不存在。")));
+        // A look-gap job is made from the task's image, or again from an earlier job's outputs.
         api.MapPost("/styles/{id}/look-gap-jobs", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>
             state.Tasks.TryGetValue(Str(body, "taskId") ?? "", out var task) && Str(task, "image") is { } image
                 ? Results.Json(Public(NewJob(style, "companion", new JsonObject { ["outputs"] = new JsonArray(state.GenerationImages[image]) })))
-                : Error(404, "任务不存在。")));
+                : state.Jobs.TryGetValue(Str(body, "jobId") ?? "", out var job)
+                    ? Results.Json(Public(NewJob(style, "companion", new JsonObject { ["outputs"] = Array(job, "outputs").DeepClone() })))
+                    : Error(404, "任务不存在。")));
         api.MapPost("/styles/{id}/companions/{slug}/jobs", (HttpRequest request, string id, string slug) => WithStyle(request, id, (_, style) =>
             Array(style, "_companions").FirstOrDefault(c => Str(c, "slug") == slug) is { } entry
                 ? Results.Json(Public(NewJob(style, "companion", new JsonObject

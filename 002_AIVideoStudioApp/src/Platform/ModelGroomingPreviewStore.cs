@@ -35,7 +35,7 @@ public static class ModelGroomingPreviewStore
                 .ToArray();
     }
 
-    public static async Task SyncAsync(CloudModelLibraryClient client, LibraryModel model, Action<string>? log, CancellationToken cancellationToken)
+    public static async Task SyncAsync(CloudModelLibraryClient client, LibraryModel model, Action<string>? log, CancellationToken cancellationToken = default)
     {
         var remote = await client.ListLooksAsync(model, cancellationToken);
         lock (Gate)

@@ -143,7 +143,7 @@ public static class ModelGroomingStore
         static bool pairIsDefault(string key, string target) => key == target;
     }
 
-    public static async Task SyncAsync(CloudModelLibraryClient client, LibraryModel model, Action<string>? log, CancellationToken cancellationToken)
+    public static async Task SyncAsync(CloudModelLibraryClient client, LibraryModel model, Action<string>? log, CancellationToken cancellationToken = default)
     {
         // PUBLIC models are not synced here. The cloud listing runs before the lock, so other
         // store calls are not blocked by the network.

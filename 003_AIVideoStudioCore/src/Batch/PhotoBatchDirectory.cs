@@ -37,6 +37,10 @@ public static class PhotoBatchDirectory
         return job;
     }
 
+    /// <summary>The same from the template as saved (its JSON).</summary>
+    public static JobRecord CloneTemplate(string templateJson, string title) =>
+        CloneTemplate(JsonSerializer.Deserialize<JobRecord>(templateJson) ?? throw new InvalidOperationException("批量模板无法读取。"), title);
+
     private static List<string> Images(string directory) => Directory.EnumerateFiles(directory)
         .Where(path => ImageExtensions.Contains(Path.GetExtension(path), StringComparer.OrdinalIgnoreCase))
         .Order(StringComparer.OrdinalIgnoreCase).ToList();

@@ -14,4 +14,8 @@ public sealed record PhotoBatchUnit(
     bool BuyerShow = false,
     string? BuyerShowBatchId = null,
     bool BuyerShowAutoStyle = false,
-    bool BuyerShowDesignAction = false);
+    bool BuyerShowDesignAction = false)
+{
+    /// <summary>The account (its token) the unit was picked under; a batch only submits units of the signed-in one.</summary>
+    public string? Account { get; init; }
+}

@@ -42,7 +42,12 @@ public sealed class JobRecord
     public string? StyleToneTargetPath { get; set; }
     public string? ReferenceBatchAnchorPath { get; set; }
     public double ReferenceSeconds { get; set; }
+    /// <summary>The prepared reference video the job was made from: its hash and frame size.</summary>
+    public string? PreparedReferenceVideoSha256 { get; set; }
+    public int ReferenceWidth { get; set; }
+    public int ReferenceHeight { get; set; }
     public double? VideoExecutionSeconds { get; set; }
+    public List<VideoAccessory> RemovedVideoAccessories { get; set; } = [];
     public List<string> RemovedVideoAccessoriesCustom { get; set; } = [];
     public string? VideoIdentityDescriptionJson { get; set; }
     public string? LongVideoAnalysisDirectory { get; set; }
@@ -100,6 +105,17 @@ public sealed class JobRecord
     public bool PreserveReferenceOutfit { get; set; }
     public bool PreserveVideoIdentity { get; set; }
     public bool OverlayReferenceAudio { get; set; }
+    /// <summary>One of <see cref="VideoPresentationMode"/>; null for a video shown on its own.</summary>
+    public string? VideoPresentation { get; set; }
+    public VideoReplacementScope ReplacementScope { get; set; }
+    /// <summary>A video made from its images alone, without a reference video.</summary>
+    public bool IsSelfDirectedVideo { get; set; }
+
+    // Live videos.
+    public LiveVideoSpec? LiveVideo { get; set; }
+
+    /// <summary>The Qianchuan product the job was made for, so its outputs are counted under it.</summary>
+    public QianchuanMaterialSource? QianchuanSource { get; set; }
 
     // Buyer-show batches.
     public string? BuyerShowTemplateId { get; set; }

@@ -11,6 +11,9 @@ public sealed class JobSubject
     /// <summary>The segments of a long video the subject appears in.</summary>
     public List<int> SegmentIndexes { get; set; } = [];
 
+    /// <summary>The label, or the kind's name when it has none.</summary>
+    public string DisplayLabel => string.IsNullOrWhiteSpace(Label) ? JobSubjectKinds.DisplayName(Kind) : Label;
+
     public JobSubject Clone() => new()
     {
         Id = Id,

@@ -10,4 +10,12 @@ public sealed record PhotoStyleReference(string StyleId, string Name, bool IsPub
 {
     public StylePhotoBrief? StyleBrief { get; init; }
     public IReadOnlyList<StyleLibraryItem>? Companions { get; init; }
+
+    /// <summary>
+    /// The reference of one style as a shoot captures it: its brief and the companion pieces bound to it.
+    /// The callers' fifth argument (always false) has nothing here to set.
+    /// </summary>
+    public static PhotoStyleReference CaptureSingle(string styleId, string name, bool isPublic = false, StylePhotoBrief? brief = null,
+        bool _ = false, IReadOnlyList<StyleLibraryItem>? bindings = null) =>
+        new(styleId, name, isPublic) { StyleBrief = brief, Companions = bindings };
 }

@@ -20,7 +20,7 @@ public static class BuyerShowGradeWriter
         return profile;
     }
 
-    private static BuyerShowGradeProfile? Measure(IReadOnlyList<string> photos, IReadOnlyList<string> protectedColors)
+    internal static BuyerShowGradeProfile? Measure(IReadOnlyList<string> photos, IReadOnlyList<string> protectedColors)
     {
         double luma = 0, lumaSquares = 0, saturation = 0, warmth = 0;
         long pixels = 0;

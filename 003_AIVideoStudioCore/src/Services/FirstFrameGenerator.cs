@@ -24,6 +24,8 @@ public sealed class FirstFrameGenerator(HttpClient http, CloudBillingClient? bil
     public string? PhotoLineSet { get; init; }
     public TimeSpan PollInterval { get; init; } = TimeSpan.FromSeconds(3);
     public TimeSpan Timeout { get; init; } = TimeSpan.FromMinutes(8);
+    /// <summary>What the last image delivered by this generator was charged, in cents.</summary>
+    public int ChargedCent { get; private set; }
 
     /// <summary>
     /// The image saved at <paramref name="outputPath"/>. <paramref name="jobKey"/> (with the
@@ -31,7 +33,7 @@ public sealed class FirstFrameGenerator(HttpClient http, CloudBillingClient? bil
     /// </summary>
     public async Task<string> GenerateAsync(string prompt, IEnumerable<string> references, string outputPath, string aspectRatio, string jobKey,
         CancellationToken cancellationToken, IEnumerable<string>? extraReferences = null, bool transparent = false,
-        IReadOnlyList<string>? idempotencyImageFingerprints = null)
+        IReadOnlyList<string>? idempotencyImageFingerprints = null, Action<string, long>? onTaskAccepted = null)
     {
         var ledger = billing ?? throw new VideoStudioException("云端计费未启用，无法生成图片。", "BillingUnavailable");
         var key = idempotencyImageFingerprints is { Count: > 0 }
@@ -63,6 +65,7 @@ public sealed class FirstFrameGenerator(HttpClient http, CloudBillingClient? bil
                 throw new VideoStudioException("生图线路拒绝了请求：" + Text(answer, "message"), "ImageTaskFailed");
             taskId = submitted;
             await ledger.AttachTaskAsync(authorization.UsageId, ProviderId, Resolution, taskId, cancellationToken);
+            onTaskAccepted?.Invoke(taskId, authorization.UsageId);
         }
         catch (Exception error) when (error is not OperationCanceledException)
         {
@@ -87,12 +90,22 @@ public sealed class FirstFrameGenerator(HttpClient http, CloudBillingClient? bil
             {
                 var saved = await SaveImageAsync(outputPath, result.Bytes, cancellationToken);
                 await ledger.SettleAsync(authorization.UsageId, 1, CancellationToken.None);
+                ChargedCent = authorization.AmountCent;
                 return saved;
             }
             await Task.Delay(PollInterval, cancellationToken);
         }
         throw new VideoStudioException("图片仍在生成，稍后可继续取回，不会重复扣费。", "ImageGenerationTimeout");
     }
+
+    /// <summary>
+    /// The same for a caller that keeps its own record of the task: <paramref name="relayTaskId"/> (its
+    /// job's id) is the key, and <paramref name="onTaskAccepted"/> gets the line's task id and the usage
+    /// as soon as the task is accepted, so a restart can fetch it instead of submitting again.
+    /// </summary>
+    public Task<string> GenerateAsync(string prompt, IEnumerable<string> references, string outputPath, string aspectRatio,
+        string relayTaskId, Action<string, long>? onTaskAccepted, CancellationToken cancellationToken = default) =>
+        GenerateAsync(prompt, references, outputPath, aspectRatio, relayTaskId, cancellationToken, onTaskAccepted: onTaskAccepted);
 
     /// <summary>The task's image once it is done; throws with "ImageTaskFailed" when the line reports it failed.</summary>
     public async Task<ImageCallResult> QueryImageTaskAsync(string relay, string taskId, string? apiKey, CancellationToken cancellationToken)

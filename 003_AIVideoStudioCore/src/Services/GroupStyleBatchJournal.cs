@@ -10,6 +10,8 @@ namespace AIVideoStudio.Core.Services;
 /// </summary>
 public sealed class GroupStyleBatchJournal(string directory)
 {
+    private static readonly JsonSerializerOptions SnakeCase = new() { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower };
+
     private string PathOf(string batchId) =>
         Path.Combine(directory, string.Concat(batchId.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c)) + ".json");
 
@@ -46,6 +48,21 @@ public sealed class GroupStyleBatchJournal(string directory)
         });
     }, ct);
 
+    /// <summary>Records a billed request on a batch as about to be sent, with its key, price and request hash.</summary>
+    public void Record(UnresolvedBatch batch)
+    {
+        var node = JsonSerializer.SerializeToNode(batch, SnakeCase)!.AsObject();
+        node.Remove("original_json");
+        Write(batch.BatchId, node);
+    }
+
+    /// <summary>The entries still open, as journaled batches whose <see cref="UnresolvedBatch.OriginalJson"/> is the entry as stored.</summary>
+    public IReadOnlyList<UnresolvedBatch> Unresolved => [.. Load().Select(entry => new UnresolvedBatch
+    {
+        BatchId = entry.TryGetProperty("batch_id", out var id) ? id.ToString() : "",
+        OriginalJson = entry.GetRawText(),
+    })];
+
     /// <summary>The entries not yet acknowledged or found finished, oldest first.</summary>
     public List<JsonElement> Load()
     {
@@ -74,6 +91,9 @@ public sealed class GroupStyleBatchJournal(string directory)
 
     /// <summary>The server does not know the batch; the entry stays, marked, and blocks nothing.</summary>
     public void MarkMissingUnknown(string batchId) => Mark(batchId, "MISSING_UNKNOWN");
+
+    /// <summary>The request's outcome could not be confirmed (it may have been charged); the entry stays, marked, until reconciled.</summary>
+    public void MarkUnknown(string batchId) => Mark(batchId, "UNKNOWN");
 
     private void Mark(string batchId, string state)
     {

@@ -43,7 +43,10 @@ public static class ImagePreviewFactory
         _ => ImageFormatKind.Unknown,
     };
 
-    public static async Task<ImagePreview> LoadAsync(string path, int maxEdge, CancellationToken ct = default)
+    public static Task<ImagePreview> LoadAsync(string path, int maxEdge, CancellationToken ct = default) => LoadAsync(path, maxEdge, ct, null);
+
+    /// <summary>The same, decoding into <paramref name="storage"/> (a <see cref="PreviewConcurrency"/> slot's buffer) when given.</summary>
+    public static async Task<ImagePreview> LoadAsync(string path, int maxEdge, CancellationToken ct, PreviewConcurrency.Storage? storage)
     {
         ct.ThrowIfCancellationRequested();
         var native = NativePath(path);
@@ -52,14 +55,14 @@ public static class ImagePreviewFactory
         if (file.Exists && Cache.TryGetValue(key, out var hit) && hit.Written == file.LastWriteTimeUtc && hit.Length == file.Length)
             return hit.Preview;
 
-        var preview = await Task.Run(() => Load(native, maxEdge), ct).ConfigureAwait(false);
+        var preview = await Task.Run(() => Load(native, maxEdge, storage), ct).ConfigureAwait(false);
         ct.ThrowIfCancellationRequested();
         if (preview.Succeeded)
             Remember(key, file, preview);
         return preview;
     }
 
-    public static ImagePreview Load(string path, int maxEdge)
+    public static ImagePreview Load(string path, int maxEdge, PreviewConcurrency.Storage? storage = null)
     {
         try
         {
@@ -75,7 +78,7 @@ public static class ImagePreviewFactory
             // The codec scales JPEG while decoding, so a large photo never has to be decoded whole.
             var decodeSize = codec.GetScaledDimensions(scale);
             var decodeInfo = new SKImageInfo(decodeSize.Width, decodeSize.Height, SKColorType.Bgra8888, SKAlphaType.Premul);
-            using var decoded = new SKBitmap(decodeInfo);
+            using var decoded = storage?.Bitmap(decodeInfo) ?? new SKBitmap(decodeInfo);
             var result = codec.GetPixels(decodeInfo, decoded.GetPixels());
             if (result is not (SKCodecResult.Success or SKCodecResult.IncompleteInput))
                 return ImagePreview.Failed("图片已损坏，无法预览。", $"decode {result}: " + path);

@@ -157,7 +157,8 @@ public sealed class JobRunner : IDisposable
                 SetUnconfirmed(job, video, false);
                 throw;
             }
-            if (video) job.RemoteTaskId = taskId;
+            if (LiveItems(job) is { } clips) clips[shot.Index].CloudJobId = taskId;
+            else if (video) job.RemoteTaskId = taskId;
             else job.ImageShotTaskIds[shot.Index] = taskId;
             if (!video && job.ClientShoot?.Shots.ElementAtOrDefault(shot.Index) is { } prepared) prepared.TaskId = taskId;
             job.Attempts.Add(new JobAttempt(taskId, shot.References.FirstOrDefault(), DateTimeOffset.Now));
@@ -172,7 +173,8 @@ public sealed class JobRunner : IDisposable
             var output = task.Outputs?.FirstOrDefault() ?? throw new InvalidOperationException("云端任务没有返回结果。");
             var file = OutputPath(job, video, shot.Index);
             await client.DownloadAsync(output, file, token);
-            if (video) job.OutputVideoPath = file;
+            if (LiveItems(job) is { } clips) clips[shot.Index].OutputPath = file;
+            else if (video) job.OutputVideoPath = file;
             else job.ImageOutputPaths.Add(file);
         }
     }
@@ -192,6 +194,8 @@ public sealed class JobRunner : IDisposable
     {
         var open = job.ImageShotTaskIds.Where(pair => !IsDone(job, false, pair.Key)).Select(pair => pair.Value).ToList();
         if (job.RemoteTaskId is { Length: > 0 } remote && !IsDone(job, true, 0)) open.Add(remote);
+        open.AddRange((LiveItems(job) ?? []).Select((clip, index) => IsDone(job, true, index) ? null : clip.CloudJobId)
+            .Where(id => !string.IsNullOrEmpty(id)).Select(id => id!));
         foreach (var taskId in open)
         {
             try
@@ -210,7 +214,7 @@ public sealed class JobRunner : IDisposable
 
     private sealed record Shot(int Index, bool Video, string Prompt, IReadOnlyList<string> References, string AspectRatio, string Resolution, double Seconds);
 
-    /// <summary>What the job asks the cloud for: its image count in image shots, or one video.</summary>
+    /// <summary>What the job asks the cloud for: its image count in image shots, one video per live reference, or one video.</summary>
     private List<Shot> Plan(JobRecord job)
     {
         var references = job.AllImagePaths.Where(File.Exists).ToList();
@@ -225,6 +229,11 @@ public sealed class JobRunner : IDisposable
                 Enumerable.Range(0, Math.Max(1, job.ImageGenerationCount))
                     .Select(index => new Shot(index, false, prompt, references, job.AspectRatioOverride ?? "3:4", job.ImageResolution ?? "2K", 0))
                     .ToList(),
+            // A live job makes a clip of each reference picture, worn with the products by the person.
+            JobTaskKind.Live when LiveItems(job) is not null =>
+                job.LiveVideo!.ReferencePaths.Select((reference, index) => new Shot(index, true, prompt,
+                    new[] { reference, job.LiveVideo.IdentityPath }.Concat(job.LiveVideo.ProductPaths).OfType<string>().Where(File.Exists).ToList(),
+                    job.AspectRatioOverride ?? "9:16", _settings().DefaultVideoResolution, job.VideoExecutionSeconds ?? 5)).ToList(),
             JobTaskKind.Video or JobTaskKind.Live or JobTaskKind.ImageToVideo =>
                 [new Shot(0, true, prompt, references, job.AspectRatioOverride ?? "9:16", _settings().DefaultVideoResolution,
                     job.VideoExecutionSeconds ?? (job.ReferenceSeconds > 0 ? job.ReferenceSeconds : 5))],
@@ -232,17 +241,28 @@ public sealed class JobRunner : IDisposable
         };
     }
 
+    /// <summary>The clips of a live job, one per reference picture; null for any other job.</summary>
+    private static List<LiveVideoItem>? LiveItems(JobRecord job)
+    {
+        if (job.TaskKind != JobTaskKind.Live || job.LiveVideo is not { ReferencePaths.Count: > 0 } live) return null;
+        while (live.Items.Count < live.ReferencePaths.Count) live.Items.Add(new LiveVideoItem());
+        return live.Items;
+    }
+
     private static string? TaskIdOf(JobRecord job, bool video, int index) =>
-        video ? job.RemoteTaskId is { Length: > 0 } remote ? remote : null : job.ImageShotTaskIds.GetValueOrDefault(index);
+        LiveItems(job) is { } clips ? clips[index].CloudJobId is { Length: > 0 } clip ? clip : null
+        : video ? job.RemoteTaskId is { Length: > 0 } remote ? remote : null : job.ImageShotTaskIds.GetValueOrDefault(index);
 
     private static bool IsDone(JobRecord job, bool video, int index)
     {
         var file = OutputPath(job, video, index);
-        return File.Exists(file) && (video ? job.OutputVideoPath == file : job.ImageOutputPaths.Contains(file));
+        return File.Exists(file) && (LiveItems(job) is { } clips ? clips[index].OutputPath == file
+            : video ? job.OutputVideoPath == file : job.ImageOutputPaths.Contains(file));
     }
 
     private static string OutputPath(JobRecord job, bool video, int index) => video
-        ? Path.Combine(job.VideoOutputDirectory ?? "", MediaOutputDirectories.SafeName(job.Title, "视频") + ".mp4")
+        ? Path.Combine(job.VideoOutputDirectory ?? "", MediaOutputDirectories.SafeName(job.Title, "视频")
+            + (LiveItems(job) is null ? "" : $"-{index + 1:00}") + ".mp4")
         : Path.Combine(job.ImageOutputDirectory ?? "", $"{MediaOutputDirectories.SafeName(job.Title, "图片")}-{index + 1:00}.png");
 
     private void SetUnconfirmed(JobRecord job, bool video, bool unconfirmed)

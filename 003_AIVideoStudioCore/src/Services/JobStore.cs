@@ -45,6 +45,47 @@ public sealed class JobStore
         return name.Length == 0 || name.All(c => c == '.') ? "_" : name;
     }
 
+    /// <summary>The job's inputs as copied into its work folder: its images in order, and its video.</summary>
+    public sealed record ImportedAssets(IReadOnlyList<string> ImagePaths, string? VideoPath);
+
+    /// <summary>
+    /// Copies the job's inputs into inputs/ of its work folder and points the job at the copies, so
+    /// it no longer depends on the picked files: the images (the first becomes the main one), the
+    /// products, the person, the subjects' pictures, and the video prepared as it is uploaded (cut to
+    /// <paramref name="maxVideoSeconds"/> when above 0, timestamps rewritten when asked).
+    /// </summary>
+    public ImportedAssets ImportAssets(JobRecord record, IEnumerable<string> imagePaths, string? videoPath,
+        IEnumerable<string>? productImagePaths = null, double maxVideoSeconds = 0, string? appearanceImagePath = null,
+        IEnumerable<JobSubject>? subjects = null, VideoTimestampRepairMode repairMode = VideoTimestampRepairMode.None,
+        Action<string>? logger = null)
+    {
+        if (string.IsNullOrWhiteSpace(record.WorkDirectory)) record.WorkDirectory = GetWorkDirectory(record.Id);
+        var inputs = Directory.CreateDirectory(Path.Combine(record.WorkDirectory, "inputs")).FullName;
+        var number = 0;
+        string Import(string path)
+        {
+            var target = Path.Combine(inputs, $"{++number:00}{Path.GetExtension(path)}");
+            File.Copy(path, target, overwrite: true);
+            return target;
+        }
+        List<string> ImportAll(IEnumerable<string> paths) => paths.Where(File.Exists).Select(Import).ToList();
+
+        var images = ImportAll(imagePaths);
+        record.ImagePath = images.FirstOrDefault();
+        record.ExtraImagePaths = images.Skip(1).ToList();
+        if (productImagePaths is not null) record.ProductImagePaths = ImportAll(productImagePaths);
+        record.AppearanceImagePath = File.Exists(appearanceImagePath) ? Import(appearanceImagePath) : null;
+        foreach (var subject in subjects ?? []) subject.ImagePaths = ImportAll(subject.ImagePaths);
+        if (!string.IsNullOrWhiteSpace(videoPath))
+        {
+            // The preparation runs ffmpeg asynchronously; it is waited for off the caller's thread.
+            var prepared = Task.Run(() => ReferenceVideoPreparation.PrepareAsync(videoPath, inputs, maxVideoSeconds, repairMode, logger))
+                .GetAwaiter().GetResult();
+            record.VideoPath = Path.GetDirectoryName(prepared.Path) == inputs ? prepared.Path : Import(prepared.Path);
+        }
+        return new ImportedAssets(images, record.VideoPath);
+    }
+
     /// <summary>Adds or replaces <paramref name="job"/> (by id) and writes jobs.json.</summary>
     public void Save(JobRecord job)
     {

@@ -34,4 +34,7 @@ public sealed record LibraryModel(
 
     /// <summary>Head crops of this model kept for clothing shots.</summary>
     public IReadOnlyList<string> HeadsForClothing3 { get; init; } = [];
+
+    /// <summary>The body, makeup and hair a full digital human was made with; null for any other model.</summary>
+    public DigitalHumanSpec? DigitalHuman { get; init; }
 }

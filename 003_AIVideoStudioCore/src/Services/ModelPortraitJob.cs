@@ -20,6 +20,8 @@ public sealed record ModelPortraitJob
     public long CreatedAt { get; init; }
     public bool Saved { get; init; }
     public bool IsDigitalHuman { get; init; }
+    /// <summary>What a digital-human job was asked to make.</summary>
+    public DigitalHumanSpec? DigitalHuman { get; init; }
     public PortraitImage? Result { get; init; }
     public PortraitImage? HeadResult { get; init; }
 

@@ -30,6 +30,22 @@ public static class PhotoWhiteModelStore
                 .ToList();
     }
 
+    /// <summary>Where a new white model's image goes.</summary>
+    public static string NewImagePath() => Path.Combine(Root, Guid.NewGuid().ToString("N") + ".png");
+
+    /// <summary>Lists the image at <paramref name="path"/> as one of the user's white models.</summary>
+    public static PhotoWhiteModelEntry Add(string name, string path, string sourceLabel, string category)
+    {
+        var entry = new PhotoWhiteModelEntry(Guid.NewGuid().ToString("N"), name, "user", path, sourceLabel, category);
+        lock (Gate)
+        {
+            var all = Load();
+            all.Add(entry);
+            SettingsStore.WriteAtomic(IndexPath, stream => JsonSerializer.Serialize(stream, all));
+        }
+        return entry;
+    }
+
     /// <summary>Removes one of the user's white models and its image; built-in ones stay.</summary>
     public static void Delete(string id)
     {

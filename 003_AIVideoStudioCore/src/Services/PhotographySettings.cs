@@ -21,5 +21,19 @@ public sealed class PhotographySettings
         public PhotoFinishSettings? PhotoFinish { get; init; }
         public int PhotoCreativeVersion { get; init; }
         public bool IsClientShoot { get; init; }
+
+        /// <summary>Writes these options into <paramref name="job"/>; <paramref name="outfitIdentityIndex"/> is the product photo the person is taken from.</summary>
+        public void Apply(JobRecord job, int outfitIdentityIndex)
+        {
+            job.ImageGenerationCount = Count;
+            job.ImageIdentitySource = IdentitySource;
+            job.AppearanceImagePath = AppearancePath;
+            job.AspectRatioOverride = AspectRatio;
+            job.ImageResolution = Resolution;
+            job.ImageReplicatePose = Replicate;
+            job.ImageAccessorySource = AccessorySource;
+            job.PhotoFinish = PhotoFinish?.Snapshot();
+            job.ImageOutfitIdentityIndex = outfitIdentityIndex;
+        }
     }
 }

@@ -13,4 +13,11 @@ public sealed record StyleLibraryUpdate(string StyleId, string Name, string? Des
     IReadOnlyList<string>? PhotoOrder = null, IReadOnlyList<StylePhotoUpdate>? Photos = null,
     IReadOnlyList<StylePhotoUpdate>? InheritedPhotos = null, IReadOnlyList<string>? InscriptionExcludedItemIds = null,
     string? CardBackgroundSource = null, string? SelectedBackgroundId = null,
-    IReadOnlyList<string>? BackgroundOrder = null, string? HalfBodyHeroPhotoId = null);
+    IReadOnlyList<string>? BackgroundOrder = null, string? HalfBodyHeroPhotoId = null)
+{
+    public string Id => StyleId;
+    // The edit dialog writes these three into the update it is given.
+    public string Name { get; set; } = Name;
+    public string? Description { get; set; } = Description;
+    public string? Style { get; set; } = Style;
+}

@@ -56,6 +56,32 @@ public class JobRunnerTests
     }
 
     [Fact]
+    public async Task ALiveJobMakesOneVideoPerReferenceIntoItsClips()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        using var runner = Runner(standIn);
+        var pictures = Enumerable.Range(0, 3).Select(index => Path.Combine(_root, $"picture-{index}.png")).ToList();
+        Directory.CreateDirectory(_root);
+        pictures.ForEach(path => File.WriteAllBytes(path, [0x89, (byte)'P', (byte)'N', (byte)'G']));
+        var job = new JobRecord
+        {
+            Id = Guid.NewGuid().ToString("N"),
+            Title = "LIVE",
+            TaskKind = JobTaskKind.LiveVideo,
+            LiveVideo = new LiveVideoSpec { ReferencePaths = pictures[..2], ProductPaths = [pictures[2]] }
+        };
+
+        var done = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.Enqueue(job));
+
+        Assert.Equal(JobStatus.Completed, done.Status);
+        Assert.Equal(2, done.LiveVideo!.Items.Count);
+        Assert.Equal(2, done.LiveVideo.Items.Select(item => item.CloudJobId).Distinct().Count());
+        Assert.All(done.LiveVideo.Items, item => Assert.True(File.Exists(item.OutputPath)));
+        Assert.Equal(2, done.LiveVideo.Items.Select(item => item.OutputPath).Distinct().Count());
+        Assert.Null(done.OutputVideoPath);
+    }
+
+    [Fact]
     public async Task AFailedTaskMarksTheJobFailedWithItsReason()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
