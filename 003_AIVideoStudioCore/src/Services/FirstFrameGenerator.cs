@@ -50,8 +50,12 @@ public sealed class FirstFrameGenerator(HttpClient http, CloudBillingClient? bil
             foreach (var path in references.Concat(extraReferences ?? []).Where(File.Exists))
             {
                 var config = await ledger.GetUploadConfigAsync(cancellationToken);
-                urls.Add(await ledger.UploadOssV24ReferenceAsync(config, await File.ReadAllBytesAsync(path, cancellationToken), Path.GetFileName(path),
-                    Path.GetExtension(path).ToLowerInvariant() switch { ".png" => "image/png", ".webp" => "image/webp", _ => "image/jpeg" }, cancellationToken) ?? throw new VideoStudioException("参考图上传失败。", "ReferenceUploadFailed"));
+                var bytes = await File.ReadAllBytesAsync(path, cancellationToken);
+                var mime = Path.GetExtension(path).ToLowerInvariant() switch { ".png" => "image/png", ".webp" => "image/webp", _ => "image/jpeg" };
+                // An OSS ticket is mirrored by the relay; any other is put to its endpoint and read back from its download URL.
+                urls.Add(config.IsOss
+                    ? await ledger.UploadOssV24ReferenceAsync(config, bytes, Path.GetFileName(path), mime, cancellationToken) ?? throw new VideoStudioException("参考图上传失败。", "ReferenceUploadFailed")
+                    : await PutAsync(config, bytes, mime, cancellationToken));
             }
             using var request = Relay(HttpMethod.Post, relay + "/v1/images/generations", authorization.ProviderApiKey);
             request.Content = JsonContent.Create(new
@@ -130,6 +134,16 @@ public sealed class FirstFrameGenerator(HttpClient http, CloudBillingClient? bil
         cancellationToken.ThrowIfCancellationRequested();
         await Task.Run(() => SettingsStore.WriteAtomic(path, stream => stream.Write(bytes)), cancellationToken);
         return path;
+    }
+
+    private async Task<string> PutAsync(AssetUploadConfig config, byte[] bytes, string mime, CancellationToken cancellationToken)
+    {
+        using var put = new HttpRequestMessage(HttpMethod.Put, config.UploadEndpoint) { Content = new ByteArrayContent(bytes) };
+        put.Content.Headers.ContentType = new MediaTypeHeaderValue(mime);
+        foreach (var (name, value) in config.Headers) put.Headers.TryAddWithoutValidation(name, value);
+        using var response = await http.SendAsync(put, cancellationToken);
+        if (!response.IsSuccessStatusCode) throw new VideoStudioException($"参考图上传失败：HTTP {(int)response.StatusCode}", "ReferenceUploadFailed");
+        return config.DownloadUrl;
     }
 
     private static HttpRequestMessage Relay(HttpMethod method, string url, string? apiKey)
