@@ -115,9 +115,6 @@ public sealed class JobRecord
     /// <summary>A video made from its images alone, without a reference video.</summary>
     public bool IsSelfDirectedVideo { get; set; }
 
-    // Live videos.
-    public LiveVideoSpec? LiveVideo { get; set; }
-
     /// <summary>The Qianchuan product the job was made for, so its outputs are counted under it.</summary>
     public QianchuanMaterialSource? QianchuanSource { get; set; }
 
