@@ -151,8 +151,7 @@ public sealed partial class ShellPage : Page
         AppDialogs.ShowErrorAsync(
             ViewModel.Composer.SubmitErrorTitle,
             message,
-            primary: null, primaryTag: null,
-            rootTag: "FailureDialog");
+            automationId: "FailureDialog");
     }
 
     private void ShowJobFailureDialog(string message)
@@ -167,8 +166,7 @@ public sealed partial class ShellPage : Page
         AppDialogs.ShowErrorAsync(
             "任务没有成功",
             message,
-            primary: null, primaryTag: null,
-            rootTag: "FailureDialog");
+            automationId: "FailureDialog");
     }
 
     private static void LogFailureReason(string what, string message)

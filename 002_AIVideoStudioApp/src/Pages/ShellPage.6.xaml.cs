@@ -66,7 +66,7 @@ public sealed partial class ShellPage : Page, IComponentConnector
     {
         if (!ViewModel.IsSignedIn)
         {
-            await ShowCloudLoginDialogAsync(openAccountAfterLogin: false);
+            await ShowCloudLoginDialogAsync(register: false);
             // Check again, because the login dialog can close without signing in.
             if (!ViewModel.IsSignedIn) return; // 用户没点成功就关掉了
         }

@@ -74,7 +74,7 @@ namespace AIVideoStudio.App.Pages {
             case 11:
                 {
                     this.TopUpDialog = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentDialog>(target);
-                    this.TopUpDialog.PrimaryButtonClick += this.OnTopUpPay;
+                    this.TopUpDialog.PrimaryButtonClick += this.OnTopUpPrimaryButtonClick;
                     this.TopUpDialog.SecondaryButtonClick += this.OnTopUpQuery;
                     this.TopUpDialog.Closed += this.OnTopUpClosed;
                 }
@@ -127,7 +127,7 @@ namespace AIVideoStudio.App.Pages {
             case 21:
                 {
                     this.TopUpBrowserLink = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.HyperlinkButton>(target);
-                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)this.TopUpBrowserLink).Click += this.OnTopUpOpenBrowser;
+                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)this.TopUpBrowserLink).Click += this.OpenTopUpInBrowser;
                 }
                 break;
             case 22:
@@ -510,7 +510,7 @@ namespace AIVideoStudio.App.Pages {
             case 120:
                 {
                     this.AccountButton = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target);
-                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)this.AccountButton).Click += this.OnAccountButtonClick;
+                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)this.AccountButton).Click += this.OnOpenCloudAccount;
                 }
                 break;
             case 125:
