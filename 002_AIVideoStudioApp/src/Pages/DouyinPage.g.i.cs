@@ -2,6 +2,9 @@
 //------------------------------------------------------------------------------
 // The part of DouyinPage that the XAML compiler generates from DouyinPage.xaml: the named elements and
 // InitializeComponent, which loads the markup and hooks the handlers it names.
+// Elements that have a handler but no name are reached from their nearest named parent.
+// The handlers inside the DownloadedAssetTemplate data template are not hooked: the XAML
+// compiler hooks those per item from its template code, which is not generated here.
 //------------------------------------------------------------------------------
 
 namespace AIVideoStudio.App.Pages

@@ -2,6 +2,7 @@
 //------------------------------------------------------------------------------
 // The part of PhotoBatchPage that the XAML compiler generates from PhotoBatchPage.xaml: the named elements and
 // InitializeComponent, which loads the markup and hooks the handlers it names.
+// Elements that have a handler but no name are reached from their nearest named parent.
 //------------------------------------------------------------------------------
 
 namespace AIVideoStudio.App.Pages
