@@ -21,5 +21,6 @@ internal static class Endpoints
         QianchuanEndpoints.Map(app);
         DouyinEndpoints.Map(app);
         GenerationEndpoints.Map(app);
+        OutfitEndpoints.Map(app);
     }
 }

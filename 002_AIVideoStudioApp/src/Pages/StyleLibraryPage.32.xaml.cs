@@ -46,7 +46,7 @@ public sealed partial class StyleLibraryPage : Page
             // the server does not yet report still appears; ordinal Distinct drops ids present in
             // both.
             var ids = scoped.Select(x => StyleLibraryPage.BatchText(x, "batch_id"))
-                .Concat(journal.Where(x => x.Style == style).Select(x => x.BatchId))
+                .Concat(journal.Where(x => x.SourceStyleId == style.StyleId).Select(x => x.BatchId))
                 .Distinct(StringComparer.Ordinal).ToArray();
             var combo = new ComboBox { Header = "批量搭配批次", HorizontalAlignment = HorizontalAlignment.Stretch };
             foreach (var id in ids)

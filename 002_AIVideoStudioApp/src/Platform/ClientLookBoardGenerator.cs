@@ -386,11 +386,11 @@ public static class ClientLookBoardGenerator
                 authorities,
                 authorityOverrides,
                 authorTargetFacts,
-                dressInferenceBoardOnly: false,
-                newOutfitVariant: authorityOverrides["NewOutfitVariant"],
+                isLookBoard: false,
+                variantKey: authorityOverrides["NewOutfitVariant"],
                 log: log,
-                cancellationToken: cancellationToken,
-                suppressOutfitExtras: string.IsNullOrWhiteSpace(modelPath));
+                ct: cancellationToken,
+                allowGeneratedIdentity: string.IsNullOrWhiteSpace(modelPath));
             var bound = prepared.RenderBoard();
             var promptDirectory = Path.Combine(AppPaths.RootDirectory, "client-boards", garmentId);
             Directory.CreateDirectory(promptDirectory);

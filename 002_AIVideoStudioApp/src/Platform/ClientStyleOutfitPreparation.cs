@@ -336,7 +336,7 @@ public static class ClientStyleOutfitPreparation
         {
             var unsupported = StyleOutfitFastPreparation.UnsupportedReason(fastInputs);
             if (unsupported != null)
-                throw new StyleOutfitFastPathUnavailableException(unsupported);
+                throw new StyleOutfitFastPathUnavailableException("fast_unsupported", unsupported);
             try
             {
                 return await StyleOutfitFastPreparation.PrepareAsync(fastInputs, identityPath, evidenceJson,

@@ -114,6 +114,8 @@ public sealed class JobRecord
     // Client shoots.
     /// <summary>The prepared shots of a client shoot and what they were prepared from.</summary>
     public ClientShootJobSpec? ClientShoot { get; set; }
+    /// <summary>The look board of a client board job, and how far its archiving got.</summary>
+    public ClientBoardJobSpec? ClientBoard { get; set; }
 
     // Batches.
     public string? BatchId { get; set; }

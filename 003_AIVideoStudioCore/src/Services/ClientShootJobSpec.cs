@@ -23,6 +23,8 @@ public sealed class ClientShootJobSpec
     public string? BodyReferencePath { get; set; }
     public bool IdentityLook { get; set; }
     public List<ClientShootInputGroup> InputGroups { get; set; } = new();
+    /// <summary>The outfit session the shots were prepared from; null when they share no outfit.</summary>
+    public StyleOutfitSubmissionManifest? OutfitSubmission { get; set; }
 
     /// <summary>True once any shot reached the provider or holds a billing authorization.</summary>
     [JsonIgnore]
