@@ -21,6 +21,7 @@ internal static class Endpoints
         QianchuanEndpoints.Map(app);
         DouyinEndpoints.Map(app);
         GenerationEndpoints.Map(app);
+        VideoEndpoints.Map(app);
         OutfitEndpoints.Map(app);
     }
 }
