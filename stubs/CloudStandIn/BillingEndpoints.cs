@@ -1,6 +1,7 @@
 // Stand-in for the cloud's billing and payment services: prices, the authorize → settle / void
 // ledger of paid generations with the provider tasks recorded on each usage, direct deductions and
-// refunds, top-up orders with their QR code, and upload tickets for reference files. Every account
+// refunds, top-up orders with their QR code, and upload tickets for reference files (put, or posted
+// and mirrored). Every account
 // starts with no balance, so paid work is refused as insufficient until a test's own call sets a
 // balance (POST api/test/balance) or marks a top-up paid (POST api/test/pay/orders/{id}/paid).
 using System.Runtime.CompilerServices;
@@ -32,14 +33,14 @@ internal static class BillingEndpoints
         {
             if (book.Principal(request) is not { } who) return Fail(401, "请先登录。");
             if (ledger.Usages.FirstOrDefault(u => u.Key == body.IdempotencyKey && u.Who.Identity == who.Identity) is { } known)
-                return Results.Json(Authorization(known));
+                return Results.Json(Authorization(known, request));
             var amount = body.Seconds > 0 ? body.Seconds * PerSecondCent : Math.Max(1, body.Count) * PerCallCent;
             if (Refusal(ledger, who, amount) is { } refused) return refused;
             var usage = new Usage(ledger.Usages.Count + 1, who, body.IdempotencyKey, body.ProviderId, body.ModelId,
                 body.TaskKind ?? (body.Seconds > 0 ? "video" : "image"), body.Seconds, amount);
             ledger.Usages.Add(usage);
             if (who.Sub is { } sub) sub.ReservedCent += amount;
-            return Results.Json(Authorization(usage));
+            return Results.Json(Authorization(usage, request));
         }));
         app.MapPost("/api/billing/usages/{id:long}/settle", (HttpRequest request, long id, Settlement body) => book.Locked(() =>
         {
@@ -121,6 +122,14 @@ internal static class BillingEndpoints
             lock (ledger.Uploads) ledger.Uploads[id] = (body.ToArray(), request.ContentType ?? "application/octet-stream");
             return Results.NoContent();
         });
+        // The mirroring form of a ticket: the file is posted and its address comes back.
+        app.MapPost("/api/billing/uploads/{id}", async (HttpRequest request, string id) =>
+        {
+            using var body = new MemoryStream();
+            await request.Body.CopyToAsync(body);
+            lock (ledger.Uploads) ledger.Uploads[id] = (body.ToArray(), request.ContentType ?? "application/octet-stream");
+            return Results.Json(new { url = $"{BaseUrl(request)}api/billing/uploads/{id}" });
+        });
         app.MapGet("/api/billing/uploads/{id}", (string id) => Upload(ledger, upload => upload.Key == id));
         app.MapGet("/api/files/public/{sha}", (string sha) =>
             Upload(ledger, upload => Convert.ToHexString(SHA256.HashData(upload.Value.Bytes)).Equals(sha, StringComparison.OrdinalIgnoreCase)));
@@ -173,8 +182,10 @@ internal static class BillingEndpoints
     private static IResult? Held(AccountBook book, Ledger ledger, HttpRequest request, long id, out Usage? usage) =>
         Find(book, ledger, request, id, out usage) ?? (usage!.Status == "running" ? null : Fail(409, "这笔计费已经结算或撤销。"));
 
-    private static object Authorization(Usage usage) =>
-        new { usageId = usage.Id, amountCent = usage.AmountCent, providerApiKey = (string?)null, relayBaseUrl = (string?)null };
+    // An image usage points to the image line (relay/v1/images) that generates for it.
+    private static object Authorization(Usage usage, HttpRequest request) =>
+        new { usageId = usage.Id, amountCent = usage.AmountCent, providerApiKey = (string?)null,
+            relayBaseUrl = usage.TaskKind == "image" ? BaseUrl(request) + "relay" : null };
 
     private static Order? OrderOf(AccountBook book, Ledger ledger, HttpRequest request, long id) =>
         book.Principal(request) is { } who ? ledger.Orders.FirstOrDefault(o => o.Id == id && o.Owner == who.Account) : null;
