@@ -23,5 +23,6 @@ internal static class Endpoints
         GenerationEndpoints.Map(app);
         VideoEndpoints.Map(app);
         OutfitEndpoints.Map(app);
+        ProductVideoEndpoints.Map(app);
     }
 }
