@@ -1,7 +1,8 @@
 // Stand-in for the cloud's billing and payment services: prices, the authorize → settle / void
 // ledger of paid generations with the provider tasks recorded on each usage, direct deductions and
-// refunds, top-up orders with their QR code, and upload tickets for reference files. An authorization
-// points to the image line this stand-in serves (relay/, see VideoEndpoints). Every account
+// refunds, top-up orders with their QR code, and upload tickets for reference files (put, or posted
+// and mirrored). An authorization points to the image line this stand-in serves (relay/, see
+// VideoEndpoints). Every account
 // starts with no balance, so paid work is refused as insufficient until a test's own call sets a
 // balance (POST api/test/balance) or marks a top-up paid (POST api/test/pay/orders/{id}/paid).
 using System.Runtime.CompilerServices;
@@ -121,6 +122,14 @@ internal static class BillingEndpoints
             await request.Body.CopyToAsync(body);
             lock (ledger.Uploads) ledger.Uploads[id] = (body.ToArray(), request.ContentType ?? "application/octet-stream");
             return Results.NoContent();
+        });
+        // The mirroring form of a ticket: the file is posted and its address comes back.
+        app.MapPost("/api/billing/uploads/{id}", async (HttpRequest request, string id) =>
+        {
+            using var body = new MemoryStream();
+            await request.Body.CopyToAsync(body);
+            lock (ledger.Uploads) ledger.Uploads[id] = (body.ToArray(), request.ContentType ?? "application/octet-stream");
+            return Results.Json(new { url = $"{BaseUrl(request)}api/billing/uploads/{id}" });
         });
         app.MapGet("/api/billing/uploads/{id}", (string id) => Upload(ledger, upload => upload.Key == id));
         app.MapGet("/api/files/public/{sha}", (string sha) =>

@@ -1,39 +1,49 @@
-using System.Text.Json;
-
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>
-/// What a shoot is directed by: a library style, a brief read from reference photos, or the catalog
-/// product alone; with the brief, the style's look settings and analysis, the reference pictures and
-/// the companion pieces that go with it.
+/// What a shoot or an outfit follows: a library style, a public style, reference photos with their
+/// brief, or a catalog name. <see cref="Companions"/> are the style's own accessory items, and
+/// <see cref="LibraryStyleId"/> names the style in the library (a public id for a public style).
 /// </summary>
 public sealed record CreativeDirection(
     string Id,
     string Name,
     CreativeDirectionKind Kind,
     IReadOnlyList<ShootReferenceImage> References,
+    string? Analysis,
     StylePhotoBrief? Brief,
     string? Summary,
-    StyleGrooming? Grooming,
-    StyleBodyProfile? BodyProfile,
-    StyleBackground? Background,
-    JsonElement Analysis,
+    IReadOnlyList<string>? Keywords,
+    string? ItemPolicy,
+    CaptureLook? Capture,
     bool IsPublic,
     string? LibraryStyleId,
     IReadOnlyList<StyleLibraryItem>? Companions)
 {
-    /// <summary>A style of the user's library; its brief is its summary until a photo brief is read.</summary>
-    public static CreativeDirection FromLibrary(StyleLibraryStyle style) => new(style.StyleId, style.Name, CreativeDirectionKind.Style, [],
-        string.IsNullOrWhiteSpace(style.Summary) ? null : new StylePhotoBrief(style.Summary, null, null, "", "", null, null, null, "", null, null, "", 0, 0),
-        style.Summary, style.Grooming, style.BodyProfile, style.Background, style.Analysis, false, style.StyleId, style.LinkedItems);
+    /// <summary>A style of the user's library, with its photos as references and its linked items as companions.</summary>
+    public static CreativeDirection FromLibrary(StyleLibraryStyle style)
+    {
+        var analysis = style.Analysis.ValueKind == System.Text.Json.JsonValueKind.Object ? style.Analysis.GetRawText() : null;
+        var lightweight = StyleLightweightPresentation.Current(style)?.Analysis;
+        var references = StyleHeroPhoto.Ordered(style).Where(photo => !photo.Discarded && photo.Sha256.Length > 0)
+            .Select(photo => new ShootReferenceImage(style.StyleId, photo.Sha256, photo.Mime, "", photo.PhotoId,
+                photo.Summary, photo.EffectiveReferenceRoles.FirstOrDefault()))
+            .ToArray();
+        return new(style.StyleId, style.Name, CreativeDirectionKind.Style, references, analysis,
+            lightweight is null ? null : StylePhotoBrief.From(lightweight), style.Summary, style.Vibes,
+            style.ItemPolicy is null ? null : string.Join(";", style.ItemPolicy.Select(pair => pair.Key + "=" + pair.Value)),
+            null, false, style.StyleId, StyleCompanionBinding.ItemsFromStyle(style));
+    }
 
-    /// <summary>A brief the user's reference photos gave, of a public style when <paramref name="publicId"/> names one.</summary>
-    public static CreativeDirection UserBrief(string name, StylePhotoBrief brief, IReadOnlyList<ShootReferenceImage> references, string? summary,
-        IReadOnlyList<StyleLibraryItem>? companions, string? publicId, bool isPublic) =>
-        new(publicId ?? name, name, CreativeDirectionKind.ReferenceStyle, references, brief, summary ?? brief.Summary, null, null, null, default,
-            isPublic, publicId, companions);
+    /// <summary>A style written from reference photos (the user's own, or a public style's).</summary>
+    public static CreativeDirection UserBrief(string name, StylePhotoBrief brief, IReadOnlyList<ShootReferenceImage> references,
+        string? analysis, IReadOnlyList<StyleLibraryItem>? companions, string? libraryStyleId, bool isPublic) =>
+        new(libraryStyleId ?? "brief:" + name, name, CreativeDirectionKind.ReferenceStyle, references, analysis, brief,
+            brief.Summary, brief.StyleKeywords, null, null, isPublic, libraryStyleId, companions);
 
-    /// <summary>The catalog product alone, named <paramref name="name"/>.</summary>
-    public static CreativeDirection Catalog(string name, StylePhotoBrief? brief, string? summary, IReadOnlyList<ShootReferenceImage>? references) =>
-        new(name, name, CreativeDirectionKind.Catalog, references ?? [], brief, summary, null, null, null, default, false, null, null);
+    /// <summary>A catalog look without a style: only its name and what the catalog says.</summary>
+    public static CreativeDirection Catalog(string name, string? analysis, StylePhotoBrief? brief,
+        IReadOnlyList<ShootReferenceImage>? references) =>
+        new("catalog:" + name, name, CreativeDirectionKind.Catalog, references ?? [], analysis, brief, brief?.Summary,
+            brief?.StyleKeywords, null, null, false, null, null);
 }
