@@ -33,7 +33,7 @@ public sealed partial class DetailProductionPage : Page
     /// Per-folder state for one product: its paths, scan and facts results, outputs, and the
     /// controls of its card; AccountScope is copied from the page when the state is created.
     /// </summary>
-    private sealed class ProductState(DetailProductionPage owner, string folder, string work)
+    private sealed partial class ProductState(DetailProductionPage owner, string folder, string work)
     {
         public string Folder { get; } = folder;
         public string Work { get; } = work;
