@@ -118,7 +118,7 @@ public sealed partial class DetailProductionPage : Page
             picker.SuggestedStartLocation = Windows.Storage.Pickers.PickerLocationId.PicturesLibrary;
             picker.FileTypeFilter.Add(".png"); picker.FileTypeFilter.Add(".jpg");
             picker.FileTypeFilter.Add(".jpeg"); picker.FileTypeFilter.Add(".webp");
-            InitializeWithWindow.Initialize(picker, WindowNative.GetWindowHandle(App.MainWindowInstance!));
+            InitializeWithWindow.Initialize(picker, WindowNative.GetWindowHandle(App.Window!));
             var source = await picker.PickSingleFileAsync(); if (source == null) return;
             // The random name stops the preview from clashing with a file that is still open and
             // lets several uploads in one session coexist.

@@ -60,6 +60,7 @@ public sealed partial class DetailProductionPage : Page
         root.Children.Add(grid);
         root.Children.Add(new TextBlock { Text = "排序只影响主图生成，不改详情切片，也不会调用分析模型或扣费。保存后点「重新生成主图」应用。", TextWrapping = TextWrapping.Wrap, FontSize = 11.5, Opacity = .62 });
         foreach (var key in working.Keys) RefreshSummary(key);
+        foreach (var size in MainImageComposer.OutputSizes) RebuildMainOrderList(lists[size.Key], state.MainImages, sourceFiles, working, size.Key, input, RefreshSummary);
         var dialog = new ContentDialog { Title = $"主图顺序 · {state.TaskName}", Content = new ScrollViewer { Content = root, MaxHeight = Math.Max(420, XamlRoot!.Size.Height - 180), VerticalScrollBarVisibility = ScrollBarVisibility.Auto }, PrimaryButtonText = "保存顺序", SecondaryButtonText = "全部恢复自动并保存", CloseButtonText = "取消", DefaultButton = ContentDialogButton.Primary, RequestedTheme = ElementTheme.Dark, XamlRoot = XamlRoot };
         dialog.Resources["ContentDialogBackground"] = Application.Current.Resources["SurfaceSolidBrush"];
         dialog.Resources["ContentDialogCornerRadius"] = new CornerRadius(16);

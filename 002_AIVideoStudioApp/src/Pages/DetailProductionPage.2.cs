@@ -307,7 +307,7 @@ public sealed partial class DetailProductionPage : Page
             && state.MissingRequirements.Count == 0
             && state.Preparation is not null)
         {
-            await RunProductsAsync([state], resumePreparation: false, releaseManualWait: true);
+            await RunProductsAsync([state]);
         }
     }
 

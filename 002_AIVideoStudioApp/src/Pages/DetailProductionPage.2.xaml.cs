@@ -225,7 +225,7 @@ public sealed partial class DetailProductionPage : Page
         // The saved order is used only if its length matches the current source count. Otherwise
         // the sources keep their list order, 0..n-1.
         state.MainImageOrder = savedOrder.Length == sources.Length ? savedOrder : fallbackOrder;
-        MakeMainButton.Content = "重新生成主图";
+        state.MainButton!.Content = "重新生成主图";
         state.Status.Text = "主图顺序已按新的原图清单保存。";
         state.RefreshVisuals();
         PageStatus.Text = $"主图顺序已记录：{state.TaskName}。";
@@ -255,7 +255,7 @@ public sealed partial class DetailProductionPage : Page
             TextWrapping = TextWrapping.Wrap,
             Width = 500
         };
-        var colorPicker = new ColorPicker { Width = 500, IsAlphaEnabled = false, IsAlphaVisible = false, Color = background };
+        var colorPicker = new ColorPicker { Width = 500, IsAlphaEnabled = false, IsAlphaSliderVisible = false, Color = background };
         var preview = new Border { Width = 500, Height = 250, BorderBrush = ThemeBorder(), BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(12), Background = new SolidColorBrush(background) };
         var image = new Image { Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform };
         var sample = SettingsSampleImage();

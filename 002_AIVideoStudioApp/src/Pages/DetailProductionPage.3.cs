@@ -21,7 +21,7 @@ namespace AIVideoStudio.App.Pages
                     bool proceed = true;
                     if (state != 0)
                     {
-                        nwh = new global::AIVideoStudio.App.Pages.DetailProductionPage.akn();
+                        nwh = new global::AIVideoStudio.App.Pages.DetailProductionPage.MainImageSettingsEditor();
                         // The dialog is not built or shown while the page is busy or a quote is
                         // being prepared; the method then completes without touching the settings.
                         if (page._busy || page._quotePreparing)
@@ -143,12 +143,12 @@ namespace AIVideoStudio.App.Pages
                             // The move, release and capture-lost handlers are attached before any
                             // press handler. Capture lost is handled so that a drag or pick
                             // interrupted by the system does not leave state stuck.
-                            this.nwh.canvas.PointerMoved += nwh.nla;
-                            this.nwh.canvas.PointerReleased += nwh.nlb;
-                            this.nwh.canvas.PointerCaptureLost += nwh.nlc;
+                            this.nwh.canvas.PointerMoved += nwh.OnCanvasPointerMoved;
+                            this.nwh.canvas.PointerReleased += nwh.OnCanvasPointerReleased;
+                            this.nwh.canvas.PointerCaptureLost += nwh.OnCanvasPointerCanceled;
                             // Loads the logo (or shows the placeholder) and places it at the
                             // stored position and height. A null path means no logo.
-                            this.nwh.nkx(nwi);
+                            this.nwh.LoadLogo(nwi);
                             // The slider range is 40 to 160 in whole steps. A stored height
                             // outside that range is clamped by the slider when its value is set.
                             var slider = new global::Microsoft.UI.Xaml.Controls.Slider
@@ -161,7 +161,7 @@ namespace AIVideoStudio.App.Pages
                                 Width = 280.0
                             };
                             this.nwh.sizeSlider = slider;
-                            this.nwh.sizeSlider.ValueChanged += nwh.nld;
+                            this.nwh.sizeSlider.ValueChanged += nwh.OnSizeChanged;
                             var positionButtons = new global::Microsoft.UI.Xaml.Controls.StackPanel
                             {
                                 Orientation = global::Microsoft.UI.Xaml.Controls.Orientation.Horizontal,
@@ -177,8 +177,8 @@ namespace AIVideoStudio.App.Pages
                             // own X and Y and not the last loop values.
                             for (int i = 0; i < positionPresets.Length; i++)
                             {
-                                var presetClosure = new global::AIVideoStudio.App.Pages.DetailProductionPage.ako();
-                                presetClosure.nlo = nwh;
+                                var presetClosure = new global::AIVideoStudio.App.Pages.DetailProductionPage.LogoPositionPreset();
+                                presetClosure.editor = nwh;
                                 var preset = positionPresets[i];
                                 presetClosure.x = preset.X;
                                 presetClosure.y = preset.Y;
@@ -189,7 +189,7 @@ namespace AIVideoStudio.App.Pages
                                     FontSize = 11.0
                                 };
                                 global::AIVideoStudio.App.Pages.DetailProductionPage.ApplyButtonStyle(button, "GlassButtonStyle");
-                                button.Click += presetClosure.nlp;
+                                button.Click += presetClosure.OnClick;
                                 positionButtons.Children.Add(button);
                             }
                             // The hex box starts with the normalized background so that its first
@@ -216,8 +216,8 @@ namespace AIVideoStudio.App.Pages
                             {
                                 // A fresh closure per swatch captures that swatch's hex. Reusing
                                 // one closure would make every swatch apply the last colour.
-                                var swatchClosure = new global::AIVideoStudio.App.Pages.DetailProductionPage.akp();
-                                swatchClosure.nlq = nwh;
+                                var swatchClosure = new global::AIVideoStudio.App.Pages.DetailProductionPage.BackgroundSwatch();
+                                swatchClosure.editor = nwh;
                                 string hex = swatchColors[i];
                                 var backgroundSwatch = new global::Microsoft.UI.Xaml.Controls.Button
                                 {
@@ -226,21 +226,21 @@ namespace AIVideoStudio.App.Pages
                                     Padding = new global::Microsoft.UI.Xaml.Thickness(0.0),
                                     CornerRadius = new global::Microsoft.UI.Xaml.CornerRadius(7.0),
                                     Background = new global::Microsoft.UI.Xaml.Media.SolidColorBrush(global::AIVideoStudio.App.Pages.DetailProductionPage.UiColor(hex)),
-                                    BorderBrush = swatchClosure.nlq.cardStroke,
+                                    BorderBrush = swatchClosure.editor.cardStroke,
                                     BorderThickness = new global::Microsoft.UI.Xaml.Thickness(1.0)
                                 };
                                 swatchClosure.captured = hex;
-                                backgroundSwatch.Click += swatchClosure.nlr;
+                                backgroundSwatch.Click += swatchClosure.OnClick;
                                 swatchPanel.Children.Add(backgroundSwatch);
                                 // Each button is kept with its hex, so the selected swatch can be
                                 // highlighted by matching the current background.
-                                swatchClosure.nlq.swatchButtons.Add((backgroundSwatch, hex));
+                                swatchClosure.editor.swatchButtons.Add((backgroundSwatch, hex));
                             }
                             // The swatch highlight is set before the TextChanged handler is
                             // attached, so setting up the initial state does not fire the
                             // text-edit path.
-                            this.nwh.nle();
-                            this.nwh.hexBox.TextChanged += this.nwh.nlg;
+                            this.nwh.UpdateSwatchSelection();
+                            this.nwh.hexBox.TextChanged += this.nwh.OnHexTextChanged;
                             this.nwh.pickButton = new global::Microsoft.UI.Xaml.Controls.Button
                             {
                                 Content = "吸色",
@@ -266,10 +266,10 @@ namespace AIVideoStudio.App.Pages
                             // Sampling starts off. The canvas press handler below branches on it,
                             // choosing between picking a colour and starting a logo drag.
                             this.nwh.sampling = false;
-                            this.nwh.pickButton.Click += this.nwh.nli;
+                            this.nwh.pickButton.Click += this.nwh.OnPickClick;
                             // The press handler is attached only after the pick button exists,
                             // because that same handler serves both the pick and the drag paths.
-                            this.nwh.canvas.PointerPressed += this.nwh.nlk;
+                            this.nwh.canvas.PointerPressed += this.nwh.OnCanvasPointerPressed;
                             var previewHeader = new global::Microsoft.UI.Xaml.Controls.Grid();
                             previewHeader.ColumnDefinitions.Add(new global::Microsoft.UI.Xaml.Controls.ColumnDefinition
                             {
@@ -412,7 +412,7 @@ namespace AIVideoStudio.App.Pages
                                 Foreground = this.nwh.accent,
                                 FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold
                             };
-                            resetButton.Click += this.nwh.nll;
+                            resetButton.Click += this.nwh.OnResetClick;
                             var footerGrid = new global::Microsoft.UI.Xaml.Controls.Grid
                             {
                                 ColumnSpacing = 10.0,
@@ -471,8 +471,8 @@ namespace AIVideoStudio.App.Pages
                                 RequestedTheme = global::Microsoft.UI.Xaml.ElementTheme.Dark,
                                 XamlRoot = page.XamlRoot
                             };
-                            saveButton.Click += this.nwh.nlm;
-                            cancelButton.Click += this.nwh.nln;
+                            saveButton.Click += this.nwh.OnSaveClick;
+                            cancelButton.Click += this.nwh.OnCancelClick;
                             // These resources override the dialog's default background, corner
                             // radius and maximum size so the wider two-column layout fits.
                             this.nwh.dialog.Resources["ContentDialogBackground"] = global::Microsoft.UI.Xaml.Application.Current.Resources["SurfaceSolidBrush"];

@@ -36,10 +36,10 @@ public sealed partial class DetailProductionPage
 
     private const string AutomaticModelFixtureVariable = "AIVIDEO_DETAIL_PRODUCTION_MODEL_FIXTURE";
     private const string SettlementTitle = "分析按次结算，详情页本机排版。";
-    private static string MediaSettingsDirectory => Path.Combine(AppPaths.RootDirectory, "detail-production", "media");
-    private static string MediaSettingsPath => Path.Combine(MediaSettingsDirectory, "settings.json");
-    private static string StoredLogoPath => Path.Combine(MediaSettingsDirectory, "logo.png");
-    private static string SessionPath => Path.Combine(AppPaths.RootDirectory, "detail-production", "session.json");
+    private string MediaSettingsDirectory => Path.Combine(AppPaths.RootDirectory, "detail-production", "media");
+    private string MediaSettingsPath => Path.Combine(MediaSettingsDirectory, "settings.json");
+    private string StoredLogoPath => Path.Combine(MediaSettingsDirectory, "logo.png");
+    private string SessionPath => Path.Combine(AppPaths.RootDirectory, "detail-production", "session.json");
 
     public DetailProductionPage()
     {

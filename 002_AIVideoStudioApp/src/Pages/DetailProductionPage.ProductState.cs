@@ -9,6 +9,7 @@ public sealed partial class DetailProductionPage
     /// <summary>The names the page's fragments use on a product beyond its card and scan state.</summary>
     private sealed partial class ProductState
     {
+        public Dictionary<string, string> Images { get; set; } = [];
         public IReadOnlyList<string> Warnings { get; set; } = [];
         public string? Shop { get; set; }
         public TextBlock Amount => Status!;

@@ -376,7 +376,7 @@ public sealed partial class DetailProductionPage : Page
                     if (state.Facts is not null)
                         DetailProductionFactsStore.Save(state.LegacyFactsPath, prepared.Input, state.Facts);
                     state.Preparation = prepared; state.QuoteError = null;
-                    state.Images = PreparedDetailProductMapper.CreateImages(prepared.Input);
+                    state.Images = new(PreparedDetailProductMapper.CreateImages(prepared.Input));
                     state.Warnings = prepared.Warnings;
                     state.RefreshCard();
                 }

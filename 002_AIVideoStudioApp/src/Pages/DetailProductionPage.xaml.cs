@@ -344,12 +344,12 @@ public sealed partial class DetailProductionPage : Page
                     FontSize = 12,
                 };
                 foreach (var option in ImageRoleOptions)
-                    combo.Items.Add(new ComboBoxItem { Content = option.Label, Tag = option.Code });
+                    combo.Items.Add(new ComboBoxItem { Content = option.Label, Tag = option.Role });
                 // A role code not in ImageRoleOptions makes FindIndex return -1, which is clamped
                 // to the first option.
                 combo.SelectedIndex = Math.Max(
                     0,
-                    Array.FindIndex(ImageRoleOptions, option => option.Code == role.Role));
+                    Array.FindIndex(ImageRoleOptions, option => option.Role == role.Role));
                 // The combos are keyed by ImageId, and the caller reads the user's choices back
                 // from this dictionary.
                 roleCombos[role.ImageId] = combo;

@@ -275,7 +275,7 @@ public sealed partial class DetailProductionPage
         return name.Length <= 80 ? name : name[..80];
     }
 
-    private static Task OpenOutputAsync(string path)
+    private static Task OpenOutputShellAsync(string path)
         => Task.Run(() => Process.Start(new ProcessStartInfo(path) { UseShellExecute = true })!.Dispose());
 
     private static readonly string[] AutoListingOriginalRoles =

@@ -4,7 +4,7 @@ namespace AIVideoStudio.Core.Services;
 /// An account's private detail templates: imported template packs (the images a PSD was compiled
 /// to, such as header.png) kept with a template.json under the account's folder.
 /// </summary>
-public static class PrivateDetailTemplateStore
+public static partial class PrivateDetailTemplateStore
 {
     private static readonly HashSet<string> PackImages = new(StringComparer.OrdinalIgnoreCase) { ".png", ".jpg", ".jpeg" };
 
