@@ -40,7 +40,7 @@ public sealed partial class HistoryPage : Page
         }
     }
 
-    private async System.Threading.Tasks.Task RemoveHistoryAsync(IEnumerable<JobItemViewModel> source)
+    private async System.Threading.Tasks.Task DeleteHistoryAsync(IEnumerable<JobItemViewModel> source)
     {
         var owner = _owner;
         // Updates the list only: source assets and generated output files are never part of history deletion.

@@ -98,7 +98,7 @@ public sealed partial class HistoryPage : Page
         RenderList();
     }
 
-    private async Task<int?> PromptHistoryRegenerateCountAsync(int original)
+    private async Task<int?> PromptRerunCountAsync(int original)
     {
         // The busy flag stops a second prompt from opening while one is pending. The finally block
         // always resets it, even on an exception.

@@ -8,7 +8,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class HistoryPage : Page
 {
-    private async Task OpenTaskLogAsync(JobRecord job)
+    private async Task ShowTaskLogAsync(JobRecord job)
     {
         // Guards against a second click opening another dialog for this page while the first is
         // still loading or showing.

@@ -368,7 +368,7 @@ public sealed partial class HistoryPage : Page
         if (sender is Image { IsLoaded: true } image)
         {
             image.Source = null;
-            OnListThumbnailLoaded(image, new RoutedEventArgs());
+            OnListThumbnail(image, new RoutedEventArgs());
         }
     }
 

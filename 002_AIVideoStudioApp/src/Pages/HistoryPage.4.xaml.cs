@@ -13,6 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Windows.System;
+using DispatcherQueuePriority = Microsoft.UI.Dispatching.DispatcherQueuePriority;
 
 namespace AIVideoStudio.App.Pages;
 
@@ -101,7 +102,7 @@ public sealed partial class HistoryPage : Page
             // 预览未就绪时先放可见占位文字，再叠加缩略图。
             var shotImage = new Image { Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform };
             AttachLocalPreview(path, entry.IsVideo, shotImage, entry,
-                _coverGate, showInlineVideo: false, forceVideoCover: false);
+                _coverGate);
             var tile = new Grid { Width = 76, Height = 104 };
             // The placeholder is added before the image, so a thumbnail loaded later is drawn over
             // it.

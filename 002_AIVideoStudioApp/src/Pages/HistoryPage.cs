@@ -63,7 +63,7 @@ public sealed partial class HistoryPage : Page
             foreach (var item in entries) item.Capture();
             // The fingerprint covers every visible field; when it is unchanged only the rows are
             // refreshed, and the selection and detail panel are left alone.
-            var fingerprint = JsonSerializer.Serialize(entries.Select(j => new { j.Key, j.Title, j.Status, j.Meta, j.ResultHint, j.Canceling, j.Progress, File = j.Actions.Select(a => new { a.Label, a.Description, a.Kind }), Outputs = j.Outputs.ToArray(), j.PreviewPath }));
+            var fingerprint = JsonSerializer.Serialize(entries.Select(j => new { j.Key, j.Title, j.Status, j.Summary, j.ResultHint, j.Progress, Outputs = j.Outputs.ToArray(), j.CoverPath }));
             if (fingerprint == _fingerprint)
             {
                 HistoryCollection.Reconcile(_visibleEntries, entries, entry => entry.Key, (existing, incoming) => existing.RefreshFrom(incoming));
@@ -174,7 +174,7 @@ public sealed partial class HistoryPage : Page
         PropertyChangedEventHandler handler = (_, change) =>
         {
             var target = panel.Tag as string == "actions";
-            if (target ? change.PropertyName == nameof(HistoryEntry.Actions)
+            if (target ? change.PropertyName == "Actions"
                        : change.PropertyName is nameof(HistoryEntry.Outputs)
                                               or nameof(HistoryEntry.Status)
                                               or nameof(HistoryEntry.ResultHint))

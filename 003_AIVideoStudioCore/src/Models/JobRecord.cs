@@ -7,7 +7,7 @@ namespace AIVideoStudio.Core.Models;
 /// inputs, where the cloud task stands and where the results went. Saved in jobs.json
 /// by <see cref="JobStore"/>.
 /// </summary>
-public sealed class JobRecord
+public sealed partial class JobRecord
 {
     public string Id { get; set; } = "";
     /// <summary>The id of the batch plan entry this job was made for (reference batches).</summary>

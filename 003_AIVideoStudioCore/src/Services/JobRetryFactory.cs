@@ -3,7 +3,7 @@ using AIVideoStudio.Core.Models;
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>Whether running a job again could pay twice for a task the cloud may already have.</summary>
-public static class JobRetryFactory
+public static partial class JobRetryFactory
 {
     public static bool HasUnconfirmedVideoSubmission(JobRecord job) => job.VideoSubmissionUnconfirmed;
 
