@@ -118,6 +118,7 @@ public sealed partial class DetailProductionPage
 
     private void OnTemplateEditorClick(object sender, RoutedEventArgs e) => OpenTemplateEditor();
     private async void OnMediaSettingsClick(object sender, RoutedEventArgs e) => await ShowMediaSettingsAsync();
+    private async void OnMainImageLogoClick(object sender, RoutedEventArgs e) => await ShowMainImageLogoSettingsAsync();
     private void OnTrimBatchClick(object sender, RoutedEventArgs e) => BatchHandleOverLimitAsync();
 
     private bool _productWorkflowBusy => _busy || _quotePreparing;

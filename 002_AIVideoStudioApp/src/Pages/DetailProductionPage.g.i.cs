@@ -25,6 +25,8 @@ namespace AIVideoStudio.App.Pages
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Button MediaSettingsButton;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button MainImageLogoButton;
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Button CompactButton;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Button ClearButton;
@@ -78,6 +80,7 @@ namespace AIVideoStudio.App.Pages
             BrandSettingsButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("BrandSettingsButton");
             MainImageSettingsButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("MainImageSettingsButton");
             MediaSettingsButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("MediaSettingsButton");
+            MainImageLogoButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("MainImageLogoButton");
             CompactButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("CompactButton");
             ClearButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("ClearButton");
             SelectAllCheckBox = (global::Microsoft.UI.Xaml.Controls.CheckBox)FindName("SelectAllCheckBox");
@@ -100,6 +103,7 @@ namespace AIVideoStudio.App.Pages
             BrandSettingsButton.Click += BrandSettingsClick;
             MainImageSettingsButton.Click += MainImageSettingsClick;
             MediaSettingsButton.Click += OnMediaSettingsClick;
+            MainImageLogoButton.Click += OnMainImageLogoClick;
             CompactButton.Click += OnToggleCompact;
             ClearButton.Click += OnClear;
             SelectAllCheckBox.Click += OnSelectAllClick;
