@@ -231,7 +231,7 @@ public sealed partial class DetailProductionPage : Page
             Title = reviewOnly
                 ? "核对资料 · " + state.TaskName
                 : ((manualSeed && fillingFacts) ? "手动填写资料 · " + state.TaskName : "补充 / 修改资料 · " + state.TaskName),
-            Content = new ScrollViewer { Content = panel, MaxHeight = 600, VerticalScrollBarVisibility = ScrollBarVisibility.Auto },
+            Content = _detailScroll = new ScrollViewer { Content = panel, MaxHeight = 600, VerticalScrollBarVisibility = ScrollBarVisibility.Auto },
             PrimaryButtonText = (reviewOnly || (manualSeed && fillingFacts)) ? "保存资料" : "保存并重试",
             SecondaryButtonText = (reviewOnly || (manualSeed && fillingFacts)) ? string.Empty : "仅保存",
             CloseButtonText = "取消",

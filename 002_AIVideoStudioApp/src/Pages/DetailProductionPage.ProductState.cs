@@ -12,14 +12,14 @@ public sealed partial class DetailProductionPage
         public Dictionary<string, string> Images { get; set; } = [];
         public IReadOnlyList<string> Warnings { get; set; } = [];
         public string? Shop { get; set; }
-        public TextBlock Amount => Status!;
+        public TextBlock Amount => PhaseText!;
         public int[] MainImageOrder { get; set; } = [];
         public int PreviewIndex { get; set; }
         public int SelectedIndex { get; set; }
         public AssetReadiness Readiness => Input == null && ScanError == null ? AssetReadiness.Detecting : AssetReadiness.Ready;
         public string? QueuedMainOnlyAction { get; set; }
         public string? QueuedFlowAction { get; set; }
-        public bool IsGenerationArmed => QueuedFlowAction != null || QueuedMainOnlyAction != null;
+        public bool IsGenerationArmed => owner._busy;
         public string? LastOutputFolder => OutputDirectory;
         public string? LastZipPath => ArchivePath;
     }
