@@ -64,6 +64,7 @@ public sealed partial class PrintCenterPage : Page
     private async Task ProbeVisualWorkbenchAsync(string output)
     {
         var checks = new List<object>();
+        Task Shot(string name) => new VisualProbe { page = this, output = output, checks = checks }.CaptureAsync(name);
         try
         {
             // Starts from a fixed state: first blank, first design, no colours or faces, front

@@ -33,7 +33,7 @@ public sealed partial class PrintCenterPage : Page
         // only shows a warning.
         _ = LoadGroups(groups);
         var code = Field("成品款号", S(s, "code")); code.IsReadOnly = true;
-        var createGroup = Action("＋ 新建分组", async () => { }, enabled: false);
+        var createGroup = Action("＋ 新建分组", () => CreateGroupAsync(groups));
         var summary = Stack(
             Label("商品信息", 19),
             name,
@@ -56,7 +56,7 @@ public sealed partial class PrintCenterPage : Page
         summary.Children.Add(result);
         _body.Children.Add(Columns((StyleSummary(), 1), (Scroll(summary), 1.5)));
         // Saving is offered only to users who may develop, and only once the style is confirmed.
-        Footer("确认存入商品中心 →", async () => await SaveCurrentStyle(), _canDevelop && S(_style, "status") == "confirmed", "上一步", ShowDevelop);
+        Footer("确认存入商品中心 →", () => SaveToCatalogAsync(groups, name, result), _canDevelop && S(_style, "status") == "confirmed", "上一步", ShowDevelop);
         FooterSummary($"{A(s, "colors").Length} 个颜色 · {A(s, "previews").Length} 张商品图");
     }
 
@@ -162,10 +162,10 @@ public sealed partial class PrintCenterPage : Page
                 var prepared = await Task.Run(() => PrepareArt(bytes));
                 if (prepared is {} ready)
                 {
-                    artwork = await DecodeBitmap(ready.Png);
+                    artwork = await BitmapFromBytesAsync(ready.Png);
                     traceScale = ready.Scale;
                 }
-                else artwork = await DecodeBitmap(bytes);
+                else artwork = await BitmapFromBytesAsync(bytes);
             }
             Check();
             if (!Current()) return;
@@ -181,7 +181,7 @@ public sealed partial class PrintCenterPage : Page
             var scaleY = blank.PixelHeight / imageHeight;
             // The printable box alternates x and y values, so even indexes take the horizontal
             // scale and odd ones the vertical scale.
-            var box = l ? A(geo, "printable_box").Select((v, i) => v.D() * (i % 2 == 0 ? scaleX : scaleY)).ToArray() : new[] { 0.0, 0.0, (double)blank.PixelWidth, (double)blank.PixelHeight };
+            var box = l ? A(geo, "printable_box").Select((v, i) => Num(v) * (i % 2 == 0 ? scaleX : scaleY)).ToArray() : new[] { 0.0, 0.0, (double)blank.PixelWidth, (double)blank.PixelHeight };
             editor.SetImages(blank, l ? artwork : null, blank.PixelWidth, blank.PixelHeight, traceScale,
                 l ? double.Parse(S(geo, "center_x")) * scaleX : blank.PixelWidth / 2,
                 l ? double.Parse(S(geo, "neck_y")) * scaleY : 0,
@@ -269,12 +269,12 @@ public sealed partial class PrintCenterPage : Page
         if (_placementImages.TryGetValue(id, out var cached)) return cached;
         var bytes = await _client.FileAsync(id, _life.Token);
         Check();
-        return _placementImages[id] = await DecodeBitmap(bytes);
+        return _placementImages[id] = await BitmapFromBytesAsync(bytes);
     }
 
     private async Task ShowAiDevelopment()
     {
-        var design = await ShowAiWorkspaceAsync();
+        var design = await Show();
         if (UsableDesign(design))
         {
             var changedDesign = S(_design, "id") != S(design, "id");

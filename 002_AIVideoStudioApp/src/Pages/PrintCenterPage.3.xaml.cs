@@ -239,7 +239,7 @@ public sealed partial class PrintCenterPage : Page
                 App.Window.AppWindow.Resize(size);
                 await Task.Delay(300);
                 await ShowAiDevelopment();
-                await ShowCleanup();
+                await Clean();
             }
             await File.WriteAllTextAsync(Path.Combine(output, "evidence.json"),
                 System.Text.Json.JsonSerializer.Serialize(records, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));

@@ -18,10 +18,10 @@ public sealed partial class PrintCenterPage : Page
     /// </summary>
     private UIElement StyleLibrary()
     {
-        var search = UiFactory.Search("搜索名称或款号");
+        var search = Search("搜索名称或款号");
         var filter = "all";
         var chips = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
-        var count = UiFactory.Quiet("");
+        var count = Quiet("");
         var cardWidth = 280d;
         var lastCardsWidth = 0d;
         var cards = new GridView { SelectionMode = ListViewSelectionMode.None, IsItemClickEnabled = false, Padding = new Thickness(0, 0, 0, 14) };
@@ -132,7 +132,7 @@ public sealed partial class PrintCenterPage : Page
                     Padding = new Thickness(8),
                     Height = 170
                 });
-                var badge = Badge(status);
+                var badge = StatusBadge(status);
                 badge.HorizontalAlignment = HorizontalAlignment.Left;
                 badge.VerticalAlignment = VerticalAlignment.Top;
                 badge.Margin = new Thickness(8);
@@ -143,7 +143,7 @@ public sealed partial class PrintCenterPage : Page
                 title.FontWeight = FontWeights.SemiBold;
                 var meta = Quiet($"{(S(payload, "code").Length > 0 ? $"款号 {S(payload, "code")}" : "未填写款号")} · {A(payload, "colors").Length} 色", 12);
                 var blank = S(payload.TryField("blank_snapshot"), "name");
-                var detail = string.Join(" · ", new[] { blank.Length > 0 ? $"胚衫 {blank}" : "", RelativeTime(s) }.Where(x => x.Length > 0));
+                var detail = string.Join(" · ", new[] { blank.Length > 0 ? $"胚衫 {blank}" : "", UpdatedText(s) }.Where(x => x.Length > 0));
                 var main = new StackPanel { Spacing = 5, Children = { title, meta } };
                 if (detail.Length > 0) main.Children.Add(Quiet(detail, 11));
                 // For trashed styles the same open path serves as restore; Development itself does
@@ -153,7 +153,7 @@ public sealed partial class PrintCenterPage : Page
                 FrameworkElement actions = open;
                 if (status != "trashed")
                 {
-                    var trash = Action("移入回收站", () => Trash(S(s, "id")), false);
+                    var trash = Action("移入回收站", () => TrashStyleAsync(s), false);
                     trash.MinHeight = 34; trash.FontSize = 13; trash.Padding = new Thickness(10, 4, 10, 4);
                     actions = Row((open, 1), (trash, -1));
                 }
@@ -188,16 +188,16 @@ public sealed partial class PrintCenterPage : Page
                 host.Children.Add(content);
             }
         }
-        var toolbar = SurfaceCard(new Grid { ColumnSpacing = 12, ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1.6, GridUnitType.Star), MinWidth = 260 }, new ColumnDefinition{Width=new GridLength(1.05,GridUnitType.Star),MinWidth=190}, new ColumnDefinition { Width = GridLength.Auto } }, Children = { search, Field("筛选状态", chips, chipsLabel: true), Primary("新建款式", () => Show("develop")) } }, 18);
+        var toolbar = SurfaceCard(new Grid { ColumnSpacing = 12, ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1.6, GridUnitType.Star), MinWidth = 260 }, new ColumnDefinition{Width=new GridLength(1.05,GridUnitType.Star),MinWidth=190}, new ColumnDefinition { Width = GridLength.Auto } }, Children = { search, Field("筛选状态", chips, chipsLabel: true), Action("新建款式", () => Show("develop"), true) } }, 18);
         // Children are placed by index, so the order search, filter field, new-style button must
         // match columns 0–2.
-        for (var c = 0; c < 3; c++) Grid.SetColumn(((Grid)toolbar.Child).Children[c], c);
+        for (var c = 0; c < 3; c++) Grid.SetColumn((FrameworkElement)((Grid)toolbar.Child).Children[c], c);
         host.Children.Add(new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = cards });
         RenderStyles(); RenderCards();
         search.TextChanged += (_, _) => RenderCards();
         // Re-layout only when the width moves by more than 20 pixels; smaller jitters would
         // rebuild every card on each resize tick.
         cards.SizeChanged += (_, _) => { if (Math.Abs(cards.ActualWidth - lastCardsWidth) > 20) { lastCardsWidth = cards.ActualWidth; RenderCards(); } };
-        return UiFactory.Stack(toolbar, count, host);
+        return Stack(toolbar, count, host);
     }
 }

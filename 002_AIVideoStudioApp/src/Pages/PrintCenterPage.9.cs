@@ -49,7 +49,7 @@ public sealed partial class PrintCenterPage : Page
         _notice.IsOpen = true;
         // Clear first so the new footer buttons replace the old ones instead of piling up.
         _footer.Children.Clear();
-        Footer("打开商品中心", () => { App.ViewModel?.RequestNavigation("garments"); return Task.CompletedTask; }, true, "返回开发款式", () => App.ViewModel?.GoDevelopmentAsync() ?? Nav<DevelopmentPage>());
+        Footer("打开商品中心", () => { App.ViewModel?.RequestNavigation("garments"); return Task.CompletedTask; }, true, "返回开发款式", () => App.ViewModel?.GoDevelopmentAsync() ?? Task.CompletedTask);
     }
 
     private static async Task<BitmapImage> BitmapFromBytesAsync(byte[] bytes)

@@ -169,11 +169,11 @@ public sealed partial class PrintCenterPage
             _style = default; _screen = "develop"; _design = await Api("designs/" + ids[0]); SaveFace();
             // Each width is rendered and given 700 ms to settle before the library dialog is shown
             // at that size.
-            ResizeForProbe(1366, 768); Render(); await Task.Delay(700);
+            Size(1366, 768); Render(); await Task.Delay(700);
             await ShowDesignLibrary();
-            ResizeForProbe(860, 800); Render(); await Task.Delay(700);
+            Size(860, 800); Render(); await Task.Delay(700);
             await ShowDesignLibrary();
-            ResizeForProbe(1920, 1080); Render(); await Task.Delay(700);
+            Size(1920, 1080); Render(); await Task.Delay(700);
             await ShowDesignLibrary();
             string resultPath = Path.Combine(output, "design-trash-qa.json");
             string serialized = JsonSerializer.Serialize(checks, new JsonSerializerOptions { WriteIndented = true });

@@ -43,7 +43,7 @@ public sealed partial class PrintCenterPage : Page
  /// first active blank is picked. Without design-trash support, a selected design that no longer
  /// appears in the list is cleared.
  /// </summary>
- async Task Reload(){var c=await Api("capabilities");_canLSize=A(c,"features").Any(x=>x.ToString()=="l-size-calibration-v3");_canDesignTrash=A(c,"features").Any(x=>x.ToString()=="design-trash-v1");_canPrintBrands=A(c,"features").Any(x=>x.ToString()=="print-brand-v1");_canReferenceAnalysis=A(c,"features").Any(x=>x.ToString()=="print-reference-analysis-v1");_canDevelop=S(c,"canDevelopPrint")=="True";_canManage=S(c,"canManageBlanks")=="True";c=await Api("blanks");_blanks=A(c,"items").ToList();c=await Api("designs");_designs=A(c,"items").ToList();c=await Api("styles?include_trashed=true");_styles=A(c,"items").ToList();var selectedBlankId=S(_blank,"id");_blank=selectedBlankId.Length==0?_blanks.FirstOrDefault(x=>S(x,"status")=="active"):_blanks.FirstOrDefault(x=>S(x,"id")==selectedBlankId);if(_canDesignTrash)await RefreshDraftDesignStatus();else if(_design.ValueKind==JsonValueKind.Object&&!_designs.Any(x=>S(x,"id")==S(_design,"id"))){_design=default;}}
+ async Task Reload(){var c=await Api("capabilities");_canLSize=A(c,"features").Any(x=>x.ToString()=="l-size-calibration-v3");_canDesignTrash=A(c,"features").Any(x=>x.ToString()=="design-trash-v1");_canPrintBrands=A(c,"features").Any(x=>x.ToString()=="print-brand-v1");_canReferenceAnalysis=A(c,"features").Any(x=>x.ToString()=="print-reference-analysis-v1");_canDevelop=S(c,"canDevelopPrint")=="True";_canManage=S(c,"canManageBlanks")=="True";c=await Api("blanks");_blanks=A(c,"items").ToList();c=await Api("designs");_designs=A(c,"items").ToList();c=await Api("styles?include_trashed=true");_styles=A(c,"items").ToList();var selectedBlankId=S(_blank,"id");_blank=selectedBlankId.Length==0?_blanks.FirstOrDefault(x=>S(x,"status")=="active"):_blanks.FirstOrDefault(x=>S(x,"id")==selectedBlankId);if(_canDesignTrash)await ForgetTrashedDesignsAsync();else if(_design.ValueKind==JsonValueKind.Object&&!_designs.Any(x=>S(x,"id")==S(_design,"id"))){_design=default;}}
  void Header()
  {
   // The shared progress ring is detached from its old row first, because an element can have only
@@ -74,7 +74,7 @@ public sealed partial class PrintCenterPage : Page
  void Render()
  {
   Header();_body.Children.Clear();_body.ColumnDefinitions.Clear();_body.RowDefinitions.Clear();_footer.Children.Clear();
-  switch(_screen){case"develop":Develop();break;case"confirm":ConfirmView();break;case"export":ExportView();break;case"styles":Styles();break;default:Blanks();break;}
+  switch(_screen){case"develop":Develop();break;case"confirm":ConfirmView();break;case"export":ExportView();break;case"styles":_body.Children.Add(StyleLibrary());break;default:Blanks();break;}
  }
  void Footer(string title,Func<Task> next,bool enabled=true,string?secondary=null,Func<Task>?back=null)
  {
@@ -110,7 +110,7 @@ public sealed partial class PrintCenterPage : Page
  static string FirstFile(JsonElement blank)=>S(A(P(blank),"variants").FirstOrDefault().TryField("front"),"file_id");
  void Blanks()
  {
-  var search=new TextBox{PlaceholderText="搜索胚衫名称、款号或供应商",MinWidth=170};var category=Select("",["全部类别","上装","下装","连身服装","套装"]);category.Width=115;var archived=new CheckBox{Content="含归档"};var import=new Button{Content="导入胚衫（AI分析）",MinHeight=38};import.Click+=async(_,_)=>await ImportBlank();
+  var search=new TextBox{PlaceholderText="搜索胚衫名称、款号或供应商",MinWidth=170};var category=Select("",["全部类别","上装","下装","连身服装","套装"]);category.Width=115;var archived=new CheckBox{Content="含归档"};var import=new Button{Content="导入胚衫（AI分析）",MinHeight=38};import.Click+=async(_,_)=>await ImportBlankBatchAsync();
   var filters=Row((search,1d),(category,-1d),(archived,-1d),(import,-1d));
   var cards=new GridView{IsItemClickEnabled=true,SelectionMode=ListViewSelectionMode.None};cards.ItemsPanel=(ItemsPanelTemplate)Microsoft.UI.Xaml.Markup.XamlReader.Load("<ItemsPanelTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'><ItemsWrapGrid Orientation='Horizontal' MaximumRowsOrColumns='3'/></ItemsPanelTemplate>");
   var details=new StackPanel{Spacing=12};double cardWidth=210;
@@ -122,7 +122,7 @@ public sealed partial class PrintCenterPage : Page
    // sorted by created_at compared as strings, newest first.
    var q=search.Text.Trim();var k=category.SelectedItem?.ToString()??"全部类别";var rows=_blanks.Where(x=>k=="全部类别"||Catalog(x)==k).Where(x=>archived.IsChecked==true||S(x,"status")=="active").Where(x=>q.Length==0||S(x,"name").Contains(q,StringComparison.OrdinalIgnoreCase)||S(P(x),"article_no").Contains(q,StringComparison.OrdinalIgnoreCase)||S(x,"supplier").Contains(q,StringComparison.OrdinalIgnoreCase)).OrderByDescending(x=>S(x,"created_at"));
    foreach(var blank in rows)cards.Items.Add(BlankCard(blank,_blank.ValueKind==JsonValueKind.Object&&S(_blank,"id")==S(blank,"id"),cardWidth,async()=>{_blank=blank;await Show("blanks");}));
-   BlankDetails(details);
+   this.details=details;ShowBlank();
   }
   // Card width is a third of the panel less 10 px, kept between 180 and 210. For example, a 600 px
   // panel gives 196. Every resize rebuilds the cards.
@@ -131,6 +131,6 @@ public sealed partial class PrintCenterPage : Page
   _body.Children.Add(Columns((list,2.4),(Scroll(details),1d)));
   // Developing needs the permission and a selected blank that is active, so an archived blank can
   // be viewed but not used.
-  Footer("用这件胚衫开发 →",Move,_canDevelop&&_blank.ValueKind==JsonValueKind.Object&&S(_blank,"status")=="active");FooterSummary(_blank.ValueKind==JsonValueKind.Object?"已选："+S(P(_blank),"name"):"胚衫库独立管理，成品款式存入商品中心");
+  Footer("用这件胚衫开发 →",ShowDevelop,_canDevelop&&_blank.ValueKind==JsonValueKind.Object&&S(_blank,"status")=="active");FooterSummary(_blank.ValueKind==JsonValueKind.Object?"已选："+S(P(_blank),"name"):"胚衫库独立管理，成品款式存入商品中心");
  }
 }
