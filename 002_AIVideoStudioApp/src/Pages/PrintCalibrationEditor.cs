@@ -19,7 +19,7 @@ using Core = AIVideoStudio.Core.Services;
 /// Canvas editor for calibration lines and the printable box. All stored values are in image
 /// pixels; only drawing converts them to screen space through scale, ox and oy.
 /// </summary>
-internal sealed class PrintCalibrationEditor : Grid
+internal sealed partial class PrintCalibrationEditor : Grid
 {
     private readonly Canvas canvas = new() { Background = new SolidColorBrush(Colors.Transparent) };
     private readonly Image image = new() { Stretch = Stretch.Fill, IsHitTestVisible = false };

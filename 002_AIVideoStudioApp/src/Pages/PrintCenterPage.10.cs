@@ -36,8 +36,8 @@ namespace AIVideoStudio.App.Pages
 					// Prompts are captured and snapshots saved before applying, so both branches
 					// keep the current text; an unfinished job is waited on first, not
 					// regenerated.
-					if (S(j, "status") == "succeeded"){ _prompts[0] = _promptBox.Text; _prompts[1] = _namesPrompt?.Text ?? ""; SaveSnapshots(); ApplyResult(j); }
-					else { var x = await WaitJob(S(j, "id")); _prompts[0] = _promptBox.Text; _prompts[1] = _namesPrompt?.Text ?? ""; SaveSnapshots(); ApplyResult(x); }
+					if (S(j, "status") == "succeeded"){ _prompts[0] = _promptBox.Text; _prompts[1] = _namesPrompt?.Text ?? ""; RememberEdit(); ApplyResult(j); }
+					else { var x = await WaitJob(S(j, "id")); _prompts[0] = _promptBox.Text; _prompts[1] = _namesPrompt?.Text ?? ""; RememberEdit(); ApplyResult(x); }
 				};
 			}
 			if (A(jobs, "items").Length == 0) stack.Children.Add(Label("暂无生成任务。", 14));

@@ -161,6 +161,7 @@ public sealed partial class PrintCenterPage : Page
         SupplierImportStyle? currentStyle = null;
         bool rendering = false;
         ContentDialog? dialog = null;
+        var console = new bls { session = session, tzl = this, sourceInfo = sourceInfo, reviewStatus = reviewStatus, imageGrid = imageGrid, styleChoices = styleChoices, phaseProgress = phaseProgress, phaseText = phaseText, stopTask = stopTask, summary = summary };
         foreach (var style in plan.Styles)
         {
             var itemGrid = new Grid { ColumnSpacing = 8, HorizontalAlignment = HorizontalAlignment.Stretch };
@@ -182,12 +183,12 @@ public sealed partial class PrintCenterPage : Page
             // carries the user's choices.
             check.Checked += (_, _) => style.Selected = true;
             check.Unchecked += (_, _) => style.Selected = false;
-            UpdateBlankStatusText(style);
+            console.tzn(style);
         }
         styleList.SelectionChanged += (_, __) =>
         {
             if (styleList.SelectedItem is not ListViewItem { Tag: SupplierImportStyle style }) return;
-            currentStyle = style; ShowBlankStyle(style);
+            currentStyle = style; console.tzm(style);
         };
         // Selecting index 0 fires SelectionChanged, which sets currentStyle before either bulk
         // button can be pressed. With no styles, currentStyle stays null and the buttons do
@@ -200,14 +201,14 @@ public sealed partial class PrintCenterPage : Page
             // After a bulk change to the faces, the row's count text and the import marks are
             // refreshed so the list matches the face selections.
             if (styleChoices.TryGetValue(style, out var row)) row.Status.Text = StyleCountText(style);
-            RebuildImportMarks();
+            console.tzo();
         };
         clearSelected.Click += (_, __) =>
         {
             var style = currentStyle; if (style == null) return;
             foreach (var face in style.Faces) face.Selected = false;
             if (styleChoices.TryGetValue(style, out var row)) row.Status.Text = StyleCountText(style);
-            RebuildImportMarks();
+            console.tzo();
         };
 
         var scrollHost = new ScrollViewer
@@ -233,22 +234,22 @@ public sealed partial class PrintCenterPage : Page
         dialog.Resources["ContentDialogMaxHeight"] = Math.Max(300, XamlRoot.Size.Height - 32);
         _blankImportDialog = dialog;
         _blankImportTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
-        _blankImportTimer.Tick += (_, __) => ShowBlankImportProgressMove();
+        _blankImportTimer.Tick += (_, __) => console.tzp();
         stopTask.Click += (_, __) =>
         {
             // Cancelling only signals the running analysis. The log text says it waits for the
             // current face to finish, so the bar is hidden before the work actually stops.
-            _blankImportNode?.Cts.Cancel();
-            Log("正在等待当前面完成后停止智能分析...", -1);
-            HideBlankImportProgress();
+            session.Stop();
+            reviewStatus.Text = "正在等待当前面完成后停止智能分析...";
+            console.tzp();
         };
-        dialog.PrimaryButtonClick += (_, args) => OnBlankImportPrimaryClick(session, args);
-        dialog.SecondaryButtonClick += (_, args) => OnBlankImportSecondaryClick(session, args);
-        dialog.Closed += (_, __) => OnBlankImportClosed();
+        dialog.PrimaryButtonClick += console.CloseButtonClick;
+        dialog.SecondaryButtonClick += console.PrimaryButtonClick;
+        dialog.Closed += console.DialogClosed;
 
         // An empty plan still renders, using a blank style, so the image area is never left unset.
-        ShowBlankStyle(plan.Styles.FirstOrDefault() ?? new SupplierImportStyle());
-        RebuildImportMarks();
+        console.tzm(plan.Styles.FirstOrDefault() ?? new SupplierImportStyle());
+        console.dialog = dialog; console.tzo(); console.tzp();
         // The timer starts only after the handlers are wired. It drives progress updates every 250
         // ms while the dialog is open.
         _blankImportTimer.Start();

@@ -30,18 +30,18 @@ public sealed partial class PrintCenterPage : Page
         var strength=Select("变形强度","轻融合","中融合","深融合");
         var isDefault=new CheckBox{Content="设为默认品牌"};
         var logoPreview=new Border{Width=72,Height=72,Background=Ink(32,32,36),BorderBrush=Line,BorderThickness=new Thickness(1),CornerRadius=new CornerRadius(8),Child=Label("未上传",11)};
-        var logoId="";var editingId="";var deleteId="";
+        var brands=new BrandManager{page=this,status=status,name=name,brandText=brandText,style=style,strength=strength,isDefault=isDefault,logoPreview=logoPreview,items=items,list=list,logoId="",editingId="",deleteId=""};
         var editor=new StackPanel{Spacing=10,Visibility=Visibility.Collapsed};
         var save=new Button{Content="保存品牌",MinHeight=36};
         var cancel=new Button{Content="取消",MinHeight=36};
         // The picker must be given the window handle before it opens, otherwise it has no owner
         // window. The logo preview updates only after the upload returns an id.
-        var pick=new Button{Content="上传透明 Logo",MinHeight=34};pick.Click+=async(_,_)=>{var p=new Windows.Storage.Pickers.FileOpenPicker();WinRT.Interop.InitializeWithWindow.Initialize(p,WinRT.Interop.WindowNative.GetWindowHandle(Microsoft.UI.Xaml.Window.Current));p.FileTypeFilter.Add(".png");var f=await p.PickSingleFileAsync();if(f==null)return;var j=await _client.UploadAsync(f.Path,_life.Token);Check();logoId=S(j,"id");logoPreview.Child=new Image{Source=await ReadBitmap(logoId),Stretch=Stretch.Uniform,Width=58,Height=58};};
+        var pick=new Button{Content="上传透明 Logo",MinHeight=34};pick.Click+=async(_,_)=>{var p=new Windows.Storage.Pickers.FileOpenPicker();WinRT.Interop.InitializeWithWindow.Initialize(p,WinRT.Interop.WindowNative.GetWindowHandle(Microsoft.UI.Xaml.Window.Current));p.FileTypeFilter.Add(".png");var f=await p.PickSingleFileAsync();if(f==null)return;var j=await _client.UploadAsync(f.Path,_life.Token);Check();brands.logoId=S(j,"id");logoPreview.Child=new Image{Source=await ReadBitmap(brands.logoId),Stretch=Stretch.Uniform,Width=58,Height=58};};
         // An empty editingId means a new brand and is sent as POST to "brands". Otherwise the
         // brand is updated with PUT at "brands/{id}". The fields are cleared only after the
         // request succeeds, so a failed save keeps the user's input.
-        save.Click+=async(_,_)=>{try{string path=editingId.Length==0?"brands":"brands/"+editingId;string method=editingId.Length==0?"POST":"PUT";var result=await Api(path,new{name=name.Text,logo_id=logoId,brand_text=brandText.Text,style_rule="自动融合印花",deformation_style=Selected(style),deformation_strength=Selected(strength),is_default=isDefault.IsChecked==true},method);name.Text="";logoId="";editingId="";brandText.Text="";logoPreview.Child=Label("未上传",11);status.IsOpen=true;status.Severity=InfoBarSeverity.Success;status.Message="品牌已保存";Reload();await Show();}catch(Exception e){status.IsOpen=true;status.Message=Message(e).Split('\n')[0];}};
-        cancel.Click+=(_,_)=>{editingId="";name.Text="";logoId="";brandText.Text="";logoPreview.Child=Label("未上传",11);editor.Visibility=Visibility.Collapsed;};
+        save.Click+=async(_,_)=>{try{string path=brands.editingId.Length==0?"brands":"brands/"+brands.editingId;string method=brands.editingId.Length==0?"POST":"PUT";var result=await Api(path,new{name=name.Text,logo_id=brands.logoId,brand_text=brandText.Text,style_rule="自动融合印花",deformation_style=new[]{"follow","warp","handmade","deconstruct"}[Math.Max(0,style.SelectedIndex)],deformation_strength=new[]{"light","medium","deep"}[Math.Max(0,strength.SelectedIndex)],is_default=isDefault.IsChecked==true},new HttpMethod(method));name.Text="";brands.logoId="";brands.editingId="";brandText.Text="";logoPreview.Child=Label("未上传",11);status.IsOpen=true;status.Severity=InfoBarSeverity.Success;status.Message="品牌已保存";Reload();await brands.LoadAsync();}catch(Exception e){status.IsOpen=true;status.Message=e.Message.Split('\n')[0];}};
+        cancel.Click+=(_,_)=>{brands.editingId="";name.Text="";brands.logoId="";brandText.Text="";logoPreview.Child=Label("未上传",11);editor.Visibility=Visibility.Collapsed;};
         editor.Children.Add(Label("品牌资料",16));editor.Children.Add(name);editor.Children.Add(Row((logoPreview,-1),(pick,-1)));editor.Children.Add(brandText);editor.Children.Add(style);editor.Children.Add(strength);editor.Children.Add(isDefault);editor.Children.Add(Row((cancel,1),(save,1)));
         var head=new StackPanel{Spacing=12};head.Children.Add(Quiet("每个客户最多 3 个品牌；logo 建议透明 PNG。AI 生成印花时可多选品牌，每个品牌生成 1 张。"));
         head.Children.Add(new ScrollViewer{Content=list,VerticalScrollBarVisibility=ScrollBarVisibility.Auto,MaxHeight=360});
@@ -51,7 +51,7 @@ public sealed partial class PrintCenterPage : Page
         var dialog=new ContentDialog{Title="品牌管理",Content=new ScrollViewer{Content=head,VerticalScrollBarVisibility=ScrollBarVisibility.Auto,MaxHeight=System.Math.Max(420,(XamlRoot?.Size.Height??800)-180)},CloseButtonText="关闭",XamlRoot=XamlRoot,RequestedTheme=ElementTheme.Dark};dialog.Resources["ContentDialogMaxWidth"]=720;
         // The brand list loads after the dialog opens, so it is refreshed each time the dialog is
         // shown.
-        dialog.Opened+=async(_,_)=>await Show();
+        brands.editor=editor;brands.save=save;dialog.Opened+=brands.DialogOpened;
         await dialog.ShowAsync();
     }
     async Task Clean()

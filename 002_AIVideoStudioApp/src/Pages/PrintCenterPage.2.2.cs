@@ -15,7 +15,7 @@ public sealed partial class PrintCenterPage
     private sealed class SizeChartRow
     {
         public JsonNode row;
-        public CalibrationSession session;
+        public bkp session;
 
         /// <summary>
         /// Removes this row from the session's size chart and re-renders the whole chart so the row
@@ -56,7 +56,7 @@ public sealed partial class PrintCenterPage
     private sealed class CalibrationField
     {
         public NumberBox n;
-        public CalibrationSession session;
+        public bkp session;
 
         internal void ValueChanged(NumberBox sender, NumberBoxValueChangedEventArgs e)
         {
@@ -64,10 +64,10 @@ public sealed partial class PrintCenterPage
             // when the box holds no finite number, so echoes of UpdateFields do not record
             // changes.
             if (session.switching || session.state == null || !double.IsFinite(n.Value)) return;
-            session.state.Change(session.ApplyFields, true);
+            session.state.Change(session.ReadFields, true);
             session.Refresh();
             session.editor.Draw();
-            session.UpdateFields();
+            session.ShowState();
         }
     }
 

@@ -37,10 +37,10 @@ public sealed partial class PrintCenterPage : Page
             g["px_per_cm"] = s.PixelsPerCm;
             g["px_per_cm_x"] = s.PixelsPerCm;
             g["px_per_cm_y"] = s.PixelsPerCmY;
-            g["chest_reference"] = PrintCenterPage.fea(s.ChestReference);
-            g["length_reference"] = PrintCenterPage.fea(s.LengthReference);
+            g["chest_reference"] = PrintCenterPage.Ref(s.ChestReference);
+            g["length_reference"] = PrintCenterPage.Ref(s.LengthReference);
             g["reference_size"] = "L";
-            g["size_chart_hash"] = tum();
+            g["size_chart_hash"] = SizeChartHash();
             // These per-image reference keys are removed because the size chart is now carried by
             // reference_size and size_chart_hash.
             g.Remove("reference_length_cm");
@@ -95,7 +95,7 @@ public sealed partial class PrintCenterPage : Page
             foreach (JsonNode v in variants)
                 foreach (string f in new[] { "front", "back" })
                     if (v?[f] is JsonObject g) { g["approved"] = false; g["l_image_confirmed"] = false; g["confirmed_file_id"] = ""; }
-            tul();
+            ShowState();
             editor.Draw();
         }
         /// <summary>
@@ -125,7 +125,7 @@ public sealed partial class PrintCenterPage : Page
                     RenderSizeChart(); if (fixedL) { row[n == length ? "length_cm" : "chest_width_cm"] = n.Value; ApplyReferenceSize(); }
                 };
                 StackPanel panel = PrintCenterPage.Stack(label, length, chest);
-                if (!fixedL) panel.Children.Add(PrintCenterPage.fdz("删除此尺码", () => { sizeChart.Remove(row); RenderSizeChart(); }));
+                if (!fixedL) panel.Children.Add(PrintCenterPage.Toolbar("删除此尺码", () => { sizeChart.Remove(row); RenderSizeChart(); }));
                 chartPanel.Children.Add(new Border { Padding = new Thickness(8), BorderThickness = new Thickness(fixedL ? 2 : 1), BorderBrush = new SolidColorBrush(fixedL ? Colors.MediumPurple : Colors.Gray), Child = panel });
             }
         }
@@ -205,7 +205,7 @@ public sealed partial class PrintCenterPage : Page
                 // The tile thumbnail prefers the front photo and falls back to the back.
                 string preview = entry?["front"]?["file_id"]?.ToString() ?? entry?["back"]?["file_id"]?.ToString() ?? "";
                 if (preview.Length > 0) tile.Children.Add(tue.Photo(preview, 52));
-                tile.Children.Add(PrintCenterPage.Label("正 " + PrintCenterPage.fec("front", entry) + " / 背 " + PrintCenterPage.fec("back", entry), 11));
+                tile.Children.Add(PrintCenterPage.Label("正 " + PrintCenterPage.StatusText("front", entry) + " / 背 " + PrintCenterPage.StatusText("back", entry), 11));
                 colors.Items.Add(tile);
             }
             colors.SelectedIndex = index; current = index;
@@ -214,7 +214,7 @@ public sealed partial class PrintCenterPage : Page
             switching = false;
         }
         internal void OnFieldChanged(object? a, TextChangedEventArgs b)
-        { if (!switching && state is not null) { state.Change(v => v, true); tul(); SaveCurrent(); } }
+        { if (!switching && state is not null) { state.Change(v => v, true); ShowState(); SaveCurrent(); } }
         internal async void OnColorSelected(object? a, SelectionChangedEventArgs b)
         {
             if (switching || colors.SelectedIndex < 0) return;
@@ -233,10 +233,10 @@ public sealed partial class PrintCenterPage : Page
         internal void OnToolSelected(object? a, SelectionChangedEventArgs b)
         { editor.Tool = (tool.SelectedItem)?.ToString() ?? "中线"; }
         internal void OnImageConfirmed(object? a, RoutedEventArgs b)
-        { if (!switching && state is not null) { state.SetImageConfirmed(true); tul(); SaveCurrent(); } }
+        { if (!switching && state is not null) { state.SetImageConfirmed(true); ShowState(); SaveCurrent(); } }
         internal void OnImageUnconfirmed(object? a, RoutedEventArgs b)
-        { if (!switching && state is not null) { state.SetImageConfirmed(false); tul(); SaveCurrent(); } }
-        internal void Refresh() { tul(); SaveCurrent(); }
+        { if (!switching && state is not null) { state.SetImageConfirmed(false); ShowState(); SaveCurrent(); } }
+        internal void Refresh() { ShowState(); SaveCurrent(); }
         internal PrintCalibrationValue ReadFields(PrintCalibrationValue v)
         { v.CenterX = center.Value; v.NeckY = neck.Value; v.Left = left.Value; v.Top = top.Value; v.Right = right.Value; v.Bottom = bottom.Value; return v; }
         /// <summary>
@@ -276,7 +276,7 @@ public sealed partial class PrintCenterPage : Page
             {
                 if (state is null || loading) throw new InvalidOperationException("请等待原图读取完成。");
                 if (string.IsNullOrWhiteSpace(size.Text)) throw new InvalidOperationException("请填写实际标定尺码。");
-                state.Confirm(); SaveCurrent(); tul(); RenderColors(current);
+                state.Confirm(); SaveCurrent(); ShowState(); RenderColors(current);
             }
             catch (Exception ex) { error.Text = ex.Message; }
         }
@@ -285,9 +285,9 @@ public sealed partial class PrintCenterPage : Page
         internal void ZoomOut()
         { editor.Zoom(0.8); }
         internal void Undo()
-        { state?.Undo(); tul(); editor.Draw(); SaveCurrent(); }
+        { state?.Undo(); ShowState(); editor.Draw(); SaveCurrent(); }
         internal void Redo()
-        { state?.Redo(); tul(); editor.Draw(); SaveCurrent(); }
+        { state?.Redo(); ShowState(); editor.Draw(); SaveCurrent(); }
         internal void AddColor()
         {
             SaveCurrent();
@@ -376,7 +376,7 @@ public sealed partial class PrintCenterPage : Page
                             geometry = written.DeepClone().AsObject();
                             state = calibration;
                             editor.State = calibration;
-                            tul();
+                            ShowState();
                             editor.Draw();
                         }
                     }

@@ -14,9 +14,12 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class PrintCenterPage
 {
+    // The brand dialog's save, load and delete steps (its closure class BrandManager, .3.2.cs).
+    sealed partial class BrandManager
+    {
     async void EditBrand()
     {
-        if (logoId.Length == 0) { Status("请先上传品牌 Logo。", InfoBarSeverity.Warning); return; }
+        if (logoId.Length == 0) { SetStatus("请先上传品牌 Logo。", InfoBarSeverity.Warning); return; }
         try
         {
             var body = new
@@ -32,31 +35,31 @@ public sealed partial class PrintCenterPage
             // A non-empty editingId means an update via PUT; otherwise a new brand is created via
             // POST.
             if (editingId.Length > 0)
-                await Api("brands/" + Uri.EscapeDataString(editingId), body, HttpMethod.Put);
+                await page.Api("brands/" + Uri.EscapeDataString(editingId), body, HttpMethod.Put);
             else
-                await Api("brands", body);
+                await page.Api("brands", body);
             // The form is reset only after the request succeeds, so a failure keeps the user's
             // input.
-            ResetBrand();
-            await LoadBrands();
-            Status("品牌已保存。", InfoBarSeverity.Success);
+            ResetEditor();
+            await LoadAsync();
+            SetStatus("品牌已保存。", InfoBarSeverity.Success);
         }
-        catch (Exception ex) { Status(ex.Message, InfoBarSeverity.Error); }
+        catch (Exception ex) { SetStatus(ex.Message, InfoBarSeverity.Error); }
     }
-    async Task LoadBrands()
+    internal async Task LoadAsync()
     {
         try
         {
-            var result = await Api("brands");
+            var result = await page.Api("brands");
             items = A(result, "items").ToList();
-            RenderBrands();
-            if (items.Count == 0) Status("还没有品牌。先添加一个，AI 工作台才能选择品牌。", InfoBarSeverity.Informational);
+            Render();
+            if (items.Count == 0) SetStatus("还没有品牌。先添加一个，AI 工作台才能选择品牌。", InfoBarSeverity.Informational);
         }
-        catch (Exception ex) { Status(ex.Message, InfoBarSeverity.Error); }
+        catch (Exception ex) { SetStatus(ex.Message, InfoBarSeverity.Error); }
     }
     Task EditBrandItem(JsonElement brand)
     {
-        FillBrand(brand);
+        Edit(brand);
         return Task.CompletedTask;
     }
     Task ConfirmDeleteBrand(string id)
@@ -64,16 +67,17 @@ public sealed partial class PrintCenterPage
         // Setting deleteId re-renders the list so that brand shows its confirm state; the actual
         // delete happens in DeleteBrand.
         deleteId = id;
-        RenderBrands();
+        Render();
         return Task.CompletedTask;
     }
     async Task DeleteBrand(string id)
     {
-        await Api("brands/" + Uri.EscapeDataString(id), null, HttpMethod.Delete);
+        await page.Api("brands/" + Uri.EscapeDataString(id), null, HttpMethod.Delete);
         // Exceptions are not caught here, so callers must handle failed deletes.
         deleteId = "";
-        await LoadBrands();
-        Status("品牌已删除。", InfoBarSeverity.Success);
+        await LoadAsync();
+        SetStatus("品牌已删除。", InfoBarSeverity.Success);
+    }
     }
     void ShowBlank()
     {

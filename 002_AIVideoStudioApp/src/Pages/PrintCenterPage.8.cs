@@ -412,7 +412,7 @@ public sealed partial class PrintCenterPage : Page
             }
             if (previewOpen)
             {
-                ubn();
+                ClosePreview();
                 return;
             }
             if (!loading)

@@ -45,7 +45,7 @@ public sealed partial class PrintCenterPage : Page
             if (calibrating || loading || saving || closed || current < 0 || state == null || !state.Value.Approved)
                 return;
 
-            var origin = new bkw();
+            var origin = new CopySource();
             origin.source = state;
             string faceName = face;
             int applied = 0;
@@ -53,8 +53,8 @@ public sealed partial class PrintCenterPage : Page
 
             for (int index = 0; index < variants.Count; index++)
             {
-                var scale = new bkx();
-                scale.twb = origin;
+                var scale = new CopyScale();
+                scale.copy = origin;
                 // The selected colour is the source itself; an absent face entry is silently
                 // passed over, while an entry without a photo is counted as skipped.
                 if (index == current)
@@ -100,17 +100,17 @@ public sealed partial class PrintCenterPage : Page
                 // The copy keeps the source's proportions per axis: a 1000×1200 source and a
                 // 2000×2400 target give sx = sy = 2, so a chest line from (100,300) to (500,300)
                 // becomes (200,600) to (1000,600).
-                scale.sx = width / scale.twb.source.Width;
-                scale.sy = height / scale.twb.source.Height;
+                scale.sx = width / scale.copy.source.Width;
+                scale.sy = height / scale.copy.source.Height;
 
                 var copy = new LPrintCalibrationState(width, height, null);
                 copy.SetDimensions(lLength, lChest);
-                LPrintReference chest = scale.twb.source.ChestReference;
+                LPrintReference chest = scale.copy.source.ChestReference;
                 copy.MeasureChest(chest.X1 * scale.sx, chest.Y1 * scale.sy, chest.X2 * scale.sx, chest.Y2 * scale.sy);
-                LPrintReference length = scale.twb.source.LengthReference;
+                LPrintReference length = scale.copy.source.LengthReference;
                 copy.MeasureLength(length.X1 * scale.sx, length.Y1 * scale.sy, length.X2 * scale.sx, length.Y2 * scale.sy);
                 copy.SetImageConfirmed(true);
-                copy.Change(scale.twc, false);
+                copy.Change(scale.Apply, false);
 
                 // The scaled lines can still fail the state's own checks on a photo with different
                 // framing; such a colour is left untouched and reported as skipped rather than
@@ -122,7 +122,7 @@ public sealed partial class PrintCenterPage : Page
                 }
 
                 copy.Confirm();
-                tun(target, copy, fileId);
+                WriteGeometry(target, copy, fileId);
                 // The stored entry now comes from a human-approved layout, so the AI confidence
                 // and warnings from an earlier pre-calibration no longer describe it and are
                 // dropped.
@@ -133,7 +133,7 @@ public sealed partial class PrintCenterPage : Page
             }
 
             // Changes live only in memory until the user saves, which the status text states.
-            tut(current);
+            RenderColors(current);
             status.Text = $"已将当前{(faceName == "front" ? "正面" : "背面")}应用到 {applied} 个颜色"
                 + (skipped <= 0 ? "" : $"；{skipped} 个颜色缺图或对位不一致，请单独处理")
                 + "。保存后生效。";
@@ -211,7 +211,7 @@ public sealed partial class PrintCenterPage : Page
             {
                 try
                 {
-                    JsonElement result = await tue._client.SendAsync("calibration/analyze", HttpMethod.Post, new dv<JsonArray>(images), tue._life.Token);
+                    JsonElement result = await tue._client.SendAsync("calibration/analyze", HttpMethod.Post, new { images }, tue._life.Token);
                     tue.Check();
                     // The dialog may close while the request is pending; after that no variant or
                     // UI field is touched.
@@ -302,15 +302,15 @@ public sealed partial class PrintCenterPage : Page
                             variant[target.Side] = entry;
                         }
 
-                        tun(entry, draft, fileId);
+                        WriteGeometry(entry, draft, fileId);
                         entry["ai_confidence"] = NE(item, "confidence", 0d);
                         entry["ai_warnings"] = new JsonArray(A(item, "warnings").Select(w => JsonValue.Create(w.ToString())).ToArray());
                         states[$"{target.Index}/{target.Side}"] = draft;
                         created++;
                     }
 
-                    tut(current);
-                    await tus();
+                    RenderColors(current);
+                    await LoadImageAsync();
                     if (closed)
                         return;
 

@@ -1,3 +1,4 @@
+using AIVideoStudio.App.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System.Text.Json;
@@ -30,7 +31,7 @@ public sealed partial class PrintCenterPage
             var use = Action(ShortDesignName(design), new DesignChoice { design = design, scope = scope }.ApplyAsync, S(design, "id") == S(_design, "id"));
             use.HorizontalAlignment = HorizontalAlignment.Stretch; designs.Children.Add(use);
         }
-        var left = Stack(Action("上传印花", UploadDesign, true), Action("AI 生成印花", ShowAiDevelopment), Action("品牌管理", AddBrand), Action("透明底处理", Clean),
+        var left = Stack(Action("上传印花", UploadDesign, true), Action("AI 生成印花", ShowAiDevelopment), Action("已有生成任务", Hint), Action("品牌管理", AddBrand), Action("透明底处理", Clean), Action("自动配色与胚衫推荐", Recommend),
             Action("清除本面印花", ClearThisFace), Action("清除全部印花", ClearCurrentDesigns), designs);
         // Stage: the placement editor on the previewed colour, and the other face when comparing.
         editor = new PrintPlacementEditor { MinHeight = 420 }; _activePlacement = editor;
@@ -92,6 +93,54 @@ public sealed partial class PrintCenterPage
         var folder = Path.Combine(AIVideoStudio.Core.Services.AppPaths.RootDirectory, "print-cache");
         Directory.CreateDirectory(folder);
         File.Copy(path, Path.Combine(folder, id + ".png"), true);
+    }
+
+    Task ArchiveBlank() => ChangeBlank(S(_blank, "status") == "active" ? "/archive" : "/restore", HttpMethod.Post);
+
+    async Task DeleteBlank()
+    {
+        if (!await AppDialogs.ConfirmAsync("删除胚衫？", "删除后胚衫库不再显示这件胚衫；已开发的款式保留各自的胚衫快照。", "删除", "取消", false, null, null)) return;
+        await ChangeBlank("", HttpMethod.Delete);
+    }
+
+    // Archives, restores or deletes the selected blank; Reload then picks the blank again by id.
+    async Task ChangeBlank(string action, HttpMethod method)
+    {
+        var changed = await Api("blanks/" + Uri.EscapeDataString(S(_blank, "id")) + action, method == HttpMethod.Delete ? null : new { }, method);
+        _blank = method == HttpMethod.Delete ? default : changed;
+        await Reload(); Render();
+    }
+
+    // One red stroke of the transparent-background cleanup: the area to erase, drawn on its own overlay.
+    static void PaintMask(Canvas mark, List<Windows.Foundation.Point> points, double width)
+    {
+        var line = new Microsoft.UI.Xaml.Shapes.Polyline { Stroke = new Microsoft.UI.Xaml.Media.SolidColorBrush(Windows.UI.Color.FromArgb(150, 255, 48, 48)), StrokeThickness = width,
+            StrokeStartLineCap = Microsoft.UI.Xaml.Media.PenLineCap.Round, StrokeEndLineCap = Microsoft.UI.Xaml.Media.PenLineCap.Round, StrokeLineJoin = Microsoft.UI.Xaml.Media.PenLineJoin.Round };
+        foreach (var point in points) line.Points.Add(point);
+        if (points.Count == 1) line.Points.Add(new(points[0].X + .01, points[0].Y));
+        mark.Children.Clear(); mark.Children.Add(line);
+    }
+
+    // The prompt texts of the last generation, kept while a job's result is applied.
+    readonly string[] _prompts = ["", ""]; readonly TextBox _promptBox = new(); TextBox? _namesPrompt;
+
+    // A finished generation job's design becomes the current face's artwork.
+    void ApplyResult(JsonElement job)
+    {
+        var design = job.TryField("result");
+        if (!UsableDesign(design)) throw new InvalidOperationException(S(job, "error").Length > 0 ? S(job, "error") : "任务尚未生成可用印花。");
+        _design = design; _pendingJob = null; ChangedDevelopment(); SaveFace(); _screen = "develop";
+    }
+
+    // Waits for a generation job that is still queued or running.
+    async Task<JsonElement> WaitJob(string id)
+    {
+        while (true)
+        {
+            var job = await Api("jobs/" + Uri.EscapeDataString(id));
+            if (S(job, "status") is "succeeded" or "failed") return job;
+            await Task.Delay(2000, _life.Token);
+        }
     }
 
     static TextBox Search(string placeholder) => new() { PlaceholderText = placeholder, HorizontalAlignment = HorizontalAlignment.Stretch };

@@ -99,8 +99,8 @@ public sealed partial class PrintCenterPage
             title.TextWrapping = TextWrapping.Wrap;
             title.MaxLines = 2;
             var meta = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, VerticalAlignment = VerticalAlignment.Center };
-            meta.Children.Add(S(prompt, "generation_job_id").Length > 0 ? Chip("AI 生成", Accent, Ink(52, 46, 72)) : Chip("上传 / 处理稿", Muted, Ink(50, 50, 55)));
-            if (modeIndex == 1) meta.Children.Add(Chip("回收站", Ink(238, 178, 90), Ink(58, 44, 28)));
+            meta.Children.Add(S(prompt, "generation_job_id").Length > 0 ? Pill("AI 生成", Accent, Ink(52, 46, 72)) : Pill("上传 / 处理稿", Muted, Ink(50, 50, 55)));
+            if (modeIndex == 1) meta.Children.Add(Pill("回收站", Ink(238, 178, 90), Ink(58, 44, 28)));
             var close = BorderlessButton("关闭");
             var useDesign = new Button { Content = "使用此印花", MinHeight = 36, MinWidth = 128 };
             if (Application.Current.Resources.TryGetValue("PrimaryActionButtonStyle", out var primaryObject) &&
@@ -153,8 +153,8 @@ public sealed partial class PrintCenterPage
             {
                 foreach (var id in ids) pulled = await StudioPlatformClient.DeleteLearningDesignAsync(id, restore);
             }
-            catch (StudioHttpException ex) { StatusBar(ex.DisplayMessage, InfoBarSeverity.Error); }
-            finally { loading = false; Bar(); }
+            catch (StudioHttpException ex) { ShowStatus(ex.DisplayMessage, InfoBarSeverity.Error); }
+            finally { loading = false; RefreshControls(); }
             // Draft cleanup, the selection reset and the reload happen even after a failed call,
             // so the list reflects whatever the server actually changed.
             if (pulled is { } cleaned) ApplyCleanupToDrafts(cleaned);
@@ -186,9 +186,9 @@ public sealed partial class PrintCenterPage
                 title.TextTrimming = TextTrimming.CharacterEllipsis;
                 title.MaxLines = 2;
                 var meta = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, VerticalAlignment = VerticalAlignment.Center };
-                meta.Children.Add(S(prompt, "generation_job_id").Length > 0 ? Chip("AI 生成", Accent, Ink(52, 46, 72)) : Chip("上传 / 处理稿", Muted, Ink(50, 50, 55)));
-                if (modeIndex == 1) meta.Children.Add(Chip("回收站", Ink(238, 178, 90), Ink(58, 44, 28)));
-                if (inUse.Contains(id)) meta.Children.Add(Chip("本次编辑使用中", Ink(238, 178, 90), Ink(58, 44, 28)));
+                meta.Children.Add(S(prompt, "generation_job_id").Length > 0 ? Pill("AI 生成", Accent, Ink(52, 46, 72)) : Pill("上传 / 处理稿", Muted, Ink(50, 50, 55)));
+                if (modeIndex == 1) meta.Children.Add(Pill("回收站", Ink(238, 178, 90), Ink(58, 44, 28)));
+                if (inUse.Contains(id)) meta.Children.Add(Pill("本次编辑使用中", Ink(238, 178, 90), Ink(58, 44, 28)));
                 var info = new StackPanel { Spacing = 4, VerticalAlignment = VerticalAlignment.Center, Children = { title, meta } };
                 var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, VerticalAlignment = VerticalAlignment.Center };
                 if (modeIndex == 1)
@@ -214,7 +214,7 @@ public sealed partial class PrintCenterPage
                 }
                 var previewButton = new Button
                 {
-                    Content = PreviewImage(S(prompt, "file_id")), Padding = new Thickness(0),
+                    Content = Thumbnail(S(prompt, "file_id")), Padding = new Thickness(0),
                     Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0),
                     MinWidth = 0, MinHeight = 0, HorizontalAlignment = HorizontalAlignment.Left
                 };
@@ -240,7 +240,7 @@ public sealed partial class PrintCenterPage
         {
             if (loading) return;
             loading = true;
-            Bar();
+            RefreshControls();
             try
             {
                 var page = await StudioPlatformClient.ListLearningDesignsPageAsync(modeIndex == 1, offset, PageSize);
@@ -262,7 +262,7 @@ public sealed partial class PrintCenterPage
                 selected.IntersectWith(Enumerable.Range(0, page.GetProperty("designs").GetArrayLength()).Select(i => S(page.GetProperty("designs")[i], "id")));
                 known.Clear(); RenderRows(); await UpdatePageControlsAsync(); UpdateSelectionVisuals();
             }
-            catch (Exception ex) { StatusBar(ex.Message, InfoBarSeverity.Error); } finally { loading = false; }
+            catch (Exception ex) { ShowStatus(ex.Message, InfoBarSeverity.Error); } finally { loading = false; }
         }
 
         internal void ClearSelection_Click(object sender, RoutedEventArgs e)
@@ -270,7 +270,7 @@ public sealed partial class PrintCenterPage
             if (loading) return;
             selected.Clear();
             UpdateSelectionVisuals();
-            UpdateChrome();
+            RefreshControls();
         }
 
         internal void SelectPage_Click(object sender, RoutedEventArgs e)
@@ -282,9 +282,9 @@ public sealed partial class PrintCenterPage
             foreach (var item in pageItems)
                 if (selected.Count >= 100) { limited = true; break; }
                 else selected.Add(S(item, "id"));
-            if (limited) StatusBar("每批最多选择 100 个印花。", InfoBarSeverity.Warning);
+            if (limited) ShowStatus("每批最多选择 100 个印花。", InfoBarSeverity.Warning);
             UpdateSelectionVisuals();
-            UpdateChrome();
+            RefreshControls();
         }
 
         internal async void RecycleSelected_Click(object sender, RoutedEventArgs e)
@@ -304,8 +304,8 @@ public sealed partial class PrintCenterPage
             // Selection, known items and the offset all reset because they belong to the other
             // list.
             if (loading || modeIndex == index) return;
-            modeIndex = index; selected.Clear(); known.Clear(); offset = 0; StatusBar("", InfoBarSeverity.Informational);
-            UpdateChrome(); await LoadAsync();
+            modeIndex = index; selected.Clear(); known.Clear(); offset = 0; ShowStatus("", InfoBarSeverity.Informational);
+            RefreshControls(); await LoadAsync();
         }
 
         internal async void ModeMine_Click(object sender, RoutedEventArgs e) { await SetModeAsync(0); }

@@ -67,7 +67,7 @@ public sealed partial class PrintCenterPage : Page {
                     Render();
                     return;
                 }
-                await OpenBlankImportConsoleAsync(existing);
+                await ShowBlankImportReviewAsync(existing);
                 return;
             }
             _notice.Message = "正在打开导入目录选择器…";
@@ -92,7 +92,7 @@ public sealed partial class PrintCenterPage : Page {
             var session = new BlankImportSession(plan);
             _blankImportSession = session;
             _blankImportIdentity = Session;
-            await OpenBlankImportConsoleAsync(session);
+            await ShowBlankImportReviewAsync(session);
         } catch (OperationCanceledException) {
             if (!_life.IsCancellationRequested) {
                 _notice.Message = "导入已停止，未保存新的胚衫。";
