@@ -274,7 +274,7 @@ public sealed partial class PrintCenterPage : Page
 
     private async Task ShowAiDevelopment()
     {
-        var design = await Show();
+        var design = await ShowAiWorkspaceAsync();
         if (UsableDesign(design))
         {
             var changedDesign = S(_design, "id") != S(design, "id");

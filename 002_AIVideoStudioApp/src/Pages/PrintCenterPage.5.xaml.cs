@@ -12,7 +12,7 @@ namespace AIVideoStudio.App.Pages;
 /// 每个品牌各生成 1 张。</summary>
 public sealed partial class PrintCenterPage : Page
 {
-    private sealed partial class bjr
+    private sealed partial class GenerateDialogState
     {
         internal void RenderAnalysis(JsonElement analysis, bool cached)
         {
@@ -21,7 +21,7 @@ public sealed partial class PrintCenterPage : Page
             var motif = analysis.TryField("motif");
             var extract = analysis.TryField("extractability");
             string suggestion = S(analysis, "mode_recommendation") == "innovate" ? "创新模式" : "复刻模式";
-            analysisBody.Children.Add(Row((Label("参考图分析", 14), 1.0), (Tag(cached ? "复用缓存" : "本次分析"), -1.0)));
+            analysisBody.Children.Add(Row((Label("参考图分析", 14), 1.0), (Chip(cached ? "复用缓存" : "本次分析"), -1.0)));
             // The field is compared as the string "False", so a missing or non-boolean "present"
             // value is reported as a detected print.
             analysisBody.Children.Add(Quiet($"系统建议：{suggestion}" + (S(print, "present") == "False" ? " · 未稳定检测到印花" : " · 已检测到印花"), 11));
@@ -45,8 +45,8 @@ public sealed partial class PrintCenterPage : Page
                 if (mode.SelectedIndex != recommended) analysisBody.Children.Add(Quiet("可切换上方模式；分析结果在两种模式间共用。", 11));
             }
             analysisCard.Visibility = Visibility.Visible;
-            OpenResultCard(analysisCard);
-            RefreshGenerateState();
+            _ = ScrollIntoView(analysisCard);
+            Sync();
         }
         internal void RenderBrands()
         {
@@ -54,13 +54,13 @@ public sealed partial class PrintCenterPage : Page
             if (!tqf._canPrintBrands)
             {
                 brandHint.Text = "当前后台尚未启用品牌库。";
-                RefreshGenerateState();
+                Sync();
                 return;
             }
             if (brands.Count == 0)
             {
                 brandHint.Text = "还没有品牌。请先在开发页「品牌管理」添加（最多 3 个）。";
-                RefreshGenerateState();
+                Sync();
                 return;
             }
             // 默认预选「默认品牌」或第 1 个
@@ -97,33 +97,33 @@ public sealed partial class PrintCenterPage : Page
                         // Setting IsChecked to false raises Unchecked, whose Remove is a no-op
                         // because the id was never added, so the count stays correct.
                         check.IsChecked = false;
-                        Status("最多选择 3 个品牌。", InfoBarSeverity.Warning);
+                        SetStatus("最多选择 3 个品牌。", InfoBarSeverity.Warning);
                         return;
                     }
                     selectedBrands.Add(id);
                     brandHint.Text = $"已选 {selectedBrands.Count} / 3 个品牌，每个品牌生成 1 张。";
-                    UpdateGenerateCopy();
-                    RefreshGenerateState();
+                    UpdatePrice();
+                    Sync();
                 };
                 check.Unchecked += (_, _2) =>
                 {
                     selectedBrands.Remove(id);
                     brandHint.Text = $"已选 {selectedBrands.Count} / 3 个品牌，每个品牌生成 1 张。";
-                    UpdateGenerateCopy();
-                    RefreshGenerateState();
+                    UpdatePrice();
+                    Sync();
                 };
                 brandsPanel.Children.Add(check);
             }
             brandHint.Text = $"已选 {selectedBrands.Count} / 3 个品牌，每个品牌生成 1 张。";
-            UpdateGenerateCopy();
-            RefreshGenerateState();
+            UpdatePrice();
+            Sync();
         }
         /// <summary>
         /// A job counts as finished only when it is the pending job and has reached a terminal
         /// status; pending and running jobs do not match.
         /// </summary>
         internal bool IsPendingJobFinished(JsonElement j) => S(j, "id") == tqf._pendingJob && S(j, "status") is "succeeded" or "failed";
-        internal void OnInstructionChanged(object a, Microsoft.UI.Xaml.Controls.TextChangedEventArgs b) => RefreshGenerateState();
+        internal void OnInstructionChanged(object a, Microsoft.UI.Xaml.Controls.TextChangedEventArgs b) => Sync();
         internal void RenderPrintJobs(JsonElement[] jobs)
         {
             recentList.Children.Clear();
@@ -160,7 +160,7 @@ public sealed partial class PrintCenterPage : Page
                 // The button is active only for a succeeded, non-trashed job whose result carries
                 // an id; otherwise the click handler is never reached.
                 open.IsEnabled = status == "succeeded" && !trashed && S(result, "id").Length > 0;
-                open.Click += async (_, _2) => await VerifyPrintJobAndAct(job);
+                open.Click += async (_, _2) => await OpenJobAsync(job);
                 recentList.Children.Add(SurfaceCard(Row((thumb, -1.0), (body, 1.0), (open, -1.0)), 8));
             }
             if (!any) recentList.Children.Add(Quiet("还没有生成记录。", 11));
@@ -172,19 +172,19 @@ public sealed partial class PrintCenterPage : Page
             if (busy || references.Count >= 6) return;
             busy = true;
             addRef.IsEnabled = false;
-            RefreshGenerateState();
-            Status("正在选择参考图…", InfoBarSeverity.Informational);
+            Sync();
+            SetStatus("正在选择参考图…", InfoBarSeverity.Informational);
             try
             {
                 string[] raw = (await AIVideoStudio.App.Platform.FilePickerHelpers.PickImagesAsync(App.MainWindowHandle))
                     .Where(path => !string.IsNullOrWhiteSpace(path)).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
-                if (raw.Length == 0) { Status("", InfoBarSeverity.Informational); return; }
+                if (raw.Length == 0) { SetStatus("", InfoBarSeverity.Informational); return; }
                 // Example: with 4 references already present and 5 files picked, capacity is 2,
                 // two are uploaded and tooMany is 3.
                 int capacity = 6 - references.Count;
                 var paths = raw.Take(capacity).ToArray();
                 int tooMany = raw.Length - paths.Length;
-                Status(tooMany > 0 ? $"正在上传 {paths.Length} 张参考图（另有 {tooMany} 张超出上限，已忽略）…" : $"正在上传 {paths.Length} 张参考图…", InfoBarSeverity.Informational);
+                SetStatus(tooMany > 0 ? $"正在上传 {paths.Length} 张参考图（另有 {tooMany} 张超出上限，已忽略）…" : $"正在上传 {paths.Length} 张参考图…", InfoBarSeverity.Informational);
                 int added = 0, failed = 0;
                 foreach (var path in paths)
                 {
@@ -202,22 +202,22 @@ public sealed partial class PrintCenterPage : Page
                     catch (OperationCanceledException) { throw; }
                     catch { failed++; }
                 }
-                if (added > 0) RenderRefs();
-                UpdateReferenceHint();
+                if (added > 0) RenderReferences();
+                ResetAnalysis();
                 string text = added > 0 ? $"已添加 {added} 张参考图" : "没有新增参考图";
                 if (tooMany > 0) text += $"；最多 6 张，自动忽略 {tooMany} 张";
                 if (failed > 0) text += $"；{failed} 张上传失败";
-                Status(added > 0 ? text + (legacy ? "，可直接点「生成（兼容模式）」。" : "，请点「分析参考图」。") : text,
+                SetStatus(added > 0 ? text + (legacy ? "，可直接点「生成（兼容模式）」。" : "，请点「分析参考图」。") : text,
                     failed > 0 ? InfoBarSeverity.Warning : InfoBarSeverity.Success);
             }
             catch (OperationCanceledException) { }
-            catch (Exception ex) { Status(ex.Message, InfoBarSeverity.Error); }
-            finally { busy = false; addRef.IsEnabled = references.Count < 6; RefreshGenerateState(); }
+            catch (Exception ex) { SetStatus(ex.Message, InfoBarSeverity.Error); }
+            finally { busy = false; addRef.IsEnabled = references.Count < 6; Sync(); }
         }
-        internal async void OnGenerateBrandsClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await GenerateBrandsAsync();
-        internal async void OnAnalyzeClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await AnalyzeAsync();
-        internal async void OnGenerateClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await GenerateAsync();
-        internal async void OnRefreshRecentClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await LoadRecent();
+        internal async void OnGenerateBrandsClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await Generate();
+        internal async void OnAnalyzeClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await Analyze();
+        internal async void OnGenerateClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await Generate();
+        internal async void OnRefreshRecentClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await RefreshRecentAsync();
         internal void OnCloseClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => dialog.Hide();
         internal void SizeContent()
         {

@@ -15,7 +15,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls.Page
 {
-    private sealed partial class PrintSession
+    private sealed partial class GenerateDialogState
     {
         /// <summary>
         /// async void, so exceptions from these awaits are not observed by any caller. The quote
@@ -25,14 +25,14 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
         {
             page.XamlRoot.Changed += OnXamlRootChanged;
             WireBridgeApi();
-            Draw();
+            RenderReferences();
             RenderBrands();
             Sync();
             await LoadQuote();
             await LoadBrands();
-            await LoadHistory();
+            await RefreshRecentAsync();
             // legacy is checked only after all loads have finished.
-            if (legacy) Tip("当前后台未启用品牌库/参考图分析，已切换为旧版单图模式（不含品牌融合）。", InfoBarSeverity.Warning);
+            if (legacy) SetStatus("当前后台未启用品牌库/参考图分析，已切换为旧版单图模式（不含品牌融合）。", InfoBarSeverity.Warning);
         }
 
         async Task Analyze()
@@ -40,8 +40,8 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
             // Both flags are checked, so a new analysis cannot start while an earlier batch is
             // still being polled.
             if (busy || batchRunning) return;
-            if (references.Count == 0) { Tip("请先上传 1 张参考图。", InfoBarSeverity.Warning); return; }
-            busy = true; Sync(); Tip("正在分析参考图（¥0.20）…", InfoBarSeverity.Informational);
+            if (references.Count == 0) { SetStatus("请先上传 1 张参考图。", InfoBarSeverity.Warning); return; }
+            busy = true; Sync(); SetStatus("正在分析参考图（¥0.20）…", InfoBarSeverity.Informational);
             try
             {
                 // Only the first reference image is analysed, even when more are uploaded.
@@ -51,10 +51,10 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
                 // Otherwise the earlier value is kept.
                 if (int.TryParse(S(result, "analysisCent"), out var cost)) analysisCent = cost;
                 bool cached = result.TryGetProperty("cached", out var flag) && flag.ValueKind == JsonValueKind.True;
-                ShowAnalysis(result.TryField("analysis"), cached);
-                Tip(cached ? "已复用这张图的参考分析。" : "参考图分析完成。", InfoBarSeverity.Success);
+                RenderAnalysis(result.TryField("analysis"), cached);
+                SetStatus(cached ? "已复用这张图的参考分析。" : "参考图分析完成。", InfoBarSeverity.Success);
             }
-            catch (Exception e) { analysisId = ""; Tip(e.Message, InfoBarSeverity.Error); }
+            catch (Exception e) { analysisId = ""; SetStatus(e.Message, InfoBarSeverity.Error); }
             finally { busy = false; RenderBrands(); Sync(); }
         }
 
@@ -63,15 +63,15 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
             if (busy || batchRunning) return;
             // Legacy mode skips the analysis and brand checks, since that backend has neither.
             if (legacy) { await GenerateLegacy(); return; }
-            if (analysisId.Length == 0) { Tip("请先分析参考图。", InfoBarSeverity.Warning); return; }
-            if (selectedBrands.Count == 0) { Tip("请至少选择 1 个品牌。", InfoBarSeverity.Warning); return; }
-            if (references.Count == 0) { Tip("请上传参考图。", InfoBarSeverity.Warning); return; }
-            if (quote.ValueKind != JsonValueKind.Object) { Tip("报价尚未加载。", InfoBarSeverity.Warning); return; }
-            if (string.IsNullOrWhiteSpace(name.Text) || string.IsNullOrWhiteSpace(prompt.Text)) { Tip("请填写印花名称和描述。", InfoBarSeverity.Warning); return; }
+            if (analysisId.Length == 0) { SetStatus("请先分析参考图。", InfoBarSeverity.Warning); return; }
+            if (selectedBrands.Count == 0) { SetStatus("请至少选择 1 个品牌。", InfoBarSeverity.Warning); return; }
+            if (references.Count == 0) { SetStatus("请上传参考图。", InfoBarSeverity.Warning); return; }
+            if (quote.ValueKind != JsonValueKind.Object) { SetStatus("报价尚未加载。", InfoBarSeverity.Warning); return; }
+            if (string.IsNullOrWhiteSpace(name.Text) || string.IsNullOrWhiteSpace(prompt.Text)) { SetStatus("请填写印花名称和描述。", InfoBarSeverity.Warning); return; }
             // The unit price is sent with the batch. Without a parseable price_cent nothing is
             // submitted.
-            if (!int.TryParse(S(quote, "price_cent"), out var unitPrice)) { Tip("报价缺少生成单价。", InfoBarSeverity.Error); return; }
-            busy = true; batchRunning = true; Tip($"正在提交 {selectedBrands.Count} 个品牌版本…", InfoBarSeverity.Informational); Sync();
+            if (!int.TryParse(S(quote, "price_cent"), out var unitPrice)) { SetStatus("报价缺少生成单价。", InfoBarSeverity.Error); return; }
+            busy = true; batchRunning = true; SetStatus($"正在提交 {selectedBrands.Count} 个品牌版本…", InfoBarSeverity.Informational); Sync();
             try
             {
                 string[] styles = ["follow", "warp", "handmade", "deconstruct"];
@@ -94,15 +94,15 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
                 };
                 var job = await page.Api("jobs/batch", data);
                 var items = A(job, "items"); UpsertJobs(items);
-                if (items.Length > 0) Reveal(recentCard);
-                Tip($"已提交 {items.Length} 个品牌版本，生成中…", InfoBarSeverity.Success);
+                if (items.Length > 0) _ = ScrollIntoView(recentCard);
+                SetStatus($"已提交 {items.Length} 个品牌版本，生成中…", InfoBarSeverity.Success);
                 var ids = items.Select(item => S(item, "id")).Where(id => id.Length > 0).ToArray();
                 // Fire-and-forget: PollBatch owns batchRunning from here on. With no usable ids
                 // nothing will poll, so the flag is released at once, or the page would stay
                 // locked.
                 if (ids.Length > 0) _ = PollBatch(ids); else batchRunning = false;
             }
-            catch (Exception e) { Tip(e.Message, InfoBarSeverity.Error); batchRunning = false; }
+            catch (Exception e) { SetStatus(e.Message, InfoBarSeverity.Error); batchRunning = false; }
             finally { busy = false; Sync(); }
         }
 
@@ -110,14 +110,14 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
         {
             // Without brand support ApplyBrands still runs, so the brand area is refreshed with
             // whatever list is already held.
-            if (!page._canPrintBrands) { ApplyBrands(); return; }
+            if (!page._canPrintBrands) { RenderBrands(); return; }
             try
             {
                 var result = await page.Api("brands");
                 brands = A(result, "items").ToList();
-                ApplyBrands();
+                RenderBrands();
             }
-            catch (Exception e) { brandHint.Text = e.Message; Tip(e.Message, InfoBarSeverity.Error); Sync(); }
+            catch (Exception e) { brandHint.Text = e.Message; SetStatus(e.Message, InfoBarSeverity.Error); Sync(); }
         }
 
         async Task LoadQuote()
@@ -130,7 +130,7 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
                 if (int.TryParse(S(quote, "analysis_cent"), out var cost)) analysisCent = cost;
                 RenderBrands(); Sync();
             }
-            catch (Exception e) { Tip("报价加载失败：" + e.Message, InfoBarSeverity.Error); }
+            catch (Exception e) { SetStatus("报价加载失败：" + e.Message, InfoBarSeverity.Error); }
         }
 
         /// <summary>
@@ -159,23 +159,23 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
                     if (found.Count == ids.Length && found.All(job => S(job, "status") is "succeeded" or "failed"))
                     {
                         int ok = found.Count(job => S(job, "status") == "succeeded");
-                        Tip(ok > 0 ? $"生成完成：{ok} 个成功。点结果的「使用」放到衣服上。" : "生成失败，请查看结果或重试。", ok > 0 ? InfoBarSeverity.Success : InfoBarSeverity.Error);
-                        Reveal(recentCard); break;
+                        SetStatus(ok > 0 ? $"生成完成：{ok} 个成功。点结果的「使用」放到衣服上。" : "生成失败，请查看结果或重试。", ok > 0 ? InfoBarSeverity.Success : InfoBarSeverity.Error);
+                        _ = ScrollIntoView(recentCard); break;
                     }
                 }
             }
             catch (OperationCanceledException) { }
-            catch (Exception e) { Tip("生成查询失败：" + e.Message, InfoBarSeverity.Error); }
+            catch (Exception e) { SetStatus("生成查询失败：" + e.Message, InfoBarSeverity.Error); }
             finally { batchRunning = false; if (!closed) Sync(); }
         }
 
         async Task GenerateLegacy()
         {
-            if (references.Count == 0) { Tip("请上传参考图。", InfoBarSeverity.Warning); return; }
-            if (quote.ValueKind != JsonValueKind.Object) { Tip("报价尚未加载。", InfoBarSeverity.Warning); return; }
-            if (string.IsNullOrWhiteSpace(name.Text) || string.IsNullOrWhiteSpace(prompt.Text)) { Tip("请填写印花名称和描述。", InfoBarSeverity.Warning); return; }
-            if (!int.TryParse(S(quote, "price_cent"), out var unitPrice)) { Tip("报价缺少生成单价。", InfoBarSeverity.Error); return; }
-            busy = true; batchRunning = true; Tip("正在提交旧版单图生成…", InfoBarSeverity.Informational); Sync();
+            if (references.Count == 0) { SetStatus("请上传参考图。", InfoBarSeverity.Warning); return; }
+            if (quote.ValueKind != JsonValueKind.Object) { SetStatus("报价尚未加载。", InfoBarSeverity.Warning); return; }
+            if (string.IsNullOrWhiteSpace(name.Text) || string.IsNullOrWhiteSpace(prompt.Text)) { SetStatus("请填写印花名称和描述。", InfoBarSeverity.Warning); return; }
+            if (!int.TryParse(S(quote, "price_cent"), out var unitPrice)) { SetStatus("报价缺少生成单价。", InfoBarSeverity.Error); return; }
+            busy = true; batchRunning = true; SetStatus("正在提交旧版单图生成…", InfoBarSeverity.Informational); Sync();
             try
             {
                 var data = new
@@ -187,11 +187,11 @@ public sealed partial class PrintCenterPage : global::Microsoft.UI.Xaml.Controls
                     product = new { theme = theme.Text.Trim(), direction = direction.Text.Trim(), craft = craft.Text.Trim() }
                 };
                 var job = await page.Api("jobs", data); UpsertJobs(new[] { job });
-                Reveal(recentCard);
-                Tip("已按旧版单图模式提交（后台未启用品牌库/分析，本次不含品牌融合）。", InfoBarSeverity.Success);
+                _ = ScrollIntoView(recentCard);
+                SetStatus("已按旧版单图模式提交（后台未启用品牌库/分析，本次不含品牌融合）。", InfoBarSeverity.Success);
                 var id = S(job, "id"); if (id.Length > 0) _ = PollBatch(new[] { id }); else batchRunning = false;
             }
-            catch (Exception e) { Tip(e.Message, InfoBarSeverity.Error); batchRunning = false; }
+            catch (Exception e) { SetStatus(e.Message, InfoBarSeverity.Error); batchRunning = false; }
             finally { busy = false; Sync(); }
         }
     }

@@ -12,6 +12,9 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 namespace AIVideoStudio.App.Pages;
 public sealed partial class PrintCenterPage : Page
 {
+    // Steps of the AI print workspace (its closure class GenerateDialogState, .4.xaml.cs).
+    sealed partial class GenerateDialogState
+    {
     private async Task RefreshRecentAsync()
     {
         // Skips overlapping refreshes; the flag is reset in finally even on error.
@@ -20,16 +23,16 @@ public sealed partial class PrintCenterPage : Page
         refresh.IsEnabled = false;
         try
         {
-            var response = await Api("jobs");
+            var response = await page.Api("jobs");
             var jobs = A(response, "items");
             // Clears the pending job only once the list reports it as succeeded or failed, so a
             // still running job keeps its request.
-            if (_pendingJob is not null && jobs.Any(j => S(j, "id") == _pendingJob && S(j,"status") is "succeeded" or "failed"))
-            { _pendingJob = null; _pendingRequest = ""; }
-            RenderRecent(jobs);
+            if (page._pendingJob is not null && jobs.Any(j => S(j, "id") == page._pendingJob && S(j,"status") is "succeeded" or "failed"))
+            { page._pendingJob = null; page._pendingRequest = ""; }
+            RenderPrintJobs(jobs);
         }
         catch (OperationCanceledException) { }
-        catch (Exception exception) { ShowInfo("生成记录加载失败：" + exception.Message, InfoBarSeverity.Error); }
+        catch (Exception exception) { SetStatus("生成记录加载失败：" + exception.Message, InfoBarSeverity.Error); }
         finally { recentBusy = false; refresh.IsEnabled = !busy; }
     }
 
@@ -37,25 +40,25 @@ public sealed partial class PrintCenterPage : Page
     {
         // Opening is ignored without a dialog or while another open is running; busy also disables
         // other commands until finally.
-        if (dialog is null || usingJob) return; usingJob = true; busy = true; UpdateCommandState();
+        if (dialog is null || usingJob) return; usingJob = true; busy = true; Sync();
         try
         {
-            ShowInfo("正在读取生成结果…", InfoBarSeverity.Informational);
-            var jobValue = await Api("jobs/" + S(job,"id"));
+            SetStatus("正在读取生成结果…", InfoBarSeverity.Informational);
+            var jobValue = await page.Api("jobs/" + S(job,"id"));
             // The page may close during the await; nothing on it is touched afterwards.
             if (closed) return;
             var result = jobValue.TryField("result");
             if (S(result,"status")=="trashed") throw new InvalidOperationException("此印花已移入回收站，请先从素材管理恢复。");
             // When design trash is supported the design record replaces the job result, so a
             // design trashed after the job ran is caught too.
-            if (_canDesignTrash) { var designValue = await Api("designs/" + Uri.EscapeDataString(S(result,"id"))); result = designValue; if(!UsableDesign(result))throw new InvalidOperationException("此印花已移入回收站，请先恢复。"); }
+            if (page._canDesignTrash) { var designValue = await page.Api("designs/" + Uri.EscapeDataString(S(result,"id"))); result = designValue; if(!UsableDesign(result))throw new InvalidOperationException("此印花已移入回收站，请先恢复。"); }
             if (closed) return;
             use=result;
             dialog.Hide();
         }
         catch (OperationCanceledException) { }
-        catch (Exception exception) { if(!closed)ShowInfo(exception.Message, InfoBarSeverity.Error); }
-        finally { usingJob=false; busy=false; if(!closed)UpdateCommandState(); }
+        catch (Exception exception) { if(!closed)SetStatus(exception.Message, InfoBarSeverity.Error); }
+        finally { usingJob=false; busy=false; if(!closed)Sync(); }
     }
 
     private RoutedEventHandler OpenJobHandler(JsonElement job) => async (_, _) => await OpenJobAsync(job);
@@ -63,19 +66,20 @@ public sealed partial class PrintCenterPage : Page
     private void RemoveReference(string id)
     {
         references.Remove(id);
-        RenderReferences(); UpdateReferenceHint();
+        RenderReferences(); ResetAnalysis();
     }
 
     private void PickBrand(string id, CheckBox check)
     {
         // At most three brands; a fourth tick is undone on the checkbox itself.
-        if (selectedBrands.Count >= 3 && !selectedBrands.Contains(id)) { check.IsChecked = false; ShowInfo("最多选择 3 个品牌。", InfoBarSeverity.Warning); return; }
-        selectedBrands.Add(id); brandHint.Text = $"已选 {selectedBrands.Count} / 3 个品牌，每个品牌生成 1 张。"; RenderBrandPickers(); UpdateCommandState();
+        if (selectedBrands.Count >= 3 && !selectedBrands.Contains(id)) { check.IsChecked = false; SetStatus("最多选择 3 个品牌。", InfoBarSeverity.Warning); return; }
+        selectedBrands.Add(id); brandHint.Text = $"已选 {selectedBrands.Count} / 3 个品牌，每个品牌生成 1 张。"; RenderBrands(); Sync();
     }
 
     private void UnpickBrand(string id)
     {
-        selectedBrands.Remove(id); brandHint.Text = $"已选 {selectedBrands.Count} / 3 个品牌，每个品牌生成 1 张。"; RenderBrandPickers(); UpdateCommandState();
+        selectedBrands.Remove(id); brandHint.Text = $"已选 {selectedBrands.Count} / 3 个品牌，每个品牌生成 1 张。"; RenderBrands(); Sync();
+    }
     }
 
     private static IEnumerable<object> BrandEntries(IEnumerable<string> ids, string style, string strength) =>
