@@ -65,7 +65,7 @@ public sealed partial class LongVideoWorkspace : UserControl
     {
         try
         {
-            var picked = await FilePickerHelpers.PickImagesCheckedAsync(App.MainWindowHandle, pickFolders: true);
+            var picked = await FilePickerHelpers.PickImagesCheckedAsync(App.MainWindowHandle, single: true);
             if (picked.Paths.Count == 0)
             {
                 FooterStatusText.Text = picked.Problems.Count > 0
@@ -89,7 +89,7 @@ public sealed partial class LongVideoWorkspace : UserControl
     {
         try
         {
-            var created = await ShowSubjectDialogAsync(null);
+            var created = await EditSubjectAsync(null);
             if (created is null) return;
             Project.AddSubject(created);
             FooterStatusText.Text = $"已添加额外角色「{created.DisplayLabel}」，将作为独立主体参与生成。";
@@ -105,7 +105,7 @@ public sealed partial class LongVideoWorkspace : UserControl
         if ((sender as FrameworkElement)?.Tag is not LongVideoSubjectItem subject) return;
         try
         {
-            var edited = await ShowSubjectDialogAsync(subject);
+            var edited = await EditSubjectAsync(subject);
             if (edited is null) return;
             // The dialog edits the subject in place, so only a refresh is needed rather than a
             // replace.
@@ -129,7 +129,7 @@ public sealed partial class LongVideoWorkspace : UserControl
     {
         try
         {
-            var picked = await Pages.ModelLibraryPage.PickIdentityAsync(XamlRoot, pickFolders: true);
+            var picked = await Pages.ModelLibraryPage.PickIdentityAsync(XamlRoot);
             if (picked is null) return;
             // A makeup/hair look from the library takes priority and is used directly. Otherwise
             // the model's path is resolved, unless a six-view image was picked, which is used as

@@ -205,9 +205,9 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             var mergePrev = new MenuFlyoutItem { Text = "与上一段合并（合并素材并重编译提示词）" };
             mergePrev.Click += (_, _) =>
             {
-                if (Project.MergeSegments(index - 1, out var error))
+                if (Project.MergeAdjacentSegments(index - 1, out var error))
                 {
-                    StatusText.Text = "已合并相邻段。";
+                    FooterStatusText.Text = "已合并相邻段。";
                     RenderTimeline();
                     UpdateSegmentContext();
                 }
@@ -220,9 +220,9 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             var mergeNext = new MenuFlyoutItem { Text = "与下一段合并（合并素材并重编译提示词）" };
             mergeNext.Click += (_, _) =>
             {
-                if (Project.MergeSegments(index, out var error))
+                if (Project.MergeAdjacentSegments(index, out var error))
                 {
-                    StatusText.Text = "已合并相邻段。";
+                    FooterStatusText.Text = "已合并相邻段。";
                     RenderTimeline();
                     UpdateSegmentContext();
                 }
@@ -238,9 +238,9 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         var split = new MenuFlyoutItem { Text = "在点击处拆分（两段都带本段素材）", IsEnabled = splitTarget.End - splitTarget.Start >= 1 };
         split.Click += (_, _) =>
         {
-            if (Project.SplitSegment(splitTarget, time, out var error))
+            if (Project.SplitSegment(index, time, out var error))
             {
-                StatusText.Text = "已按时间点拆分。";
+                FooterStatusText.Text = "已按时间点拆分。";
                 RenderTimeline(); UpdateSegmentContext();
             }
             else FooterStatusText.Text = error;
@@ -251,9 +251,9 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         var remove = new MenuFlyoutItem { Text = "删除这一段（这一段不生成）", IsEnabled = Project.Segments.Count > 1 };
         remove.Click += (_, _) =>
         {
-            if (Project.RemoveSegment(index, out var error))
+            if (Project.DeleteSegment(index, out var error))
             {
-                StatusText.Text = "已删除这一段。";
+                FooterStatusText.Text = "已删除这一段。";
                 RenderTimeline();
                 UpdateSegmentContext();
             }

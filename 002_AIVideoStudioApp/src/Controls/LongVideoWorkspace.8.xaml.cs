@@ -47,12 +47,12 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         split.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         var leftPane = new StackPanel { Spacing = 6 };
         leftPane.Children.Add(new TextBlock { Text = $"参考片段 · {segment.Look} {FormatTime(segment.Start)}–{FormatTime(segment.End)}", FontSize = 12, FontWeight = Microsoft.UI.Text.FontWeights.SemiBold });
-        leftPane.Children.Add(WrapVideoPlayer(referencePlayer));
+        leftPane.Children.Add(CreatePlayerFrame(referencePlayer));
         split.Children.Add(leftPane);
         var rightPane = new StackPanel { Spacing = 6 };
         Grid.SetColumn(rightPane, 1);
         rightPane.Children.Add(new TextBlock { Text = $"生成片段 · 完整 {duration:0.0}s", FontSize = 12, FontWeight = Microsoft.UI.Text.FontWeights.SemiBold });
-        rightPane.Children.Add(WrapVideoPlayer(clipPlayer));
+        rightPane.Children.Add(CreatePlayerFrame(clipPlayer));
         split.Children.Add(rightPane);
 
         var playGlyph = new FontIcon { Glyph = "\uE768", FontSize = 13 };

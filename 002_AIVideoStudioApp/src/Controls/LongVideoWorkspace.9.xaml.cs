@@ -158,6 +158,19 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             eventArgs.Cancel = true;
         };
 
+        SegmentRangeDraft BuildDraft() =>
+            new(project.Segments.Select((segment, i) => (segment.Look, boxes[i].start.Value, boxes[i].end.Value)));
+
+        bool TryApplySegments(out string message, out int changed)
+        {
+            var ranges = boxes.Select(pair => (Start: pair.start.Value, End: pair.end.Value)).ToList();
+            changed = ranges.Where((range, i) => range.Start != project.Segments[i].Start || range.End != project.Segments[i].End).Count();
+            message = "";
+            // An emptied NumberBox holds NaN, which no range check below would catch.
+            if (ranges.Any(range => double.IsNaN(range.Start) || double.IsNaN(range.End))) { message = "开始/结束时间必须是数字。"; return false; }
+            return changed == 0 || project.SetSegmentRanges(ranges, out message);
+        }
+
         // The timeline is redrawn only after a successful save; Cancel leaves the project as it
         // was.
         if (await dialog.ShowAsync() == ContentDialogResult.Primary)

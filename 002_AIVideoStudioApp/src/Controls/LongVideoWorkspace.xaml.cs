@@ -22,6 +22,7 @@ using Windows.Foundation;
 using Windows.Media.Core;
 using Windows.Media.Playback;
 using Windows.Storage;
+using Path = System.IO.Path;
 
 namespace AIVideoStudio.App.Controls;
 
@@ -125,8 +126,8 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             FooterStatusText.Text = added == 0
                 ? "没有新增图片。"
                 : $"已添加 {added} 张参考图（共 {Project.Images.Count} 张）。";
-            if (screening.Rejected.Count > 0 || screening.Warnings.Count > 0)
-                FooterStatusText.Text += " " + string.Join(" ", screening.Rejected.Concat(screening.Warnings));
+            if (screening.ProblemText.Length > 0)
+                FooterStatusText.Text += " " + screening.ProblemText;
         }
         catch (Exception ex)
         {
@@ -382,9 +383,9 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         // Image paths that no longer exist on disk are skipped silently.
         Project.AddImages(snapshot.Project.ImagePaths.Where(File.Exists));
         if (snapshot.Project.Subjects.Count > 0)
-            Project.ApplySubjects(snapshot.Project.Subjects, rememberAsLastUsed: false);
+            Project.ApplySubjects(snapshot.Project.Subjects, invalidateSegments: false);
         else if (snapshot.Project.PetImagePaths.Count > 0)
-            Project.ApplySubjects(new[] { new JobSubject { Kind = "pet", Label = "宠物", ImagePaths = snapshot.Project.PetImagePaths.ToList() } }, rememberAsLastUsed: false);
+            Project.ApplySubjects(new[] { new JobSubject { Kind = "pet", Label = "宠物", ImagePaths = snapshot.Project.PetImagePaths.ToList() } }, invalidateSegments: false);
         Project.ApplyPlan(
             snapshot.Plan,
             snapshot.Project.IdentityIncluded,
@@ -537,7 +538,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             FooterStatusText.Text = "这段还没有视频可剪辑。";
             return;
         }
-        if (App.MainWindow is not MainWindow main) return;
+        if (App.Window is not MainWindow main) return;
 
         // A false result means the editor declined to open; the only message shown for that case
         // asks the user to wait for orchestration to pause or finish.

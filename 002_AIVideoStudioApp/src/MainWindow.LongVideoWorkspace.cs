@@ -1,0 +1,44 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Windows.Media.Core;
+
+namespace AIVideoStudio.App
+{
+    /// <summary>The windows the long-video workspace opens: a video player, an image album, a segment clip.</summary>
+    public sealed partial class MainWindow
+    {
+        /// <summary>Plays a video in a window of its own, sized by the caller.</summary>
+        public static void OpenVideoWindow(string path, string title, int width, int height)
+        {
+            var player = new MediaPlayerElement
+            {
+                AreTransportControlsEnabled = true,
+                AutoPlay = true,
+                Source = MediaSource.CreateFromUri(new Uri(Path.GetFullPath(path))),
+            };
+            var window = new Window { Title = title, Content = player };
+            // Closing the window stops playback rather than leaving the audio running.
+            window.Closed += (_, _) => player.MediaPlayer?.Pause();
+            window.AppWindow.Resize(new Windows.Graphics.SizeInt32(width, height));
+            window.Activate();
+        }
+
+        /// <summary>Shows images in the app's viewer on the main window; nothing opens before that window has content.</summary>
+        public static void OpenMediaAlbum(IReadOnlyList<string> paths, string title)
+        {
+            if (App.Window?.Content?.XamlRoot is not { } root || paths.Count == 0) return;
+            _ = Controls.ImageViewer.ShowAsync(root, paths, 0, title);
+        }
+
+        /// <summary>
+        /// Opens a generated segment clip for review. Refused (false) while the long-video run is
+        /// working, since the run may still replace the clip.
+        /// </summary>
+        public bool ShowLongVideoSegmentEditor(string path, int segmentIndex, bool orchestratorRunning)
+        {
+            if (orchestratorRunning || !File.Exists(path)) return false;
+            OpenVideoWindow(path, $"分镜 {segmentIndex:000}", 960, 600);
+            return true;
+        }
+    }
+}
