@@ -86,7 +86,7 @@ public sealed partial class BatchPage : Page
             // mode meanwhile; state is checked again before using the choice.
             if (selected is not { } choice || !ViewModel.IsVideoSingle || ViewModel.IsRunning) return;
             var identity = await ModelLibraryIdentity.ResolveForAppAsync(
-                choice.Model, choice.Root, System.Threading.CancellationToken.None);
+                choice.Model, choice.Path, System.Threading.CancellationToken.None);
             // Checked a third time because resolving the identity is also awaited and the state
             // can change during it.
             if (!ViewModel.IsVideoSingle || ViewModel.IsRunning) return;

@@ -48,7 +48,7 @@ public sealed partial class BatchPage : Page
     /// BuildLayout must run before ConfigureBindings, because BuildLayout is what assigns every
     /// control field on this page.
     /// </summary>
-    public BatchPage()
+    private void InitializeComponent()
     {
         BuildLayout();
         ConfigureBindings();
