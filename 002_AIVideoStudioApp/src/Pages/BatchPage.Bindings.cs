@@ -19,8 +19,17 @@ public sealed partial class BatchPage
         Bind(ModeHint, TextBlock.TextProperty, nameof(BatchViewModel.ModeHint));
         Bind(StartButton, ButtonBase.CommandProperty, nameof(BatchViewModel.StartCommand));
         Bind(StopButton, ButtonBase.CommandProperty, nameof(BatchViewModel.StopCommand));
+        Bind(CostStatusText, TextBlock.TextProperty, nameof(BatchViewModel.CostStatusText));
+        Bind(CostPriceLine, TextBlock.TextProperty, nameof(BatchViewModel.CostPriceLine));
+        Bind(RefreshEstimateButton, ButtonBase.CommandProperty, nameof(BatchViewModel.RefreshEstimateCommand));
         StartButton.Content = "开始批量";
         StopButton.Content = "停止";
+        RefreshEstimateButton.Content = "刷新报价";
+        VideoKindRadio.Content = "视频批量";
+        ImageKindRadio.Content = "图片批量";
+        SingleModeRadio.Content = "单人";
+        CompilationModeRadio.Content = "合集";
+        GroupModeRadio.Content = "群模特";
         Bind(ImageShotsBox, NumberBox.ValueProperty, nameof(BatchViewModel.ImageShotsPerModelValue), BindingMode.TwoWay);
         ShapeBox.ItemsSource = ViewModel.Shapes;
         ShapeBox.ItemTemplate = BatchShapeOptionTemplate;

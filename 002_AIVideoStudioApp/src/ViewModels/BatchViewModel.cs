@@ -56,6 +56,8 @@ public sealed partial class BatchViewModel : ObservableObject
     [ObservableProperty] private string _progressText = "";
     [ObservableProperty] private string _countersText = "";
     [ObservableProperty] private string _summaryText = "";
+    [ObservableProperty] private string _costStatusText = "";
+    [ObservableProperty] private string _costPriceLine = "";
 
     public bool IsVideoBatch => !IsImageBatch;
     public bool IsVideoSingle => IsVideoBatch && VideoPresentationIndex == 0;
@@ -308,6 +310,34 @@ public sealed partial class BatchViewModel : ObservableObject
     }
 
     private bool CanStart() => !IsRunning;
+
+    /// <summary>
+    /// Prices an image batch from the cloud's photo unit price: every job shoots its count of
+    /// photos. Videos are priced by the cloud when each job is submitted.
+    /// </summary>
+    [RelayCommand]
+    private async Task RefreshEstimateAsync()
+    {
+        CostPriceLine = "";
+        var (units, _) = Plan();
+        if (!IsImageBatch || units.Count == 0 || Services.Billing is not { } billing)
+        {
+            CostStatusText = "费用以提交时的报价为准";
+            return;
+        }
+        try
+        {
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            var price = await billing.GetUnitPriceAsync("aiimage-shot", "image-2.5-sunburst", timeout.Token, "");
+            var photos = units.Count * Math.Clamp((int)ImageShotsPerModelValue, 1, 30);
+            CostPriceLine = $"每张 ¥{price.CostFor(1) / 100m:0.00}";
+            CostStatusText = $"预计费用 ¥{price.CostFor(photos) / 100m:0.00}（{units.Count} 个任务，共 {photos} 张）";
+        }
+        catch (Exception error) when (error is HttpRequestException or OperationCanceledException or InvalidDataException)
+        {
+            CostStatusText = "报价读取失败：" + error.Message;
+        }
+    }
 
     [RelayCommand(CanExecute = nameof(IsRunning))]
     private void Stop() => _run?.Cancel();
