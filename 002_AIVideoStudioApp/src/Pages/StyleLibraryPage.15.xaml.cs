@@ -40,10 +40,12 @@ public sealed partial class StyleLibraryPage : Page
             catch (Exception ex) { status.Text = "上传封面失败：" + ex.Message; }
             finally { upload.IsEnabled = true; }
         }
+#if false // second copy of bwj.MatchesCurrentStyle: the page builds the one in StyleLibraryPage.14.xaml.cs
         public bool MatchesCurrentStyle(AIVideoStudio.Core.Services.PublicStyle item)
         {
             return string.Equals(item.SourceStyleId, current.StyleId, StringComparison.Ordinal);
         }
+#endif
         public void OnDialogClosed(ContentDialog a, ContentDialogClosedEventArgs b)
         {
             if (closingForPicker)

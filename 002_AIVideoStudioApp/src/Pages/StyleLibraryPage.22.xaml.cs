@@ -18,7 +18,6 @@ using AIVideoStudio.Core.Models;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Windows.Storage.Pickers;
 using Windows.UI;
-using Services = AIVideoStudio.App.AppServices;
 
 namespace AIVideoStudio.App.Pages;
 
@@ -36,7 +35,7 @@ public sealed partial class StyleLibraryPage : Page
         public string SourceLabel => IsPublic ? SourceStyle!.DisplayName : "我的搭配品";
     }
 
-    static string CategoryLabel(string? category)
+    static string BoardCategoryLabel(string? category)
     {
         var raw = category?.Trim();
         if (string.IsNullOrEmpty(raw)) return "未分类";
@@ -60,7 +59,7 @@ public sealed partial class StyleLibraryPage : Page
         // Path-shaped categories and "mine" are grouped by their display label so the filter
         // matches what the row shows; any other value compares raw.
         if (raw.Contains('/') || string.Equals(raw, "mine", StringComparison.OrdinalIgnoreCase))
-            return CategoryLabel(raw);
+            return BoardCategoryLabel(raw);
         return raw;
     }
 
@@ -185,7 +184,7 @@ public sealed partial class StyleLibraryPage : Page
             return item.Name.Contains(q, StringComparison.OrdinalIgnoreCase)
                 || (item.NameEnglish ?? "").Contains(q, StringComparison.OrdinalIgnoreCase)
                 || (item.SourceStyleName ?? "").Contains(q, StringComparison.OrdinalIgnoreCase)
-                || CategoryLabel(item.Category).Contains(q, StringComparison.OrdinalIgnoreCase);
+                || BoardCategoryLabel(item.Category).Contains(q, StringComparison.OrdinalIgnoreCase);
         }
 
         internal async Task LoadThumbAsync(BoardPick pick, Image image, Border placeholder, int version)
@@ -289,7 +288,7 @@ public sealed partial class StyleLibraryPage : Page
                 };
                 var meta = new TextBlock
                 {
-                    Text = CategoryLabel(item.Category)
+                    Text = BoardCategoryLabel(item.Category)
                         + (pick.IsPublic ? " · " + pick.SourceLabel : "")
                         + (string.IsNullOrWhiteSpace(item.NameEnglish) ? "" : " · " + item.NameEnglish),
                     FontSize = 12, Opacity = 0.65, TextTrimming = TextTrimming.CharacterEllipsis, MaxLines = 1,

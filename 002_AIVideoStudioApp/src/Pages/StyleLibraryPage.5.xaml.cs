@@ -513,9 +513,9 @@ public sealed partial class StyleLibraryPage : Page
 
     private async Task EditStyle(StyleLibraryStyle? current)
     {
-        var name = new TextBox { Header = "风格名称", Text = current?.Name ?? "", PlaceholderText = "例如：复古胶片城市漫步", MaximumLength = 80 };
+        var name = new TextBox { Header = "风格名称", Text = current?.Name ?? "", PlaceholderText = "例如：复古胶片城市漫步", MaxLength = 80 };
         var summary = new TextBox { Header = "风格描述", Text = current?.BaseSummary ?? "", Height = 180, AcceptsReturn = true,
-            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, PlaceholderText = "描述颜色、轮廓、材质、摄影氛围和想保留的视觉特征。", MaximumLength = 4000 };
+            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, PlaceholderText = "描述颜色、轮廓、材质、摄影氛围和想保留的视觉特征。", MaxLength = 4000 };
         if (await Dialog(current == null ? "新建风格" : "编辑风格", new StackPanel { Spacing = 12, Children = { name, summary } }, "保存").ShowAsync().AsTask().ConfigureAwait(true) != ContentDialogResult.Primary) return;
         if (string.IsNullOrWhiteSpace(name.Text) || string.IsNullOrWhiteSpace(summary.Text)) { Status.Text = "请填写名称和描述。"; return; }
         await SafeAction(async () =>
@@ -528,10 +528,11 @@ public sealed partial class StyleLibraryPage : Page
         }, "保存风格");
     }
 
+#if false // second copy of EditSummary: the page builds the one in StyleLibraryPage.27.xaml.cs
     private async Task EditSummary(StyleLibraryStyle style)
     {
         var summary = new TextBox { Text = style.BaseSummary, Height = 220, AcceptsReturn = true,
-            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaximumLength = 4000 };
+            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaxLength = 4000 };
         if (await Dialog("编辑基础描述", summary, "保存").ShowAsync() != ContentDialogResult.Primary) return;
         if (string.IsNullOrWhiteSpace(summary.Text)) { Status.Text = "基础描述不能为空。"; return; }
         await SafeAction(async () =>
@@ -542,11 +543,12 @@ public sealed partial class StyleLibraryPage : Page
             Status.Text = "基础描述已保存，默认风格参考会使用新版本。";
         }, "保存基础描述");
     }
+#endif
 
     private async Task ExtractDialog(bool analysis = false, int newAnalysisDepth = 5)
     {
         var note = new TextBox { Header = "补充提示（可选）", PlaceholderText = "例如：偏都市冷感，避免写成海边度假感。", Height = 100, AcceptsReturn = true,
-            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaximumLength = 800 };
+            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaxLength = 800 };
         var images = new NumberBox { Header = "参考图数", Minimum = 1, Maximum = 20, Value = 10, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact };
         var depth = new NumberBox { Header = "基础风格深度", Minimum = 3, Maximum = 10, Value = 5, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact };
         var button = Dialog("提取风格描述", new StackPanel { Spacing = 12, Children = { note, images, depth } }, "开始提取");
@@ -574,9 +576,9 @@ public sealed partial class StyleLibraryPage : Page
     private async Task AccessoryDialog(StyleLibraryItem item)
     {
         var prompt = new TextBox { Header = "单品描述", PlaceholderText = "描述颜色、版型、结构、材质、金属件或精致细节。图片不可用时按此描述生成。", Height = 150, AcceptsReturn = true,
-            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaximumLength = 1200 };
+            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaxLength = 1200 };
         var scene = new TextBox { Header = "摄影场景（可选）", PlaceholderText = "例如：无人太平洋海岸、咖啡桌一角、极简铝门道具。留空时程序会避免真人。", Height = 84, AcceptsReturn = true,
-            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaximumLength = 800 };
+            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaxLength = 800 };
         var depth = new NumberBox { Header = "基础描述深度", Minimum = 2, Maximum = 6, Value = item.DescriptionDepth, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact };
         const string extractOption = "让系统提取描述";
         var button = Dialog("编辑穿搭参考", new StackPanel { Spacing = 12, Children = { prompt, scene, depth } }, extractOption);
@@ -620,9 +622,9 @@ public sealed partial class StyleLibraryPage : Page
             category.Items.Add(option);
         category.SelectedItem = "外套风衣";
         var prompt = new TextBox { Header = "手动描述（选择手动描述时是必填）", Height = 150, AcceptsReturn = true,
-            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaximumLength = 1200, Text = "抓皱处理的深卡其亮面长风衣，拉链前扣，半宽收腰，正面明显 V 领，左侧单排对襟，腰下双侧贴袋，横开口，垂直大袋盖，合成皮草胸兜，长条形腰带，橙色全金属单插片金属扣和外扣，后背无分割缝，圆领，宽肩线，明确肩点。" };
+            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaxLength = 1200, Text = "抓皱处理的深卡其亮面长风衣，拉链前扣，半宽收腰，正面明显 V 领，左侧单排对襟，腰下双侧贴袋，横开口，垂直大袋盖，合成皮草胸兜，长条形腰带，橙色全金属单插片金属扣和外扣，后背无分割缝，圆领，宽肩线，明确肩点。" };
         var scene = new TextBox { Header = "像片摄影场景（可选）", Text = "无人太平洋海岸，灰白磨砂混凝土平面，单个橙色卷烟，裁切烟盒，点燃的香火，金属打火机", Height = 96, AcceptsReturn = true,
-            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaximumLength = 800 };
+            TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MaxLength = 800 };
         var weight = new Slider { Header = "单品参考权重（未被穿搭图覆盖时按此表达）", Minimum = 0.05, Maximum = 1, Value = 0.70 };
         const string extractOption = "让系统提取描述";
         var create = Dialog("新增穿搭参考", new StackPanel { Spacing = 12, Children = { name, category, prompt, scene, weight } }, extractOption);

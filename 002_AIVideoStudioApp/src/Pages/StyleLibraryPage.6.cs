@@ -28,7 +28,7 @@ public sealed partial class StyleLibraryPage : Page
     /// Rows requested per page of earlier runs; a page of exactly this size is taken to mean more
     /// may follow.
     /// </summary>
-    private const int PageSize = 100;
+    private const int GenerationRunPageSize = 100;
     /// <summary>
     /// Number of cards shown at first and added by each show-more press.
     /// </summary>

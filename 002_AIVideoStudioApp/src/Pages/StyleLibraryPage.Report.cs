@@ -78,7 +78,7 @@ public sealed partial class StyleLibraryPage
             }
             // A short page means the server has no more runs; a full page of PageSize (100) rows
             // keeps the button visible even if the next page turns out empty.
-            more.Visibility = page.Count == PageSize
+            more.Visibility = page.Count == GenerationRunPageSize
                 ? Visibility.Visible
                 : Visibility.Collapsed;
         }
