@@ -11,7 +11,7 @@ namespace AIVideoStudio.App.Pages;
 /// Binding model for one card; which of Style, Item, Board or Public is set decides the text and
 /// buttons shown.
 /// </summary>
-public sealed class StyleLibraryCard : INotifyPropertyChanged
+public sealed partial class StyleLibraryCard : INotifyPropertyChanged
 {
     public StyleLibraryStyle? Style { get; set; }
     public StyleLibraryItem? Item { get; set; }

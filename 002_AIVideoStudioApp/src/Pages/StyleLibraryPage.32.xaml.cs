@@ -144,7 +144,7 @@ public sealed partial class StyleLibraryPage : Page
                 if (legacyHistory) await ShowStyleBatchRecords(style);
                 else if (restoreOriginalStyling)
                 {
-                    await ApplyStyleBatch(style, default, "intrinsic_grade", "ALL");
+                    await ApplyStyleGroupAsync(style, default, "intrinsic_grade", "ALL");
                 }
                 else if (openedProduct is not null) App.ViewModel?.RequestNavigation($"garment:{Uri.EscapeDataString(openedProduct)}");
             }

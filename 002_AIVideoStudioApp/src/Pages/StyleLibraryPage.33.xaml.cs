@@ -306,7 +306,7 @@ public sealed partial class StyleLibraryPage : Page
         if (generationReport.ValueKind == JsonValueKind.Object && !ownerToken.IsCancellationRequested)
         {
             Status.Text = "正在应用筛选颜色，读取商品和费用…";
-            await ApplyDirectStyleBatch(style, generationReport, generationMetric, generationGrade);
+            await ApplyStyleGroupAsync(style, generationReport, generationMetric, generationGrade);
         }
     }
 }

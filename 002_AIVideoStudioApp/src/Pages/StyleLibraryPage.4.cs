@@ -82,7 +82,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
         Services.SettingsChanged += OnSettingsChanged;
         if (_session != Session)
         {
-            ReleaseCardPreviews(release: true);
+            ReleaseCardPreviews(clearImages: true);
             _styles.Clear(); _trash.Clear(); _items.Clear(); _allCards.Clear();
             Cards.Clear(); _selected = null; DetailContent.Children.Clear(); ShowList();
         }
@@ -104,7 +104,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
         }
         else await Refresh();
         StartBatchProgressTracking();
-        await CaptureLocalProbe();
+        await RunNativeProbeAsync();
     }
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
@@ -115,7 +115,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
         // Cancel only. The source is disposed and replaced on the next Refresh or reload, and
         // pending work may still read its token.
         _lifetime.Cancel();
-        ReleaseCardPreviews(release: false);
+        ReleaseCardPreviews(clearImages: false);
         ReleaseGeneratedOutfits();
         _activeDialog?.Hide();
         // Bumping the version makes any detail render still in flight treat its result as stale.
@@ -131,7 +131,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
         // Cached pages can survive account switches. Drop every client/footage
         // closure immediately instead of waiting for the next page navigation.
         _lifetime.Cancel();
-        ReleaseCardPreviews(release: true);
+        ReleaseCardPreviews(clearImages: true);
         ReleaseGeneratedOutfits();
         _activeDialog?.Hide();
         _detailVersion++;
@@ -150,7 +150,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
         // Cancel before dispose so earlier requests see cancellation rather than a disposed token.
         // The new source is created only after the card previews tied to the old one are released.
         _lifetime.Cancel();
-        ReleaseCardPreviews(release: true);
+        ReleaseCardPreviews(clearImages: true);
         _lifetime.Dispose();
         _lifetime = new CancellationTokenSource();
         _tracking = null;
@@ -169,7 +169,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
             var styles = _client.ListAsync(token);
             var items = _client.AccessoriesAsync(token);
             var trash = _client.TrashAsync(token);
-            var publicStyles = CurrentPublicStyles(styles, token);
+            var publicStyles = PublicNamesAsync(token);
             // Item loading must not block on the large remote styles
             // payload. Switching the Items tab awaits the collection directly;
             // joining style detail companions can finish afterwards.
@@ -186,7 +186,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
                 Status.Text = "";
                 _lastRefresh = DateTimeOffset.UtcNow;
                 StartTracking();
-                _ = LoadFullStylesAndDetailCompanionsAsync(
+                _ = LoadAsync(
                     styles, trash, publicStyles, token);
                 return;
             }

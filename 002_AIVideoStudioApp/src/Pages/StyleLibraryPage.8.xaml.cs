@@ -85,7 +85,7 @@ public sealed partial class StyleLibraryPage : Page
     private void UpdateLibraryCounts()
     {
         // A null companion list counts as zero.
-        var publicCompanions = _publicStyles.Sum(style => style.Companions?.Count ?? 0);
+        var publicCompanions = _publicStyles.Sum(style => style.Companions?.Length ?? 0);
         // While only tiles are loaded, item and board counts are not final, so a loading message
         // takes their place.
         LibraryCounts.Text = _tilesOnly

@@ -60,6 +60,8 @@ namespace AIVideoStudio.App.Pages
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.TextBlock Progress;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.ProgressBar BatchOperationProgress;
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.GridView Gallery;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.TextBlock Empty;
@@ -140,6 +142,7 @@ namespace AIVideoStudio.App.Pages
             LegacyStyleNotice = (global::Microsoft.UI.Xaml.Controls.Border)FindName("LegacyStyleNotice");
             LegacyStyleNoticeText = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("LegacyStyleNoticeText");
             Progress = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("Progress");
+            BatchOperationProgress = (global::Microsoft.UI.Xaml.Controls.ProgressBar)FindName("BatchOperationProgress");
             Gallery = (global::Microsoft.UI.Xaml.Controls.GridView)FindName("Gallery");
             Empty = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("Empty");
             ErrorPanel = (global::Microsoft.UI.Xaml.Controls.StackPanel)FindName("ErrorPanel");

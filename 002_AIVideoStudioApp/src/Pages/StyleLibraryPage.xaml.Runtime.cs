@@ -34,7 +34,7 @@ public sealed partial class StyleLibraryPage : Page
         /// An empty JsonElement is passed because the intrinsic_grade batch runs over "ALL" photos
         /// of the style.
         /// </summary>
-        internal async void ApplyIntrinsicGradeRequested() => await page.ApplyDirectStyleBatch(style, default(JsonElement), "intrinsic_grade", "ALL");
+        internal async void ApplyIntrinsicGradeRequested() => await page.ApplyStyleGroupAsync(style, default(JsonElement), "intrinsic_grade", "ALL");
 
         internal async void ShowCoverAndPublishRequested() => await page.ShowCoverAndPublishAsync(style);
 

@@ -82,7 +82,7 @@ public sealed partial class StyleLibraryPage : Page, IComponentConnector
             // Otherwise the detail is reopened on that photo first, then the original is loaded
             // once the rebuild has put it back in the grid.
             if (StylingDetailMetrics.SourceStillAccessible(photoId, style.Photos.Select(item => item.PhotoId)))
-                await OpenDetailAsync(style, photoId, version, ct);
+                await SelectDetailPhotoAsync(photoId, ct, version);
             // OpenDetailAsync can change the selection or layout, so every condition is checked
             // again after the await.
             if (_selected is not null && ReferenceEquals(_detailOriginal?.Parent, _detailGrid) && photo is not null && _client is not null)
