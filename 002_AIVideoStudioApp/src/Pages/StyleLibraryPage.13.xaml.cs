@@ -544,7 +544,7 @@ public sealed partial class StyleLibraryPage : Page
                     this.reviewed));
         }
     }
-    private sealed class QuoteDialogScope
+    private sealed partial class QuoteDialogScope
     {
         public global::System.Text.Json.JsonElement preview;
         public global::System.Collections.Generic.HashSet<string> selected;

@@ -34,7 +34,7 @@ public sealed partial class StyleLibraryPage
                     batches.Insert(0, item);
             // With nothing to show, the flag is cleared before delegating so the record dialog is
             // not blocked by _dialogOpen.
-            if (batches.Count == 0) { _dialogOpen = false; await ShowRecipeBatchRecords(style, null).ConfigureAwait(true); return; }
+            if (batches.Count == 0) { _dialogOpen = false; await ShowBatchActionsAsync(style, null).ConfigureAwait(true); return; }
 
             var picker = new ComboBox { Header = "选择批次", HorizontalAlignment = HorizontalAlignment.Stretch };
             foreach (var batch in batches)
@@ -130,7 +130,7 @@ public sealed partial class StyleLibraryPage
             }
             finally { closed = true; timer.Stop(); }
             _dialogOpen = false;
-            if (openHistory) await ShowRecipeBatchRecords(style, null).ConfigureAwait(true);
+            if (openHistory) await ShowBatchActionsAsync(style, null).ConfigureAwait(true);
             else { CheckSession(); await ShowDetailSafe().ConfigureAwait(true); }
         }
         catch (OperationCanceledException) { }

@@ -72,7 +72,7 @@ public sealed partial class StyleLibraryPage : Page
                     // Cleared before showing the records dialog, because only one dialog may be
                     // open at a time.
                     _dialogOpen = false;
-                    await ShowStyleBatchRecords(style);
+                    await ShowRecipeBatchRecordsRecoverable(style);
                     Status.Text = "这个图组仍有未知结果的请求；先恢复到真实终态，才能创建新的生成。";
                     return;
                 }

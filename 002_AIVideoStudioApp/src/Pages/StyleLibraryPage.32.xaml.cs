@@ -141,7 +141,7 @@ public sealed partial class StyleLibraryPage : Page
             // lifetime was not cancelled.
             if (!token.IsCancellationRequested)
             {
-                if (legacyHistory) await ShowStyleBatchRecords(style);
+                if (legacyHistory) await ShowRecipeBatchRecordsRecoverable(style);
                 else if (restoreOriginalStyling)
                 {
                     await ApplyStyleGroupAsync(style, default, "intrinsic_grade", "ALL");

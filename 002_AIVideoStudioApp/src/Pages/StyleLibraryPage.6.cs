@@ -80,24 +80,28 @@ public sealed partial class StyleLibraryPage : Page
             check.IsChecked.GetValueOrDefault() ? "StrokeAccentBrush" : "StrokeGlassBrush"];
     }
 
+    // The batch cards' check handlers belong to the quote dialog that holds the selection.
+    private sealed partial class QuoteDialogScope
+    {
     private void SelectBatchCard(string id, Border card, CheckBox check)
     {
         // The set changes before the brushes and the selection summary are refreshed, so both read
         // the new state.
         selected.Add(id);
         UpdateBatchCardBrushes(card, check);
-        RefreshBatchSelection();
+        UpdateTotal();
     }
 
     private void DeselectBatchCard(string id, Border card, CheckBox check)
     {
         selected.Remove(id);
         UpdateBatchCardBrushes(card, check);
-        RefreshBatchSelection();
+        UpdateTotal();
     }
 
     private Task LoadBatchCardCoverAsync(JsonElement row, Image cover, TextBlock placeholder, TextBlock counts)
     {
-        return LoadBatchProductCoverAsync(row, cover, placeholder, counts, coversLifetime.Token, coversGate);
+        return page.LoadBatchProductCoverAsync(row, cover, placeholder, counts, coversLifetime.Token, coversGate);
+    }
     }
 }

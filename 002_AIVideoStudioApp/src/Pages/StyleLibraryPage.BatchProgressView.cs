@@ -35,7 +35,7 @@ public sealed partial class StyleLibraryPage : Page
 
     Button CreateBatchProgressButton(StyleLibraryStyle style)
     {
-        _batchProgressButton = StyleToolButton("批量记录", Symbol.List, () => _ = ShowStyleBatchRecords(style));
+        _batchProgressButton = StyleToolButton("批量记录", Symbol.List, () => _ = ShowRecipeBatchRecordsRecoverable(style));
         ToolTipService.SetToolTip(_batchProgressButton, "查看这个风格的批量生成记录；已提交任务在后台继续。");
         RenderBatchProgress();
         return _batchProgressButton;

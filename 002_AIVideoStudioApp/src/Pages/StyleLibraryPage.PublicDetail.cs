@@ -58,4 +58,12 @@ public sealed partial class StyleLibraryPage : Page
         catch (Exception ex) { Status.Text = "公共风格读取失败：" + ex.Message; }
         finally { _dialogOpen = false; }
     }
+
+    // The public accessory view's "带入拍视频/拍照": the dialog closes and the accessory goes to
+    // the composer like one of the user's own.
+    void BringPublicAccessory(ContentDialog dialog, StyleLibraryItem item, PublicStyle owner, bool forVideo)
+    {
+        dialog.Hide();
+        _ = ImportStylingItemAsync(item, owner, forVideo);
+    }
 }

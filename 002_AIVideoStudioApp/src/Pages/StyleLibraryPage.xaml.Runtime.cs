@@ -26,7 +26,7 @@ public sealed partial class StyleLibraryPage : Page
 
         internal async void ExtractFourWithFlag() => await page.ExtractDialog(true, 4);
 
-        internal async void ShowBatchRecordsRequested() => await page.ShowStyleBatchRecords(style);
+        internal async void ShowBatchRecordsRequested() => await page.ShowRecipeBatchRecordsRecoverable(style);
 
         internal async void ChangeTrashRequested() => await page.ChangeTrash(style);
 
