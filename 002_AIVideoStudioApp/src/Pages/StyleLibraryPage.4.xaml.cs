@@ -650,7 +650,7 @@ public sealed partial class StyleLibraryPage : Page
                 GarmentId = item.GarmentId,
                 StyleId = targetStyleId,
                 StyleName = styleName,
-                SourceIds = item.SourceIds,
+                SourceIds = item.SourceIds.ToArray(),
                 TargetScope = scope,
                 ModelId = model.ModelId,
                 ModelName = model.Name,
@@ -699,7 +699,7 @@ public sealed partial class StyleLibraryPage : Page
 
     private async Task UploadLibraryAccessoryAsync()
     {
-        StyleLibraryStyle[]? styles = _styles;
+        StyleLibraryStyle[]? styles = [.. _styles];
         // A status text starting with the load-failure prefix means the style list is unusable,
         // even if _styles still holds an older value.
         if (_client is null || Status.Text.StartsWith("风格库加载失败", StringComparison.Ordinal))
