@@ -288,7 +288,7 @@ public sealed partial class StyleLibraryPage : Page
                     return;
                 }
                 cropPreviewPath = prepared;
-                boardPreviewPath = board.Path;
+                boardPreviewPath = board;
                 preview.Source = new BitmapImage(new Uri(prepared)) { DecodePixelWidth = 340 };
                 previewPath = prepared;
                 previewCaption.Text = "头部裁图（本地预览）；模型收到色板+文字。";
@@ -336,7 +336,7 @@ public sealed partial class StyleLibraryPage : Page
                 photoCache[photo.PhotoId] = (
                     prepared,
                     boardCropPath ?? prepared,
-                    board.Path,
+                    board,
                     description.Text ?? "");
             }
             catch (OperationCanceledException) { }

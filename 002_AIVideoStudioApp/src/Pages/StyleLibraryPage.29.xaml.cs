@@ -362,7 +362,7 @@ public sealed partial class StyleLibraryPage : Page
                             CoverPhase.Failed,
                             DateTimeOffset.Now);
                     }
-                    finally { _coverGenerationRunning = false; SignalCoverJobChanged(); }
+                    finally { _coverGenerationRunning = false; NotifyCoverJobChanged(); }
                 });
             }
 

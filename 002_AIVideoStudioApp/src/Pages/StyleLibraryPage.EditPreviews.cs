@@ -3,8 +3,6 @@ using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Imaging;
-using System.Runtime.InteropServices.WindowsRuntime;
-using Windows.Storage.Streams;
 using static AIVideoStudio.Core.Services.CloudStyleLibraryClient;
 
 namespace AIVideoStudio.App.Pages;
@@ -37,9 +35,7 @@ public sealed partial class StyleLibraryPage : Page
         if (prepared.Length == 0) return null;
         try
         {
-            using var stream = new InMemoryRandomAccessStream();
-            await stream.WriteAsync(prepared.AsBuffer());
-            stream.Seek(0);
+            using var stream = await ImageStream(prepared);
             var bitmap = new BitmapImage { DecodePixelWidth = 220 };
             await bitmap.SetSourceAsync(stream);
             if (bitmap.PixelWidth <= 0) return null;

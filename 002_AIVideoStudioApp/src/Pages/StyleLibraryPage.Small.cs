@@ -1,0 +1,81 @@
+using System.Text.Json;
+using AIVideoStudio.App.Controls;
+using AIVideoStudio.Core.Services;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Windows.Storage.Streams;
+
+namespace AIVideoStudio.App.Pages;
+
+public sealed partial class StyleLibraryPage : Page
+{
+    // Set while a cover generation started from the cover dialog runs in the background.
+    bool _coverGenerationRunning;
+
+    // The background manager lists its backgrounds one per row unless switched to the grid.
+    string _backgroundViewMode = "list";
+
+    static string GenderLabel(string? gender) => gender?.ToUpperInvariant() switch
+    {
+        "FEMALE" => "女",
+        "MALE" => "男",
+        _ => "未标性别"
+    };
+
+    // The garment group a match report was made for.
+    static string ExportTargetGroupId(JsonElement report) => BatchText(report, "group_id");
+
+    // The board list after a board changed: rebuilt from the lists, or only refiltered when the
+    // cards themselves are unchanged.
+    void WindowContent(bool rebuild = true)
+    {
+        if (rebuild) ShowList();
+        else Filter();
+    }
+
+    // Opens a board's preview image full size.
+    async Task SelectBoardAssetAsync(StyleLibraryBoard board, string previewPath)
+    {
+        if (string.IsNullOrEmpty(previewPath) || !File.Exists(previewPath)) { Status.Text = $"搭配板「{board.Name}」的预览还在加载。"; return; }
+        await ImageViewer.ShowAsync(XamlRoot, previewPath, null);
+    }
+
+    // An image from a data URL ("data:image/png;base64,…") as the analysis returns them; null when
+    // the URL holds no readable image.
+    static class DataUrlImage
+    {
+        public static Image? Create(string? dataUrl, double width, double height)
+        {
+            var comma = dataUrl?.IndexOf(',') ?? -1;
+            if (dataUrl is null || !dataUrl.StartsWith("data:image/", StringComparison.OrdinalIgnoreCase) || comma < 0) return null;
+            byte[] bytes;
+            try { bytes = Convert.FromBase64String(dataUrl[(comma + 1)..]); }
+            catch (FormatException) { return null; }
+            var bitmap = new BitmapImage { DecodePixelWidth = (int)Math.Ceiling(width) };
+            var image = new Image { Width = width, Height = height, Stretch = Microsoft.UI.Xaml.Media.Stretch.UniformToFill, Source = bitmap };
+            _ = SetSourceAsync(bitmap, bytes);
+            return image;
+        }
+
+        static async Task SetSourceAsync(BitmapImage bitmap, byte[] bytes)
+        {
+            try { await bitmap.SetSourceAsync(await ImageStream(bytes)); }
+            catch (Exception ex) { Services.Logger.Write("内嵌图片解码失败：" + ex.Message); }
+        }
+    }
+
+    // Image bytes as the stream BitmapImage.SetSourceAsync reads.
+    static async Task<InMemoryRandomAccessStream> ImageStream(byte[] bytes)
+    {
+        var stream = new InMemoryRandomAccessStream();
+        using (var writer = new DataWriter(stream.GetOutputStreamAt(0)))
+        {
+            writer.WriteBytes(bytes);
+            await writer.StoreAsync();
+            writer.DetachStream();
+        }
+        stream.Seek(0);
+        return stream;
+    }
+}
