@@ -12,7 +12,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
-    private sealed partial class BatchResumeState
+    private sealed partial class byg
     {
         internal async Task RefreshAsync(bool continueBatch)
         {

@@ -106,6 +106,23 @@ public sealed partial class StyleLibraryPage : Page
                 content = row;
             }
 
+            // The cover, or the public background when the style has no cover yet.
+            async void LoadCover()
+            {
+                try
+                {
+                    if (style.Cover is null && style.Background is not null) previewLabel = "当前背景";
+                    var path = style.Cover is not null ? await client.PublicCoverAsync(style, false, lifetime.Token)
+                        : style.Background is not null ? await client.PublicBackgroundAsync(style, false, lifetime.Token) : null;
+                    if (path is null) { coverLoading.Text = "尚未设置封面"; return; }
+                    cover.Source = await AIVideoStudio.App.Platform.LocalBitmap.LoadAsync(path, 440, lifetime.Token);
+                    coverPath = path;
+                    coverLoading.Visibility = Visibility.Collapsed;
+                }
+                catch (OperationCanceledException) { }
+                catch (Exception ex) { coverLoading.Text = "封面加载失败"; Services.Logger.Write("公共风格封面读取失败：" + ex.Message); }
+            }
+
             var dialog = new ContentDialog
             {
                 XamlRoot = XamlRoot,

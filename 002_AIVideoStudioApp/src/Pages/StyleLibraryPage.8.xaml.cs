@@ -308,7 +308,7 @@ public sealed partial class StyleLibraryPage : Page
             {
                 _selected = own; _photoId = null; await ShowDetailSafe();
             }
-            else await ShowPublicDetailAsync(p);
+            else await ShowStyleDetailAsync(p);
         }
         else if (card.Board is { } b) await BoardDialogAsync(b);
         else if (card.Style is { } s)

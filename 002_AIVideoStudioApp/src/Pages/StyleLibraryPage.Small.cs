@@ -41,6 +41,13 @@ public sealed partial class StyleLibraryPage : Page
         await ImageViewer.ShowAsync(XamlRoot, previewPath, null);
     }
 
+    // A cloud image opened full size under its label; nothing until it has been loaded.
+    async Task ShowCloudStylePreviewAsync(string label, string? path)
+    {
+        if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
+        await ImageViewer.ShowAsync(XamlRoot, path, label);
+    }
+
     // An image from a data URL ("data:image/png;base64,…") as the analysis returns them; null when
     // the URL holds no readable image.
     static class DataUrlImage
