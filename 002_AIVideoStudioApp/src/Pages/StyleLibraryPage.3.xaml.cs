@@ -54,7 +54,7 @@ public sealed partial class StyleLibraryPage : Page
                         : "风格细节");
                 foreach (var group in grouped)
                 {
-                    panel.Children.Add(OverviewText(group.Key, 15, heading: true));
+                    panel.Children.Add(OverviewText(group.Key, 15, strong: true));
                     foreach (var trait in group)
                         panel.Children.Add(Text(
                             StyleAnalysisV4Presentation.Trait(style.Analysis, trait, style.Photos),
@@ -66,7 +66,7 @@ public sealed partial class StyleLibraryPage : Page
                          style.Analysis,
                          style.Photos))
             {
-                panel.Children.Add(OverviewText(section.Title, 15, heading: true));
+                panel.Children.Add(OverviewText(section.Title, 15, strong: true));
                 foreach (var line in section.Lines)
                     panel.Children.Add(Text(line, 13));
             }
@@ -92,7 +92,7 @@ public sealed partial class StyleLibraryPage : Page
                 source.Children.Add(Text(trait.ToString(), 13));
         if (!string.IsNullOrWhiteSpace(style.Summary))
         {
-            source.Children.Add(OverviewText("整组补充描述", 14, heading: true));
+            source.Children.Add(OverviewText("整组补充描述", 14, strong: true));
             source.Children.Add(Text(style.Summary, 13));
         }
 
