@@ -1,9 +1,7 @@
 using System.Text.Json;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.Core.Services;
-using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Storage.Streams;
 
 namespace AIVideoStudio.App.Pages;
@@ -12,9 +10,6 @@ public sealed partial class StyleLibraryPage : Page
 {
     // Set while a cover generation started from the cover dialog runs in the background.
     bool _coverGenerationRunning;
-
-    // The background manager lists its backgrounds one per row unless switched to the grid.
-    string _backgroundViewMode = "list";
 
     static string GenderLabel(string? gender) => gender?.ToUpperInvariant() switch
     {
@@ -46,30 +41,6 @@ public sealed partial class StyleLibraryPage : Page
     {
         if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
         await ImageViewer.ShowAsync(XamlRoot, path, label);
-    }
-
-    // An image from a data URL ("data:image/png;base64,…") as the analysis returns them; null when
-    // the URL holds no readable image.
-    static class DataUrlImage
-    {
-        public static Image? Create(string? dataUrl, double width, double height)
-        {
-            var comma = dataUrl?.IndexOf(',') ?? -1;
-            if (dataUrl is null || !dataUrl.StartsWith("data:image/", StringComparison.OrdinalIgnoreCase) || comma < 0) return null;
-            byte[] bytes;
-            try { bytes = Convert.FromBase64String(dataUrl[(comma + 1)..]); }
-            catch (FormatException) { return null; }
-            var bitmap = new BitmapImage { DecodePixelWidth = (int)Math.Ceiling(width) };
-            var image = new Image { Width = width, Height = height, Stretch = Microsoft.UI.Xaml.Media.Stretch.UniformToFill, Source = bitmap };
-            _ = SetSourceAsync(bitmap, bytes);
-            return image;
-        }
-
-        static async Task SetSourceAsync(BitmapImage bitmap, byte[] bytes)
-        {
-            try { await bitmap.SetSourceAsync(await ImageStream(bytes)); }
-            catch (Exception ex) { Services.Logger.Write("内嵌图片解码失败：" + ex.Message); }
-        }
     }
 
     // Image bytes as the stream BitmapImage.SetSourceAsync reads.
