@@ -12,7 +12,7 @@ using static CloudStandIn.AccountEndpoints;
 
 namespace CloudStandIn;
 
-internal static class PrintEndpoints
+internal static partial class PrintEndpoints
 {
     private const double Dpi = 300, CmPerInch = 2.54;
 
@@ -41,7 +41,7 @@ internal static class PrintEndpoints
 
         print.MapGet("/capabilities", (HttpRequest request) => Signed(request, _ => Results.Json(new
         {
-            features = new[] { "l-size-calibration-v3", "design-trash-v1" }, canDevelopPrint = true, canManageBlanks = true,
+            features = new[] { "l-size-calibration-v3", "design-trash-v1", "print-brand-v1", "print-reference-analysis-v1" }, canDevelopPrint = true, canManageBlanks = true,
         })));
 
         print.MapPost("/files", async (HttpRequest request) =>
@@ -151,6 +151,7 @@ internal static class PrintEndpoints
         print.MapGet("/styles/{id}/production-package", (HttpRequest request, string id) => Signed(request, owner =>
             Own(center.Styles, id, owner) is not { } style ? Fail(404, "没有这个款式。")
             : Results.File(Package(center, style.Row), "application/zip", $"print-production-{id}.zip")));
+        MapPrintCenterPage(app, print, center);
     }
 
     private static JsonObject[] Rows(Dictionary<string, Stored> rows, AccountBook.Account owner) =>

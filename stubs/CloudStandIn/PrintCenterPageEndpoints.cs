@@ -1,0 +1,144 @@
+// Stand-in for the print center routes its page calls beyond calibration and packages: blanks saved by
+// the batch import, archived, restored or deleted; styles moved to the recycle bin and exported to the
+// catalog; the account's brands; the quote; the reference analysis (built from the reference photo's
+// colours); and generation jobs, kept until polled, whose result is a transparent print at the
+// requested size added to the design library. Analyses and jobs are charged to the account's balance.
+using System.Text.Json.Nodes;
+using SkiaSharp;
+using static CloudStandIn.AccountEndpoints;
+using static CloudStandIn.BillingEndpoints;
+
+namespace CloudStandIn;
+
+internal static partial class PrintEndpoints
+{
+    private const int PriceCent = 200, AnalysisCent = 20;
+
+    private static void MapPrintCenterPage(WebApplication app, RouteGroupBuilder print, PrintCenter center)
+    {
+        var book = AccountBook.Of(app);
+        var ledger = Ledger.Of(app);
+        var brands = new Dictionary<string, Stored>();
+        var jobs = new Dictionary<string, Stored>();
+        IResult Signed(HttpRequest request, Func<AccountBook.Who, IResult> action) =>
+            book.Locked(() => book.Principal(request) is { } who ? action(who) : Fail(401, "请先登录。"));
+        Stored? Own(Dictionary<string, Stored> rows, string id, AccountBook.Account owner) =>
+            rows.TryGetValue(id, out var row) && row.Owner == owner ? row : null;
+
+        print.MapPost("/blanks", (HttpRequest request, JsonObject body) => Signed(request, who =>
+        {
+            var id = center.NextId("blank");
+            center.Blanks[id] = new Stored(who.Account, new JsonObject { ["id"] = id, ["revision"] = 1, ["status"] = "active", ["payload"] = Payload(body) });
+            return Results.Json(center.Blanks[id].Row);
+        }));
+        foreach (var (action, status) in new[] { ("archive", "archived"), ("restore", "active") })
+            print.MapPost("/blanks/{id}/" + action, (HttpRequest request, string id) => Signed(request, who =>
+            {
+                if (Own(center.Blanks, id, who.Account) is not { } blank) return Fail(404, "没有这个胚衫。");
+                blank.Row["status"] = status;
+                return Results.Json(blank.Row);
+            }));
+        print.MapDelete("/blanks/{id}", (HttpRequest request, string id) => Signed(request, who =>
+            Own(center.Blanks, id, who.Account) is null ? Fail(404, "没有这个胚衫。") : Results.Json(new { deleted = center.Blanks.Remove(id) })));
+
+        foreach (var (action, status) in new[] { ("trash", "trashed"), ("restore", "draft") })
+            print.MapPost("/styles/{id}/" + action, (HttpRequest request, string id) => Signed(request, who =>
+            {
+                if (Own(center.Styles, id, who.Account) is not { } style) return Fail(404, "没有这个款式。");
+                style.Row["status"] = status; style.Row["updated_at"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                return Results.Json(style.Row);
+            }));
+        print.MapPost("/styles/{id}/catalog-export", (HttpRequest request, string id, JsonObject body) => Signed(request, who =>
+        {
+            if (Own(center.Styles, id, who.Account) is not { } style) return Fail(404, "没有这个款式。");
+            if (style.Row["status"]?.ToString() != "confirmed") return Fail(409, "请先确认款式。");
+            var name = body["name"]?.ToString() is { Length: > 0 } given ? given : style.Row["payload"]?["name"]?.ToString() ?? "";
+            return Results.Json(new { style_id = id, name, group_id = body["group_id"]?.DeepClone() });
+        }));
+
+        print.MapGet("/brands", (HttpRequest request) => Signed(request, who => Results.Json(new { items = Rows(brands, who.Account) })));
+        print.MapPost("/brands", (HttpRequest request, JsonObject body) => Signed(request, who =>
+        {
+            if (Rows(brands, who.Account).Length >= 3) return Fail(409, "每个客户最多 3 个品牌。");
+            var id = center.NextId("brand");
+            brands[id] = new Stored(who.Account, Brand(id, body));
+            return Results.Json(brands[id].Row);
+        }));
+        print.MapPut("/brands/{id}", (HttpRequest request, string id, JsonObject body) => Signed(request, who =>
+        {
+            if (Own(brands, id, who.Account) is null) return Fail(404, "没有这个品牌。");
+            brands[id] = new Stored(who.Account, Brand(id, body));
+            return Results.Json(brands[id].Row);
+        }));
+        print.MapDelete("/brands/{id}", (HttpRequest request, string id) => Signed(request, who =>
+            Own(brands, id, who.Account) is null ? Fail(404, "没有这个品牌。") : Results.Json(new { deleted = brands.Remove(id) })));
+
+        print.MapGet("/quote", (HttpRequest request) => Signed(request, _ => Results.Json(new { price_cent = PriceCent, analysis_cent = AnalysisCent, model = "print-standin" })));
+        print.MapPost("/analyze", (HttpRequest request, JsonObject body) => Signed(request, who =>
+        {
+            var fileId = (body["paths"] as JsonArray)?.FirstOrDefault()?.ToString() ?? "";
+            if (!center.Files.TryGetValue(fileId, out var file) || file.Owner != who.Account) return Fail(400, "参考图不存在。");
+            using var photo = SKBitmap.Decode(file.Bytes);
+            if (photo is null) return Fail(400, "参考图无法解码。");
+            if (Deduct(ledger, who, AnalysisCent) is { } refused) return refused;
+            var palette = Palette(photo);
+            return Results.Json(new
+            {
+                analysisId = center.NextId("analysis"), analysisCent = AnalysisCent, cached = false,
+                analysis = new { print = new { present = palette.Length > 1 }, palette = palette.Select(hex => new { hex }), mode_recommendation = palette.Length > 1 ? "replicate" : "innovate" },
+            });
+        }));
+
+        JsonObject NewJob(AccountBook.Who who, JsonObject request)
+        {
+            var id = center.NextId("job");
+            jobs[id] = new Stored(who.Account, new JsonObject { ["id"] = id, ["status"] = "running", ["request"] = request.DeepClone() });
+            return jobs[id].Row.DeepClone().AsObject();
+        }
+        print.MapPost("/jobs", (HttpRequest request, JsonObject body) => Signed(request, who =>
+            Deduct(ledger, who, PriceCent) is { } refused ? refused : Results.Json(NewJob(who, body))));
+        print.MapPost("/jobs/batch", (HttpRequest request, JsonObject body) => Signed(request, who =>
+        {
+            var count = Math.Max(1, (body["items"] as JsonArray)?.Count ?? 1);
+            return Deduct(ledger, who, PriceCent * count) is { } refused ? refused : Results.Json(new { items = Enumerable.Range(0, count).Select(_ => NewJob(who, body)).ToArray() });
+        }));
+        print.MapGet("/jobs", (HttpRequest request) => Signed(request, who => Results.Json(new { items = Enumerable.Reverse(Rows(jobs, who.Account)) })));
+        // A job finishes when it is polled: the print is a transparent PNG of the requested size, stored as a design.
+        print.MapGet("/jobs/{id}", (HttpRequest request, string id) => Signed(request, who =>
+        {
+            if (Own(jobs, id, who.Account) is not { } job) return Fail(404, "没有这个任务。");
+            if (job.Row["status"]?.ToString() != "running") return Results.Json(job.Row);
+            var size = (job.Row["request"]?["size"]?.ToString() ?? "1024x1024").Split('x').Select(int.Parse).ToArray();
+            using var art = new SKBitmap(size[0], size[1]);
+            art.Erase(SKColors.Transparent);
+            var fileId = center.NextId("file");
+            center.Files[fileId] = (who.Account, Png(art), id + ".png");
+            var designId = center.NextId("design");
+            var design = new JsonObject { ["id"] = designId, ["status"] = "active", ["payload"] = new JsonObject { ["name"] = job.Row["request"]?["name"]?.DeepClone(), ["file_id"] = fileId, ["generation_job_id"] = id } };
+            center.Designs[designId] = new Stored(who.Account, design);
+            job.Row["status"] = "succeeded"; job.Row["result"] = design.DeepClone();
+            return Results.Json(job.Row);
+        }));
+    }
+
+    private static JsonObject Brand(string id, JsonObject body) => new()
+    {
+        ["id"] = id, ["name"] = body["name"]?.DeepClone(), ["logo_file_id"] = body["logo_id"]?.DeepClone(), ["brand_text"] = body["brand_text"]?.DeepClone(),
+        ["deformation_style"] = body["deformation_style"]?.DeepClone(), ["deformation_strength"] = body["deformation_strength"]?.DeepClone(), ["is_default"] = body["is_default"]?.DeepClone(),
+    };
+
+    /// <summary>The photo's distinct colours, coarsely quantised, most frequent first (at most six).</summary>
+    private static string[] Palette(SKBitmap photo)
+    {
+        var counts = new Dictionary<string, int>();
+        for (var y = 0; y < photo.Height; y += Math.Max(1, photo.Height / 64))
+            for (var x = 0; x < photo.Width; x += Math.Max(1, photo.Width / 64))
+            {
+                var pixel = photo.GetPixel(x, y);
+                if (pixel.Alpha == 0) continue;
+                var hex = $"#{pixel.Red & 0xC0:X2}{pixel.Green & 0xC0:X2}{pixel.Blue & 0xC0:X2}";
+                counts[hex] = counts.GetValueOrDefault(hex) + 1;
+            }
+        return counts.OrderByDescending(pair => pair.Value).Take(6).Select(pair => pair.Key).ToArray();
+    }
+}
