@@ -36,7 +36,7 @@ public sealed partial class PrintCenterPage : Page
         var cancel=new Button{Content="取消",MinHeight=36};
         // The picker must be given the window handle before it opens, otherwise it has no owner
         // window. The logo preview updates only after the upload returns an id.
-        var pick=new Button{Content="上传透明 Logo",MinHeight=34};pick.Click+=async(_,_)=>{var p=new Windows.Storage.Pickers.FileOpenPicker();WinRT.Interop.InitializeWithWindow.Initialize(p,WinRT.Interop.WindowNative.GetWindowHandle(Microsoft.UI.Xaml.Window.Current));p.FileTypeFilter.Add(".png");var f=await p.PickSingleFileAsync();if(f==null)return;var j=await _client.UploadAsync(f.Path,_life.Token);Check();brands.logoId=S(j,"id");logoPreview.Child=new Image{Source=await ReadBitmap(brands.logoId),Stretch=Stretch.Uniform,Width=58,Height=58};};
+        var pick=new Button{Content="上传透明 Logo",MinHeight=34};pick.Click+=async(_,_)=>{var p=new Windows.Storage.Pickers.FileOpenPicker();WinRT.Interop.InitializeWithWindow.Initialize(p,App.MainWindowHandle);p.FileTypeFilter.Add(".png");var f=await p.PickSingleFileAsync();if(f==null)return;var j=await _client.UploadAsync(f.Path,_life.Token);Check();brands.logoId=S(j,"id");logoPreview.Child=new Image{Source=await ReadBitmap(brands.logoId),Stretch=Stretch.Uniform,Width=58,Height=58};};
         // An empty editingId means a new brand and is sent as POST to "brands". Otherwise the
         // brand is updated with PUT at "brands/{id}". The fields are cleared only after the
         // request succeeds, so a failed save keeps the user's input.
