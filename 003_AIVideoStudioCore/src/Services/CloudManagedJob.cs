@@ -1,7 +1,7 @@
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>A generation job as the cloud keeps it for the account that ran it (and for its main account).</summary>
-public sealed class CloudManagedJob
+public sealed partial class CloudManagedJob
 {
     /// <summary>A prompt that was sent to the upstream provider.</summary>
     public sealed record UpstreamPrompt(string? TaskId, string Prompt, bool Truncated, long CreatedAt, string Source);
