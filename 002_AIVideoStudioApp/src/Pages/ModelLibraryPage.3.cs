@@ -520,7 +520,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
 				// The local record is written only after the cloud save returns its asset id, so a
 				// failed upload leaves no local entry.
 				activeAsset = ModelGroomingStore.Save(model.ModelId, choice?.Id, choice?.Name ?? "", selectedBoard, descriptionText, cropPath ?? "", isDefault, remote.AssetId, true);
-				await RefreshGroomingListAsync();
+				await RefreshAssetsAsync();
 				status.Text = (updating ? "已更新云端妆发资产：" : "已保存到云端：") + (string.IsNullOrWhiteSpace(choice?.Name) ? "参考图妆发" : choice?.Name);
 			}
 			catch (Exception ex)
@@ -616,8 +616,8 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
 			}
 			try
 			{
-				await RefreshGroomingListAsync();
-				await RefreshPreviewListAsync();
+				await RefreshAssetsAsync();
+				await RefreshPreviewsAsync();
 				Services.Logger.Write("模特妆发：后台同步完成，" + model.Name);
 			}
 			catch (Exception ex)

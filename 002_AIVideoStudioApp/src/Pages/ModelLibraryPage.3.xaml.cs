@@ -16,7 +16,7 @@ public sealed partial class ModelLibraryPage : Page
     /// token, session and job before touching widgets, so an old request cannot
     /// bleed into a rebuilt session.
     /// </summary>
-    private sealed partial class PortraitPanelState
+    private sealed partial class PortraitPanel
     {
         internal void UpdateControls()
         {
@@ -323,7 +323,7 @@ public sealed partial class ModelLibraryPage : Page
     /// Every async continuation checks its token and session before touching
     /// widgets, so an old request cannot bleed into a rebuilt session.
     /// </summary>
-    private sealed partial class ModelPortraitPanelState
+    private sealed partial class bez
     {
         public CancellationTokenSource panelLifetime = default!;
         public ModelLibraryPage page = default!;

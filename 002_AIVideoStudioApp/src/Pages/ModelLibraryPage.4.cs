@@ -24,7 +24,7 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>云端模特库管理页。</summary>
 public sealed partial class ModelLibraryPage : Page, IComponentConnector
 {
-    private sealed partial class GroomingScope
+    private sealed partial class GroomingDialogState
     {
         internal async Task RefreshPreviewsAsync()
         {
@@ -129,7 +129,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
     private sealed class StyleChipScope
     {
         public int capturedIndex;
-        public GroomingScope owner;
+        public GroomingDialogState owner;
 
         internal void OnClick(object sender, RoutedEventArgs e)
         {
@@ -140,7 +140,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
     private sealed class StyleScrollScope
     {
         public Border firstMatch;
-        public GroomingScope owner;
+        public GroomingDialogState owner;
 
         internal void ScrollToFirstMatch()
         {
@@ -151,7 +151,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
     private sealed class GroomingAssetScope
     {
         public ModelGroomingAsset asset;
-        public GroomingScope owner;
+        public GroomingDialogState owner;
 
         internal async void ViewBoard(object sender, RoutedEventArgs e)
         {
@@ -185,7 +185,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
                 // download leaves the previous asset active.
                 owner.activeAsset = asset;
                 // A blank SourceCropPath is passed on as null.
-                owner.LoadBoard(board, string.IsNullOrWhiteSpace(asset.SourceCropPath) ? null : asset.SourceCropPath, asset.Description);
+                owner.DisplayGrooming(board, string.IsNullOrWhiteSpace(asset.SourceCropPath) ? null : asset.SourceCropPath, asset.Description);
                 owner.status.Text = "已载入这个资产；可以直接查看/生成预览，或另存为新资产。";
             }
             catch (Exception ex)
@@ -246,7 +246,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
     private sealed class GroomingStatusScope
     {
         public string message;
-        public GroomingScope owner;
+        public GroomingDialogState owner;
 
         internal void ShowStatus()
         {

@@ -11,7 +11,7 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class ModelLibraryPage : Page
 {
     /// <summary>「制作 AI 模特」对话框：选一张单人正面照，确认肖像授权后生成六宫格头肩图，再保存到我的模特。</summary>
-    async void OpenPortraitDialog()
+    async Task ShowPortraitStudioAsync()
     {
         PortraitPanel panel = new() { owner = this };
         // Re-entry guard. It returns before the try, so the finally never runs for a rejected call
@@ -101,14 +101,14 @@ public sealed partial class ModelLibraryPage : Page
             // Set before ShowJob and the handlers, so job updates arriving while the dialog is
             // open reach this panel. The finally clears it so a closed panel gets no updates.
             _portraitObserver = panel.ShowJob;
-            panel.retryOutput.Click += panel.OnRetryOutputClick;
-            panel.pick.Click += panel.OnPickClick;
-            panel.mode.SelectionChanged += panel.OnModeChanged;
-            panel.authorized.Checked += panel.OnAuthorizedChecked;
-            panel.authorized.Unchecked += panel.OnAuthorizedUnchecked;
-            panel.name.TextChanged += panel.OnNameChanged;
-            panel.generate.Click += panel.OnGenerateClick;
-            panel.save.Click += panel.OnSaveClick;
+            panel.retryOutput.Click += panel.RetryOutput_Click;
+            panel.pick.Click += panel.Pick_Click;
+            panel.mode.SelectionChanged += panel.Mode_SelectionChanged;
+            panel.authorized.Checked += panel.Authorized_Checked;
+            panel.authorized.Unchecked += panel.Authorized_Unchecked;
+            panel.name.TextChanged += panel.Name_TextChanged;
+            panel.generate.Click += panel.Generate_Click;
+            panel.save.Click += panel.Save_Click;
             // Read into a local so the restore below uses one consistent job even if _portraitJob
             // is replaced meanwhile.
             ModelPortraitJob? job = _portraitJob;

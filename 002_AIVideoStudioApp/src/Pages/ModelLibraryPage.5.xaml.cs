@@ -152,7 +152,7 @@ public sealed partial class ModelLibraryPage : Page
     }
 
     /// <summary>只读查看数字人原图（全身三视图 / 头肩六视图），同一时间只开一个弹窗。</summary>
-    private async Task OpenDigitalHumanPreviewAsync(ModelLibraryCard card)
+    private async Task PreviewDigitalHumanAsync(ModelLibraryCard card)
     {
         // Only one preview dialog at a time; a second request while one is open is ignored.
         if (_dialogOpen)

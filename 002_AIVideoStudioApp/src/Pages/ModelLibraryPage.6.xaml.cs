@@ -88,7 +88,7 @@ public sealed partial class ModelLibraryPage
     /// at a time, guarded by _dialogOpen, and the card's counts are refreshed from the local stores
     /// once the dialog closes.
     /// </summary>
-    async Task OpenModelGroomingAsync(ModelLibraryCard card)
+    async Task ShowModelGroomingAsync(ModelLibraryCard card)
     {
         var state = new ModelAssetPreviewDialogState { Owner = this };
         // The state object is created before this check but is simply dropped when the page is not

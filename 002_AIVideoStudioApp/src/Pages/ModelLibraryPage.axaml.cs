@@ -11,7 +11,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ModelLibraryPage : Page
 {
-    async Task EditInternalAsync(ModelLibraryCard? card)
+    async Task Edit(ModelLibraryCard? card)
     {
         ModelEditorScope edit = new()
         {
