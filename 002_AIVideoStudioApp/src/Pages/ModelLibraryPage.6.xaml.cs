@@ -24,7 +24,7 @@ public sealed partial class ModelLibraryPage
 
         public Core.Services.LibraryModel Model = null!;
 
-        public Task<IReadOnlyList<StyleLibraryItem>> StylesTask = null!;
+        public Task<List<GroomingStyleChoice>> StylesTask = null!;
 
         public Core.Services.CloudModelLibraryClient? Cloud;
 

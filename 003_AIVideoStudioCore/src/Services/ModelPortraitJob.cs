@@ -5,7 +5,7 @@ namespace AIVideoStudio.Core.Services;
 /// SUCCEEDED or FAILED; a digital human stops at AWAITING_BODY after its head-shoulder stage. ABANDONED
 /// marks a job whose wait this device gave up.
 /// </summary>
-public sealed record ModelPortraitJob
+public sealed partial record ModelPortraitJob
 {
     public string JobId { get; init; } = "";
     public string Status { get; init; } = "";
