@@ -186,6 +186,7 @@ public sealed partial class GarmentLibraryPage : Page
         Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
     }
 
+#if false // second copy: GarmentLibraryPage.31.xaml.cs builds OpenLookWorkspaceAsync
     private async Task OpenLookWorkspaceAsync(string board, string title, bool photo)
         => await RunAsync(async () =>
         {
@@ -198,6 +199,7 @@ public sealed partial class GarmentLibraryPage : Page
                 throw new InvalidOperationException("这件商品的原始档案暂时不可用，请刷新后重试。");
             MainWindow.Current?.NavigateToOutfit(board, title, context, photo);
         }, true);
+#endif
 
     private async Task FillVideoPosterAsync(Image image, TextBlock status, string id, string garment)
     {

@@ -21,8 +21,10 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
+#if false // second copy: GarmentLibraryPage.3.cs builds PendingRequest
     public sealed record PendingRequest(string Garment, string Kind, string Key, string[] Sources, int Count, string Style, string Operation = "", string State = "", string Target = "", string Error = "", string Gender = "", int Seconds = 6, string Prompt = "", int VariantIndex = 0, int VariantCount = 1, CatalogCompanion[] Companions = null!, BoardModelReference? ModelReference = null, bool PollingPaused = false, bool Hidden = false,
         string[] StyleReferencePhotoIds = null!, string ParentSession = "", int LookIndex = 0, int? PlanRevision = null);
+#endif
     private async System.Threading.Tasks.Task CatalogAsync()
     {
         var scope = GarmentLibraryPage.ScopeLabel(CatalogOtherRole);

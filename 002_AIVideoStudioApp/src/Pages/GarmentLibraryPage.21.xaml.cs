@@ -128,7 +128,7 @@ public sealed partial class GarmentLibraryPage : Page
 
         internal async Task RunAsync()
         {
-            StylePickerScope pickerScope = new StylePickerScope { group = this };
+            TrashStylePickerScope pickerScope = new TrashStylePickerScope { group = this };
             JsonElement result2 = await client.GetGroupStyleTrashStylesAsync(groupId, page._lifetime.Token);
             EnsureCurrent();
             // An empty item list ends the flow with a notice instead of showing an empty dialog.
@@ -319,7 +319,7 @@ public sealed partial class GarmentLibraryPage : Page
         }
     }
 
-    private sealed class StylePickerScope
+    private sealed class TrashStylePickerScope
     {
         public ListView picker;
 
@@ -369,7 +369,7 @@ public sealed partial class GarmentLibraryPage : Page
 
         public ListViewItem entry;
 
-        public StylePickerScope list;
+        public TrashStylePickerScope list;
 
         internal async void OnImageLoaded(object a, RoutedEventArgs b)
         {

@@ -5,6 +5,7 @@ using System.Text.Json;
 namespace AIVideoStudio.App.Pages;
 public sealed partial class GarmentLibraryPage
 {
+#if false // second copy: GarmentLibraryPage.5.xaml.cs builds OpenOutfitVideoAsync
     async Task OpenOutfitVideoAsync(JsonElement item)
     {
         var board = Text(item, "board_id");
@@ -42,6 +43,7 @@ public sealed partial class GarmentLibraryPage
             }
         });
     }
+#endif
 
     async Task HandoffToOutfitComposerAsync(Button handoff, JsonElement package, bool ready)
     {

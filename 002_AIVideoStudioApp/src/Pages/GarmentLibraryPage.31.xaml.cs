@@ -157,6 +157,7 @@ public sealed partial class GarmentLibraryPage : Page
         DispatcherQueue.TryEnqueue(() => Message("视频播放失败：" + args.ErrorMessage, InfoBarSeverity.Error));
     }
 
+#if false // second copy: GarmentLibraryPage.14.xaml.cs builds OriginalImageFileAsync
     async Task<string> OriginalImageFileAsync(string id)
     {
         try
@@ -214,6 +215,7 @@ public sealed partial class GarmentLibraryPage : Page
             throw new InvalidOperationException("云端请求失败");
         }
     }
+#endif
 
     async Task LoadProductImageAsync(string id, Image image, TextBlock loading, string garment, GarmentProductViewLoading.Request? request)
     {

@@ -20,6 +20,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page, IComponentConnector
 {
+#if false // second copy: GarmentLibraryPage.3.cs builds LibraryStyleChoice
     private sealed class LibraryStyleChoice
     {
         public string Key { get; init; } = "";
@@ -27,6 +28,7 @@ public sealed partial class GarmentLibraryPage : Page, IComponentConnector
         public StyleLibraryStyle? Private { get; init; }
         public PublicStyle? Public { get; init; }
     }
+#endif
 
     private sealed class StylePickerScope
     {

@@ -533,6 +533,18 @@ namespace AIVideoStudio.App.Pages
             PreviousProductButton.Click += PreviousProductClick;
             NextProductButton.Click += NextProductClick;
         }
+
+        // The elements are hooked in InitializeComponent above, so there is nothing to connect by id.
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        public void Connect(int connectionId, object target)
+        {
+        }
+
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
+        {
+            return null;
+        }
     }
 }
 #pragma warning restore 1591
