@@ -115,6 +115,7 @@ public sealed partial class GarmentLibraryPage : Page
     {
         NavigationCacheMode = NavigationCacheMode.Required;
         InitializeComponent();
+        PageInstance = this;
         var delete = new KeyboardAccelerator { Key = VirtualKey.Delete };
         delete.Invoked += async (_, args) => await DeleteSelectedGalleryBoardAsync(args);
         KeyboardAccelerators.Add(delete);

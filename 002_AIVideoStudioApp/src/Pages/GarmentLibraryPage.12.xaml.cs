@@ -420,8 +420,8 @@ public sealed partial class GarmentLibraryPage : Page
         {
             if (_demo)
             {
-                await FillProductCardAsync(_catalogRecords.TryGetValue(id, out var records)
-                    ? records : _records, id, cover, placeholder, counts, ct);
+                await LoadProductCoverAsync(id, _catalogRecords.TryGetValue(id, out var records)
+                    ? records : _records, cover, placeholder, counts, ct);
                 return;
             }
             var cached = await client.ReadCachedListAsync(recordsPath, ct);
@@ -448,7 +448,7 @@ public sealed partial class GarmentLibraryPage : Page
                     {
                         return;
                     }
-                    await FillProductCardAsync(cached.Items, id, cover, placeholder,
+                    await LoadProductCoverAsync(id, cached.Items, cover, placeholder,
                         counts, ct);
                     // The card counts as shown only if a cover image was set or the no-image
                     // placeholder text was applied; a cached result is kept without a network call
@@ -488,7 +488,7 @@ public sealed partial class GarmentLibraryPage : Page
                 {
                     return;
                 }
-                await FillProductCardAsync(latest, id, cover, placeholder, counts, ct);
+                await LoadProductCoverAsync(id, latest, cover, placeholder, counts, ct);
             }
             finally
             {

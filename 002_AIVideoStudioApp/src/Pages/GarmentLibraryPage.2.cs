@@ -34,7 +34,7 @@ public sealed partial class GarmentLibraryPage : Page
         using var http = new System.Net.Http.HttpClient();
         foreach (var id in selectedIds)
         {
-            var record = _productRecords.FirstOrDefault(item => Text(item, "id") == id);
+            var record = _products.FirstOrDefault(item => Text(item, "id") == id);
             var asset = Text(record, "result_asset_name") is { Length: > 0 } result ? result : Text(record, "model_asset_name");
             // Products with no result or model asset are skipped silently, and so is every product
             // while _client is null.
@@ -182,7 +182,7 @@ public sealed partial class GarmentLibraryPage : Page
         var groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString();
         var group = _productGroups.FirstOrDefault(item => Text(item, "group_id") == groupId);
         if (string.IsNullOrEmpty(groupId) || group.ValueKind != JsonValueKind.Object) return;
-        var inside = _productRecords.Where(product => Text(product, "group_id") == groupId).ToArray();
+        var inside = _products.Where(product => Text(product, "group_id") == groupId).ToArray();
         // A product counts as missing a URL only when both preview_url and model_asset_name are
         // empty.
         var missingUrl = inside.Count(product => Text(product, "preview_url").Length == 0 && Text(product, "model_asset_name").Length == 0);

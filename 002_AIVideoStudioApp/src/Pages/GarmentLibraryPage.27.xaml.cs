@@ -26,7 +26,7 @@ public sealed partial class GarmentLibraryPage : Page
         string? targetProductId = null)
     {
         // Invalidate the moment any import boundary changes.
-        using var lifetime = CancellationTokenSource.CreateLinkedTokenSource(_pageLifetimeCts.Token);
+        using var lifetime = CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
         // The import is tied to the account token and server root captured when the dialog opened.
         // In offline mode only cancellation is checked. Otherwise a changed token, or a base URL
         // that differs, cancels the shared source so that every pending step stops, then throws.

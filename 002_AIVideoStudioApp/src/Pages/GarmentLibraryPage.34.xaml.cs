@@ -36,7 +36,7 @@ namespace AIVideoStudio.App.Pages
         }
 
         // 余额不足时提示差额，不提交任务。
-        private async Task<bool> EnsureBalanceAsync(int feeCent, CancellationToken cancellationToken)
+        private async Task<bool> EnsureBoardBalanceAsync(int feeCent, CancellationToken cancellationToken)
         {
             int? cents = await TryReadBalanceCentAsync(cancellationToken);
             // An unreadable balance (null) lets generation proceed; only a known balance below the
@@ -97,7 +97,7 @@ namespace AIVideoStudio.App.Pages
                 && image.IsLoaded
                 && ReferenceEquals(_client, client)
                 && _scope == scope
-                && revision == _modelPhotoPreviewRevision;
+                && revision == _modelPhotoRevision;
 
             // An image that already has a source is left alone, so repeated load requests for the
             // same card do nothing.

@@ -35,7 +35,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
-    async Task LoadAsync()
+    async Task InitializeAsync()
     {
         // Bumped on every load so work started by an earlier load can tell it is outdated.
         _libraryRevision++;
@@ -200,7 +200,7 @@ public sealed partial class GarmentLibraryPage : Page
         catch (Exception exception) { Message("部分预览图加载失败：" + exception.Message, InfoBarSeverity.Warning); return null; }
     }
 
-    async Task<bool> ConfirmMaterialAsync(string title, object content, string button)
+    async Task<bool> MaterialConfirmAsync(string title, object content, string button)
     {
         // A second request while a dialog is open is treated as declined rather than stacking
         // dialogs.

@@ -16,7 +16,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
-    private async Task RefreshGalleryAsync()
+    private async Task RenderGalleryAsync()
     {
         var type = ContentTabs.SelectedIndex switch { 1 => "MODEL_PHOTO", 2 => "VIDEO", _ => "LOOK_BOARD" };
         var trash = _lookTrash;

@@ -9,7 +9,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    private async Task ShowAttributeDialogAsync()
+    private async Task ShowBasicAttributesAsync()
     {
         var basicAttributesAvailable = _basicAttributesLoaded;
         // Bails out when a dialog is already open, when the garment is archived, or when the basic

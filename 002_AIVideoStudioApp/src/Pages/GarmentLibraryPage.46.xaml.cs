@@ -92,7 +92,7 @@ public sealed partial class GarmentLibraryPage : Page
         }
     }
 
-    private async Task MonitorGenerationAsync()
+    private async Task ShowGenerationProgressAsync()
     {
         if (_demo) { Message("离线任务仅用于界面验收，不查询、不重新生成。", InfoBarSeverity.Informational); return; }
         // Only one progress dialog may be open; the flag is cleared in finally, even when the

@@ -22,7 +22,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    private async Task OpenQianchuanProductsAsync(string? token)
+    private async Task ShowQianchuanDialogAsync(string? token)
     {
         var client = new QianchuanPromotionClient(Services.HttpClient);
         // This is linked to the page lifetime, so leaving the page cancels requests. Disposal on
@@ -304,7 +304,7 @@ public sealed partial class GarmentLibraryPage
             await ShowSupplierImportAsync(null, false, null, null, plan, planKey);
     }
 
-    private async Task ShowSupplierImportActivityAsync()
+    private async Task ShowSupplierImportProgressAsync()
     {
         // The activity is captured once, so the timer and the stop button keep working on the same
         // instance even if the field changes while the dialog is open.

@@ -1,0 +1,26 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using static AIVideoStudio.App.Services;
+
+namespace AIVideoStudio.App.Pages;
+
+// State the page's fragments use and no fragment declares.
+public sealed partial class GarmentLibraryPage
+{
+    /// <summary>The page instance last created; a library sync started by a replaced page drops its results.</summary>
+    static GarmentLibraryPage? PageInstance;
+    /// <summary>Titles renamed locally, keyed by asset id, shown until the record's version changes.</summary>
+    readonly Dictionary<string, string> _renamedTitles = [];
+    readonly Dictionary<string, string> _renamedRecordVersions = [];
+    DateTimeOffset _nextPaidSubmissionAt;
+    readonly Dictionary<string, Image> _modelPhotoImages = [];
+    readonly Dictionary<string, Image> _modelPhotoImageViews = [];
+    readonly Dictionary<string, string> _modelPhotoImagePaths = [];
+    readonly HashSet<FrameworkElement> _pendingContainers = [];
+    readonly HashSet<string> _selectedMaterialIds = [];
+    MaterialHandoffResult? _materialResult;
+    ScriptHandoffResult? _scriptResult;
+    /// <summary>The board and title of the card whose menu was opened last.</summary>
+    string _menuAsset = "";
+    string _menuTitle = "";
+}
