@@ -209,7 +209,7 @@ public sealed partial class GarmentLibraryPage : Page
         };
         AutomationProperties.SetName(filter, "图片筛选");
         var search = new TextBox { PlaceholderText = "款号或名称", Width = 130 };
-        var batch = new ImportBatchControls
+        var batch = new ImportSettingsControls
         {
             Scope = new ComboBox
             {

@@ -11,7 +11,6 @@ using AIVideoStudio.Core.Services;
 using BitmapDecoder = Windows.Graphics.Imaging.BitmapDecoder;
 using BitmapEncoder = Windows.Graphics.Imaging.BitmapEncoder;
 using BitmapPixelFormat = Windows.Graphics.Imaging.BitmapPixelFormat;
-using BitmapScaleMode = Windows.Graphics.Imaging.BitmapScaleMode;
 using BitmapTransform = Windows.Graphics.Imaging.BitmapTransform;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
@@ -55,7 +54,7 @@ public sealed partial class GarmentLibraryPage : Page
                 : task?.Style ?? "";
             // Slot is keyed on the card's Tag when set, otherwise on the outfit key; the second
             // argument marks finished outfits.
-            var slot = GarmentLibraryPage.BoardOrder.Slot(card.Tag?.ToString() ?? pair.Key, task == null);
+            var slot = BoardOrder.Slot(card.Tag?.ToString() ?? pair.Key, task == null);
             items.Add(new GarmentStyleGallery.Item(pair.Key, styleId ?? "", slot, task == null));
             boards[pair.Key] = card;
         }
