@@ -427,7 +427,7 @@ public sealed partial class GarmentLibraryPage : Page
             try
             {
                 if (!IsProductStillCurrent(request)) return;
-                var bitmap = await LoadImageAsync(id, sharp);
+                var bitmap = await PreviewAsync(id, sharp);
                 // The bitmap is assigned only if the product view is still the same one, so a slow
                 // load cannot paint a wrong product's image.
                 if (IsProductStillCurrent(request)) image.Source = bitmap;

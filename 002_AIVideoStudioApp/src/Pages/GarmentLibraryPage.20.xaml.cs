@@ -29,12 +29,12 @@ public sealed partial class GarmentLibraryPage : Page
             {
                 string? batchId = (picker.SelectedItem as Microsoft.UI.Xaml.Controls.ComboBoxItem)?.Tag?.ToString();
                 // The picker tag holds the batch id; with no selection there is nothing to load.
-                if (batchId is null) return; remote.AssertCurrent();
+                if (batchId is null) return; remote.CheckIdentity();
                 // A batch with an unresolved billing entry is only read, never resumed, until the
                 // server state has been fetched once.
                 bool localUnknown = unresolved.Any(b => Text(b, "batch_id") == batchId);
                 var dashboard = await remote.identity.DispatchAsync(remote.page._scope, ct => resume && !localUnknown ? remote.client.ResumeGroupStyleBatchAsync(batchId, ct) : remote.client.GetGroupStyleBatchAsync(batchId, ct));
-                remote.AssertCurrent();
+                remote.CheckIdentity();
                 // The journal entry is cleared only after a successful fetch, so a failed fetch
                 // keeps the batch marked unresolved.
                 if (localUnknown) { remote.journal.Acknowledge(batchId); unresolved.RemoveAll(b => Text(b, "batch_id") == batchId); }
@@ -81,7 +81,7 @@ public sealed partial class GarmentLibraryPage : Page
                     var open = new Microsoft.UI.Xaml.Controls.Button { Content = "查看搭配", IsEnabled = target.Length > 0, Style = (Style)remote.page.Resources["GarmentSecondaryButton"], FontSize = 12, Padding = new Thickness(8, 4, 8, 4), MinHeight = 30 };
                     // The chosen garment id is stored and the dialog hidden; the dialog's owner
                     // picks up openProduct after it closes.
-                    open.Click += (_, _) => { try { remote.AssertCurrent(); openProduct = target; closed = true; progressDialog?.Hide(); } catch (Exception ex) { remote.page.Message(ex.Message, InfoBarSeverity.Warning); } }; actions.Children.Add(open);
+                    open.Click += (_, _) => { try { remote.CheckIdentity(); openProduct = target; closed = true; progressDialog?.Hide(); } catch (Exception ex) { remote.page.Message(ex.Message, InfoBarSeverity.Warning); } }; actions.Children.Add(open);
                     if (state == "FAILED")
                     {
                         var garmentForRetry = GroupStyleSelection.Id(item);
@@ -98,7 +98,7 @@ public sealed partial class GarmentLibraryPage : Page
                             // sent, so a charge whose outcome is lost can be reconciled later. If
                             // the server returns a new batch id, the picker tag is rewritten and
                             // the picker stays locked on it.
-                            try { remote.AssertCurrent(); remote.journal.Record(new UnresolvedBatch{BatchId=batchId!,Operation=BatchOperation.GroupStyleRetry,Path="/api/v3/group-style-batches/{id}/retry",MutationKey=BatchJournal.MutationKeyFor(BatchOperation.GroupStyleRetry,batchId),ExpectedPrice=50,RequestSha256=BatchJournal.RequestShaOf(JsonSerializer.Serialize(new { batch_id = batchId, garment = garmentForRetry })),Scope=remote.page._scope,RecordedAt=DateTimeOffset.UtcNow}); var response = await remote.identity.DispatchAsync(remote.page._scope, ct => remote.client.RetryGroupStyleItemAsync(batchId, garmentForRetry, ct)); remote.AssertCurrent(); remote.journal.Acknowledge(batchId); var retried = Text(response, "batch_id"); if (!string.IsNullOrWhiteSpace(retried)) { batchId = retried; if (picker.SelectedItem is Microsoft.UI.Xaml.Controls.ComboBoxItem selected) selected.Tag = retried; picker.IsEnabled = false; } else { picker.IsEnabled=true; } await RefreshGroupStyleBatchAsync(false); }
+                            try { remote.CheckIdentity(); remote.journal.Record(new UnresolvedBatch{BatchId=batchId!,Operation=BatchOperation.GroupStyleRetry,Path="/api/v3/group-style-batches/{id}/retry",MutationKey=BatchJournal.MutationKeyFor(BatchOperation.GroupStyleRetry,batchId),ExpectedPrice=50,RequestSha256=BatchJournal.RequestShaOf(JsonSerializer.Serialize(new { batch_id = batchId, garment = garmentForRetry })),Scope=remote.page._scope,RecordedAt=DateTimeOffset.UtcNow}); var response = await remote.identity.DispatchAsync(remote.page._scope, ct => remote.client.RetryGroupStyleItemAsync(batchId, garmentForRetry, ct)); remote.CheckIdentity(); remote.journal.Acknowledge(batchId); var retried = Text(response, "batch_id"); if (!string.IsNullOrWhiteSpace(retried)) { batchId = retried; if (picker.SelectedItem is Microsoft.UI.Xaml.Controls.ComboBoxItem selected) selected.Tag = retried; picker.IsEnabled = false; } else { picker.IsEnabled=true; } await RefreshGroupStyleBatchAsync(false); }
                             catch (Exception ex) { if (IsAmbiguousBillingResult(ex)) { remote.journal.MarkUnknown(batchId!); unresolved = remote.journal.Unresolved.Select(b => BatchReconciliationClassifier.ForwardCompatibleJson(b.OriginalJson)).ToList(); retryConfirmation=false; picker.IsEnabled=false; remote.journal.Acknowledge(batchId!); await RefreshGroupStyleBatchAsync(true); remote.page.Message("服饰重试写入确认中：已暂停继续生成和取消，正在同批对账。", InfoBarSeverity.Warning); } else remote.page.Message(ex.Message, InfoBarSeverity.Error); }
                             finally { retryButton.IsEnabled=true; cancelRetry.IsEnabled=true; if(!retryConfirmation){retryButton.Content="重试 · 50分"; cancelRetry.Visibility=Visibility.Collapsed;} }
                         };

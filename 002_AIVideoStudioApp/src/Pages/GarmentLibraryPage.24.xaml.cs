@@ -51,14 +51,14 @@ public sealed partial class GarmentLibraryPage
         // touching either button.
         if (_materialHandoffBusy) return;
         _materialHandoffBusy = true;
-        handoff.Content = SymbolLabel("准备素材中…", Symbol.Pictures); handoff.IsEnabled = false;
+        handoff.Content = ButtonContent("准备素材中…", Symbol.Pictures); handoff.IsEnabled = false;
         try { await RunMaterialActionAsync(() => OpenOutfitComposerAsync(package)); }
         finally
         {
             _materialHandoffBusy = false;
             // The finally block restores the label and re-enables the button from the ready state
             // passed in, even if the action throws.
-            handoff.Content = SymbolLabel("生成模特照", Symbol.Pictures); handoff.IsEnabled = ready;
+            handoff.Content = ButtonContent("生成模特照", Symbol.Pictures); handoff.IsEnabled = ready;
         }
     }
 
@@ -66,12 +66,12 @@ public sealed partial class GarmentLibraryPage
     {
         if (_materialHandoffBusy) return;
         _materialHandoffBusy = true;
-        videoHandoff.Content = SymbolLabel("准备模特图中…", Symbol.Video); videoHandoff.IsEnabled = false; handoff.IsEnabled = false;
+        videoHandoff.Content = ButtonContent("准备模特图中…", Symbol.Video); videoHandoff.IsEnabled = false; handoff.IsEnabled = false;
         try { await RunMaterialActionAsync(() => OpenOutfitVideoAsync(package)); }
         finally
         {
             _materialHandoffBusy = false;
-            videoHandoff.Content = SymbolLabel("生成视频", Symbol.Video); videoHandoff.IsEnabled = videoReady; handoff.IsEnabled = ready;
+            videoHandoff.Content = ButtonContent("生成视频", Symbol.Video); videoHandoff.IsEnabled = videoReady; handoff.IsEnabled = ready;
         }
     }
 

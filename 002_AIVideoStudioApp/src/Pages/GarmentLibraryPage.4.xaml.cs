@@ -42,7 +42,7 @@ public sealed partial class GarmentLibraryPage : Page
         // The search text is trimmed and matched case-insensitively against the name. An empty
         // search matches every package.
         foreach(var p in _materialPackages.Where(p=>Text(p,"name").Contains(MaterialSearch.Text.Trim(),StringComparison.OrdinalIgnoreCase))){var items=MaterialEntries(p);var done=items.Count(i=>Text(i,"state")=="SUCCEEDED");var row=new Grid{ColumnSpacing=10};row.ColumnDefinitions.Add(new(){Width=new(68)});row.ColumnDefinitions.Add(new(){Width=new(1,GridUnitType.Star)});
-        var cover=new Border{Width=68,Height=90,CornerRadius=new(4),Background=new SolidColorBrush(Colors.White),Child=new Image{Source=await LoadImageAsync(Text(p,"board_id"),false),Stretch=Microsoft.UI.Xaml.Media.Stretch.Uniform}};ToolTipService.SetToolTip(cover,"原始搭配图");row.Children.Add(cover);
+        var cover=new Border{Width=68,Height=90,CornerRadius=new(4),Background=new SolidColorBrush(Colors.White),Child=new Image{Source=await PreviewAsync(Text(p,"board_id"),false),Stretch=Microsoft.UI.Xaml.Media.Stretch.Uniform}};ToolTipService.SetToolTip(cover,"原始搭配图");row.Children.Add(cover);
         // The star shows only for favorite values "true", "True" or "1". Any gender other than
         // MALE is labelled as female.
         var details=new StackPanel{Spacing=5,VerticalAlignment=VerticalAlignment.Center};details.Children.Add(new TextBlock{Text=(Text(p,"favorite")is "true"or"True"or"1"?"★ ":"")+Text(p,"name"),TextWrapping=TextWrapping.Wrap,FontWeight=FontWeights.SemiBold});details.Children.Add(new TextBlock{Text=(Text(p,"gender")=="MALE"?"男生":"女生")+$" · {done}/{items.Length} 完成",FontSize=12,TextWrapping=TextWrapping.Wrap});Grid.SetColumn(details,1);row.Children.Add(details);
@@ -63,7 +63,7 @@ public sealed partial class GarmentLibraryPage : Page
         // non-MODEL entry, and every entry has succeeded with an asset. An empty entry list is
         // never ready.
         var ready=entries.Any(i=>Text(i,"category")=="MODEL"&&Text(i,"state")=="SUCCEEDED"&&Text(i,"asset_id").Length>0)&&entries.Any(i=>Text(i,"category")!="MODEL")&&entries.All(i=>Text(i,"state")=="SUCCEEDED"&&Text(i,"asset_id").Length>0);
-        var handoff=new Button{Content=Icon(_materialHandoffBusy?"准备素材中…":"生成模特照",Symbol.Pictures),FontSize=18,FontWeight=FontWeights.SemiBold,MinHeight=48,HorizontalAlignment=HorizontalAlignment.Stretch,Style=(Style)Application.Current.Resources["PrimaryActionButtonStyle"],IsEnabled=ready&&!_materialHandoffBusy};handoff.Click+=async(_,_)=>{
+        var handoff=new Button{Content=ButtonContent(_materialHandoffBusy?"准备素材中…":"生成模特照",Symbol.Pictures),FontSize=18,FontWeight=FontWeights.SemiBold,MinHeight=48,HorizontalAlignment=HorizontalAlignment.Stretch,Style=(Style)Application.Current.Resources["PrimaryActionButtonStyle"],IsEnabled=ready&&!_materialHandoffBusy};handoff.Click+=async(_,_)=>{
             _materialResult=new MaterialHandoffResult(package,entries,Text(package,"atlas_asset_id"));
             _nav?.Activate("图生");
         };
@@ -72,7 +72,7 @@ public sealed partial class GarmentLibraryPage : Page
         // The video handoff needs only a succeeded model cutout with an asset. The garment items
         // are not checked.
         var videoReady=entries.Any(i=>Text(i,"category")=="MODEL"&&Text(i,"state")=="SUCCEEDED"&&Text(i,"asset_id").Length>0);
-        var videoHandoff=new Button{Content=Icon("生成视频",Symbol.Video),FontSize=18,FontWeight=FontWeights.SemiBold,MinHeight=48,HorizontalAlignment=HorizontalAlignment.Stretch,Style=(Style)Application.Current.Resources["PrimaryActionButtonStyle"],IsEnabled=videoReady&&!_materialHandoffBusy};videoHandoff.Click+=async(_,_)=>
+        var videoHandoff=new Button{Content=ButtonContent("生成视频",Symbol.Video),FontSize=18,FontWeight=FontWeights.SemiBold,MinHeight=48,HorizontalAlignment=HorizontalAlignment.Stretch,Style=(Style)Application.Current.Resources["PrimaryActionButtonStyle"],IsEnabled=videoReady&&!_materialHandoffBusy};videoHandoff.Click+=async(_,_)=>
         {
             _scriptResult=new ScriptHandoffResult(package,MaterialModelReferences(package,entries));
             _nav?.Activate("视频");
@@ -107,7 +107,7 @@ public sealed partial class GarmentLibraryPage : Page
         for(var index=0;index<entries.Length;index++){
             var item=entries[index];var id=Text(item,"item_id");var asset=Text(item,"asset_id");
             var card=new StackPanel{Spacing=6};
-            if(asset.Length>0){var row=new Grid{HorizontalAlignment=HorizontalAlignment.Stretch};row.Children.Add(new Image{Source=await LoadImageAsync(asset,false),Height=140,Stretch=Microsoft.UI.Xaml.Media.Stretch.Uniform});ToolTipService.SetToolTip(row,"双击查看原图");row.DoubleTapped+=async(_,_)=>await OpenMaterialPreviewAsync(asset,Text(item,"name"));card.Children.Add(row);}
+            if(asset.Length>0){var row=new Grid{HorizontalAlignment=HorizontalAlignment.Stretch};row.Children.Add(new Image{Source=await PreviewAsync(asset,false),Height=140,Stretch=Microsoft.UI.Xaml.Media.Stretch.Uniform});ToolTipService.SetToolTip(row,"双击查看原图");row.DoubleTapped+=async(_,_)=>await OpenMaterialPreviewAsync(asset,Text(item,"name"));card.Children.Add(row);}
             card.Children.Add(new TextBlock{Text=Text(item,"name"),TextWrapping=TextWrapping.Wrap,FontWeight=FontWeights.SemiBold});
             card.Children.Add(new TextBlock{Text=MaterialCategoryLabel(Text(item,"category"))+" · "+(saveFailed&&Text(item,"state")=="ATLAS_READY"?"保存失败，可免费重试":MaterialState(item)),FontSize=12,TextWrapping=TextWrapping.Wrap});
             if(Text(item,"error").Length>0)card.Children.Add(new TextBlock{Text=Text(item,"error"),FontSize=12,TextWrapping=TextWrapping.Wrap});

@@ -56,7 +56,7 @@ public sealed partial class GarmentLibraryPage : Page
         // An empty asset means a label-only row with no image preview.
         if (asset.Length == 0) return;
         Grid holder = new() { HorizontalAlignment = HorizontalAlignment.Stretch };
-        holder.Children.Add(new Image { Source = await LoadImageAsync(asset, false), Height = height, Stretch = Stretch.Uniform });
+        holder.Children.Add(new Image { Source = await PreviewAsync(asset, false), Height = height, Stretch = Stretch.Uniform });
         ToolTipService.SetToolTip(holder, "双击查看原图");
         holder.DoubleTapped += async (_, args) => { args.Handled = true; await PreviewAsync(asset); };
         MaterialPreview.Children.Add(holder);

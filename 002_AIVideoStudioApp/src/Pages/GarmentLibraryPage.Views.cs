@@ -1,0 +1,14 @@
+using Microsoft.UI.Xaml;
+
+namespace AIVideoStudio.App.Pages;
+
+public sealed partial class GarmentLibraryPage
+{
+    /// <summary>A background load for a product view may apply its result only while that view is
+    /// still the open one and was not cancelled; a null request (nothing open) never applies.</summary>
+    bool IsProductStillCurrent(GarmentProductViewLoading.Request? request) =>
+        request is not null && _productViews.IsCurrent(request);
+
+    /// <summary>True while a product's detail view (not the product list) is on screen.</summary>
+    bool IsInDetailPage() => _loaded && _garment is not null && DetailPanel.Visibility == Visibility.Visible;
+}
