@@ -32,7 +32,7 @@ public sealed partial class GarmentLibraryPage
         state.Add.IsEnabled = (item.Completed || VisibleGenerationRequests().Any(x => x.Key == item.Id && x.Kind == "BOARD" && !string.IsNullOrEmpty(x.Style))) && !_busy && !_demo && !_archived;
         state.GroupGenerate.IsEnabled = item.Completed && !_busy && !_demo && !_archived;
         state.GroupProgress.IsEnabled = !_demo;
-        state.Materials.Content = MaterialActionContent(MaterialActionState(item.Id).Action);
+        state.Materials.Content = MaterialActionContent(MaterialActionState(item.Id).Label);
         state.Materials.IsEnabled = item.Completed && !_materialRecognizing.Contains(item.Id);
         state.Materials.Tag = item.Id;
         // A single Materials button is reused across boards, so drop every earlier board id that
@@ -112,7 +112,7 @@ public sealed partial class GarmentLibraryPage
         // styles are discarded rather than rendered over the new one.
         var scope = _scope;
         await RunAsync(async () =>
-        { var styles = await client.ListStylesAsync("SIDE", garment, CancellationToken.None); if (_scope != scope) return; _styles = styles; RenderStyles(); }, reload: true);
+        { var styles = await client.ListStylesAsync("SIDE", garment, CancellationToken.None); if (_scope != scope) return; _styles = styles; RenderStyles(); }, checkIdentity: true);
     }
 
     FrameworkElement CreateStyleChoiceCard(JsonElement style, bool generated)
@@ -148,7 +148,7 @@ public sealed partial class GarmentLibraryPage
         var expanded = new StackPanel { Spacing = 10, Visibility = _expandedStyleDetails.Contains(id) ? Visibility.Visible : Visibility.Collapsed };
         detail.Content = expanded.Visibility == Visibility.Visible ? "收起" : "详情";
         expanded.Children.Add(new TextBlock { Text = character, FontSize = 13, TextWrapping = TextWrapping.Wrap });
-        var favorite = FavoriteButton(id);
+        var favorite = FavoriteButton(id, null);
         var más = new Button { Content = new SymbolIcon(Symbol.More) { Width = 16, Height = 16 }, Padding = new Thickness(6, 4, 6, 4), FontSize = 12, MinWidth = 32, MinHeight = 32, Style = (Style)Resources["StyleSourceButton"] };
         Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(más, "风格更多操作：" + title.Text);
         más.Flyout = new Flyout { Content = favorite };

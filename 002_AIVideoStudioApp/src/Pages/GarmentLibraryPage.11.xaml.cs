@@ -354,7 +354,7 @@ public sealed partial class GarmentLibraryPage : Page
             }
             // EnsureAsync may finish after the user left the detail page, so the check is repeated
             // before attaching the panel.
-            if (!await content.EnsureAsync(viewport.Height, DispatcherQueue.GetForCurrentThread(), IsInDetailPage) || !IsInDetailPage()) return;
+            if (!await content.EnsureAsync(viewport.Height, DispatcherQueue, IsInDetailPage) || !IsInDetailPage()) return;
             card.Child = content.Value;
         };
         card.Loaded += (_, _) =>

@@ -1,4 +1,5 @@
 using Microsoft.UI.Xaml;
+using AIVideoStudio.Core.Services;
 
 namespace AIVideoStudio.App.Pages;
 
