@@ -80,11 +80,11 @@ public sealed partial class GarmentLibraryPage
         foreach (var item in new[] { "上装", "下装", "套装" }) category.Items.Add(item);
         category.SelectedIndex = 0;
         var stack = new StackPanel { Spacing = 16 };
-        stack.Children.Add(name); stack.Children.Add(groupControls.group); stack.Children.Add(category);
+        stack.Children.Add(name); stack.Children.Add(groupControls.panel); stack.Children.Add(category);
         stack.Children.Add(new TextBlock { Text = "图片、颜色、尺码和成分等商品资料可以创建后补充。", TextWrapping = TextWrapping.Wrap, FontSize = 13, MaxWidth = 380 });
         var dialog = ProductDialog("新建商品", stack, "创建商品");
         name.TextChanged += (_, _) => Refresh();
-        groupControls.combo.SelectionChanged += (_, _) => Refresh();
+        groupControls.picker.SelectionChanged += (_, _) => Refresh();
         groupControls.name.TextChanged += (_, _) => Refresh();
         Refresh();
         // Anything but the secondary "create" button abandons creation without side effects.
@@ -92,6 +92,6 @@ public sealed partial class GarmentLibraryPage
         // Re-checks identity after the awaited group lookup and again after creation, so a result
         // is not applied to state that changed while awaiting. Category index 1 maps to LOWER, 2
         // to SET, and anything else, including index 0, falls back to UPPER.
-        CheckIdentity(); var productGroup = await ResolveProductGroupAsync(groupControls.combo, groupControls.name); var sessionKey = Guid.NewGuid().ToString(); var scope = category.SelectedIndex switch { 1 => "LOWER", 2 => "SET", _ => "UPPER" }; var garment = productGroup.Length > 0 ? await _client!.CreateAsync(name.Text.Trim(), sessionKey, scope, productGroup, _lifetime.Token) : await _client!.CreateAsync(name.Text.Trim(), sessionKey, scope, _lifetime.Token); CheckIdentity(); ProductState.SelectedIndex = 0; ReplaceProduct(garment); await OpenProductAsync(garment); Message("商品已创建，可以通过「添加资料」补充图片和商品信息。");
+        CheckIdentity(); var productGroup = await ResolveProductGroupAsync(groupControls.picker, groupControls.name); var sessionKey = Guid.NewGuid().ToString(); var scope = category.SelectedIndex switch { 1 => "LOWER", 2 => "SET", _ => "UPPER" }; var garment = productGroup.Length > 0 ? await _client!.CreateAsync(name.Text.Trim(), sessionKey, scope, productGroup, _lifetime.Token) : await _client!.CreateAsync(name.Text.Trim(), sessionKey, scope, _lifetime.Token); CheckIdentity(); ProductState.SelectedIndex = 0; ReplaceProduct(garment); await OpenProductAsync(garment); Message("商品已创建，可以通过「添加资料」补充图片和商品信息。");
     }
 }

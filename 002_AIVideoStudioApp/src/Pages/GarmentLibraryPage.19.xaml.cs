@@ -37,17 +37,17 @@ public sealed partial class GarmentLibraryPage : Page
         var product = _products.FirstOrDefault(x => Text(x, "garment_id") == _garment);
         var group = ProductGroupPicker(Text(product, "group_id"));
         var content = new StackPanel { Spacing = 16 };
-        content.Children.Add(name); content.Children.Add(group.Row); content.Children.Add(scope);
+        content.Children.Add(name); content.Children.Add(group.panel); content.Children.Add(scope);
         content.Children.Add(new TextBlock { Text = "新范围用于后续分析；已有搭配图和视频保留。", TextWrapping = TextWrapping.Wrap, FontSize = 13 });
         var dialog = ProductDialog("修改商品", content, "保存");
         // Save needs a non-blank name, and a non-blank new group name whenever the new-group field
         // is visible.
-        void Refresh() => dialog.IsPrimaryButtonEnabled = name.Text.Trim().Length > 0 && (group.New.Visibility != Visibility.Visible || group.NewName.Text.Trim().Length > 0);
-        name.TextChanged += (_, _) => Refresh(); group.Pick.SelectionChanged += (_, _) => Refresh(); group.NewName.TextChanged += (_, _) => Refresh(); Refresh();
+        void Refresh() => dialog.IsPrimaryButtonEnabled = name.Text.Trim().Length > 0 && (group.name.Visibility != Visibility.Visible || group.name.Text.Trim().Length > 0);
+        name.TextChanged += (_, _) => Refresh(); group.picker.SelectionChanged += (_, _) => Refresh(); group.name.TextChanged += (_, _) => Refresh(); Refresh();
         // As in Archive, only Secondary means save.
         if (await dialog.ShowAsync() != ContentDialogResult.Secondary) return;
         CheckIdentity();
-        var selectedGroup = await ResolveProductGroupAsync(group.Pick, group.NewName);
+        var selectedGroup = await ResolveProductGroupAsync(group.picker, group.name);
         var changed = await _client.UpdateProductAsync(_garment, name.Text.Trim(), scopeValues[scope.SelectedIndex], selectedGroup, _lifetime.Token); CheckIdentity();
         ReplaceProduct(changed); await OpenProductAsync(changed); Message("商品名称、分组和目标范围已保存，已有内容保留。", InfoBarSeverity.Informational);
     }

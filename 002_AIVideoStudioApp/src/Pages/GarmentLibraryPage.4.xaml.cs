@@ -64,8 +64,7 @@ public sealed partial class GarmentLibraryPage : Page
         // never ready.
         var ready=entries.Any(i=>Text(i,"category")=="MODEL"&&Text(i,"state")=="SUCCEEDED"&&Text(i,"asset_id").Length>0)&&entries.Any(i=>Text(i,"category")!="MODEL")&&entries.All(i=>Text(i,"state")=="SUCCEEDED"&&Text(i,"asset_id").Length>0);
         var handoff=new Button{Content=ButtonContent(_materialHandoffBusy?"准备素材中…":"生成模特照",Symbol.Pictures),FontSize=18,FontWeight=FontWeights.SemiBold,MinHeight=48,HorizontalAlignment=HorizontalAlignment.Stretch,Style=(Style)Application.Current.Resources["PrimaryActionButtonStyle"],IsEnabled=ready&&!_materialHandoffBusy};handoff.Click+=async(_,_)=>{
-            _materialResult=new MaterialHandoffResult(package,entries,Text(package,"atlas_asset_id"));
-            _nav?.Activate("图生");
+            await HandoffToOutfitComposerAsync(handoff,package,ready);
         };
         var actionRow=new Grid{ColumnSpacing=12};actionRow.ColumnDefinitions.Add(new());actionRow.ColumnDefinitions.Add(new());
         actionRow.Children.Add(handoff);
@@ -74,15 +73,14 @@ public sealed partial class GarmentLibraryPage : Page
         var videoReady=entries.Any(i=>Text(i,"category")=="MODEL"&&Text(i,"state")=="SUCCEEDED"&&Text(i,"asset_id").Length>0);
         var videoHandoff=new Button{Content=ButtonContent("生成视频",Symbol.Video),FontSize=18,FontWeight=FontWeights.SemiBold,MinHeight=48,HorizontalAlignment=HorizontalAlignment.Stretch,Style=(Style)Application.Current.Resources["PrimaryActionButtonStyle"],IsEnabled=videoReady&&!_materialHandoffBusy};videoHandoff.Click+=async(_,_)=>
         {
-            _scriptResult=new ScriptHandoffResult(package,MaterialModelReferences(package,entries));
-            _nav?.Activate("视频");
+            await HandoffToOutfitVideoAsync(handoff,videoHandoff,package,ready,videoReady);
         };
         Grid.SetColumn(videoHandoff,1);actionRow.Children.Add(videoHandoff);MaterialActions.Children.Add(actionRow);
         MaterialActions.Children.Add(new TextBlock{Text="生成视频：带入白底模特图，进入视频页面设置后生成。",TextWrapping=TextWrapping.Wrap,FontSize=12});
         MaterialActions.Children.Add(new TextBlock{Text=ready?"带入白底模特与整套搭配，进入模特照页面设置后生成。":"请先完成白底模特和全部搭配单品的提取。",TextWrapping=TextWrapping.Wrap,FontSize=12});
         // The favorite button toggles: it sends the opposite of the current favorite value.
-        var operations=new StackPanel{Orientation=Orientation.Horizontal,Spacing=6};operations.Children.Add(MaterialButton("改名",()=>PromptRenameMaterialPackageAsync(package)));operations.Children.Add(MaterialButton("收藏",()=>SetMaterialFavoriteAsync(Text(package,"package_id"),Text(package,"favorite")is not("true"or"True"or"1"))));operations.Children.Add(MaterialButton("下载全部",()=>DownloadLooksAsync(new(Text(package,"package_id")))));MaterialActions.Children.Add(operations);
-        var creation=new StackPanel{Orientation=Orientation.Horizontal,Spacing=6};creation.Children.Add(MaterialButton("添加素材",async()=>{await PromptAddMaterialItemAsync(package);await LoadMaterialPackagesAsync(MaterialPackageChoices());}));_materialExtractionAction=MaterialButton("再次提取 · 50分",()=>RetryMaterialExtractionAsync(package));_materialExtractionAction.Style=(Style)Application.Current.Resources["PrimaryActionButtonStyle"];_materialExtractionAction.MinHeight=44;_materialExtractionAction.MinWidth=188;_materialExtractionAction.Padding=new(20,10,20,10);UpdateMaterialActions();MaterialActions.Children.Add(creation);
+        var operations=new StackPanel{Orientation=Orientation.Horizontal,Spacing=6};operations.Children.Add(MaterialButton("改名",()=>RenameMaterialAsync(package,null)));operations.Children.Add(MaterialButton("收藏",()=>ToggleMaterialFavoriteAsync(package)));operations.Children.Add(MaterialButton("下载全部",()=>DownloadMaterialsAsync(package)));MaterialActions.Children.Add(operations);
+        var creation=new StackPanel{Orientation=Orientation.Horizontal,Spacing=6};creation.Children.Add(MaterialButton("添加素材",async()=>{await ReplaceMaterialAsync(package,null);await LoadMaterialPackagesAsync();}));_materialExtractionAction=MaterialButton("再次提取 · 50分",()=>RetryMaterialExtractionAsync(Text(package,"package_id")));_materialExtractionAction.Style=(Style)Application.Current.Resources["PrimaryActionButtonStyle"];_materialExtractionAction.MinHeight=44;_materialExtractionAction.MinWidth=188;_materialExtractionAction.Padding=new(20,10,20,10);UpdateMaterialActions();MaterialActions.Children.Add(creation);
         // Extraction is offered when the package failed, or when a READY or DRAFT package still
         // has DRAFT or FAILED entries.
         var needsExtraction=Text(package,"state")=="FAILED"||((Text(package,"state")is"READY"or"DRAFT")&&entries.Any(i=>Text(i,"state")is"DRAFT"or"FAILED"));
@@ -107,21 +105,20 @@ public sealed partial class GarmentLibraryPage : Page
         for(var index=0;index<entries.Length;index++){
             var item=entries[index];var id=Text(item,"item_id");var asset=Text(item,"asset_id");
             var card=new StackPanel{Spacing=6};
-            if(asset.Length>0){var row=new Grid{HorizontalAlignment=HorizontalAlignment.Stretch};row.Children.Add(new Image{Source=await PreviewAsync(asset,false),Height=140,Stretch=Microsoft.UI.Xaml.Media.Stretch.Uniform});ToolTipService.SetToolTip(row,"双击查看原图");row.DoubleTapped+=async(_,_)=>await OpenMaterialPreviewAsync(asset,Text(item,"name"));card.Children.Add(row);}
+            if(asset.Length>0){var row=new Grid{HorizontalAlignment=HorizontalAlignment.Stretch};row.Children.Add(new Image{Source=await PreviewAsync(asset,false),Height=140,Stretch=Microsoft.UI.Xaml.Media.Stretch.Uniform});ToolTipService.SetToolTip(row,"双击查看原图");row.DoubleTapped+=async(_,args)=>await PreviewMaterialAsync(asset,args);card.Children.Add(row);}
             card.Children.Add(new TextBlock{Text=Text(item,"name"),TextWrapping=TextWrapping.Wrap,FontWeight=FontWeights.SemiBold});
             card.Children.Add(new TextBlock{Text=MaterialCategoryLabel(Text(item,"category"))+" · "+(saveFailed&&Text(item,"state")=="ATLAS_READY"?"保存失败，可免费重试":MaterialState(item)),FontSize=12,TextWrapping=TextWrapping.Wrap});
             if(Text(item,"error").Length>0)card.Children.Add(new TextBlock{Text=Text(item,"error"),FontSize=12,TextWrapping=TextWrapping.Wrap});
             var primary=new StackPanel{Orientation=Orientation.Horizontal,Spacing=4};
-            primary.Children.Add(MaterialButton("编辑",()=>PromptEditMaterialItemAsync(id,item)));
-            // _pending holds the item's category only while the upload runs, then goes back to
-            // empty. Each replacement sends a new request_id.
-            primary.Children.Add(MaterialButton("替换",async()=>{var file=await PickFileAsync("替换素材","图片",new[]{".png",".jpg",".jpeg"});if(!string.IsNullOrEmpty(file)){_pending=Text(item,"category");var upload=await UploadFileAsync(file);_pending="";await ApiAsync("PUT",$"/api/v1/materials/items/{id}/replacement",new{request_id=Guid.NewGuid().ToString("N"),asset_id=upload.AssetId});await LoadMaterialPackagesAsync(MaterialPackageChoices());}}));
-            primary.Children.Add(MaterialButton("删除",()=>DeleteMaterialItemAsync(id,Text(package,"package_id"))));
+            primary.Children.Add(MaterialButton("编辑",()=>RenameMaterialAsync(package,item)));
+            // Replacing uploads a new picture under the item's category.
+            primary.Children.Add(MaterialButton("替换",()=>ReplaceMaterialAsync(package,item)));
+            primary.Children.Add(MaterialButton("删除",()=>HideMaterialAsync(package,item)));
             card.Children.Add(primary);
             var secondary=new StackPanel{Orientation=Orientation.Horizontal,Spacing=4};
-            if(asset.Length>0&&Text(item,"state")=="SUCCEEDED")secondary.Children.Add(MaterialButton("下载",()=>DownloadMaterialItemAsync(Text(item,"name"),asset)));
+            if(asset.Length>0&&Text(item,"state")=="SUCCEEDED")secondary.Children.Add(MaterialButton("下载",()=>DownloadMaterialsAsync(package,id)));
             // This retry saves the whole package's atlas, not only this item.
-            if(Text(item,"state")=="ATLAS_READY")secondary.Children.Add(MaterialButton("免费保存重试",()=>StartTask(()=>SaveAtlasAsync(Text(package,"package_id")))));
+            if(Text(item,"state")=="ATLAS_READY")secondary.Children.Add(MaterialButton("免费保存重试",()=>RetryMaterialSaveAsync(package)));
             if(secondary.Children.Count>0)card.Children.Add(secondary);
             var tile=new Border{Child=card,Style=(Style)Application.Current.Resources["CardBorderStyle"],Padding=new(8)};
             // Tiles fill two columns, and a new Auto row is added on each even index. For example,

@@ -100,8 +100,8 @@ public sealed partial class GarmentLibraryPage : Page
 
                 // An empty row list fails this check instead of passing vacuously.
                 bool rowLayoutOk = rows.Length != 0 && rows.All(row =>
-                    FindDescendants<CheckBox>(row).All(box => box.Content == null)
-                    && FindDescendants<TextBlock>(row).Any(text => text.Text == ((SupplierImportStyle)row.Tag).StyleNo));
+                    Descendants<CheckBox>(row).All(box => box.Content == null)
+                    && Descendants<TextBlock>(row).Any(text => text.Text == ((SupplierImportStyle)row.Tag).StyleNo));
 
                 // Selection flags are snapshotted so selecting a row can be shown not to change
                 // which styles are selected.
@@ -117,7 +117,7 @@ public sealed partial class GarmentLibraryPage : Page
                     && gallery.Items.OfType<StackPanel>().First().Children.OfType<TextBlock>().First().Text
                         .Contains(Path.GetFileName(lastStyle.Images.First(i => SupplierImportPolicy.Destination(i) == "REVIEW").Path));
 
-                CheckBox rowCheck = lastRow == null ? null : FindDescendants<CheckBox>(lastRow).FirstOrDefault();
+                CheckBox rowCheck = lastRow == null ? null : Descendants<CheckBox>(lastRow).FirstOrDefault();
                 bool checkboxOk = false;
                 if (rowCheck != null && lastStyle != null)
                 {
@@ -146,7 +146,7 @@ public sealed partial class GarmentLibraryPage : Page
 
                 bool batchOk = await ReplayImportBatchAsync(panel, filter, gallery, plan, batchToggle, batch, next, attributes, batchSettings, batchEditor);
 
-                Button primary = FindDescendants<Button>(dialog).Single(b => b.Name == "PrimaryButton");
+                Button primary = Descendants<Button>(dialog).Single(b => b.Name == "PrimaryButton");
                 // Transforming to null gives the button's position relative to the window root, so
                 // it counts as visible only when fully inside the window height and at least 32
                 // tall.

@@ -250,8 +250,8 @@ public sealed partial class GarmentLibraryPage : Page
                 // Records are listed including deleted ones, then assets whose source is deleted
                 // are filtered out here.
                 state.assets = items.Where(r => Text(r, "kind") == "ASSET" && !IsSourceDeleted(r)).ToArray();
-                state.summary = $"搭配 {state.qdv("LOOK_BOARD")}  ·  模特图 {state.qdv("MODEL_PHOTO")}  ·  视频 {state.qdv("VIDEO")}";
-                Post(state.qdw);
+                state.summary = $"搭配 {state.CountAssets("LOOK_BOARD")}  ·  模特图 {state.CountAssets("MODEL_PHOTO")}  ·  视频 {state.CountAssets("VIDEO")}";
+                Post(state.ShowSummary);
 
                 var cover = GroupStyleSelection.SelectCover(product, state.assets);
                 // Without a usable cover the card shows the empty text and skips the thumbnail
@@ -265,7 +265,7 @@ public sealed partial class GarmentLibraryPage : Page
                 state.id = Id(cover);
                 state.path = await CachedThumbnailFileAsync(client, scope, garment, cover, ct)
                     .ConfigureAwait(false);
-                Post(state.qdx);
+                Post(state.ShowCover);
             }
             catch (OperationCanceledException)
             {

@@ -1,6 +1,5 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using static AIVideoStudio.App.Services;
 
 namespace AIVideoStudio.App.Pages;
 
@@ -18,8 +17,6 @@ public sealed partial class GarmentLibraryPage
     readonly Dictionary<string, string> _modelPhotoImagePaths = [];
     readonly HashSet<FrameworkElement> _pendingContainers = [];
     readonly HashSet<string> _selectedMaterialIds = [];
-    MaterialHandoffResult? _materialResult;
-    ScriptHandoffResult? _scriptResult;
     /// <summary>The board and title of the card whose menu was opened last.</summary>
     string _menuAsset = "";
     string _menuTitle = "";

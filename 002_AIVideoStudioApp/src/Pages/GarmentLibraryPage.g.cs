@@ -24,18 +24,18 @@ namespace AIVideoStudio.App.Pages
 
             internal void ShowSummary()
             {
-                qdu.counts.Text = summary;
+                loader.counts.Text = summary;
             }
 
             internal void ShowCover()
             {
-                if (!qdu.qdl._productCoverImages.TryGetValue(id, out BitmapImage image))
+                if (!loader.page._productCoverImages.TryGetValue(id, out BitmapImage image))
                 {
                     image = new BitmapImage(new Uri(path)) { DecodePixelWidth = 400 };
-                    qdu.qdl._productCoverImages[id] = image;
+                    loader.page._productCoverImages[id] = image;
                 }
-                qdu.cover.Source = image;
-                qdu.placeholder.Visibility = Visibility.Collapsed;
+                loader.cover.Source = image;
+                loader.placeholder.Visibility = Visibility.Collapsed;
             }
         }
 
@@ -228,9 +228,9 @@ namespace AIVideoStudio.App.Pages
             SetEnabled();
         }
 
-        private async Task ImportSingleProductAsync(string targetProductId)
+        private async Task ShowProductImportSourceAsync(string targetProductId)
         {
-            aol state = new aol();
+            SourceDialogScope state = new SourceDialogScope();
             if (_demo)
             {
                 Message("离线验收不导入商品。", InfoBarSeverity.Informational);
@@ -254,7 +254,7 @@ namespace AIVideoStudio.App.Pages
             panel.Children.Add(state.source);
             panel.Children.Add(new TextBlock { Text = "先预览和分类，再确认保存。商品原始资料上传云端；本机主图、详情页和照片、视频成品保留本地。", TextWrapping = TextWrapping.Wrap });
             state.dialog = ProductDialog(targetProductId == null ? "导入单个商品" : "添加商品资料", panel, "选择资料");
-            state.source.SelectionChanged += state.pcn;
+            state.source.SelectionChanged += state.OnSourceChanged;
             if (await state.dialog.ShowAsync() != ContentDialogResult.Secondary)
             {
                 return;
@@ -283,6 +283,7 @@ namespace AIVideoStudio.App.Pages
             }
         }
 
+#if false // a decompiled async state machine without its MoveNext; nothing uses it
         [StructLayout(LayoutKind.Auto)]
         private partial struct axd : IAsyncStateMachine
         {
@@ -291,5 +292,6 @@ namespace AIVideoStudio.App.Pages
             public GarmentLibraryPage qif;
             private TaskAwaiter qig;
         }
+#endif
     }
 }
