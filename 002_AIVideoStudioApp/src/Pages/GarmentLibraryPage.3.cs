@@ -146,7 +146,7 @@ public sealed partial class GarmentLibraryPage : Page
     /// <summary>
     /// Any phase not listed, including future ones, shows the preparing text.
     /// </summary>
-    static string SupplierImportPhaseText(SupplierImportProgressPhase phase) => phase switch
+    static string PhaseLabel(SupplierImportProgressPhase phase) => phase switch
     {
         SupplierImportProgressPhase.Classifying => "AI分类",
         SupplierImportProgressPhase.Validating => "校验资料",

@@ -16,7 +16,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    private async Task GroupResumeAsync()
+    private async Task ShowGroupStyleBatchesAsync()
     {
         PruneResumeJournal();
         var style = await identity.DispatchAsync(_scope, ct => client.ListAsync("group-style-batches", ct));
