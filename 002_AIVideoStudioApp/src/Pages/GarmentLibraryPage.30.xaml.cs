@@ -102,7 +102,7 @@ public sealed partial class GarmentLibraryPage : Page
                     "FULL_BODY" => 2,
                     _ => 0
                 },
-                IsEnabled = _editable && CanEditScope(_style),
+                IsEnabled = _editable && SupplierImportStyleCanRegroup(_style),
                 HorizontalAlignment = HorizontalAlignment.Stretch
             };
             scope.SelectionChanged += (_, _) =>
@@ -149,7 +149,7 @@ public sealed partial class GarmentLibraryPage : Page
 
         public bool IsSizeChart(SupplierImportImage image) => image.Id == _style.SizeChartId;
 
-        public bool IsOtherScopeStyle(SupplierImportStyle style) => style != _style && CanEditScope(style);
+        public bool IsOtherScopeStyle(SupplierImportStyle style) => style != _style && SupplierImportStyleCanRegroup(style);
 
         public void ClearImageSelection()
         {

@@ -103,7 +103,7 @@ public sealed partial class GarmentLibraryPage : Page
             ToolTipService.SetToolTip(button, SourceDescription(record));
             AutomationProperties.SetName(button, SourceDescription(record));
             button.Tag = Id(record);
-            button.Click += async (_, _) => await ChangeSourceSelectionAsync(Id(record));
+            button.Click += SourceButtonClickHandler(record, grid, records);
             // Registered with handledEventsToo so the double tap still reaches the preview after
             // the Button marks the event handled.
             button.AddHandler(UIElement.DoubleTappedEvent, new DoubleTappedEventHandler(async (_, e) =>
