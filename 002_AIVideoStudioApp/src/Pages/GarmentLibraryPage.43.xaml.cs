@@ -33,10 +33,10 @@ public sealed partial class GarmentLibraryPage : Page
         var chosen = new HashSet<string>(StringComparer.Ordinal);
         var summary = new TextBlock { Text = "可跳过搭配品，或锁定最多 8 件；锁定后会按实际裁剪图保留外观。", TextWrapping = TextWrapping.Wrap };
         var list = new ListView { Height = 300, SelectionMode = ListViewSelectionMode.None }; using CancellationTokenSource previews=CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
-        try { var previewToken = previews.Token;
         // The finally block sets closed and cancels previews so thumbnail loads still running
         // after the dialog closes never touch the images.
         bool closed = false;
+        try { var previewToken = previews.Token;
         var stack = new StackPanel { Width = 480, Spacing = 10 };
         stack.Children.Add(summary);
         if (items.Length == 0) stack.Children.Add(new TextBlock { Text = "当前没有已保存的搭配品，可直接规划。", TextWrapping = TextWrapping.Wrap });
