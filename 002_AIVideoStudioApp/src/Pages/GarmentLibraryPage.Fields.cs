@@ -20,4 +20,8 @@ public sealed partial class GarmentLibraryPage
     /// <summary>The board and title of the card whose menu was opened last.</summary>
     string _menuAsset = "";
     string _menuTitle = "";
+
+    /// <summary>The board a card menu acts on: the selected board of the style card that holds the
+    /// menu's board, or that board itself outside a style card.</summary>
+    string GarmentId() => _styleGallery.Values.FirstOrDefault(card => card.Boards.ContainsKey(_menuAsset))?.Selected ?? _menuAsset;
 }

@@ -10,6 +10,9 @@ public sealed partial class GarmentLibraryPage
     bool IsProductStillCurrent(GarmentProductViewLoading.Request? request) =>
         request is not null && _productViews.IsCurrent(request);
 
+    /// <summary>The product view being read now; a load that captured another one is stale.</summary>
+    GarmentProductViewLoading.Request? ReadIdentity() => _productViews.Current;
+
     /// <summary>True while a product's detail view (not the product list) is on screen.</summary>
     bool IsInDetailPage() => _loaded && _garment is not null && DetailPanel.Visibility == Visibility.Visible;
 }
