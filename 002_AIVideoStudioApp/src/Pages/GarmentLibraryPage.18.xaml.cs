@@ -39,11 +39,8 @@ public sealed partial class GarmentLibraryPage
         var stack = new StackPanel { Spacing = 10 };
         stack.Children.Add(search); stack.Children.Add(group); stack.Children.Add(list); stack.Children.Add(empty);
         var dialog = new ContentDialog { Title = $"选择自有{scope}", Content = stack, PrimaryButtonText = "取消", SecondaryButtonText = $"使用这件{scope}", IsSecondaryButtonEnabled = false, XamlRoot = XamlRoot };
-        search.TextChanged += (_, _) => RenderCatalog();
-        group.SelectionChanged += (_, _) => RenderCatalog();
-        // Reloads the pair visuals on every selection change, before the dialog is confirmed.
-        list.SelectionChanged += async (_, _) => await LoadCatalogPairVisualsAsync();
-        RenderCatalog();
+        HookOtherProductPicker(list, dialog, search, group, empty, LoadCatalogEntry);
+        FillOtherProducts(list, dialog, search, group, empty, LoadCatalogEntry);
         // Only the secondary button applies a choice. The primary button is labelled as cancel, so
         // closing the dialog by that button, or by any other route, leaves the current companion
         // unchanged.
@@ -83,6 +80,8 @@ public sealed partial class GarmentLibraryPage
         stack.Children.Add(name); stack.Children.Add(groupControls.panel); stack.Children.Add(category);
         stack.Children.Add(new TextBlock { Text = "图片、颜色、尺码和成分等商品资料可以创建后补充。", TextWrapping = TextWrapping.Wrap, FontSize = 13, MaxWidth = 380 });
         var dialog = ProductDialog("新建商品", stack, "创建商品");
+        // Creating needs a name, and a new group's name while the new-group box is shown.
+        void Refresh() => dialog.IsSecondaryButtonEnabled = name.Text.Trim().Length > 0 && (groupControls.name.Visibility != Visibility.Visible || groupControls.name.Text.Trim().Length > 0);
         name.TextChanged += (_, _) => Refresh();
         groupControls.picker.SelectionChanged += (_, _) => Refresh();
         groupControls.name.TextChanged += (_, _) => Refresh();

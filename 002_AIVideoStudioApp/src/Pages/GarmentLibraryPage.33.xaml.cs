@@ -32,7 +32,7 @@ public sealed partial class GarmentLibraryPage : Page
         {
             try
             {
-                var records = await group.listing.page.CatalogRecordsAsync(Text(product, "garment_id"));
+                var records = await page.CatalogRecordsAsync(Text(product, "garment_id"));
                 var originals = CatalogOriginals(records);
                 available.Text = originals.Length > 0 ? $"{originals.Length}张参考资料" : "无可用图片资料";
                 entry.IsEnabled = originals.Length > 0;
@@ -40,16 +40,16 @@ public sealed partial class GarmentLibraryPage : Page
                 if (originals.Length == 0) return;
                 // Demo mode shows only the preloaded bitmaps. When a demo has no bitmap for the
                 // first original, the next check returns, so no thumbnail download is attempted.
-                if (group.listing.page._demo && group.listing.page._images.TryGetValue(Id(originals[0]), out var demoBitmap))
+                if (page._demo && page._images.TryGetValue(Id(originals[0]), out var demoBitmap))
                 {
                     image.Source = demoBitmap;
                     return;
                 }
-                if (group.listing.page._demo) return;
+                if (page._demo) return;
                 // This uses the page lifetime token, so leaving the page raises
                 // OperationCanceledException. That exception is swallowed without changing the
                 // status text.
-                var path = await CachedThumbnailFileAsync(group.listing.page._client, group.listing.page._scope, Text(product, "garment_id"), originals[0], group.listing.page._lifetime.Token);
+                var path = await CachedThumbnailFileAsync(page._client, page._scope, Text(product, "garment_id"), originals[0], page._lifetime.Token);
                 image.Source = new BitmapImage(new Uri(path)) { DecodePixelWidth = 128 };
             }
             catch (OperationCanceledException) { }
