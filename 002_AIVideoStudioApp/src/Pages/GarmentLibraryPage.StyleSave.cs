@@ -29,15 +29,4 @@ public sealed partial class GarmentLibraryPage
         button.IsEnabled = false;
         Message($"已保存到风格库「{style.Name}」。", InfoBarSeverity.Success);
     }
-
-    /// <summary>A notice raised inside an open dialog goes to the page's message bar, as WinUI shows one dialog at a time.</summary>
-    void ShowMessage(string title, string text) => Message(title + "：" + text, InfoBarSeverity.Warning);
-
-    /// <summary>A failure inside an open dialog: WinUI shows one dialog at a time, so it goes to the page's message bar.</summary>
-    Task ShowErrorAsync(Exception error)
-    {
-        Services.Logger.Write("商品库操作失败：" + error);
-        Message(error.Message, InfoBarSeverity.Error);
-        return Task.CompletedTask;
-    }
 }

@@ -25,4 +25,18 @@ public sealed partial class GarmentLibraryPage
         }
         finally { _deletionQuestions.Remove(key); }
     }
+
+    /// <summary>Shows a dialog the caller does not wait on; it closes through its own buttons.</summary>
+    static void ShowDialog(ContentDialog dialog) => _ = dialog.ShowAsync();
+
+    /// <summary>A notice raised inside an open dialog goes to the page's message bar, as WinUI shows one dialog at a time.</summary>
+    void ShowMessage(string title, string text) => Message(title + "：" + text, InfoBarSeverity.Warning);
+
+    /// <summary>A failure inside an open dialog: WinUI shows one dialog at a time, so it goes to the page's message bar.</summary>
+    Task ShowErrorAsync(Exception error)
+    {
+        Services.Logger.Write("商品库操作失败：" + error);
+        Message(error.Message, InfoBarSeverity.Error);
+        return Task.CompletedTask;
+    }
 }
