@@ -146,20 +146,20 @@ public sealed partial class GarmentLibraryPage : Page
             {
                 var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
                 var detail = new Button { Content = task.State == "FAILED" ? "查看失败 / 手动重试" : "查看生成进度", Style = (Style)Resources["GarmentLookSecondaryAction"], HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 150 };
-                detail.Click += async (_, _) => await ShowGenerationPendingAsync(task);
+                detail.Click += async (_, _) => await ShowGenerationProgressAsync();
                 actions.Children.Add(detail);
                 var more = new MenuFlyout();
                 if (task.State != "FAILED")
                 {
                     var query = new MenuFlyoutItem { Text = "查询原任务（不重新生成）" };
-                    query.Click += async (_, _) => await ResumePendingWorkAsync(task);
+                    query.Click += async (_, _) => await PollRequestAsync(task);
                     more.Items.Add(query);
                     // "Stop auto-resume" appears only while the task is not paused and is still in
                     // _pending. Otherwise there is nothing to stop.
                     if (!IsTaskPaused(task) && _pending.Any(x => x.Key == task.Key))
                     {
                         var stop = new MenuFlyoutItem { Text = "停止自动续查" };
-                        stop.Click += async (_, _) => await AcknowledgePendingAsync(task.Kind, task.Product, task.Type, task.Style, task.Operation);
+                        stop.Click += async (_, _) => await PauseGenerationAsync(task);
                         more.Items.Add(stop);
                     }
                 }
@@ -169,7 +169,7 @@ public sealed partial class GarmentLibraryPage : Page
                     // starts with a separator.
                     if (more.Items.Count > 0) more.Items.Add(new MenuFlyoutSeparator());
                     var remove = new MenuFlyoutItem { Text = task.State == "FAILED" ? "移除失败记录" : "移除占位" };
-                    remove.Click += async (_, _) => await RemovePlaceholderAsync(task);
+                    remove.Click += async (_, _) => await RefreshCurrentAsync(false, task.Key);
                     more.Items.Add(remove);
                 }
                 var menu = new Button { Content = new SymbolIcon(Symbol.More), Style = (Style)Resources["GarmentLookSecondaryAction"], HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 36, Padding = new Thickness(8) };

@@ -12,6 +12,8 @@ public sealed partial class GarmentLibraryPage
     readonly Dictionary<string, string> _renamedTitles = [];
     readonly Dictionary<string, string> _renamedRecordVersions = [];
     DateTimeOffset _nextPaidSubmissionAt;
+    /// <summary>The product's style analyses as last listed for the side view.</summary>
+    List<System.Text.Json.JsonElement> _styles = [];
     readonly Dictionary<string, Image> _modelPhotoImages = [];
     readonly Dictionary<string, Image> _modelPhotoImageViews = [];
     readonly Dictionary<string, string> _modelPhotoImagePaths = [];
