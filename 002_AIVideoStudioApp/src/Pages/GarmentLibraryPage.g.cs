@@ -261,7 +261,7 @@ namespace AIVideoStudio.App.Pages
             }
             if (state.source.SelectedIndex == 2)
             {
-                await CreateEmptyProductAsync();
+                await CreateCatalogAsync();
                 return;
             }
             if (state.source.SelectedIndex == 0)
