@@ -426,7 +426,7 @@ public sealed partial class GarmentLibraryPage
             CheckIdentity();
             Message($"已打包 {count} 张模特原图，删除的图片未包含。保存到：{zip}", InfoBarSeverity.Informational);
             OpenSystemFile(folder);
-        }, cancelable: true);
+        }, checkIdentity: true);
     }
 
     private int OutfitCount
