@@ -141,10 +141,10 @@ public sealed partial class StyleLibraryPage : Page
             // lifetime was not cancelled.
             if (!token.IsCancellationRequested)
             {
-                if (legacyHistory) await ShowStyleBatchRecords(style);
+                if (legacyHistory) await ShowRecipeBatchRecordsRecoverable(style);
                 else if (restoreOriginalStyling)
                 {
-                    await ApplyStyleBatch(style, default, "intrinsic_grade", "ALL");
+                    await ApplyStyleGroupAsync(style, default, "intrinsic_grade", "ALL");
                 }
                 else if (openedProduct is not null) App.ViewModel?.RequestNavigation($"garment:{Uri.EscapeDataString(openedProduct)}");
             }
