@@ -21,8 +21,10 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
+#if false // second copy: GarmentLibraryPage.3.cs builds PendingRequest
     public sealed record PendingRequest(string Garment, string Kind, string Key, string[] Sources, int Count, string Style, string Operation = "", string State = "", string Target = "", string Error = "", string Gender = "", int Seconds = 6, string Prompt = "", int VariantIndex = 0, int VariantCount = 1, CatalogCompanion[] Companions = null!, BoardModelReference? ModelReference = null, bool PollingPaused = false, bool Hidden = false,
         string[] StyleReferencePhotoIds = null!, string ParentSession = "", int LookIndex = 0, int? PlanRevision = null);
+#endif
     private async System.Threading.Tasks.Task CatalogAsync()
     {
         var scope = GarmentLibraryPage.ScopeLabel(CatalogOtherRole);
@@ -37,11 +39,8 @@ public sealed partial class GarmentLibraryPage
         var stack = new StackPanel { Spacing = 10 };
         stack.Children.Add(search); stack.Children.Add(group); stack.Children.Add(list); stack.Children.Add(empty);
         var dialog = new ContentDialog { Title = $"选择自有{scope}", Content = stack, PrimaryButtonText = "取消", SecondaryButtonText = $"使用这件{scope}", IsSecondaryButtonEnabled = false, XamlRoot = XamlRoot };
-        search.TextChanged += (_, _) => RenderCatalog();
-        group.SelectionChanged += (_, _) => RenderCatalog();
-        // Reloads the pair visuals on every selection change, before the dialog is confirmed.
-        list.SelectionChanged += async (_, _) => await LoadCatalogPairVisualsAsync();
-        RenderCatalog();
+        HookOtherProductPicker(list, dialog, search, group, empty, LoadCatalogEntry);
+        FillOtherProducts(list, dialog, search, group, empty, LoadCatalogEntry);
         // Only the secondary button applies a choice. The primary button is labelled as cancel, so
         // closing the dialog by that button, or by any other route, leaves the current companion
         // unchanged.
@@ -78,11 +77,13 @@ public sealed partial class GarmentLibraryPage
         foreach (var item in new[] { "上装", "下装", "套装" }) category.Items.Add(item);
         category.SelectedIndex = 0;
         var stack = new StackPanel { Spacing = 16 };
-        stack.Children.Add(name); stack.Children.Add(groupControls.group); stack.Children.Add(category);
+        stack.Children.Add(name); stack.Children.Add(groupControls.panel); stack.Children.Add(category);
         stack.Children.Add(new TextBlock { Text = "图片、颜色、尺码和成分等商品资料可以创建后补充。", TextWrapping = TextWrapping.Wrap, FontSize = 13, MaxWidth = 380 });
         var dialog = ProductDialog("新建商品", stack, "创建商品");
+        // Creating needs a name, and a new group's name while the new-group box is shown.
+        void Refresh() => dialog.IsSecondaryButtonEnabled = name.Text.Trim().Length > 0 && (groupControls.name.Visibility != Visibility.Visible || groupControls.name.Text.Trim().Length > 0);
         name.TextChanged += (_, _) => Refresh();
-        groupControls.combo.SelectionChanged += (_, _) => Refresh();
+        groupControls.picker.SelectionChanged += (_, _) => Refresh();
         groupControls.name.TextChanged += (_, _) => Refresh();
         Refresh();
         // Anything but the secondary "create" button abandons creation without side effects.
@@ -90,6 +91,6 @@ public sealed partial class GarmentLibraryPage
         // Re-checks identity after the awaited group lookup and again after creation, so a result
         // is not applied to state that changed while awaiting. Category index 1 maps to LOWER, 2
         // to SET, and anything else, including index 0, falls back to UPPER.
-        CheckIdentity(); var productGroup = await ResolveProductGroupAsync(groupControls.combo, groupControls.name); var sessionKey = Guid.NewGuid().ToString(); var scope = category.SelectedIndex switch { 1 => "LOWER", 2 => "SET", _ => "UPPER" }; var garment = productGroup.Length > 0 ? await _client!.CreateAsync(name.Text.Trim(), sessionKey, scope, productGroup, _lifetime.Token) : await _client!.CreateAsync(name.Text.Trim(), sessionKey, scope, _lifetime.Token); CheckIdentity(); ProductState.SelectedIndex = 0; ReplaceProduct(garment); await OpenProductAsync(garment); Message("商品已创建，可以通过「添加资料」补充图片和商品信息。");
+        CheckIdentity(); var productGroup = await ResolveProductGroupAsync(groupControls.picker, groupControls.name); var sessionKey = Guid.NewGuid().ToString(); var scope = category.SelectedIndex switch { 1 => "LOWER", 2 => "SET", _ => "UPPER" }; var garment = productGroup.Length > 0 ? await _client!.CreateAsync(name.Text.Trim(), sessionKey, scope, productGroup, _lifetime.Token) : await _client!.CreateAsync(name.Text.Trim(), sessionKey, scope, _lifetime.Token); CheckIdentity(); ProductState.SelectedIndex = 0; ReplaceProduct(garment); await OpenProductAsync(garment); Message("商品已创建，可以通过「添加资料」补充图片和商品信息。");
     }
 }
