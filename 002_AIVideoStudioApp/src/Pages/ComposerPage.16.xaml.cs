@@ -12,18 +12,6 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page, Microsoft.UI.Xaml.Markup.IComponentConnector
 {
-    /// <summary>
-    /// ChunkIndex is kept separately from UnitIndex, so one unit can spread across several jobs.
-    /// </summary>
-    private sealed record ReferenceBatchJob(
-        string Id,
-        PhotoBatchUnit Unit,
-        int UnitIndex,
-        IReadOnlyList<string> References,
-        int ChunkIndex,
-        bool Replicate,
-        int Count);
-
     private sealed record PhotoStyleChoice(
         string Id,
         string Name,
@@ -102,23 +90,4 @@ public sealed partial class ComposerPage : Page, Microsoft.UI.Xaml.Markup.ICompo
         public PhotoWhiteModelEntry? Entry { get; set; }
         public string? Error { get; set; }
     }
-
-    /// <summary>
-    /// Parsed from a XAML string at runtime, so a markup error or wrong binding name only shows up
-    /// when this runs. Bound items need ThumbnailPath, Name and Detail properties, and the platform
-    /// prefix must map to the namespace that defines AsyncImage.
-    /// </summary>
-    private static DataTemplate CreatePhotoBatchSelectionTemplate()
-        => (DataTemplate)Microsoft.UI.Xaml.Markup.XamlReader.Load(
-            """
-            <DataTemplate
-                xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
-                xmlns:platform="using:AIVideoStudio.App.Platform">
-                <StackPanel>
-                    <Image platform:AsyncImage.Path="{Binding ThumbnailPath}" />
-                    <TextBlock Text="{Binding Name}" />
-                    <TextBlock Text="{Binding Detail}" />
-                </StackPanel>
-            </DataTemplate>
-            """);
 }

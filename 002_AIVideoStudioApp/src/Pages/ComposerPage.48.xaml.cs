@@ -107,17 +107,4 @@ public sealed partial class ComposerPage : Page {
             dialog.Hide();
         }
     }
-
-    /// <summary>
-    /// Depth-first pre-order walk that includes the root itself when it is a FrameworkElement.
-    /// </summary>
-    static List<Microsoft.UI.Xaml.FrameworkElement> WorkflowElements(DependencyObject root) {
-        var output=new List<Microsoft.UI.Xaml.FrameworkElement>();
-        void Visit(DependencyObject item) {
-            if(item is Microsoft.UI.Xaml.FrameworkElement element)output.Add(element);
-            for(int index=0;index<VisualTreeHelper.GetChildrenCount(item);index++)Visit(VisualTreeHelper.GetChild(item,index));
-        }
-        Visit(root);
-        return output;
-    }
 }

@@ -19,7 +19,7 @@ namespace AIVideoStudio.App.Pages
 {
     public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page
     {
-                private async void OnReplacementScopeClick(object sender, RoutedEventArgs e)
+                private async void OnPickReplacementScope(object sender, RoutedEventArgs e)
                 {
                     var scope = ViewModel.ReplacementScope;
                     // Every box starts from the saved scope, and Automatic is matched exactly
@@ -167,7 +167,7 @@ namespace AIVideoStudio.App.Pages
                 }
         #region 产品视频（写意模特静态图）
 
-        private async void OnProductRegenerateImage(object sender, RoutedEventArgs e)
+        private async void OnRegenerateProductVideoImage(object sender, RoutedEventArgs e)
         {
             // Only buttons tagged with an int image index act, and nothing starts while a
             // generation is already running.
