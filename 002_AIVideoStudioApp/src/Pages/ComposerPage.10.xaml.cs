@@ -64,7 +64,7 @@ public sealed partial class ComposerPage
                 throw new InvalidOperationException("单条的弹窗没有弹出来：" + ViewModel.SubmitError);
             }
             evidence["single_texts"] = DialogTexts(dialog);
-            await SaveVideoIdentityProbePngAsync(dialog, Path.Combine(directory, "single.png"));
+            await SaveElementPngAsync(dialog, Path.Combine(directory, "single.png"));
             // The hyperlink is invoked through its automation peer, which runs the same action as
             // a user click. The first hyperlink in the dialog is taken to be the keep option.
             InvokeVideoIdentityProbe(FirstDescendant<HyperlinkButton>(dialog));
@@ -107,7 +107,7 @@ public sealed partial class ComposerPage
                 throw new InvalidOperationException("批量的弹窗没有弹出来：" + ViewModel.SubmitError);
             }
             evidence["batch_texts"] = DialogTexts(dialog);
-            await SaveVideoIdentityProbePngAsync(dialog, Path.Combine(directory, "batch.png"));
+            await SaveElementPngAsync(dialog, Path.Combine(directory, "batch.png"));
             InvokeVideoIdentityProbe(FirstDescendant<HyperlinkButton>(dialog));
             // The batch result is disposed after use. If the wait returns null, the evidence
             // records the string "null" instead of per-item values.
@@ -470,7 +470,7 @@ public sealed partial class ComposerPage
         }
 
         Task SaveAsync(FrameworkElement element, string name) =>
-            SaveVideoIdentityProbePngAsync(element, Path.Combine(directory, name));
+            SaveElementPngAsync(element, Path.Combine(directory, name));
     }
 
     /// <summary>

@@ -394,7 +394,7 @@ public sealed partial class ComposerPage : Page
         ViewModel.VideoCaptureIndex = 2;
         await Task.Delay(700);
 
-        await SelectReferenceVideoAsync(path);
+        await SetVideoPathAndCheckAsync(path);
         var player = VideoReferencePlayer.MediaPlayer
             ?? throw new InvalidOperationException("Missing native player");
         player.IsMuted = true;
@@ -428,7 +428,7 @@ public sealed partial class ComposerPage : Page
         UpdateVideoReferencePlayer();
         if (VideoReferencePlayer.Source is not null)
             throw new InvalidOperationException("Cleared reference retained source");
-        await SelectReferenceVideoAsync(path);
+        await SetVideoPathAndCheckAsync(path);
         if (VideoReferencePlayer.Source is null)
             throw new InvalidOperationException("Reselected reference missing");
 

@@ -399,7 +399,7 @@ public sealed partial class ComposerPage
     async void OnViewProductVideoScript(object sender, RoutedEventArgs e)
     {
         if (sender is not Button { Tag: ProductVideoScriptCard card }) return;
-        await ShowProductVideoScriptAsync(card);
+        await ShowScriptDetailsAsync(card);
     }
     async void OnProductVideoEditScript(object sender, RoutedEventArgs e)
     {

@@ -154,8 +154,8 @@ public sealed partial class ComposerPage : Page
             IsEnabled = File.Exists(ViewModel.Video.Path),
             HorizontalAlignment = HorizontalAlignment.Right
         };
-        zoomButton.Click += (_, _) => ZoomImage(ViewModel.Video.Path);
-        video.DoubleTapped += (_, _) => ZoomImage(ViewModel.Video.Path);
+        zoomButton.Click += (_, _) => OpenWithShell(ViewModel.Video.Path);
+        video.DoubleTapped += (_, _) => OpenWithShell(ViewModel.Video.Path);
         rightPanel.Children.Add(zoomButton);
         rightPanel.Children.Add(Label(File.Exists(ViewModel.Video.Path)
             ? "可在播放器中查看，或点击放大播放。"

@@ -25,7 +25,7 @@ namespace AIVideoStudio.App.Pages;
 /// </summary>
 public sealed partial class ComposerPage : Page
 {
-    private async Task ConfirmAccessoryRemovalAsync()
+    private async Task ConfigureAccessoryRemovalAsync()
     {
         // Re-entry guard: a second call while the dialog is open returns at once, because WinUI
         // allows only one ContentDialog open at a time. The finally block always clears the flag.

@@ -171,7 +171,7 @@ public sealed partial class ComposerPage : Page
         var confirmed = await AppDialogs.ConfirmAsync(
             "删除这一张",
             $"第 {index + 1} 张会从分镜里移除。删除不退费，后面的编号也不会重排。",
-            "删除", "取消", isDestructive: true);
+            "删除", "取消", danger: true);
         if (!confirmed) { return; }
         await ProductVideo.DeleteImageAsync(index);
         // The view model reports failure through HasProblem instead of throwing, so it is checked
@@ -556,7 +556,7 @@ public sealed partial class ComposerPage : Page
                         continue;
                     }
                     var frames = await new WinRtVideoFrames().ExtractAsync(
-                        item.Path, directory, [0.5]);
+                        item.Path, directory, [0.5], CancellationToken.None);
                     if (frames.Count > 0)
                     {
                         item.ThumbnailPath = frames[0];

@@ -2,6 +2,7 @@ using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core.Models;
 using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Input;
 
 namespace AIVideoStudio.App.Pages;
 
@@ -58,5 +59,19 @@ public sealed partial class ComposerPage
         var text = await InputDialog.ShowAsync(XamlRoot, "文字搭配", "每行一句，会作为照片里的文字元素；留空则不加。",
             ViewModel.PhotoTextCompanions, 500, true, _ => true);
         if (text is not null) ViewModel.PhotoTextCompanions = text.Trim();
+    }
+
+    private void OnPickBuyerShowPhotoBatch(object sender, RoutedEventArgs e) => ImportPhotoBatches();
+
+    private void OnClearBuyerShowPhotoBatch(object sender, RoutedEventArgs e)
+    {
+        ViewModel.PendingBuyerShow = null;
+        ViewModel.BuyerShowPhotoBatches = null;
+        ViewModel.BuyerShowFixedActionPaths = null;
+    }
+
+    private void OnOpenBuyerShowPreview(object sender, DoubleTappedRoutedEventArgs e)
+    {
+        if (sender is FrameworkElement { Tag: string path }) OpenWithShell(path);
     }
 }

@@ -143,7 +143,7 @@ public sealed partial class ComposerPage
         await _submitInputGate.WaitAsync(cancellationToken);
         try
         {
-            if (!await ConfirmBackgroundPeopleAsync(cancellationToken))
+            if (!await ConfirmReferenceBackgroundHasNoPeopleAsync(cancellationToken))
             {
                 DismissPrecheckFeedback();
                 App.ViewModel.StatusBar = "已取消：背景图里有人物，请更换背景后再提交。";

@@ -243,6 +243,8 @@ namespace AIVideoStudio.App.Pages
         private global::Microsoft.UI.Xaml.Controls.TextBlock ProductVideoRailTitle;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Button ProductVideoRailToggle;
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.CheckBox _noInventedAccessories;
         private bool _contentLoaded;
         private IComposerPage_Bindings Bindings;
 
@@ -332,7 +334,6 @@ namespace AIVideoStudio.App.Pages
             Connect(157, FindName("UseStyleMakeupCheck"));
             Connect(159, FindName("Element159"));
             Connect(160, FindName("Element160"));
-            Connect(163, FindName("Element163"));
             Connect(167, FindName("PhotoStylePickText"));
             Connect(168, FindName("PhotoAccessorySourceChoice"));
             Connect(173, FindName("ImageLeftColumn"));
@@ -486,6 +487,7 @@ namespace AIVideoStudio.App.Pages
             Connect(527, FindName("Element527"));
             Connect(528, FindName("Element528"));
             Connect(531, FindName("Element531"));
+            _noInventedAccessories = (global::Microsoft.UI.Xaml.Controls.CheckBox)FindName("_noInventedAccessories");
             ((global::Microsoft.UI.Xaml.Markup.IComponentConnector)GetBindingConnector(1, this))?.Connect(1, this);
         }
 

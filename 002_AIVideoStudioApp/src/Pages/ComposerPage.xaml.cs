@@ -80,7 +80,7 @@ public sealed partial class ComposerPage : Page
     /// away from the page. The tuple keeps Base, Key and the fetch time At beside both style lists,
     /// so a cached entry can be matched to where it came from and how old it is.
     /// </summary>
-    private static (string Base, string Key, DateTimeOffset At, List<StyleLibraryStyle> Own, List<PublicStyle> Public)? _styleListCache;
+    private static (string Token, string BaseUrl, DateTimeOffset At, List<StyleLibraryStyle> Private, List<PublicStyle> Public)? _styleListCache;
     private DispatcherQueueTimer _productVideoTimer;
     private bool _productVideoRestored;
     private string _productVideoPlayerUrl;
