@@ -114,7 +114,7 @@ namespace AIVideoStudio.App.Pages
                 obj.IsOn = value;
             }
 
-            public static void Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(global::Microsoft.UI.Xaml.DependencyObject obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(global::Microsoft.UI.Xaml.DependencyObject obj, global::System.Object value, global::System.Object targetNullValue)
             {
                 if (value == null && targetNullValue != null)
                 {
