@@ -1,7 +1,69 @@
+using System.ComponentModel;
+
 namespace AIVideoStudio.App.ViewModels;
 
+// What the composer page's bindings read and no other part declares.
 public partial class ComposerViewModel
 {
-    /// <summary>The title a job submitted now gets (the one typed, else one made from the inputs).</summary>
+    /// <summary>The properties below, by the ones they are read from (raised when those change).</summary>
+    private static readonly Dictionary<string, string[]> ComposerPageDependents = new()
+    {
+        [nameof(VideoPresentationIndex)] = [nameof(IsSingleOutfitPresentationTab), nameof(IsCompilationPresentationTab),
+            nameof(IsGroupPresentationTab), nameof(IsProductPresentationTab), nameof(IsLivePresentationTab)],
+        [nameof(IsLongVideoWorkspace)] = [nameof(IsSingleOutfitPresentationTab), nameof(IsCompilationPresentationTab),
+            nameof(IsGroupPresentationTab), nameof(IsProductPresentationTab), nameof(IsLivePresentationTab)],
+        [nameof(ImageIdentityModeIndex)] = [nameof(IsImageIdentityOutfit), nameof(IsImageIdentitySpecified), nameof(IsImageIdentityRandom)],
+        [nameof(PhotoCaptureModeIndex)] = [nameof(CanUseRandomIdentity)],
+        [nameof(HasStyleReferenceImages)] = [nameof(CanUsePhotographyIdentity)],
+        [nameof(ImageAspectRatioIndex)] = [nameof(ImageAspectRatioSummary), nameof(ShowImageAspectPreview),
+            nameof(ImageAspectPreviewWidth), nameof(ImageAspectPreviewHeight)],
+        [nameof(PhotoStyleBackgroundPaths)] = [nameof(HasPhotoStyleBackgrounds)],
+        [nameof(BuyerShowPhotoBatches)] = [nameof(HasBuyerShowPhotoBatchItems)],
+        [nameof(ReferenceBatchSummary)] = [nameof(ReferenceBatchSelectionSummary)],
+        [nameof(ImageGenerationCount)] = [nameof(LibraryActionCapacityForUi)],
+    };
+
+    protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+    {
+        base.OnPropertyChanged(e);
+        if (e.PropertyName is { } name && ComposerPageDependents.TryGetValue(name, out var dependents))
+            foreach (var dependent in dependents) base.OnPropertyChanged(new PropertyChangedEventArgs(dependent));
+    }
+
     public string GeneratedSubmissionTitle() => GeneratedTitle();
+
+    // The video tabs: 0 one outfit, 1 a compilation, 2 several people, 3 the product video, 4 LIVE; none while the long video is open.
+    public bool IsSingleOutfitPresentationTab => !IsLongVideoWorkspace && VideoPresentationIndex == 0;
+    public bool IsCompilationPresentationTab => !IsLongVideoWorkspace && VideoPresentationIndex == 1;
+    public bool IsGroupPresentationTab => !IsLongVideoWorkspace && VideoPresentationIndex == 2;
+    public bool IsProductPresentationTab => !IsLongVideoWorkspace && VideoPresentationIndex == 3;
+    public bool IsLivePresentationTab => !IsLongVideoWorkspace && VideoPresentationIndex == 4;
+
+    // The photo identity modes (see ImageIdentityModeIndex); the reference's person needs a reference, a random model a person shoot.
+    public bool IsImageIdentityOutfit => ImageIdentityModeIndex == 0;
+    public bool IsImageIdentitySpecified => ImageIdentityModeIndex == 1;
+    public bool IsImageIdentityRandom => ImageIdentityModeIndex == 3;
+    public bool CanUsePhotographyIdentity => HasStyleReferenceImages;
+    public bool CanUseRandomIdentity => IsPersonPhoto;
+    /// <summary>In RandomIdentityGenderIndex order.</summary>
+    public IReadOnlyList<string> RandomIdentityGenderOptions { get; } = ["跟随商品", "女", "男"];
+
+    public string ImageAspectRatioSummary => ImageAspectRatioValue is { } ratio ? "画幅 " + ratio : "画幅跟随摄影参考";
+    public bool ShowImageAspectPreview => ImageAspectRatioValue is not null;
+    /// <summary>The chosen ratio as a small frame whose long side is 24.</summary>
+    public double ImageAspectPreviewWidth => AspectPreviewSide(0);
+    public double ImageAspectPreviewHeight => AspectPreviewSide(1);
+
+    private double AspectPreviewSide(int side)
+    {
+        if (ImageAspectRatioValue?.Split(':') is not [var width, var height]) return 24;
+        double w = double.Parse(width), h = double.Parse(height);
+        return 24 * (side == 0 ? w : h) / Math.Max(w, h);
+    }
+
+    public bool HasPhotoStyleBackgrounds => PhotoStyleBackgroundPaths.Count > 0;
+    public bool HasBuyerShowPhotoBatchItems => BuyerShowPhotoBatches is { Length: > 0 };
+    public string ReferenceBatchSelectionSummary => $"已选 {ReferenceBatchSelectedPaths.Count}/{ReferenceBatchItems.Count} 张";
+    /// <summary>The library-action count can reach every shot of the job.</summary>
+    public int LibraryActionCapacityForUi => Math.Max(0, ImageGenerationCount);
 }
