@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using AIVideoStudio.Core.Models;
 
 namespace AIVideoStudio.App.ViewModels;
 
@@ -21,6 +22,14 @@ public partial class ComposerViewModel
         [nameof(BuyerShowPhotoBatches)] = [nameof(HasBuyerShowPhotoBatchItems)],
         [nameof(ReferenceBatchSummary)] = [nameof(ReferenceBatchSelectionSummary)],
         [nameof(ImageGenerationCount)] = [nameof(LibraryActionCapacityForUi)],
+        [nameof(IsPersonPhoto)] = [nameof(ShowPhotoFramingSettings), nameof(ShowPhotoPoseControls), nameof(ShowPhotoFixedActions)],
+        [nameof(HasAnyBuyerShowPhotoBatch)] = [nameof(ShowPhotoFramingSettings), nameof(ShowPhotoPoseControls),
+            nameof(ShowPhotoFixedActions), nameof(ShowPhotoBackgroundInput)],
+        [nameof(PhotoShotMix)] = [nameof(PhotoShotMixSummary)],
+        [nameof(PhotoShotWalk)] = [nameof(PhotoShotMixSummary)],
+        [nameof(ImageFixedAction1)] = [nameof(PhotoFixedActionsSummary)],
+        [nameof(ImageFixedAction2)] = [nameof(PhotoFixedActionsSummary)],
+        [nameof(ImageFixedAction3)] = [nameof(PhotoFixedActionsSummary)],
     };
 
     protected override void OnPropertyChanged(PropertyChangedEventArgs e)
@@ -66,4 +75,24 @@ public partial class ComposerViewModel
     public string ReferenceBatchSelectionSummary => $"已选 {ReferenceBatchSelectedPaths.Count}/{ReferenceBatchItems.Count} 张";
     /// <summary>The library-action count can reach every shot of the job.</summary>
     public int LibraryActionCapacityForUi => Math.Max(0, ImageGenerationCount);
+
+    // A buyer-show set brings its own framing, poses and scene, so those settings are shown only without one.
+    public bool ShowPhotoFramingSettings => IsPersonPhoto && !HasAnyBuyerShowPhotoBatch;
+    public bool ShowPhotoPoseControls => IsPersonPhoto && !HasAnyBuyerShowPhotoBatch;
+    public bool ShowPhotoFixedActions => IsPersonPhoto && !HasAnyBuyerShowPhotoBatch;
+    public bool ShowPhotoBackgroundInput => !HasAnyBuyerShowPhotoBatch;
+
+    /// <summary>The angle split as the shot-mix dialog sets it, e.g. "正面 40% · 三分之四 30% · 侧面 20% · 回眸 10%".</summary>
+    public string PhotoShotMixSummary
+    {
+        get
+        {
+            var mix = PhotoAngleMix.TryParse(PhotoShotMix, out var parsed) ? parsed : PhotoAngleMix.Auto;
+            return string.Join(" · ", new[] { ("正面", mix.Front), ("三分之四", mix.ThreeQuarter), ("侧面", mix.Profile), ("回眸", mix.LookBack) }
+                .Where(part => part.Item2 > 0).Select(part => $"{part.Item1} {part.Item2:0}%")) + (PhotoShotWalk ? " · 走动" : "");
+        }
+    }
+
+    public string PhotoFixedActionsSummary => CaptureFixedActions().Count(id => id.Length > 0) is var count and > 0
+        ? $"已固定 {count}/3 个动作" : "未固定动作";
 }
