@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using AIVideoStudio.Core.Models;
+using AIVideoStudio.Core.Services;
 
 namespace AIVideoStudio.App.ViewModels;
 
@@ -21,15 +22,22 @@ public partial class ComposerViewModel
         [nameof(PhotoStyleBackgroundPaths)] = [nameof(HasPhotoStyleBackgrounds)],
         [nameof(BuyerShowPhotoBatches)] = [nameof(HasBuyerShowPhotoBatchItems)],
         [nameof(ReferenceBatchSummary)] = [nameof(ReferenceBatchSelectionSummary)],
-        [nameof(ImageGenerationCount)] = [nameof(LibraryActionCapacityForUi)],
+        [nameof(ImageGenerationCount)] = [nameof(LibraryActionCapacityForUi), nameof(PhotoFixedActionAllocationText)],
         [nameof(IsPersonPhoto)] = [nameof(ShowPhotoFramingSettings), nameof(ShowPhotoPoseControls), nameof(ShowPhotoFixedActions)],
         [nameof(HasAnyBuyerShowPhotoBatch)] = [nameof(ShowPhotoFramingSettings), nameof(ShowPhotoPoseControls),
             nameof(ShowPhotoFixedActions), nameof(ShowPhotoBackgroundInput)],
         [nameof(PhotoShotMix)] = [nameof(PhotoShotMixSummary)],
         [nameof(PhotoShotWalk)] = [nameof(PhotoShotMixSummary)],
-        [nameof(ImageFixedAction1)] = [nameof(PhotoFixedActionsSummary)],
-        [nameof(ImageFixedAction2)] = [nameof(PhotoFixedActionsSummary)],
-        [nameof(ImageFixedAction3)] = [nameof(PhotoFixedActionsSummary)],
+        [nameof(ImageFixedAction1)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName1), nameof(ImageFixedActionPreview1)],
+        [nameof(ImageFixedAction2)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName2), nameof(ImageFixedActionPreview2)],
+        [nameof(ImageFixedAction3)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName3), nameof(ImageFixedActionPreview3)],
+        [nameof(RandomIdentityGenderIndex)] = [nameof(RandomIdentitySummary)],
+        [nameof(ActionCategoryIndex)] = [nameof(PhotoActionLibrarySummary)],
+        [nameof(PreferLibraryActions)] = [nameof(PhotoFixedActionAllocationText)],
+        [nameof(LibraryActionMatchCount)] = [nameof(PhotoFixedActionAllocationText)],
+        [nameof(PhotoFixedActionsSummary)] = [nameof(PhotoFixedActionAllocationText)],
+        // The photo finish dialog saves the settings; the page then reloads the provider context, which raises this.
+        [nameof(ProviderNotReady)] = [nameof(PhotoFinishStatus)],
     };
 
     protected override void OnPropertyChanged(PropertyChangedEventArgs e)
@@ -95,4 +103,37 @@ public partial class ComposerViewModel
 
     public string PhotoFixedActionsSummary => CaptureFixedActions().Count(id => id.Length > 0) is var count and > 0
         ? $"已固定 {count}/3 个动作" : "未固定动作";
+
+    // The fixed action in each slot is a white model of the library, shown by its name and image.
+    public string ImageFixedActionName1 => FixedActionEntry(ImageFixedAction1)?.Name ?? "";
+    public string ImageFixedActionName2 => FixedActionEntry(ImageFixedAction2)?.Name ?? "";
+    public string ImageFixedActionName3 => FixedActionEntry(ImageFixedAction3)?.Name ?? "";
+    public string? ImageFixedActionPreview1 => FixedActionEntry(ImageFixedAction1)?.Path;
+    public string? ImageFixedActionPreview2 => FixedActionEntry(ImageFixedAction2)?.Path;
+    public string? ImageFixedActionPreview3 => FixedActionEntry(ImageFixedAction3)?.Path;
+
+    private static PhotoWhiteModelEntry? FixedActionEntry(string id) =>
+        id.Length == 0 ? null : PhotoWhiteModelStore.ListLibrary(null).FirstOrDefault(entry => entry.Id == id);
+
+    /// <summary>Who the random model is (see RandomIdentityGenderIndex): a chosen gender, else the one the product and references suggest.</summary>
+    public string RandomIdentitySummary => RandomIdentityGenderIndex switch
+    {
+        1 => "每次提交生成一位随机女模特",
+        2 => "每次提交生成一位随机男模特",
+        _ => "按商品和参考人物判断性别，生成一位随机模特",
+    };
+
+    public string PhotoFinishStatus => Settings.PhotoFinish is { Enabled: true } ? "后期 · 已开启" : "后期 · 未开启";
+
+    /// <summary>The white-model library's filters (PhotoWhiteModelStore.ListLibrary), then its categories; picked by ActionCategoryIndex.</summary>
+    public IReadOnlyList<string> ActionCategoryChoices =>
+        ["全部", "系统", "我的", .. PhotoWhiteModelStore.ListLibrary(null).Select(entry => entry.Category)
+            .Where(category => !string.IsNullOrWhiteSpace(category)).Distinct().Except(["全部", "系统", "我的"])];
+
+    public string PhotoActionLibrarySummary => ActionCategoryChoices.ElementAtOrDefault(ActionCategoryIndex) is { } category
+        ? $"{category}：{PhotoWhiteModelStore.ListLibrary(category).Count} 个动作" : "";
+
+    /// <summary>How many of the job's shots take a fixed action and how many a library action.</summary>
+    public string PhotoFixedActionAllocationText =>
+        $"共 {Math.Max(1, ImageGenerationCount)} 张：固定动作 {CaptureFixedActions().Count(id => id.Length > 0)} 个 · 动作库 {CaptureLibraryActionMatchCount()} 张";
 }
