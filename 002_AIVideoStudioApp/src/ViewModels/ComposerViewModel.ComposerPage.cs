@@ -15,11 +15,13 @@ public partial class ComposerViewModel
         [nameof(IsLongVideoWorkspace)] = [nameof(IsSingleOutfitPresentationTab), nameof(IsCompilationPresentationTab),
             nameof(IsGroupPresentationTab), nameof(IsProductPresentationTab), nameof(IsLivePresentationTab)],
         [nameof(ImageIdentityModeIndex)] = [nameof(IsImageIdentityOutfit), nameof(IsImageIdentitySpecified), nameof(IsImageIdentityRandom)],
-        [nameof(PhotoCaptureModeIndex)] = [nameof(CanUseRandomIdentity)],
+        [nameof(PhotoCaptureModeIndex)] = [nameof(CanUseRandomIdentity), nameof(ReferenceBatchHint)],
         [nameof(HasStyleReferenceImages)] = [nameof(CanUsePhotographyIdentity)],
         [nameof(ImageAspectRatioIndex)] = [nameof(ImageAspectRatioSummary), nameof(ShowImageAspectPreview),
             nameof(ImageAspectPreviewWidth), nameof(ImageAspectPreviewHeight)],
-        [nameof(PhotoStyleBackgroundPaths)] = [nameof(HasPhotoStyleBackgrounds)],
+        [nameof(PhotoStyleBackgroundPaths)] = [nameof(HasPhotoStyleBackgrounds), nameof(PhotoBackgroundHelpText)],
+        [nameof(PhotoBackgroundPaths)] = [nameof(PhotoBackgroundLabel), nameof(PhotoBackgroundHelpText)],
+        [nameof(PhotoStyle)] = [nameof(ReferenceBatchHint)],
         [nameof(BuyerShowPhotoBatches)] = [nameof(HasBuyerShowPhotoBatchItems)],
         [nameof(ReferenceBatchSummary)] = [nameof(ReferenceBatchSelectionSummary)],
         [nameof(ImageGenerationCount)] = [nameof(LibraryActionCapacityForUi), nameof(PhotoFixedActionAllocationText)],
@@ -136,4 +138,14 @@ public partial class ComposerViewModel
     /// <summary>How many of the job's shots take a fixed action and how many a library action.</summary>
     public string PhotoFixedActionAllocationText =>
         $"共 {Math.Max(1, ImageGenerationCount)} 张：固定动作 {CaptureFixedActions().Count(id => id.Length > 0)} 个 · 动作库 {CaptureLibraryActionMatchCount()} 张";
+
+    public string PhotoBackgroundLabel => PhotoBackgroundPaths.Count > 0 ? $"背景参考（{PhotoBackgroundPaths.Count} 张）" : "背景参考";
+
+    /// <summary>What the shoot's background follows when none is chosen: the style's backgrounds, else the photography reference.</summary>
+    public string PhotoBackgroundHelpText => PhotoBackgroundPaths.Count > 0 ? "按所选背景拍摄。"
+        : HasPhotoStyleBackgrounds ? "未选背景时沿用风格背景。" : "未选背景时跟随摄影参考。";
+
+    public string ReferenceBatchHint => ReferenceBatchReplicateAvailable
+        ? "每张参考图各拍一单，穿上你的服装复刻其动作与构图。"
+        : "风格拍摄和商品图不能按目录复刻参考图。";
 }
