@@ -23,11 +23,11 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class StudioPage : Page
 {
     /// <summary>
-    /// Click handler for a style shoot. It resolves the picked style tiles and works out how the
+    /// The body of a style shoot. It resolves the picked style tiles and works out how the
     /// target images relate, then prepares, queues and waits for one ClientShoot job per tile, one
     /// tile after another.
     /// </summary>
-    private async void GenerateTargetStyle_Click(object sender, RoutedEventArgs e)
+    private async Task ShootWithContractCoreAsync(StudioStyleTile[] _picked)
     {
         var client = CreateStyleClient();
         if (client is null || _vm.ImageGenerationCount < 1) return;
@@ -42,7 +42,7 @@ public sealed partial class StudioPage : Page
         {
             // Tiles that fail resolution with publication gates on are dropped. They never reach
             // the V2 or fact-line checks below.
-            if (await ResolveStyleTileAsync(tile, client, publicationGates: true)) valid.Add(tile);
+            if (await ResolveStyleTileAsync(tile, client, force: true)) valid.Add(tile);
         }
         if (valid.Count == 0)
         {
@@ -341,7 +341,7 @@ public sealed partial class StudioPage : Page
                     productReferences,
                     workDirectory,
                     jobId,
-                    message => SetStyleStatus(message, tile.PreviewPath),
+                    message => SetStyleStatus(message),
                     CancellationToken.None,
                     null,
                     null,

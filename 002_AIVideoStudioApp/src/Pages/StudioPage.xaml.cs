@@ -151,7 +151,7 @@ public sealed partial class StudioPage : Page
     {
         try
         {
-            var picked = await ModelLibraryPage.PickIdentityAsync(XamlRoot, allowUpload: true);
+            var picked = await ModelLibraryPage.PickIdentityAsync(XamlRoot, allowLooks: true);
             if (picked == null) return;
             // A look pick takes priority over a model pick. Its image is used directly, without
             // resolving a front-view identity.
@@ -296,7 +296,7 @@ public sealed partial class StudioPage : Page
         _identityResolveCts?.Dispose();
         var cts = new CancellationTokenSource();
         _identityResolveCts = cts;
-        _ = ResolveIdentitySourceAsync(cts.Token);
+        _ = AutoResolveIdentityAsync(cts.Token);
     }
 
     /// <summary>
@@ -383,7 +383,7 @@ public sealed partial class StudioPage : Page
         }
 
         Services.Logger.Write("风格拍摄场：拍摄前弹出公用模特库选择人物。");
-        var picked = await ModelLibraryPage.PickIdentityAsync(XamlRoot, allowUpload: true);
+        var picked = await ModelLibraryPage.PickIdentityAsync(XamlRoot, allowLooks: true);
         // Returning false cancels the shot. Every other path returns true and lets the shot
         // proceed.
         if (picked == null)

@@ -17,7 +17,6 @@ namespace AIVideoStudio.App.Views;
 public sealed partial class DigitalHumanStudioPage : Page
 {
     private sealed record SourceImage(string Path, string Sha256, long Length, string Label, string? SourceModelId = null);
-    private sealed partial record GenerationSnapshot(string JobId, DigitalHumanSpec Spec, string Identity, Dictionary<string, SourceImage> Sources);
 
     private async Task ValidateSelectedSourcesAsync(Dictionary<string, SourceImage> sources, CancellationToken ct)
     {

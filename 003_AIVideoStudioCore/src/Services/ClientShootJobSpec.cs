@@ -6,7 +6,7 @@ namespace AIVideoStudio.Core.Services;
 /// The prepared part of a client shoot job: its shots and what they were prepared from. Stored
 /// with the job record.
 /// </summary>
-public sealed class ClientShootJobSpec
+public sealed partial class ClientShootJobSpec
 {
     public List<ClientShootShot> Shots { get; set; } = new();
     /// <summary>The capture look as its JSON value (<see cref="CaptureLookPolicy.JsonValue"/>).</summary>

@@ -29,6 +29,19 @@ public sealed class ClientShootSpecTests : IDisposable
     }
 
     [Fact]
+    public void RestoredTargetsComeFromTheRecordElseFromItsProductGroup()
+    {
+        var older = new ClientShootJobSpec
+        {
+            InputGroups = ClientShootJobSpec.BuildInputGroups(["a.jpg", "b.jpg"], ["style.jpg"], "model.jpg", null, null, "风格参考", null, null),
+        };
+        Assert.Equal(["a.jpg", "b.jpg"], older.ResolveTargetPaths());
+        older.TargetPaths = ["c.jpg"];
+        Assert.Equal(["c.jpg"], older.ResolveTargetPaths());
+        Assert.Empty(new ClientShootJobSpec().ResolveTargetPaths());
+    }
+
+    [Fact]
     public void AspectFollowsTheJobThenTheShotThenThePicture()
     {
         Assert.Equal("1:1", ClientShootAspect.ForShot("1:1", "9:16"));
