@@ -24,5 +24,6 @@ internal static class Endpoints
         VideoEndpoints.Map(app);
         OutfitEndpoints.Map(app);
         ProductVideoEndpoints.Map(app);
+        OotdVideoEndpoints.Map(app);
     }
 }

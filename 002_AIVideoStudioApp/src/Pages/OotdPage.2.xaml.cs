@@ -378,9 +378,9 @@ public sealed partial class OotdPage
                     Assets.Take(4).Select(item => item.Path).ToList(),
                     SelectedDuration,
                     addCount,
-                    AvoidAuditRejections: existingPersonas,
-                    ExistingScenes: UseExistingScenes,
-                    IdentitySourcePhotoPath: _inputModeIndex is >= 1 and <= 3),
+                    AvoidPersonas: existingPersonas,
+                    FixedScene: UseExistingScenes,
+                    PreserveOutfit: _inputModeIndex is >= 1 and <= 3),
                 null,
                 cancellation.Token);
             // The token is checked again after the await, because the planner may return normally
@@ -529,8 +529,8 @@ public sealed partial class OotdPage
                     Assets.Take(4).Select(item => item.Path).ToList(),
                     SelectedDuration,
                     SelectedLookCount,
-                    ExistingScenes: UseExistingScenes,
-                    IdentitySourcePhotoPath: _inputModeIndex is >= 1 and <= 3),
+                    FixedScene: UseExistingScenes,
+                    PreserveOutfit: _inputModeIndex is >= 1 and <= 3),
                 null,
                 cancellation.Token);
             // A cancelled run that still returns leaves the previous recipe untouched. The catch

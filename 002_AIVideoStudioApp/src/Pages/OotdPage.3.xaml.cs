@@ -216,7 +216,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
             return;
         }
         var count = SelectedLookCount;
-        if (!UseExistingScenes && !await ConfirmImageGenerationAsync(count))
+        if (!UseExistingScenes && !await ConfirmBatchGeneration(count))
             return;
         _pendingSceneGeneration = false;
         StartOotdHistoryJob(count);
@@ -246,7 +246,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 "",
                 null,
                 UseExistingScenes,
-                _inputModeIndex is 1 or 2 or 3), cancellationToken: cancellation.Token);
+                _inputModeIndex is 1 or 2 or 3), null, cancellation.Token);
             // A newer click may have cancelled this token without PlanAsync throwing; returning
             // here keeps a stale plan from overwriting the newer run's state.
             if (cancellation.IsCancellationRequested) return;
@@ -411,7 +411,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         var generatableCount = GeneratableLookIndexes(1, _currentPlans.Count).Count;
         if (generatableCount == 0)
             return;
-        if (!await ConfirmImageGenerationAsync(generatableCount)) return;
+        if (!await ConfirmBatchGeneration(generatableCount)) return;
         await GenerateScenesCoreAsync();
     }
 

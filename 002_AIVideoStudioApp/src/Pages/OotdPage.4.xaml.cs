@@ -499,7 +499,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
     // ------------------------------------------------------------ assets
     private async void OnPickAssets(object sender, RoutedEventArgs e)
     {
-        var picked = await FilePickerHelpers.PickImagesCheckedAsync(AIVideoStudio.App.App.MainWindowHandle, multiple: false);
+        var picked = await FilePickerHelpers.PickImagesCheckedAsync(AIVideoStudio.App.App.MainWindowHandle, single: true);
         AddAssetPaths(picked.Paths, picked.Problems);
     }
 

@@ -319,11 +319,11 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 await Session.Gate.WaitAsync(ct);
                 entered = true;
                 Session.ThrowIfStale();
-                var recordId = record.HasValue ? JsonString(record.Value, "record_id") : null;
+                var recordId = record.HasValue ? ReadString(record.Value, "record_id") : null;
                 // The key combines group, record (or "cover" when no record is given) and the
                 // image sha256, so a changed image gets a new cache file instead of reusing the
                 // old one.
-                var key = gid + "-" + (recordId ?? "cover") + "-" + (record.HasValue ? JsonString(RecordImage(record.Value), "sha256") : "");
+                var key = gid + "-" + (recordId ?? "cover") + "-" + (record.HasValue ? ReadString(RecordImage(record.Value), "sha256") : "");
                 var path = Path.Combine(Root, "thumbs", key + ".jpg");
                 if (!File.Exists(path))
                 {
@@ -361,7 +361,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 Session.ThrowIfStale();
                 foreach (var item in groups)
                 {
-                    Group.Items.Add(new ComboBoxItem { Content = JsonString(item, "name"), Tag = JsonString(item, "group_id") });
+                    Group.Items.Add(new ComboBoxItem { Content = ReadString(item, "name"), Tag = ReadString(item, "group_id") });
                 }
             }
             catch (OperationCanceledException)
@@ -412,8 +412,8 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 {
                     Style.Items.Add(new ComboBoxItem
                     {
-                        Content = JsonString(item, "name") + " · " + JsonString(item, "product_count") + "款",
-                        Tag = JsonString(item, "style_key")
+                        Content = ReadString(item, "name") + " · " + ReadString(item, "product_count") + "款",
+                        Tag = ReadString(item, "style_key")
                     });
                 }
             }
@@ -455,7 +455,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 row.Children.Add(image);
                 row.Children.Add(new TextBlock
                 {
-                    Text = JsonString(product, "name"),
+                    Text = ReadString(product, "name"),
                     MaxWidth = Math.Max(70, Layout.Width / 2.8 - 80),
                     TextWrapping = TextWrapping.Wrap,
                     VerticalAlignment = VerticalAlignment.Center

@@ -96,7 +96,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                     offset += items.Length;
                 allProducts.AddRange(items.Where(p =>
                 {
-                    var archived = Field(p, "archived");
+                    var archived = ReadString(p, "archived");
                     return archived != "1" && archived != "true" && archived != "True";
                 }));
                 ApplyProductFilter();
@@ -130,8 +130,8 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
             assets.Items.Clear();
             foreach (var record in records)
             {
-                var type = AssetKindLabel(AssetKind(record));
-                var color = Field(Metadata(record), "color_name");
+                var type = AssetTypeLabel(AssetType(record));
+                var color = ReadString(Payload(record), "color_name");
                 var image = new Microsoft.UI.Xaml.Controls.Image
                 {
                     Width = 120, Height = 150,
@@ -164,7 +164,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
             assets.Items.Clear(); records.Clear();
             // Clearing comes before the type check, so deselecting also empties the image grid.
             if (products.SelectedItem is not ListViewItem { Tag: JsonElement product }) return;
-            garment = Field(product, "garment_id");
+            garment = ReadString(product, "garment_id");
             status.Text = "正在加载图片…";
             try
             {
@@ -173,8 +173,8 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 if (epoch != selectionEpoch) return;
                 // Only these asset kinds can be picked; archived records and any other kind are
                 // dropped.
-                records.AddRange(rows.Where(r => !IsArchived(r)
-                    && AssetKind(r) is "PRODUCT_SOURCE" or "WEAR_REFERENCE" or "DETAIL" or "LOOK_BOARD" or "MODEL_PHOTO" or "OTHER"));
+                records.AddRange(rows.Where(r => !IsDeleted(r)
+                    && AssetType(r) is "PRODUCT_SOURCE" or "WEAR_REFERENCE" or "DETAIL" or "LOOK_BOARD" or "MODEL_PHOTO" or "OTHER"));
                 ShowRecordImages(garment);
                 status.Text = records.Count == 0 ? "这个商品还没有可用图片。" : $"共 {records.Count} 张，勾选后点右下角「加入所选」。";
             }

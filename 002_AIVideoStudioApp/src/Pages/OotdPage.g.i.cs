@@ -19,7 +19,7 @@ namespace AIVideoStudio.App.Pages
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Border OotdLeftCard;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
-        private global::Microsoft.UI.Xaml.Controls.TextBlock AssetCountText;
+        private global::Microsoft.UI.Xaml.Controls.TextBlock AssetCountLabel;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Button EmptyPreviewButton;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
@@ -134,7 +134,7 @@ namespace AIVideoStudio.App.Pages
             OotdColumns = (global::Microsoft.UI.Xaml.Controls.Grid)FindName("OotdColumns");
             OotdLeftScroll = (global::Microsoft.UI.Xaml.Controls.ScrollViewer)FindName("OotdLeftScroll");
             OotdLeftCard = (global::Microsoft.UI.Xaml.Controls.Border)FindName("OotdLeftCard");
-            AssetCountText = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("AssetCountText");
+            AssetCountLabel = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("AssetCountLabel");
             EmptyPreviewButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("EmptyPreviewButton");
             FilledPreviewButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("FilledPreviewButton");
             PreviewImage = (global::Microsoft.UI.Xaml.Controls.Image)FindName("PreviewImage");
@@ -224,7 +224,7 @@ namespace AIVideoStudio.App.Pages
             BindQuote(QuotePanel, QuoteTextBlock);
             BindIdentity(IdentityLabelText, IdentityPhoto, IdentityPlaceholder, ClearIdentityButton, OriginalModelRadio);
             BindPreview(PreviewImage, EmptyPreviewButton, FilledPreviewButton);
-            BindAssets(AssetCountText, AssetList);
+            BindAssets(AssetCountLabel, AssetList);
             // An asset tile's button carries its item, as Tag="{Binding}" would.
             AssetList.ContainerContentChanging += (_, args) =>
             {

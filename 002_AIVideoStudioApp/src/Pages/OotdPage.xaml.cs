@@ -140,7 +140,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
     {
         NavigationCacheMode = Microsoft.UI.Xaml.Navigation.NavigationCacheMode.Enabled;
         InitializeComponent();
-        ApplyAutoTaskName(force: true);
+        ApplyAutoTaskName(resetStamp: true);
         // Keep the selection pointing at a live asset: if the selected one was removed, or none is
         // selected, fall back to the first asset or to null when the list is empty.
         Assets.CollectionChanged += (_, _) =>

@@ -521,13 +521,6 @@ public static class OotdSceneGenerator
     }
 }
 
-/// <summary>
-/// One scene image of an OOTD plan.
-/// </summary>
-/// <param name="LookIndex">1-based look number.</param>
-/// <param name="FirstFramePath">Local PNG of the scene image.</param>
-/// <param name="PersonaSummary">The look's persona line.</param>
-public sealed record OotdSceneResult(int LookIndex, string FirstFramePath, string PersonaSummary);
 
 /// <summary>
 /// A failed video generation for one look, with the line it ran on and, when known, the
