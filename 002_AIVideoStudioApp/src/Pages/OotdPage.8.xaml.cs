@@ -287,6 +287,6 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         // skipped.
         var paths = items.OfType<Windows.Storage.StorageFile>().Select(f => f.Path)
             .Where(path => !string.IsNullOrWhiteSpace(path)).ToList();
-        if (paths.Count > 0) AddAssetPaths(paths);
+        if (paths.Count > 0) AddAssetPaths(paths, []);
     }
 }

@@ -57,7 +57,7 @@ public sealed partial class DigitalHumanStudioPage : Page
         // Reload is tried only when the job status is exactly "SUCCEEDED"; the head reload needs
         // only an existing job.
         _openResult.Click+=(_,_)=>OpenResult();_reloadResult.Click+=async(_,_)=>{if(_job?.Status=="SUCCEEDED")await LoadResultAsync(_job,true);};
-        _restore.Click+=async(_,_)=>await RestoreGeneratedAsync();
+        _restore.Click+=async(_,_)=>await RestoreLastAsync();
     }
 
     private void BuildFooter()
