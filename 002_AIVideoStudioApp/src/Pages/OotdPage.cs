@@ -56,7 +56,7 @@ public sealed class OotdLookCard
 }
 
 /// <summary>一个场景图任务。</summary>
-public sealed class OotdSceneCard : INotifyPropertyChanged
+public sealed partial class OotdSceneCard : INotifyPropertyChanged
 {
     public int Number { get; set; }
     public string NumberLabel => $"LOOK {Number}";
