@@ -81,7 +81,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
                     return;
                 }
                 generationToken = true;
-                await GenerateSceneImagesAsync(firstMissingOnly: false);
+                await GenerateSceneImagesAsync(Scenes.Where(card => !card.HasImage).Select(card => card.Number).ToList());
             }
             finally
             {

@@ -28,6 +28,14 @@ public sealed partial class OotdPage
     /// <summary>The recipe cards the recipe list shows.</summary>
     private IList<OotdLookCard> RecipeCards => OotdRecipeList.ItemsSource as IList<OotdLookCard> ?? new List<OotdLookCard>();
 
+    /// <summary>Shows the current recipe, planning one first when there is none.</summary>
+    private Task EnsureRecipeAsync()
+    {
+        if (_currentRecipe is null) OnGenerateRecipes(this, new Microsoft.UI.Xaml.RoutedEventArgs());
+        else ShowRecipe();
+        return Task.CompletedTask;
+    }
+
     /// <summary>Stops a running scene batch and empties the scene cards.</summary>
     private void ResetScenes()
     {
