@@ -944,6 +944,22 @@ internal static class StyleEndpoints
                 return Results.NoContent();
             }));
         }
+        // A group-style batch goes on with its items not yet generated, or generates one failed item again.
+        api.MapPost("/batches/{id}/resume", (HttpRequest request, string id) => Run(request, caller =>
+        {
+            if (!state.Batches.TryGetValue(id, out var batch) || Str(batch, "_owner") != caller.Id) return Error(404, "批次不存在。");
+            foreach (var item in Array(batch, "items").Where(i => Str(i, "status") is "ready" or "unknown"))
+                item!["status"] = "running";
+            return Results.Json(Public(batch));
+        }));
+        api.MapPost("/batches/{id}/items/{itemId}/retry", (HttpRequest request, string id, string itemId) => Run(request, caller =>
+        {
+            if (!state.Batches.TryGetValue(id, out var batch) || Str(batch, "_owner") != caller.Id) return Error(404, "批次不存在。");
+            if (Array(batch, "items").FirstOrDefault(i => Str(i, "item_id") == itemId && Str(i, "status") == "failed") is not { } item)
+                return Error(409, "该项不可重试。");
+            item["status"] = "running";
+            return Results.NoContent();
+        }));
         api.MapPost("/styles/{id}/batch-previews", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, _) =>
             // The products of a garment group are the garment library's; without them nothing is to generate.
             Results.Json(new JsonObject

@@ -143,7 +143,7 @@ public sealed partial class StyleLibraryPage
         finally { _dialogOpen = false; }
     }
 
-    async Task AddGarmentToBoardAsync(string folder)
+    async Task CaptureBatchSelectionProbe(string folder)
     {
         var ct = _lifetime.Token;
         var client = new CloudGarmentClient(Services.HttpClient, BaseUrl, Services.Settings.CloudAccountToken ?? "");
@@ -161,7 +161,7 @@ public sealed partial class StyleLibraryPage
         var dialog = BatchSelectionDialog(preview, chosen);
         var completed = new TaskCompletionSource();
         // Thumbnails load after the dialog opens, so the dialog appears without waiting for them.
-        dialog.Opened += (_, _) => _ = LoadBatchPreviewsAsync(preview, dialog, ct);
+        dialog.Opened += new BatchSelectionProbe { ct = ct, page = this, dialog = dialog, preview = preview, chosen = chosen, folder = folder, completed = completed }.OnDialogOpened;
         await dialog.ShowAsync();
         await completed.Task;
     }

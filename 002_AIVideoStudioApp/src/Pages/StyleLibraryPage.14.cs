@@ -45,6 +45,10 @@ public sealed partial class StyleLibraryPage
             Dictionary<string, TextBlock> statValues = new();
             Grid statGrid = new() { ColumnSpacing = 8 };
             for (var i = 0; i < 5; i++) statGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            // The dialog's state lives in its records session (byg), which refreshes it.
+            var records = new byg { scope = new BatchRecordsScope { style = style, owner = this, client = client, ct = ct, journal = journal }, statValues = statValues, statGrid = statGrid, picker = picker };
+            void MetricCard(string key, string label, string hex) => records.AddStat(key, label, hex);
+            Task Refresh(bool continueBatch) => records.RefreshAsync(continueBatch);
             MetricCard("succeeded", "完成", "#4CD964");
             MetricCard("failed", "失败", "#FF6B6B");
             MetricCard("running", "处理中", "#FFC857");
@@ -74,19 +78,20 @@ public sealed partial class StyleLibraryPage
             dialog.Opened += async (_, _) => await Refresh(false);
             var openHistory = false;
             history.Click += (_, _) => { openHistory = true; dialog.Hide(); };
-            var closed = false; var loading = false; var retryArmed = false; var retrySubmitting = false; var refreshState = new BatchRecordRefreshState();
-            int page = 0;
+            var refreshState = new BatchRecordRefreshState();
             var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(4) };
             var previousPage = new Button { Content = "上一页" }; var nextPage = new Button { Content = "下一页" };
             var pageLabel = Text("", 14);
             StackPanel pager = new() { Orientation = Orientation.Horizontal, Spacing = 8 };
             pager.Children.Add(previousPage); pager.Children.Add(pageLabel); pager.Children.Add(nextPage);
             content.Children.Add(pager);
+            records.progressBar = bar; records.progressText = progressText; records.planText = planText; records.summary = summary; records.rows = rows;
+            records.dialog = dialog; records.timer = timer; records.pageLabel = pageLabel; records.previousPage = previousPage; records.nextPage = nextPage; records.refreshState = refreshState;
             // Keep the dialog open unless a retry is armed and no submission or load is in flight.
-            dialog.SecondaryButtonClick += (_, args) => { if (!retryArmed || retrySubmitting || loading) args.Cancel = true; };
+            dialog.SecondaryButtonClick += (_, args) => { if (!records.retryArmed || records.retrySubmitting || records.loading) args.Cancel = true; };
             picker.SelectionChanged += async (_, _) => await Refresh(false);
-            previousPage.Click += async (_, _) => { page--; await Refresh(true); };
-            nextPage.Click += async (_, _) => { page++; await Refresh(true); };
+            previousPage.Click += async (_, _) => { records.page--; await Refresh(true); };
+            nextPage.Click += async (_, _) => { records.page++; await Refresh(true); };
             refresh.Click += async (_, _) => await Refresh(false);
             timer.Tick += async (_, _) => await Refresh(true);
             await Refresh(false);
@@ -99,7 +104,7 @@ public sealed partial class StyleLibraryPage
                     // Stopping the timer and setting closed keeps background refreshes from
                     // touching the hidden dialog while the continuation preview and selection
                     // dialog are shown.
-                    timer.Stop(); closed = true;
+                    timer.Stop(); records.closed = true;
                     var source = ((ComboBoxItem)picker.SelectedItem).Tag.ToString();
                     try
                     {
@@ -125,10 +130,10 @@ public sealed partial class StyleLibraryPage
                     catch (OperationCanceledException) { throw; } catch (Exception ex) { summary.Text = ex.Message + "；请查询原批次，勿重复提交。"; }
                     // Reset before refreshing so the reopened dialog resumes polling and shows the
                     // batch state after the retry.
-                    closed = false; await Refresh(false);
+                    records.closed = false; await Refresh(false);
                 }
             }
-            finally { closed = true; timer.Stop(); }
+            finally { records.closed = true; timer.Stop(); }
             _dialogOpen = false;
             if (openHistory) await ShowBatchActionsAsync(style, null).ConfigureAwait(true);
             else { CheckSession(); await ShowDetailSafe().ConfigureAwait(true); }

@@ -37,6 +37,13 @@ public sealed partial class StyleLibraryPage : Page
         hero.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         hero.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         var headlines = new StackPanel { Spacing = 8 };
+        // A headline shows its short text after its label, the full text in its tooltip.
+        void AddHeadline(string label, string shortText, string fullText)
+        {
+            var text = OverviewText(string.IsNullOrEmpty(label) ? shortText : label + " · " + shortText, 14, 2, false);
+            ToolTipService.SetToolTip(text, fullText);
+            headlines.Children.Add(text);
+        }
         if (overview.IsV4)
         {
             var core = overview.Highlights.FirstOrDefault();
@@ -82,7 +89,7 @@ public sealed partial class StyleLibraryPage : Page
             _detailResults.Children.Add(OverviewGrid(notes, 280, 2));
             _detailResults.Children.Add(OverviewText("历史22维原文可展开；未标注逐项来源的条目按原文展示。升级V4后可查看廓形量尺、逐图拍摄配方与来源证据。", 12, 2, false));
             AddOverviewPhotoDifferences(style, overview, version, ct);
-            AddCompleteAnalysis(style, current, "完整22维分析与来源原文", expanded: true);
+            AddCompleteAnalysis(style, current, "完整22维分析与来源原文");
             return;
         }
 
@@ -91,7 +98,7 @@ public sealed partial class StyleLibraryPage : Page
         cores.Children.Add(OverviewText(overview.IsV4 ? "核心 / 常用 / 例外，按重要程度区分" : "历史5类分析 · 不推算V4数值", 11, 2, false));
         foreach (var group in overview.Core.GroupBy(note => note.Label))
             cores.Children.Add(OverviewText($"{group.Key}  {group.Count()} 项", 13, 1, group.Key == "核心"));
-        foreach (var note in overview.Core.Take(3)) cores.Children.Add(OverviewNote(style, note, version, ct, expandPhotos: true));
+        foreach (var note in overview.Core.Take(3)) cores.Children.Add(OverviewNote(style, note, version, ct));
         modules.Add(cores);
 
         var silhouetteModule = OverviewModule("廓形比例");
@@ -125,7 +132,7 @@ public sealed partial class StyleLibraryPage : Page
             silhouetteModule.Children.Add(shapeContent);
         }
         var proportions = overview.Proportions.FirstOrDefault();
-        if (proportions is not null) silhouetteModule.Children.Add(OverviewNote(style, proportions, version, ct, expandPhotos: false));
+        if (proportions is not null) silhouetteModule.Children.Add(OverviewNote(style, proportions, version, ct));
         modules.Add(silhouetteModule);
 
         var coordinationModule = OverviewModule("配色搭配");
@@ -136,7 +143,7 @@ public sealed partial class StyleLibraryPage : Page
                 FullText = string.Join("\n", group.Select(item => item.FullText).Distinct(StringComparer.Ordinal)),
                 PhotoIds = group.SelectMany(item => item.PhotoIds).Distinct(StringComparer.Ordinal).ToArray()
             };
-            coordinationModule.Children.Add(OverviewNote(style, note, version, ct, expandPhotos: false));
+            coordinationModule.Children.Add(OverviewNote(style, note, version, ct));
         }
         if (overview.Coordination.Count == 0)
             coordinationModule.Children.Add(OverviewText("未观察到独立的配色或搭配规则", 13, 2, false));
@@ -160,7 +167,7 @@ public sealed partial class StyleLibraryPage : Page
             photography.Children.Add(grid);
             photography.Children.Add(OverviewText("当前图的拍法，不与其他图平均", 11, 1, false));
         }
-        else foreach (var note in overview.Photography.Take(2)) photography.Children.Add(OverviewNote(style, note, version, ct, expandPhotos: false));
+        else foreach (var note in overview.Photography.Take(2)) photography.Children.Add(OverviewNote(style, note, version, ct));
         if (recipe is null && overview.Photography.Count == 0)
             photography.Children.Add(OverviewText(overview.IsV4 ? "当前照片未观察到拍摄配方" : "升级V4后可查看逐图拍摄配方", 13, 2, false));
         modules.Add(photography);
@@ -168,7 +175,7 @@ public sealed partial class StyleLibraryPage : Page
         _detailResults.Children.Add(OverviewGrid(modules, 280, 2));
         _detailResults.Children.Add(OverviewText("置信度为模型自评，不代表真实概率；未知项保留未知。", 11, 2, false));
         AddOverviewPhotoDifferences(style, overview, version, ct);
-        AddCompleteAnalysis(style, current, "完整22维分析与来源原文", expanded: true);
+        AddCompleteAnalysis(style, current, "完整22维分析与来源原文");
     }
 
     private void AddOverviewPhotoDifferences(StyleLibraryStyle style, StyleAnalysisOverview overview, int version, CancellationToken ct)

@@ -101,7 +101,7 @@ public sealed partial class StyleLibraryPage : Page, IComponentConnector
         // Focus is moved only if the detail this click belongs to is still the current one.
         if (_selected is not null && version == _detailVersion) StylingDetailMetrics.Focus(_detailOriginal!);
     }
-    Button OverviewPhoto(StyleLibraryStyle style, string photoId, int version, CancellationToken ct, double width = 56)
+    Button OverviewPhoto(StyleLibraryStyle style, string photoId, int version, CancellationToken ct, double width = 56, UIElement? meta = null)
     {
         // A photo id missing from the style gives -1; the button then reads as unmatched, is
         // disabled and loads no thumbnail.
@@ -111,6 +111,7 @@ public sealed partial class StyleLibraryPage : Page, IComponentConnector
         var stack = new StackPanel { Spacing = 3 };
         stack.Children.Add(image);
         stack.Children.Add(OverviewText(index < 0 ? "来源未对应" : $"图{index + 1}", 11, 1));
+        if (meta is not null) stack.Children.Add(meta);
         var button = new Button
         {
             Content = stack,
