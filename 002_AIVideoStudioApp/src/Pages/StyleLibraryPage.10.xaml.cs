@@ -12,6 +12,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
+#if false // second copy of the style edit dialog's save and photo removal: the page builds Create in StyleLibraryPage.27.xaml.cs
     private sealed partial class EditSession
     {
         internal async void OnSaveClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
@@ -152,6 +153,7 @@ public sealed partial class StyleLibraryPage : Page
             session.message.Text = $"待移除 {session.removed.Count(id => !session.removedOnServer.Contains(id))} 张；点击保存后生效。已生成图片和历史任务保留。";
         }
     }
+#endif
 
     private sealed class PathMatch
     {

@@ -172,6 +172,7 @@ public sealed partial class StyleLibraryPage : Page
         }
     }
 
+#if false // second copies: RunAsync of the accessory actions (built in StyleLibraryPage.11.xaml.cs) and the item-policy dialog's handlers (built inline in StyleItemPolicyAsync, StyleLibraryPage.12.cs)
     /// <summary>
     /// Runs one accessory operation with the buttons disabled, then refreshes the item list so the
     /// view matches the server.
@@ -239,4 +240,5 @@ public sealed partial class StyleLibraryPage : Page
         // Index 0 is the AUTO choice.
         foreach (var c in choices.Values) c.SelectedIndex = 0;
     }
+#endif
 }

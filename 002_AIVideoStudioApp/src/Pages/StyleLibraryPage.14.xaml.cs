@@ -17,6 +17,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage
 {
+#if false // second copy of ReportCoverLoader.LoadPreviewAsync: the page builds the one in StyleLibraryPage.ReportParts.cs
     private sealed partial class bwg
     {
         internal async Task LoadCoverAsync()
@@ -31,6 +32,7 @@ public sealed partial class StyleLibraryPage
             }
         }
     }
+#endif
 
     private sealed class NumberedSample
     {

@@ -75,6 +75,7 @@ public sealed partial class StyleLibraryPage : Page
         SourceStyleName = s.DisplayName,
     };
 
+#if false // second copy of the cover render in LoadCoverAsync: the page builds the one in StyleLibraryPage.21.xaml.cs
     sealed partial class CoverLoad
     {
         internal async void Start()
@@ -115,6 +116,7 @@ public sealed partial class StyleLibraryPage : Page
             }
         }
     }
+#endif
 
     sealed class BoardSession
     {
