@@ -15,6 +15,9 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>风格库 · 单品→搭配板：勾选多件云端素材/公共资源 → 合成白底搭配板。</summary>
 public sealed partial class StyleLibraryPage : Page
 {
+    // The board picker's extraction, upload and delete handlers, on its state (PickerState).
+    sealed partial class PickerState
+    {
     private async void Preview_DoubleTapped(object sender, DoubleTappedRoutedEventArgs args)
     {
         if (!string.IsNullOrWhiteSpace(previewPath) && File.Exists(previewPath))
@@ -168,5 +171,6 @@ public sealed partial class StyleLibraryPage : Page
         {
             deferral.Complete();
         }
+    }
     }
 }

@@ -105,10 +105,13 @@ public sealed partial class StyleLibraryPage : Page
         }
     }
 
+    // The board picker's own steps, on its state (PickerState, StyleLibraryPage.22.xaml.cs).
+    sealed partial class PickerState
+    {
     private Task<string> LoadBoardAccessoryPreviewPathAsync(BoardPick pick, StyleLibraryItem item, bool thumbnail)
-        => pick.PublicStyle == null
+        => pick.SourceStyle == null
             ? client.AccessoryPhotoAsync(item, thumbnail, ct)
-            : client.PublicAccessoryPhotoAsync(pick.PublicStyle.PublicId, item, thumbnail, ct);
+            : client.PublicAccessoryPhotoAsync(pick.SourceStyle.PublicId, item, thumbnail, ct);
 
     private bool MatchesBoardFilter(BoardPick pick, string sourceTag, string categoryTag)
     {
@@ -237,9 +240,9 @@ public sealed partial class StyleLibraryPage : Page
         try
         {
             ShowComposeProgress("正在加载大图…");
-            var path = pick.PublicStyle == null
+            var path = pick.SourceStyle == null
                 ? await client.AccessoryPhotoAsync(pick.Item, false, ct)
-                : await client.PublicAccessoryPhotoAsync(pick.PublicStyle.PublicId, pick.Item, false, ct);
+                : await client.PublicAccessoryPhotoAsync(pick.SourceStyle.PublicId, pick.Item, false, ct);
             CheckSession();
             // Progress is hidden before the viewer opens, since awaiting the viewer waits until it
             // is closed.
@@ -270,5 +273,6 @@ public sealed partial class StyleLibraryPage : Page
             requested = true;
             LoadBoardHoverPreview(pick, image, placeholder, version);
         };
+    }
     }
 }
