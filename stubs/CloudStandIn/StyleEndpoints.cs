@@ -525,6 +525,20 @@ internal static class StyleEndpoints
             if (Str(item, "styleId") != id && !Strings(style, "_linked").Contains(itemId)) Array(style, "_linked").Add(itemId);
             return StyleResult(style);
         }));
+        // The board picker's extraction: a photo uploaded under the caller's id, and extracted items kept.
+        api.MapPut("/styles/{id}/photos/{photoId}", (HttpRequest request, string id, string photoId) => RunForm(request, (caller, _, files) =>
+        {
+            if (OwnStyle(caller, id) is not { } style) return Error(404, "风格不存在。");
+            if (files["image"] is not { } image) return Error(400, "缺少图片。");
+            if (Photo(style, photoId) is null) AddPhoto(style, Put(image))["photoId"] = photoId;
+            return StyleResult(style);
+        }));
+        api.MapPost("/styles/{id}/items/saved", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (caller, _) =>
+        {
+            foreach (var itemId in Strings(body, "itemIds"))
+                if (OwnItem(caller, itemId) is { } item && Str(item, "styleId") == id) item["saved"] = true;
+            return Results.NoContent();
+        }));
         api.MapPost("/styles/{id}/items/import", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (caller, style) =>
         {
             var companion = state.Publics.TryGetValue(Str(body, "publicId") ?? "", out var snapshot)

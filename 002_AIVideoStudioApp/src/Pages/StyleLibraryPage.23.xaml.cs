@@ -39,7 +39,7 @@ public sealed partial class StyleLibraryPage : Page
         SetBusy("正在建立临时风格并上传搭配图…");
         try
         {
-            await client.CreateAsync(styleId, temporaryName, ct);
+            styleId = (await client.CreateAsync(temporaryName, "", ct)).StyleId;
             CheckSession();
             await client.UploadPhotoAsync(styleId, photoId, locaPath, ct);
             CheckSession();

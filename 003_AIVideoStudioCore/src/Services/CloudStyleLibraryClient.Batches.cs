@@ -35,14 +35,6 @@ public partial class CloudStyleLibraryClient
         CancellationToken cancellationToken) =>
         SendAsync(HttpMethod.Post, $"batches/{Id(batchId)}/continuation", new { key, fingerprint, itemIds }, cancellationToken);
 
-    /// <summary>Goes on with the batch's items not yet generated; answers the batch as <see cref="BatchAsync"/> does.</summary>
-    public Task<JsonElement> ResumeBatchAsync(string batchId, CancellationToken cancellationToken) =>
-        SendAsync<JsonElement>(HttpMethod.Post, $"batches/{Id(batchId)}/resume", null, cancellationToken);
-
-    /// <summary>Generates one failed item of the batch again (a charged request).</summary>
-    public Task RetryBatchItemAsync(string batchId, string itemId, CancellationToken cancellationToken) =>
-        SendAsync(HttpMethod.Post, $"batches/{Id(batchId)}/items/{Id(itemId)}/retry", null, cancellationToken);
-
     public Task<IReadOnlyList<JsonElement>> RecipeBatchesAsync(CancellationToken cancellationToken) =>
         SendAsync<IReadOnlyList<JsonElement>>(HttpMethod.Get, "recipe-batches", null, cancellationToken);
 
