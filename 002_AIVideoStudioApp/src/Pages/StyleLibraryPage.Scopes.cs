@@ -28,6 +28,18 @@ public sealed partial class StyleLibraryPage : Page
         private Task www(bool continueBatch) => RefreshAsync(continueBatch);
     }
 
+    // The cover dialog's session (bwj): its parts name the page and their own helpers so.
+    private sealed partial class bwj
+    {
+        private StyleLibraryPage wqb => page;
+        private void wqe(string path) => _ = LoadModelPreviewAsync(path);
+        private void wqg(InfoBarSeverity severity, string title, string message) => ShowNotice(severity, title, message);
+        private void wqj() => RefreshButtons();
+        private Task wqk() => LoadCoverPreviewAsync();
+        private Task wql(StyleLibraryStyle updated, string message) => ApplyUpdatedStyleAsync(updated, message);
+        private void wqm() => RefreshJob();
+    }
+
     // Holds the page for the background list load.
     private sealed class ListLoadOwner
     {
