@@ -28,20 +28,22 @@ public sealed partial class StyleLibraryPage : Page
         // shown returns here. The outer finally is the only place that clears it.
         if (_dialogOpen || _busy || _client is null) return;
         _dialogOpen = true;
+        // The dialog lives in the page's report fields, which the report steps (StyleLibraryPage.Report.cs) read.
+        this.style = style;
         var ownerToken = _lifetime.Token;
-        var client = MatchClient;
-        var journal = MatchJournal;
+        client = MatchClient;
+        journal = MatchJournal;
         // Polling is linked to the page lifetime, so leaving the page also stops it. Closing the
         // dialog cancels it directly.
-        using var polling = CancellationTokenSource.CreateLinkedTokenSource(ownerToken);
-        using var reportCoverGate = new SemaphoreSlim(4, 4);
-        var reportCoverLoads = new List<Task>();
-        var reportCards = new Dictionary<string, (string ProductId, FrameworkElement Voucher)>();
-        var closed = false;
-        var refreshing = false;
-        JsonElement generationReport = default;
-        string generationMetric = "intrinsic_grade";
-        string generationGrade = "ALL";
+        using var pollingSource = polling = CancellationTokenSource.CreateLinkedTokenSource(ownerToken);
+        using var coverGate = reportCoverGate = new SemaphoreSlim(4, 4);
+        reportCoverLoads = new List<Task>();
+        reportCards = new Dictionary<string, (string ProductId, FrameworkElement Voucher)>();
+        closed = false;
+        refreshing = false;
+        generationReport = default;
+        generationMetric = "intrinsic_grade";
+        generationGrade = "ALL";
         try
         {
             try
@@ -52,7 +54,7 @@ public sealed partial class StyleLibraryPage : Page
                 CheckSession();
                 // The offset counts only server rows, taken before any journal rows are added, so
                 // later pages are not shifted by local entries.
-                var offset = reports.Count;
+                offset = reports.Count;
                 // A full page of 100 means more batches may exist. A shorter page hides the load
                 // button.
                 var canLoadMore = reports.Count == 100;
@@ -64,41 +66,41 @@ public sealed partial class StyleLibraryPage : Page
                     if (!reports.Any(record => BatchText(record, "batch_id") == BatchText(row, "batch_id")))
                         reports.Insert(0, row);
 
-                var picker = new ComboBox { Header = "分析批次", HorizontalAlignment = HorizontalAlignment.Stretch };
+                picker = new ComboBox { Header = "分析批次", HorizontalAlignment = HorizontalAlignment.Stretch };
                 foreach (var item in reports)
                     picker.Items.Add(new ComboBoxItem
                     {
                         Content = $"{BatchText(item, "batch_id")[..Math.Min(12, BatchText(item, "batch_id").Length)]} · {MatchState(BatchText(item, "status"))}",
                         Tag = item
                     });
-                var more = new Button { Content = "加载更早批次", Visibility = canLoadMore ? Visibility.Visible : Visibility.Collapsed };
-                var rows = new StackPanel { Spacing = 12 };
-                var overview = new StackPanel { Spacing = 7 };
-                var progress = new ProgressBar { Minimum = 0, Maximum = 1, Height = 4 };
-                var showCount = 12;
-                var nextResults = new Button { Content = "显示更多款式", Visibility = Visibility.Collapsed };
-                JsonElement displayed = default;
+                more = new Button { Content = "加载更早批次", Visibility = canLoadMore ? Visibility.Visible : Visibility.Collapsed };
+                rows = new StackPanel { Spacing = 12 };
+                overview = new StackPanel { Spacing = 7 };
+                progress = new ProgressBar { Minimum = 0, Maximum = 1, Height = 4 };
+                showCount = 12;
+                nextResults = new Button { Content = "显示更多款式", Visibility = Visibility.Collapsed };
+                displayed = default;
                 // A value of -1 never matches a real index or count, so the first render always
                 // runs.
-                var lastReport = ""; var lastSort = -1; var lastFilter = -1; var lastMetric = -1; var lastShowCount = -1;
-                var sort = new ComboBox { Header = "结果排序", HorizontalAlignment = HorizontalAlignment.Stretch };
+                lastReport = ""; lastSort = -1; lastFilter = -1; lastMetric = -1; lastShowCount = -1;
+                sort = new ComboBox { Header = "结果排序", HorizontalAlignment = HorizontalAlignment.Stretch };
                 sort.Items.Add("原商品顺序");
                 sort.Items.Add("款式契合度优先");
                 sort.Items.Add("款式搭配后契合度优先");
                 sort.SelectedIndex = 0;
-                var metric = new ComboBox { Header = "筛选依据", HorizontalAlignment = HorizontalAlignment.Stretch };
+                metric = new ComboBox { Header = "筛选依据", HorizontalAlignment = HorizontalAlignment.Stretch };
                 foreach (var item in new[] { ("款式契合度", "intrinsic_grade"), ("款式搭配后契合度", "styling_grade"), ("颜色契合度", "color_intrinsic_grade"), ("颜色搭配后契合度", "color_styling_grade") })
                     metric.Items.Add(new ComboBoxItem { Content = item.Item1, Tag = item.Item2 });
                 // Index 2 is the colour-fit grade, which matches the default described in the note
                 // text below.
                 metric.SelectedIndex = 2;
-                var filter = new ComboBox { Header = "筛选等级", HorizontalAlignment = HorizontalAlignment.Stretch };
+                filter = new ComboBox { Header = "筛选等级", HorizontalAlignment = HorizontalAlignment.Stretch };
                 foreach (var item in new[] { ("全部", "ALL"), ("高", "HIGH"), ("中", "MEDIUM"), ("低", "LOW"), ("判断资料不足", "INSUFFICIENT"), ("失败或处理中", "PENDING") })
                     filter.Items.Add(new ComboBoxItem { Content = item.Item1, Tag = item.Item2 });
                 filter.SelectedIndex = 0;
                 // The form is the window width minus 120, clamped to the range 240 to 920. For
                 // example, 800 gives 680, 300 gives 240 and 1200 gives 920.
-                var form = new StackPanel { Spacing = 14, Width = Math.Min(920d, Math.Max(240, XamlRoot.Size.Width - 120)) };
+                form = new StackPanel { Spacing = 14, Width = Math.Min(920d, Math.Max(240, XamlRoot.Size.Width - 120)) };
                 form.Children.Add(ReportHeading(style.Name, 20));
                 form.Children.Add(Text("商品风格匹配报告 · 对照款图查看结论，再展开详细依据", 13));
                 form.Children.Add(picker);
@@ -127,19 +129,22 @@ public sealed partial class StyleLibraryPage : Page
                 controls.Children.Add(metric);
                 controls.Children.Add(filter);
                 form.Children.Add(controls);
-                var refresh = new Button { Content = "刷新原批次" };
+                refresh = new Button { Content = "刷新原批次" };
                 form.Children.Add(refresh);
                 form.Children.Add(rows);
                 form.Children.Add(nextResults);
 
                 form.Children.Add(Text("默认按颜色契合度筛选，报告仅展示符合条件的颜色。每个勾选颜色生成1张搭配，¥0.50/色；下一步查看颜色正面图及最终费用，确认后开始生成。历史未逐色结果需重新分析，关闭报告不会取消任务。", 13));
                 if (reports.Count == 0) rows.Children.Add(Text("还没有匹配分析记录。", 14));
-                var reportDialog = MatchConfirmation("商品匹配分析报告", Scroll(form), "应用筛选结果生成搭配");
+                reportDialog = MatchConfirmation("商品匹配分析报告", Scroll(form), "应用筛选结果生成搭配");
                 // The primary button only closes the dialog. The secondary (generate) button
                 // starts disabled.
                 reportDialog.PrimaryButtonText = "关闭";
                 reportDialog.IsSecondaryButtonEnabled = false;
                 reportDialog.Resources["ContentDialogMaxWidth"] = 1000d;
+                void ShowMatchReport(JsonElement row) { showCount = ReportShowIncrement; RenderSelectedGenerationRun(row); }
+                void ReportContent(JsonElement row) => RenderSelectedGenerationRun(row);
+                Task LivePollingAsync() => RefreshGenerationReportAsync();
                 refresh.Click += async (_, _) =>
                 {
                     // The refreshing flag drops clicks while a refresh is running. It is reset in
