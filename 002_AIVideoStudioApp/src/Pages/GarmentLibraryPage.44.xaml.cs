@@ -48,7 +48,7 @@ public sealed partial class GarmentLibraryPage
             // shows at least one colour editor.
             remove.Click += (_, _) => { colorFields.RemoveAll(c => ReferenceEquals(c.Name, name)); colorPanel.Children.Remove(row); if (colorFields.Count == 0) AddColor(default); };
             // 没有图片预览时保留原来的编辑框与删除按钮，可视化选择器只增强桥面板。
-            UIElement editor = name;
+            FrameworkElement editor = name;
             // showPicturePicker is still null while the first rows are built at dialog setup, so
             // those rows use the plain TextBox. Only colours added after the picker is assigned
             // get the visual reference editor.
@@ -172,6 +172,18 @@ public sealed partial class GarmentLibraryPage
         // save never leads on to the import.
         if (supplementAfterSave && !_lifetime.IsCancellationRequested && _garment == garment) await ShowSupplierImportAsync(garment);
         return;
+        void ShowNotice(string text) => notice.Text = text;
+        TextBox Input(string header, string text, int maxLength, bool multiline = false)
+        {
+            var box = new TextBox { Header = header, Text = text, MaxLength = maxLength, AcceptsReturn = multiline, TextWrapping = multiline ? TextWrapping.Wrap : TextWrapping.NoWrap, MinHeight = multiline ? 72 : 0, Style = inputStyle };
+            fields.Children.Add(box); return box;
+        }
+        ComboBox TokenComboBox(string header, string field, string[] items)
+        {
+            var current = Text(_basicAttributes, field);
+            var box = new ComboBox { Header = header, ItemsSource = items, SelectedItem = items.Contains(current) ? current : items[0], Style = choiceStyle, HorizontalAlignment = HorizontalAlignment.Stretch };
+            fields.Children.Add(box); return box;
+        }
         // Runs in place of the dialog's own close: the deferral holds the dialog open until the
         // request ends. On success it hides the dialog itself; on a validation or request failure
         // it sets args.Cancel so the dialog stays open with the message in the notice line.

@@ -33,6 +33,8 @@ namespace AIVideoStudio.App.Pages
         private global::Microsoft.UI.Xaml.Controls.ProgressBar GroupDownloadProgress;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.TextBlock GroupDownloadStatus;
+        private global::Microsoft.UI.Xaml.Controls.TextBlock StatusText;
+        private global::Microsoft.UI.Xaml.Controls.TextBlock DetailText;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Button CancelGroupDownloadButton;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
@@ -319,6 +321,8 @@ namespace AIVideoStudio.App.Pages
             GroupDownloadSpinner = (global::Microsoft.UI.Xaml.Controls.ProgressRing)FindName("GroupDownloadSpinner");
             GroupDownloadProgress = (global::Microsoft.UI.Xaml.Controls.ProgressBar)FindName("GroupDownloadProgress");
             GroupDownloadStatus = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("GroupDownloadStatus");
+            StatusText = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("StatusText");
+            DetailText = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("DetailText");
             CancelGroupDownloadButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("CancelGroupDownloadButton");
             LibraryPanel = (global::Microsoft.UI.Xaml.Controls.Grid)FindName("LibraryPanel");
             SearchBox = (global::Microsoft.UI.Xaml.Controls.TextBox)FindName("SearchBox");

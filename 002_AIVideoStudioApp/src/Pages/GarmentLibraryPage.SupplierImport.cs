@@ -1,0 +1,50 @@
+using AIVideoStudio.App.Platform;
+using AIVideoStudio.Core.Services;
+using Microsoft.UI.Xaml.Controls;
+
+namespace AIVideoStudio.App.Pages;
+
+// The entry to the supplier import dialog (GarmentLibraryPage.27.xaml.cs).
+public sealed partial class GarmentLibraryPage
+{
+    // Files go with the product being edited when one is open, else to the cloud.
+    private string Stage => _garment is null ? StagingMode.Cloud : StagingMode.Garment;
+
+    private static bool HasExactTarget(SupplierImportStyle style) => style.ImportMode != "NEW" && !string.IsNullOrWhiteSpace(style.ProductId);
+
+    /// <summary>
+    /// Opens the import for the given pictures, a preview plan's pictures, or a picked folder's files; while an
+    /// import runs, its progress instead. A Qianchuan plan brings no files of its own, so a folder is picked.
+    /// </summary>
+    private async Task ShowSupplierImportAsync(string? targetProductId = null, bool singleProduct = false, IReadOnlyList<string>? files = null,
+        SupplierImportPlan? preview = null, QianchuanSupplierImportPlan? prepared = null, string? preparedKey = null)
+    {
+        if (_supplierImportBusy) { await ShowSupplierImportProgressAsync(); return; }
+        files ??= preview?.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
+        if (files is null)
+        {
+            var folder = await FilePickerHelpers.PickFolderAsync(App.MainWindowHandle);
+            if (folder is null) return;
+            files = Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).ToArray();
+        }
+        if (singleProduct) targetProductId ??= _garment;
+        _supplierImportActivity ??= new SupplierImportActivity();
+        _supplierImportBusy = true;
+        try
+        {
+            var root = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;
+            await ShowImportDialogAsync(files, _demo, Services.Settings.CloudAccountToken, root, _supplierImportActivity, targetProductId);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException) { Message("供应商导入未完成：" + ex.Message, InfoBarSeverity.Error); }
+        finally { _supplierImportBusy = false; }
+    }
+
+    private static async Task ClickAsync(Button button)
+    {
+        // Raised through the automation invoke pattern so the button's own Click handlers run, then the UI settles.
+        var peer = new Microsoft.UI.Xaml.Automation.Peers.ButtonAutomationPeer(button);
+        ((Microsoft.UI.Xaml.Automation.Provider.IInvokeProvider)peer.GetPattern(Microsoft.UI.Xaml.Automation.Peers.PatternInterface.Invoke)).Invoke();
+        await Task.Delay(70);
+        button.UpdateLayout();
+    }
+}
