@@ -14,6 +14,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // another batch viewer (BatchViewScope) that nothing creates: ShowGroupStyleBatchesAsync (.5.cs) with GroupStyleBatchDialog (.20) builds it
     private sealed partial class GroupItemRetryScope
     {
         internal async void OnRetryClick(object sender, RoutedEventArgs e)
@@ -93,6 +94,7 @@ public sealed partial class GarmentLibraryPage : Page
             return preview.view.session.client.ContinueGroupBatchAsync(preview.batchId, key, fingerprint, selected, ct);
         }
     }
+#endif
 
     private sealed class GroupStyleTrashScope
     {
