@@ -18,6 +18,7 @@ using Windows.Storage.Pickers;
 namespace AIVideoStudio.App.Pages;
 public sealed partial class ModelLibraryPage
 {
+#if false
     sealed partial class ModelAssetPreviewDialogState
     {
         public ModelLibraryPage Owner = null!;
@@ -82,6 +83,7 @@ public sealed partial class ModelLibraryPage
             PreviewsPanel = null!,
             StylePanel = null!;
     }
+#endif
 
     /// <summary>
     /// Builds and shows the makeup and hair asset dialog for one model card. Only one dialog opens
@@ -90,7 +92,7 @@ public sealed partial class ModelLibraryPage
     /// </summary>
     async Task ShowModelGroomingAsync(ModelLibraryCard card)
     {
-        var state = new ModelAssetPreviewDialogState { Owner = this };
+        var state = new GroomingDialogState { page = this };
         // The state object is created before this check but is simply dropped when the page is not
         // loaded or another dialog is already open. Nothing has been started yet at that point.
         if (_dialogOpen || !IsLoaded)
@@ -101,72 +103,72 @@ public sealed partial class ModelLibraryPage
         _dialogOpen = true;
         try
         {
-            state.Model = card.Model;
+            state.model = card.Model;
             // Started here without awaiting, so styles load while the controls are built.
             // StylesLoaded stays false until the state marks the load as finished.
-            state.StylesTask = LoadGroomingStylesAsync();
-            state.Cloud = Client();
-            state.SyncReady = Task.CompletedTask;
+            state.stylesTask = LoadGroomingStylesAsync();
+            state.cloud = Client();
+            state.syncReady = Task.CompletedTask;
             // Cloud sync runs on a worker thread only when a cloud client exists. Otherwise
             // SyncReady stays completed, so anything awaiting it continues at once.
-            if (state.Cloud != null)
-                state.SyncReady = Task.Run(state.SyncWithCloudAsync);
-            state.ReferencePath = "";
-            state.CropPath = null;
-            state.BoardPath = null;
-            state.LastPreviewPath = null;
-            state.StyleGroomingAsset = null;
-            state.ActiveAsset = null;
-            state.PreviewRunning = false;
-            state.Saving = false;
-            state.DialogClosed = false;
-            state.StylesLoaded = false;
+            if (state.cloud != null)
+                state.syncReady = Task.Run(state.SyncFromCloudAsync);
+            state.referencePath = "";
+            state.cropPath = null;
+            state.boardPath = null;
+            state.lastPreviewPath = null;
+            state.styleGroomingAsset = null;
+            state.activeAsset = null;
+            state.previewRunning = false;
+            state.saving = false;
+            state.dialogClosed = false;
+            state.stylesLoaded = false;
 
-            state.Status = new TextBlock
+            state.status = new TextBlock
             {
                 TextWrapping = TextWrapping.Wrap,
                 FontSize = 12,
                 Foreground = (Brush)Application.Current.Resources["TextSecondaryOnGlassBrush"],
             };
-            state.Preview = new Image
+            state.preview = new Image
             {
                 Height = 250,
                 MaxWidth = 300,
                 Stretch = Stretch.Uniform,
                 HorizontalAlignment = HorizontalAlignment.Center,
             };
-            state.Description = new TextBox
+            state.description = new TextBox
             {
                 Header = "妆发文字描述（英文）",
                 AcceptsReturn = true,
                 TextWrapping = TextWrapping.Wrap,
                 Height = 100,
             };
-            state.DefaultBox = new CheckBox { Content = "设为默认（风格没有绑定资产时使用）" };
-            state.ReferenceLabel = new TextBlock
+            state.defaultBox = new CheckBox { Content = "设为默认（风格没有绑定资产时使用）" };
+            state.referenceLabel = new TextBlock
             {
                 Text = "尚未选择参考图",
                 FontSize = 12,
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 Foreground = (Brush)Application.Current.Resources["TextTertiaryOnGlassBrush"],
             };
-            state.Pick = new Button { Content = "选择参考图" };
-            state.Extract = new Button { Content = "抽取妆发", IsEnabled = false };
-            state.ViewBoard = new Button { Content = "查看色板", IsEnabled = false };
-            state.ExportBoard = new Button { Content = "导出色板", IsEnabled = false };
-            state.GeneratePreview = new Button { Content = "生成妆发预览（50 分）", IsEnabled = false };
+            state.pick = new Button { Content = "选择参考图" };
+            state.extract = new Button { Content = "抽取妆发", IsEnabled = false };
+            state.viewBoard = new Button { Content = "查看色板", IsEnabled = false };
+            state.exportBoard = new Button { Content = "导出色板", IsEnabled = false };
+            state.generatePreview = new Button { Content = "生成妆发预览（50 分）", IsEnabled = false };
             // The tooltip promises that closing the window while a preview is running neither
             // loses it nor submits it again. That promise depends on the pending-job lookup done
             // just before the dialog is shown.
-            ToolTipService.SetToolTip(state.GeneratePreview, "单击即提交一次 4K 妆发预览，约 50 分；生成中关闭窗口不会丢，也不会重复提交。");
-            state.ViewPreview = new Button { Content = "查看预览", IsEnabled = false };
-            state.PreviewProgress = new ProgressBar
+            ToolTipService.SetToolTip(state.generatePreview, "单击即提交一次 4K 妆发预览，约 50 分；生成中关闭窗口不会丢，也不会重复提交。");
+            state.viewPreview = new Button { Content = "查看预览", IsEnabled = false };
+            state.previewProgress = new ProgressBar
             {
                 Height = 4,
                 IsIndeterminate = true,
                 Visibility = Visibility.Collapsed,
             };
-            state.Save = new Button
+            state.save = new Button
             {
                 Content = "保存妆发资产",
                 IsEnabled = false,
@@ -175,29 +177,29 @@ public sealed partial class ModelLibraryPage
                 Style = (Style)Application.Current.Resources["PrimaryActionButtonStyle"],
             };
 
-            state.StyleBox = new ComboBox
+            state.styleBox = new ComboBox
             {
                 Header = "绑定风格（可选；不绑定就是参考图妆发）",
                 HorizontalAlignment = HorizontalAlignment.Stretch,
             };
             // An empty Tag means no style is bound and the reference-image look is used. This
             // entry always sits at index 0 and is the default selection.
-            state.StyleBox.Items.Add(new ComboBoxItem { Content = "不绑定风格（参考图妆发）", Tag = "" });
-            state.StyleBox.SelectedIndex = 0;
+            state.styleBox.Items.Add(new ComboBoxItem { Content = "不绑定风格（参考图妆发）", Tag = "" });
+            state.styleBox.SelectedIndex = 0;
             // Kept hidden. The visible binding UI is the toggle plus the searchable StylePicker
             // list.
-            state.StyleBox.Visibility = Visibility.Collapsed;
-            state.StyleClient = CreateStyleLibraryClient();
+            state.styleBox.Visibility = Visibility.Collapsed;
+            state.styleClient = CreateStyleLibraryClient();
 
-            state.StylePicker = new ListView
+            state.stylePicker = new ListView
             {
                 SelectionMode = ListViewSelectionMode.None,
                 IsItemClickEnabled = false,
                 MaxHeight = 196,
                 HorizontalAlignment = HorizontalAlignment.Stretch,
             };
-            state.StyleRows = new List<Border>();
-            state.StyleSummary = new TextBlock
+            state.styleRows = new List<Border>();
+            state.styleSummary = new TextBlock
             {
                 FontSize = 12,
                 TextWrapping = TextWrapping.Wrap,
@@ -205,15 +207,15 @@ public sealed partial class ModelLibraryPage
             };
             // Called before StyleSearch and StyleEmpty exist, so the summary must not depend on
             // those controls.
-            state.UpdateStyleSummary();
-            state.StyleSearch = new TextBox
+            state.SelectStyle(0);
+            state.styleSearch = new TextBox
             {
                 PlaceholderText = "搜索风格",
                 FontSize = 12,
                 Height = 32,
                 Margin = new Thickness(0, 0, 0, 4),
             };
-            state.StyleEmpty = new TextBlock
+            state.styleEmpty = new TextBlock
             {
                 Text = "没有匹配的风格",
                 FontSize = 12,
@@ -222,36 +224,36 @@ public sealed partial class ModelLibraryPage
             };
             // The handler is attached before the first RebuildStyleRows call, and that first build
             // passes 0 explicitly instead of being driven by a text change.
-            state.StyleSearch.TextChanged += state.StyleSearch_TextChanged;
-            state.RebuildStyleRows(0);
-            state.UseStyleGrooming = new Button
+            state.styleSearch.TextChanged += state.OnStyleSearchTextChanged;
+            state.PopulateStylePicker();
+            state.useStyleGrooming = new Button
             {
                 Content = "载入该风格已有妆发",
                 IsEnabled = false,
                 HorizontalAlignment = HorizontalAlignment.Stretch,
             };
 
-            state.AssetsPanel = new StackPanel { Spacing = 8 };
+            state.assetsPanel = new StackPanel { Spacing = 8 };
             var assetsScroll = new ScrollViewer
             {
                 MaxHeight = 260,
-                Content = state.AssetsPanel,
+                Content = state.assetsPanel,
                 VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
             };
-            state.AssetsTitle = new TextBlock
+            state.assetsTitle = new TextBlock
             {
                 Text = "已有妆发资产",
                 FontWeight = FontWeights.SemiBold,
                 FontSize = 14,
             };
-            state.PreviewsPanel = new StackPanel { Spacing = 8 };
+            state.previewsPanel = new StackPanel { Spacing = 8 };
             var previewsScroll = new ScrollViewer
             {
                 MaxHeight = 340,
-                Content = state.PreviewsPanel,
+                Content = state.previewsPanel,
                 VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
             };
-            state.PreviewsTitle = new TextBlock
+            state.previewsTitle = new TextBlock
             {
                 Text = "已生成预览",
                 FontWeight = FontWeights.SemiBold,
@@ -265,35 +267,35 @@ public sealed partial class ModelLibraryPage
 
             // Handlers are attached only after every control they touch has been created and the
             // lists have been filled.
-            state.StyleBox.SelectionChanged += state.StyleBox_SelectionChanged;
-            state.UseStyleGrooming.Click += state.UseStyleGrooming_Click;
-            state.Pick.Click += state.Pick_Click;
-            state.Extract.Click += state.Extract_Click;
-            state.ViewBoard.Click += state.ViewBoard_Click;
-            state.ExportBoard.Click += state.ExportBoard_Click;
-            state.GeneratePreview.Click += state.GeneratePreview_Click;
-            state.ViewPreview.Click += state.ViewPreview_Click;
-            state.Save.Click += state.Save_Click;
+            state.styleBox.SelectionChanged += state.OnStyleSelectionChanged;
+            state.useStyleGrooming.Click += state.OnUseStyleGroomingClick;
+            state.pick.Click += state.OnPickReferenceClick;
+            state.extract.Click += state.Extract_Click;
+            state.viewBoard.Click += state.OnViewBoardClick;
+            state.exportBoard.Click += state.ExportBoard_Click;
+            state.generatePreview.Click += state.OnGeneratePreviewClick;
+            state.viewPreview.Click += state.OnViewPreviewClick;
+            state.save.Click += state.OnSaveClick;
 
             var referenceButtons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
-            referenceButtons.Children.Add(state.Pick);
-            referenceButtons.Children.Add(state.Extract);
-            referenceButtons.Children.Add(state.ViewBoard);
-            referenceButtons.Children.Add(state.ExportBoard);
+            referenceButtons.Children.Add(state.pick);
+            referenceButtons.Children.Add(state.extract);
+            referenceButtons.Children.Add(state.viewBoard);
+            referenceButtons.Children.Add(state.exportBoard);
 
             var previewButtons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
-            previewButtons.Children.Add(state.GeneratePreview);
-            previewButtons.Children.Add(state.ViewPreview);
+            previewButtons.Children.Add(state.generatePreview);
+            previewButtons.Children.Add(state.viewPreview);
 
-            state.StylePanel = new StackPanel { Spacing = 6, Visibility = Visibility.Collapsed };
-            state.StylePanel.Children.Add(state.StyleSearch);
-            state.StylePanel.Children.Add(state.StylePicker);
-            state.StylePanel.Children.Add(state.StyleEmpty);
-            state.StylePanel.Children.Add(state.UseStyleGrooming);
+            state.stylePanel = new StackPanel { Spacing = 6, Visibility = Visibility.Collapsed };
+            state.stylePanel.Children.Add(state.styleSearch);
+            state.stylePanel.Children.Add(state.stylePicker);
+            state.stylePanel.Children.Add(state.styleEmpty);
+            state.stylePanel.Children.Add(state.useStyleGrooming);
 
             var styleToggle = new ToggleButton { Content = "绑定风格（可选）", FontSize = 12 };
-            styleToggle.Checked += state.StyleToggle_Checked;
-            styleToggle.Unchecked += state.StyleToggle_Unchecked;
+            styleToggle.Checked += state.OnShowStylePanelClick;
+            styleToggle.Unchecked += state.OnHideStylePanelClick;
 
             var previewFrame = new Border
             {
@@ -303,7 +305,7 @@ public sealed partial class ModelLibraryPage
                 Background = ResourceBrush("SurfaceAccentSoftBrush", Colors.DimGray),
                 BorderBrush = ResourceBrush("CardStrokeColorDefaultBrush", Colors.Gray),
                 BorderThickness = new Thickness(1),
-                Child = state.Preview,
+                Child = state.preview,
             };
 
             var editor = new StackPanel { Spacing = 9 };
@@ -314,25 +316,25 @@ public sealed partial class ModelLibraryPage
                 FontSize = 14,
             });
             editor.Children.Add(styleToggle);
-            editor.Children.Add(state.StyleSummary);
-            editor.Children.Add(state.StylePanel);
+            editor.Children.Add(state.styleSummary);
+            editor.Children.Add(state.stylePanel);
             editor.Children.Add(SectionLabel("1 · 选择参考图，抽取妆发"));
             editor.Children.Add(referenceButtons);
-            editor.Children.Add(state.ReferenceLabel);
+            editor.Children.Add(state.referenceLabel);
             editor.Children.Add(previewFrame);
             editor.Children.Add(SectionLabel("2 · 妆发描述（英文）"));
-            editor.Children.Add(state.Description);
+            editor.Children.Add(state.description);
             editor.Children.Add(SectionLabel("3 · 生成预览（50 分）"));
             editor.Children.Add(previewButtons);
-            editor.Children.Add(state.PreviewProgress);
-            editor.Children.Add(state.DefaultBox);
-            editor.Children.Add(state.Save);
-            editor.Children.Add(state.Status);
+            editor.Children.Add(state.previewProgress);
+            editor.Children.Add(state.defaultBox);
+            editor.Children.Add(state.save);
+            editor.Children.Add(state.status);
 
             var lists = new StackPanel { Spacing = 8 };
-            lists.Children.Add(state.AssetsTitle);
+            lists.Children.Add(state.assetsTitle);
             lists.Children.Add(assetsScroll);
-            lists.Children.Add(state.PreviewsTitle);
+            lists.Children.Add(state.previewsTitle);
             lists.Children.Add(previewsScroll);
 
             // The dialog width follows the window width minus 72, kept within 720–1040. A
@@ -367,11 +369,11 @@ public sealed partial class ModelLibraryPage
 
             // Picks up a preview job still pending for this model from an earlier opening. This
             // lets a reopened dialog resume the job rather than submitting another paid one.
-            state.PendingPreview = ModelGroomingPreviewJobStore.FindPending(state.Model.ModelId);
+            state.pendingPreview = ModelGroomingPreviewJobStore.FindPending(state.model.ModelId);
 
             var dialog = new ContentDialog
             {
-                Title = "模特妆发资产 · " + state.Model.Name,
+                Title = "模特妆发资产 · " + state.model.Name,
                 Content = layout,
                 CloseButtonText = "关闭",
                 XamlRoot = XamlRoot,
@@ -386,18 +388,18 @@ public sealed partial class ModelLibraryPage
             ContentDialogCentering.CenterOnOpen(dialog);
             // Anything that needs the visual tree, such as resuming a pending preview, waits for
             // the Opened event.
-            dialog.Opened += state.Dialog_Opened;
+            dialog.Opened += state.OnDialogOpened;
             await dialog.ShowAsync();
 
             // Set once ShowAsync returns, so background work that finishes after closing can check
             // this flag and skip touching the discarded controls.
-            state.DialogClosed = true;
+            state.dialogClosed = true;
             // The counts are read again from the local stores because assets or previews may have
             // been saved or deleted while the dialog was open.
             card.SetModel(card.Model with
             {
-                GroomingCount = ModelGroomingStore.List(state.Model.ModelId).Count,
-                LooksCount = ModelGroomingPreviewStore.List(state.Model.ModelId).Count,
+                GroomingCount = ModelGroomingStore.List(state.model.ModelId).Count,
+                LooksCount = ModelGroomingPreviewStore.List(state.model.ModelId).Count,
             });
             Filter();
         }

@@ -103,5 +103,77 @@ public sealed partial class ModelLibraryPage
                 Services.Logger.Write("妆发风格封面没有载入：" + ex.Message);
             }
         }
+
+        /// <summary>
+        /// Cuts the head and made-up face out of the reference image, draws the colour board and,
+        /// where billing goes through the cloud, asks for the English description.
+        /// </summary>
+        internal async void Extract_Click(object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrWhiteSpace(referencePath) || !File.Exists(referencePath))
+            {
+                status.Text = "请先选择参考图。";
+                return;
+            }
+            var source = referencePath;
+            extract.IsEnabled = false;
+            status.Text = "正在裁脸并生成妆发色板…";
+            try
+            {
+                var temp = Path.Combine(AppPaths.RootDirectory, "model-cache", "model-grooming-temp");
+                var head = HeadCrop.DeriveGroomingHead(source, temp, Services.Logger.Write);
+                if (string.IsNullOrWhiteSpace(head) || !File.Exists(head))
+                {
+                    status.Text = "参考图没有检测到清晰的人脸，请换一张。";
+                    return;
+                }
+                var face = HeadCrop.DeriveMakeupFace(source, temp, Services.Logger.Write);
+                var board = StyleMakeupBoard.Render(!string.IsNullOrWhiteSpace(face) && File.Exists(face) ? face : head,
+                    Path.Combine(temp, "board-" + Guid.NewGuid().ToString("N") + ".png"), Services.Logger.Write, head);
+                if (board is null)
+                {
+                    status.Text = "妆发色板生成失败，请换一张或重试。";
+                    return;
+                }
+                // A freshly extracted look is a new asset until it is saved.
+                activeAsset = null;
+                DisplayGrooming(board, head, "");
+                if (Services.Billing is not CloudBillingClient billing)
+                {
+                    status.Text = "已抽取妆发色板；云端分析未启用，请手动填写英文描述。";
+                    return;
+                }
+                status.Text = "已生成妆发色板，正在分析英文描述…";
+                var text = await StyleGroomingAuthor.DescribeAsync(Services.HttpClient, billing, head, Services.Logger.Write, CancellationToken.None);
+                if (dialogClosed || boardPath != board) return;
+                description.Text = text ?? "";
+                status.Text = string.IsNullOrWhiteSpace(text) ? "已抽取妆发；自动描述为空，可手动填写英文后保存。" : "已抽取妆发和英文描述；可以预览或保存。";
+            }
+            catch (Exception ex) when (!dialogClosed)
+            {
+                status.Text = "抽取妆发失败：" + ex.Message;
+            }
+            finally
+            {
+                if (!dialogClosed) extract.IsEnabled = true;
+            }
+        }
+
+        /// <summary>Saves a copy of the current colour board where the user chooses.</summary>
+        internal async void ExportBoard_Click(object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrWhiteSpace(boardPath) || !File.Exists(boardPath)) return;
+            try
+            {
+                var file = await FilePickerHelpers.PickSaveImageAsync(App.MainWindowHandle, model.Name + "-妆发色板", Path.GetExtension(boardPath));
+                if (file is null) return;
+                File.Copy(boardPath, file.Path, true);
+                status.Text = "已导出色板：" + file.Path;
+            }
+            catch (Exception ex)
+            {
+                status.Text = "导出色板失败：" + ex.Message;
+            }
+        }
     }
 }
