@@ -179,11 +179,12 @@ public sealed partial class ModelLibraryPage : Page
                 // Never refresh it from the mutable current values after that snapshot point.
                 var studioSession = openSession;
                 openCancellation.ThrowIfCancellationRequested();
+                var back = new WorkspaceReturn { studioSession = studioSession, opening = new WorkspaceOpening { page = this, openSession = openSession, openLifetime = openLifetime, openCancellation = openCancellation, library = library } };
                 _digitalHumanStudio = new DigitalHumanStudioPage(resultClient, library,
                     studioSession,
                     () => Session,
-                    () => RepeatPortraitAsync(_portraitClient, studioSession),
-                    job => ShowPortraitState(job, studioSession, library, _portraitClient),
+                    back.ShowSavedAsync,
+                    back.ShowProgress,
                     () => ShowPortraitStudioAsync(),
                     reference, editTarget);
             }
