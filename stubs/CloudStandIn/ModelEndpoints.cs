@@ -9,7 +9,7 @@ using System.Text.Json;
 
 namespace CloudStandIn;
 
-internal static class ModelEndpoints
+internal static partial class ModelEndpoints
 {
     private sealed record Image(byte[] Bytes, string Mime)
     {
@@ -25,12 +25,16 @@ internal static class ModelEndpoints
         public long CreatedAt;
         public Dictionary<string, Grooming> Grooming = [];
         public Dictionary<string, Look> Looks = [];
+        public string? Profile;
+        public Image? Head, Source;
+        public JsonElement? Spec;
 
         public object Json(bool canEdit) => new
         {
             modelId = Id, name = Name, gender = Gender, sha256 = Photo.Sha256, mime = Photo.Mime, canEdit,
             scope = Scope.ToUpperInvariant(), avatarSha256 = Avatar?.Sha256, avatarMime = Avatar?.Mime, createdAt = CreatedAt,
             groomingCount = Grooming.Count, looksCount = Looks.Count,
+            profile = Profile, headSha256 = Head?.Sha256, headMime = Head?.Mime, digitalHuman = Spec,
         };
     }
 
@@ -61,7 +65,10 @@ internal static class ModelEndpoints
         public string Status = "QUEUED", Gender = "FEMALE";
         public string? Name;
         public long CreatedAt;
-        public Image? Result, Head;
+        public Image? Result, Head, Face;
+        public bool IsDigitalHuman, BodyOnly, CompleteInOneGo;
+        public string? Stage, Error;
+        public JsonElement? Spec;
 
         public object Json() => new
         {
@@ -69,6 +76,7 @@ internal static class ModelEndpoints
             appearancePrompt = AppearancePrompt, createdAt = CreatedAt, saved = Saved, name = Name, gender = Gender,
             result = Result is null ? null : new { sha256 = Result.Sha256, mime = Result.Mime },
             headResult = Head is null ? null : new { sha256 = Head.Sha256, mime = Head.Mime },
+            isDigitalHuman = IsDigitalHuman, bodyOnly = BodyOnly, stage = Stage, error = Error, digitalHuman = Spec,
         };
     }
 
@@ -125,7 +133,9 @@ internal static class ModelEndpoints
         app.MapGet(Models + "/{id}/{kind}", (HttpRequest request, string scope, string id, string kind) =>
             Call(request, scope, id, (_, _, model) => kind switch
             {
-                "photo" or "thumbnail" or "head" => File(model!.Photo),
+                "photo" or "thumbnail" => File(model!.Photo),
+                "head" => File(model!.Head ?? model.Photo),
+                "source" when model!.Source is { } source => File(source),
                 "avatar" or "avatar-photo" when model!.Avatar is { } avatar => File(avatar),
                 _ => Results.NotFound(),
             }));
@@ -220,7 +230,8 @@ internal static class ModelEndpoints
         app.MapGet("/api/model-portraits/{id}", (HttpRequest request, string id) => Job(request, id, job => Results.Json(job.Json())));
         app.MapPost("/api/model-portraits/{id}/refresh", (HttpRequest request, string id) => Job(request, id, job =>
         {
-            if (job.Status is "QUEUED" or "GENERATING")
+            if (job.IsDigitalHuman) Advance(job);
+            else if (job.Status is "QUEUED" or "GENERATING")
             {
                 job.Status = "SUCCEEDED";
                 job.Result = new Image(BlankPng(1536, 1024), "image/png");
@@ -232,10 +243,13 @@ internal static class ModelEndpoints
         {
             if (job.Status != "SUCCEEDED") return Results.Json(new { message = "AI 模特还没有制作完成。" }, statusCode: 409);
             job.Saved = true;
+            if (job.IsDigitalHuman && owned.TryGetValue(job.Owner, out var mine) && mine.TryGetValue(job.Id, out var model))
+                Adopt(model, job, "digital-human-v1");
             return Results.Json(job.Json());
         }));
         app.MapGet("/api/model-portraits/{id}/{kind}", (HttpRequest request, string id, string kind) => Job(request, id, job =>
             (kind is "result" or "preview" ? job.Result : kind == "head" ? job.Head : null) is { } image ? File(image) : Results.NotFound()));
+        MapDigitalHuman(app, gate, portraits, owner => owned.TryGetValue(owner, out var mine) ? mine : owned[owner] = [], Job);
     }
 
     private static void ClearDefault(Model model)

@@ -10,7 +10,7 @@ namespace AIVideoStudio.Core.Services;
 /// <c>cacheDirectory</c> under names that carry their content hash, so a cached file is reused until
 /// the cloud holds a different image.
 /// </summary>
-public sealed class CloudModelLibraryClient
+public sealed partial class CloudModelLibraryClient
 {
     private readonly HttpClient _http;
     private readonly string _baseUrl;

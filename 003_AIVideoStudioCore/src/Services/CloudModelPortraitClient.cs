@@ -10,7 +10,7 @@ namespace AIVideoStudio.Core.Services;
 /// kept in <c>cacheDirectory</c> per account, so a restart re-attaches to it instead of submitting again;
 /// giving up the wait only forgets it here, the cloud job runs on.
 /// </summary>
-public sealed class CloudModelPortraitClient
+public sealed partial class CloudModelPortraitClient
 {
     private readonly HttpClient _http;
     private readonly string _baseUrl;

@@ -52,4 +52,34 @@ public sealed class ModelPortraitTests : IDisposable
         Assert.Equal(System.Net.HttpStatusCode.BadRequest, refused.StatusCode);
         Assert.Null(await portraits.ReadAsync(CancellationToken.None));
     }
+
+    [Fact]
+    public async Task ADigitalHumanMakesItsHeadThenItsBodyAndIsSavedWithItsSpecAndFace()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var token = ModelLibraryTests.Token("fay");
+        var portraits = new CloudModelPortraitClient(_http, standIn.BaseUrl, token, Path.Combine(_folder, "portraits"), _ => { });
+        var library = new CloudModelLibraryClient(_http, standIn.BaseUrl, token, Path.Combine(_folder, "models"));
+        var face = ModelLibraryTests.Png(_folder, "fay.png", SKColors.Orange);
+        var spec = new DigitalHumanSpec { HeightCm = 168, Waist = -3, Hairstyle = "bob" };
+        var quote = await portraits.GetDigitalHumanCapabilitiesAsync(CancellationToken.None);
+
+        // A price other than the one the cloud charges now is refused before anything starts.
+        var stale = await Assert.ThrowsAsync<HttpRequestException>(() => portraits.BeginDigitalHumanAsync(face, spec,
+            quote! with { HeadPriceCent = 40 }, true, "preserve", false, null, null, null, CancellationToken.None));
+        Assert.Equal(System.Net.HttpStatusCode.Conflict, stale.StatusCode);
+
+        var job = await portraits.BeginDigitalHumanAsync(face, spec, quote, true, "preserve", false, null, null, null, CancellationToken.None);
+        var head = await portraits.RefreshAsync(CancellationToken.None);
+        Assert.Equal(("AWAITING_BODY", true, false), (head.Status, head.CanStartDigitalHumanBody, head.IsPending));
+        using (var sheet = SKBitmap.Decode(await portraits.HeadPhotoAsync(head, CancellationToken.None)))
+            Assert.True(sheet.Width > 0);
+
+        Assert.True((await portraits.RetryDigitalHumanBodyAsync(true, CancellationToken.None)).IsPending);
+        Assert.Equal("SUCCEEDED", (await portraits.RefreshAsync(CancellationToken.None)).Status);
+        await portraits.SaveAsync(library, "Fay", "FEMALE", CancellationToken.None);
+        var model = await library.GetAsync(job.JobId);
+        Assert.Equal((true, spec), (model.IsDigitalHuman, model.DigitalHuman));
+        Assert.Equal(File.ReadAllBytes(face), File.ReadAllBytes(await library.SourcePhotoAsync(model)));
+    }
 }
