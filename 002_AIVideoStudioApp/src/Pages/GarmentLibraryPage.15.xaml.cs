@@ -157,7 +157,7 @@ public sealed partial class GarmentLibraryPage : Microsoft.UI.Xaml.Controls.Page
         string garment = sourceGarment ?? _garment ?? throw new InvalidOperationException("请选择商品。");
         var records = sourceRecords ?? _records;
         var sources = SelectGarmentReferenceSources(
-            records.Select(x => (x, (string?)AIVideoStudio.Core.Services.Local.FileFingerprint.Stable(Id(x)))),
+            records.Select(x => (x, (string?)AIVideoStudio.Core.Services.FileFingerprint.Stable(Id(x)))),
             maximum).Select(x => x.record).ToArray();
         // The check runs after selection, so sources the selector rejects also lead here.
         if (sources.Length == 0)

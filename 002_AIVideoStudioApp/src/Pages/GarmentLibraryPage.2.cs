@@ -354,7 +354,7 @@ public sealed partial class GarmentLibraryPage : Page
                     var confirm = await client.CreateAsync($"group-style-jobs/{Text(job, "id")}/confirm", new { generate_count = generateCount, confirmation_id = Text(job, "id") }, originalToken);
                     // On conflict, the request is resent with the server's revised generate_count
                     // only if the user agrees. Otherwise the original confirm result stands.
-                    if (Bool(confirm, "conflict") && await MaterialConfirmAsync("其他图片刚生成完成", $"现在可生成 {Count(confirm, "generate_count")} 件，剩余 {Count(confirm, "remaining_count")} 件。刷新后会重新预览。"))
+                    if (Bool(confirm, "conflict") && await MaterialConfirmAsync("其他图片刚生成完成", $"现在可生成 {Count(confirm, "generate_count")} 件，剩余 {Count(confirm, "remaining_count")} 件。刷新后会重新预览。", "继续生成"))
                     {
                         await client.CreateAsync($"group-style-jobs/{Text(job, "id")}/confirm", new { generate_count = Count(confirm, "generate_count"), confirmation_id = Text(job, "id") }, originalToken);
                     }

@@ -21,6 +21,7 @@ namespace AIVideoStudio.App.Pages
 {
     public sealed partial class GarmentLibraryPage : Page, IComponentConnector
     {
+#if false // uncalled lesser copy of ProductGroupChanged (.2.cs), which the xaml hooks
         private async void OnListFilterChanged(object sender, RoutedEventArgs e)
         {
             var groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
@@ -34,6 +35,7 @@ namespace AIVideoStudio.App.Pages
 
             await RunMaterialActionAsync(() => LoadProductGroupAsync(groupId, true)).ConfigureAwait(true);
         }
+#endif
 
         // 余额不足时提示差额，不提交任务。
         private async Task<bool> EnsureBoardBalanceAsync(int feeCent, CancellationToken cancellationToken)

@@ -81,6 +81,7 @@ public sealed partial class GarmentLibraryPage : Page
             InfoBarSeverity.Success);
     }
 
+#if false // uncalled lesser copy of ProductGroupChanged (.2.cs), which the xaml hooks
     private async void ProductGroupFilter_SelectionChanged(
         object sender, SelectionChangedEventArgs e)
     {
@@ -91,4 +92,5 @@ public sealed partial class GarmentLibraryPage : Page
             await RunMaterialActionAsync(() =>
                 SelectProductGroupVersionAsync(groupId));
     }
+#endif
 }

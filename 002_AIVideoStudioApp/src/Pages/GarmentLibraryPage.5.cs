@@ -170,6 +170,7 @@ public sealed partial class GarmentLibraryPage
         {
             await LoadRecordsAsync();
         }
+        Task RefreshAsync(bool resume = false) => BatchView.RefreshAsync(picker, rows, summary, planText, progressBar, progressText, resume);
     }
 
     private Border Stat(string key, string label, string hex)

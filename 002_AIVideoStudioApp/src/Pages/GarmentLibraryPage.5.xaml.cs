@@ -227,7 +227,7 @@ public sealed partial class GarmentLibraryPage : Page
             var selected = await ModelLibraryPage.PickAsync(XamlRoot);
             CheckIdentity();
             if (selected is null) return;
-            BitmapImage photo = await LocalBitmap.LoadAsync(await ModelLibraryIdentity.ResolveThumbnailForAppAsync(selected.Value.Model, selected.Value.ApiBaseUrl, token), 112);
+            BitmapImage photo = await LocalBitmap.LoadAsync(await ModelLibraryIdentity.ResolveThumbnailForAppAsync(selected.Value.Model, selected.Value.Path, token), 112);
             token.ThrowIfCancellationRequested(); CheckIdentity();
             // If anything captured above changed while awaiting, the chosen model belongs to
             // another context and is dropped without touching the UI.

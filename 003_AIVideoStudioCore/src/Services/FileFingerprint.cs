@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 namespace AIVideoStudio.Core.Services;
 
-public static class FileFingerprint
+public static partial class FileFingerprint
 {
     /// <summary>The file's SHA-256 as lower-case hex.</summary>
     public static string Sha256(string path)

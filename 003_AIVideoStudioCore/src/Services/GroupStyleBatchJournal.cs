@@ -6,9 +6,9 @@ namespace AIVideoStudio.Core.Services;
 /// <summary>
 /// Group-style batches recorded on this machine before they are sent, so a batch whose answer was
 /// lost can be found again: one JSON file per batch in the folder. An entry stays until it is
-/// acknowledged (or removed); a batch found finished is marked covered and no longer loaded.
+/// acknowledged (or removed); a batch found finished is marked covered, no longer loaded, and pruned.
 /// </summary>
-public sealed class GroupStyleBatchJournal(string directory)
+public sealed partial class GroupStyleBatchJournal(string directory)
 {
     private static readonly JsonSerializerOptions SnakeCase = new() { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower };
 
