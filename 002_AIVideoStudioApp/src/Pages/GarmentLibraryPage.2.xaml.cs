@@ -85,25 +85,10 @@ public sealed partial class GarmentLibraryPage
         DirectorSessionDraft? draft = null;
         await RunAsync(async () =>
         {
-            // A fresh id per plan keeps the title unique. Two plans with the same style and count
-            // are still distinct drafts.
-            var identity = Guid.NewGuid().ToString("N");
-            var defaultPerson = _companions.FirstOrDefault(x => x.IsDefault) ?? _companions.FirstOrDefault();
-            draft = new DirectorSessionDraft(_scope, _garment, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), "DIRECTOR", planMode, styleId,
-                "九角色完整Flash直出 · " + identity, "", count,
-                (frozenSources ?? [])
-                .Concat(frozenModel is null && defaultPerson?.Person.TryGetValue("id", out var defaultId) == true ? new[] { Text(defaultPerson.Garment, "item_id"), Text(defaultId) } : [])
-                .Concat(CurrentDirectorCompanions()?.SelectMany(c => c.ItemIds.Concat(string.IsNullOrWhiteSpace(c.BodyId) ? [] : new[] { c.BodyId })) ?? [])
-                .Distinct(StringComparer.Ordinal).ToArray(),
-                "", "FLUX_2_MAX_EDIT", "SOURCE_MATCHING", "", "",
-                Gender == "男人" ? "MALE" : "FEMALE", "", [],
-                frozenModel?.Mode is "saved_preset" or "persistent" ? frozenModel.Mode : ModelMode == "保存人物模版" ? "saved_preset" : ModelMode == "使用常驻人物" ? "persistent" : ModelMode == "保持当前人物身份" ? "preserve_current" : "auto_wear",
-                frozenModel is null && defaultPerson?.Person.TryGetValue("id", out var personId) == true ? Text(personId) : (frozenModel?.PersonId ?? ""),
-                ModelMode == "指定其他" ? [.. RecoveryPrepared.Where(x => Id(x) is not null)] : [],
-                PropStyle.Equals("高保真", StringComparison.OrdinalIgnoreCase) ? "HIGH_FIDELITY" : PropStyle.Equals("自由", StringComparison.OrdinalIgnoreCase) || PropStyle.Equals("自由生成", StringComparison.OrdinalIgnoreCase) ? "FREE" : "BALANCED",
-                frozenModel?.CardVariantId ?? (Variant == "正面全身" ? "FRONT_FULL_BODY" : Variant == "侧面" ? "SIDE_PORTRAIT" : Variant == "背面" ? "BACK_PORTRAIT" : Variant == "参考同款" ? "" : "FRONT_PORTRAIT"),
-                CurrentQualityMode(), CurrentQualityParameters(), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), false);
-            SaveDirectorDraft(draft);
+            // DirectorPlanning (.33) plans and journals the draft in the shape DirectorSessionDraft is built with.
+            var planning = new DirectorPlanning { page = this, styleId = styleId, count = count, frozenSources = frozenSources!, frozenModel = frozenModel! };
+            await planning.PlanAsync();
+            draft = planning.draft;
         }, true);
         // RunAsync may skip or abort the body, leaving draft null. Submission only runs once a
         // draft has been journaled.
@@ -216,7 +201,7 @@ public sealed partial class GarmentLibraryPage
                         detailRows.Children.Add(new TextBlock { Text = pair.Value.ValueKind == JsonValueKind.String ? pair.Value.GetString() ?? "" : pair.Value.ToString(), TextWrapping=TextWrapping.Wrap, Opacity=.75 });
             var stylistNoteValue = draft.Notes;
             if (!string.IsNullOrWhiteSpace(stylistNoteValue)) detailRows.Children.Add(new TextBlock { Text = "补充要求：" + stylistNoteValue, TextWrapping=TextWrapping.Wrap, Opacity=.75 });
-            if (!string.IsNullOrWhiteSpace(draft.ModelReference)) detailRows.Children.Add(new TextBlock { Text = "模特指定：" + draft.ModelReference, TextWrapping=TextWrapping.Wrap, Opacity=.75 });
+            if (!string.IsNullOrWhiteSpace(draft.ModelReference?.ModelId)) detailRows.Children.Add(new TextBlock { Text = "模特指定：" + draft.ModelReference?.ModelId, TextWrapping=TextWrapping.Wrap, Opacity=.75 });
             var schemeId = Text(look,"scheme_id");
             var lookId = Text(look,"appearance_plan_id");
             var currentState = new TextBlock { TextWrapping = TextWrapping.Wrap, Opacity = .75 };
@@ -533,9 +518,9 @@ public sealed partial class GarmentLibraryPage
         // Only failed cloud entries are dropped from the local list here. Paused ones stay until a
         // refresh from the cloud.
         _groupActivity.RemoveAll(x=>x.State=="FAILED" && (key is null || x.Key==key));
-        UpdateVisibleGenerationProgress();
-        RenderBoards();
-        _ = LoadCatalog();
+        UpdateGroupActivityNotice();
+        _ = RenderGalleryAsync();
+        _ = LoadRecordsAsync(false);
     }
 
     private async Task LoadGroupCoverAsync(JsonElement product, Image cover, TextBlock placeholder, TextBlock counts, CancellationToken ct, SemaphoreSlim gate)
@@ -551,7 +536,7 @@ public sealed partial class GarmentLibraryPage
             // cancelled or failed load does not keep a slot.
             await gate.WaitAsync(ct);
             try
-            { await CloudProductLoader.LoadProductCardAsync(scope, client, garment!, dispatcher, cover, placeholder, SetGarmentCounts, ct); }
+            { await CloudProductLoader.LoadProductCardAsync(scope, client, garment!, dispatcher, cover, placeholder, (_, text) => counts.Text = text, ct); }
             finally { gate.Release(); }
         }).ConfigureAwait(false);
     }

@@ -12,6 +12,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // a decompiled closure (look edits) that nothing creates; ShowDirectorLookEditorAsync (.2.xaml.cs) edits looks
     private sealed partial class avp
     {
         internal async Task SaveChangesAsync()
@@ -33,6 +34,7 @@ public sealed partial class GarmentLibraryPage : Page
             ready = true;
         }
     }
+#endif
 
     private sealed class LookFeedbackEditor
     {

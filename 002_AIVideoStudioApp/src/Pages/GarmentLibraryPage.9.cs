@@ -14,6 +14,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // uncalled lesser copy of ProductGroupChanged (.2.cs), which the xaml hooks
     private async void OnGroupChanged(object sender, RoutedEventArgs e)
     {
         var groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString();
@@ -34,6 +35,7 @@ public sealed partial class GarmentLibraryPage : Page
             await RenderGalleryAsync();
         }, true);
     }
+#endif
 
     private async Task GenerateClientBoardsAsync(
         string garment,
