@@ -14,6 +14,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // another batch viewer (BatchViewScope) that nothing creates: ShowGroupStyleBatchesAsync (.5.cs) with GroupStyleBatchDialog (.20) builds it
     private sealed partial class GroupItemRetryScope
     {
         internal async void OnRetryClick(object sender, RoutedEventArgs e)
@@ -93,6 +94,7 @@ public sealed partial class GarmentLibraryPage : Page
             return preview.view.session.client.ContinueGroupBatchAsync(preview.batchId, key, fingerprint, selected, ct);
         }
     }
+#endif
 
     private sealed class GroupStyleTrashScope
     {
@@ -128,7 +130,7 @@ public sealed partial class GarmentLibraryPage : Page
 
         internal async Task RunAsync()
         {
-            StylePickerScope pickerScope = new StylePickerScope { group = this };
+            TrashStylePickerScope pickerScope = new TrashStylePickerScope { group = this };
             JsonElement result2 = await client.GetGroupStyleTrashStylesAsync(groupId, page._lifetime.Token);
             EnsureCurrent();
             // An empty item list ends the flow with a notice instead of showing an empty dialog.
@@ -319,7 +321,7 @@ public sealed partial class GarmentLibraryPage : Page
         }
     }
 
-    private sealed class StylePickerScope
+    private sealed class TrashStylePickerScope
     {
         public ListView picker;
 
@@ -369,7 +371,7 @@ public sealed partial class GarmentLibraryPage : Page
 
         public ListViewItem entry;
 
-        public StylePickerScope list;
+        public TrashStylePickerScope list;
 
         internal async void OnImageLoaded(object a, RoutedEventArgs b)
         {
