@@ -11,11 +11,14 @@ public partial class ComposerViewModel
     private static readonly Dictionary<string, string[]> ComposerPageDependents = new()
     {
         [nameof(VideoPresentationIndex)] = [nameof(IsSingleOutfitPresentationTab), nameof(IsCompilationPresentationTab),
-            nameof(IsGroupPresentationTab), nameof(IsProductPresentationTab), nameof(IsLivePresentationTab)],
+            nameof(IsGroupPresentationTab), nameof(IsProductPresentationTab), nameof(IsLivePresentationTab),
+            nameof(VideoPageSubtitle), nameof(VideoSourcesHint)],
         [nameof(IsLongVideoWorkspace)] = [nameof(IsSingleOutfitPresentationTab), nameof(IsCompilationPresentationTab),
-            nameof(IsGroupPresentationTab), nameof(IsProductPresentationTab), nameof(IsLivePresentationTab)],
+            nameof(IsGroupPresentationTab), nameof(IsProductPresentationTab), nameof(IsLivePresentationTab),
+            nameof(VideoPageSubtitle)],
+        [nameof(VideoSources)] = [nameof(VideoSourcesHint)],
         [nameof(ImageIdentityModeIndex)] = [nameof(IsImageIdentityOutfit), nameof(IsImageIdentitySpecified), nameof(IsImageIdentityRandom)],
-        [nameof(PhotoCaptureModeIndex)] = [nameof(CanUseRandomIdentity), nameof(ReferenceBatchHint)],
+        [nameof(PhotoCaptureModeIndex)] = [nameof(CanUseRandomIdentity), nameof(ReferenceBatchHint), nameof(PhotoWorkspaceHelp)],
         [nameof(HasStyleReferenceImages)] = [nameof(CanUsePhotographyIdentity)],
         [nameof(ImageAspectRatioIndex)] = [nameof(ImageAspectRatioSummary), nameof(ShowImageAspectPreview),
             nameof(ImageAspectPreviewWidth), nameof(ImageAspectPreviewHeight)],
@@ -24,20 +27,26 @@ public partial class ComposerViewModel
         [nameof(PhotoStyle)] = [nameof(ReferenceBatchHint)],
         [nameof(BuyerShowPhotoBatches)] = [nameof(HasBuyerShowPhotoBatchItems)],
         [nameof(ReferenceBatchSummary)] = [nameof(ReferenceBatchSelectionSummary)],
-        [nameof(ImageGenerationCount)] = [nameof(LibraryActionCapacityForUi), nameof(PhotoFixedActionAllocationText)],
-        [nameof(IsPersonPhoto)] = [nameof(ShowPhotoFramingSettings), nameof(ShowPhotoPoseControls), nameof(ShowPhotoFixedActions)],
+        [nameof(ImageGenerationCount)] = [nameof(LibraryActionCapacityForUi), nameof(PhotoFixedActionAllocationText), nameof(CostSceneText),
+            nameof(ShowLibraryActionPreference), nameof(PhotoFixedActionsHint)],
+        [nameof(IsPersonPhoto)] = [nameof(ShowPhotoFramingSettings), nameof(ShowPhotoPoseControls), nameof(ShowPhotoFixedActions),
+            nameof(ShowLibraryActionPreference)],
         [nameof(HasAnyBuyerShowPhotoBatch)] = [nameof(ShowPhotoFramingSettings), nameof(ShowPhotoPoseControls),
-            nameof(ShowPhotoFixedActions), nameof(ShowPhotoBackgroundInput)],
+            nameof(ShowPhotoFixedActions), nameof(ShowPhotoBackgroundInput), nameof(ShowLibraryActionPreference)],
         [nameof(PhotoShotMix)] = [nameof(PhotoShotMixSummary)],
         [nameof(PhotoShotWalk)] = [nameof(PhotoShotMixSummary)],
-        [nameof(ImageFixedAction1)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName1), nameof(ImageFixedActionPreview1)],
-        [nameof(ImageFixedAction2)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName2), nameof(ImageFixedActionPreview2)],
-        [nameof(ImageFixedAction3)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName3), nameof(ImageFixedActionPreview3)],
+        [nameof(ImageFixedAction1)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName1), nameof(ImageFixedActionPreview1),
+            nameof(ShowLibraryActionPreference), nameof(PhotoFixedActionsHint)],
+        [nameof(ImageFixedAction2)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName2), nameof(ImageFixedActionPreview2),
+            nameof(ShowLibraryActionPreference), nameof(PhotoFixedActionsHint)],
+        [nameof(ImageFixedAction3)] = [nameof(PhotoFixedActionsSummary), nameof(ImageFixedActionName3), nameof(ImageFixedActionPreview3),
+            nameof(ShowLibraryActionPreference), nameof(PhotoFixedActionsHint)],
         [nameof(RandomIdentityGenderIndex)] = [nameof(RandomIdentitySummary)],
         [nameof(ActionCategoryIndex)] = [nameof(PhotoActionLibrarySummary)],
         [nameof(PreferLibraryActions)] = [nameof(PhotoFixedActionAllocationText)],
         [nameof(LibraryActionMatchCount)] = [nameof(PhotoFixedActionAllocationText)],
         [nameof(PhotoFixedActionsSummary)] = [nameof(PhotoFixedActionAllocationText)],
+        [nameof(CostTotalAmount)] = [nameof(CostSceneText)],
         // The photo finish dialog saves the settings; the page then reloads the provider context, which raises this.
         [nameof(ProviderNotReady)] = [nameof(PhotoFinishStatus)],
     };
@@ -148,4 +157,30 @@ public partial class ComposerViewModel
     public string ReferenceBatchHint => ReferenceBatchReplicateAvailable
         ? "每张参考图各拍一单，穿上你的服装复刻其动作与构图。"
         : "风格拍摄和商品图不能按目录复刻参考图。";
+
+    /// <summary>What the estimate beside the title is for; empty (hidden) while there is none.</summary>
+    public string CostSceneText => CostTotalAmount.Length > 0 ? $"拍照 {Math.Max(1, ImageGenerationCount)} 张 · 预计 {CostTotalAmount}" : "";
+
+    private int FixedActionCount => CaptureFixedActions().Count(id => id.Length > 0);
+
+    /// <summary>The action library fills the shots the fixed actions leave, so it is offered only while some are left.</summary>
+    public bool ShowLibraryActionPreference => ShowPhotoFixedActions && FixedActionCount < Math.Max(1, ImageGenerationCount);
+
+    public string PhotoFixedActionsHint => FixedActionCount > 0
+        ? $"前 {FixedActionCount} 张按固定动作拍，其余可从动作库取动作。" : "不固定动作时，可从动作库取动作。";
+
+    public string PhotoWorkspaceHelp => IsProductPhoto
+        ? "商品图：加产品图，按背景和画幅拍静物图。" : "模特图：加服装图，选模特和摄影参考后拍上身图。";
+
+    public string VideoPageSubtitle => IsLongVideoWorkspace ? "分段规划，生成超清长视频" : VideoPresentationIndex switch
+    {
+        1 => "几套穿搭合成一条合集视频",
+        2 => "几位人物同框出镜",
+        3 => "用产品图和资料做原创短片",
+        4 => "用参考照片做 LIVE 短片",
+        _ => "一套穿搭做一条视频",
+    };
+
+    public string VideoSourcesHint => (IsVideoGroup ? "每张图是一位出镜人物，至少两张。"
+        : IsVideoCollection ? "每张图是一套穿搭，按顺序合成。" : "加穿搭图或商品图作为出镜服装。") + $"已加 {VideoSources.Count} 张。";
 }

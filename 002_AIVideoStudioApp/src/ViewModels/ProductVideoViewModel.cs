@@ -166,6 +166,8 @@ public sealed partial class ProductVideoViewModel : ObservableObject
     {
         base.OnPropertyChanged(e);
         if (e.PropertyName is { } name && InputNames.Contains(name)) InputsChanged(null);
+        if (e.PropertyName is { } changed && ComposerPageDependents.TryGetValue(changed, out var dependents))
+            foreach (var dependent in dependents) base.OnPropertyChanged(new PropertyChangedEventArgs(dependent));
     }
 
     private void InputsChanged(string? property)
