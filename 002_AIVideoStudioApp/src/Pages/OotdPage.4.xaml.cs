@@ -63,7 +63,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
         // step works only with cards that already have images.
         if (!_sceneGenerating)
         {
-            if (SeedGrid?.SelectedItem is not SeedModelCandidate selectedSeed)
+            if (!HasIdentityOrOriginal)
             {
                 Status("请先选择模特种子，再生成视频。");
                 return;
@@ -75,7 +75,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
             {
                 // The exclusive claim is keyed by the seed's model name. If another job holds it,
                 // nothing is generated and nothing is charged.
-                if (!await SerialJobScheduler.TryClaimJobAsync(selectedSeed.ModelName, exclusive: true))
+                if (!await SerialJobScheduler.TryClaimJobAsync(_identityLabel, exclusive: true))
                 {
                     Status("另一项即梦任务正在运行，请稍后再生成视频。");
                     return;
@@ -85,7 +85,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
             }
             finally
             {
-                if (generationToken) SerialJobScheduler.ReleaseJob(selectedSeed.ModelName);
+                if (generationToken) SerialJobScheduler.ReleaseJob(_identityLabel);
             }
         }
         // Only cards that are ticked and already have an image can become videos. Cards that are
@@ -106,7 +106,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
             var seconds = SelectedDuration;
             var tier = (ResolutionBox?.SelectedIndex ?? 0) == 1 ? "1080P" : "720P";
             foreach (var card in picked) { card.VideoSeconds = seconds; card.VideoTier = tier; }
-            if (!await OotdCostConfirm.ConfirmAsync(XamlRoot, picked)) return;
+            if (!await ConfirmAsync("生成视频", QuoteText + "，继续？", "生成")) return;
             // The charge covers images only: one CreativeCostPerShot per picked card. For example,
             // 4 cards at a cost of 2 reserve 8. A cost of 0 skips the deduction, so reservationId
             // stays null.
@@ -234,24 +234,18 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
                     await gate.WaitAsync(cancellation.Token);
                     try
                     {
-                        await EnsureVideoBearerAsync();
-                        var outcome = await AiImageService.ResumeOotdVideoAsync(
-                            card.Number, seconds, tier,
-                            card.VideoTaskId, card.VideoUsageId, card.VideoFirstFrameHash,
-                            card.VideoReferenceImagePath,
-                            card.VideoSoundtrack, card.VideoSoundtrackCues, cancellation.Token,
-                            progress: percent => App.MainWindowDispatcher.TryEnqueue(() => card.VideoStatus = $"续查取回 {percent}%"),
-                            seedModelName: ProductionJobSupport.ReadPlanSpec(card.Path).SeedModelName);
+                        var track = ResolveMusicTrack(card, seconds);
+                        var output = Path.Combine(Path.GetDirectoryName(card.Path)!, $"look-{card.Number}-{seconds}s-{DateTime.Now:HHmmss}.mp4");
+                        var path = await OotdVideoGenerator.ResumeAsync(card.VideoTaskId, card.VideoUsageId, card.VideoJobId, seconds, tier, output, LogVideoResume, cancellation.Token,
+                            musicPath: track?.FilePath, musicStartSeconds: track is null ? 0 : OotdMusicPlanner.StartFor(track, seconds));
                         // These card properties are set from a thread-pool thread and are not
                         // marshalled through the dispatcher, unlike the progress callback.
-                        card.VideoPath = outcome.VideoPath;
-                        card.VideoHistoryDirectory = outcome.HistoryDirectory;
-                        card.VideoSessionDirectory = outcome.SessionDirectory;
+                        card.VideoPath = path;
                         card.VideoStatus = "已生成";
-                        card.VideoTaskId = outcome.TaskId;
-                        card.VideoUsageId = outcome.UsageId;
-                        card.VideoJobId = outcome.JobId;
-                        card.VideoLineId = outcome.LineId;
+                        card.VideoTaskId = "";
+                        card.VideoUsageId = 0;
+                        card.VideoJobId = "";
+                        card.VideoLineId = "";
                         card.VideoSeconds = seconds;
                         card.VideoTier = tier;
                         Interlocked.Increment(ref completed);
@@ -538,7 +532,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
             Assets.Add(new OotdAssetItem(prepared));
             added++;
         }
-        var note = string.Join("；", problems.Concat(screened.Rejected).Concat(screened.Warnings));
+        var note = string.Join("；", problems.Append(screened.ProblemText).Where(text => text.Length > 0));
         var message = added > 0
             ? $"已加入 {added} 张商品/搭配图（{AssetCountText}）。"
             : "没有加入新图片。";

@@ -323,7 +323,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 // The key combines group, record (or "cover" when no record is given) and the
                 // image sha256, so a changed image gets a new cache file instead of reusing the
                 // old one.
-                var key = gid + "-" + (recordId ?? "cover") + "-" + (record.HasValue ? ReadString(RecordImage(record.Value), "sha256") : "");
+                var key = gid + "-" + (recordId ?? "cover") + "-" + (record.HasValue ? ReadString(Payload(record.Value), "sha256") : "");
                 var path = Path.Combine(Root, "thumbs", key + ".jpg");
                 if (!File.Exists(path))
                 {

@@ -17,73 +17,54 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class OotdPage : Page, INotifyPropertyChanged
 {
-    private sealed partial class ProductPanel
+    private sealed partial class ProductPicker
     {
-        public CloudGarmentClient client = null!;
-        public TextBlock status = null!;
-        public CancellationTokenSource? styleRequest;
-        public bool changingStyle;
-        public ListView products = null!;
-        public TextBox search = null!;
-        public List<JsonElement> allProducts = null!;
-        public bool loading;
-        public int loadVersion;
-        public CancellationTokenSource? productsRequest;
-        public int offset;
-        public List<JsonElement> records = null!;
-        public GridView assets = null!;
-        public string garment = "";
-        public int selectionEpoch;
-        public ContentDialog dialog = null!;
-        public Button moreProducts = null!;
-        public CancellationTokenSource? searchRequest;
-        public PickSession session = null!;
 
         internal async Task Load(bool reset = false)
         {
             // A reset always runs even while loading, since filter changes must restart from
             // offset 0; a plain "more" click is dropped while a load is in flight.
-            if (loading && !reset) return;
+            if (Loading && !reset) return;
             // Each call takes a new version; a later call supersedes this one, and every UI write
             // below is skipped once the version moves on, so an older response cannot overwrite a
             // newer list.
-            var version = ++loadVersion;
+            var version = ++LoadVersion;
             // Cancelling the previous request frees its slot; the older call then sees a stale
             // version and leaves status and loading untouched.
-            productsRequest?.Cancel();
+            ProductsRequest?.Cancel();
             // Linked to the session preview token so that closing the picker also aborts this
             // request, alongside the 30-second timeout.
-            using var current = CancellationTokenSource.CreateLinkedTokenSource(session.previews.Token);
+            using var current = CancellationTokenSource.CreateLinkedTokenSource(Session.Previews.Token);
             try
             {
-                productsRequest = current;
+                ProductsRequest = current;
                 current.CancelAfter(TimeSpan.FromSeconds(30));
                 if (reset)
                 {
-                    offset = 0; allProducts.Clear(); products.Items.Clear();
-                    records.Clear(); assets.Items.Clear(); garment = "";
+                    Offset = 0; AllProducts.Clear(); Products.Items.Clear();
+                    Records.Clear(); Assets.Items.Clear(); Garment = "";
                     // Bumping the epoch makes any in-flight image listing for the old selection
                     // discard its result.
-                    selectionEpoch++;
-                    dialog.IsSecondaryButtonEnabled = false;
-                    dialog.SecondaryButtonText = "加入所选 (0)";
-                    status.Text = "正在加载商品…";
+                    SelectionEpoch++;
+                    Dialog.IsSecondaryButtonEnabled = false;
+                    Dialog.SecondaryButtonText = "加入所选 (0)";
+                    StatusText.Text = "正在加载商品…";
                 }
-                loading = true; moreProducts.IsEnabled = false;
+                Loading = true; MoreProducts.IsEnabled = false;
                 var group_id = SelectedGroupId();
-                var style_key = SelectedProductStyleId();
-                var keyword = search.Text.Trim();
+                var style_key = SelectedStyleKey();
+                var keyword = Search.Text.Trim();
                 // No style selected keeps the /garments path; a selected style
                 // queries the style-scoped catalog.
                 var path = style_key.Length > 0
-                    ? $"garments/outfit-catalog/products?limit=30&offset={offset}&group_id={Uri.EscapeDataString(group_id)}&style_key={Uri.EscapeDataString(style_key)}&search={Uri.EscapeDataString(keyword)}"
-                    : $"garments?limit=30&offset={offset}" + (group_id.Length > 0 ? "&group_id=" + Uri.EscapeDataString(group_id) : "");
-                var page = await client.SendAsync(HttpMethod.Get, path, null, current.Token);
+                    ? $"garments/outfit-catalog/products?limit=30&offset={Offset}&group_id={Uri.EscapeDataString(group_id)}&style_key={Uri.EscapeDataString(style_key)}&search={Uri.EscapeDataString(keyword)}"
+                    : $"garments?limit=30&offset={Offset}" + (group_id.Length > 0 ? "&group_id=" + Uri.EscapeDataString(group_id) : "");
+                var page = await Client.SendAsync(HttpMethod.Get, path, null, current.Token);
                 // Checked before the version test so that a session ended during the await throws
                 // instead of filling a closed dialog.
-                session.RequireActiveSession();
+                Session.ThrowIfStale();
                 current.Token.ThrowIfCancellationRequested();
-                if (version != loadVersion) return;
+                if (version != LoadVersion) return;
                 var items = page.GetProperty("items").EnumerateArray().Select(x => x.Clone()).ToArray();
                 // The style catalog reports its own next offset; the plain garments path pages by
                 // counting, e.g. offset 30 plus 30 items gives 60. Counting is done before
@@ -91,20 +72,20 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 if (style_key.Length > 0
                     && page.TryGetProperty("next_offset", out var nextOffset)
                     && nextOffset.TryGetInt32(out var pageOffset))
-                    offset = pageOffset;
+                    Offset = pageOffset;
                 else
-                    offset += items.Length;
-                allProducts.AddRange(items.Where(p =>
+                    Offset += items.Length;
+                AllProducts.AddRange(items.Where(p =>
                 {
                     var archived = ReadString(p, "archived");
                     return archived != "1" && archived != "true" && archived != "True";
                 }));
-                ApplyProductFilter();
+                RenderProducts();
                 var hasMore = style_key.Length > 0
                     ? page.TryGetProperty("has_more", out var value) && value.ValueKind is JsonValueKind.True or JsonValueKind.False && value.GetBoolean()
                     : items.Length == 30;
-                moreProducts.Visibility = hasMore ? Visibility.Visible : Visibility.Collapsed;
-                status.Text = allProducts.Count == 0
+                MoreProducts.Visibility = hasMore ? Visibility.Visible : Visibility.Collapsed;
+                StatusText.Text = AllProducts.Count == 0
                     ? group_id.Length > 0 || style_key.Length > 0 ? "当前分组/风格没有符合条件的商品。" : "这个账号还没有可选商品。"
                     : "选择左侧商品，右侧勾选要用的图片。";
             }
@@ -112,23 +93,23 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
             {
                 // Only a timeout is reported; cancellation from closing the picker or from a newer
                 // load stays silent.
-                if (version == loadVersion && !session.previews.IsCancellationRequested)
-                    status.Text = "读取商品超时，请重试。";
+                if (version == LoadVersion && !Session.Previews.IsCancellationRequested)
+                    StatusText.Text = "读取商品超时，请重试。";
             }
-            catch (Exception exception) { if (version == loadVersion) status.Text = exception.Message; }
+            catch (Exception exception) { if (version == LoadVersion) StatusText.Text = exception.Message; }
             finally
             {
                 // Clears the slot only if no newer load has already replaced it.
-                if (ReferenceEquals(productsRequest, current)) productsRequest = null;
+                if (ReferenceEquals(ProductsRequest, current)) ProductsRequest = null;
                 // A superseded load must not re-enable the button, because the newer load still
                 // owns the loading flag.
-                if (version == loadVersion) { loading = false; moreProducts.IsEnabled = true; }
+                if (version == LoadVersion) { Loading = false; MoreProducts.IsEnabled = true; }
             }
         }
         internal void ShowRecordImages(string garmentId)
         {
-            assets.Items.Clear();
-            foreach (var record in records)
+            Assets.Items.Clear();
+            foreach (var record in Records)
             {
                 var type = AssetTypeLabel(AssetType(record));
                 var color = ReadString(Payload(record), "color_name");
@@ -148,51 +129,51 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
                 };
                 panel.Children.Add(image); panel.Children.Add(label);
                 var item = new Microsoft.UI.Xaml.Controls.GridViewItem { Content = panel, Tag = record };
-                assets.Items!.Add(item);
+                Assets.Items!.Add(item);
 
                 // Images are fetched only when each tile is realized, and they share the session
                 // token so that closing the picker stops pending downloads.
                 item.Loaded += async (_, _) =>
-                    await LoadCloudImage(image, garmentId, record, session.previews.Token);
+                    await LoadThumbnailAsync(image, garmentId, record, Session.Previews.Token);
             }
         }
         internal async void Products_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The epoch guards against fast clicks: a listing that returns after another selection
             // is thrown away.
-            var epoch = ++selectionEpoch;
-            assets.Items.Clear(); records.Clear();
+            var epoch = ++SelectionEpoch;
+            Assets.Items.Clear(); Records.Clear();
             // Clearing comes before the type check, so deselecting also empties the image grid.
-            if (products.SelectedItem is not ListViewItem { Tag: JsonElement product }) return;
-            garment = ReadString(product, "garment_id");
-            status.Text = "正在加载图片…";
+            if (Products.SelectedItem is not ListViewItem { Tag: JsonElement product }) return;
+            Garment = ReadString(product, "garment_id");
+            StatusText.Text = "正在加载图片…";
             try
             {
-                var rows = await client.ListAsync("garments/" + Uri.EscapeDataString(garment) + "/records?kind=ASSET", session.previews.Token);
-                session.RequireActiveSession();
-                if (epoch != selectionEpoch) return;
+                var rows = await Client.ListAsync("garments/" + Uri.EscapeDataString(Garment) + "/records?kind=ASSET", Session.Previews.Token);
+                Session.ThrowIfStale();
+                if (epoch != SelectionEpoch) return;
                 // Only these asset kinds can be picked; archived records and any other kind are
                 // dropped.
-                records.AddRange(rows.Where(r => !IsDeleted(r)
+                Records.AddRange(rows.Where(r => !IsDeleted(r)
                     && AssetType(r) is "PRODUCT_SOURCE" or "WEAR_REFERENCE" or "DETAIL" or "LOOK_BOARD" or "MODEL_PHOTO" or "OTHER"));
-                ShowRecordImages(garment);
-                status.Text = records.Count == 0 ? "这个商品还没有可用图片。" : $"共 {records.Count} 张，勾选后点右下角「加入所选」。";
+                ShowRecordImages(Garment);
+                StatusText.Text = Records.Count == 0 ? "这个商品还没有可用图片。" : $"共 {Records.Count} 张，勾选后点右下角「加入所选」。";
             }
             catch (OperationCanceledException) { }
-            catch (Exception exception) { if (epoch == selectionEpoch) status.Text = exception.Message; }
+            catch (Exception exception) { if (epoch == SelectionEpoch) StatusText.Text = exception.Message; }
         }
         internal void UpdateAdd()
         {
-            var count = assets.SelectedItems.Count;
-            dialog.IsSecondaryButtonEnabled = count > 0;
-            dialog.SecondaryButtonText = $"加入所选 ({count})";
+            var count = Assets.SelectedItems.Count;
+            Dialog.IsSecondaryButtonEnabled = count > 0;
+            Dialog.SecondaryButtonText = $"加入所选 ({count})";
         }
         internal void Assets_SelectionChanged(object sender, SelectionChangedEventArgs e) => UpdateAdd();
         internal async void StyleFilter_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Do not let a slow/offline preset endpoint block loading products.
             // Firing both calls concurrently still guarantees the preset request starts first.
-            var styles = LoadStylesForGroup(SelectedGroupId());
+            var styles = LoadStylesAsync(SelectedGroupId());
             await Load(reset: true);
             await styles;
         }
@@ -200,36 +181,36 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         {
             // Guards against the reload that a programmatic style-list change would otherwise
             // trigger.
-            if (changingStyle) return;
+            if (ChangingStyle) return;
             await Load(reset: true);
         }
         internal async void Search_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Without a style, the search filters the rows already loaded on the client; with a
             // style, the server searches, so typing is debounced.
-            if (SelectedProductStyleId().Length == 0) { ApplyProductFilter(); return; }
-            searchRequest?.Cancel();
-            var current = CancellationTokenSource.CreateLinkedTokenSource(session.previews.Token);
-            searchRequest = current;
+            if (SelectedStyleKey().Length == 0) { RenderProducts(); return; }
+            SearchRequest?.Cancel();
+            var current = CancellationTokenSource.CreateLinkedTokenSource(Session.Previews.Token);
+            SearchRequest = current;
             // A 300 ms debounce: each keystroke cancels the pending delay, so only the last one
             // reaches Load.
             try { await Task.Delay(300, current.Token); await Load(reset: true); }
             catch (OperationCanceledException) { }
-            finally { if (ReferenceEquals(searchRequest, current)) searchRequest = null; }
+            finally { if (ReferenceEquals(SearchRequest, current)) SearchRequest = null; }
         }
         internal async void MoreProducts_Click(object sender, RoutedEventArgs e) => await Load();
         internal async void Pick_Opened(ContentDialog d, ContentDialogOpenedEventArgs e)
         {
             // The product request is started before the styles load so that the two overlap.
             var firstProducts = Load(reset: true);
-            await LoadStyles();
+            await LoadGroupsAsync();
             await firstProducts;
         }
         internal void Pick_Closed(ContentDialog d, ContentDialogClosedEventArgs e)
         {
             // Cancel pending work instead of auto-committing a selection
             // the user may not have reviewed.
-            searchRequest?.Cancel(); productsRequest?.Cancel(); styleRequest?.Cancel(); session.previews.Cancel();
+            SearchRequest?.Cancel(); ProductsRequest?.Cancel(); StyleRequest?.Cancel(); Session.Previews.Cancel();
         }
     }
 
