@@ -7,7 +7,7 @@ using LongVideoIntentSubject = AIVideoStudio.Core.Services.LongVideoIntentSubjec
 
 namespace AIVideoStudio.App.Controls;
 
-public sealed class LongVideoWorkspaceViewModel : INotifyPropertyChanged
+public sealed partial class LongVideoWorkspaceViewModel : INotifyPropertyChanged
 {
     public ObservableCollection<LongVideoImageTile> Images { get; } = new();
     public ObservableCollection<LongVideoSegmentItem> Segments { get; } = new();

@@ -9,6 +9,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
+    private sealed partial class WorkflowDialogScope {
     private async Task LoadTalkingEditorAsync()
     {
         status.Text = "正在连接后台，检查口播编辑功能…";
@@ -155,6 +156,7 @@ public sealed partial class ComposerPage
         if (!File.Exists(path)) return;
         var uploaded = await client.UploadAsync(path, role, lifetime.Token, sourceId);
         materials.Add(new { role, assetId = WorkflowText(uploaded, "assetId") });
+    }
     }
 
     private string DraftTitle(bool styleMode, AIVideoStudio.Core.Services.StyleShootSelection styleSelection,

@@ -19,6 +19,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
+    private sealed partial class abe {
     /// <summary>
     /// The supplement is listed before preparation starts, so the preview works even if later steps
     /// fail; its LocalPath decides between local extraction and server-side extraction from a saved
@@ -108,9 +109,9 @@ public sealed partial class ComposerPage
         UpdateGenerateState();
         try
         {
-            var option = await ComposerPage.Services.ResolveAnalysisOptionAsync(lifetime.Token);
+            var option = await Services.ResolveAnalysisOptionAsync(lifetime.Token);
             // When no analysis option resolves, an empty option id is sent.
-            var quote = await client.SendAsync(HttpMethod.Post, "quote", new { seconds, analysisOptionId = option?.OptionId ?? "", providerId = ComposerPage.Services.Settings.ActiveProviderId, resolution = ComposerPage.Services.Settings.DefaultVideoResolution }, lifetime.Token);
+            var quote = await client.SendAsync(HttpMethod.Post, "quote", new { seconds, analysisOptionId = option?.OptionId ?? "", providerId = Services.Settings.ActiveProviderId, resolution = Services.Settings.DefaultVideoResolution }, lifetime.Token);
             if (lifetime.IsCancellationRequested || !IsActiveWorkflowPage() || request != quoteVersion) return;
             initialQuote = quote;
         }
@@ -372,4 +373,5 @@ public sealed partial class ComposerPage
         },
         value => ApplyStatus(value),
         closeAfter);
+    }
 }

@@ -77,7 +77,7 @@ public sealed partial class ComposerPage : Page
         var authorStyleFiles = photos.Take(3).ToArray();
         var direction = await DirectionForPhotographyReferenceAsync(
             authorStyleFiles, cancellationToken,
-            supplementalPhotoReferences: styleFiles);
+            styleFiles: styleFiles);
         if (randomIdentity)
         {
             var profileGender = GarmentStylingPreferences.GetGender(Services.Settings, catalogInputGender: null);

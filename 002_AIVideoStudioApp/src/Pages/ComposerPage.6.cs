@@ -125,7 +125,7 @@ public sealed partial class ComposerPage : Page
             return;
         var project = _project;
         AIVideoStudio.Core.Services.LongVideoAnalysisStore.TryRestoreAnalysis(
-            AppPaths.LongVideoAnalysesDirectory(), project);
+            AppPaths.LongVideoAnalysesDirectory(), project.ReferenceVideoPath);
         string analysisDirectory = project.ReviewedAnalysisPath is { Length: > 0 } reviewed
             ? Path.GetDirectoryName(reviewed) ?? ""
             : "";
@@ -669,7 +669,7 @@ public sealed partial class ComposerPage : Page
             if (!bgmVolumeReady || closed)
                 return;
             double value = Math.Clamp(e.NewValue, 0, 1);
-            project.BgmVolume = value;
+            project.SetBgm(project.BgmPath, value, project.BgmStatus);
             project.SaveGenerationState();
         };
         speed.ValueChanged += (_, e) =>

@@ -243,7 +243,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
-    private sealed class ReferenceBatchSubmission
+    private sealed partial class ReferenceBatchSubmission
     {
         public string account = "";
         public string baseUrl = "";

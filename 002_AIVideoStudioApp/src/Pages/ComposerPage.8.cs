@@ -45,10 +45,10 @@ public sealed partial class ComposerPage : Page
                 submission.page.ViewModel.UpdateClientShootPreparing(preparing);
                 submission.page.ViewModel.SubmissionStage =
                     $"任务 {index + 1}/{jobs.Length}：正在生成动作与拍摄合同…";
-                record = await submission.page.PrepareReferenceBatchClientShootRecordAsync(
-                    job, job.Id, count, direction, faceIdentity, settings,
-                    (catalogEvidence.Item1, catalogEvidence.Item2), title, CancellationToken.None,
-                    backgroundPaths, index, submission.referenceBatchV2, anchorPath);
+                record = await submission.page.BuildReferenceBatchJobAsync(
+                    job, anchorPath, direction, settings, submission.referenceBatchV2, faceIdentity,
+                    job.Id, CancellationToken.None, (catalogEvidence.Item1, catalogEvidence.Item2),
+                    count, backgroundPaths, index, title);
             }
             else
             {
