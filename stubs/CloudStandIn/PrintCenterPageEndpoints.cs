@@ -1,8 +1,9 @@
 // Stand-in for the print center routes its page calls beyond calibration and packages: blanks saved by
 // the batch import, archived, restored or deleted; styles moved to the recycle bin and exported to the
 // catalog; the account's brands; the quote; the reference analysis (built from the reference photo's
-// colours); and generation jobs, kept until polled, whose result is a transparent print at the
-// requested size added to the design library. Analyses and jobs are charged to the account's balance.
+// colours); blank recommendations and the L-size pre-calibration (from the blanks and photos themselves);
+// and generation jobs, kept until polled, whose result is a transparent print at the requested size
+// added to the design library. Analyses and jobs are charged to the account's balance.
 using System.Text.Json.Nodes;
 using SkiaSharp;
 using static CloudStandIn.AccountEndpoints;
@@ -74,6 +75,30 @@ internal static partial class PrintEndpoints
             Own(brands, id, who.Account) is null ? Fail(404, "没有这个品牌。") : Results.Json(new { deleted = brands.Remove(id) })));
 
         print.MapGet("/quote", (HttpRequest request) => Signed(request, _ => Results.Json(new { price_cent = PriceCent, analysis_cent = AnalysisCent, model = "print-standin" })));
+        // Every approved L-size front of the account's active blanks, with a print sized to 80% of its printable box.
+        print.MapPost("/recommendations", (HttpRequest request, JsonObject body) => Signed(request, who => Results.Json(new
+        {
+            recommendations = Rows(center.Blanks, who.Account).Where(blank => blank["status"]?.ToString() == "active")
+                .SelectMany(blank => (blank["payload"]?["variants"] as JsonArray ?? []).OfType<JsonObject>().Select(variant => (blank, variant)))
+                .Where(pair => pair.variant["front"]?["approved"]?.GetValue<bool>() == true && (int?)pair.variant["front"]?["calibration_version"] == 3
+                    && pair.variant["front"]?["printable_box"] is JsonArray { Count: 4 } && (double?)pair.variant["front"]?["px_per_cm_x"] > 0)
+                .Select(pair =>
+                {
+                    var front = pair.variant["front"]!;
+                    var box = front["printable_box"]!.AsArray().Select(x => (double)x!).ToArray();
+                    double perCmX = (double)front["px_per_cm_x"]!, perCmY = (double?)front["px_per_cm_y"] ?? perCmX;
+                    var color = pair.variant["color"]?.ToString() ?? "";
+                    return new
+                    {
+                        blank_id = pair.blank["id"]!.ToString(), name = pair.blank["payload"]?["name"]?.ToString() ?? "", color,
+                        file_id = front["file_id"]?.ToString() ?? "",
+                        width_cm = Math.Round((box[2] - box[0]) / perCmX * 0.8, 1).ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        offset_cm = Math.Round((box[3] - box[1]) / perCmY * 0.1, 1).ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        process = color.IndexOfAny(['黑', '深', '藏', '灰']) >= 0 ? "dark" : "light",
+                        reasons = new[] { "L 码标定已确认", "适合「" + body["style_name"] + "」" },
+                    };
+                }),
+        })));
         print.MapPost("/analyze", (HttpRequest request, JsonObject body) => Signed(request, who =>
         {
             var fileId = (body["paths"] as JsonArray)?.FirstOrDefault()?.ToString() ?? "";
@@ -86,6 +111,44 @@ internal static partial class PrintEndpoints
             {
                 analysisId = center.NextId("analysis"), analysisCent = AnalysisCent, cached = false,
                 analysis = new { print = new { present = palette.Length > 1 }, palette = palette.Select(hex => new { hex }), mode_recommendation = palette.Length > 1 ? "replicate" : "innovate" },
+            });
+        }));
+
+        // L-size pre-calibration: the garment is the box of pixels unlike the photo's corner; neck at its top,
+        // chest line a quarter down across it, length line down its middle (0-1000 per axis).
+        print.MapPost("/calibration/analyze", (HttpRequest request, JsonObject body) => Signed(request, who =>
+        {
+            var images = (body["images"] as JsonArray ?? []).OfType<JsonObject>().ToArray();
+            if (Deduct(ledger, who, AnalysisCent * images.Length) is { } refused) return refused;
+            return Results.Json(new
+            {
+                cached = false,
+                items = images.Select((image, index) =>
+                {
+                    var fileId = image["fileId"]?.ToString() ?? "";
+                    using var photo = center.Files.TryGetValue(fileId, out var file) && file.Owner == who.Account ? SKBitmap.Decode(file.Bytes) : null;
+                    if (photo is null) return (object)new { fileId, imageIndex = index + 1, ok = false, error = "底图无法读取" };
+                    var background = photo.GetPixel(0, 0);
+                    int left = photo.Width, top = photo.Height, right = 0, bottom = 0;
+                    for (var y = 0; y < photo.Height; y++)
+                        for (var x = 0; x < photo.Width; x++)
+                        {
+                            var pixel = photo.GetPixel(x, y);
+                            if (Math.Abs(pixel.Red - background.Red) + Math.Abs(pixel.Green - background.Green) + Math.Abs(pixel.Blue - background.Blue) < 48) continue;
+                            left = Math.Min(left, x); right = Math.Max(right, x); top = Math.Min(top, y); bottom = Math.Max(bottom, y);
+                        }
+                    if (right <= left || bottom <= top) (left, top, right, bottom) = (0, 0, photo.Width - 1, photo.Height - 1);
+                    double X(int x) => Math.Round(x * 1000.0 / photo.Width);
+                    double Y(int y) => Math.Round(y * 1000.0 / photo.Height);
+                    var chest = top + (bottom - top) / 4;
+                    return new
+                    {
+                        fileId, imageIndex = index + 1, ok = true, width = photo.Width, height = photo.Height,
+                        centerX = X((left + right) / 2), neckY = Y(top),
+                        chestLine = new[] { X(left), Y(chest), X(right), Y(chest) },
+                        lengthLine = new[] { X((left + right) / 2), Y(top), X((left + right) / 2), Y(bottom) },
+                    };
+                }).ToArray(),
             });
         }));
 
