@@ -210,6 +210,7 @@ namespace AIVideoStudio.App.Pages
             var element2 = (global::Microsoft.UI.Xaml.Controls.StackPanel)element1.Children[0];
             ((global::Microsoft.UI.Xaml.Controls.Button)element2.Children[2]).Click += OnPickAssets;
             ((global::Microsoft.UI.Xaml.Controls.Button)element2.Children[3]).Click += OnClearAssets;
+            ((global::Microsoft.UI.Xaml.Controls.Button)element2.Children[4]).Click += OnPickLibraryAssets;
             ((global::Microsoft.UI.Xaml.Controls.Button)element1.Children[3]).Click += OnRemoveSelectedAsset;
             ((global::Microsoft.UI.Xaml.Controls.Button)element1.Children[13]).Click += OnOpenMusicFolder;
             var element3 = (global::Microsoft.UI.Xaml.Controls.StackPanel)OotdIdentityScroll.Content;
