@@ -34,6 +34,52 @@ public sealed partial class ComposerPage
             identityLook, identityLookPath, identityLookDescription, fallbackModelPath, fallbackModelId,
             preparing, v2RunCache, batchShotLedger, cancellationToken);
 
+    /// <summary>
+    /// Prepares and queues unit <paramref name="index"/> of a photo batch through the batch's preparation
+    /// (buyer-show work, client shoot, or a clone of the catalog template). The batch's size, which
+    /// only its titles show, is the buyer-show work, the job ids or the listed units, whichever it has.
+    /// </summary>
+    private Task SubmitPhotoBatchUnitAsync(int index, PhotoBatchUnit unit, PhotoBatchSelection selection,
+        CatalogPhotoBatchSettings settings, string? template, string[] references, bool styleMode, bool identityLook,
+        string identityLookPath, string identityLookDescription, StyleBatchIdentityPlan? styleIdentityPlan,
+        List<BuyerShowBatchWork> buyerShowWork, bool buyerShowDesignAction, bool buyerShowAutoStyle, string[] buyerShowPhotos,
+        IReadOnlyList<PhotoFraming> baseFramingPlan, StyleOutfitBatchShotLedger batchShotLedger, StyleShootV2RunCache? v2RunCache,
+        string[]? batchJobIds, JobRecord[]? preparingJobs, string account, string baseUrl)
+    {
+        var total = Math.Max(index + 1, buyerShowWork.Count > 0 ? buyerShowWork.Count
+            : batchJobIds?.Length ?? preparingJobs?.Length ?? ViewModel.PhotoBatchItems.Count);
+        var units = new PhotoBatchUnit[total];
+        var selections = new PhotoBatchSelection[total];
+        units[index] = unit;
+        selections[index] = selection;
+        var preparation = new PhotoBatchPreparation
+        {
+            selections = selections,
+            preparationSelections = selections,
+            preparationUnits = units,
+            productUnitsWithBuyerShow = !unit.BuyerShow && (buyerShowWork.Count > 0 || buyerShowPhotos.Length > 0),
+            buyerShowPhotos = buyerShowPhotos,
+            buyerShowWork = buyerShowWork,
+            buyerShowDesignAction = buyerShowDesignAction,
+            buyerShowAutoStyle = buyerShowAutoStyle,
+            settings = settings,
+            batchJobIds = batchJobIds!,
+            useClientShootBatch = batchJobIds is not null,
+            styleMode = styleMode,
+            styleIdentityPlan = styleIdentityPlan,
+            identityLook = identityLook,
+            identityLookPath = identityLookPath,
+            identityLookDescription = identityLookDescription,
+            baseFramingPlan = baseFramingPlan,
+            batchShotLedger = batchShotLedger,
+            v2RunCache = v2RunCache!,
+            template = template ?? "",
+            references = references,
+            submission = new PhotoBatchSubmission { account = account, baseUrl = baseUrl, page = this, preparingJobs = preparingJobs },
+        };
+        return preparation.PrepareAsync(index, unit);
+    }
+
     private sealed partial class ReferenceBatchSubmission
     {
         internal void EnsureCurrent() => EnsureSameAccount();
