@@ -22,6 +22,7 @@ internal static class Endpoints
         DouyinEndpoints.Map(app);
         GenerationEndpoints.Map(app);
         VideoEndpoints.Map(app);
+        VideoEndpoints.MapComposerPage(app);
         OutfitEndpoints.Map(app);
         ProductVideoEndpoints.Map(app);
         OotdVideoEndpoints.Map(app);

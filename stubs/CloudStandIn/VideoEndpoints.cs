@@ -18,7 +18,7 @@ using System.Text.RegularExpressions;
 
 namespace CloudStandIn;
 
-internal static class VideoEndpoints
+internal static partial class VideoEndpoints
 {
     private const string Root = "/api/video-workflows";
     private sealed record StoredFile(byte[] Bytes, string ContentType);
