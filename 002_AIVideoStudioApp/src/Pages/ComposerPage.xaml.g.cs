@@ -8,7 +8,6 @@ namespace AIVideoStudio.App.Pages {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2608")]
         [global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.Markup.IComponentConnector")]
-        [global::WinRT.WinRTExposedType(typeof(global::WinRT.AVIDEOVtableClasses.AIVideoStudio_App_Pages_ShellPage_ShellPage_obj1_BindingsWinRTTypeDetails))]
         private partial class ComposerPage_obj1_Bindings : global::Microsoft.UI.Xaml.Markup.IComponentConnector, IComposerPage_Bindings {
             private global::AIVideoStudio.App.Pages.ComposerPage dataRoot;
             

@@ -9,4 +9,7 @@ public sealed partial class MediaAssetViewModel
         Info = null;
         Path = string.IsNullOrWhiteSpace(path) ? null : path;
     }
+
+    /// <summary>The file's name, as the cloud is told it.</summary>
+    public string Name => System.IO.Path.GetFileName(Path) ?? "";
 }
