@@ -19,12 +19,13 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
+    private sealed partial class zr {
     /// <summary>
     /// Builds and shows the scene-options dialog, then after it closes optionally lets the user
-    /// pick a reference video and reopens itself with the same route. Page fields hold the dialog's
+    /// pick a reference video and reopens itself with the same route. The session's fields hold the dialog's
     /// controls and state, so only one instance of this flow should run at a time.
     /// </summary>
-    private async Task ShowVideoSceneOptionsAsync(string initialMode)
+    internal async Task ShowVideoSceneOptionsAsync(string initialMode)
     {
         ViewModel.EnsureSingleVideoConfigurationAllowed();
         // The token source is owned by this call and disposed on exit, but the field keeps the
@@ -167,7 +168,7 @@ public sealed partial class ComposerPage : Page
             Content = "选择参考视频", HorizontalAlignment = HorizontalAlignment.Stretch, MinHeight = 36,
             Visibility = !ViewModel.Video.IsValid && mode.SelectedIndex < 2 ? Visibility.Visible : Visibility.Collapsed
         };
-        pickVideo.Click += PickVideoAsync;
+        pickVideo.Click += OnReopenForVideo;
         content.Children.Add(pickVideo);
         choices = new StackPanel { Spacing = 10 };
         content.Children.Add(choices);
@@ -225,7 +226,7 @@ public sealed partial class ComposerPage : Page
         sceneChoices = new List<VideoSceneEdit>();
         // Records the current source so later checks can tell whether the material changed since
         // this point.
-        sourceSignature = SourceSignature();
+        sourceSignature = SceneSignature();
         option = null;
         price = null;
         busy = false;
@@ -233,27 +234,27 @@ public sealed partial class ComposerPage : Page
         previewPath = null;
         // Handlers are attached after the initial state is set, so setting SelectedIndex and
         // restoring the background above do not trigger them.
-        mode.SelectionChanged += OnSceneModeChanged;
-        theme.TextChanged += OnSceneThemeChanged;
-        clear.Click += OnClearSceneEditClick;
-        clearBackgroundButton.Click += OnClearBackgroundClick;
-        backgroundButton.Click += OnPickBackgroundClick;
-        apply.Click += OnApplySceneEditClick;
-        analyze.Click += OnAnalyzeSceneClick;
+        mode.SelectionChanged += OnModeChanged;
+        theme.TextChanged += OnThemeChanged;
+        clear.Click += OnClear;
+        clearBackgroundButton.Click += OnClearBackground;
+        backgroundButton.Click += OnPickBackground;
+        apply.Click += OnApply;
+        analyze.Click += (_, _) => kmf();
         // A reused selection is shown as the only choice until a new analysis replaces the list.
         if (selected is not null)
         {
             sceneChoices.Add(selected);
-            RenderSceneChoices();
+            RenderChoices();
         }
-        UpdateSceneOptionsState();
-        var preview = LoadScenePreviewAsync();
+        UpdateScene();
+        var preview = kls();
         // These probes attach only when the workflow probe flag is on and the matching environment
         // variable is exactly "1".
         if (OriginalWorkflowProbeEnabled && Environment.GetEnvironmentVariable("AIVIDEO_SCENE_READONLY_PROBE") == "1")
-            dialog.Opened += OnSceneReadonlyProbeOpened;
+            dialog.Opened += klt;
         if (OriginalWorkflowProbeEnabled && Environment.GetEnvironmentVariable("AIVIDEO_INLINE_WORKFLOW_PROBE") == "1")
-            dialog.Opened += OnInlineWorkflowProbeOpened;
+            dialog.Opened += klu;
         try
         {
             await dialog.ShowAsync();
@@ -291,4 +292,5 @@ public sealed partial class ComposerPage : Page
             }
         }
     }
+}
 }

@@ -271,7 +271,7 @@ public sealed partial class ComposerPage
     private static Dictionary<int, int> PlanToExecutionImageMap(
         LongVideoSegmentItem segment, LongVideoWorkspaceViewModel project, JobRecord record)
     {
-        var submitted = ReviewedVideoExecution.SubmittedImages(record, null);
+        var submitted = ReviewedVideoExecution.SubmittedImages(record, null).ToList();
         var map = new Dictionary<int, int>();
         if (project.AnalysisIdentityIncluded && !string.IsNullOrWhiteSpace(project.IdentityImagePath))
         {

@@ -1,0 +1,28 @@
+using AIVideoStudio.App.ViewModels;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+
+namespace AIVideoStudio.App.Pages;
+
+// The scene-options dialog (.16.cs) runs in its own session (zr, .35/.36.xaml.cs): one per opening,
+// reaching the page through `page`.
+public sealed partial class ComposerPage
+{
+    private Task ShowVideoSceneOptionsAsync(string initialMode) => new zr { page = this }.ShowVideoSceneOptionsAsync(initialMode);
+
+    private sealed partial class zr
+    {
+        private ComposerViewModel ViewModel => page.ViewModel;
+        private XamlRoot? XamlRoot => page.XamlRoot;
+        private double ActualWidth => page.ActualWidth;
+        private double ActualHeight => page.ActualHeight;
+
+        private FrameworkElement WorkflowMaterialsPreview(MediaPlayerElement video, bool compact, bool enlarged) =>
+            page.WorkflowMaterialsPreview(video, compact, enlarged);
+
+        private Task PickSingleReferenceVideoAsync() => page.PickSingleReferenceVideoAsync();
+
+        /// <summary>A secondary line of the dialog: wrapped and dimmed.</summary>
+        private static TextBlock Muted(string text) => new() { Text = text, TextWrapping = TextWrapping.Wrap, Opacity = .72 };
+    }
+}
