@@ -98,7 +98,7 @@ public sealed partial class ComposerPage
         // claimed.
         if (_longVideoImageSink is not null) return;
         _longVideoImageSink = paths => LongVideoWorkspaceControl.Project.AddImages(paths);
-        try { await PickCatalogAsync(extract: false, reference: false); }
+        try { await PickCatalogImagesAsync(false, false); }
         finally { _longVideoImageSink = null; }
     }
 
@@ -229,7 +229,7 @@ public sealed partial class ComposerPage
         };
         FillSessionPlan(generated, project);
         generated.Assembling = true;
-        _ = AssembleLongVideoAsync(generated, project, rebuildOnly: true);
+        _ = StitchLongVideoAsync(project, generated, true);
     }
 
     private async void OnLongVideoRetrySegment(object? sender, int index)

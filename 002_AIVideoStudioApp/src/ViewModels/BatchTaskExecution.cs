@@ -2,11 +2,17 @@ using AIVideoStudio.Core.Models;
 
 namespace AIVideoStudio.App.ViewModels;
 
-/// <summary>One picked unit of a video batch as it is run: its task id, where it stands and why it failed.</summary>
-public sealed class BatchTaskExecution(SingleVideoBatchItem item)
+/// <summary>
+/// One planned video of a batch as it is run: the job it is made as (its id is the job's),
+/// how it is handed to the queue, where it stands and why it failed.
+/// </summary>
+public sealed class BatchTaskExecution(SingleVideoBatchItem item, JobRecord record, Func<CancellationToken, Task> submit)
 {
-    public string Id { get; } = Guid.NewGuid().ToString("N");
+    public string Id => Record.Id;
     public SingleVideoBatchItem Item { get; } = item;
+    public JobRecord Record { get; } = record;
+    /// <summary>Prepares the job's reference video and queues the job.</summary>
+    public Func<CancellationToken, Task> Submit { get; } = submit;
     public TaskState State { get; set; } = TaskState.Pending;
     public string? Error { get; set; }
     /// <summary>Set once the task has ended, however it ended.</summary>

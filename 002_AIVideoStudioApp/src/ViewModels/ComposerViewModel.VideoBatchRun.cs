@@ -1,4 +1,7 @@
 using AIVideoStudio.App.Pages;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using AIVideoStudio.Core.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace AIVideoStudio.App.ViewModels;
@@ -33,9 +36,24 @@ public partial class ComposerViewModel
         PhotoBatchSubmitting = true;
     }
 
-    /// <summary>One execution for each planned video of the picked units, in list order.</summary>
-    public List<BatchTaskExecution> BuildSelectedVideoBatchExecutions() =>
-        CaptureVideoBatchPlan().Select(item => new BatchTaskExecution(item)).ToList();
+    /// <summary>
+    /// One execution for each planned video of the picked units, in list order: its job made from the
+    /// batch template, submitted as a batch job is (reference video prepared, unit marked, job queued).
+    /// </summary>
+    public List<BatchTaskExecution> BuildSelectedVideoBatchExecutions()
+    {
+        var selected = VideoBatchItems.Where(item => item.IsSelected && !item.Submitted).ToList();
+        var plan = CaptureVideoBatchPlan();
+        if (plan.Count == 0) return [];
+        var template = JsonSerializer.Serialize(CaptureVideoBatchTemplate(plan[0].Unit.Paths.Count));
+        return plan.Select((item, index) =>
+        {
+            var record = SingleVideoBatchPlanner.CreateRecord(template, item, index, plan.Count, null);
+            record.ModelDisplayName = AppearanceModelName;
+            return new BatchTaskExecution(item, record,
+                token => PrepareVideoBatchRecordAsync(record, selected[item.UnitIndex], item.VideoPath, token, () => { }));
+        }).ToList();
+    }
 
     private ModelCredentialSelection? _model;
 
@@ -47,4 +65,7 @@ public partial class ComposerViewModel
         Model.Reload();
         OnPropertyChanged(nameof(Model));
     }
+
+    /// <summary>Lets the page raise a change; an empty name refreshes every binding on the view model.</summary>
+    public new void OnPropertyChanged([CallerMemberName] string? propertyName = null) => base.OnPropertyChanged(propertyName);
 }
