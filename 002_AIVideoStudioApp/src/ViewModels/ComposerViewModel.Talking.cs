@@ -23,4 +23,8 @@ public partial class ComposerViewModel
 
     /// <summary>The replacement plan is made by hand (priced with its operation fee) rather than by the system.</summary>
     [ObservableProperty] private bool _manualMaterialOptimization;
+
+    /// <summary>The talking replica's confirmed quote, and the configuration it was confirmed for.</summary>
+    [ObservableProperty] private WorkflowQuote? _quote;
+    [ObservableProperty] private WorkflowTemplateSnapshot? _snapshot;
 }
