@@ -8,15 +8,15 @@ public sealed class ModelCredentialSelection(Func<string?> selectedName)
     private List<ModelCatalog.Record>? _records;
 
     public string? SelectedName => selectedName();
-    public IReadOnlyList<ModelCatalog.Record> Records => _records ??= [.. ModelCatalog.Load()];
+    public IReadOnlyList<ModelCatalog.Record> Records => Loaded;
+    private List<ModelCatalog.Record> Loaded => _records ??= [.. ModelCatalog.Load()];
 
     /// <summary>Makes the signature and its score summary the selected model's standard credential.</summary>
     public void UseStandardCredential(string? signature, string? scoreSummary)
     {
         if (SelectedName is not { Length: > 0 } name) return;
-        var records = (List<ModelCatalog.Record>)Records;
-        records.RemoveAll(record => string.Equals(record.Name, name, StringComparison.OrdinalIgnoreCase));
-        records.Add(new ModelCatalog.Record(name, signature, scoreSummary));
+        Loaded.RemoveAll(record => string.Equals(record.Name, name, StringComparison.OrdinalIgnoreCase));
+        Loaded.Add(new ModelCatalog.Record(name, signature, scoreSummary));
     }
 
     /// <summary>Reads the catalog again at the next use.</summary>

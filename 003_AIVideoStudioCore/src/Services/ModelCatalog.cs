@@ -15,12 +15,9 @@ public static class ModelCatalog
     public static IReadOnlyList<Record> Load() =>
         File.Exists(IndexPath) ? JsonSerializer.Deserialize<List<Record>>(File.ReadAllText(IndexPath)) ?? [] : [];
 
-    public static async Task SaveAsync(IEnumerable<Record> records)
+    public static Task SaveAsync(IEnumerable<Record> records)
     {
-        Directory.CreateDirectory(AppPaths.RootDirectory);
-        var temp = IndexPath + ".tmp";
-        await using (var stream = File.Create(temp))
-            await JsonSerializer.SerializeAsync(stream, records.ToList());
-        File.Move(temp, IndexPath, true);
+        var list = records.ToList();
+        return Task.Run(() => SettingsStore.WriteAtomic(IndexPath, stream => JsonSerializer.Serialize(stream, list)));
     }
 }
