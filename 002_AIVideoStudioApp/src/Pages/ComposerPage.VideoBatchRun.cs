@@ -12,4 +12,7 @@ public sealed partial class ComposerPage
 
     /// <summary>Status-bar lines from the batch's background work are queued onto the page's thread.</summary>
     private DispatcherQueue StatusBar => DispatcherQueue;
+
+    /// <summary>The screen the batch's results are cast to, while one is linked.</summary>
+    private ICastSurface? ActiveOtherSurface => Services.TvLinkService.Surface;
 }
