@@ -307,6 +307,7 @@ public sealed partial class ComposerPage : Page
         };
         theme.TextChanged += (_, _) =>
         {
+            ViewModel.WorkflowThemeInput = theme.Text;
             analysisOption = null;
             choicePicker.SelectedIndex = -1;
             QueueDraftSave();
