@@ -98,7 +98,7 @@ public sealed partial class ComposerPage
         // claimed.
         if (_longVideoImageSink is not null) return;
         _longVideoImageSink = paths => LongVideoWorkspaceControl.Project.AddImages(paths);
-        try { await PickCatalogAsync(extract: false, reference: false); }
+        try { await PickCatalogImagesAsync(false, false); }
         finally { _longVideoImageSink = null; }
     }
 
@@ -229,7 +229,7 @@ public sealed partial class ComposerPage
         };
         FillSessionPlan(generated, project);
         generated.Assembling = true;
-        _ = AssembleLongVideoAsync(generated, project, rebuildOnly: true);
+        _ = StitchLongVideoAsync(project, generated, true);
     }
 
     private async void OnLongVideoRetrySegment(object? sender, int index)
@@ -271,7 +271,7 @@ public sealed partial class ComposerPage
     private static Dictionary<int, int> PlanToExecutionImageMap(
         LongVideoSegmentItem segment, LongVideoWorkspaceViewModel project, JobRecord record)
     {
-        var submitted = ReviewedVideoExecution.SubmittedImages(record, null);
+        var submitted = ReviewedVideoExecution.SubmittedImages(record, null).ToList();
         var map = new Dictionary<int, int>();
         if (project.AnalysisIdentityIncluded && !string.IsNullOrWhiteSpace(project.IdentityImagePath))
         {
