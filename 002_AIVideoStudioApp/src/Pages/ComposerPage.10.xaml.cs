@@ -305,7 +305,7 @@ public sealed partial class ComposerPage
                 _releaseFeatureTip.IsOpen = false;
             }
             _releaseFeatureMode = null;
-            await ShowTalkingReplicaAsync();
+            await GenerateTalkingReplica();
         }
         catch (Exception ex)
         {

@@ -325,7 +325,7 @@ public sealed partial class ComposerPage : Page
         }
         try
         {
-            var picked = await ModelLibraryPage.PickIdentityAsync(XamlRoot, useModelReferenceSet: true);
+            var picked = await ModelLibraryPage.PickIdentityAsync(XamlRoot, true);
             if (picked is null)
             {
                 return;

@@ -16,7 +16,7 @@ public sealed partial class ComposerPage : Page
 {
     /// <summary>等待同批所有复刻任务的锚图变为可引用，返回展示名到锚图输入的映射；
     /// 超时（30 分钟）则按已得到的结果继续。</summary>
-    private static async Task<Dictionary<string, string>> ResolveReferenceBatchAnchorsAsync(
+    private static async Task<Dictionary<string, string>> AwaitReplicationAnchorsAsync(
         IReadOnlyList<(ReferenceBatchJob Job, int Index)> entries,
         ConcurrentDictionary<string, JobRecord> records)
     {
@@ -63,7 +63,7 @@ public sealed partial class ComposerPage : Page
             if (record.Attempts.LastOrDefault() is not { Input: { } input } || !AssetReferenceResolver.TryResolve(input))
                 return;
             var displayName = AIVideoStudio.Shared.TaskDisplayName.Compose(
-                jobsById[record.JobId].Unit.Profile?.Name, ComposerPage.ReplicationDisplayName);
+                jobsById[record.JobId].Unit.Name, ComposerPage.ReplicationDisplayName);
             // Keys are qualified by job Id so two replicate jobs with the same profile name still
             // get distinct entries; lookups ignore case.
             found[AIVideoStudio.Shared.TaskDisplayName.QualifyResolvedReference(displayName, record.JobId)] = input;

@@ -226,7 +226,7 @@ public sealed partial class ComposerPage : Page
 
     [System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2608")]
     [System.Diagnostics.DebuggerNonUserCode]
-    private class ComposerPage_obj397_Bindings : global::Microsoft.UI.Xaml.IDataTemplateExtension, global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent, global::Microsoft.UI.Xaml.Markup.IComponentConnector, global::AIVideoStudio.App.Pages.ComposerPage.IComposerPage_Bindings
+    private partial class ComposerPage_obj397_Bindings : global::Microsoft.UI.Xaml.IDataTemplateExtension, global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent, global::Microsoft.UI.Xaml.Markup.IComponentConnector, global::AIVideoStudio.App.Pages.ComposerPage.IComposerPage_Bindings
     {
         private global::AIVideoStudio.App.ViewModels.ReferenceVideoItem dataRoot;
 

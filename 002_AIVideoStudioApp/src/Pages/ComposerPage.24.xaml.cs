@@ -27,7 +27,7 @@ public sealed partial class ComposerPage : Page
     /// </summary>
     private void RemoveVideoAccessory_Click(object sender, RoutedEventArgs e)
     {
-        _viewModel.RemoveVideoSourceAccessoryCommand.Execute(null);
+        ViewModel.RemoveVideoSourceAccessoryCommand.Execute(null);
         // Refresh after the command so the preview reflects the removal; the false argument's
         // meaning is defined by PreviewVideoSourceAccessories.
         PreviewVideoSourceAccessories(false);

@@ -31,7 +31,7 @@ public sealed partial class ComposerPage : Page
                 // it starts in that state.
                 ViewModel.IsImageMode = false;
                 ViewModel.VideoPresentationIndex = 0;
-                await ShowTalkingReplicaAsync();
+                await GenerateTalkingReplica();
             }
             catch (Exception exception)
             {
@@ -43,12 +43,12 @@ public sealed partial class ComposerPage : Page
         {
             // Unlike the other probes, this one has no try/catch here, so any exception escapes
             // this async void handler.
-            await CaptureAnalysisProgressProbeAsync();
+            await ShowAnalysisProgressProbeAsync();
             return;
         }
         if (Environment.GetEnvironmentVariable("AIVIDEO_ORIGINAL_THEME_EDITOR_PROBE") == "1")
         {
-            try { await ShowVideoWorkflowAsync("extend"); }
+            try { await ShowVideoSceneOptionsAsync("extend"); }
             catch (Exception exception) { Services.Logger.Write("原创主题编辑探针失败：" + exception); }
             return;
         }
@@ -60,7 +60,7 @@ public sealed partial class ComposerPage : Page
                 // "1".
                 if (Environment.GetEnvironmentVariable("AIVIDEO_TALKING_ENTRY_PROBE") == "1")
                 {
-                    await CaptureTalkingEntryProbeAsync();
+                    await RunTalkingEntryProbeAsync();
                     OnTalkingWorkflow(TalkingWorkflowButton, new RoutedEventArgs());
                 }
                 else if (Environment.GetEnvironmentVariable("AIVIDEO_TALKING_EDITOR_PROBE_SHARED") == "1")
@@ -91,7 +91,7 @@ public sealed partial class ComposerPage : Page
                     await shared.ShowAsync();
                 }
                 else
-                    await ShowVideoWorkflowAsync("remake");
+                    await ShowVideoSceneOptionsAsync("remake");
             }
             catch (Exception exception) { Services.Logger.Write("口播界面探针失败：" + exception); }
             return;

@@ -16,16 +16,16 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class wz
+    private sealed partial class AccessoryCloudState
     {
         internal async Task jzg()
         {
             if (!publicLoaded)
             {
                 status.Text = "正在加载公共搭配库…";
-                List<PublicStyle> publics = await client.PublicListAsync(jyr.lifetime.Token);
+                List<PublicStyle> publics = await client.PublicListAsync(session.lifetime.Token);
                 // Called after the await, before the shared lists are rebuilt.
-                jyr.jyp();
+                session.EnsureCurrent();
                 publicAll.Clear(); publicLookup.Clear();
                 // Styles with null Companions contribute nothing instead of throwing.
                 foreach (PublicStyle p in publics) foreach (PublicStyleCompanion c in p.Companions ?? Array.Empty<PublicStyleCompanion>())
@@ -45,15 +45,15 @@ public sealed partial class ComposerPage : Page
                 // The library is loaded once; later calls reuse publicAll.
                 publicLoaded = true;
             }
-            jyr.jyp();
-            picker = jze(publicAll);
-            jzd(publicAll);
-            jyx();
+            session.EnsureCurrent();
+            picker = CarrySelection(publicAll);
+            FillCategories(publicAll);
+            ApplyFilter();
             status.Text = publicAll.Count == 0 ? "公共搭配库里还没有可用的搭配品（公共风格需要先提取搭配品）。" : $"公共搭配库 {publicAll.Count} 件。";
         }
         internal async Task jzh()
         {
-            try { await jzf(); }
+            try { await LoadSavedAsync(); }
             catch (OperationCanceledException) { }
             catch (Exception ex) { status.Text = "加载失败：" + ex.Message; }
         }

@@ -35,7 +35,7 @@ public sealed partial class ComposerPage : Page
             kdl();
             // tasks counts the distinct colour SKUs among the selected images. For example, 5
             // images across 2 colours give 2 tasks.
-            var count = selectedBoards.Count, tasks = selectedBoards.Values
+            var count = selectedBoards.Count; var tasks = selectedBoards.Values
                 .Select(x => CatalogSkuSelection.SkuKey(CatalogText(x, "garment_id"), CatalogText(x, "catalog_sku_color"))).Distinct().Count();
             counts.Text = $"已选 {selectedProducts.Count} 款 · {selectedSkus.Count} 个颜色 SKU · {count} 张图片 · {tasks} 个任务";
             dialog.SecondaryButtonText = kda.photography ? "使用选中参考（" + count + "）" : kda.productVideo ? "添加选中图片（" + count + " 张）" : (kda.videoBatch ? "准备视频（" + tasks + "个颜色）" : "准备拍照（" + tasks + "个颜色）");

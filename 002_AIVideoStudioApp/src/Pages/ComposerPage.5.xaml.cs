@@ -348,7 +348,7 @@ public sealed partial class ComposerPage : Page
         // Assembling is set before the fire-and-forget call, so ticks that arrive while assembly
         // runs return at the guard above.
         session.Assembling = true;
-        _ = AssembleLongVideoAsync(session, project, current);
+        _ = StitchLongVideoAsync(project, session, current);
     }
 
     /// <summary>从参考视频里抽出整段音频，拼接时代替分段各自自带的音轨。</summary>
@@ -439,7 +439,7 @@ public sealed partial class ComposerPage : Page
     {
         try
         {
-            await ShowLongVideoNarrationCoreAsync();
+            await OpenLongVideoNarrationAsync();
         }
         catch (Exception exception)
         {
