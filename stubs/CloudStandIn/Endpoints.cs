@@ -25,5 +25,6 @@ internal static class Endpoints
         OutfitEndpoints.Map(app);
         ProductVideoEndpoints.Map(app);
         OotdVideoEndpoints.Map(app);
+        ActionLibraryEndpoints.Map(app);
     }
 }

@@ -826,7 +826,7 @@ internal static class GarmentEndpoints
     // Outputs.
 
     /// <summary>A white RGB PNG of the given size.</summary>
-    private static byte[] BlankPng(int width, int height)
+    internal static byte[] BlankPng(int width, int height)
     {
         var row = new byte[1 + width * 3];
         Array.Fill(row, (byte)255, 1, width * 3);

@@ -375,6 +375,195 @@ public sealed partial class ComposerPage
         // progress event.
         OnJobChanged();
         elapsedTimer.Start();
+
+        // ---- The manager's own steps: slots, library list, photo preview, action packs ----
+        void LoadSelectionFromSlots()
+        {
+            selected.Clear();
+            selected.AddRange(ViewModel.CaptureFixedActions().Where(id => id.Length > 0).Distinct());
+        }
+
+        // With nothing ticked, confirming clears all three slots.
+        void RefreshSlots() =>
+            confirm.Content = selected.Count == 0 ? "清空槽位" : $"确认 · 按勾选顺序填入 {selected.Count} 个槽位";
+
+        void ApplyFilter(bool resetPager)
+        {
+            if (resetPager) visibleCount = 40;
+            var query = searchBox.Text.Trim();
+            var matches = PhotoWhiteModelStore.ListLibrary(categoryBox.SelectedItem as string)
+                .Where(entry => query.Length == 0 || entry.Name.Contains(query, StringComparison.OrdinalIgnoreCase)
+                    || entry.Id.Contains(query, StringComparison.OrdinalIgnoreCase))
+                .ToList();
+            categoryCount.Text = $"{matches.Count} 个 · 已勾选 {selected.Count}/3";
+            library.Children.Clear();
+            // Boxes ticked while the rows are built are not the user's picks.
+            var suppressed = _suppressSelection;
+            _suppressSelection = true;
+            foreach (var entry in matches.Take(visibleCount)) library.Children.Add(LibraryRow(entry));
+            _suppressSelection = suppressed;
+            if (matches.Count > visibleCount)
+            {
+                var more = new Button { Content = $"再显示 {Math.Min(40, matches.Count - visibleCount)} 个", HorizontalAlignment = HorizontalAlignment.Stretch };
+                more.Click += (_, _) => { visibleCount += 40; ApplyFilter(resetPager: false); };
+                library.Children.Add(more);
+            }
+            _ = LoadCroppedThumbnailsAsync();
+        }
+
+        Grid LibraryRow(PhotoWhiteModelEntry entry)
+        {
+            var row = new Grid { ColumnSpacing = 8 };
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            row.Children.Add(new Image { Width = 48, Height = 64, Stretch = Stretch.UniformToFill, Tag = entry.Path });
+            var check = new CheckBox { Content = $"{entry.Name} · {entry.Category}", IsChecked = selected.Contains(entry.Id), VerticalAlignment = VerticalAlignment.Center };
+            check.Checked += (_, _) =>
+            {
+                if (_suppressSelection || selected.Contains(entry.Id)) return;
+                if (selected.Count >= 3)
+                {
+                    _suppressSelection = true;
+                    check.IsChecked = false;
+                    _suppressSelection = false;
+                    ShowMessageOverlay("最多勾选 3 个白模或动作。");
+                    return;
+                }
+                selected.Add(entry.Id);
+                RefreshSlots();
+            };
+            check.Unchecked += (_, _) =>
+            {
+                if (_suppressSelection) return;
+                selected.Remove(entry.Id);
+                RefreshSlots();
+            };
+            Grid.SetColumn(check, 1);
+            row.Children.Add(check);
+            // Only the user's own white models can be deleted; built-in and imported ones stay.
+            if (entry.Kind == "user")
+            {
+                var delete = new Button { Content = "删除", VerticalAlignment = VerticalAlignment.Center };
+                delete.Click += (_, _) =>
+                {
+                    PhotoWhiteModelStore.Delete(entry.Id);
+                    selected.Remove(entry.Id);
+                    ViewModel.RefreshActionLibraryState();
+                    RefreshSlots();
+                    ApplyFilter(resetPager: false);
+                };
+                Grid.SetColumn(delete, 2);
+                row.Children.Add(delete);
+            }
+            return row;
+        }
+
+        // Ticked entries fill slots 1-3 in ticking order; the other slots are cleared.
+        void ApplyManagerSelection()
+        {
+            for (var index = 1; index <= 3; index++)
+                ViewModel.SetImageFixedAction(index, selected.ElementAtOrDefault(index - 1) ?? "");
+            _whiteModelOverlay!.Visibility = Microsoft.UI.Xaml.Visibility.Collapsed;
+            _whiteModelOverlayHost!.Children.Clear();
+        }
+
+        async Task ImportActionLibraryPackAsync()
+        {
+            var zip = await AIVideoStudio.App.Platform.FilePickerHelpers.PickZipAsync(WindowHandle);
+            if (zip is not null) await ImportPackAsync(zip, Path.GetFileNameWithoutExtension(zip));
+        }
+
+        async Task InstallCloudActionLibraryPackAsync()
+        {
+            var client = new CloudActionLibraryClient(Services.HttpClient, () => Services.Settings, Services.Logger.Write);
+            var directory = Path.Combine(AppPaths.RootDirectory, "cache", "action-library-packs");
+            Directory.CreateDirectory(directory);
+            foreach (var (id, label) in CloudActionLibraryClient.Packs)
+            {
+                status.Text = $"正在下载{label}…";
+                var zip = Path.Combine(directory, id + ".zip");
+                try { await client.DownloadAsync(id, zip, _whiteModelLifetime?.Token ?? CancellationToken.None); }
+                catch (OperationCanceledException) { return; }
+                catch (Exception ex)
+                {
+                    ShowMessageOverlay($"{label}下载失败：{ex.Message}");
+                    return;
+                }
+                await ImportPackAsync(zip, label);
+            }
+        }
+
+        async Task ImportPackAsync(string zip, string label)
+        {
+            try
+            {
+                var added = await Task.Run(() => PhotoWhiteModelStore.ImportPack(zip, label));
+                status.Text = added > 0 ? $"已导入「{label}」{added} 个动作。" : $"「{label}」的动作都已在库里。";
+                ApplyFilter(resetPager: true);
+            }
+            catch (Exception ex) when (ex is InvalidDataException or IOException)
+            {
+                ShowMessageOverlay($"动作库导入失败：{ex.Message}");
+            }
+        }
+
+        async Task<Windows.Storage.StorageFile?> PickActionPhotoAsync() =>
+            await AIVideoStudio.App.Platform.FilePickerHelpers.PickImageAsync(WindowHandle) is { } path
+                ? await Windows.Storage.StorageFile.GetFileFromPathAsync(path)
+                : null;
+
+        // A newly picked photo clears the preview first and loads under previewLoad, which a job
+        // cancels when it attaches; the job's own photo always loads.
+        async Task LoadActionPreviewAsync(string path, bool resetCrop)
+        {
+            var token = resetCrop ? previewLoad?.Token ?? CancellationToken.None : CancellationToken.None;
+            if (resetCrop)
+            {
+                preview.Source = null;
+                previewEmpty.Text = "正在读取照片…";
+                previewEmpty.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
+            }
+            try
+            {
+                var bitmap = await AIVideoStudio.App.Platform.LocalBitmap.LoadAsync(path, 320, token);
+                token.ThrowIfCancellationRequested();
+                preview.Source = bitmap;
+                previewEmpty.Visibility = Microsoft.UI.Xaml.Visibility.Collapsed;
+                generate.IsEnabled = _whiteModelJob is null && !string.IsNullOrWhiteSpace(sourcePath);
+            }
+            catch (OperationCanceledException) { }
+            catch (Exception ex)
+            {
+                previewEmpty.Text = "照片读取失败：" + ex.Message;
+                previewEmpty.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
+            }
+        }
+
+        // Fills each listed tile (cropped to it) after the opening has set the panel's lifetime;
+        // rows a newer filter removed are skipped.
+        async Task LoadCroppedThumbnailsAsync()
+        {
+            await Task.Yield();
+            var token = _whiteModelLifetime?.Token ?? CancellationToken.None;
+            foreach (var image in library.Children.OfType<Grid>().SelectMany(row => row.Children.OfType<Image>()).ToList())
+            {
+                if (image.Source is not null || image.Tag is not string path || image.Parent is not Grid { Parent: not null }) continue;
+                try { image.Source = await AIVideoStudio.App.Platform.LocalBitmap.LoadAsync(path, 96, token); }
+                catch (OperationCanceledException) { return; }
+                catch (Exception ex) { ToolTipService.SetToolTip(image, "缩略图读取失败：" + ex.Message); }
+            }
+        }
+
+        // Slots whose own white model was deleted elsewhere are cleared before the list first shows.
+        Task LoadCustomAsync()
+        {
+            ViewModel.RefreshActionLibraryState();
+            LoadSelectionFromSlots();
+            RefreshSlots();
+            ApplyFilter(resetPager: true);
+            return Task.CompletedTask;
+        }
         return Task.CompletedTask;
     }
 

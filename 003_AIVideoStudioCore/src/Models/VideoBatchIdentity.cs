@@ -5,7 +5,7 @@ namespace AIVideoStudio.Core.Models;
 /// unit, or the reference video's own person. The identity choice it was settled from is taken
 /// again before each step, and a change stops the batch.
 /// </summary>
-public sealed class VideoBatchIdentity(IReadOnlyDictionary<int, string> appearanceByUnit, bool keepVideoPerson, Func<string> currentChoice)
+public sealed partial class VideoBatchIdentity(IReadOnlyDictionary<int, string> appearanceByUnit, bool keepVideoPerson, Func<string> currentChoice)
 {
     private readonly string _settledChoice = currentChoice();
 

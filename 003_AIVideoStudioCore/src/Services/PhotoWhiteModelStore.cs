@@ -3,7 +3,7 @@ using System.Text.Json;
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>The user's white models: images under white-models/ in the data folder, listed in white-models.json there.</summary>
-public static class PhotoWhiteModelStore
+public static partial class PhotoWhiteModelStore
 {
     private static readonly object Gate = new();
 

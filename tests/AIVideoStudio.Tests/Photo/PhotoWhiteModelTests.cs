@@ -32,4 +32,24 @@ public sealed class PhotoWhiteModelTests : IDisposable
         Assert.Contains(PhotoWhiteModelStore.ListLibrary("我的"), entry => entry.Id == result.Entry.Id);
         Assert.True((await new CloudAccountClient(Http).MeAsync(standIn.BaseUrl, settings.CloudAccountToken!)).Account.BalanceCent < 100);
     }
+
+    [Fact]
+    public async Task ACloudActionPackIsListedOnceAsBuiltInPosesThatCannotBeDeleted()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        var settings = new AppSettings { CloudBaseUrl = standIn.BaseUrl };
+        CloudIdentity.ApplyMainAccount(settings, (await AccountTests.RegisterAsync(standIn, "pack@example.com")).Token, "pack@example.com");
+        var zip = Path.Combine(_folder, "female.zip");
+        await new CloudActionLibraryClient(Http, () => settings, null).DownloadAsync("female", zip, CancellationToken.None);
+
+        var label = "女装动作库-" + Guid.NewGuid().ToString("N");
+
+        var added = PhotoWhiteModelStore.ImportPack(zip, label);
+        var again = PhotoWhiteModelStore.ImportPack(zip, label);
+
+        Assert.Equal((3, 0), (added, again));
+        var pose = PhotoWhiteModelStore.ListLibrary("女装").First(entry => entry.SourceLabel == label);
+        PhotoWhiteModelStore.Delete(pose.Id);
+        Assert.Contains(PhotoWhiteModelStore.ListLibrary("系统"), entry => entry.Id == pose.Id);
+    }
 }
