@@ -26,5 +26,6 @@ internal static class Endpoints
         OutfitEndpoints.Map(app);
         ProductVideoEndpoints.Map(app);
         OotdVideoEndpoints.Map(app);
+        ActionLibraryEndpoints.Map(app);
     }
 }
