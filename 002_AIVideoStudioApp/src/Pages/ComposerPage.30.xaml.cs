@@ -23,7 +23,7 @@ public sealed partial class ComposerPage
     {
         internal void kdv()
         {
-            ScrollViewer scroll = ComposerPage.exy(products);
+            ScrollViewer scroll = ComposerPage.FindDescendantScrollViewer(products);
             // The list is rebuilt from scratch, so the scroll offset is saved and put back after
             // layout. Otherwise every rebuild would jump to the top.
             double previousOffset = scroll?.VerticalOffset ?? 0;
@@ -194,7 +194,7 @@ public sealed partial class ComposerPage
                     // every page when everyPage is set, ask for 100.
                     int limit = this.offset == 0 && !everyPage ? 30 : 100;
                     path = sid.Length > 0 ? "garments/outfit-catalog/products?limit=" + limit + "&offset=" + this.offset + "&group_id=" + Uri.EscapeDataString(gid) + "&style_key=" + Uri.EscapeDataString(sid) + "&search=" + Uri.EscapeDataString(query) : "garments?limit=" + limit + "&offset=" + this.offset + (gid.Length > 0 ? "&group_id=" + Uri.EscapeDataString(gid) : "");
-                    result = await this.client.SendAsync(HttpMethod.Get, path, null, current.Token, null);
+                    result = await this.client.SendAsync(HttpMethod.Get, path, null, current.Token);
                     this.kda.kcw();
                     current.Token.ThrowIfCancellationRequested();
                     // The await may resume after a newer load started, so the version is checked

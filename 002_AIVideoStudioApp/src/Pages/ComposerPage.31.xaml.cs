@@ -588,8 +588,8 @@ public sealed partial class ComposerPage : Page
         /// </summary>
         internal async Task kgz(string overridePath = null)
         {
-            var state=new ComposerPage.yn();
-            state.kht=this;
+            var state=new ComposerPage.PreviewActions();
+            state.session=this;
             if(dialogRoot==null||previewOverlay!=null)
             {
                 return;
@@ -672,21 +672,21 @@ public sealed partial class ComposerPage : Page
             // overlay's tap handler.
             floatingActions.Tapped+=(_,e)=>e.Handled=true;
             state.overlay.Children.Add(floatingActions);
-            copy.Click+=state.khx;
-            save.Click+=state.khy;
+            copy.Click+=state.OnCopyButtonClick;
+            save.Click+=state.OnSaveAsButtonClick;
             var flyout=new MenuFlyout();
             var menuCopy=new MenuFlyoutItem
             {
                 Text="复制",
                 Icon=new SymbolIcon(Symbol.Copy)
             };
-            menuCopy.Click+=state.khz;
+            menuCopy.Click+=state.OnCopyMenuClick;
             var menuSave=new MenuFlyoutItem
             {
                 Text="另存为…",
                 Icon=new SymbolIcon(Symbol.Save)
             };
-            menuSave.Click+=state.kia;
+            menuSave.Click+=state.OnSaveAsMenuClick;
             flyout.Items.Add(menuCopy);
             flyout.Items.Add(menuSave);
             state.overlay.ContextFlyout=flyout;
@@ -695,14 +695,14 @@ public sealed partial class ComposerPage : Page
                 Key=VirtualKey.C,
                 Modifiers=VirtualKeyModifiers.Control
             };
-            copyShortcut.Invoked+=state.kib;
+            copyShortcut.Invoked+=state.OnCopyAccelerator;
             state.overlay.KeyboardAccelerators.Add(copyShortcut);
             // This is recorded before the handlers are attached and the overlay is added, so a
             // second request made while the overlay is showing returns early.
             previewOverlay=state.overlay;
-            state.overlay.Tapped+=state.kid;
-            state.overlay.KeyDown+=state.kie;
-            close.Click+=state.kif;
+            state.overlay.Tapped+=state.OnOverlayTapped;
+            state.overlay.KeyDown+=state.OnOverlayKeyUp;
+            close.Click+=state.OnCloseClick;
             dialogRoot.Children.Add(state.overlay);
             // Focus is moved programmatically so that Esc, the key handler and the Ctrl+C
             // accelerator act on the overlay straight away.

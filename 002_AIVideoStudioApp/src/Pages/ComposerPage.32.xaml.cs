@@ -11,9 +11,7 @@ using Microsoft.UI.Xaml.Input;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using WinRT.Interop;
-using WinUIGeometry = Microsoft.UI.Geometry;
 using AIVideoStudio.Core.Services;
-using ShotInfo = AIVideoStudio.Core.Prompt.ComposedShot;
 
 namespace AIVideoStudio.App.Pages;
 
@@ -110,7 +108,7 @@ public sealed partial class ComposerPage : Page
             RefreshBackgroundViewer();
         }
 
-        private async Task ToggleBackgroundAsync(string key, string styleName, StyleBackground background,
+        internal async Task ToggleBackgroundAsync(string key, string styleName, StyleBackground background,
             CancellationToken ct)
         {
             if (ct.IsCancellationRequested) return;
@@ -129,9 +127,9 @@ public sealed partial class ComposerPage : Page
             RefreshBackgroundSelection();
             // Shooting is allowed with no background selected only when a public style is chosen
             // and its cover background has a non-empty Sha256.
-            UpdateShooting(selectedBackgrounds.Count > 0 ||
+            kgw(selectedBackgrounds.Count > 0 ||
                 publicSelected && currentPublicStyle?.Background?.Sha256 is { Length: > 0 });
-            UpdateShootingSummary();
+            kgx();
             // Only the first selected background is fetched for preview. The rest are used only
             // when the task rotates through them.
             if (selectedBackgrounds.FirstOrDefault() is not { } selected) return;
@@ -260,10 +258,10 @@ public sealed partial class ComposerPage : Page
 
         private async Task<string?> ChooseStylePreviewImageAsync(StyleLibraryStyle style, CancellationToken ct)
         {
-            return await LoadStyleCoverAsync(style, true, ct);
+            return await khb(style, true, ct);
         }
 
-        private async Task<string?> LoadChoiceCoverAsync(PhotoStyleChoice choice)
+        internal async Task<string?> LoadChoiceCoverAsync(PhotoStyleChoice choice)
         {
             if (choice.IsPublic)
             {
@@ -285,7 +283,7 @@ public sealed partial class ComposerPage : Page
                 }
             }
             // An empty string means there is no cover, and RenderCoverBatchAsync skips those rows.
-            return await LoadStyleCoverAsync(choice.Private!, false, kgl.lifetime.Token) ?? "";
+            return await khb(choice.Private!, false, kgl.lifetime.Token) ?? "";
         }
 
         private async Task RenderCoverBatchAsync(
@@ -307,7 +305,7 @@ public sealed partial class ComposerPage : Page
                     // keeps load failures from being logged.
                     if (!kgl.lifetime.Token.IsCancellationRequested && !string.IsNullOrWhiteSpace(cover))
                         item.image.Source = await LocalBitmap.LoadAsync(
-                            cover, 88, kgl.lifetime.Token, pixelHeight: 112);
+                            cover, 88, kgl.lifetime.Token);
                 }
                 catch (Exception exception) when (!kgl.lifetime.Token.IsCancellationRequested)
                 {
@@ -415,7 +413,7 @@ public sealed partial class ComposerPage : Page
                     BorderThickness = new Thickness(1),
                     Child = clear
                 };
-                clear.Click += (_, _) => LoadSelectedStyle(index);
+                clear.Click += (_, _) => SelectPhotoStyle(index);
                 styleList.Children.Add(card);
                 styleRows.Add((card, clear, choice));
                 batch.Add((image, choice));
@@ -427,7 +425,7 @@ public sealed partial class ComposerPage : Page
             }
             // Covers for the whole batch load in the background once all rows are in the list.
             if (batch.Count > 0) _ = RenderCoverBatchAsync(batch);
-            UpdateStyleWindow();
+            kha();
             Services.Logger.Write($"风格库选图：已渲染 {rendered}/{choices.Length} 个风格。");
         }
 

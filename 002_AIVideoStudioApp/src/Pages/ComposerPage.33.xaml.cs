@@ -52,10 +52,10 @@ public sealed partial class ComposerPage : Page
                 publicCoverImage.Source = null; publicCoverPath = null;
                 try
                 {
-                    var backgroundCover = await khk(choice);
+                    var backgroundCover = await LoadChoiceCoverAsync(choice);
                     if (!ct.IsCancellationRequested && !string.IsNullOrWhiteSpace(backgroundCover))
                     {
-                        publicCoverImage.Source = await LocalBitmap.LoadAsync(backgroundCover, maxDecodePixelWidth: 600, ct);
+                        publicCoverImage.Source = await LocalBitmap.LoadAsync(backgroundCover, decodeWidth: 600, ct);
                     }
                 }
                 catch (OperationCanceledException) { }
@@ -65,7 +65,7 @@ public sealed partial class ComposerPage : Page
                     var backgrounds = await client.PublicBackgroundsAsync(choice.Public!, ct);
                     if (backgrounds.Count > 0)
                     {
-                        khi(choice.Public!.PublicId, choice.Name, backgrounds, choice.Public, ct);
+                        ShowBackgroundPickerInner(choice.Public!.PublicId, choice.Name, backgrounds, choice.Public, ct);
                         if (publicInfo.Child is TextBlock visibleTip)
                             visibleTip.Text = "这里列出这个公共风格的全部已抽取背景；可多选，系统按点选顺序轮换，环境型背景可点「查看背景」放大。";
                     }
@@ -95,7 +95,7 @@ public sealed partial class ComposerPage : Page
                     // The cover download may finish after the user picked another style; checking
                     // here keeps a stale image from replacing the newer choice.
                     if (ct.IsCancellationRequested) return;
-                    publicCoverImage.Source = await LocalBitmap.LoadAsync(publicCoverPath, maxDecodePixelWidth: 600, ct);
+                    publicCoverImage.Source = await LocalBitmap.LoadAsync(publicCoverPath, decodeWidth: 600, ct);
                 }
                 catch (OperationCanceledException) { }
                 catch
@@ -112,7 +112,7 @@ public sealed partial class ComposerPage : Page
                         // can still change this text even though the image is left alone.
                         publicCoverHint.Text = "封面读取失败 · 显示当前背景";
                         if (ct.IsCancellationRequested) return;
-                        publicCoverImage.Source = await LocalBitmap.LoadAsync(publicCoverPath, maxDecodePixelWidth: 600, ct);
+                        publicCoverImage.Source = await LocalBitmap.LoadAsync(publicCoverPath, decodeWidth: 600, ct);
                     }
                     catch (OperationCanceledException) { }
                     catch
@@ -132,10 +132,10 @@ public sealed partial class ComposerPage : Page
             publicCoverImage.Source = null; publicCoverPath = null;
             try
             {
-                var backgroundCover = await khk(choice);
+                var backgroundCover = await LoadChoiceCoverAsync(choice);
                 if (!ct.IsCancellationRequested && !string.IsNullOrWhiteSpace(backgroundCover))
                 {
-                    publicCoverImage.Source = await LocalBitmap.LoadAsync(backgroundCover, maxDecodePixelWidth: 600, ct);
+                    publicCoverImage.Source = await LocalBitmap.LoadAsync(backgroundCover, decodeWidth: 600, ct);
                 }
             }
             catch (OperationCanceledException) { }
@@ -146,19 +146,19 @@ public sealed partial class ComposerPage : Page
             styleTitle.Text = style.Name + " · 按风格拍摄";
             kgy(null);
             styleSummary.Text = string.IsNullOrWhiteSpace(style.Summary) ? "应用后按风格分析搭配、妆发和拍摄；本次随机引用一张风格照片，同一任务共用。":style.Summary.Trim();
-            khi(style.StyleId, style.Name, style.Backgrounds ?? Array.Empty<StyleBackground>(), null, ct);
+            ShowBackgroundPickerInner(style.StyleId, style.Name, style.Backgrounds ?? Array.Empty<StyleBackground>(), null, ct);
             kgw(selectedBackgrounds.Count > 0);
             kgx();
             publicCoverHint.Text = string.IsNullOrEmpty(style.Cover?.Sha256) ? "未设置封面 · 显示风格首图" : "双击封面放大";
             try
             {
-                // The cover from khk may already be shown at this point. It is replaced only when
-                // khj returns a non-blank path.
-                var backgroundCover = await khj(style, ct);
+                // The cover from LoadChoiceCoverAsync may already be shown at this point. It is replaced only when
+                // ChooseStylePreviewImageAsync returns a non-blank path.
+                var backgroundCover = await ChooseStylePreviewImageAsync(style, ct);
                 if (!ct.IsCancellationRequested && !string.IsNullOrWhiteSpace(backgroundCover))
                 {
                     publicCoverPath = backgroundCover;
-                    publicCoverImage.Source = await LocalBitmap.LoadAsync(publicCoverPath, maxDecodePixelWidth: 600, ct);
+                    publicCoverImage.Source = await LocalBitmap.LoadAsync(publicCoverPath, decodeWidth: 600, ct);
                 }
                 // A blank or missing path does not throw, so the failure hint is also set here,
                 // not only in the catch.
@@ -299,7 +299,7 @@ public sealed partial class ComposerPage : Page
 
         internal async void OnSelectClick(object sender, RoutedEventArgs e)
         {
-            await row.session.khg(row.key, row.styleName, background, row.ct);
+            await row.session.ToggleBackgroundAsync(row.key, row.styleName, background, row.ct);
         }
 
         internal async void OnDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
@@ -307,7 +307,7 @@ public sealed partial class ComposerPage : Page
             // Double-clicking an unselected row selects it first, so the preview path below
             // belongs to this background. An already selected row is not toggled off.
             if (!row.session.selectedBackgrounds.Any(item => string.Equals(item.BackgroundId, background.BackgroundId, StringComparison.Ordinal)))
-                await row.session.khg(row.key, row.styleName, background, row.ct);
+                await row.session.ToggleBackgroundAsync(row.key, row.styleName, background, row.ct);
             if (!string.IsNullOrWhiteSpace(row.session.selectedBackgroundPreviewPath))
                 await row.session.kgz(row.session.selectedBackgroundPreviewPath);
         }
@@ -333,8 +333,8 @@ public sealed partial class ComposerPage : Page
                 {
                     try
                     {
-                        var path = await session.khk(item.choice);
-                        item.image.Source = await LocalBitmap.LoadAsync(path, maxDecodePixelWidth: 120, session.kgl.lifetime.Token);
+                        var path = await session.LoadChoiceCoverAsync(item.choice);
+                        item.image.Source = await LocalBitmap.LoadAsync(path, decodeWidth: 120, session.kgl.lifetime.Token);
                         return;
                     }
                     catch (OperationCanceledException) { throw; }

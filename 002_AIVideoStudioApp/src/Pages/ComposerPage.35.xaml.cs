@@ -41,7 +41,7 @@ namespace AIVideoStudio.App.Pages
                     // Resets the capture index before showing the feature; failures are only
                     // logged.
                     kkm.ViewModel.VideoCaptureIndex = 0;
-                    await kkm.ShowReleaseFeatureAsync(feature);
+                    await kkm.ShowReleaseFeatureTipAsync(feature);
                 }
                 catch (Exception ex)
                 {
@@ -301,7 +301,7 @@ namespace AIVideoStudio.App.Pages
                     choices.Children.Add(radio);
                     Button editScene = new Button { Content = "编辑方案", HorizontalAlignment = HorizontalAlignment.Left };
                     choices.Children.Add(editScene);
-                    editScene.Click += delegate(object sender, RoutedEventArgs args) { page.ShowSceneCustomizationDialog(scene); };
+                    editScene.Click += new zs { scene = scene, klv = this }.klx;
                 }
                 // Re-renders the injection text for a selection that survived the rebuild, since
                 // no Checked event fires for the initial state.

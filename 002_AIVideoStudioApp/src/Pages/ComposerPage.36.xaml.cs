@@ -21,15 +21,15 @@ public sealed partial class ComposerPage : Page
                 var options = await Services.AnalysisOptionsAsync(lifetime.Token);
                 // After each await the dialog may have closed or the account may have switched.
                 // Returning here keeps a stale quote from landing in the UI.
-                if (lifetime.IsCancellationRequested || !klc()) return;
+                if (lifetime.IsCancellationRequested || !AccountMatchesSettings()) return;
                 option = options.ResolveWholeVideo();
                 if (option is null || !option.HasApiKey)
                     throw new InvalidOperationException("没有可用的视频分析服务。");
                 var price = await new CloudBillingClient(Services.HttpClient, () => Services.Settings, Services.Logger.Write)
                     .GetUnitPriceAsync(option.ProviderId, option.ModelId, lifetime.Token, "");
-                if (lifetime.IsCancellationRequested || !klc()) return;
+                if (lifetime.IsCancellationRequested || !AccountMatchesSettings()) return;
                 this.price = price.PricePerCallCent;
-                status.Text = klb.ViewModel.Video.IsValid
+                status.Text = page.ViewModel.Video.IsValid
                     ? "场景建议仅分析一次；人物、商品和素材编号沿用主流程。"
                     : "先选择参考视频，才能获取场景分析报价。";
             }
@@ -44,20 +44,20 @@ public sealed partial class ComposerPage : Page
             finally
             {
                 // Once the lifetime is cancelled, the controls are not refreshed.
-                if (!lifetime.IsCancellationRequested) klg();
+                if (!lifetime.IsCancellationRequested) UpdateScene();
             }
         }
 
         internal async void klt(ContentDialog _, ContentDialogOpenedEventArgs __)
         {
-            await klb.CaptureSceneReadOnlyProbeAsync(dialog, content);
+            await page.CaptureSceneReadOnlyProbeAsync(dialog, content);
         }
 
         internal async void klu(ContentDialog _, ContentDialogOpenedEventArgs __)
         {
             object originalContent = dialog.Content;
             mode.SelectedIndex = 2;
-            await klq();
+            await kmk();
 
             // This block runs only when the probe variable is exactly "1". It records whether the
             // dialog content came back after the workflow, then closes the dialog.
@@ -84,14 +84,14 @@ public sealed partial class ComposerPage : Page
             // a price.
             if (mode.SelectedIndex >= 2)
             {
-                await klq();
+                await kmk();
                 return;
             }
             // Analysis is refused until kls has set both an option and a price. A failed quote
             // clears option, which keeps this method from running.
             if (busy || option == null || price == null) return;
             busy = true;
-            klg();
+            UpdateScene();
             bool fixedBackground = mode.SelectedIndex == 0
                 && !string.IsNullOrEmpty(backgroundPath);
             status.Text = mode.SelectedIndex == 1
@@ -102,22 +102,22 @@ public sealed partial class ComposerPage : Page
             analysisProgress.Start();
             try
             {
-                if (!klc()) throw new InvalidOperationException("账号已变化，请重新打开设置。");
-                klb.ViewModel.EnsureSingleVideoConfigurationAllowed();
+                if (!AccountMatchesSettings()) throw new InvalidOperationException("账号已变化，请重新打开设置。");
+                page.ViewModel.EnsureSingleVideoConfigurationAllowed();
                 var provider = Services.Billing;
                 if (provider is null) throw new InvalidOperationException("请先登录可用账号。");
-                klb.ViewModel.ValidateSelectedReferenceVideo();
-                string sourcePath = klb.ViewModel.Video.Path!;
+                page.ViewModel.ValidateSelectedReferenceVideo();
+                string sourcePath = page.ViewModel.Video.Path!;
                 string workflow = mode.SelectedIndex == 0 ? "background" : "remake";
                 // The small margin over 15 keeps a clip reported as 15.0000001 seconds from being
                 // rejected because of floating-point rounding in the duration.
-                if ((klb.ViewModel.Video.Info?.DurationSeconds ?? 0) > 15.000001)
+                if ((page.ViewModel.Video.Info?.DurationSeconds ?? 0) > 15.000001)
                     throw new InvalidOperationException("参考视频超过 15 秒，请重新选择并确认截取前 15 秒后再分析。");
-                string signature = klf();
+                string signature = SceneSignature();
                 string theme = this.theme.Text.Trim();
                 var result = await new VideoSceneSuggestions(Services.HttpClient, provider, Services.Logger.Write)
                     .AnalyzeAsync(option, sourcePath,
-                    klb.ViewModel.VideoWorkflowSeconds, workflow,
+                    page.ViewModel.VideoWorkflowSeconds, workflow,
                     Path.Combine(AppPaths.RootDirectory, "logs", "scene-options"),
                     Services.Settings.AnalysisVideoContentType, price.Value,
                     lifetime.Token,
@@ -127,7 +127,7 @@ public sealed partial class ComposerPage : Page
                 // The analysis can take a long time, so the account and the material signature are
                 // checked again once it returns. A result produced for other inputs is thrown away
                 // rather than shown.
-                if (!klc() || klf() != signature)
+                if (!AccountMatchesSettings() || SceneSignature() != signature)
                     throw new InvalidOperationException("账号或素材已变化，请重新分析场景。");
                 sourceSignature = signature;
                 // The old choices and the selection are cleared before new ones are added, so no
@@ -149,7 +149,7 @@ public sealed partial class ComposerPage : Page
                     if (sceneChoices.Count == 1)
                         this.selected = sceneChoices[0].Snapshot();
                 }
-                kli();
+                RenderChoices();
                 if (selected != null)
                     injection.Text = VideoSceneEdit.Injection(selected);
                 status.Text = result.SettlementPending
@@ -170,7 +170,7 @@ public sealed partial class ComposerPage : Page
             {
                 analysisProgress.Stop();
                 busy = false;
-                klg();
+                UpdateScene();
             }
         }
 
@@ -178,14 +178,14 @@ public sealed partial class ComposerPage : Page
         {
             if (busy) return;
             busy = true;
-            klg();
+            UpdateScene();
             // Playback is paused while the workflow dialog is in front.
             player.Pause();
             try
             {
                 // Mode 2 opens the remake workflow, and every other mode opens extend.
                 string target = mode.SelectedIndex == 2 ? "remake" : "extend";
-                await klb.ShowVideoWorkflowAsync(target, dialog);
+                await page.ShowVideoWorkflowAsync(target, dialog);
             }
             catch (Exception ex)
             {
@@ -195,7 +195,7 @@ public sealed partial class ComposerPage : Page
             finally
             {
                 busy = false;
-                klg();
+                UpdateScene();
             }
         }
     }
@@ -209,22 +209,22 @@ public sealed partial class ComposerPage : Page
         {
             klv.selected = scene.Snapshot();
             klv.injection.Text = VideoSceneEdit.Injection(klv.selected);
-            klv.klg();
+            klv.UpdateScene();
         }
 
         internal async void klx(object a, RoutedEventArgs b)
         {
             if (klv.busy) return;
-            klv.busy = true; klv.klg();
+            klv.busy = true; klv.UpdateScene();
             try
             {
-                var edited = await klv.klb.EditOriginalPlanAsync(klv.dialog,
+                var edited = await klv.page.EditOriginalPlanAsync(klv.dialog,
                     scene.CreateRecommendationEdit(), klv.lifetime.Token,
                     showSavedConfirmation: true);
                 if (edited is null) return;
                 // Edits are accepted only if the account and materials still match the ones the
                 // choices were analysed against.
-                if (!klv.klc() || klv.klf() != klv.sourceSignature)
+                if (!klv.AccountMatchesSettings() || klv.SceneSignature() != klv.sourceSignature)
                     throw new InvalidOperationException("账号或素材已变化，请重新分析。");
                 var updated = scene.WithRecommendationEdit(edited);
                 // The edited choice replaces the old one at the same index, so the order of the
@@ -237,7 +237,7 @@ public sealed partial class ComposerPage : Page
                     klv.selected = updated.Snapshot();
                     klv.injection.Text = VideoSceneEdit.Injection(klv.selected);
                 }
-                klv.kli();
+                klv.RenderChoices();
                 klv.status.Text = "方案已保存。引用后生成使用最后保存的脚本。";
             }
             catch (OperationCanceledException) when (klv.lifetime.IsCancellationRequested)
@@ -247,7 +247,7 @@ public sealed partial class ComposerPage : Page
             {
                 klv.status.Text = ex.Message;
             }
-            finally { klv.busy = false; klv.klg(); }
+            finally { klv.busy = false; klv.UpdateScene(); }
         }
     }
 

@@ -16,7 +16,7 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>口播配置页。</summary>
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class NarrationSession
+    private sealed partial class zy
     {
         internal void OnXamlRootChanged(XamlRoot sender, XamlRootChangedEventArgs args)
         {
@@ -84,7 +84,7 @@ public sealed partial class ComposerPage : Page
         /// the signature captured on opening. With no workflow yet, only the local one is compared.
         /// </summary>
         internal bool MatchesInput()
-            => CurrentInputSignature() == inputSignature
+            => kmr() == inputSignature
                && (WorkflowId().Length == 0 || WorkflowText(WorkflowField(current, "constraints"), "clientInputSignature") == inputSignature);
 
         internal bool UsesOriginalAudio() => source.SelectedIndex == 0;
@@ -134,7 +134,7 @@ public sealed partial class ComposerPage : Page
             sourceHelp.Text = UsesOriginalAudio() ? "保留原视频的讲话、音乐和声音，不生成配音。" : "先解析原片讲话内容，再修改文案、选择音色并试听测时。";
             analyze.IsEnabled = available && !busy && !uncertain
                 && (WorkflowId().Length == 0 || VideoWorkflowPresentation.CanRetryAnalysis(current) || WorkflowText(current, "state") == "draft")
-                && MatchesInput() && File.Exists(host.ViewModel.Video.Path)
+                && MatchesInput() && File.Exists(kmj.ViewModel.Video.Path)
                 && WorkflowField(Quote(), "analysisCent").ValueKind == JsonValueKind.Number;
             analyze.Visibility = analyzed ? Visibility.Collapsed : Visibility.Visible;
             analyze.Content = "解析参考讲解 · " + Price("analysisCent");
@@ -250,7 +250,7 @@ public sealed partial class ComposerPage : Page
             {
                 return;
             }
-            if (!SameAccount())
+            if (!kmq())
             {
                 status.Text = "账号已变化，请重新打开口播设置。";
                 return;
@@ -263,7 +263,7 @@ public sealed partial class ComposerPage : Page
                 // The account is checked again after the operation because it may change while the
                 // request is awaited; throwing sends the message through the same status path as
                 // other failures.
-                if (!SameAccount())
+                if (!kmq())
                 {
                     throw new InvalidOperationException("账号已变化，请重新打开设置。");
                 }
@@ -293,7 +293,7 @@ public sealed partial class ComposerPage : Page
             // Throws if the session has ended and refuses to send once the signed-in account has
             // changed.
             lifetime.Token.ThrowIfCancellationRequested();
-            if (!SameAccount())
+            if (!kmq())
             {
                 throw new InvalidOperationException("账号已变化，请重新打开设置。");
             }
@@ -359,7 +359,7 @@ public sealed partial class ComposerPage : Page
         internal async void OnSourceChanged(object sender, SelectionChangedEventArgs e)
         {
             // Created before the rendering check, but only used on the path that sends the switch.
-            var change = new SourceSwitch { Session = this };
+            var change = new TargetSwitch { owner = this };
             if (rendering)
             {
                 return;
@@ -491,7 +491,7 @@ public sealed partial class ComposerPage : Page
 
         internal async void OnHistoryChanged(object sender, SelectionChangedEventArgs e)
         {
-            var open = new HistoryOpen { Session = this };
+            var open = new WorkflowLoad { owner = this };
             if (rendering)
             {
                 return;
@@ -501,7 +501,7 @@ public sealed partial class ComposerPage : Page
                 open.id = item.Tag as string;
                 if (open.id != null)
                 {
-                    await RunAsync(open.OpenAsync);
+                    await RunAsync(open.LoadAsync);
                 }
             }
         }

@@ -28,7 +28,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed class WorkflowDialogScope
+    private sealed partial class WorkflowDialogScope
     {
         public string login, endpoint;
         public ComposerPage page;
@@ -135,7 +135,7 @@ public sealed partial class ComposerPage : Page
             // stored narration. Otherwise they would be lost by the target switch.
             if (!VideoWorkflowSpeech.Original(owner.current) &&
                 (owner.editor.Text != WorkflowText(WorkflowField(owner.current, "narration"), "text") ||
-                owner.knb() != WorkflowText(WorkflowField(owner.current, "narration"), "voiceId")))
+                owner.SelectedVoiceId() != WorkflowText(WorkflowField(owner.current, "narration"), "voiceId")))
             {
                 var narration = WorkflowField(owner.current, "narration");
                 // Starts from every existing narration property, cloned so the values outlive the
@@ -149,15 +149,15 @@ public sealed partial class ComposerPage : Page
                     values["providerId"] = WorkflowText(voice, "providerId");
                     values["voiceKind"] = WorkflowText(voice, "voiceKind");
                 }
-                owner.current = await owner.knk("", new
+                owner.current = await owner.SendAsync("", new
                 {
-                    revision = owner.kmx(),
+                    revision = owner.Revision(),
                     narration = values
                 }, HttpMethod.Patch);
                 owner.uncertain = false;
             }
-            var document = await owner.knk("", new { revision = owner.kmx(), target }, HttpMethod.Patch);
-            owner.knh(document);
+            var document = await owner.SendAsync("", new { revision = owner.Revision(), target }, HttpMethod.Patch);
+            owner.Render(document);
         }
     }
 
@@ -185,7 +185,7 @@ public sealed partial class ComposerPage : Page
             // The id is escaped because it becomes a path segment relative to the client's base
             // address.
             var document = await owner.client.SendAsync(HttpMethod.Get, Uri.EscapeDataString(id), null, owner.lifetime.Token);
-            owner.knh(document);
+            owner.Render(document);
         }
     }
 
@@ -201,7 +201,7 @@ public sealed partial class ComposerPage : Page
             // Records whether the progress UI was visible and analysis was disabled while the run
             // was in flight. This is sampled after a short delay so the layout has measured the
             // progress control.
-            active = owner.koe() && owner.analysisProgress.ActualWidth > 0 && !owner.analyze.IsEnabled;
+            active = owner.AnalysisWaiting() && owner.analysisProgress.ActualWidth > 0 && !owner.analyze.IsEnabled;
             // Failure and cancel outcomes throw after sampling, so the caller's cleanup path is
             // exercised for each of them.
             if (outcome == "failure") throw new IOException("离线模拟解析失败");
@@ -226,18 +226,18 @@ public sealed partial class ComposerPage : Page
                         var results = new List<object>();
                         // Progress must be in its cleared state before any run, and again after
                         // each outcome, including the failure and cancel ones.
-                        if (!kof()) throw new InvalidOperationException("解析前不应显示进度");
+                        if (!AnalysisIdle()) throw new InvalidOperationException("解析前不应显示进度");
                         foreach (var outcome in new[] { "success", "failure", "cancel" })
                         {
                             var probe = new AnalysisProbe { owner = this, outcome = outcome, active = false };
-                            await knj(probe.RunAsync);
+                            await RunAnalysisAsync(probe.RunAsync);
                             results.Add(new
                             {
                                 outcome = probe.outcome,
                                 active = probe.active,
-                                completed = kof()
+                                completed = AnalysisIdle()
                             });
-                            if (!probe.active || !kof())
+                            if (!probe.active || !AnalysisIdle())
                             {
                                 throw new InvalidOperationException("复刻解析进度状态异常：" + probe.outcome);
                             }
@@ -263,11 +263,11 @@ public sealed partial class ComposerPage : Page
                         node["narration"] = new JsonObject();
                         node["executionPlan"] = new JsonObject();
                         available = true;
-                        knh(JsonSerializer.SerializeToElement(node));
+                        Render(JsonSerializer.SerializeToElement(node));
                         // Each state is confirmed and refreshed, then given a short delay so
                         // bindings settle before the controls are inspected.
                         confirm.IsChecked = true;
-                        kng();
+                        Refresh();
                         await Task.Delay(100);
                         if (Environment.GetEnvironmentVariable("AIVIDEO_TALKING_MATERIALS_PROBE") == "1")
                         {
@@ -310,9 +310,9 @@ public sealed partial class ComposerPage : Page
                             ["text"] = "客户修改的商品介绍",
                             ["voiceId"] = "offline-owned-voice"
                         };
-                        knh(JsonSerializer.SerializeToElement(node));
+                        Render(JsonSerializer.SerializeToElement(node));
                         confirm.IsChecked = true;
-                        kng();
+                        Refresh();
                         await Task.Delay(100);
                         if (!apply.IsEnabled || right.Visibility != Visibility.Visible || !editor.IsEnabled)
                         {
@@ -346,7 +346,7 @@ public sealed partial class ComposerPage : Page
                 }
                 return;
             }
-            await kni(koi);
+            await RunAsync(koi);
         }
     }
 }

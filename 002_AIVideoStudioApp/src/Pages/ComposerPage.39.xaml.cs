@@ -16,14 +16,14 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage:Page
 {
-    private sealed partial class TalkingSettingsSession
+    private sealed partial class WorkflowDialogScope
     {
         internal int PriceCent(string key)
         {
             // An absent or non-integer price throws, and that message reaches the user, so no paid
             // request is sent with a guessed price.
             if(!WorkflowJsonNumbers.TryGetInt32Safe(
-                WorkflowField(Pricing(),key),out var value))
+                WorkflowField(Quote(),key),out var value))
                 throw new InvalidOperationException(
                     "费用尚未加载，请刷新后再试。");
             return value;
@@ -41,7 +41,7 @@ public sealed partial class ComposerPage:Page
             // The page inputs must still produce the signature captured at open time, and an
             // existing workflow must have been created from that same signature; a workflow with
             // no id only needs the first check.
-            return CurrentInputSignature()==inputSignature
+            return MaterialSignature()==inputSignature
                 && (WorkflowId().Length==0
                     || WorkflowText(WorkflowField(current,"constraints"),
                         "clientInputSignature")==inputSignature);
@@ -85,7 +85,7 @@ public sealed partial class ComposerPage:Page
             // Joins workflow id, state revision and video price, e.g. "w1|7|1200"; any change to
             // one of them invalidates a previous confirmation.
             return WorkflowId()+"|"+WorkflowText(current,"revision")
-                +"|"+WorkflowText(Pricing(),"videoCent");
+                +"|"+WorkflowText(Quote(),"videoCent");
         }
 
         internal void RefreshValues()
@@ -112,8 +112,8 @@ public sealed partial class ComposerPage:Page
                     || VideoWorkflowPresentation.CanRetryAnalysis(current)
                     || WorkflowText(current,"state")=="draft")
                 && CurrentWorkflowMatches()
-                && File.Exists(owner.ViewModel.Video.Path)
-                && WorkflowField(Pricing(),"analysisCent").ValueKind
+                && File.Exists(page.ViewModel.Video.Path)
+                && WorkflowField(Quote(),"analysisCent").ValueKind
                     ==JsonValueKind.Number;
             // The analyze button hides once recommendations exist or one is chosen, so paid
             // analysis is not offered again for the same draft.
@@ -121,7 +121,7 @@ public sealed partial class ComposerPage:Page
                 && WorkflowField(current,"recommendations").ValueKind
                     !=JsonValueKind.Array
                 ? Visibility.Visible : Visibility.Collapsed;
-            analyze.Content="分析三套方案 · "+PriceText("analysisCent");
+            analyze.Content="分析三套方案 · "+Price("analysisCent");
             editor.IsEnabled=hasChoice && editable && !busy && !uncertain;
             voices.IsEnabled=!busy && !uncertain && editable;
             theme.IsEnabled=available && !busy && !uncertain;
@@ -139,7 +139,7 @@ public sealed partial class ComposerPage:Page
                 && SelectedVoiceId().Length>0
                 && CurrentWorkflowMatches();
             measure.Content=ready ? "已测时 · 直接复用音轨"
-                : "试听并测时 · "+PriceText("audioCent");
+                : "试听并测时 · "+Price("audioCent");
             var measured=WorkflowField(
                 WorkflowField(current,"speechTiming"),"measuredSeconds");
             var reference=WorkflowField(
@@ -160,7 +160,7 @@ public sealed partial class ComposerPage:Page
                         : $" · 超出 {Math.Max(0d,measuredSeconds-referenceSeconds):0.00} 秒，请缩短文案")
                 : "配音待测时 · 修改文案或音色后需重新试听";
             if(ready)
-                quoteText.Text=$"最终视频 {WorkflowText(current,"durationSeconds")} 秒 · {PriceText("videoCent")}\n当前配音已付费，生成时复用，不再收取配音费。";
+                quoteText.Text=$"最终视频 {WorkflowText(current,"durationSeconds")} 秒 · {Price("videoCent")}\n当前配音已付费，生成时复用，不再收取配音费。";
             else
                 quoteText.Text=QuoteBlockedHint(false,matches,measured,
                     reference);
@@ -169,7 +169,7 @@ public sealed partial class ComposerPage:Page
             ToolTipService.SetToolTip(quoteText,quoteText.Text);
             ToolTipService.SetToolTip(confirm,quoteText.Text);
             confirm.IsEnabled=ready && !busy && !uncertain;
-            confirm.Content=ready ? "确认视频费用 "+PriceText("videoCent")
+            confirm.Content=ready ? "确认视频费用 "+Price("videoCent")
                 : "确认最终视频报价";
             // While a recommendation edit exists, applying also needs backend edit support, so the
             // edit is not dropped silently.
@@ -180,7 +180,7 @@ public sealed partial class ComposerPage:Page
             history.IsEnabled=!busy;
             reload.IsEnabled=!busy;
             reload.Visibility=!available || voices.Items.Count<=0
-                || WorkflowField(Pricing(),"videoCent").ValueKind
+                || WorkflowField(Quote(),"videoCent").ValueKind
                     !=JsonValueKind.Number
                 ? Visibility.Visible : Visibility.Collapsed;
             voices.PlaceholderText=busy ? "正在读取音色…"
@@ -315,7 +315,7 @@ public sealed partial class ComposerPage:Page
             // message.
             if(busy || lifetime.IsCancellationRequested)
                 return;
-            if(!CurrentAccountStillMatches())
+            if(!SameAccount())
             {
                 status.Text="账号已变化，请重新打开口播设置。";
                 return;
@@ -328,7 +328,7 @@ public sealed partial class ComposerPage:Page
                 // Checked again after the awaited work because the account can change while a paid
                 // request is in flight; the result is then reported as an error instead of
                 // silently accepted.
-                if(!CurrentAccountStillMatches())
+                if(!SameAccount())
                     throw new InvalidOperationException(
                         "账号已变化，请重新打开设置。");
             }
@@ -356,7 +356,7 @@ public sealed partial class ComposerPage:Page
             HttpMethod? method=null)
         {
             lifetime.Token.ThrowIfCancellationRequested();
-            if(!CurrentAccountStillMatches())
+            if(!SameAccount())
                 throw new InvalidOperationException(
                     "账号已变化，请重新打开设置。");
             // Set before the request goes out and cleared only by RenderWorkflow, so a request
@@ -397,7 +397,7 @@ public sealed partial class ComposerPage:Page
             // expectedStateRevision lets the server reject the patch when the workflow changed
             // since it was last rendered.
             var response=await SendAsync("",
-                new{expectedStateRevision=StateRevision(),narration=body},
+                new{expectedStateRevision=Revision(),narration=body},
                 HttpMethod.Patch);
             RenderWorkflow(response);
         }
@@ -496,9 +496,9 @@ public sealed partial class ComposerPage:Page
                 await SaveNarrationAsync();
                 status.Text="正在合成所选音色并测量实际时长…";
                 var response=await SendAsync("audio",new{
-                    expectedStateRevision=StateRevision(),
+                    expectedStateRevision=Revision(),
                     priceCent=price,
-                    requestKey=WorkflowId()+"-speech-"+StateRevision()});
+                    requestKey=WorkflowId()+"-speech-"+Revision()});
                 RenderWorkflow(response);
             });
         }
@@ -517,7 +517,7 @@ public sealed partial class ComposerPage:Page
                 // file while a repeat listen at the same revision plays the cached copy without
                 // downloading.
                 var output=Path.Combine(folder,
-                    WorkflowId()+"-"+StateRevision()+".mp3");
+                    WorkflowId()+"-"+Revision()+".mp3");
                 if(!File.Exists(output))
                 {
                     using var request=new HttpRequestMessage(HttpMethod.Get,

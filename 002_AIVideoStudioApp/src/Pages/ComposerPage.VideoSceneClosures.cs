@@ -1,0 +1,25 @@
+using AIVideoStudio.Core.Services;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+
+namespace AIVideoStudio.App.Pages;
+
+// Captured state of the release-feature tip (.35.xaml.cs zm, its tip built in .56.xaml.cs) and the
+// scene dialog's text rows (.35.xaml.cs zr).
+public sealed partial class ComposerPage
+{
+    private sealed partial class zm
+    {
+        public ComposerPage kkm = null!;
+        public TeachingTip tip = null!;
+        public ReleaseFeature feature = null!;
+        public bool accessories;
+        public bool needsReferenceMode;
+        public Control target = null!;
+    }
+
+    private sealed partial class zr
+    {
+        private static TextBlock SceneText(string? text) => new() { Text = text ?? "", TextWrapping = TextWrapping.Wrap };
+    }
+}
