@@ -88,8 +88,7 @@ public sealed partial class ComposerPage : Page
                         // The path is null until ToggleBackgroundAsync finishes loading it, so a
                         // double-tap before then does nothing.
                         if (ct.IsCancellationRequested || string.IsNullOrWhiteSpace(selectedBackgroundPreviewPath)) return;
-                        OpenManagedLocation(selectedBackgroundPreviewPath,
-                            Path.GetDirectoryName(Path.GetFullPath(selectedBackgroundPreviewPath)), "", "zenrato-studio");
+                        _ = kgz(selectedBackgroundPreviewPath);
                     };
                 }
                 var border = new Border

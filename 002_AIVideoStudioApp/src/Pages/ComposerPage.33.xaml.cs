@@ -354,7 +354,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
-    private sealed class AccountScope
+    private sealed partial class AccountScope
     {
         public CancellationTokenSource lifetime;
         public string token;

@@ -23,6 +23,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
+    private sealed partial class AccountScope {
     /// <summary>
     /// Builds the two-column picker inside the shared dialog and returns a deferred download, so
     /// the full image or video is fetched only after the user confirms.
@@ -38,7 +39,7 @@ public sealed partial class ComposerPage
         layout.ColumnDefinitions.Add(new() { Width = new(1, GridUnitType.Star) });
         layout.ColumnDefinitions.Add(new() { Width = new(2, GridUnitType.Star) });
         layout.Children.Add(new StackPanel { Children = { search, products } });
-        Grid.SetColumn(layout.Children[0], 0);
+        Grid.SetColumn((FrameworkElement)layout.Children[0], 0);
         var composer = new StackPanel { Spacing = 10 };
         composer.Children.Add(new TextBlock { Text = "先选商品，再选搭配图", FontWeight = FontWeights.SemiBold });
         var status = new TextBlock { Text = "正在加载分组商品…", Opacity = .8 };
@@ -63,7 +64,7 @@ public sealed partial class ComposerPage
             {
                 await gate.WaitAsync(ct);
                 entered = true;
-                ThrowIfClosed();
+                EnsureSameAccount();
                 // Asset thumbnails are keyed by record id plus payload sha256 and product
                 // thumbnails by garment id plus updated_at, so a changed asset or product gets a
                 // new file instead of a stale cached one.
@@ -80,7 +81,7 @@ public sealed partial class ComposerPage
                 // Checked again after the download because the dialog may have closed or the token
                 // fired while awaiting; setting the image then would touch a dead dialog.
                 ct.ThrowIfCancellationRequested();
-                ThrowIfClosed();
+                EnsureSameAccount();
                 image.Source = await LocalBitmap.LoadAsync(path, 320, ct);
             }
             catch (OperationCanceledException) { }
@@ -130,7 +131,7 @@ public sealed partial class ComposerPage
                 var group = (groupPicker.SelectedItem as ComboBoxItem)?.Tag as string ?? "";
                 var groupQuery = group.Length == 0 ? "" : "&group_id=" + Uri.EscapeDataString(group);
                 var page = await client.SendAsync(HttpMethod.Get, $"garments?limit=30&offset={offset}{groupQuery}", ct: request.Token);
-                ThrowIfClosed();
+                EnsureSameAccount();
                 // A reply that lost the race to a newer request is dropped here.
                 if (generation != productVersion || request.IsCancellationRequested) return;
                 var loaded = page.GetProperty("items").EnumerateArray().Select(x => x.Clone()).ToArray();
@@ -191,7 +192,7 @@ public sealed partial class ComposerPage
             {
                 var loaded = await client.ListAsync($"garments/{Uri.EscapeDataString(g)}/records?kind=ASSET", ct);
                 ct.ThrowIfCancellationRequested();
-                ThrowIfClosed();
+                EnsureSameAccount();
                 // Only assets of the kind this widget needs are kept, and records flagged as
                 // deleted are skipped.
                 records = loaded.Where(r => CatalogText(CatalogPayload(r), "asset_type") == (video ? "VIDEO" : "LOOK_BOARD")
@@ -211,7 +212,7 @@ public sealed partial class ComposerPage
             try
             {
                 var groups = await client.ListAsync("garment-groups", previews.Token);
-                ThrowIfClosed();
+                EnsureSameAccount();
                 foreach (var g in groups) groupPicker.Items.Add(new ComboBoxItem { Content = CatalogText(g, "name"), Tag = CatalogText(g, "group_id") });
             }
             catch (OperationCanceledException) { return; }
@@ -227,7 +228,7 @@ public sealed partial class ComposerPage
         right.Children.Add(moreAssets);
         picker.Children.Add(new ScrollViewer { Content = composer });
         picker.Children.Add(right);
-        Grid.SetColumn(picker.Children[1], 1);
+        Grid.SetColumn((FrameworkElement)picker.Children[1], 1);
         dialog.Content = picker;
         var confirmed = await dialog.ShowAsync() == ContentDialogResult.Primary;
         // Throws if the page's preview scope ended while the dialog was open.
@@ -236,5 +237,6 @@ public sealed partial class ComposerPage
         if (!confirmed || products.SelectedItem is not ListViewItem { Tag: JsonElement })
             throw new OperationCanceledException();
         return ct => client.DownloadAsync(gidSelected, id, ct);
+    }
     }
 }
