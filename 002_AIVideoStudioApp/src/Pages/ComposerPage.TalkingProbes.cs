@@ -5,20 +5,20 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The talking-replica self-check's captures (.38.xaml.cs, behind AIVIDEO_TALKING_REPLICA_PROBE): the
-// dialog as drawn, and what it shows, written beside the self-check's own evidence.
+// The talking dialogs' self-check captures (.38.xaml.cs and .10.cs, behind their probe variables): the
+// dialog as drawn, and what it shows.
 public sealed partial class ComposerPage
 {
-    private static string TalkingProbeDirectory()
+    private static string TalkingProbeDirectory(string name)
     {
-        var directory = Path.Combine(AppPaths.RootDirectory, "talking-replica-probe");
+        var directory = Path.Combine(AppPaths.RootDirectory, name);
         Directory.CreateDirectory(directory);
         return directory;
     }
 
     private async Task CaptureTalkingMaterialsProbeAsync(FrameworkElement surface, MediaPlayerElement referencePreview)
     {
-        var directory = TalkingProbeDirectory();
+        var directory = TalkingProbeDirectory("talking-replica-probe");
         surface.UpdateLayout();
         await Task.Delay(300);
         await SaveElementPngAsync(surface, Path.Combine(directory, "materials.png"));
@@ -31,18 +31,20 @@ public sealed partial class ComposerPage
         }));
     }
 
-    /// <summary>Captures the dialog before and after <paramref name="edit"/> changes the narration, with what <paramref name="snapshot"/> reads each time.</summary>
-    private async Task CaptureTalkingEditorProbeAsync(ContentDialog dialog, FrameworkElement surface, Func<object> snapshot, Action edit)
+    /// <summary>
+    /// Captures the dialog, then runs <paramref name="then"/> (an edit of the narration, or closing
+    /// the dialog) and captures what <paramref name="snapshot"/> reads before and after it.
+    /// </summary>
+    private async Task CaptureTalkingEditorProbeAsync(ContentDialog dialog, FrameworkElement surface, Func<object> snapshot, Action then)
     {
-        var directory = TalkingProbeDirectory();
+        var directory = TalkingProbeDirectory("talking-editor-probe");
         var before = snapshot();
         await SaveElementPngAsync(surface, Path.Combine(directory, "editor-before.png"));
-        edit();
-        // The text change refreshes the dialog on a later pass; the capture waits for it.
-        surface.UpdateLayout();
+        then();
+        // A text change refreshes the dialog on a later pass; the capture waits for it.
         await Task.Delay(300);
         var after = snapshot();
-        await SaveElementPngAsync(surface, Path.Combine(directory, "editor-after.png"));
+        if (surface.IsLoaded) await SaveElementPngAsync(surface, Path.Combine(directory, "editor-after.png"));
         await File.WriteAllTextAsync(Path.Combine(directory, "editor.json"),
             JsonSerializer.Serialize(new { dialog_open = dialog.IsLoaded, before, after }));
     }
