@@ -13,6 +13,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
+    private sealed partial class zy {
     private async Task loadSelectorAsync()
     {
         var data = await client.SendAsync(HttpMethod.Get, "", null, lifetime.Token);
@@ -56,4 +57,5 @@ public sealed partial class ComposerPage
     internal void NarrationCorrectionTest() => editor.Text += "价格改为99元。";
     private bool isSelectedOwnVoice(ComboBoxItem x) => WorkflowText((JsonElement)x.Tag, "voiceId") == ViewModel.SelectedOwnVoiceId;
     private async void tts_Click(object _, RoutedEventArgs __) { await searchSelectableWorkflowsAsync(); }
+    }
 }

@@ -15,7 +15,7 @@ using Windows.Media.Transcoding;
 namespace AIVideoStudio.App.Pages;
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class WorkflowSession
+    private sealed partial class abe
     {
         internal void ResetDraft()
         {

@@ -19,6 +19,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
+    private sealed partial class abe {
     private async void AddProduct_Click(object sender, RoutedEventArgs e) => await RunWorkflowActionAsync(AddProductAsync);
 
     private async void AddExistingImages_Click(object sender, RoutedEventArgs e) => await RunWorkflowActionAsync(AddExistingImagesAsync);
@@ -140,5 +141,6 @@ public sealed partial class ComposerPage : Page
         lifetime.Token.ThrowIfCancellationRequested();
         studio.ViewModel.ApplyVideoWorkflow(current, audio, selectedAudioCent, edit);
         dialog.Hide();
+    }
     }
 }

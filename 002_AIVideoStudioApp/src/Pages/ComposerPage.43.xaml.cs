@@ -13,6 +13,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
+    private sealed partial class abe {
     /// <summary>
     /// Refresh the editable voice list from the API gateway's capability and
     /// voice responses. A gateway failure is reported as an unavailable
@@ -139,5 +140,6 @@ public sealed partial class ComposerPage : Page
         }
         var stored = await StorageFile.GetFileFromPathAsync(path);
         await Windows.System.Launcher.LaunchFileAsync(stored);
+    }
     }
 }

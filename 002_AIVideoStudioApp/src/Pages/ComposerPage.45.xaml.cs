@@ -272,7 +272,7 @@ public sealed partial class ComposerPage : Page
         {
             WhiteModelJobState? job = page._whiteModelJob;
             if (job != null && job.Running)
-                status.Text = job.Status + "（" + DescribeJobElapsed(job) + "，可关闭窗口后台继续）";
+                status.Text = job.Status + "（" + StepElapsedText(job) + "，可关闭窗口后台继续）";
         }
     }
 }

@@ -288,7 +288,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, ICom
 
     private async Task ShowAnalysisProgressProbeAsync()
     {
-        abp probe = new abp();
+        AnalysisProgressCheck probe = new AnalysisProgressCheck();
         probe.directory = Path.Combine(AppPaths.RootDirectory, "analysis-progress-probe");
         Directory.CreateDirectory(probe.directory);
         probe.progress = new VideoAnalysisProgress("正在分析视频并生成方案，请稍候…");
@@ -308,7 +308,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, ICom
         probe.closed = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         probe.dialog.Closed += probe.kxo;
         probe.checks = new List<object>();
-        probe.dialog.Opened += probe.kxr;
+        probe.dialog.Opened += probe.OnDialogOpened;
         // This writes to `probe.directory` under the app root, which is created if needed.
         await probe.dialog.ShowAsync();
     }

@@ -15,8 +15,8 @@ public sealed partial class ComposerPage
     private async Task<VideoIdentityAnswer> RequestVideoIdentityHeadAsync(VideoIdentityRequest request)
     {
         var body = new Microsoft.UI.Xaml.Controls.StackPanel { Spacing = 10, Width = 360 };
-        body.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = request.HasUsableLegacyHead ? $"“{request.SlotName}”是旧参考头像，且当前恰好只有这一张图可用为身份。" : $"“{request.SlotName}”是视频必需的紫色单身份门。", TextWrapping = TextWrapping.Wrap, TextLineHeight = 22 });
-        body.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = request.HasPackageRequirement ? request.PackageRequirement : "请从模特库挑选或上传一张全身 SQ 身份图。保存你的选择时会再次验证格式，失败可继续选择或取消。", Foreground = Tokens.Ink(.72), FontSize = 12, TextWrapping = TextWrapping.Wrap, TextLineHeight = 18 });
+        body.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = request.HasUsableLegacyHead ? $"“{request.SlotName}”是旧参考头像，且当前恰好只有这一张图可用为身份。" : $"“{request.SlotName}”是视频必需的紫色单身份门。", TextWrapping = TextWrapping.Wrap, LineHeight = 22 });
+        body.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = request.HasPackageRequirement ? request.PackageRequirement : "请从模特库挑选或上传一张全身 SQ 身份图。保存你的选择时会再次验证格式，失败可继续选择或取消。", Foreground = Tokens.Ink(.72), FontSize = 12, TextWrapping = TextWrapping.Wrap, LineHeight = 18 });
         var preview = new Microsoft.UI.Xaml.Controls.Image { Width = 180, Height = 180, Stretch = Microsoft.UI.Xaml.Media.Stretch.UniformToFill };
         if (!string.IsNullOrWhiteSpace(request.CurrentPath) && System.IO.File.Exists(request.CurrentPath))
             preview.Source = new BitmapImage(new Uri(request.CurrentPath));
@@ -32,7 +32,7 @@ public sealed partial class ComposerPage
         upload.Click += async (_, _) => { var selected = await PickUploadedVideoIdentityAsync(); if (selected is not (var path, var name)) return; preview.Source = new BitmapImage(new Uri(path)); var badge = LibraryImagePresentation.CreateTypeBadge(LibraryImageType.Head, name ?? "已选身份图"); previewHost.Child = badge; };
         var row = new Microsoft.UI.Xaml.Controls.StackPanel { Orientation = Microsoft.UI.Xaml.Controls.Orientation.Horizontal, Spacing = 10 };
         row.Children.Add(pick); row.Children.Add(upload); body.Children.Add(row);
-        body.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = "取消则中止提交。材料的可用项和问题仍显示在素材面板。", Foreground = Tokens.Ink(.62), FontSize = 12, TextWrapping = TextWrapping.Wrap, TextLineHeight = 18 });
+        body.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = "取消则中止提交。材料的可用项和问题仍显示在素材面板。", Foreground = Tokens.Ink(.62), FontSize = 12, TextWrapping = TextWrapping.Wrap, LineHeight = 18 });
         var confirmLabel = request.HasUsableLegacyHead ? "保存选择并当旧头像用" : "保存身份图并继续";
         // A confirmed dialog without a stored look counts as a cancel. Uploaded images never set
         // _identityLookPreview.
@@ -67,7 +67,7 @@ public sealed partial class ComposerPage
         if (pick.Model is not { } model) return null;
         // Six-view picks use the picked path directly. Other picks are resolved to the image this
         // app uses for that model.
-        var identity = pick.SixView ? pick.Path : await ModelLibraryIdentity.ResolveForAppAsync(model, pick.Path);
+        var identity = pick.SixView ? pick.Path : await ModelLibraryIdentity.ResolveForAppAsync(model, pick.Path, default);
         return string.IsNullOrWhiteSpace(identity) || !ViewModel.VideoIdentityIsSingle ? null : (identity, model.Name);
     }
 
