@@ -163,7 +163,7 @@ public sealed partial class ComposerPage
                 {
                     FastCloudFileSecurity.StopIfUnsafe(await FastCloudFileSecurity.InspectAsync(source.FullName, lifetime.Token));
                     sample?.Delete();
-                    sample = await VoiceSampleExtractor.PrepareSampleAsync(TimeSpan.FromSeconds(start.Value), (int)seconds.Value, cache, lifetime.Token);
+                    sample = await VoiceSampleExtractor.PrepareSampleAsync(source, TimeSpan.FromSeconds(start.Value), (int)seconds.Value, cache, lifetime.Token);
                     await player.PlayItemAsync(FastMediaPlayer.Create(sample.FullName), TimeSpan.Zero);
                     status.Text = "请确认这段是清晰、独立的自己的声音，再上传并保存。";
                     // Estimated cost in cents, at 0.1 per MiB of sample: a 2 MiB sample gives 2 ×

@@ -17,7 +17,7 @@ public partial class ComposerViewModel
     public sealed record ImageScreening(IReadOnlyList<string> Accepted, string ProblemText);
 
     /// <summary>How many images a list took, how many did not fit, and which files could not be read.</summary>
-    public sealed record ImageAppendResult(int Accepted, int DroppedByLimit, IReadOnlyList<string> Unreadable);
+    public sealed partial record ImageAppendResult(int Accepted, int DroppedByLimit, IReadOnlyList<string> Unreadable);
 
     public MediaAssetViewModel Image { get; } = new();
     public ObservableCollection<ExtraImageSlot> ExtraImages { get; } = [];

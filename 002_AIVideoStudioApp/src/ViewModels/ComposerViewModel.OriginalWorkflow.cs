@@ -12,4 +12,9 @@ public partial class ComposerViewModel
     /// </summary>
     public void ApplyVideoWorkflow(JsonElement workflow, string audioMode, int? audioCent, VideoWorkflowRecommendationEdit? edit) =>
         ApplyVideoWorkflow(workflow, audioMode, audioCent ?? 0, null);
+
+    public sealed partial record ImageAppendResult
+    {
+        public bool AnythingAccepted => Accepted > 0;
+    }
 }
