@@ -34,7 +34,7 @@ public sealed partial class ComposerPage
             // A non-empty selection is recovered by POST. An empty one only reloads the picker and
             // asks the user to choose, so no new analysis or dubbing starts.
             if (selectedId().Length > 0)
-                applyWorkflow(await client.SendAsync(HttpMethod.Post, Uri.EscapeDataString(selectedId()) + "/recover", new { }, lifetime.Token));
+                Render(await client.SendAsync(HttpMethod.Post, Uri.EscapeDataString(selectedId()) + "/recover", new { }, lifetime.Token));
             else
             {
                 await loadSelectorAsync();
@@ -51,11 +51,11 @@ public sealed partial class ComposerPage
     {
         // Items whose Tag is not a string are skipped, and so are changes made during a reload.
         if (!rendering && history.SelectedItem is ComboBoxItem { Tag: string id })
-            await rebuildOrKeepEditAsync(async () => applyWorkflow(await client.SendAsync(HttpMethod.Get, Uri.EscapeDataString(id), null, lifetime.Token)));
+            await rebuildOrKeepEditAsync(async () => Render(await client.SendAsync(HttpMethod.Get, Uri.EscapeDataString(id), null, lifetime.Token)));
     }
     internal object state() => new { EditorEnabled = editor.IsEnabled, EditorText = editor.Text, MeasureEnabled = measure.IsEnabled, ApplyEnabled = apply.IsEnabled, Confirmed = confirm.IsChecked, Timing = timing.Text, Quote = quoteText.Text, Width = content.ActualWidth, Height = content.ActualHeight };
     internal void NarrationCorrectionTest() => editor.Text += "价格改为99元。";
-    private bool isSelectedOwnVoice(ComboBoxItem x) => WorkflowText((JsonElement)x.Tag, "voiceId") == ViewModel.SelectedOwnVoiceId;
+    private bool isSelectedOwnVoice(ComboBoxItem x) => WorkflowText((JsonElement)x.Tag, "voiceId") == kmj.ViewModel.SelectedOwnVoiceId;
     private async void tts_Click(object _, RoutedEventArgs __) { await searchSelectableWorkflowsAsync(); }
     }
 }

@@ -64,7 +64,7 @@ public sealed partial class ComposerPage
                         sourceVoice = new
                         {
                             version = 1,
-                            mode = knd() ? "original" : "custom"
+                            mode = UsesOriginalAudio() ? "original" : "custom"
                         },
                         analysisOption = analysisOption ?? "",
                         providerId = Services.Settings.ActiveProviderId,
@@ -122,10 +122,10 @@ public sealed partial class ComposerPage
 
         internal async Task kns()
         {
-            aac upload = new aac { kor = this };
+            MaterialUpload upload = new MaterialUpload { owner = this };
             // The main-window materials must still match what this dialog was opened with, or the
             // uploads below would describe a different video.
-            if (!knc())
+            if (!MatchesInput())
             {
                 throw new InvalidOperationException("主窗口素材已变化，请重新打开设置。"); // "The main-window material changed; open settings again."
             }
@@ -133,37 +133,37 @@ public sealed partial class ComposerPage
             status.Text = "正在解析原片的讲话、动作和商品展示顺序…"; // "Analyzing what the source video says, the actions and product shots..."
             // When a task already exists, only the analysis step is repeated and no materials are
             // uploaded again.
-            if (kmw().Length > 0)
+            if (WorkflowId().Length > 0)
             {
-                knh(await knk("analyze", new
+                Render(await SendAsync("analyze", new
                 {
-                    outputSeconds = kmx(),
-                    analysisCent = kna("analysisCent")
+                    outputSeconds = Revision(),
+                    analysisCent = PriceCent("analysisCent")
                 }, null).ConfigureAwait(continueOnCapturedContext: true));
                 return;
             }
 
             // The confirmed analysis price is captured before any upload so the later comparison
             // detects a change made while uploading.
-            int analysisCent = kna("analysisCent");
+            int analysisCent = PriceCent("analysisCent");
             upload.materials = new List<object>();
             status.Text = "正在准备主窗口素材…"; // "Preparing the main-window materials..."
             // Upload order is identity image first, then outfit images, product images and finally
             // the reference video.
             if (kmj.ViewModel.VideoUsesSpecifiedModel)
             {
-                await upload.kos(kmj.ViewModel.AppearanceImage.Path, "identity", null)
+                await upload.AddAsync(kmj.ViewModel.AppearanceImage.Path, "identity", null)
                     .ConfigureAwait(continueOnCapturedContext: true);
             }
 
             foreach (string item in kmj.ViewModel.AllImagePaths)
             {
-                await upload.kos(item, "outfit", null).ConfigureAwait(continueOnCapturedContext: true);
+                await upload.AddAsync(item, "outfit", null).ConfigureAwait(continueOnCapturedContext: true);
             }
 
             foreach (string item2 in kmj.ViewModel.ProductImagePaths)
             {
-                await upload.kos(item2, "product", null).ConfigureAwait(continueOnCapturedContext: true);
+                await upload.AddAsync(item2, "product", null).ConfigureAwait(continueOnCapturedContext: true);
             }
 
             string path = kmj.ViewModel.Video.Path;
@@ -181,14 +181,14 @@ public sealed partial class ComposerPage
                         .ConfigureAwait(continueOnCapturedContext: true);
                 }
 
-                await upload.kos(tail ?? path, "reference_video", null)
+                await upload.AddAsync(tail ?? path, "reference_video", null)
                     .ConfigureAwait(continueOnCapturedContext: true);
 
                 int num = VideoWorkflowInputs.OutputSeconds("remake", seconds, 5, 4);
                 // Set before the create request so that a failure after sending leaves the task
                 // state marked as unknown rather than absent.
                 uncertain = true;
-                knh(await client.SendAsync(HttpMethod.Post, "", new
+                Render(await client.SendAsync(HttpMethod.Post, "", new
                 {
                     kind = "remake",
                     materials = upload.materials,
@@ -198,7 +198,7 @@ public sealed partial class ComposerPage
                     {
                         slot = 2,
                         version = 1,
-                        mode = knd() ? "original" : "custom",
+                        mode = UsesOriginalAudio() ? "original" : "custom",
                         inputSignature = inputSignature,
                         title = kmj.ViewModel.Title
                     },
@@ -210,15 +210,15 @@ public sealed partial class ComposerPage
                 }, lifetime.Token).ConfigureAwait(continueOnCapturedContext: true));
                 // The analysis price is read again after creating the task; if it moved, analysis
                 // stops here instead of charging a price the user did not confirm.
-                if (kna("analysisCent") != analysisCent)
+                if (PriceCent("analysisCent") != analysisCent)
                 {
                     throw new InvalidOperationException("分析报价已变化，请重新确认。"); // "Analysis pricing changed; confirm again."
                 }
 
                 status.Text = "正在解析原片的讲话、动作和商品展示顺序…"; // "Analyzing what the source video says, the actions and product shots..."
-                knh(await knk("analyze", new
+                Render(await SendAsync("analyze", new
                 {
-                    outputSeconds = kmx(),
+                    outputSeconds = Revision(),
                     analysisCent = analysisCent
                 }, null).ConfigureAwait(continueOnCapturedContext: true));
             }
@@ -237,17 +237,17 @@ public sealed partial class ComposerPage
         internal async Task kny()
         {
             // Applying requires a finished analysis and a ticked confirmation box.
-            if (!kne() || !confirm.IsChecked.GetValueOrDefault())
+            if (!ReadyToGenerate() || !confirm.IsChecked.GetValueOrDefault())
             {
                 throw new InvalidOperationException("请先完成原片解析；自定义音色需试听测时，再确认最终报价。"); // "Finish analyzing the source video first; a custom voice needs a timed preview before the final quote is confirmed."
             }
 
             // The price and revision are captured before the fetch so they can be compared against
             // what the backend now reports.
-            int videoCent = kna("videoCent");
-            int revision = kmx();
+            int videoCent = PriceCent("videoCent");
+            int revision = Revision();
             JsonElement json = await client.SendAsync(HttpMethod.Get,
-                    Uri.EscapeDataString(kmw()), null, lifetime.Token)
+                    Uri.EscapeDataString(WorkflowId()), null, lifetime.Token)
                 .ConfigureAwait(continueOnCapturedContext: true);
             lifetime.Token.ThrowIfCancellationRequested();
             // The backend copy must carry the same revision and the same video price the user
@@ -257,7 +257,7 @@ public sealed partial class ComposerPage
                 WorkflowText(WorkflowField(json, "quote"), "videoCent") !=
                 videoCent.ToString())
             {
-                knh(json);
+                Render(json);
                 confirm.IsChecked = false;
                 throw new InvalidOperationException("任务或报价已更新，请查看并重新确认。"); // "The task or quote changed; review it again before confirming."
             }
@@ -265,12 +265,12 @@ public sealed partial class ComposerPage
             current = json;
             // The checks are rerun against the refreshed task, since voice settings or analysis
             // may differ from the earlier copy.
-            if (!kne())
+            if (!ReadyToGenerate())
             {
                 throw new InvalidOperationException("声音设置或解析结果已变化，请重新核对。"); // "The voice settings or analysis result changed; review them again."
             }
 
-            if (!kmq() || !knc())
+            if (!kmq() || !MatchesInput())
             {
                 throw new InvalidOperationException("账号或主窗口素材已变化，请重新打开设置。"); // "The account or the main-window material changed; open settings again."
             }
@@ -278,7 +278,7 @@ public sealed partial class ComposerPage
             // Cancellation is checked once more right before the view model is changed, so a
             // closed dialog never applies a workflow.
             lifetime.Token.ThrowIfCancellationRequested();
-            kmj.ViewModel.ApplyVideoWorkflow(current, knd() ? "original" : "native", 0, null);
+            kmj.ViewModel.ApplyVideoWorkflow(current, UsesOriginalAudio() ? "original" : "native", 0, null);
             dialog.Hide();
         }
     }

@@ -1,0 +1,32 @@
+using Microsoft.UI.Xaml.Controls;
+
+namespace AIVideoStudio.App.Pages;
+
+// The talking-replica settings dialog (zy): the steps its .40 and Workflow parts call.
+public sealed partial class ComposerPage
+{
+    private sealed partial class zy
+    {
+        // Loading connects, prices and lists the voices, then analyses the source video.
+        private Task kod() => RunAsync(koi);
+
+        // Runs inside the load's own RunAsync, so it shows the analysis progress without a second lock.
+        private Task knz() => analysisProgress.RunAsync(kns);
+
+        private Task searchSelectableWorkflowsAsync() => RunAsync(loadSelectorAsync);
+
+        private string selectedId() => history.SelectedItem is ComboBoxItem { Tag: string id } ? id : "";
+
+        /// <summary>
+        /// Switching to another saved workflow renders it afresh; narration typed into the editor
+        /// and not saved yet stays in the editor.
+        /// </summary>
+        private async Task rebuildOrKeepEditAsync(Func<Task> operation)
+        {
+            var typed = editor.Text;
+            var unsaved = typed != WorkflowText(WorkflowField(current, "narration"), "text");
+            await RunAsync(operation);
+            if (unsaved && editor.IsEnabled) editor.Text = typed;
+        }
+    }
+}
