@@ -58,7 +58,7 @@ public sealed partial class ComposerPage
                 options = new { title = ktg.ViewModel.Title, theme = theme.Text.Trim(), candidateCount = 2, goal = "automatic", targetSeconds = kua() == "background" && firstBackground is not null ? 1 : 3, audio = true, keepDuration = kua() == "extend" },
                 idea = theme.Text.Trim(),
                 referenceCopy = "",
-                mediaModel = kue(),
+                mediaModel = OutputSeconds(),
                 analysisModel = option?.OptionId ?? "",
                 providerId = Services.Settings.ActiveProviderId,
                 resolution = Services.Settings.DefaultVideoResolution,
