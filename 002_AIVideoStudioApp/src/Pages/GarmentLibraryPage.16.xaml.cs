@@ -134,7 +134,7 @@ public sealed partial class GarmentLibraryPage : Page {
         var index = _pending.FindIndex(x => x.Key == request.Key); if (index >= 0) _pending[index] = _pending[index] with { Error = error }; SavePending();
         Message($"查询或提交结果未确认：{error}。保留原任务，不重新生成。", InfoBarSeverity.Warning);
     }
-    async void RecoverClick(object sender, RoutedEventArgs e) => await ShowGenerationProgressAsync();
+    void RecoverClick(object sender, RoutedEventArgs e) => ShowProgressDialog();
     static string TaskStatus(PendingRequest task)=>GarmentGenerationProgress.Status(task.State,task.Operation,task.Error,task.PollingPaused);
     static bool IsTaskPaused(PendingRequest task)=>GarmentGenerationProgress.IsPaused(task.State,task.Error,task.PollingPaused);
     async Task PauseGenerationAsync(PendingRequest task) {

@@ -434,6 +434,7 @@ public sealed partial class GarmentLibraryPage
         button.Click += async (_,_)=>
         {
             if (_garment is null || _client is null) return;
+#if false // a favourites store no file has; the board is saved to the style library as StyleBoardSave (.8.cs) does
             await RunAsync(async ()=>
             {
                 var client = _client;
@@ -446,6 +447,9 @@ public sealed partial class GarmentLibraryPage
                 button.Content="已收藏";
                 if (styles.SelectedIndex == 3) await LoadFavorites();
             });
+#else
+            await RunAsync(() => SaveBoardToStyleLibraryAsync(styleId, boardId, button), true);
+#endif
         };
         return button;
     }

@@ -217,6 +217,7 @@ public sealed partial class GarmentLibraryPage : Page
     }
 #endif
 
+#if false // uncalled; calls ApplyTransparentPreview, which no file declares or describes
     async Task LoadProductImageAsync(string id, Image image, TextBlock loading, string garment, GarmentProductViewLoading.Request? request)
     {
         // Without a request there is no token, so loading and retries cannot be cancelled.
@@ -238,6 +239,7 @@ public sealed partial class GarmentLibraryPage : Page
                 _garment == garment && image.IsLoaded
                 && (request == null || _productViews.IsCurrent(request)));
     }
+#endif
 
     Task<object> PrepareProductImage(string path, CancellationToken ct)
     {

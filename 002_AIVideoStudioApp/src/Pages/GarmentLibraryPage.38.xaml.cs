@@ -146,7 +146,7 @@ public sealed partial class GarmentLibraryPage : Page
             {
                 var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
                 var detail = new Button { Content = task.State == "FAILED" ? "查看失败 / 手动重试" : "查看生成进度", Style = (Style)Resources["GarmentLookSecondaryAction"], HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 150 };
-                detail.Click += async (_, _) => await ShowGenerationProgressAsync();
+                detail.Click += (_, _) => ShowProgressDialog();
                 actions.Children.Add(detail);
                 var more = new MenuFlyout();
                 if (task.State != "FAILED")

@@ -92,6 +92,7 @@ public sealed partial class GarmentLibraryPage : Page
         }
     }
 
+#if false // a progress dialog for another shape of PendingRequest (TaskId, HasMedia, CompanionSources) and a plan-preview flow no file has; the page shows ShowProgressDialog (.32)
     private async Task ShowGenerationProgressAsync()
     {
         if (_demo) { Message("离线任务仅用于界面验收，不查询、不重新生成。", InfoBarSeverity.Informational); return; }
@@ -174,4 +175,5 @@ public sealed partial class GarmentLibraryPage : Page
         }
         finally { timer.Stop(); _progressDialogOpen = false; }
     }
+#endif
 }

@@ -65,7 +65,7 @@ public sealed partial class GarmentLibraryPage : Page
         // including -1 for no selection, gives FEMALE.
         var gender = boardModel?.Gender ?? (StylingGender.SelectedIndex != 1 ? "FEMALE" : "MALE");
         // ToDictionary throws on duplicate style ids, so styles must be distinct.
-        var styleNames = styles.ToDictionary(style => style, style => card.StyleName(style), StringComparer.Ordinal);
+        var styleNames = styles.ToDictionary(style => style, style => StyleName(style), StringComparer.Ordinal);
         var selectedColor = (ProductColorChoice.SelectedItem as ComboBoxItem)?.Content?.ToString() ?? "";
         var total = styles.Length * count;
         StartClientBoardCard(card);

@@ -78,4 +78,15 @@ public sealed partial class GarmentLibraryPage
         owner.UpdateFooter();
         return owner.dialog;
     }
+
+    /// <summary>
+    /// The demo's and the probe's replay of the group-style selection: the per-colour review over a
+    /// recorded preview, as the group flow opens it; the rows left ticked are logged.
+    /// </summary>
+    async Task ReplayGroupSelectionAsync(JsonElement preview)
+    {
+        var chosen = new HashSet<string>(StringComparer.Ordinal);
+        var result = await CreateGroupSelectionDialog(preview, chosen, false, 0).ShowAsync();
+        Services.Logger.Write($"分组选择回放：{result}，选中 {chosen.Count} 项 {string.Join(",", chosen)}");
+    }
 }

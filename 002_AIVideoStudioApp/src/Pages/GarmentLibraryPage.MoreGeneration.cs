@@ -39,7 +39,7 @@ public sealed partial class GarmentLibraryPage
         }
         // Polling runs outside RunAsync, so the page is not held busy for the whole analysis.
         if (submission is not null) await RunSubmissionAsync(async () =>
-        { await PollStylingAnalysisAsync(submission.JobId!); SetEnabled(); });
+        { await PollStylingAnalysisAsync(submission.Operation!); SetEnabled(); });
     }
     /// <summary>
     /// With explicit ids it keeps at most 4 distinct ones that still exist and are not deleted.
@@ -90,6 +90,7 @@ public sealed partial class GarmentLibraryPage
         return (ids.ToArray(), files.ToArray());
     }
 
+#if false // lesser copy of GenerateClientBoardsAsync (.9.cs, the client-side run the page's cards and task list show), for another shape of PendingRequest
     /// <summary>
     /// Submits styles × count boards, up to 3 at a time, for up to 8 rounds within 3 hours. Tasks
     /// that finish are removed, and the rest are tried again in the next round.
@@ -175,6 +176,7 @@ public sealed partial class GarmentLibraryPage
         }
         if (tasks.Length > 0) throw new TimeoutException("搭配图最长等待3小时。");
     }
+#endif
     /// <summary>
     /// Polls unfinished BOARD entries that have an operation key once each and removes those that
     /// reach SUCCEEDED. Errors are logged so one bad entry does not stop the others.
@@ -226,7 +228,7 @@ public sealed partial class GarmentLibraryPage
     {
         try
         {
-            await GenerateClientBoardsAsync(garment, styles, sources, count, card, targetScope);
+            await GenerateClientBoardsAsync(garment, sources, count, card, targetScope, styles);
         }
         catch (OperationCanceledException) { }
         catch (Exception error)
@@ -258,12 +260,15 @@ public sealed partial class GarmentLibraryPage
         {
             // This entry is used only for the confirmation dialog and is not added to _pending
             // here.
+#if false // the confirmation written for another shape of PendingRequest; ConfirmBoardAsync (.32) loads the sources and confirms
             var task = new PendingRequest(garment, "BOARD", AsyncGoodJobCatalog.Board.Code, "-",
                 ClientBoardJobId(styleId, sources, 0, targetScope), null, DateTimeOffset.UtcNow.ToString("O"),
                 "RUNNING", "提交中", null, null, false, styleId, null, 1, ClientBoardOperation(styleId, sources, 0, targetScope), false);
             var loaded = await ClientBoardSourcesAsync(sources);
             clientSources = loaded;
             confirmed = await ConfirmSubmissionAsync(1, _records.Count(x => Text(x, "kind") == "ASSET" && Text(Payload(x), "asset_type") == "PRODUCT_SOURCE"), $"搭配-{GarmentStyleOptions.NameFor(styleId)}", task, model);
+#endif
+            (confirmed, clientSources) = await ConfirmBoardAsync(garment, sources, count, model);
             if (confirmed)
             {
                 // After confirmation it waits for the submission gate, so back-to-back
@@ -299,6 +304,7 @@ public sealed partial class GarmentLibraryPage
         {
             // The random job id makes this entry a one-off placeholder for the total confirmation,
             // not a resumable job.
+#if false // the confirmation written for another shape of PendingRequest; ConfirmStylesAsync (.32) loads the sources and confirms
             var task = new PendingRequest(garment, "BOARD", AsyncGoodJobCatalog.Board.Code, "-",
                 "main_" + Guid.NewGuid().ToString("N"), null, DateTimeOffset.UtcNow.ToString("O"),
                 "INQUIRING", "提交中", null, null, false, "STYLE", null, 0);
@@ -307,6 +313,8 @@ public sealed partial class GarmentLibraryPage
             // Points charged are selected.Length × StyleBoardPoints, which is separate from the
             // per-image total passed alongside.
             confirmed = await ConfirmTotalSubmissionAsync(total, selected.Length * CloudPolicy.StyleBoardPoints, task, model);
+#endif
+            (confirmed, clientSources) = await ConfirmStylesAsync(garment, selected, count, total, model);
             if (confirmed)
             {
                 bool held = await _lifetime.Token.WaitHandle.WaitOneAsync(SubmissionGateDelay());
