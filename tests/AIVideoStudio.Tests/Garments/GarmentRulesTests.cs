@@ -1,4 +1,6 @@
 using System.Security.Cryptography;
+using System.Text.Json;
+using AIVideoStudio.App.Model;
 using AIVideoStudio.Core.Services;
 
 namespace AIVideoStudio.Tests.Garments;
@@ -61,5 +63,18 @@ public class GarmentRulesTests
         Assert.Equal("FEMALE", GarmentStylingPreferences.GetGender(settings, "http://127.0.0.1:2/"));
         settings.CloudAccountEmail = "b@example.com";
         Assert.Equal("FEMALE", GarmentStylingPreferences.GetGender(settings));
+    }
+
+    [Fact]
+    public void OnlyALowFlashReviewOfThisProductAsksForARetouch()
+    {
+        int? Threshold(string review, string garment = "g1") =>
+            QualityReview.LowFlashEconomyThreshold(QualityReview.ReviewObject(JsonDocument.Parse("{\"quality_review\":" + review + "}").RootElement), garment);
+
+        Assert.Equal(QualityReview.FlashEconomyThreshold, Threshold("""{"score_provider":"Flash 经济审查","quality_score":62,"garment_id":"g1"}"""));
+        Assert.Null(Threshold("""{"score_provider":"Flash 经济审查","quality_score":91}"""));
+        Assert.Null(Threshold("""{"score_provider":"Pro","quality_score":40}"""));
+        Assert.Null(Threshold("""{"score_provider":"flash","quality_score":40,"garment_id":"g2"}"""));
+        Assert.Null(QualityReview.ReviewObject(JsonDocument.Parse("{}").RootElement));
     }
 }
