@@ -9,7 +9,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
-    private sealed partial class BatchReview
+    private sealed partial class RecipeBatchSession
     {
         internal void ReuseRecipeClicked(object sender, RoutedEventArgs e)
         {
