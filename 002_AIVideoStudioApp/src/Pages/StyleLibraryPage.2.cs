@@ -419,7 +419,7 @@ public sealed partial class StyleLibraryPage
                     card.Children.Add(new Border { Child = image, Background = new SolidColorBrush(UiColor.FromArgb(255, 255, 255, 255)), CornerRadius = new CornerRadius(8) });
                     card.Children.Add(check);
                     card.Children.Add(Text(item.Saved ? "已在我的搭配品" : CategoryLabel(item.Category), 12));
-                    var sourceIndex = style.Photos.ToList().FindIndex(p => p.PhotoId == item.SourcePhotoId);
+                    var sourceIndex = style.Photos.ToList().FindIndex(p => p.PhotoId == item.PhotoId);
                     // A negative index means the candidate's source photo is no longer in Photos.
                     // Then the source label and the view button are left out.
                     if (sourceIndex >= 0)
