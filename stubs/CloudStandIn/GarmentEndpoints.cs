@@ -500,6 +500,12 @@ internal static class GarmentEndpoints
         return S(look, "record_id");
     }
 
+    /// <summary>A finished image of a recipe batch (style-match): an outfit board of the product; null when the product is not in the library.</summary>
+    internal static string? RecipeImage(Account a, string garment, string style, string batch) =>
+        a.Garments.Any(g => S(g, "garment_id") == garment)
+            ? S(NewRecord(a, garment, "ASSET", "LOOK_BOARD", "", new JsonObject { ["style_id"] = style, ["batch_id"] = batch }, BlankPng(720, 1280)), "record_id")
+            : null;
+
     private static void Styles(Account a, string garment, string batch, int count, string target, string gender, string[] sources)
     {
         var product = Product(a, garment);

@@ -3,7 +3,8 @@
 // library and the style comes from the style library, both read through this host's own API with the
 // caller's token. A matching run finishes when it is read; a product's grades come from the characters
 // its name and colours share with the style's name and description. Recipe batches are made by a test's
-// own POST (the app's submission of one is not in its code); a read moves each image one step on.
+// own POST (the app's submission of one is not in its code); a read moves each image one step on, a
+// finished image being kept as an outfit board record of its product in the garment library.
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
@@ -110,11 +111,11 @@ internal static class StyleMatchEndpoints
             lock (batches) batches[S(batch, "batch_id")] = batch;
             return Results.Json(Snapshot(batch));
         });
-        api.MapGet("/recipe-batches/{id}", (HttpRequest request, string id) => WithBatch(request, id, batch =>
+        api.MapGet("/recipe-batches/{id}", (HttpRequest request, string id) => GarmentEndpoints.With(request, library => WithBatch(request, id, batch =>
         {
-            Step(batch);
+            Step(batch, library);
             return Results.Json(Snapshot(batch));
-        }));
+        })));
         api.MapPost("/recipe-batches/{id}/approve", (HttpRequest request, string id, JsonObject body) => WithBatch(request, id, batch =>
         {
             if (S(batch, "status") != "AWAITING_APPROVAL") return Error(409, "样图尚未全部完成，不能放行。");
@@ -208,15 +209,17 @@ internal static class StyleMatchEndpoints
         };
     }
 
-    /// <summary>A read moves each recipe image one step: READY → SUBMITTED → SUCCEEDED; the batch follows its images.</summary>
-    private static void Step(JsonObject batch)
+    /// <summary>A read moves each recipe image one step: READY → SUBMITTED → SUCCEEDED (FAILED for a product gone from
+    /// the library); the batch follows its images.</summary>
+    private static void Step(JsonObject batch, GarmentEndpoints.Account library)
     {
         foreach (var item in batch["items"]!.AsArray())
             switch (S(item, "state"))
             {
                 case "SUBMITTED":
-                    item!["state"] = "SUCCEEDED";
-                    item["asset_id"] = Guid.NewGuid().ToString("N");
+                    var asset = GarmentEndpoints.RecipeImage(library, S(item, "garment_id"), S(batch, "style_id"), S(batch, "batch_id"));
+                    item!["state"] = asset is null ? "FAILED" : "SUCCEEDED";
+                    item["asset_id"] = asset ?? "";
                     break;
                 case "READY": item!["state"] = "SUBMITTED"; break;
             }

@@ -221,23 +221,27 @@ public sealed partial class StyleLibraryPage : Page
         // The dialog's own height limit is lifted, and MaxHeight above ties it to the window
         // height minus 48 instead.
         dialog.Resources["ContentDialogMaxHeight"] = double.PositiveInfinity;
+        var session = new RecipeBatchSession { page = this, client = MatchClient, batch = batch, expectedVersion = expectedVersion, draft = draft, ct = ct, imageToken = imageToken,
+            displayed = displayed, failedSamples = failedSamples, resultCards = resultCards, resultVersions = resultVersions, sampleCards = sampleCards, sampleVersions = sampleVersions,
+            resultFiles = resultFiles, coverGate = coverGate, resultGate = resultGate, view = view, summary = summary, message = message, samplePanel = samplePanel,
+            refresh = refresh, approve = approve, cancel = cancel, resubmit = resubmit, reuseButton = reuseButton, stop = stop, dialog = dialog };
         var xamlRoot = XamlRoot;
-        xamlRoot.Changed += OnXamlRootChanged;
-        var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(4) };
-        view.FilterChanged += OnFilterChanged;
-        approve.Click += OnApproveClick;
-        stop.Click += OnStopClick;
-        cancel.Click += OnCancelClick;
-        resubmit.Click += OnResubmitClick;
-        reuseButton.Click += OnReuseClick;
-        refresh.Click += OnRefreshClick;
-        timer.Tick += OnTimerTick;
-        view.Retry.Click += OnRetryClick;
-        dialog.PrimaryButtonClick += OnPrimaryButtonClick;
-        dialog.Closing += OnDialogClosing;
+        xamlRoot.Changed += session.RootChanged;
+        var timer = session.timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(4) };
+        view.FilterChanged += session.FilterChanged;
+        approve.Click += session.ApproveClicked;
+        stop.Click += session.StopClicked;
+        cancel.Click += session.CancelClicked;
+        resubmit.Click += session.ResubmitClicked;
+        reuseButton.Click += session.ReuseRecipeClicked;
+        refresh.Click += session.RefreshClicked;
+        timer.Tick += session.TimerTick;
+        view.Retry.Click += session.RetryClicked;
+        dialog.PrimaryButtonClick += session.DialogButtonClick;
+        dialog.Closing += session.DialogClosing;
         // Load the first snapshot before the dialog appears, so it opens with data rather than
         // empty.
-        await RefreshAsync(false);
+        await session.RefreshAsync(false);
         try
         {
             await dialog.ShowAsync();
@@ -246,14 +250,14 @@ public sealed partial class StyleLibraryPage : Page
         {
             // Set closed first so that late handlers and the timer can see the board is gone, then
             // stop polling and cancel pending image loads.
-            closed = true;
+            session.closed = true;
             timer.Stop();
             imageCts.Cancel();
             // Unsubscribe from the window root, because it outlives this dialog and would
             // otherwise keep the handler and this state alive.
-            xamlRoot.Changed -= OnXamlRootChanged;
+            xamlRoot.Changed -= session.RootChanged;
         }
         // The version returned is always the expectedVersion passed in.
-        return (retry, reuse, garment, expectedVersion);
+        return (session.retry, session.reuse, session.garment, expectedVersion);
     }
 }

@@ -102,7 +102,7 @@ public sealed partial class StyleLibraryPage : Page
             // leaves or a product or legacy history is chosen.
             while (!token.IsCancellationRequested)
             {
-                var startup = await ShowRecipeBatchDetailAsync(style, chosen, continuation, token, setupVersion);
+                (bool ResearchContinuation, bool LegacyHistory, string? Product, int Version) startup = await ShowRecipeBatchWorkbenchAsync(style, chosen, setupVersion, continuation, token);
                 setupVersion = startup.Version;
                 if (startup.Product is not null) { openedProduct = startup.Product; break; }
                 if (startup.LegacyHistory) { restoreOriginalStyling = true; break; }

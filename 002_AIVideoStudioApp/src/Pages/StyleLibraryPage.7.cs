@@ -20,7 +20,7 @@ public sealed partial class StyleLibraryPage : Page
 {
     sealed partial class RecipeBatchSession
     {
-        async Task RefreshAsync(bool resume)
+        internal async Task RefreshAsync(bool resume)
         {
             // Bitwise | evaluates every flag without short-circuiting; any busy or armed state, or
             // a closed session, drops the refresh so two requests never overlap.

@@ -18,12 +18,15 @@ public sealed class StylingBatchTests : IDisposable
     {
         await using var standIn = await StandIn.StartAsync();
         var token = (await Account.AccountTests.RegisterAsync(standIn, "styling@example.com")).Token;
+        var garments = new CloudGarmentClient(Http, standIn.BaseUrl, token, null, null);
+        var chosen = new HashSet<string>();
+        foreach (var name in new[] { "衬衫", "长裙", "外套" })
+            chosen.Add((await garments.CreateAsync(name, Guid.NewGuid().ToString(), "UPPER", CancellationToken.None)).GetProperty("garment_id").GetString()!);
         var preview = JsonSerializer.SerializeToElement(new
         {
             planning_price_cent = 20,
-            products = new[] { new { garment_id = "g1", price_cent = 50 }, new { garment_id = "g2", price_cent = 50 }, new { garment_id = "g3", price_cent = 50 } },
+            products = chosen.Select(id => new { garment_id = id, price_cent = 50 }),
         });
-        var chosen = new HashSet<string> { "g1", "g2", "g3" };
         var quote = StylingBatchReview.Quote(chosen.Count, 1, StylingBatchReview.PlanningPrice(preview));
         Assert.Equal(StylingBatchReview.SelectionCost(preview, chosen), quote.SampleCostCent + quote.RemainingCostCent);
         Assert.Equal((50, 100, 40), (quote.SampleCostCent, quote.RemainingCostCent, quote.PlanningCostCent));

@@ -48,14 +48,18 @@ public class StyleMatchTests
     }
 
     [Fact]
-    public async Task ARecipeBatchIsApprovedAfterItsSamplesThenStoppedAndResumed()
+    public async Task ARecipeBatchIsApprovedAfterItsSamplesThenStoppedAndResumedAndItsImagesDownloaded()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
         var token = (await Account.AccountTests.RegisterAsync(standIn, "owner@example.com")).Token;
         var client = new CloudStyleMatchClient(new HttpClient(), standIn.BaseUrl, token);
+        var garments = new CloudGarmentClient(new HttpClient(), standIn.BaseUrl, token, null, null);
+        var ids = new List<string>();
+        foreach (var name in new[] { "衬衫", "长裙", "外套" })
+            ids.Add(Text(await garments.CreateAsync(name, Guid.NewGuid().ToString(), "UPPER", None), "garment_id"));
         using var http = new HttpClient { DefaultRequestHeaders = { Authorization = new("Bearer", token) } };
         var created = await (await http.PostAsJsonAsync(standIn.BaseUrl + "api/style-match/recipe-batches",
-            new { style_id = "s1", garment_ids = new[] { "g1", "g2", "g3" }, sample_count = 1 })).Content.ReadFromJsonAsync<JsonElement>();
+            new { style_id = "s1", garment_ids = ids, sample_count = 1 })).Content.ReadFromJsonAsync<JsonElement>();
         var batch = Text(created, "batch_id");
         string[] States(JsonElement snapshot) => snapshot.GetProperty("items").EnumerateArray().Select(item => Text(item, "state")).ToArray();
 
@@ -73,5 +77,12 @@ public class StyleMatchTests
         await client.RecipeBatchAsync(batch, None);
         var done = await client.RecipeBatchAsync(batch, None);
         Assert.Equal(("SUCCEEDED", 3), (Text(done, "status"), States(done).Count(state => state == "SUCCEEDED")));
+
+        // Each image is a record of its product, read as the workbench reads it.
+        foreach (var item in done.GetProperty("items").EnumerateArray())
+        {
+            using var image = SkiaSharp.SKBitmap.Decode(await garments.DownloadAsync(Text(item, "garment_id"), Text(item, "asset_id"), None));
+            Assert.Equal((720, 1280), (image.Width, image.Height));
+        }
     }
 }
