@@ -272,7 +272,7 @@ public sealed partial class StyleLibraryPage : Page
                 {
                     try
                     {
-                        var result = await ModelIdentityLookPicker.PickAsync(XamlRoot, singlePerson: true, title: "选择封面人物（公用模特库）");
+                        var result = await ModelIdentityLookPicker.PickAsync(XamlRoot, publicOnly: true, title: "选择封面人物（公用模特库）");
                         // Only a non-empty path that exists on disk is accepted; cancelling the
                         // picker or picking a missing file leaves the current choice as it was.
                         if (result is { Path: { Length: > 0 } } picked && File.Exists(picked.Path))
