@@ -248,7 +248,7 @@ internal static class StyleEndpoints
         }));
         api.MapPut("/styles/{id}", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>
         {
-            foreach (var key in new[] { "name", "description", "style", "styleSubcategory", "outfitCount", "uncertainTolerance", "mode",
+            foreach (var key in new[] { "name", "description", "profileJson", "style", "styleSubcategory", "outfitCount", "uncertainTolerance", "mode",
                 "preferNanoBanana", "nanoPreferred", "nanoApproved", "globalReferences", "descriptionMode", "styleSpecificity",
                 "garmentExpression", "showSummary", "showPoolOnCard", "cardPreviewPhotoId", "excluded", "textExcluded", "photoOrder",
                 "inscriptionExcludedItemIds", "cardBackgroundSource", "selectedBackgroundId" })

@@ -313,7 +313,7 @@ public sealed partial class StyleLibraryPage : Page
         if (_detailHeader != null && _detailActions != null)
         {
             // 标题区独占一整行，保证窗口变窄时标题只换行、不被右侧按钮压窄。
-            Grid.SetColumnSpan(_detailHeader.Children[0], 2);
+            Grid.SetColumnSpan((FrameworkElement)_detailHeader.Children[0], 2);
             Grid.SetColumn(_detailActions, 0);
             Grid.SetRow(_detailActions, 1);
             Grid.SetColumnSpan(_detailActions, 2);
@@ -329,7 +329,7 @@ public sealed partial class StyleLibraryPage : Page
             ? new GridLength(1, GridUnitType.Star)
             : new GridLength(Math.Clamp(ActualWidth * .28, 260, 360));
         _detailGrid.ColumnDefinitions[1].Width = single ? new GridLength(0) : new GridLength(1, GridUnitType.Star);
-        Grid.SetRow(_detailGrid.Children[0], single ? 1 : 0);
+        Grid.SetRow((FrameworkElement)_detailGrid.Children[0], single ? 1 : 0);
         Grid.SetColumn(_detailResults, single ? 0 : 1);
         Grid.SetRow(_detailResults, 0);
         var photoHeight = single ? 280 : 400;
@@ -640,7 +640,7 @@ public sealed partial class StyleLibraryPage : Page
         await SafeAction(() =>
         {
             _ = UpsertPolicyAsync(currentStyle.StyleId, AccessoryPolicy.Create(name.Text, (string?)category.SelectedItem, prompt.Text, scene.Text, action == ContentDialogResult.Primary
-                ? AccessoryDescriptionMode.AiAnalysis : AccessoryDescriptionMode.UserProvided, (int)weight.Value), "保存穿搭参考");
+                ? AccessoryDescriptionMode.AiAnalysis : AccessoryDescriptionMode.UserProvided, weight.Value), "保存穿搭参考");
             Status.Text = "穿搭参考已保存；历史不会自动改变。";
             return Task.CompletedTask;
         }, "保存穿搭参考");

@@ -3,7 +3,7 @@ using System.Text.Json;
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>The user's settings, kept as settings.json under the data folder (see <see cref="SettingsStore"/>).</summary>
-public sealed class AppSettings
+public sealed partial class AppSettings
 {
     // Cloud backend and the signed-in account.
     public string? CloudBaseUrl { get; set; }
