@@ -1,3 +1,5 @@
+using AIVideoStudio.Core.Services;
+
 namespace AIVideoStudio.App;
 
 public static partial class Services
@@ -18,4 +20,10 @@ public static partial class Services
     /// </summary>
     public static string ExplainResponse(HttpRequestException error, string description, string pendingHint) =>
         $"{description}失败：{error.Message}" + ((int?)error.StatusCode >= 500 ? " " + pendingHint : "");
+
+    /// <summary>The team's renderer named in the settings (its stand-in here); null when none is set.</summary>
+    public static RendererEndpoint? CreateRenderer() =>
+        Uri.TryCreate(Settings.RendererBaseUrl, UriKind.Absolute, out var address)
+            ? new RendererEndpoint(address, Path.Combine(AppPaths.RootDirectory, "renderer-output"))
+            : null;
 }

@@ -728,7 +728,7 @@ public sealed partial class StyleLibraryPage : Page
         void dismiss(object sender, RoutedEventArgs _) => ((Popup)((Button)sender).Tag!).IsOpen = false;
         // Queued onto the dispatcher so the panel's click handler returns first. If the clicked
         // button has no style as its DataContext, the first style is used.
-        void select(object sender, RoutedEventArgs _) => DispatcherQueue.TryEnqueue(() => _ = UploadCompanionAsync(((Button)sender).DataContext as StyleLibraryStyle ?? styles[0]));
+        void select(object sender, RoutedEventArgs e) => DispatcherQueue.TryEnqueue(() => _ = UploadCompanionAsync(((Button)sender).DataContext as StyleLibraryStyle ?? styles[0]));
         Popup popup = ViewKit.Panel(Background!, "选择配件风格", 620, hint, scroll, error,
             ViewKit.Footer(dismiss, ("关闭", ViewKit.ButtonStyle.Secondary)));
         ViewKit.ApplyPanelButtonClicks(popup, select);
