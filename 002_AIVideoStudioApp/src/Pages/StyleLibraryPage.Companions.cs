@@ -15,9 +15,6 @@ public sealed partial class StyleLibraryPage : Page
     Dictionary<string, List<StyleLibraryAccessory>>? _galleries;
     string? _gallerySnapshot;
 
-    // A public board's menu entry still to be generated after the kinds above have run.
-    sealed record CompanionBatchWork(string StyleId, string Slug);
-
     // Keeps the candidate in its job's gallery; its name labels the result.
     async Task<string> ApplyStyleAsync(OutputCandidate candidate)
     {
@@ -36,12 +33,13 @@ public sealed partial class StyleLibraryPage : Page
         return string.Join("、", saved);
     }
 
+    // Menu items still waiting for their image: each reference picture is sent as a companion
+    // task, one after another at the job interval.
     async Task GenerateBatchCompanionMenusAsync(List<CompanionBatchWork> works, CancellationToken ct)
     {
         foreach (var work in works)
         {
-            var source = await _client!.CreateCompanionPublicAddTaskAsync(work.StyleId, work.Slug, ct);
-            await _client.WaitStyleJobAsync(source.JobId, ct);
+            await _client!.CreateCompanionLookGapTaskAsync(await _client.UploadGenerationImageAsync(work.ReferencePath, ct), ct);
             CheckSyntax();
             await Task.Delay(CloudStyleJobPolicy.StartIntervalMilliseconds, ct);
         }
