@@ -238,7 +238,7 @@ public sealed partial class StyleLibraryPage : Page
                 if (submitting) return;
                 var deferral = d.GetDeferral(); deferral.Complete();
             };
-            dialog.PrimaryButtonClick += async (_, args) =>
+            dialog.PrimaryButtonClick += async (sender, args) =>
             {
                 // Clicks are ignored once submitted or while submitting. A new request needs at
                 // least one checked photo.
