@@ -377,15 +377,10 @@ public sealed partial class ComposerPage
         elapsedTimer.Start();
 
         // ---- The manager's own steps: slots, library list, photo preview, action packs ----
-        void LoadSelectionFromSlots()
-        {
-            selected.Clear();
-            selected.AddRange(ViewModel.CaptureFixedActions().Where(id => id.Length > 0).Distinct());
-        }
+        // The slot reading and the confirm button are the dialog state's (.45.xaml.cs).
+        void LoadSelectionFromSlots() => new WhiteModelDialogState { page = this, selected = selected }.LoadSelectedActions();
 
-        // With nothing ticked, confirming clears all three slots.
-        void RefreshSlots() =>
-            confirm.Content = selected.Count == 0 ? "清空槽位" : $"确认 · 按勾选顺序填入 {selected.Count} 个槽位";
+        void RefreshSlots() => new WhiteModelDialogState { confirm = confirm, selected = selected }.UpdateConfirm();
 
         void ApplyFilter(bool resetPager)
         {

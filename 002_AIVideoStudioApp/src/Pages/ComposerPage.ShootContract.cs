@@ -12,12 +12,12 @@ public sealed partial class ComposerPage
     {
         fixedActions = Array.Empty<PhotoFixedActionSource>();
         if (ViewModel.CaptureLibraryActionMatchCount() > 0) return false;
-        var library = PhotoWhiteModelStore.ListLibrary(null);
-        fixedActions = ViewModel.CaptureFixedActions()
-            .Select((id, slot) => (Shot: slot + 1, Entry: library.FirstOrDefault(entry => entry.Id == id)))
-            .Where(action => action.Entry is not null)
-            .Select(action => new PhotoFixedActionSource(action.Shot, action.Entry!.Id, action.Entry.Name, action.Entry.Path!, "", false))
-            .ToArray();
+        var actions = new List<PhotoFixedActionSource>();
+        var slots = ViewModel.CaptureFixedActions();
+        for (var slot = 0; slot < slots.Count; slot++)
+            if (PhotoFixedActionCatalog.TryResolve(slots[slot], out var name, out var path))
+                actions.Add(new PhotoFixedActionSource(slot + 1, slots[slot], name, path, "", false));
+        fixedActions = actions;
         return true;
     }
 }
