@@ -224,7 +224,7 @@ public sealed partial class ComposerPage:Page
                     IsChecked=choice.Id==selectedId,
                     HorizontalAlignment=HorizontalAlignment.Stretch
                 };
-                radio.Checked+=(sender,e)=>OnChoiceChecked(choice);
+                radio.Checked+=async(sender,e)=>await ChooseRecommendationAsync(choice);
                 choiceRadios.Add(radio);
                 var editButton=new Button
                 {
@@ -233,7 +233,7 @@ public sealed partial class ComposerPage:Page
                     HorizontalAlignment=HorizontalAlignment.Stretch
                 };
                 editButtons.Add(editButton);
-                editButton.Click+=(sender,e)=>OnEditChoice(choice);
+                editButton.Click+=async(sender,e)=>await EditRecommendationAsync(choice.Id);
                 var row=new StackPanel{Spacing=4};
                 row.Children.Add(radio);
                 row.Children.Add(editButton);
@@ -264,7 +264,7 @@ public sealed partial class ComposerPage:Page
                 RefreshValues();
                 return;
             }
-            await RunOperationAsync(()=>SelectRecommendationCoreAsync(id));
+            await RunOperationAsync(()=>SelectAndQuoteAsync(id));
         }
 
         internal void RenderWorkflow(JsonElement value)

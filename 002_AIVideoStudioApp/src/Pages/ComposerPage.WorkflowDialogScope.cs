@@ -14,29 +14,6 @@ public sealed partial class ComposerPage
         private static TextBlock CreateText(string text, double size) =>
             new() { Text = text, FontSize = size, TextWrapping = TextWrapping.Wrap };
 
-        /// <summary>Re-checking the plan already chosen, or a check made while rendering, sends nothing.</summary>
-        internal async void OnChoiceChecked(VideoWorkflowChoice choice)
-        {
-            if (rendering || choice.Id == WorkflowText(current, "selectedRecommendationId")) return;
-            await SelectRecommendationAsync(choice.Id);
-        }
-
-        internal async void OnEditChoice(VideoWorkflowChoice choice) => await RunOperationAsync(async () =>
-        {
-            var edit = await page.EditOriginalPlanAsync(dialog, EditFor(choice), lifetime.Token, false);
-            if (edit is null) return;
-            recommendationEdits[choice.Id] = edit;
-            RenderChoices();
-            // An edit of the chosen plan changes what the confirmed price covers.
-            if (choice.Id == WorkflowText(current, "selectedRecommendationId")) confirm.IsChecked = false;
-            status.Text = recommendationEditing
-                ? "方案已保存到当前窗口，引用时会同步到后台。实际口播仍以口播文案为准。"
-                : "方案已保存到当前窗口；后台尚未加载方案编辑支持，暂不能引用编辑后的方案。";
-        });
-
-        internal async Task SelectRecommendationCoreAsync(string id) =>
-            RenderWorkflow(await SendAsync("recommendation", new { expectedStateRevision = Revision(), recommendationId = id }));
-
         /// <summary>
         /// Uploads the main window's materials and creates the draft with the theme; the server
         /// answers with three recommended plans. An existing draft is analysed again without uploads.
@@ -53,24 +30,19 @@ public sealed partial class ComposerPage
             }
             status.Text = "正在准备主窗口素材…";
             var materials = new List<object>();
-            async Task AddAsync(string? path, string role)
-            {
-                if (!File.Exists(path)) return;
-                var uploaded = await client.UploadAsync(path, role, lifetime.Token);
-                materials.Add(new { role, assetId = WorkflowText(uploaded, "assetId") });
-            }
             var model = page.ViewModel;
-            if (model.VideoUsesSpecifiedModel) await AddAsync(model.AppearanceImage.Path, "identity");
-            foreach (var path in model.AllImagePaths) await AddAsync(path, "outfit");
-            foreach (var path in model.ProductImagePaths) await AddAsync(path, "product");
-            await AddAsync(model.Video.Path, "reference_video");
+            if (model.VideoUsesSpecifiedModel) await AppendWorkflowMaterial(materials, model.AppearanceImage.Path ?? "", "identity");
+            foreach (var path in model.AllImagePaths) await AppendWorkflowMaterial(materials, path, "outfit");
+            foreach (var path in model.ProductImagePaths) await AppendWorkflowMaterial(materials, path, "product");
+            await AppendWorkflowMaterial(materials, model.Video.Path ?? "", "reference_video");
             var creationTheme = theme.Text.Trim();
             uncertain = true;
+            // Created as the dialog's quote was priced: a remake of the reference video's length.
             var created = await client.SendAsync(HttpMethod.Post, "", new
             {
-                kind = "talking",
+                kind = "remake",
                 materials,
-                outputSeconds = VideoWorkflowInputs.OutputSeconds("talking", model.Video.Info?.DurationSeconds ?? 0, 5, 4),
+                outputSeconds = VideoWorkflowInputs.OutputSeconds("remake", model.Video.Info?.DurationSeconds ?? 0, 5, 4),
                 options = new { theme = creationTheme },
                 constraints = new { clientInputSignature = inputSignature, creationTheme },
                 analysisOption = analysisOption ?? "",
