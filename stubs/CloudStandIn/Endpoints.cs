@@ -23,6 +23,7 @@ internal static class Endpoints
         GenerationEndpoints.Map(app);
         VideoEndpoints.Map(app);
         VideoEndpoints.MapComposerPage(app);
+        VideoEndpoints.MapSpeechQuote(app);
         OutfitEndpoints.Map(app);
         ProductVideoEndpoints.Map(app);
         OotdVideoEndpoints.Map(app);

@@ -39,7 +39,7 @@ public sealed partial class ComposerPage : Page
         var referencePreview = new MediaPlayerElement { AreTransportControlsEnabled = true, AutoPlay = false, Stretch = Stretch.Uniform };
         referencePreview.SetMediaPlayer(referencePlayer);
         if (File.Exists(ViewModel.Video.Path)) referencePlayer.Source = MediaSource.CreateFromUri(FileUri(ViewModel.Video.Path));
-        var materialPreview = new Expander { Header = "人物、商品与参考视频", Content = WorkflowMaterialsPreview(referencePreview, persistChanges: true, inline: true), HorizontalAlignment = HorizontalAlignment.Stretch, HorizontalContentAlignment = HorizontalAlignment.Stretch };
+        var materialPreview = new Expander { Header = "人物、商品与参考视频", Content = WorkflowMaterialsPreview(referencePreview, compact: true), HorizontalAlignment = HorizontalAlignment.Stretch, HorizontalContentAlignment = HorizontalAlignment.Stretch };
         var workspace = new Microsoft.UI.Xaml.Controls.Grid { ColumnSpacing = 24, RowSpacing = 16 };
         workspace.ColumnDefinitions.Add(new ColumnDefinition { Width = compact ? new GridLength(1, GridUnitType.Star) : new GridLength(260) });
         if (!compact) workspace.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -159,6 +159,115 @@ public sealed partial class ComposerPage : Page
             analyze.IsEnabled = false; measure.IsEnabled = false; reload.IsEnabled = false; recover.IsEnabled = false; analysisProgress.Start();
             try { await Recover(optionRow: row); } catch (Exception ex) { status.Text = ex.Message; } finally { if (analyze.XamlRoot is not null) analysisProgress.Stop(); analyze.IsEnabled = true; measure.IsEnabled = true; reload.IsEnabled = true; recover.IsEnabled = true; } }; reload.Click += async (_, _) => { if (ViewModel.SelectedExecutionBackend is not { } selectedBackend || !((selectedBackend.Model.IsCloudDefault && ViewModel.AllowsDefaultCloudService) || !ExecutionModelOption.StablePublicServiceIndex.ContainsKey(selectedBackend.Model.Value))) { analyze.IsEnabled = false; measure.IsEnabled = false; reload.IsEnabled = false; status.Text = "当前是私人服务，如果需要切换请在执行方式重新选择公共服务后刷新音色"; return; } reload.IsEnabled = false; analyze.IsEnabled = false; measure.IsEnabled = false; recover.IsEnabled = false; voices.IsEnabled = false; reload.Content = "加载中…"; analysisProgress.Start(); Play(speechPlayer, null); try { await LoadAudio(speechPlayer, "", ""); loadedAudio = ""; SetDisposableResult(listen, null); JsonNode? saved = null; foreach (var candidate in await workflow.RecoverSpeechAsync(ViewModel.Video.Path, Template.Id, workflow: ProductFlowKind.Speech)) if (candidate.TryGetJsonObject("payload", out var payload) && TalkingSpeechPayload.IsValid(payload) && (saved is not JsonObject oldPayload || candidate.JsonIgnoreIfNull("updated_at").CompareTo(oldPayload.JsonIgnoreIfNull("updated_at")) > 0)) saved = payload; if (saved is JsonObject savedPayload) { var text = savedPayload.JsonString("script_text"); if (NormalizedTalkingTextForComparison(text).Length == 0) throw new InvalidOperationException("已合成的口播音频缺少文本且当前报价没有原文字，不能确认旧配音一定对应当前文案。重新加载报价会清除该片段；如要使用旧文件，请先找回或重新合成对应文案。"); editor.Text = TalkingTextRules.ReplaceWeChat(text); if (savedPayload["quote"] is JsonObject q) { current = JsonSerializer.SerializeToElement(q); RenderQuote(current); } else { var typed = await workflow.AnalyzeAsync(ViewModel.Video.Path, Template.Id, workflow: ProductFlowKind.Speech); if (typed.Quote.ValueKind is not JsonValueKind.Null and not JsonValueKind.Undefined) RenderQuote(typed.Quote); } var values = savedPayload.JsonObject("voices") ?? new(); foreach (var id in values.AsObject().Select(pair => pair.Key)) { var containsUnknownLegacyVoices = false; if (voices.Items.OfType<ComboBoxItem>().All(item => item.Tag is not ReferenceAssetSelectionOption option || option.Identity != id)) voices.Items.Add(new ComboBoxItem { Content = $"已保存音色 {id[..Math.Min(8, id.Length)]}…", Tag = ReferenceAssetSelectionOption.Selection(id, "已保存复刻音色"), Foreground = new SolidColorBrush(Microsoft.UI.Colors.Black) }); else if (voices.Items.OfType<ComboBoxItem>().FirstOrDefault(item => item.Tag is ReferenceAssetSelectionOption option && option.IsLegacyUnspecified) is { } legacy) { voices.Items.Remove(legacy); containsUnknownLegacyVoices = true; } if (containsUnknownLegacyVoices) LogManager.LogWarning("复刻讲解历史配置中的未知历史音色不会再被用户选中", origin: GetType().Name); } ((Tag as AcceptableQuote)!).ScriptText = text; measure.IsEnabled = true; var cachedAudio = savedPayload.JsonString("audio_path"); string? cachedSecondary = savedPayload.JsonString("secondary_audio_path"); SelectVoice(savedPayload.JsonString("script_stage") is "rewritten" or "final" ? savedPayload.JsonString("preferred_voice_id") : null); available = false; status.Text = "已恢复；电影感、目标音素、真人 LoRA 或融音需要的合成音频可等报价不比估价高后恢复。"; { var failedTask = WorkflowTaskInfo.Create(savedPayload["failed_task"], false); if (failedTask is not null) SetDisposableResult(listen, null, failedTask); } if (File.Exists(cachedAudio) && NormalizedTalkingTextForComparison(editor.Text) != NormalizedTalkingTextForComparison(text)) { Play(speechPlayer, null); SetDisposableResult(listen, null); current = default; available = false; confirm.IsEnabled = false; confirmationKey = ""; apply.IsEnabled = false; timing.Text = ""; listen.Visibility = Visibility.Collapsed; status.Text = "文案已改，旧配音已停用。"; } else if (File.Exists(cachedAudio)) { apply.IsEnabled = cachedAudio!.StartsWith(workflow.GeneratedRoot, StringComparison.OrdinalIgnoreCase) && new FileInfo(cachedAudio).Length is >= 44 and <= ManagedFileLimits.MaximumSpeechAudioBytes && ReferenceAudio.TryMeasure(cachedAudio, out _, out _); if (!apply.IsEnabled) Play(speechPlayer, null); } else if (!String.IsNullOrWhiteSpace(savedPayload.JsonString("task_id"))) { timing.Text = "正在跟随原始 EvoLink 任务恢复，不会用新的操作重新生成…"; var recovered = await workflow.QuerySpeechAsync(savedPayload.JsonString("task_id")); await PersistAndLoad(savedPayload["quote"], recovered["script_text"]?.GetValue<string>() ?? text, workflow, recovered["audio_path"]?.GetValue<string>() ?? ""); if (!string.IsNullOrWhiteSpace(cachedSecondary)) status.Text += "上一句的已合成后文仍会一起逐句估价；预览同时覆盖，可嵌入视频区间会在两个片段之间均匀接续。"; if (recovered["script_text"]?.GetValue<string>() is { Length: > 0 } latest && NormalizedTalkingTextForComparison(latest) != NormalizedTalkingTextForComparison(editor.Text)) { current = default; confirm.IsEnabled = false; confirmationKey = ""; apply.IsEnabled = false; listen.Visibility = Visibility.Collapsed; timing.Text = ""; status.Text = "文案已改，旧配音已停用。"; } } else { timing.Text = "EvoLink 会短期保存合成音频，但精确任务 ID 只保存在当前电脑这段配置台账里；重新登录或换设备后不能按日期猜取，继续生成会重新消费算力。"; PersistDraft(); } }
                 else { current = default; measure.IsEnabled = true; status.Text = "未发现最近确认的已保存音色"; } UpdateMaterialReview(); } catch (Exception ex) { status.Text = ex.Message; } finally { if (reload.XamlRoot is not null) analysisProgress.Stop(); reload.Content = "重新加载报价和音色"; reload.IsEnabled = true; analyze.IsEnabled = true; measure.IsEnabled = true; voices.IsEnabled = true; recover.IsEnabled = true; } };
+        // The dialog's own steps: they read and change its controls and state above.
+        void PersistDraft()
+        {
+            if (rendering) return;
+            Directory.CreateDirectory(TalkingReferenceDraftStore.Directory);
+            File.WriteAllText(Path.Combine(TalkingReferenceDraftStore.Directory, draftKey + ".json"), new JsonObject
+            {
+                ["signature"] = inputSignature, ["script"] = editor.Text, ["audioSource"] = source.SelectedIndex,
+                ["voice"] = (voices.SelectedItem as ComboBoxItem)?.Tag?.ToString(), ["option"] = analysisOption, ["audio"] = listen.Tag as string,
+            }.ToJsonString());
+        }
+        void DeleteDraft() => File.Delete(Path.Combine(TalkingReferenceDraftStore.Directory, draftKey + ".json"));
+        // The newest draft of these same inputs comes back into the editor.
+        void LoadInitialState()
+        {
+            UpdateSourceHelp();
+            var draft = TalkingReferenceDraftStore.Entries().Select(entry => (entry, saved: JsonNode.Parse(File.ReadAllText(entry.Path)) as JsonObject))
+                .FirstOrDefault(item => item.saved?.JsonString("signature") == inputSignature);
+            if (draft.saved is not { } saved) return;
+            draftKey = draft.entry.Key; analysisOption = saved.JsonString("option");
+            rendering = true; editor.Text = saved.JsonString("script") ?? ""; source.SelectedIndex = saved["audioSource"]?.GetValue<int>() ?? 0; rendering = false;
+            UpdateSourceHelp();
+            status.Text = "已恢复上次未完成的口播文案，请重新加载解析报价并试听测时。";
+        }
+        void RenderQuote(JsonElement quote)
+        {
+            static double Cents(JsonElement value) => value.ValueKind == JsonValueKind.Object
+                ? value.EnumerateObject().Where(field => field.Name.EndsWith("Cent", StringComparison.Ordinal) && field.Value.ValueKind == JsonValueKind.Number).Sum(field => field.Value.GetDouble())
+                : 0;
+            if (initialQuote.ValueKind == JsonValueKind.Undefined) initialQuote = quote.Clone();
+            double price = Cents(quote) / 100, first = Cents(initialQuote) / 100;
+            quoteText.Text = $"视频报价 ¥{price:0.00}" + (Math.Abs(price - first) >= 0.005 ? $"（首次报价 ¥{first:0.00}）" : "");
+            confirm.IsEnabled = current.ValueKind == JsonValueKind.Object;
+            UpdateApplyReadiness();
+        }
+        // Confirming binds to the quote shown now; a new quote needs a new confirmation.
+        void UpdateMaterialReview()
+        {
+            confirmationKey = confirm.IsChecked == true && current.ValueKind == JsonValueKind.Object ? ComposedSpeech.Fingerprint(current) : "";
+            UpdateApplyReadiness();
+        }
+        void UpdateApplyReadiness() => apply.IsEnabled = !busy && available && confirmationKey is { Length: > 0 } key
+            && key == ComposedSpeech.Fingerprint(current) && File.Exists(listen.Tag as string);
+        void UpdateSourceHelp() => sourceHelp.Text = source.SelectedIndex == 0
+            ? "使用原音频会保留原片对白对应的副人物；自定义音色改用下方的复刻音色。"
+            : $"自定义音色：口播改用“{(voices.SelectedItem as ComboBoxItem)?.Content ?? "未选择的音色"}”合成。";
+        void SelectVoice(string? id)
+        {
+            if (voices.Items.OfType<ComboBoxItem>().FirstOrDefault(item => id is not null && item.Tag?.ToString() == id) is not { } item) return;
+            rendering = true; voices.SelectedItem = item; rendering = false;
+        }
+        void SelectHistoryValues(string? source, string? model)
+        {
+            rendering = true;
+            left.Children.OfType<ComboBox>().First(box => box.Name == "TalkingReplicaAudioSource").SelectedIndex = source == "custom" ? 1 : 0;
+            if (ViewModel.ApplicableExecutionModels.FirstOrDefault(option => option.Value == model) is { } backend) ViewModel.SelectedExecutionBackend = backend;
+            rendering = false;
+            UpdateSourceHelp();
+        }
+        // Without a row: lists the speech made earlier for this video (again when forced). With one: picks that speech up.
+        async Task Recover(bool force = false, JsonObject? optionRow = null)
+        {
+            if (optionRow is not null)
+            {
+                var task = optionRow.JsonString("task_id") is { Length: > 0 } taskId ? await workflow.QuerySpeechAsync(taskId) : optionRow;
+                await PersistAndLoad(optionRow["quote"], task.JsonString("script_text") ?? "", workflow, task.JsonString("audio_path") ?? "");
+                return;
+            }
+            if (history.Items.Count > 0 && !force) return;
+            history.Items.Clear();
+            foreach (var row in await workflow.RecoverSpeechAsync(ViewModel.Video.Path, Template.Id))
+                if (row.TryGetJsonObject("payload", out var payload) && TalkingSpeechPayload.IsValid(payload))
+                    history.Items.Add(new ListBoxItem { Content = $"{row.JsonString("updated_at")} {payload.JsonString("script_text")}", Tag = payload });
+            if (history.Items.Count > 0 || force) status.Text = history.Items.Count == 0 ? "没有未完成的复刻讲解。" : $"找到 {history.Items.Count} 条未完成的复刻讲解，可在“继续已有配置”中选择。";
+        }
+        async Task PersistAndLoad(JsonNode? quote, string text, CloudVideoWorkflowClient client, string audio)
+        {
+            rendering = true; editor.Text = TalkingTextRules.ReplaceWeChat(text); rendering = false;
+            if (quote is not null) { current = JsonSerializer.SerializeToElement(quote); RenderQuote(current); }
+            available = File.Exists(audio) && audio.StartsWith(client.GeneratedRoot, StringComparison.OrdinalIgnoreCase);
+            if (available)
+            {
+                await LoadAudio(speechPlayer, audio, ""); loadedAudio = "\u0001" + audio + "\u0002";
+                SetDisposableResult(listen, audio); listen.Visibility = Visibility.Visible;
+            }
+            else timing.Text = "这次合成的口播音频不在本机，请重新“试听并测时”。";
+            PersistDraft(); UpdateApplyReadiness();
+        }
+        // The speech confirmed now must be the one last measured, from files still where they were made.
+        Task<ComposedSpeech> EnsureFreshSpeech(CloudVideoWorkflowClient client, string? material, string label)
+        {
+            if (current.ValueKind != JsonValueKind.Object || listen.Tag is not string audio || !File.Exists(audio))
+                throw new InvalidOperationException(label + "没有与当前文案和音色对应的合成口播，请重新点击“试听并测时”。");
+            if (!audio.StartsWith(client.GeneratedRoot, StringComparison.OrdinalIgnoreCase) || !File.Exists(material))
+                throw new ImmutableWorkflowAssetException(label + "，合成口播或人物素材已被移动或删除。");
+            var voice = (ComboBoxItem)voices.SelectedItem;
+            ReferenceAudio.TryMeasure(audio, out var seconds, out _);
+            return Task.FromResult(new ComposedSpeech(editor.Text.Trim(), voice.Tag?.ToString() ?? "", voice.Content as string ?? "", audio, seconds,
+                source.SelectedIndex == 0 ? "original" : "custom", ViewModel.SelectedExecutionBackend?.DataIdentity ?? "", ComposedSpeech.Fingerprint(current)));
+        }
+        async void LoadHistory() { try { await Recover(); } catch (Exception ex) { status.Text = ex.Message; } }
+        void DialogOpened(ContentDialog sender, ContentDialogOpenedEventArgs args) { sender.Opened -= DialogOpened; LoadHistory(); }
+        void ShowPlanDialog() { if (!dialog.IsLoaded) _ = dialog.ShowAsync(); LoadHistory(); }
+        void DialogClosed(ContentDialog sender, ContentDialogClosedEventArgs args) { speechPlayer.Pause(); returned.TrySetResult(); }
+        void XamlRootChanged(XamlRoot sender, XamlRootChangedEventArgs args)
+        {
+            content.Width = Math.Max(280, Math.Min(920, sender.Size.Width - 148));
+            content.Height = Math.Max(240, Math.Min(640, sender.Size.Height - 220));
+        }
         LoadInitialState();
         try
         {

@@ -12,7 +12,7 @@ namespace AIVideoStudio.Core.Services;
 /// speech for talking videos, the voice library, long-video narration and background music.
 /// Paths given to <see cref="SendAsync"/> are relative to that service.
 /// </summary>
-public sealed class CloudVideoWorkflowClient
+public sealed partial class CloudVideoWorkflowClient
 {
     /// <summary>The model feature that says a saved voice can be reused without cloning again.</summary>
     public const string VolcanoTtsVoiceReuseCapability = "volcano_tts_voice_reuse";
