@@ -174,6 +174,7 @@ public sealed partial class ComposerPage : Page
         // The newest draft of these same inputs comes back into the editor.
         void LoadInitialState()
         {
+            Tag ??= new AcceptableQuote(); // the reload step records the script it recovers on the page's acceptable quote
             UpdateSourceHelp();
             var draft = TalkingReferenceDraftStore.Entries().Select(entry => (entry, saved: JsonNode.Parse(File.ReadAllText(entry.Path)) as JsonObject))
                 .FirstOrDefault(item => item.saved?.JsonString("signature") == inputSignature);
@@ -252,7 +253,7 @@ public sealed partial class ComposerPage : Page
         {
             if (current.ValueKind != JsonValueKind.Object || listen.Tag is not string audio || !File.Exists(audio))
                 throw new InvalidOperationException(label + "没有与当前文案和音色对应的合成口播，请重新点击“试听并测时”。");
-            if (!audio.StartsWith(client.GeneratedRoot, StringComparison.OrdinalIgnoreCase) || !File.Exists(material))
+            if (!audio.StartsWith(client.GeneratedRoot, StringComparison.OrdinalIgnoreCase) || (!string.IsNullOrEmpty(material) && !File.Exists(material)))
                 throw new ImmutableWorkflowAssetException(label + "，合成口播或人物素材已被移动或删除。");
             var voice = (ComboBoxItem)voices.SelectedItem;
             ReferenceAudio.TryMeasure(audio, out var seconds, out _);
