@@ -191,7 +191,7 @@ public sealed partial class StyleLibraryPage : Page
                     var root = new Border { CornerRadius = new CornerRadius(8), BorderThickness = new Thickness(1), BorderBrush = Brush("DividerStrokeColorDefaultBrush"), Background = Brush("LayerFillColorDefaultBrush"), Padding = new Thickness(8), Visibility = Visibility.Collapsed };
                     var panel = new StackPanel { Spacing = 6 };
                     root.Child = panel;
-                    var image = new Image { Height = int.Clamp(Orientation(outfit) == "landscape" ? 120 : Orientation(outfit) == "square" ? 150 : 170, 120, 170), Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform, Opacity = .55 };
+                    var image = new Image { Height = int.Clamp(GeneratedText(outfit, "orientation") == "landscape" ? 120 : GeneratedText(outfit, "orientation") == "square" ? 150 : 170, 120, 170), Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform, Opacity = .55 };
                     // If the section was replaced mid-page, the remaining outfits are not turned
                     // into cards.
                     if (token.IsCancellationRequested) return;
@@ -203,7 +203,7 @@ public sealed partial class StyleLibraryPage : Page
                     var retry = new Button { Content = "重试此图", Visibility = Visibility.Collapsed, MinWidth = 100 };
                     panel.Children.Add(retry);
                     var card = new GeneratedOutfitCard(outfit, root, image, stateText, retry);
-                    var thumb = StylePreview.Thumbnail(image, Services);
+                    var thumb = image;
                     thumb.DoubleTapped += async (_, _) =>
                     {
                         try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = await client.FullImageAsync(outfit), UseShellExecute = true }); }
