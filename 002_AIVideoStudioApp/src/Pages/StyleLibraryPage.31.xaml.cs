@@ -1,4 +1,3 @@
-// LEAD NOTE for s-2: this file (.31, the recipe batch workbench opener) is now joined by helper s-1 in /work/wt/s-1; do not edit it. (The lead removes this line at merge.)
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
