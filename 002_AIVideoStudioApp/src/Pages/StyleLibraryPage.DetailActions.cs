@@ -50,7 +50,9 @@ public sealed partial class StyleLibraryPage : Page
     async Task OpenVisibilityAsync(CancellationToken ct)
     {
         if (_selected is not { } style || ct.IsCancellationRequested) return;
-        await ShowCoverAndPublishAsync(style);
+        // The menu entry 封面与公共风格 opens the dialog of that title, the fuller of the two cover
+        // flows (upload, generate, clear, publish, unpublish).
+        await EditStyleCover(style);
     }
 
     async Task AddAccessoriesAsync(CancellationToken ct)
