@@ -81,7 +81,7 @@ internal static partial class VideoEndpoints
         }));
         app.MapGet(Root + "/voices", () =>
         {
-            var items = Catalogue.Select((label, index) => new { voiceId = "builtin-" + (index + 1), label, state = "ready", owned = false }).ToArray();
+            var items = Catalogue.Select((label, index) => new { id = "builtin-" + (index + 1), voiceId = "builtin-" + (index + 1), name = label, provider = "builtin", label, state = "ready", owned = false }).ToArray();
             return Results.Json(new { voices = items, data = items });
         });
         app.MapGet(Root + "/my-voices", (HttpRequest request) => Results.Json(new

@@ -265,6 +265,21 @@ public sealed partial class ComposerPage : Page
         var confirmationKey = "";
         var loadedAudio = "";
         var audioLock = new SemaphoreSlim(1, 1);
+        // The dialog's own state beside its controls: where it asks before spending, the speech of the last
+        // measurement, the saved draft it picks up again and who resumes the cloud's video tasks.
+        var Host = new TalkingRemakeHost(client.BaseUrl, login ?? "", panel);
+        string? speechAssetToken = "";
+        var speechResultToken = "";
+        var loadingHistory = false;
+        var editingChoices = false;
+        Timer? saveDebounce = null;
+        var timerRequestKey = "";
+        var waitingMeasureKey = "";
+        var recoveryDraft = ReadTalkingRemakeDraft(inputSignature);
+        if (recoveryDraft is not null) draftKey = recoveryDraft.Key;
+        var app = App.ViewModel;
+        var presentation = sharedDialog;
+        JsonElement progress = default; // the scripts a talking command reported; none ran in this dialog yet
         editor.TextChanged += (_, _) =>
         {
             if (speechPlayer.PlaybackSession.PlaybackState != MediaPlaybackState.None)
@@ -879,7 +894,7 @@ public sealed partial class ComposerPage : Page
                         {
                             Name = RowGenerationKey(row, jsonText),
                             Content = (pending ? "待合成配音 · " : "已有配音 · ") + $"{time[..Math.Min(16, time.Length)]} · ¥{AmountYuan(row, "total", "credit_cost")}",
-                            Tag = jsonText.RootElement.Clone()
+                            Tag = jsonText.RootElement.GetRawText()
                         };
                         history.Items.Add(item);
                         if (ReferenceEquals(row, restoreDraft)) restore = item;
@@ -1054,6 +1069,72 @@ public sealed partial class ComposerPage : Page
                 status.Text = ex.Message;
                 apply.IsEnabled = false;
             }
+        }
+
+        // The dialog's own steps: they read and change its controls and state above.
+        static TextBlock Hint(string text, int size) => WorkflowText(text, size);
+        string requestKey() => inputSignature + ":" + ViewModel.WorkflowThemeInput.Trim();
+        string? readVoice() => (voices.SelectedItem as ComboBoxItem)?.Tag is JsonElement voice ? VoiceIdOf(voice) : null;
+        // The measured speech is this plan's script in this voice.
+        string speechFingerprint() => $"{currentRecommendation().Scenario}\n{editor.Text.Trim()}\n{readVoice()}";
+        // Confirming binds to the speech measured and the quote shown now.
+        string confirmationSignature() => $"{speechFingerprint()}\n{loadedAudio}\n{ComposedSpeech.Fingerprint(initialQuote)}";
+        // A version is used only while the dialog's configuration is still made from the main window's materials.
+        bool activeConfigurationMatches(string version) =>
+            version.Length > 0 && current.ValueKind == JsonValueKind.Object && MaterialsKey() == inputSignature;
+        void previewChoice(string id)
+        {
+            if (VideoWorkflowPresentation.GetChoices(current).FirstOrDefault(choice => choice.Id == id) is not { } choice) return;
+            var selected = System.Text.Json.Nodes.JsonNode.Parse(current.GetRawText())!.AsObject();
+            selected["selectedRecommendationId"] = id;
+            current = JsonSerializer.SerializeToElement(selected);
+            var edit = recommendationEdits.GetValueOrDefault(id);
+            details.Text = $"{(edit?.Summary is { Length: > 0 } summary ? summary : choice.Summary)}\n场景：{(edit?.Scene is { Length: > 0 } scene ? scene : choice.Scene)}\n动作：{(edit?.Action is { Length: > 0 } action ? action : choice.Action)}";
+            editingChoices = true;
+            foreach (var radio in choiceRadios) radio.IsChecked = radio.Tag as string == id;
+            choicePicker.SelectedItem = choicePicker.Items.OfType<ComboBoxItem>().FirstOrDefault(item => item.Tag as string == id);
+            editingChoices = false;
+            editor.Text = edit?.Script is { Length: > 0 } script ? script : choice.Script;
+        }
+        void writeCurrentJson()
+        {
+            Directory.CreateDirectory(TalkingReferenceDraftStore.Directory);
+            File.WriteAllText(Path.Combine(TalkingReferenceDraftStore.Directory, draftKey + ".json"), JsonSerializer.Serialize(new TalkingRemakeDraft(
+                inputSignature, timerRequestKey, current.ValueKind == JsonValueKind.Object ? JsonDocument.Parse(current.GetRawText()) : null)));
+        }
+        void DiscardDraft() => File.Delete(Path.Combine(TalkingReferenceDraftStore.Directory, draftKey + ".json"));
+        // Loads the measured speech into the player ahead of 播放, without a message when it can't.
+        void DownloadSpeechPreviewSilently()
+        {
+            if (string.IsNullOrWhiteSpace(speechAssetToken)) return;
+            try { speechPlayer.Source = MediaSource.CreateFromUri(new Uri(AssetUri(speechAssetToken))); }
+            catch (UriFormatException) { }
+        }
+        void cancelWorkflow(object sender, RoutedEventArgs args)
+        {
+            lifetime.Cancel();
+            returned.TrySetResult();
+            dialog.Hide();
+        }
+        void applyAppEvents(XamlRoot sender, XamlRootChangedEventArgs args)
+        {
+            panel.Width = Math.Max(280, Math.Min(920, sender.Size.Width - 148));
+            panel.Height = Math.Max(240, Math.Min(640, sender.Size.Height - 220));
+        }
+        void closedDialogOnly(ContentDialog sender, ContentDialogClosedEventArgs args)
+        {
+            speechPlayer.Pause();
+            returned.TrySetResult();
+        }
+        void dialogOpened(ContentDialog sender, ContentDialogOpenedEventArgs args)
+        {
+            sender.Opened -= dialogOpened;
+            _ = LoadHistoryAsync();
+        }
+        void presentInSharedDialog()
+        {
+            if (!dialog.IsLoaded) _ = dialog.ShowAsync();
+            _ = LoadHistoryAsync();
         }
 
         try

@@ -17,8 +17,12 @@ public sealed class VideoWorkflowSelection
             value.ValueKind == JsonValueKind.Object && value.TryGetProperty(name, out var field) ? field.ToString() : "";
         var canonical = string.Join("\n", Text(schema, "version"), Text(workflow, "workflowId"), Text(workflow, "revision"),
             Text(workflow, "selectedRecommendationId"), (script ?? "").Trim(), voiceId ?? "");
+        Workflow = workflow.ValueKind == JsonValueKind.Undefined ? default : workflow.Clone();
         Version = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(canonical)))[..32].ToLowerInvariant();
     }
 
     public string Version { get; }
+
+    /// <summary>The workflow as it was confirmed.</summary>
+    public JsonElement Workflow { get; }
 }
