@@ -17,16 +17,7 @@ public sealed partial class ComposerPage
 
         private string selectedId() => history.SelectedItem is ComboBoxItem { Tag: string id } ? id : "";
 
-        /// <summary>
-        /// Switching to another saved workflow renders it afresh; narration typed into the editor
-        /// and not saved yet stays in the editor.
-        /// </summary>
-        private async Task rebuildOrKeepEditAsync(Func<Task> operation)
-        {
-            var typed = editor.Text;
-            var unsaved = typed != WorkflowText(WorkflowField(current, "narration"), "text");
-            await RunAsync(operation);
-            if (unsaved && editor.IsEnabled) editor.Text = typed;
-        }
+        // Recovering or opening a saved setup runs like any other step (.37's OnRecoverClick, OnHistoryChanged).
+        private Task rebuildOrKeepEditAsync(Func<Task> operation) => RunAsync(operation);
     }
 }
