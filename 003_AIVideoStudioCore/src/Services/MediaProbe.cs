@@ -31,8 +31,8 @@ public static class MediaProbe
               + double.Parse(duration.Groups[3].Value, CultureInfo.InvariantCulture)
             : 0;
         return size.Success
-            ? new MediaInfo(seconds, int.Parse(size.Groups[1].Value), int.Parse(size.Groups[2].Value))
-            : new MediaInfo(seconds, 0, 0);
+            ? new MediaInfo(seconds, int.Parse(size.Groups[1].Value), int.Parse(size.Groups[2].Value), path)
+            : new MediaInfo(seconds, 0, 0, path);
     }
 
     public static Validation ValidateAgainstLimits(MediaInfo media, MediaLimits limits)
