@@ -39,7 +39,6 @@ public sealed partial class ComposerPage
             editedRecommendations = [];
             uploadedPaths = [];
             readyProviders = [];
-            draftKey = "";
             previewKey = resultPreviewKey = audioUnavailable = "";
 
             mode = new ComboBox { Header = "玩法", ItemsSource = WorkflowModeLabels, SelectedIndex = Math.Max(0, Array.IndexOf(WorkflowModes, target)) };
