@@ -23,7 +23,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    sealed partial class xv
+    sealed partial class CatalogPickerState
     {
         internal string kdn()
         {
@@ -32,37 +32,37 @@ public sealed partial class ComposerPage : Page
 
         internal void kdo()
         {
-            kdl();
+            RebuildSelectionKeys();
             // tasks counts the distinct colour SKUs among the selected images. For example, 5
             // images across 2 colours give 2 tasks.
             var count = selectedBoards.Count; var tasks = selectedBoards.Values
                 .Select(x => CatalogSkuSelection.SkuKey(CatalogText(x, "garment_id"), CatalogText(x, "catalog_sku_color"))).Distinct().Count();
             counts.Text = $"已选 {selectedProducts.Count} 款 · {selectedSkus.Count} 个颜色 SKU · {count} 张图片 · {tasks} 个任务";
-            dialog.SecondaryButtonText = kda.photography ? "使用选中参考（" + count + "）" : kda.productVideo ? "添加选中图片（" + count + " 张）" : (kda.videoBatch ? "准备视频（" + tasks + "个颜色）" : "准备拍照（" + tasks + "个颜色）");
+            dialog.SecondaryButtonText = session.photography ? "使用选中参考（" + count + "）" : session.productVideo ? "添加选中图片（" + count + " 张）" : (session.videoBatch ? "准备视频（" + tasks + "个颜色）" : "准备拍照（" + tasks + "个颜色）");
             // In video-source mode the counts text and button text set above are overwritten.
-            if (kda.videoSources && kdi())
+            if (session.videoSources && SingleVideoModeSelected())
             {
                 counts.Text = $"已选 {selectedProducts.Count} 款 · {selectedSkus.Count} 个颜色 SKU · {count} 张图片；确认后进入视频批量，再添加参考视频。";
                 dialog.SecondaryButtonText = $"准备批量视频（{selectedSkus.Count} 个颜色）";
             }
-            else if (kda.videoSources)
+            else if (session.videoSources)
             {
-                counts.Text = $"已选 {selectedProducts.Count} 款 · {selectedSkus.Count} 个颜色 · {count} 张照片，加入当前{(kda.kcv.ViewModel.IsVideoGroup ? "多人同框" : "穿搭展示视频")}。";
+                counts.Text = $"已选 {selectedProducts.Count} 款 · {selectedSkus.Count} 个颜色 · {count} 张照片，加入当前{(session.page.ViewModel.IsVideoGroup ? "多人同框" : "穿搭展示视频")}。";
                 dialog.SecondaryButtonText = $"添加选中照片（{count}张）";
             }
             // Confirming needs at least one image and no catalogue or material load in progress.
             dialog.IsSecondaryButtonEnabled = count > 0 && !loading && materialLoading == 0;
             // In product-video mode the whole counts text is replaced. In the other modes a second
             // line is appended.
-            if (kda.productVideo)
-                counts.Text = $"已选 {selectedProducts.Count} 款 · {count} 张图片；还可添加 {kdk()} 张（产品视频最多 {4} 张）。";
-            else if (kda.videoSources && !kdi())
-                counts.Text += $"\n{(kda.kcv.ViewModel.IsVideoGroup ? "每张照片对应一位人物" : "同套角度与细节归并，不同完整穿搭按顺序展示")}；当前还可添加 {kdk()} 张。";
-            else if (kda.videoSources)
+            if (session.productVideo)
+                counts.Text = $"已选 {selectedProducts.Count} 款 · {count} 张图片；还可添加 {RemainingCapacity()} 张（产品视频最多 {4} 张）。";
+            else if (session.videoSources && !SingleVideoModeSelected())
+                counts.Text += $"\n{(session.page.ViewModel.IsVideoGroup ? "每张照片对应一位人物" : "同套角度与细节归并，不同完整穿搭按顺序展示")}；当前还可添加 {RemainingCapacity()} 张。";
+            else if (session.videoSources)
                 counts.Text += "\n一个颜色 SKU 是一条商品单元；确认后按顺序与参考视频循环配对。";
-            else if (!kda.photography)
-                counts.Text += $"\n超过{(kda.videoBatch ? kdk() : Math.Min(6, kdk()))}张优先精简细节图，保留搭配、模特和正背面颜色图。{(kda.videoBatch? "\n同款同颜色图片合并为参考，不同颜色分开生成。": "")}";
-            all.IsEnabled = !kdj() && !loading;
+            else if (!session.photography)
+                counts.Text += $"\n超过{(session.videoBatch ? RemainingCapacity() : Math.Min(6, RemainingCapacity()))}张优先精简细节图，保留搭配、模特和正背面颜色图。{(session.videoBatch? "\n同款同颜色图片合并为参考，不同颜色分开生成。": "")}";
+            all.IsEnabled = !PrimaryModeSelected() && !loading;
             allImages.IsEnabled = clearImages.IsEnabled = category.SelectedIndex > 0 && displayedBoards.Count > 0 && !loading && materialLoading == 0;
             selectedPanel.Header = $"已选清单（{tasks}个颜色 · {selectedBoards.Count}张图片）";
             selectedList.Children.Clear();
@@ -94,8 +94,8 @@ public sealed partial class ComposerPage : Page
         }
         internal void kdp()
         {
-            if (!kda.videoSources) return;
-            dialog.Title = kdi() ? "批量选择商品（多商品 → 多条视频）" : "为当前视频选择穿搭素材（单套 / 多套）";
+            if (!session.videoSources) return;
+            dialog.Title = SingleVideoModeSelected() ? "批量选择商品（多商品 → 多条视频）" : "为当前视频选择穿搭素材（单套 / 多套）";
         }
 
         internal void kdq(object sender, Microsoft.UI.Xaml.Controls.SelectionChangedEventArgs e)
@@ -112,9 +112,9 @@ public sealed partial class ComposerPage : Page
                 // The entered flag makes sure the finally block releases the gate only after
                 // WaitAsync succeeded. A cancellation while waiting must not release a slot it
                 // never took.
-                await kda.previewGate.WaitAsync(kda.previews.Token);
+                await session.previewGate.WaitAsync(session.previews.Token);
                 entered = true;
-                kda.kcw();
+                session.EnsureCurrent();
                 // The item may have been unloaded while this call waited for the gate, for example
                 // by a reset of the list. In that case nothing is downloaded.
                 if (!image.IsLoaded) return;
@@ -130,16 +130,16 @@ public sealed partial class ComposerPage : Page
                 if (!File.Exists(file))
                 {
                     var destination = file;
-                    await GarmentVideoOutput.WriteAsync(destination, await client.DownloadThumbnailAsync(id, board ? sku : null, kda.previews.Token), kda.previews.Token);
+                    await GarmentVideoOutput.WriteAsync(destination, await client.DownloadThumbnailAsync(id, board ? sku : null, session.previews.Token), session.previews.Token);
                 }
-                kda.kcw();
+                session.EnsureCurrent();
                 // Checked again after the awaits, because the image can be unloaded during the
                 // download.
-                if (image.IsLoaded) image.Source = await LocalBitmap.LoadAsync(file, 320, kda.previews.Token);
+                if (image.IsLoaded) image.Source = await LocalBitmap.LoadAsync(file, 320, session.previews.Token);
             }
             catch (OperationCanceledException) { }
             catch { }
-            finally { if (entered) kda.previewGate.Release(); }
+            finally { if (entered) session.previewGate.Release(); }
         }
 
         internal void kds(bool reset = true)

@@ -19,7 +19,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
-    private sealed partial class xv
+    private sealed partial class CatalogPickerState
     {
         internal void kdv()
         {
@@ -112,7 +112,7 @@ public sealed partial class ComposerPage
             }
             if (scroll is not null)
             {
-                var d = this.kda.kcv;
+                var d = this.session.page;
                 // The offset is restored on a later dispatcher pass, so the new items are in place
                 // before the scroll moves.
                 d.DispatcherQueue.TryEnqueue(() => scroll.ChangeView(null, previousOffset, null, true));
@@ -120,11 +120,11 @@ public sealed partial class ComposerPage
         }
         internal async System.Threading.Tasks.Task kdw(string gid)
         {
-            this.kda.styleRequest?.Cancel();
-            using CancellationTokenSource request = CancellationTokenSource.CreateLinkedTokenSource(this.kda.previews.Token);
+            this.session.styleRequest?.Cancel();
+            using CancellationTokenSource request = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token);
             try
             {
-                this.kda.styleRequest = request;
+                this.session.styleRequest = request;
                 request.CancelAfter(TimeSpan.FromSeconds(30));
                 // The flag stops the style SelectionChanged handler from starting a product reload
                 // while the combo is refilled here.
@@ -137,17 +137,17 @@ public sealed partial class ComposerPage
                 try
                 {
                     var styles = await this.client.GetOutfitCatalogStylesAsync(gid, request.Token);
-                    this.kda.kcw();
+                    this.session.EnsureCurrent();
                     request.Token.ThrowIfCancellationRequested();
                     // The group may have changed while the request ran; styles for a group that is
                     // no longer selected are dropped.
-                    if (gid != this.kdm()) return;
+                    if (gid != this.SelectedGroupTag()) return;
                     foreach (JsonElement style in styles)
                         this.style.Items.Add(new ComboBoxItem { Content = ComposerPage.CatalogText(style, "name") + " · " + ComposerPage.CatalogText(style, "product_count") + "款", Tag = ComposerPage.CatalogText(style, "style_key") });
                 }
                 catch (OperationCanceledException) { }
                 catch (Exception e) { Services.Logger.Write("商品库风格筛选读取失败：" + e.Message); }
-                finally { if (ReferenceEquals(this.kda.styleRequest, request)) { this.kda.styleRequest = null; this.style.IsEnabled = true; } }
+                finally { if (ReferenceEquals(this.session.styleRequest, request)) { this.session.styleRequest = null; this.style.IsEnabled = true; } }
             }
             finally { request?.Dispose(); }
         }
@@ -156,8 +156,8 @@ public sealed partial class ComposerPage
             if (this.loading && !reset) return;
             if (reset)
             {
-                kdh();
-                this.kda.request?.Cancel();
+                CancelMaterialRequests();
+                this.session.request?.Cancel();
                 // A bump in the selection epoch makes colour loads still in flight discard their
                 // results, because the material cache they would fill has just been cleared.
                 this.selectionEpoch++;
@@ -173,9 +173,9 @@ public sealed partial class ComposerPage
             // superseded by a later reset or search, and it returns without touching the list or
             // the controls.
             int epoch = ++this.version;
-            this.kda.request = CancellationTokenSource.CreateLinkedTokenSource(this.kda.previews.Token); var current = this.kda.request;
+            this.session.request = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token); var current = this.session.request;
             current.CancelAfter(TimeSpan.FromSeconds(30));
-            string gid = kdm(), sid = kdn(), query = this.search.Text;
+            string gid = SelectedGroupTag(), sid = kdn(), query = this.search.Text;
             // A group change reloads the style list, and this load ignores the old style, because
             // that style may not exist in the new group.
             if (loadStyles) { sid = ""; _ = kdw(gid); }
@@ -195,7 +195,7 @@ public sealed partial class ComposerPage
                     int limit = this.offset == 0 && !everyPage ? 30 : 100;
                     path = sid.Length > 0 ? "garments/outfit-catalog/products?limit=" + limit + "&offset=" + this.offset + "&group_id=" + Uri.EscapeDataString(gid) + "&style_key=" + Uri.EscapeDataString(sid) + "&search=" + Uri.EscapeDataString(query) : "garments?limit=" + limit + "&offset=" + this.offset + (gid.Length > 0 ? "&group_id=" + Uri.EscapeDataString(gid) : "");
                     result = await this.client.SendAsync(HttpMethod.Get, path, null, current.Token);
-                    this.kda.kcw();
+                    this.session.EnsureCurrent();
                     current.Token.ThrowIfCancellationRequested();
                     // The await may resume after a newer load started, so the version is checked
                     // again before its rows are added to the shared list.
@@ -221,7 +221,7 @@ public sealed partial class ComposerPage
                 // The timeout message appears only for the current load and only while the
                 // page-wide previews token is live. A cancel from closing the dialog or from a
                 // newer load stays silent.
-                if (epoch == this.version && !this.kda.previews.IsCancellationRequested) { this.status.Text = "读取超时，请点击重新读取。"; this.retry.Visibility = Visibility.Visible; }
+                if (epoch == this.version && !this.session.previews.IsCancellationRequested) { this.status.Text = "读取超时，请点击重新读取。"; this.retry.Visibility = Visibility.Visible; }
             }
             catch (Exception e)
             {
@@ -234,7 +234,7 @@ public sealed partial class ComposerPage
                 if (epoch == this.version) { this.loading = false; this.all.IsEnabled = this.more.IsEnabled = true; kdo(); }
                 // The shared request field is cleared only when it still points at this source, so
                 // a newer request is never dropped.
-                if (ReferenceEquals(this.kda.request, current)) this.kda.request = null; current.Dispose();
+                if (ReferenceEquals(this.session.request, current)) this.session.request = null; current.Dispose();
             }
         }
         internal async System.Threading.Tasks.Task kdy(JsonElement product, int epoch, CancellationToken external = default)
@@ -245,7 +245,7 @@ public sealed partial class ComposerPage
             // A second expand of the same product cancels the earlier read, so one product has at
             // most one read in flight.
             if (this.materialRequests.Remove(gid, out var previous)) previous.Cancel();
-            using CancellationTokenSource request = CancellationTokenSource.CreateLinkedTokenSource(this.kda.previews.Token, external);
+            using CancellationTokenSource request = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token, external);
             try
             {
                 request.CancelAfter(TimeSpan.FromSeconds(30));
@@ -259,7 +259,7 @@ public sealed partial class ComposerPage
                     // so that Release is called only when the wait succeeded.
                     await this.materialGate.WaitAsync(request.Token);
                     entered = true;
-                    this.kda.kcw();
+                    this.session.EnsureCurrent();
                     phase = "读取资料";
                     var records = this.materialClient.ListPagesAsync("garments/" + Uri.EscapeDataString(gid) + "/records", 100, null, request.Token, null);
                     var attributes = this.materialClient.GetAttributesAsync(gid, request.Token);
@@ -267,7 +267,7 @@ public sealed partial class ComposerPage
                     var rows = await records;
                     var materialAttributes = await attributes;
                     phase = "验证资料";
-                    this.kda.kcw();
+                    this.session.EnsureCurrent();
                     request.Token.ThrowIfCancellationRequested();
                     // A reset or a product selection during the read bumps the epoch; the result
                     // then belongs to a stale selection and is not cached.
@@ -282,8 +282,8 @@ public sealed partial class ComposerPage
                 {
                     // The log tells a timeout apart from an account change by comparing the token
                     // captured with the current setting.
-                    Services.Logger.Write($"商品选择器取消 {gid} phase={phase} timeout={request.IsCancellationRequested} accountChanged={this.kda.token != Services.Settings.CloudAccountToken}");
-                    if (!this.kda.previews.IsCancellationRequested && epoch == this.selectionEpoch && this.selectedProducts.Contains(gid)) this.status.Text = this.kda.token != Services.Settings.CloudAccountToken ? "账号已更新，请关闭后重新选择。" : "图片读取超时，请取消并重新选择该商品。";
+                    Services.Logger.Write($"商品选择器取消 {gid} phase={phase} timeout={request.IsCancellationRequested} accountChanged={this.session.token != Services.Settings.CloudAccountToken}");
+                    if (!this.session.previews.IsCancellationRequested && epoch == this.selectionEpoch && this.selectedProducts.Contains(gid)) this.status.Text = this.session.token != Services.Settings.CloudAccountToken ? "账号已更新，请关闭后重新选择。" : "图片读取超时，请取消并重新选择该商品。";
                 }
                 catch (Exception e) { Services.Logger.Write($"商品选择器资料失败 {gid} phase={phase}: {e}"); if (epoch == this.selectionEpoch) this.status.Text = "图片读取失败：" + e.Message + "。取消并重新选择该商品可重试。"; }
                 finally
@@ -314,7 +314,7 @@ public sealed partial class ComposerPage
                 {
                     // In single-colour mode, picking an image from another colour first clears
                     // images chosen under a different colour.
-                    if (kdj() && this.selectedBoards.Values.Any(r => CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r, "garment_id"), ComposerPage.CatalogText(r, "catalog_sku_color")) != focusedSku))
+                    if (PrimaryModeSelected() && this.selectedBoards.Values.Any(r => CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r, "garment_id"), ComposerPage.CatalogText(r, "catalog_sku_color")) != focusedSku))
                         this.selectedBoards.Clear();
                     this.selectedBoards[CatalogSkuSelection.ImageKey(row)] = row;
                 }
@@ -328,7 +328,7 @@ public sealed partial class ComposerPage
         }
         internal void kec(object sender, SelectionChangedEventArgs e)
         {
-            kdh();
+            CancelMaterialRequests();
             this.selectionEpoch++;
             this.selectedProducts.Clear();
             this.selectedSkus.Clear();
@@ -345,7 +345,7 @@ public sealed partial class ComposerPage
         internal void kee(object sender, RoutedEventArgs e)
         {
             this.selectedBoards.Clear();
-            kdl();
+            RebuildSelectionKeys();
             kdv();
             kds(true);
         }
@@ -353,7 +353,7 @@ public sealed partial class ComposerPage
         {
             if (!this.allImages.IsEnabled) return;
             // This applies the same single-colour rule as picking an image one at a time.
-            if (kdj() && this.selectedBoards.Values.Any(r => CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r, "garment_id"), ComposerPage.CatalogText(r, "catalog_sku_color")) != focusedSku))
+            if (PrimaryModeSelected() && this.selectedBoards.Values.Any(r => CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r, "garment_id"), ComposerPage.CatalogText(r, "catalog_sku_color")) != focusedSku))
                 this.selectedBoards.Clear();
             CatalogSkuSelection.SelectCategory(this.selectedBoards, this.displayedBoards, true);
             kds(true); kdv();
@@ -367,18 +367,18 @@ public sealed partial class ComposerPage
         internal async void kei(object sender, RoutedEventArgs e) => await kdx();
         internal void kej(object sender, RoutedEventArgs e) => kds(false);
         internal async void kek(object sender, RoutedEventArgs e) => await kdx(true, false, true);
-        internal async void kel(object sender, SelectionChangedEventArgs e) { this.kda.searchRequest?.Cancel(); await kdx(true, loadStyles: true); }
-        internal async void kem(object sender, SelectionChangedEventArgs e) { if (!this.changingStyle) { this.kda.searchRequest?.Cancel(); await kdx(true); } }
+        internal async void kel(object sender, SelectionChangedEventArgs e) { this.session.searchRequest?.Cancel(); await kdx(true, loadStyles: true); }
+        internal async void kem(object sender, SelectionChangedEventArgs e) { if (!this.changingStyle) { this.session.searchRequest?.Cancel(); await kdx(true); } }
         internal async void ken(object sender, TextChangedEventArgs e)
         {
-            this.kda.searchRequest?.Cancel();
-            using CancellationTokenSource request = CancellationTokenSource.CreateLinkedTokenSource(this.kda.previews.Token);
+            this.session.searchRequest?.Cancel();
+            using CancellationTokenSource request = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token);
             try
             {
-                this.kda.searchRequest = request;
+                this.session.searchRequest = request;
                 // Typing cancels the running load and bumps the version at once, so results for
                 // the old text are dropped even before the 300 ms pause ends.
-                this.kda.request?.Cancel();
+                this.session.request?.Cancel();
                 ++this.version;
                 this.loading = true;
                 this.loadSucceeded = false;
@@ -392,13 +392,13 @@ public sealed partial class ComposerPage
                     await kdx(true);
                 }
                 catch (OperationCanceledException) { }
-                finally { if (ReferenceEquals(this.kda.searchRequest, request)) this.kda.searchRequest = null; }
+                finally { if (ReferenceEquals(this.session.searchRequest, request)) this.session.searchRequest = null; }
             }
             finally { request?.Dispose(); }
         }
         internal async void keo(ContentDialog sender, ContentDialogOpenedEventArgs args)
         {
-            using CancellationTokenSource groupRequest = CancellationTokenSource.CreateLinkedTokenSource(this.kda.previews.Token);
+            using CancellationTokenSource groupRequest = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token);
             groupRequest.CancelAfter(TimeSpan.FromSeconds(30));
             // Products start loading at the same time as the group list, and they are awaited last
             // so that a group failure still lets the first page show.
@@ -407,11 +407,11 @@ public sealed partial class ComposerPage
             {
                 foreach (JsonElement g in await this.client.ListAsync("garment-groups", groupRequest.Token))
                     this.group.Items.Add(new ComboBoxItem { Content = ComposerPage.CatalogText(g, "name"), Tag = ComposerPage.CatalogText(g, "group_id") });
-                this.kda.kcw();
+                this.session.EnsureCurrent();
             }
             catch (OperationCanceledException)
             {
-                if (!this.kda.previews.IsCancellationRequested) this.status.Text = "读取分组超时，请关闭后重试。";
+                if (!this.session.previews.IsCancellationRequested) this.status.Text = "读取分组超时，请关闭后重试。";
             }
             catch (Exception e) { this.status.Text = e.Message; }
             await firstProducts;

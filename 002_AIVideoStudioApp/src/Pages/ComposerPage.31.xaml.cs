@@ -71,7 +71,7 @@ public sealed partial class ComposerPage : Page
             // it to index 0. Position 0 of the filter sits ahead of bulkCategories, hence the +1.
             // For example, a choice at bulkCategories[2] gives SelectedIndex 3.
             ket.category.SelectedIndex=v.Length==1?Array.IndexOf(bulkCategories,v[0])+1:0;
-            ket.kdl();
+            ket.RebuildSelectionKeys();
             ket.kdv();
             ket.kds(true);
             hint.Text=$"已添加 {r.Count} 张（{String.Join("、",v)}），可以继续勾选颜色或类别；添加完后点击关闭。";
@@ -102,28 +102,28 @@ public sealed partial class ComposerPage : Page
         }
     }
 
-    private sealed class xz
+    private sealed class CatalogProgressUpdate
     {
         public int completed;
 
         public int total;
 
-        public ComposerPage.xu kfl;
+        public CatalogDialogSession Session;
 
-        public xz()
+        public CatalogProgressUpdate()
         {
         }
 
         /// <summary>
         /// Progress callbacks may arrive after the page has unloaded, and those are ignored.
         /// </summary>
-        internal void kfm()
+        internal void Apply()
         {
-            if(!kfl.kcv.IsLoaded)
+            if(!Session.page.IsLoaded)
             {
                 return;
             }
-            kfl.kcv.ViewModel.AdvancePhotoBatchCatalogPreparation(completed,total,$"正在准备商品图片 {completed}/{total}…");
+            Session.page.ViewModel.AdvancePhotoBatchCatalogPreparation(completed,total,$"正在准备商品图片 {completed}/{total}…");
             App.ViewModel.StatusBar=$"正在准备商品图片 {completed}/{total}…";
         }
     }
@@ -134,7 +134,7 @@ public sealed partial class ComposerPage : Page
 
         public ToggleButton tab;
 
-        public ComposerPage.xv kfp;
+        public ComposerPage.CatalogPickerState kfp;
 
         public yb()
         {
@@ -151,7 +151,7 @@ public sealed partial class ComposerPage : Page
     {
         public IGrouping<string,JsonElement> sku;
 
-        public ComposerPage.xv kfr;
+        public ComposerPage.CatalogPickerState kfr;
 
         public yc()
         {
@@ -195,7 +195,7 @@ public sealed partial class ComposerPage : Page
 
         public Image image;
 
-        public ComposerPage.xv kfv;
+        public ComposerPage.CatalogPickerState kfv;
 
         public ye()
         {
@@ -213,7 +213,7 @@ public sealed partial class ComposerPage : Page
 
         public double previousOffset;
 
-        public ComposerPage.xv kfx;
+        public ComposerPage.CatalogPickerState kfx;
 
         public yf()
         {

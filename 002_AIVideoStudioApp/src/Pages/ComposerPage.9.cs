@@ -9,7 +9,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
-    private sealed partial class xv
+    private sealed partial class CatalogPickerState
     {
         /// <summary>
         /// Validates the selection when the dialog's confirm button is pressed. Setting args.Cancel
@@ -23,26 +23,26 @@ public sealed partial class ComposerPage
             {
                 args.Cancel = true; return;
             }
-            if (kda.videoSources)
+            if (session.videoSources)
             {
-                // The photo count limit applies only when kdi() is false and no long-video sink is
+                // The photo count limit applies only when SingleVideoModeSelected() is false and no long-video sink is
                 // attached. In every other case video-source selections pass unchecked.
-                if (!kdi() && kda.longVideoSink == null && selectedBoards.Count > kdk()) { status.Text = $"当前还可添加 {kdk()} 张照片，已选 {selectedBoards.Count} 张，请减少选择。"; args.Cancel = true; }
+                if (!SingleVideoModeSelected() && session.longVideoSink == null && selectedBoards.Count > RemainingCapacity()) { status.Text = $"当前还可添加 {RemainingCapacity()} 张照片，已选 {selectedBoards.Count} 张，请减少选择。"; args.Cancel = true; }
                 return;
             }
-            if (kda.productVideo)
+            if (session.productVideo)
             {
-                if (selectedBoards.Count > kdk()) { status.Text = $"当前还可添加 {kdk()} 张产品图，已选 {selectedBoards.Count} 张，请减少选择。"; args.Cancel = true; }
+                if (selectedBoards.Count > RemainingCapacity()) { status.Text = $"当前还可添加 {RemainingCapacity()} 张产品图，已选 {selectedBoards.Count} 张，请减少选择。"; args.Cancel = true; }
                 return;
             }
             // Photography mode accepts the selection without any count check or trimming.
-            if (kda.photography) return;
+            if (session.photography) return;
             try
             {
                 var chosen = selectedBoards.Values.ToArray();
                 // Outside batch mode, at most 6 detail images are kept even when more slots
-                // remain. For example, with kdk() = 10 the cap is 6, and with kdk() = 4 it is 4.
-                var detailCap = kda.videoBatch ? kdk() : Math.Min(6, kdk());
+                // remain. For example, with RemainingCapacity() = 10 the cap is 6, and with RemainingCapacity() = 4 it is 4.
+                var detailCap = session.videoBatch ? RemainingCapacity() : Math.Min(6, RemainingCapacity());
                 var trimmed = CatalogSkuSelection.TrimDetails(
                     chosen, detailCap).ToArray();
                 // The result is discarded. The call runs only so that an invalid selection throws,
@@ -50,8 +50,8 @@ public sealed partial class ComposerPage
                 // the selection is rewritten.
                 _ = CatalogProductSelection.Build(
                     trimmed, trimmed.Select(_ => "pending").ToArray(),
-                    CatalogMediaSync.AccountScope(kda.baseUrl, kda.token),
-                    kdj(), kdk());
+                    CatalogMediaSync.AccountScope(session.baseUrl, session.token),
+                    PrimaryModeSelected(), RemainingCapacity());
                 // This records how many boards the trim removed.
                 autoTrimmed = chosen.Length - trimmed.Length;
                 // Rebuilding the dictionary keyed by ImageKey keeps only the trimmed boards, in
@@ -70,7 +70,7 @@ public sealed partial class ComposerPage
         /// </summary>
         internal async Task<string> keq(JsonElement board, CancellationToken ct)
         {
-            kda.kcw();
+            session.EnsureCurrent();
             var payload = CatalogPayload(board);
             var id = CatalogText(board, "record_id");
             // Any content type not listed, including a missing one, falls back to ".png".
@@ -91,7 +91,7 @@ public sealed partial class ComposerPage
             // The preview is loaded at 176 before the path is returned, so callers receive an
             // image that is ready to show.
             await ImagePreviewFactory.LoadAsync(cachePath, 176, ct).ConfigureAwait(true);
-            kda.kcw();
+            session.EnsureCurrent();
             return cachePath;
         }
         /// <summary>
@@ -106,13 +106,13 @@ public sealed partial class ComposerPage
             };
             // The helper object is created before this guard, but nothing is wired up if the page
             // is busy.
-            if (kdj() || loading) return;
+            if (PrimaryModeSelected() || loading) return;
 
             var grid = new Grid();
             // The panel is sized to the window minus a 96 px margin and clamped to the 240–500
             // range. For example, a 700 px wide window gives 500, and a 300 px window gives 240.
-            grid.Width = Math.Min(500.0, Math.Max(240.0, kda.kcv.XamlRoot.Size.Width - 96.0));
-            grid.Height = Math.Min(620.0, Math.Max(240.0, kda.kcv.XamlRoot.Size.Height - 96.0));
+            grid.Width = Math.Min(500.0, Math.Max(240.0, session.page.XamlRoot.Size.Width - 96.0));
+            grid.Height = Math.Min(620.0, Math.Max(240.0, session.page.XamlRoot.Size.Height - 96.0));
             grid.RowSpacing = 10.0;
             grid.RowDefinitions.Add(new RowDefinition
             {
@@ -272,7 +272,7 @@ public sealed partial class ComposerPage
             // The presenter's max width adds 48 px of headroom around the grid. Its max height
             // follows the window minus 32 px, but is never below 288.
             style.Setters.Add(new Setter(FrameworkElement.MaxWidthProperty, grid.Width + 48.0));
-            style.Setters.Add(new Setter(FrameworkElement.MaxHeightProperty, Math.Max(288.0, kda.kcv.XamlRoot.Size.Height - 32.0)));
+            style.Setters.Add(new Setter(FrameworkElement.MaxHeightProperty, Math.Max(288.0, session.page.XamlRoot.Size.Height - 32.0)));
             bulk.popup = new Flyout
             {
                 Content = grid,
@@ -280,7 +280,7 @@ public sealed partial class ComposerPage
             };
             // Linked to the page's preview token, so closing the flyout or cancelling previews
             // stops color loading.
-            bulk.bulkLifetime = CancellationTokenSource.CreateLinkedTokenSource(kda.previews.Token);
+            bulk.bulkLifetime = CancellationTokenSource.CreateLinkedTokenSource(session.previews.Token);
             var bulkToken = bulk.bulkLifetime.Token;
             close.Click += bulk.kew;
             bulk.popup.Closed += bulk.kex;

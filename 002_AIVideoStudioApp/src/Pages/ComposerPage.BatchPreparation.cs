@@ -102,15 +102,6 @@ public sealed partial class ComposerPage
         }
     }
 
-    private sealed class CatalogProgressUpdate
-    {
-        public CatalogDialogSession Session = null!;
-        public int completed;
-        public int total;
-
-        internal void Apply() => App.ViewModel.StatusBar = $"正在读取产品库图片 {completed}/{total}…";
-    }
-
     private sealed partial class abc
     {
         public JobRecord record = null!;

@@ -25,7 +25,7 @@ public sealed partial class ComposerPage
         public List<CheckBox> checks;
         public string[] bulkCategories;
         public TextBlock hint;
-        public xv ket;
+        public CatalogPickerState ket;
         public RoutedEventHandler keu; public RoutedEventHandler kev;
 
         internal void kew(object a, RoutedEventArgs b) => popup.Hide();
