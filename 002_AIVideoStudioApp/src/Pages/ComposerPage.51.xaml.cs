@@ -73,10 +73,8 @@ public sealed partial class ComposerPage : Page
             await ShowLongVideoMessageAsync("再次生成", "正在准备/提交选中分段，请等这一轮结束再操作。");
             return;
         }
-        // Segment indexes are stored as text. A value that doesn't parse as an integer never
-        // matches.
         var item = LongVideoWorkspaceControl.Project.Segments.FirstOrDefault(segment =>
-            int.TryParse(segment.Index, out var current) && current == index);
+            segment.Index == index);
         if (item is null || !item.CanRegenerate || _longVideoGeneration?.Assembling == true)
             return;
         // Queued jobs for this index are dropped from an unfinished run, so the segment isn't
