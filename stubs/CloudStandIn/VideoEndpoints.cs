@@ -70,12 +70,18 @@ internal static partial class VideoEndpoints
             if (seconds < 5) return Error(400, "声音样本不足 5 秒。");
             return Results.Json(new { sampleId = Store(bytes, "audio/wav"), durationSeconds = seconds });
         });
+        // The model's passed upload audit with its whole proof, each value derived from the model id.
+        static Dictionary<string, string> UploadAudit(string model) => new[] { "quality_id", "regression_fingerprint", "agent_result_id",
+                "audit_responder_id", "evidence_fingerprint", "evidence_manifest_fingerprint", "audited_game_version",
+                "audited_snapshot_fingerprint", "audit_content_fingerprint" }
+            .ToDictionary(key => key, key => Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(model + "/" + key)))[..16])
+            .Append(new("status", "passed")).Append(new("audit_responded_at_utc", DateTime.UtcNow.ToString("o"))).ToDictionary();
         app.MapGet(Root + "/models", () => Results.Json(new[]
         {
             new
             {
                 id = "volcano-tts",
-                voiceReferenceUploadAudit = new Dictionary<string, string> { ["status"] = "passed" },
+                voiceReferenceUploadAudit = UploadAudit("volcano-tts"),
                 supportedVoiceFeatures = new Dictionary<string, string> { ["volcano_tts_voice_reuse"] = "by_idempotency_key" },
             },
         }));
