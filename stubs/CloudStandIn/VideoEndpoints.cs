@@ -90,10 +90,12 @@ internal static partial class VideoEndpoints
             var items = Catalogue.Select((label, index) => new { id = "builtin-" + (index + 1), voiceId = "builtin-" + (index + 1), name = label, provider = "builtin", label, state = "ready", owned = false }).ToArray();
             return Results.Json(new { voices = items, data = items });
         });
-        app.MapGet(Root + "/my-voices", (HttpRequest request) => Results.Json(new
+        app.MapGet(Root + "/my-voices", (HttpRequest request) =>
         {
-            voices = Voices.Values.Where(voice => voice.Owner == Owner(request)).OrderBy(voice => voice.Id).Select(Describe)
-        }));
+            // The narration list reads "voices", the voice library "items" with whether cloning is set up.
+            var owned = Voices.Values.Where(voice => voice.Owner == Owner(request)).OrderBy(voice => voice.Id).Select(Describe).ToArray();
+            return Results.Json(new { voices = owned, items = owned, cloneConfigured = true });
+        });
         app.MapPost(Root + "/my-voices", (HttpRequest request, JsonElement body) =>
         {
             var key = Text(body, "idempotencyKey");
