@@ -1,23 +1,13 @@
 using Microsoft.UI.Xaml;
-using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Controls;
 
-/// <summary>A plain yes/no question on a given XamlRoot, for pages that ask before a paid or lasting step.</summary>
+/// <summary>
+/// The yes/no question pages ask before a paid or lasting step, under the name some pages call it by:
+/// it is <see cref="AppDialogs.ConfirmAsync"/>, which shows it on the main window that holds every page.
+/// </summary>
 public static class AppDialog
 {
-    public static async Task<bool> ConfirmAsync(XamlRoot root, string title, string message, string confirmText)
-    {
-        var dialog = new ContentDialog
-        {
-            XamlRoot = root,
-            Title = title,
-            Content = new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap },
-            PrimaryButtonText = confirmText,
-            CloseButtonText = "取消",
-            DefaultButton = ContentDialogButton.Primary
-        };
-        // Only the confirm button counts as consent; Escape and Cancel both answer no.
-        return await dialog.ShowAsync() == ContentDialogResult.Primary;
-    }
+    public static Task<bool> ConfirmAsync(XamlRoot root, string title, string message, string confirmText) =>
+        AppDialogs.ConfirmAsync(title, message, confirmText);
 }
