@@ -7,11 +7,9 @@ namespace AIVideoStudio.App.Pages;
 // The catalog picker's shared helpers; its state is .8.cs's CatalogDialogSession and CatalogPickerState.
 public sealed partial class ComposerPage
 {
-    private static string CatalogText(JsonElement element, string name) =>
-        element.ValueKind == JsonValueKind.Object && element.TryGetProperty(name, out var value) ? value.ToString() : "";
+    private static string CatalogText(JsonElement element, string name) => WorkflowText(element, name);
 
-    private static JsonElement CatalogPayload(JsonElement record) =>
-        record.ValueKind == JsonValueKind.Object && record.TryGetProperty("payload", out var payload) ? payload : default;
+    private static JsonElement CatalogPayload(JsonElement record) => WorkflowField(record, "payload");
 
     /// <summary>A small translucent action button over an image preview.</summary>
     private static Button eyj(string text) => new()

@@ -21,8 +21,6 @@ public sealed partial class ComposerPage
     /// <summary>The talking replica's quote the user confirmed last.</summary>
     private WorkflowQuote? SelectedQuote { get; set; }
 
-    private static TextBlock Statement(string text, double size) => new() { Text = text, FontSize = size, TextWrapping = TextWrapping.Wrap };
-
     /// <summary>Which people and products replace the video's own, and by which service.</summary>
     private string WorkflowMaterialPolicyJson() => JsonSerializer.Serialize(new
     {

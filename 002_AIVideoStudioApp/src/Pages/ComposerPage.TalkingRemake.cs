@@ -71,10 +71,7 @@ public sealed partial class ComposerPage
 
     private static JsonDocument StoreJson(object value) => JsonSerializer.SerializeToDocument(value);
 
-    private static string TalkingField(JsonElement value, string name) =>
-        value.ValueKind == JsonValueKind.Object && value.TryGetProperty(name, out var field) && field.ValueKind != JsonValueKind.Null ? field.ToString() : "";
-
-    private static string VoiceIdOf(JsonElement voice) => TalkingField(voice, "id") is { Length: > 0 } id ? id : TalkingField(voice, "voiceId");
+    private static string VoiceIdOf(JsonElement voice) => WorkflowText(voice, "id") is { Length: > 0 } id ? id : WorkflowText(voice, "voiceId");
 
     /// <summary>The voice of <paramref name="voices"/> that <paramref name="preferred"/> names (an id or a voice), else the first ready one.</summary>
     private static JsonElement? PreferredVoice(JsonElement voices, JsonElement preferred = default)
@@ -82,7 +79,7 @@ public sealed partial class ComposerPage
         var list = voices.ValueKind == JsonValueKind.Array ? voices.EnumerateArray().ToList() : [];
         var id = preferred.ValueKind == JsonValueKind.String ? preferred.GetString() : VoiceIdOf(preferred);
         return list.FirstOrDefault(voice => id is { Length: > 0 } && VoiceIdOf(voice) == id) is { ValueKind: JsonValueKind.Object } named ? named
-            : list.FirstOrDefault(voice => TalkingField(voice, "state") is "" or "ready") is { ValueKind: JsonValueKind.Object } ready ? ready : null;
+            : list.FirstOrDefault(voice => WorkflowText(voice, "state") is "" or "ready") is { ValueKind: JsonValueKind.Object } ready ? ready : null;
     }
 
     private static string VoiceKind(JsonElement voice) =>
@@ -90,13 +87,13 @@ public sealed partial class ComposerPage
 
     /// <summary>The workflow's narration on the cloud follows the editor, so a remake made from it speaks this script in this voice.</summary>
     private static void WriteVoice(JsonElement workflow, JsonElement voice) =>
-        WriteNarration(workflow, TalkingField(workflow.ValueKind == JsonValueKind.Object && workflow.TryGetProperty("narration", out var narration) ? narration : default, "text"), VoiceIdOf(voice));
+        WriteNarration(workflow, WorkflowText(WorkflowField(workflow, "narration"), "text"), VoiceIdOf(voice));
 
     private static void WriteAnalysis(JsonElement workflow, string script, string? voiceId) => WriteNarration(workflow, script.Trim(), voiceId);
 
     private static async void WriteNarration(JsonElement workflow, string text, string? voiceId)
     {
-        if (TalkingField(workflow, "workflowId") is not { Length: > 0 } id) return;
+        if (WorkflowText(workflow, "workflowId") is not { Length: > 0 } id) return;
         try
         {
             await new CloudVideoWorkflowClient(Services.HttpClient, () => Services.Settings, Services.Logger.Write)
@@ -116,11 +113,11 @@ public sealed partial class ComposerPage
     private static Dictionary<string, VideoWorkflowRecommendationEdit> ParseRecommendationEdits(JsonElement workflow, string editorText)
     {
         var edits = new Dictionary<string, VideoWorkflowRecommendationEdit>(StringComparer.Ordinal);
-        if (workflow.ValueKind == JsonValueKind.Object && workflow.TryGetProperty("recommendationEdits", out var saved) && saved.ValueKind == JsonValueKind.Object)
+        if (WorkflowField(workflow, "recommendationEdits") is { ValueKind: JsonValueKind.Object } saved)
             foreach (var edit in saved.EnumerateObject())
-                edits[edit.Name] = new VideoWorkflowRecommendationEdit(edit.Name, TalkingField(edit.Value, "title"), TalkingField(edit.Value, "summary"),
-                    TalkingField(edit.Value, "scene"), TalkingField(edit.Value, "action"), TalkingField(edit.Value, "script"));
-        var selected = TalkingField(workflow, "selectedRecommendationId");
+                edits[edit.Name] = new VideoWorkflowRecommendationEdit(edit.Name, WorkflowText(edit.Value, "title"), WorkflowText(edit.Value, "summary"),
+                    WorkflowText(edit.Value, "scene"), WorkflowText(edit.Value, "action"), WorkflowText(edit.Value, "script"));
+        var selected = WorkflowText(workflow, "selectedRecommendationId");
         if (selected.Length > 0 && editorText.Trim().Length > 0)
             edits[selected] = (edits.GetValueOrDefault(selected) ?? new VideoWorkflowRecommendationEdit(selected, "", "", "", "", "")) with { Script = editorText.Trim() };
         return edits;
@@ -167,7 +164,7 @@ public sealed partial class ComposerPage
         confirm.IsChecked = false;
         confirm.IsEnabled = false;
         status.Text = list.Count == 0 ? "暂未解析到可选择的方案。" : $"已加载 {list.Count} 套方案，请选择一套并核对文案。";
-        var chosen = selectedId ?? TalkingField(workflow, "selectedRecommendationId");
+        var chosen = selectedId ?? WorkflowText(workflow, "selectedRecommendationId");
         if (choiceRadios.FirstOrDefault(radio => radio.Tag as string == chosen) is { } preselected) preselected.IsChecked = true;
         updateApply();
     }
@@ -178,8 +175,8 @@ public sealed partial class ComposerPage
     private static string RowGenerationKey(Dictionary<string, object?> row, JsonDocument? generated)
     {
         var root = generated?.RootElement ?? default;
-        var id = TalkingField(root, "workflowId") is { Length: > 0 } made ? made : row.GetValueOrDefault("workflowId")?.ToString() ?? "";
-        return id + ":" + TalkingField(root, "revision");
+        var id = WorkflowText(root, "workflowId") is { Length: > 0 } made ? made : row.GetValueOrDefault("workflowId")?.ToString() ?? "";
+        return id + ":" + WorkflowText(root, "revision");
     }
 
     private static bool RowMatchesDraft(Dictionary<string, object?> row, string key)

@@ -6,10 +6,9 @@ namespace AIVideoStudio.App.ViewModels;
 /// One planned video of a batch as it is run: the job it is made as (its id is the job's),
 /// how it is handed to the queue, where it stands and why it failed.
 /// </summary>
-public sealed class BatchTaskExecution(SingleVideoBatchItem item, JobRecord record, Func<CancellationToken, Task> submit)
+public sealed class BatchTaskExecution(JobRecord record, Func<CancellationToken, Task> submit)
 {
     public string Id => Record.Id;
-    public SingleVideoBatchItem Item { get; } = item;
     public JobRecord Record { get; } = record;
     /// <summary>Prepares the job's reference video and queues the job.</summary>
     public Func<CancellationToken, Task> Submit { get; } = submit;

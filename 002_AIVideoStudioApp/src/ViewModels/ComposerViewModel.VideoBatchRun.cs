@@ -50,7 +50,7 @@ public partial class ComposerViewModel
         {
             var record = SingleVideoBatchPlanner.CreateRecord(template, item, index, plan.Count, null);
             record.ModelDisplayName = AppearanceModelName;
-            return new BatchTaskExecution(item, record,
+            return new BatchTaskExecution(record,
                 token => PrepareVideoBatchRecordAsync(record, selected[item.UnitIndex], item.VideoPath, token, () => { }));
         }).ToList();
     }
