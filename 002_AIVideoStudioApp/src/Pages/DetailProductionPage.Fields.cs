@@ -181,12 +181,10 @@ public sealed partial class DetailProductionPage
         Title = title, Content = new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap }, CloseButtonText = "知道了", XamlRoot = XamlRoot
     });
 
-    private static Brush ThemeBrush(string key, Windows.UI.Color fallback) =>
-        Application.Current.Resources.TryGetValue(key, out var value) && value is Brush brush ? brush : new SolidColorBrush(fallback);
-    private static Brush ThemeBorder() => ThemeBrush("BorderSolidBrush", Windows.UI.Color.FromArgb(255, 67, 75, 91));
-    private static Brush ThemePanel() => ThemeBrush("SurfaceSolidBrush", Windows.UI.Color.FromArgb(255, 32, 34, 40));
-    private static Brush ThemeText() => ThemeBrush("TextFillColorPrimaryBrush", Windows.UI.Color.FromArgb(255, 242, 243, 245));
-    private static Brush ThemeWindow() => ThemeBrush("WindowBackgroundBrush", Windows.UI.Color.FromArgb(255, 20, 21, 25));
+    private static Brush ThemeBorder() => ModelLibraryPage.ResourceBrush("BorderSolidBrush", Windows.UI.Color.FromArgb(255, 67, 75, 91));
+    private static Brush ThemePanel() => ModelLibraryPage.ResourceBrush("SurfaceSolidBrush", Windows.UI.Color.FromArgb(255, 32, 34, 40));
+    private static Brush ThemeText() => ModelLibraryPage.ResourceBrush("TextFillColorPrimaryBrush", Windows.UI.Color.FromArgb(255, 242, 243, 245));
+    private static Brush ThemeWindow() => ModelLibraryPage.ResourceBrush("WindowBackgroundBrush", Windows.UI.Color.FromArgb(255, 20, 21, 25));
 
     private static StackPanel MissingSection(string title, string description) => new()
     {
