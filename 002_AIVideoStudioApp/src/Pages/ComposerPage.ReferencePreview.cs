@@ -397,7 +397,7 @@ public sealed partial class ComposerPage
         // The reset is run once before the prompt. The reset call after confirmation returning
         // true for any item aborts the batch.
         foreach (var item in selected) item.ResetForResubmission();
-        if (!AIVideoStudio.App.Platform.UiResources.Confirm("开始生成视频批量", $"即将顺序生成 {selected.Length} 套带视频参考的批量视频。每个视频版本最多 3 个，请确认服务端余额充足。", primaryText: "开始批量") || selected.Any(item => item.ResetForResubmission())) return;
+        if (!await AIVideoStudio.App.Controls.AppDialogs.ConfirmAsync("开始生成视频批量", $"即将顺序生成 {selected.Length} 套带视频参考的批量视频。每个视频版本最多 3 个，请确认服务端余额充足。", confirmText: "开始批量") || selected.Any(item => item.ResetForResubmission())) return;
         var completed = 0;
         var executionPaths = ViewModel.VideoBatchCurrentItemPaths().ToArray();
         List<BatchTaskExecution> executions = [];

@@ -195,7 +195,7 @@ public sealed partial class OotdPage
 
     private async void OnClearOotd(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
-        if (!App.Confirm(XamlRoot, "清空并重建我的门店",
+        if (!await AppDialogs.ConfirmAsync("清空并重建我的门店",
             $"将清空商品图、搭配图、视频提示词{(HasIdentity ? "和出镜模特" : "")}开始新的一套。\r\n\r\n你可以先把当前方案导出成门店包备份；清空后仍可从「门店记忆」恢复完整方案。"))
         {
             return;
