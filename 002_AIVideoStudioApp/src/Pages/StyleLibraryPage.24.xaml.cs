@@ -131,7 +131,7 @@ public sealed partial class StyleLibraryPage : Page
 
     private async Task PreviewStyleBoardAsync()
     {
-        var picks = SelectedBoardPicks();
+        var picks = SelectedPicks();
         if (picks.Count == 0)
         {
             status.Text = "请先选择单品。";
@@ -185,7 +185,7 @@ public sealed partial class StyleLibraryPage : Page
         // The dialog stays open by default; it is allowed to close only after the board is saved.
         args.Cancel = true;
         if (string.IsNullOrWhiteSpace(previewPath)) { status.Text = "请先生成白底预览。"; return; }
-        var picks = SelectedBoardPicks();
+        var picks = SelectedPicks();
         if (picks.Count == 0) { status.Text = "请先选择单品。"; return; }
         // The deferral keeps the dialog waiting for the async save; it is always completed in
         // finally, or the dialog would hang.

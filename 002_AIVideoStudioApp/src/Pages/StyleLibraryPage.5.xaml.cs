@@ -559,7 +559,7 @@ public sealed partial class StyleLibraryPage : Page
         button.SecondaryButtonClick += async (_, _) => reset = await ConfirmReset("清空风格描述", "只会重建基础描述，照片和 Hero 会保留。旧版本不会被删除。", this);
         var result = await button.ShowAsync();
         if (result != ContentDialogResult.Primary || _selected is not { } style) return;
-        if (!reset && !await ConfirmAIActionAsync("提交风格分析任务", "\u63d0\u4ea4\u4ee5\u4e0b\u53c2\u8003\u56fe\u7528\u4e8e\u63d0\u53d6\u98ce\u683c\u63cf\u8ff0\u3002\u6d41\u7a0b\u53ea\u589e\u52a0\u98ce\u683c\u7248\u672c\uff0c\u4e0d\u76f4\u63a5\u521b\u5efa\u89c6\u9891\u4efb\u52a1\u3002\u8fdb\u5165\u7ebf\u4e0a AI \u670d\u52a1\u540e\u5b8c\u6210\u6216\u5931\u8d25\u8ba1\u4e00\u9879\u7edf\u8ba1\u4efb\u52a1\u3002", this)) return;
+        if (!reset && !await AppDialog.ConfirmAsync(XamlRoot, "提交风格分析任务", "\u63d0\u4ea4\u4ee5\u4e0b\u53c2\u8003\u56fe\u7528\u4e8e\u63d0\u53d6\u98ce\u683c\u63cf\u8ff0\u3002\u6d41\u7a0b\u53ea\u589e\u52a0\u98ce\u683c\u7248\u672c\uff0c\u4e0d\u76f4\u63a5\u521b\u5efa\u89c6\u9891\u4efb\u52a1\u3002\u8fdb\u5165\u7ebf\u4e0a AI \u670d\u52a1\u540e\u5b8c\u6210\u6216\u5931\u8d25\u8ba1\u4e00\u9879\u7edf\u8ba1\u4efb\u52a1\u3002", "提交")) return;
         await SafeAction(async () =>
         {
             var job = await _client!.ExtractAsync(style.StyleId, note.Text, (int)images.Value, (int)depth.Value, reset, _lifetime!.Token);

@@ -33,8 +33,6 @@ public sealed partial class StyleLibraryPage
         private void LoadBoardHoverPreview(BoardPick pick, Image image, Border placeholder, int version) =>
             _ = LoadThumbAsync(pick, image, placeholder, version);
 
-        private List<BoardPick> SelectedBoardPicks() => allPicks.Where(pick => selectedIds.Contains(pick.Key)).ToList();
-
         // Long steps show the bar with what they do; the buttons are theirs to lock.
         private void ShowComposeProgress(string text)
         {

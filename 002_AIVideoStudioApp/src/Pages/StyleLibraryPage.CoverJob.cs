@@ -26,7 +26,6 @@ public sealed partial class StyleLibraryPage : Page
         {
             Status = message;
             Error = succeeded ? null : message;
-            Phase = phase;
             StartedAt = at;
             Updated = updated;
             if (updated is not null) Style = updated;
@@ -38,7 +37,6 @@ public sealed partial class StyleLibraryPage : Page
         public string IdentityPath { get; } = "";
         public string StyleReferencePath { get; } = "";
         public string Output { get; } = "";
-        public CoverPhase Phase { get; } = CoverPhase.Running;
         public DateTimeOffset StartedAt { get; } = DateTimeOffset.Now;
         public CancellationTokenSource Cancellation { get; } = new();
         public string Status { get; set; } = "";

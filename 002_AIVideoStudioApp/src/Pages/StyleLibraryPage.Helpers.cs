@@ -40,9 +40,9 @@ public sealed partial class StyleLibraryPage : Page
         _ = ShowDetailSafe();
     }
 
-    static Brush ReportBrush(string key) => (Brush)Application.Current.Resources[key];
+    static Brush ReportBrush(string key) => OverviewBrush(key);
 
-    static Brush Brush(string key) => ReportBrush(key);
+    static Brush Brush(string key) => OverviewBrush(key);
 
     static SolidColorBrush Brush(uint argb) =>
         new(Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb));
@@ -148,18 +148,6 @@ public sealed partial class StyleLibraryPage : Page
         {
             XamlRoot = owner.XamlRoot, Title = title, Content = Text(message, 14),
             PrimaryButtonText = "清空并重建", CloseButtonText = "取消", DefaultButton = ContentDialogButton.Close
-        };
-        return await dialog.ShowAsync() == ContentDialogResult.Primary;
-    }
-
-    async Task<bool> ConfirmAIActionAsync(string title, string message, FrameworkElement owner)
-    {
-        var text = Text(message, 14);
-        text.TextWrapping = TextWrapping.Wrap;
-        var dialog = new ContentDialog
-        {
-            XamlRoot = owner.XamlRoot, Title = title, Content = text,
-            PrimaryButtonText = "提交", CloseButtonText = "取消", DefaultButton = ContentDialogButton.Primary
         };
         return await dialog.ShowAsync() == ContentDialogResult.Primary;
     }
