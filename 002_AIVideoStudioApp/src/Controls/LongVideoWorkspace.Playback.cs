@@ -27,11 +27,7 @@ public sealed partial class LongVideoWorkspace
         return $"{(int)time.TotalMinutes:00}:{time.Seconds:00}.{time.Milliseconds / 10:00}";
     }
 
-    /// <summary>The app's brush under the key, else a solid brush of the fallback colour.</summary>
-    private static Brush ThemeBrush(string key, Windows.UI.Color fallback) =>
-        Application.Current?.Resources.TryGetValue(key, out var value) == true && value is Brush brush
-            ? brush
-            : new SolidColorBrush(fallback);
+    private static Brush ThemeBrush(string key, Windows.UI.Color fallback) => Pages.ModelLibraryPage.ResourceBrush(key, fallback);
 
     private static Uri FileUri(string path) => new(Path.GetFullPath(path));
 
