@@ -612,6 +612,7 @@ public sealed partial class ShellPage : Page
             "studio" => typeof(StudioPage),
             "ootd-video" => typeof(OotdPage),
             "buyer-show" => typeof(PhotoBatchPage),
+            "batch" => typeof(BatchPage),
             "garments" => typeof(GarmentLibraryPage),
             "detail-production" => typeof(DetailProductionPage),
             "auto-listing" => typeof(AutoListingPage),
