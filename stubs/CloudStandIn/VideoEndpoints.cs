@@ -202,13 +202,16 @@ internal static partial class VideoEndpoints
             if (text.Length == 0) return Error(400, "文案为空。");
             var taskId = Guid.NewGuid().ToString("N");
             var seconds = ReadingSeconds(text, 1);
-            var audio = FileUrl(Store(await SpeakAsync(text, 1, "wav"), "audio/wav"));
+            var video = Number(body, "durationSeconds");
+            // The audio is the speech laid into the video's embeddable interval (taken as 80% of the video, the
+            // range's minimum), cut where it runs past it; `seconds` is the speech's own length.
+            var audio = FileUrl(Store(await FfmpegAsync(null, "wav", ["-c:a", "pcm_s16le"],
+                ["-f", "lavfi", "-i", "sine=frequency=220:duration=" + (video > 0 ? Math.Min(seconds, video * 0.8) : seconds).ToString(CultureInfo.InvariantCulture)]), "audio/wav"));
             Speech[taskId] = new JsonObject
             {
                 ["video"] = Text(body, "video"), ["templateId"] = Text(body, "templateId"), ["updated_at"] = DateTimeOffset.UtcNow.ToString("O"),
                 ["payload"] = new JsonObject { ["script_text"] = text, ["task_id"] = taskId, ["audio_path"] = audio, ["state"] = "succeeded" },
             };
-            var video = Number(body, "durationSeconds");
             return Results.Json(new { taskId, quote = Quote(video), audioUrl = audio, seconds, minSeconds = video * 0.8, maxSeconds = video });
         });
         app.MapGet(Root + "/speech/syntheses", (string? video, string? templateId) => Results.Json(new
