@@ -12,20 +12,8 @@ public sealed partial class ModelLibraryPage
 
         private void sis() => UpdateProgress();
 
-        /// <summary>A submission whose answer was lost is picked up again when the cloud still has it pending.</summary>
-        private async Task ResumeTrackingAsync()
-        {
-            if (page._portraitLifetime.IsCancellationRequested || panelSession != Session) return;
-            try
-            {
-                var job = await client.ReadAsync(page._portraitLifetime.Token);
-                if (job?.IsPending != true || panelSession != Session) return;
-                page.ShowPortraitState(job);
-                if (page._portraitTracking == null || page._portraitTracking.IsCompleted)
-                    page._portraitTracking = page.TrackPortrait(client, panelSession, page._portraitLifetime.Token);
-            }
-            catch (Exception ex) { Services.Logger.Write("模特制作提交记录恢复：" + ex.Message); }
-        }
+        /// <summary>A submission whose answer was lost is picked up again through the page's restore, which re-attaches to a pending job.</summary>
+        private Task ResumeTrackingAsync() => page.RestorePortrait();
 
         /// <summary>Opens the six views large: the full original once loaded, else the preview.</summary>
         private async Task OpenPreviewAsync()
