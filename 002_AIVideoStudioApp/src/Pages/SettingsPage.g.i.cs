@@ -96,6 +96,8 @@ namespace AIVideoStudio.App.Pages
             element20.Checked += OnDefaultOptionChecked;
             var element21 = (global::Microsoft.UI.Xaml.Controls.RadioButton)((global::Microsoft.UI.Xaml.Controls.StackPanel)((global::Microsoft.UI.Xaml.Controls.StackPanel)((global::Microsoft.UI.Xaml.Controls.Border)((global::Microsoft.UI.Xaml.Controls.StackPanel)SettingsColumns.Children[1]).Children[2]).Child).Children[8]).Children[1];
             element21.Checked += OnDefaultOptionChecked;
+            // The bindings the markup's x:Bind would compile: its {Binding} paths start at the page.
+            DataContext = this;
         }
     }
 }

@@ -6,9 +6,9 @@ using CommunityToolkit.Mvvm.Input;
 namespace AIVideoStudio.App.ViewModels;
 
 /// <summary>
-/// The settings page: output folder, job concurrency, generation defaults and updates, each saved
-/// through <c>Services.SaveSettings</c>. The numbers are saved with the Save button; switches and
-/// default choices as soon as they change.
+/// The settings page: cloud service address, output folder, job concurrency, generation defaults
+/// and updates, each saved through <c>Services.SaveSettings</c>. The numbers are saved with the
+/// Save button; the address, switches and default choices as soon as they change.
 /// </summary>
 public sealed partial class SettingsViewModel : ObservableObject
 {
@@ -19,6 +19,7 @@ public sealed partial class SettingsViewModel : ObservableObject
     {
         var settings = Services.Settings;
         OutputDirectory = settings.OutputDirectory ?? AppPaths.DefaultOutputDirectory;
+        CloudBaseUrl = settings.CloudBaseUrl ?? "";
         MaxConcurrentJobs = settings.MaxConcurrentJobs;
         DetailProductionConcurrency = settings.DetailProductionConcurrency;
         BoardConcurrency = settings.BoardConcurrency;
@@ -57,6 +58,7 @@ public sealed partial class SettingsViewModel : ObservableObject
     public double BoardConcurrencyMaximum => 4;
 
     [ObservableProperty] private string _outputDirectory = "";
+    [ObservableProperty] private string _cloudBaseUrl = "";
     [ObservableProperty] private double _maxConcurrentJobs;
     [ObservableProperty] private double _detailProductionConcurrency;
     [ObservableProperty] private double _boardConcurrency;
@@ -124,6 +126,12 @@ public sealed partial class SettingsViewModel : ObservableObject
 
     [RelayCommand]
     private void OpenLogFile() => Try(() => Process.Start(new ProcessStartInfo(Services.Logger.FilePath) { UseShellExecute = true }));
+
+    partial void OnCloudBaseUrlChanged(string value)
+    {
+        SaveNow(settings => settings.CloudBaseUrl = value.Trim());
+        OnPropertyChanged(nameof(HasNoProvider));
+    }
 
     partial void OnAutoUpdateChanged(bool value) => SaveNow(settings => settings.AutoUpdate = value);
 

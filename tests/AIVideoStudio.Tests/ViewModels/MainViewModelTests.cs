@@ -105,6 +105,22 @@ public class MainViewModelTests
     }
 
     [Fact]
+    public async Task TheCloudAddressTypedInSettingsIsTheOneTheAccountIsReadFrom()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await SignInAsync(standIn, "address@example.com");
+        var settings = new SettingsViewModel { CloudBaseUrl = " " };
+        Assert.True(settings.HasNoProvider);
+
+        settings.CloudBaseUrl = standIn.BaseUrl;
+        var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+        await main.RefreshAccountCommand.ExecuteAsync(null);
+
+        Assert.False(settings.HasNoProvider);
+        Assert.Equal("¥0.00", main.AccountBalanceText);
+    }
+
+    [Fact]
     public void TheSettingsPageSavesTheOutputFolderAndBoundedConcurrency()
     {
         var folder = Path.Combine(Path.GetTempPath(), "aivideo-output-" + Guid.NewGuid().ToString("N"));
