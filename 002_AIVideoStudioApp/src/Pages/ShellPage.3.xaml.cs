@@ -667,7 +667,7 @@ public sealed partial class ShellPage : Page
         var shown = ShowDialogAsync(ReconciliationDialog);
         // Loading runs while the dialog is open; errors are only logged so the dialog still closes
         // normally.
-        try { await ViewModel.ResetAndLoadReconciliationAsync(); }
+        try { await ViewModel.ResetAndLoadReconciliationAsync(); RecSummaryLine.Text = ViewModel.ReconciliationSummary; }
         catch (Exception ex) { Services.Logger.Write($"对账明细打开时出错：{ex}"); }
         await shown;
     }
@@ -676,7 +676,7 @@ public sealed partial class ShellPage : Page
     {
         // Cancel runs synchronously before the first await, which is what keeps the dialog open.
         args.Cancel = true;   // 刷新不关窗口
-        try { await ViewModel.ReloadReconciliationAsync(); }
+        try { await ViewModel.ReloadReconciliationAsync(); RecSummaryLine.Text = ViewModel.ReconciliationSummary; }
         catch (Exception ex) { Services.Logger.Write($"对账明细刷新出错：{ex}"); }
     }
 

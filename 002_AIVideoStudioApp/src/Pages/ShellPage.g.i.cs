@@ -377,6 +377,9 @@ namespace AIVideoStudio.App.Pages
             Connect(155, FindName("LoginGateLoginButton"));
             Connect(156, ((global::Microsoft.UI.Xaml.Controls.StackPanel)((global::Microsoft.UI.Xaml.Controls.StackPanel)LoginGate.Child).Children[1]).Children[2]);
             Connect(157, GuideInvitation.ActionButton);
+            // The bindings the markup's x:Bind would compile: the pane footer (status line, account
+            // button) and the reconciliation dialog read the view model.
+            ((global::Microsoft.UI.Xaml.FrameworkElement)Nav.PaneFooter).DataContext = ReconciliationDialog.DataContext = ViewModel;
         }
 
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]

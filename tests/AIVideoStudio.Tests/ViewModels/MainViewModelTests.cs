@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using AIVideoStudio.App;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
@@ -106,6 +107,25 @@ public class MainViewModelTests
 
     [Fact]
     public async Task TheCloudAddressTypedInSettingsIsTheOneTheAccountIsReadFrom()
+    [Fact]
+    public async Task TheReconciliationListsTheAccountsChargedJobs()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await SignInAsync(standIn, "ledger@example.com");
+        (await Services.HttpClient.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email = "ledger@example.com", balanceCent = 100 }))
+            .EnsureSuccessStatusCode();
+        var billing = new CloudBillingClient(Services.HttpClient, () => Services.Settings, null);
+        var held = await billing.AuthorizeAsync(new("aiimage-shot", "image-2.5-sunburst", 1, "job-1", BillingMode.Usage, "4K"), CancellationToken.None);
+        await billing.SettleAsync(held.UsageId, 1, CancellationToken.None);
+        var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+
+        await main.ResetAndLoadReconciliationAsync();
+
+        var job = Assert.Single(main.ReconciliationJobs);
+        Assert.Equal(("job-1", held.AmountCent), (job.JobId, job.BilledCent));
+        Assert.Equal($"共 1 个任务，本页已扣费 ¥{held.AmountCent / 100m:N2}", main.ReconciliationSummary);
+    }
+
     {
         await using var standIn = await StandIn.StartAsync();
         await SignInAsync(standIn, "address@example.com");
