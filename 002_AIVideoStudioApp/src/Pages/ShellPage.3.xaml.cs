@@ -683,12 +683,15 @@ public sealed partial class ShellPage : Page
     private void OnRefreshAccount(object sender, RoutedEventArgs e) => ViewModel.RefreshAccountCommand.Execute(null);
 
     /// <summary>账户菜单：子账号管理（仅主账号可用）。</summary>
-    private void OnManageSubaccounts(object sender, RoutedEventArgs e)
+    private async void OnManageSubaccounts(object sender, RoutedEventArgs e)
     {
         if (!AIVideoStudio.Core.Services.CloudIdentity.IsUsingMainAccount(Services.Settings)) return;
         // Navigates first, then selects the item; SelectionChanged then sees the page already
         // loaded and, since "subaccounts" always reactivates, navigates again with no parameter.
         ContentFrame.Navigate(typeof(SubaccountsPage));
         Nav.SelectedItem = SubaccountsNavItem;
+        // Over the page, the admin dialog: create, rename, quota, Qianchuan, sign-in, enable, delete.
+        await AdmReloadAsync();
+        await ShowDialogAsync(SubaccountAdminDialog);
     }
 }
