@@ -467,7 +467,7 @@ public sealed partial class ShellPage : Page
         TopUpAmount.IsEnabled = false;
         TopUpDialog.IsPrimaryButtonEnabled = true;
         TopUpDialog.PrimaryButtonText = "支付宝付款";
-        TopUpEnvText.Text = string.IsNullOrWhiteSpace(Services.Settings.CloudSubaccountToken)
+        TopUpEnvText.Text = !CloudIdentity.IsSignedIn(Services.Settings)
             ? "请先登录云端账号再充值。"
             : "充值后余额立刻可用于生成；生成仍按原来的规则按秒/按次扣费。";
 

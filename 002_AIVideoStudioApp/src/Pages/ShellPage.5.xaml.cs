@@ -255,10 +255,10 @@ public sealed partial class ShellPage : Page
             // 注册即登录。
             _cloudAccountToken = token;
             _cloudAccountEmail = account.Email;
-            // Unlike login, registration doesn't set CloudMainAccountId.
             var settings = Services.CloneCurrentSettings();
             settings.CloudAccountToken = token;
             settings.CloudAccountEmail = account.Email;
+            settings.CloudMainAccountId = account.Id;
             Services.SaveSettings(settings);
             DlgPassword.Password = string.Empty;
             DlgRegPassword.Password = string.Empty;

@@ -105,7 +105,7 @@ public sealed partial class MainViewModel : ObservableObject
     {
         var settings = Services.CloneCurrentSettings();
         settings.CloudAccountToken = settings.CloudSubaccountToken = settings.CloudUserAccessToken = null;
-        settings.CloudSubaccountId = null;
+        settings.CloudSubaccountId = settings.CloudMainAccountId = null;
         settings.CloudUserExpiresAt = null;
         Services.SaveSettings(settings);
         ShowSignedInIdentity();

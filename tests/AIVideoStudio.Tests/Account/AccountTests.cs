@@ -19,9 +19,10 @@ public class AccountTests
     {
         await using var standIn = await StandIn.StartAsync();
         var client = new CloudAccountClient(Http);
-        await RegisterAsync(standIn, "owner@example.com");
+        var registered = await RegisterAsync(standIn, "owner@example.com");
 
         var signIn = await client.LoginAsync(standIn.BaseUrl, "owner@example.com", "password1", CancellationToken.None);
+        Assert.Equal(registered.Account.Id, signIn.Account.Id);
         var settings = new AppSettings();
         CloudIdentity.ApplyMainAccount(settings, signIn.Token, signIn.Account.Email);
         Assert.True(CloudIdentity.IsUsingMainAccount(settings));

@@ -15,6 +15,7 @@ public class CloudIdentityTests
         var settings = new AppSettings();
         CloudIdentity.ApplyMainAccount(settings, Token("account", "7", "owner"), "boss@example.com");
         Assert.True(CloudIdentity.IsUsingMainAccount(settings));
+        Assert.True(CloudIdentity.IsSignedIn(settings));
         Assert.True(CloudAdmin.IsSignedInAsAdmin(settings));
         Assert.True(CloudAdmin.CanUsePrintCenter(settings));
         Assert.Equal("7", CloudTokenClaims.Read(settings.CloudAccountToken)!.Subject);

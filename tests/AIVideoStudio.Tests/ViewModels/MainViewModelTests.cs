@@ -26,6 +26,7 @@ public class MainViewModelTests
         var settings = Services.CloneCurrentSettings();
         settings.CloudBaseUrl = standIn.BaseUrl;
         CloudIdentity.ApplyMainAccount(settings, signIn.Token, email);
+        settings.CloudMainAccountId = signIn.Account.Id;
         Services.SaveSettings(settings);
     }
 
@@ -101,12 +102,11 @@ public class MainViewModelTests
 
         Assert.False(main.IsSignedIn);
         Assert.Null(Services.Settings.CloudAccountToken);
+        Assert.Null(Services.Settings.CloudMainAccountId);
         Assert.Equal("leave@example.com", CloudIdentity.LoginEmailPrefill(Services.Settings));
         Assert.Equal("未登录", main.AccountEmailText);
     }
 
-    [Fact]
-    public async Task TheCloudAddressTypedInSettingsIsTheOneTheAccountIsReadFrom()
     [Fact]
     public async Task TheReconciliationListsTheAccountsChargedJobs()
     {
@@ -126,6 +126,8 @@ public class MainViewModelTests
         Assert.Equal($"共 1 个任务，本页已扣费 ¥{held.AmountCent / 100m:N2}", main.ReconciliationSummary);
     }
 
+    [Fact]
+    public async Task TheCloudAddressTypedInSettingsIsTheOneTheAccountIsReadFrom()
     {
         await using var standIn = await StandIn.StartAsync();
         await SignInAsync(standIn, "address@example.com");
