@@ -246,7 +246,7 @@ public sealed partial class SubaccountsPage
             frame.Children.Add(more);
         }
         if (asset.Status != "ready") { var t = Text($"{SubaccountManagementViewModel.AssetStatus(asset.Status)}{(string.IsNullOrWhiteSpace(asset.Error) ? "" : " · " + asset.Error)}", 11, Muted); t.TextWrapping = TextWrapping.Wrap; stack.Children.Add(t); }
-        else QueuePoster(image, async token => { if (asset.Kind == "video") { try { image.Source = await ThumbnailService.ThumbnailAsync(asset.LocalPath, token, 720, 1280); return; } catch { if (token.IsCancellationRequested) return; } } var poster = await ThumbnailService.ThumbnailAsync(asset.LocalPath, token); if (!token.IsCancellationRequested) image.Source = poster; });
+        else QueuePoster(image, token => LoadAssetThumbnail(asset, image, _model.WorkGeneration, token));
         var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right };
         var preview2 = new Button { Content = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { new FontIcon { Glyph = "\uE8A7", FontSize = 12 }, Text(output ? asset.Kind == "video" ? "查看成片" : "查看图片" : "预览", 12) } }, Padding = new Thickness(10, 7, 10, 7), IsEnabled = asset.Status == "ready" };
         // Image outputs open as a set of candidates from ImageAssetIds, while image inputs open on

@@ -158,9 +158,9 @@ public sealed partial class SubaccountsPage : Page
             button.Click += async (_, _) => await SelectTask(item);
             JobsPanel.Children.Add(button);
             _jobRows[key] = (signature, button);
-            // The thumbnail loads later and is given the current _generation, presumably so that a
-            // load begun before a newer render can be recognised.
-            QueuePoster(preview, ct => LoadJobThumbnail(job, preview, _generation, ct));
+            // The thumbnail loads later and is given the job list's current generation, so that a
+            // load begun before the list was read again can be recognised.
+            QueuePoster(preview, ct => LoadJobThumbnail(job, preview, _model.WorkGeneration, ct));
         }
         // Kept rows stay where they were and changed rows are appended, so this pass moves each
         // row to its index in the model list. After it, the panel order matches the model order.
