@@ -667,7 +667,7 @@ public sealed partial class ShellPage : Page
         var shown = ShowDialogAsync(ReconciliationDialog);
         // Loading runs while the dialog is open; errors are only logged so the dialog still closes
         // normally.
-        try { await ViewModel.ResetAndLoadReconciliationAsync(); }
+        try { await ViewModel.ResetAndLoadReconciliationAsync(); RecSummaryLine.Text = ViewModel.ReconciliationSummary; }
         catch (Exception ex) { Services.Logger.Write($"对账明细打开时出错：{ex}"); }
         await shown;
     }
@@ -676,19 +676,22 @@ public sealed partial class ShellPage : Page
     {
         // Cancel runs synchronously before the first await, which is what keeps the dialog open.
         args.Cancel = true;   // 刷新不关窗口
-        try { await ViewModel.ReloadReconciliationAsync(); }
+        try { await ViewModel.ReloadReconciliationAsync(); RecSummaryLine.Text = ViewModel.ReconciliationSummary; }
         catch (Exception ex) { Services.Logger.Write($"对账明细刷新出错：{ex}"); }
     }
 
     private void OnRefreshAccount(object sender, RoutedEventArgs e) => ViewModel.RefreshAccountCommand.Execute(null);
 
     /// <summary>账户菜单：子账号管理（仅主账号可用）。</summary>
-    private void OnManageSubaccounts(object sender, RoutedEventArgs e)
+    private async void OnManageSubaccounts(object sender, RoutedEventArgs e)
     {
         if (!AIVideoStudio.Core.Services.CloudIdentity.IsUsingMainAccount(Services.Settings)) return;
         // Navigates first, then selects the item; SelectionChanged then sees the page already
         // loaded and, since "subaccounts" always reactivates, navigates again with no parameter.
         ContentFrame.Navigate(typeof(SubaccountsPage));
         Nav.SelectedItem = SubaccountsNavItem;
+        // Over the page, the admin dialog: create, rename, quota, Qianchuan, sign-in, enable, delete.
+        await AdmReloadAsync();
+        await ShowDialogAsync(SubaccountAdminDialog);
     }
 }
