@@ -42,7 +42,7 @@ public sealed partial class GarmentLibraryPage : Page
 
     async void OnPurgeClick(object sender, RoutedEventArgs args)
     {
-        await ChangeBoardTrashAsync(_menuAsset, "purge");
+        await ChangeBoardTrashAsync(_menuAsset, "permanent-delete");
     }
 
     async void OnDeleteClick(object sender, RoutedEventArgs args)
@@ -69,10 +69,12 @@ public sealed partial class GarmentLibraryPage : Page
         await OpenLookWorkspaceAsync(GarmentId(), _menuTitle, false);
     }
 
+#if false // second copy: OnDeleteClick deletes the board of the card it is pressed on
     async void RemoveLookClick(object sender, RoutedEventArgs e)
     {
         await ChangeBoardTrashAsync(_menuAsset, "delete");
     }
+#endif
 
     /// <summary>视频卡：按 16:9 撑高画框，点击播放后下载原视频并就地播放；返回封面加载任务。</summary>
     Func<Task> LoadVideoPreview(string id, Grid videoFrame, Image poster, TextBlock loading, MediaPlayerElement player, Button play)

@@ -28,13 +28,13 @@ public sealed partial class GarmentLibraryPage : Page
         RefreshModelSelection(type == "MODEL_PHOTO" && !trash);
         LookTrashButton.Content = trash
             ? $"返回{(type == "VIDEO" ? "视频" : type == "MODEL_PHOTO" ? "模特图" : "搭配方案")}"
-            : $"回收站 ({_trashedBoards.Count(x => Text(x, "product_id") == _garment)})";
-        var assets = (trash ? _trashedBoards : _records).Where(x => Text(x, "product_id") == _garment && Text(x, "kind").ToUpperInvariant() == type).ToList();
+            : $"回收站 ({_trashedBoards.Count(x => Text(x, "garment_id") == _garment)})";
+        var assets = (trash ? _trashedBoards : _records).Where(x => Text(x, "garment_id") == _garment && Text(Payload(x), "asset_type") == type).ToList();
         var modelContext = "";
         if (type == "MODEL_PHOTO")
         {
             // Both "true" and "True" are accepted because the flag may come back in either casing.
-            if (_modelCoverOnly && !trash) assets = assets.Where(a => Text(a, "is_model_cover") is "true" or "True").ToList();
+            if (_modelCoverOnly && !trash) assets = assets.Where(a => Text(Payload(a), "model_cover") is "true" or "True").ToList();
             assets = ModelPhotoPage(assets);
             // The ids on the current page feed the selection tools called right after.
             _modelPageIds = assets.Select(Id).ToArray();
@@ -108,8 +108,8 @@ public sealed partial class GarmentLibraryPage : Page
             var board = _records.FirstOrDefault(x => Text(x, "kind") == "STYLE" && Text(x, "name") == task.Style);
             var lookRecord = _records.FirstOrDefault(x => Text(x, "kind") == "LOOK" && Text(x, "operation") == task.Operation);
             var styleId = boardTask ? task.Style : lookRecord.ValueKind == JsonValueKind.Object ? Text(Payload(lookRecord), "style_id") : "";
-            var productName = _records.FirstOrDefault(x => Text(x, "kind") == "GARMENT" && Text(x, "product_id") == _garment);
-            var garmentName = productName.ValueKind == JsonValueKind.Object ? Text(Payload(productName), "name") : boardTask ? "搭配图" : "搭配视频";
+            var productName = _products.FirstOrDefault(x => Text(x, "garment_id") == _garment);
+            var garmentName = productName.ValueKind == JsonValueKind.Object ? Text(productName, "name") : boardTask ? "搭配图" : "搭配视频";
             if (boardTask && task.VariantCount > 1) garmentName += $" · 搭配 {task.VariantIndex}/{task.VariantCount}";
             var inner = new StackPanel { Spacing = 10 };
             if (boardTask)
@@ -190,10 +190,10 @@ public sealed partial class GarmentLibraryPage : Page
         {
             var idName = Id(asset);
             var isLook = type == "LOOK_BOARD";
-            var look = _records.FirstOrDefault(x => Text(x, "kind") == "LOOK" && Text(x, "operation") == Text(asset, "parent_id"));
+            var look = _records.FirstOrDefault(x => Text(x, "kind") == "LOOK" && Id(x) == Text(asset, "parent_id"));
             var styleId = look.ValueKind == JsonValueKind.Object ? Text(Payload(look), "style_id") : "";
-            var productName = _records.FirstOrDefault(x => Text(x, "kind") == "GARMENT" && Text(x, "product_id") == _garment);
-            var title = productName.ValueKind == JsonValueKind.Object ? Text(Payload(productName), "name") : type == "VIDEO" ? "商品视频" : "商品图片";
+            var productName = _products.FirstOrDefault(x => Text(x, "garment_id") == _garment);
+            var title = productName.ValueKind == JsonValueKind.Object ? Text(productName, "name") : type == "VIDEO" ? "商品视频" : "商品图片";
             if (type == "MODEL_PHOTO" && Text(Payload(asset), "custom_upload") is "True" or "true") title = "自定义模特图";
             if (look.ValueKind == JsonValueKind.Object && Payload(look).TryGetProperty("variant_count", out var variantCount) && variantCount.GetInt32() > 1)
                 title += $" · 搭配 {Text(Payload(look), "variant_index")}/{variantCount.GetInt32()}";
@@ -220,9 +220,13 @@ public sealed partial class GarmentLibraryPage : Page
                 var panel = new StackPanel { Spacing = 10 };
                 if (type == "VIDEO")
                 {
-                    var player = new MediaPlayerElement { AreTransportControlsEnabled = true, Height = 220 };
-                    AttachViewportVideo(player, Text(asset, "local_path"), Text(asset, "url"));
-                    panel.Children.Add(player);
+                    // A poster button that LoadVideoPreview turns into the downloaded video when pressed.
+                    var (frame, poster, loading) = (new Grid(), new Image { Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform }, new TextBlock { VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Center });
+                    var player = new MediaPlayerElement { AreTransportControlsEnabled = true, Visibility = Visibility.Collapsed };
+                    var play = new Button { Content = poster, HorizontalAlignment = HorizontalAlignment.Stretch, HorizontalContentAlignment = HorizontalAlignment.Stretch };
+                    frame.Children.Add(player); frame.Children.Add(play); frame.Children.Add(loading);
+                    AttachViewportImage(poster, LoadVideoPreview(idName, frame, poster, loading, player, play));
+                    panel.Children.Add(frame);
                 }
                 else
                 {
@@ -231,7 +235,7 @@ public sealed partial class GarmentLibraryPage : Page
                     // view for this card.
                     _modelPhotoImageViews[idName] = image;
                     var modelContext = type == "MODEL_PHOTO" ? _modelPhotoContext : "";
-                    var imageGarment = type == "MODEL_PHOTO" ? _garment : Text(asset, "product_id");
+                    var imageGarment = type == "MODEL_PHOTO" ? _garment : Text(asset, "garment_id");
                     AttachViewportImage(image, () => EnsureImageLoadedAsync(asset, imageGarment, image, modelContext));
                     panel.Children.Add(image);
                     if (type == "MODEL_PHOTO")
@@ -262,6 +266,24 @@ public sealed partial class GarmentLibraryPage : Page
                     _renamedRecordVersions.Remove(idName);
                 }
                 panel.Children.Add(titleText);
+                // The card's actions; the handlers act on the card they are pressed on (_menuAsset).
+                var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
+                void AddAction(string label, RoutedEventHandler click)
+                {
+                    var button = new Button { Content = label, IsEnabled = !_demo };
+                    button.Click += (sender, e) => { _menuAsset = idName; _menuTitle = title; click(sender, e); };
+                    actions.Children.Add(button);
+                }
+                async void GalleryAction(string action) => await RunAsync(() => RunGalleryActionAsync(action, idName));
+                if (trash && isLook) { AddAction("恢复", OnRestoreClick); AddAction("永久删除", OnPurgeClick); }
+                else if (trash) { AddAction("恢复", (_, _) => GalleryAction("restore")); AddAction("永久删除", (_, _) => GalleryAction("purge")); }
+                else if (isLook) { AddAction("去拍照", ApplyPhotoClick); AddAction("生成视频", ApplyVideoClick); AddAction("删除当前搭配", OnDeleteClick); }
+                else
+                {
+                    if (type == "MODEL_PHOTO") { panel.Children.Insert(0, CreateModelPhotoSelector(idName)); actions.Children.Add(CreateModelCoverButton(asset)); }
+                    AddAction("删除", (_, _) => GalleryAction("delete"));
+                }
+                panel.Children.Add(actions);
                 return panel;
             }
             if (type == "VIDEO") box.Child = Content();

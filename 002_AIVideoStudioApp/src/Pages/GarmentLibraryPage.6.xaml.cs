@@ -186,7 +186,7 @@ namespace AIVideoStudio.App.Pages
         {
             // The flag is compared as text, so both "true" and "True" count as set and any other
             // value counts as unset.
-            var selected = Text(asset, "is_model_cover") is "true" or "True";
+            var selected = Text(Payload(asset), "model_cover") is "true" or "True";
             var content = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
             content.Children.Add(new SymbolIcon(selected ? Symbol.Favorite : Symbol.OutlineStar)
             {
@@ -221,7 +221,7 @@ namespace AIVideoStudio.App.Pages
                 {
                     await RunAsync(async () =>
                     {
-                        var assetId = Text(asset, "asset_id");
+                        var assetId = Id(asset);
                         // The board is marked stale before the change is sent, so a failure after
                         // this point still leaves the board flagged for rebuilding.
                         await MarkBoardStaleAsync("修改主图优先设置", garment, scope);
