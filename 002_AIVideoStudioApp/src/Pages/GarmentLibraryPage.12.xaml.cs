@@ -289,12 +289,8 @@ public sealed partial class GarmentLibraryPage : Page
         if (!append) ProductsList.Items.Clear();
         string query = SearchBox.Text.Trim();
         string groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
-        var query2 = _products.Where(p =>
-            (groupId.Length == 0 || Text(p, "group_id") == groupId) &&
-            (query.Length == 0 ||
-             Text(p, "name").Contains(query, StringComparison.OrdinalIgnoreCase) ||
-             Text(p, "garment_id").Contains(query, StringComparison.OrdinalIgnoreCase)));
-        if (ProductState?.SelectedIndex == 2) query2 = query2.Where(p => _modelPhotoProducts?.Contains(Text(p,"garment_id"))==true);
+        var query2 = _products.Where(p => MatchesProductFilter(p, groupId, query));
+        if (ProductState?.SelectedIndex == 2) query2 = query2.Where(HasModelPhotos);
         // updated_at is sorted as text, which follows time order only if the values share one
         // sortable format.
         query2 = ProductSort?.SelectedIndex == 1

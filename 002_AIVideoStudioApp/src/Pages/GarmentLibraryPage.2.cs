@@ -13,6 +13,12 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+    /// <summary>Downloads the pictures of the products in the chosen group (all groups when none is chosen).</summary>
+    async void DownloadGroupClick(object sender, RoutedEventArgs e)
+    {
+        var groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
+        await RunAsync(() => DownloadSelectedProductsAsync([.. _products.Where(p => MatchesProductFilter(p, groupId, "")).Select(p => Text(p, "garment_id"))]));
+    }
     async Task DownloadSelectedProductsAsync(string[] selectedIds)
     {
         // An empty selection does not open the folder picker and only shows the waiting notice.
@@ -34,7 +40,7 @@ public sealed partial class GarmentLibraryPage : Page
         using var http = new System.Net.Http.HttpClient();
         foreach (var id in selectedIds)
         {
-            var record = _products.FirstOrDefault(item => Text(item, "id") == id);
+            var record = _products.FirstOrDefault(item => Text(item, "garment_id") == id);
             var asset = Text(record, "result_asset_name") is { Length: > 0 } result ? result : Text(record, "model_asset_name");
             // Products with no result or model asset are skipped silently, and so is every product
             // while _client is null.

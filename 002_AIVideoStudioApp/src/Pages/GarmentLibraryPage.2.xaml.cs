@@ -399,18 +399,12 @@ public sealed partial class GarmentLibraryPage
             // Example file name: 标题_模特图_20240101_093000_ab12cd34.zip. Eight hex characters from a
             // new GUID keep two exports in the same second from colliding.
             var zip = Path.Combine(folder, AIVideoStudio.Core.Services.GarmentModelPhotoExport.SafeName(title) + "_模特图_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + Guid.NewGuid().ToString("N")[..8] + ".zip");
-            var completed = 0;
-            var count = await AIVideoStudio.Core.Services.GarmentModelPhotoExport.WriteAsync(zip, assets, async (asset, token) =>
-            {
-                var url = Text(asset, "watermarked_url");
-                // A missing URL aborts the whole export rather than writing a ZIP with a hole in
-                // it.
-                if (url is null) throw new InvalidOperationException("模特图原图地址无效。");
-                return await client.DownloadAssetAsync(url, ".webp", token);
-            }, _lifetime.Token);
+            // Each photo is the record's original, cached by ModelPhotoDownload, which stops the export when the product changes.
+            var download = new ModelPhotoDownload { page = this, garment = garment, client = client, scope = scope, assets = assets };
+            var count = await AIVideoStudio.Core.Services.GarmentModelPhotoExport.WriteAsync(zip, assets, download.CacheAssetAsync, _lifetime.Token);
             CheckIdentity();
             Message($"已打包 {count} 张模特原图，删除的图片未包含。保存到：{zip}", InfoBarSeverity.Informational);
-            OpenSystemFile(folder);
+            OpenSystemFile(zip);
         }, checkIdentity: true);
     }
 

@@ -467,6 +467,7 @@ namespace AIVideoStudio.App.Pages
             RenameGroupButton.Click += RenameGroupClick;
             DeleteGroupButton.Click += DeleteGroupClick;
             GroupStyleTrashButton.Click += GroupStyleTrashClick;
+            DownloadGroupButton.Click += DownloadGroupClick;
             var element2 = (global::Microsoft.UI.Xaml.Controls.AppBarButton)((global::Microsoft.UI.Xaml.Controls.CommandBar)((global::Microsoft.UI.Xaml.Controls.StackPanel)((global::Microsoft.UI.Xaml.Controls.Grid)LibraryPanel.Children[0]).Children[1]).Children[6]).PrimaryCommands[0];
             element2.Click += SupplierImportClick;
             var element3 = (global::Microsoft.UI.Xaml.Controls.AppBarButton)((global::Microsoft.UI.Xaml.Controls.CommandBar)((global::Microsoft.UI.Xaml.Controls.StackPanel)((global::Microsoft.UI.Xaml.Controls.Grid)LibraryPanel.Children[0]).Children[1]).Children[6]).PrimaryCommands[1];
