@@ -125,11 +125,11 @@ public sealed partial class GarmentLibraryPage
             CheckIdentity();
             if (request != ReadIdentity()) return;
             _materialPackages = [.. page.GetProperty("items").EnumerateArray().Select(x => x.Clone())];
-            // A SUCCEEDED package whose atlas is still cached locally is finished again in the
-            // background. The path must match the cache folder built in SaveAtlasCellsAsync: the
-            // SHA-256 hex of atlas_asset_id. _materialFinalizing keeps one run per atlas.
-            foreach (var undelivered in _materialPackages.Where(p => Text(p, "state") == "SUCCEEDED"
-                                                                     && File.Exists(Path.Combine(AppPaths.RootDirectory, "garment-cache", _scope, "materials", Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(Text(p, "atlas_asset_id")))), "atlas.png"))))
+            // An ATLAS_READY package (extracted, its cells not yet cut and saved) is finished in the
+            // background, unless its last save failed: RetryMaterialSaveAsync clears that error and
+            // reloads to start it again. _materialFinalizing keeps one run per atlas.
+            foreach (var undelivered in _materialPackages.Where(p => Text(p, "state") == "ATLAS_READY"
+                                                                     && !_materialSaveErrors.ContainsKey(Text(p, "atlas_asset_id"))))
                 if (_materialFinalizing.Add(Text(undelivered, "atlas_asset_id"))) _ = FinishMaterialAtlasAsync(garment, undelivered);
         }
         // The selected package is kept when it still exists, otherwise the first one is selected,
