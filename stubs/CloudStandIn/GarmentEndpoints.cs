@@ -106,6 +106,22 @@ internal static class GarmentEndpoints
         return product;
     }
 
+    /// <summary>
+    /// The product with its addresses as its records give them: the preview of its cover or first source
+    /// photo, and the stored file of its chosen model photo (else its latest one); "" while it has none.
+    /// </summary>
+    private static JsonObject Addressed(Account a, JsonObject product)
+    {
+        var g = S(product, "garment_id");
+        var assets = a.Records.Where(x => S(x, "garment_id") == g && S(x, "kind") == "ASSET" && !B(x, "deleted")).ToList();
+        var photos = assets.Where(x => S(x, "asset_type") == "MODEL_PHOTO").ToList();
+        var model = photos.LastOrDefault(x => B(x["payload"], "model_cover")) ?? photos.LastOrDefault();
+        product["model_asset_name"] = model is null ? "" : S(model["payload"], "object_name");
+        product["preview_url"] = assets.Any(x => S(x, "record_id") == S(product, "cover_record_id") || S(x, "asset_type") == "PRODUCT_SOURCE")
+            ? "/api/v3/garments/" + Uri.EscapeDataString(g) + "/thumbnail" : "";
+        return product;
+    }
+
     private static IEnumerable<JsonObject> Page(IEnumerable<JsonObject> rows, HttpRequest r) =>
         rows.Skip(int.TryParse(r.Query["offset"], out var offset) ? offset : 0).Take(int.TryParse(r.Query["limit"], out var limit) ? limit : int.MaxValue);
 
@@ -153,7 +169,7 @@ internal static class GarmentEndpoints
         {
             var group = r.Query["group_id"].ToString();
             return Items(Page(a.Garments.Where(p => group.Length == 0 || S(p, "group_id") == group)
-                .OrderByDescending(p => S(p, "updated_at"), StringComparer.Ordinal), r));
+                .OrderByDescending(p => S(p, "updated_at"), StringComparer.Ordinal), r).Select(p => Addressed(a, p)));
         }));
         api.MapPost("/garments", async (HttpRequest r) =>
         {
@@ -177,7 +193,7 @@ internal static class GarmentEndpoints
             });
         });
         api.MapGet("/garments/{g}", (HttpRequest r, string g) => With(r, a =>
-            a.Garments.FirstOrDefault(p => S(p, "garment_id") == g) is { } product ? Json(product) : NotFound("商品")));
+            a.Garments.FirstOrDefault(p => S(p, "garment_id") == g) is { } product ? Json(Addressed(a, product)) : NotFound("商品")));
         api.MapPatch("/garments/{g}", async (HttpRequest r, string g) =>
         {
             var body = await Body(r) as JsonObject ?? [];
@@ -709,8 +725,23 @@ internal static class GarmentEndpoints
                 }));
             });
         });
+        // A look's automatic review is of the board archived under it; there is none until one is.
         api.MapGet("/garments/{g}/looks/{look}/review", (HttpRequest r, string g, string look) => With(r, a =>
-            Json(new JsonObject { ["latest_event"] = null })));
+        {
+            if (Record(a, g, look) is not { } record || S(record, "kind") != "LOOK") return NotFound("搭配");
+            var board = a.Records.LastOrDefault(x => S(x, "parent_id") == look && S(x, "asset_type") == "LOOK_BOARD" && !B(x, "deleted"));
+            return Json(new JsonObject
+            {
+                ["latest_event"] = board is null ? null : new JsonObject
+                {
+                    ["conclusion"] = $"搭配图已归档：风格 {S(record["payload"], "style_id")}，参考 {A(record["payload"], "source_ids").Length} 张商品图。",
+                    ["file"] = new JsonObject
+                    {
+                        ["name"] = S(board["payload"], "object_name"), ["size"] = S(board["payload"], "size_bytes"), ["impact"] = "这张搭配图",
+                    },
+                },
+            });
+        }));
         api.MapGet("/garments/{g}/looks/{look}/feedback", (HttpRequest r, string g, string look) => With(r, a =>
             Json(a.Feedback.GetValueOrDefault(g + "/" + look)?.DeepClone() ?? new JsonObject { ["found"] = false })));
         api.MapPut("/garments/{g}/looks/{look}/feedback", async (HttpRequest r, string g, string look) =>

@@ -1,6 +1,9 @@
+using System.IO.Compression;
+using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text.Json;
 using AIVideoStudio.Core.Services;
+using Microsoft.UI.Xaml.Controls;
 using SkiaSharp;
 
 namespace AIVideoStudio.Tests.Garments;
@@ -47,6 +50,20 @@ public sealed class CloudGarmentClientTests : IAsyncLifetime
         var product = await _client.CreateAsync(name, Guid.NewGuid().ToString(), scope, None);
         return Text(product, "garment_id");
     }
+
+    /// <summary>A product with a source photo and one finished board (the owner's balance pays for it); returns the board's look.</summary>
+    private async Task<(string Garment, string Look)> BoardedProductAsync(string name)
+    {
+        (await _http.PostAsJsonAsync(_standIn.BaseUrl + "api/test/balance", new { email = "owner@example.com", balanceCent = 10000 })).EnsureSuccessStatusCode();
+        var garment = await NewProductAsync(name);
+        var source = Text(await _client.UploadAssetAsync(garment, Photo("s.png"), "s", "PRODUCT_SOURCE", null, None), "record_id");
+        await _client.BoardsAsync(garment, [new("style-1", "key-1", null, "BOARD", 0, 1, 1, [source], null, "FEMALE", null)], _ => Task.CompletedTask, None);
+        return (garment, Text((await _client.FindOperationAsync(garment, "key-1", None))!.Value, "look_id"));
+    }
+
+    private static string Type(JsonElement record) => Text(record.GetProperty("payload"), "asset_type");
+
+    private Task<List<JsonElement>> RecordsAsync(string garment) => _client.ListAsync($"garments/{garment}/records?include_deleted=true", None);
 
     [Fact]
     public async Task AGarmentIsCreatedWithItsPhotosRenamedArchivedAndRestoredInGalleryOrder()
@@ -168,5 +185,111 @@ public sealed class CloudGarmentClientTests : IAsyncLifetime
         var other = Client((await Account.AccountTests.RegisterAsync(_standIn, "other@example.com")).Token);
         Assert.Null(await other.ReadCachedListAsync("garments", None));
         Assert.Empty(await other.ListPagesAsync("garments", 30));
+    }
+
+    [Fact]
+    public async Task TheGalleryFindsItsBoardsModelPhotosAndVideosByProductAndTypeAndEachBoardsLook()
+    {
+        var (garment, look) = await BoardedProductAsync("风衣");
+        await _client.UploadAssetAsync(garment, Photo("m.png"), "m", "MODEL_PHOTO", null, None);
+        var clip = Path.Combine(_folder, "clip.mp4");
+        File.WriteAllBytes(clip, [0, 0, 0, 24]);
+        await _client.UploadAssetAsync(garment, clip, "v", "VIDEO", null, None);
+
+        var records = await RecordsAsync(garment);
+        Assert.All(records, record => Assert.Equal(garment, Text(record, "garment_id")));
+        Assert.Equal(["LOOK_BOARD", "MODEL_PHOTO", "VIDEO"], records.Where(r => Text(r, "kind") == "ASSET").Select(Type).Where(t => t != "PRODUCT_SOURCE"));
+        var board = records.Single(r => Type(r) == "LOOK_BOARD");
+        Assert.Equal("style-1", Text(records.Single(r => Text(r, "record_id") == Text(board, "parent_id")).GetProperty("payload"), "style_id"));
+        Assert.Equal(look, Text(board, "parent_id"));
+        var review = (await _client.GetDirectorFeedbackAsync(garment, look, None)).GetProperty("latest_event");
+        Assert.Equal(Text(board.GetProperty("payload"), "object_name"), Text(review.GetProperty("file"), "name"));
+    }
+
+    [Fact]
+    public async Task ABoardAndAModelPhotoGoToTheTrashComeBackAndArePurged()
+    {
+        var (garment, _) = await BoardedProductAsync("夹克");
+        var photo = Text(await _client.UploadAssetAsync(garment, Photo("m.png"), "m", "MODEL_PHOTO", null, None), "record_id");
+        var board = Text((await RecordsAsync(garment)).Single(r => Type(r) == "LOOK_BOARD"), "record_id");
+        async Task<string> DeletedAsync(string id) => (await RecordsAsync(garment)).Where(r => Text(r, "record_id") == id).Select(r => Text(r, "deleted")).SingleOrDefault() ?? "gone";
+        Task Workbench(string action) => _client.PostAsync("/api/garment/director-workbench/" + action, JsonContent.Create(new { bundleRecordId = board }));
+
+        await Workbench("delete");
+        await _client.DeleteSourceAsync(garment, photo, None);
+        Assert.Equal(("True", "True"), (await DeletedAsync(board), await DeletedAsync(photo)));
+        await Workbench("restore");
+        await _client.RestoreBoardAsync(garment, photo, None);
+        Assert.Equal(("False", "False"), (await DeletedAsync(board), await DeletedAsync(photo)));
+        await Assert.ThrowsAsync<HttpRequestException>(() => _client.PurgeBoardAsync(garment, photo, None));
+        await Workbench("delete");
+        await _client.DeleteSourceAsync(garment, photo, None);
+        await Workbench("permanent-delete");
+        await _client.PurgeBoardAsync(garment, photo, None);
+        Assert.Equal(("gone", "gone"), (await DeletedAsync(board), await DeletedAsync(photo)));
+    }
+
+    [Fact]
+    public async Task TheChosenModelPhotoIsTheProductsDownloadAndEveryPhotoGoesIntoTheZip()
+    {
+        var garment = await NewProductAsync("针织衫");
+        await _client.UploadAssetAsync(garment, Photo("a.png"), "a", "MODEL_PHOTO", null, None);
+        var chosen = await _client.UploadAssetAsync(garment, Photo("b.png"), "b", "MODEL_PHOTO", null, None);
+        await _client.SetModelCoverAsync(garment, Text(chosen, "record_id"), None);
+        await _client.UploadAssetAsync(garment, Photo("c.png"), "c", "MODEL_PHOTO", null, None);
+
+        var records = await RecordsAsync(garment);
+        Assert.Equal([Text(chosen, "record_id")], records.Where(r => r.GetProperty("payload").TryGetProperty("model_cover", out var cover) && cover.GetBoolean()).Select(r => Text(r, "record_id")));
+        var product = (await _client.ListPagesAsync("garments", 30)).Single();
+        Assert.Equal(Text(chosen.GetProperty("payload"), "object_name"), Text(product, "model_asset_name"));
+        Assert.Equal(await _client.DownloadAsync(garment, Text(chosen, "record_id")), await _http.GetByteArrayAsync(_client.AccessUri(Text(product, "model_asset_name"))));
+
+        var zip = Path.Combine(_folder, "photos.zip");
+        var count = await GarmentModelPhotoExport.WriteAsync(zip, GarmentModelPhotoExport.Select(records), (asset, ct) =>
+            GarmentAssetCache.GetAsync(Path.Combine(_folder, Text(asset, "record_id") + ".png"), Text(asset.GetProperty("payload"), "sha256"),
+                token => _client.DownloadAsync(garment, Text(asset, "record_id"), token), ct), None);
+        using var archive = ZipFile.OpenRead(zip);
+        Assert.Equal(3, count);
+        Assert.Equal(["001.png", "002.png", "003.png"], archive.Entries.Select(e => e.Name));
+    }
+
+    [Fact]
+    public async Task DeletingAGroupGathersOnlyTheProductsWithoutAnAddress()
+    {
+        var group = Text(await _client.CreateGroupAsync("夏季", None), "group_id");
+        var dressed = Text(await _client.CreateAsync("连衣裙", Guid.NewGuid().ToString(), "SET", group, None), "garment_id");
+        await _client.UploadAssetAsync(dressed, Photo("m.png"), "m", "MODEL_PHOTO", null, None);
+        var bare = Text(await _client.CreateAsync("半身裙", Guid.NewGuid().ToString(), "LOWER", group, None), "garment_id");
+        var flow = new GarmentDeleteGroupFlow(_client, () => { }, _ => { }, () => { }, (_, _) => { }, (_, _, _) => Task.FromResult(true),
+            _ => Task.CompletedTask, () => Task.CompletedTask, None);
+
+        Assert.True(await flow.GuideAsync(group));
+        var products = await _client.ListPagesAsync("garments", 30);
+        Assert.Equal(group, Text(products.Single(p => Text(p, "garment_id") == dressed), "group_id"));
+        var gathered = Text(products.Single(p => Text(p, "garment_id") == bare), "group_id");
+        Assert.Equal("夏季 · 待补网址", Text((await _client.ListAsync("garment-groups", None)).Single(g => Text(g, "group_id") == gathered), "name"));
+    }
+
+    [Fact]
+    public async Task AnExtractedPackageIsReadyToHandOffOnceItsCellsAreSaved()
+    {
+        var (garment, look) = await BoardedProductAsync("卫衣");
+        var board = Text((await RecordsAsync(garment)).Single(r => Type(r) == "LOOK_BOARD"), "record_id");
+        var prepared = await _client.PrepareMaterialsAsync(garment, board, None);
+        var items = prepared.GetProperty("items").EnumerateArray().Select(i => (Id: Text(i, "item_id"), Category: Text(i, "category"))).ToArray();
+
+        var package = await _client.ExtractMaterialsAsync(garment, Text(prepared, "package_id"), [.. items.Select(i => i.Id)], "x", None);
+        Assert.Equal("ATLAS_READY", Text(package, "state"));
+        var atlas = Text(package, "atlas_asset_id");
+        Assert.NotNull(SKBitmap.Decode(await _client.DownloadAsync(garment, atlas, None)));
+        foreach (var (id, category) in items)
+        {
+            var cell = await _client.UploadLinkedAssetAsync(garment, Photo(id + ".png"), "atlas:" + atlas + ":" + id,
+                category == "MODEL" ? "MODEL_PHOTO" : "OUTFIT_ITEM", look, [board, atlas], None);
+            package = await _client.SendAsync(HttpMethod.Patch, $"garments/{garment}/material-packages/{Text(package, "package_id")}/items/{id}",
+                JsonContent.Create(new { asset_id = Text(cell, "record_id") }), None);
+        }
+        Assert.Equal("SUCCEEDED", Text(package, "state"));
+        Assert.All(package.GetProperty("items").EnumerateArray(), i => Assert.NotEqual("", Text(i, "asset_id")));
     }
 }
