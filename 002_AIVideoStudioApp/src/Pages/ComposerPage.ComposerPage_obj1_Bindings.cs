@@ -24,6 +24,20 @@ namespace AIVideoStudio.App.Pages
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj27, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("StringToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
                 }
             }
+            private void Update_ViewModel_ImageSubmitCommand(global::CommunityToolkit.Mvvm.Input.IAsyncRelayCommand obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(this.obj25, obj, null);
+                }
+            }
+            private void Update_ViewModel_SubmitButtonText(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(this.obj25, obj, null);
+                }
+            }
             /// <summary>
             /// The title is pushed to two text boxes, obj28 and obj252. Both must stay in this
             /// method, or one box would show an old title.

@@ -388,6 +388,8 @@ namespace AIVideoStudio.App.Pages
                 if (obj != null)
                 {
                     this.Update_ViewModel_CostSceneText(obj.CostSceneText, phase);
+                    this.Update_ViewModel_ImageSubmitCommand(obj.ImageSubmitCommand, phase);
+                    this.Update_ViewModel_SubmitButtonText(obj.SubmitButtonText, phase);
                     this.Update_ViewModel_Title(obj.Title, phase);
                     this.Update_ViewModel_ImageGenerationCount(obj.ImageGenerationCount, phase);
                     this.Update_ViewModel_ImageResolutionIndex(obj.ImageResolutionIndex, phase);
@@ -506,6 +508,7 @@ namespace AIVideoStudio.App.Pages
                     if (TryGetBindingObject() is not { } bindings || sender is not global::AIVideoStudio.App.ViewModels.ComposerViewModel obj) return;
                     var all = string.IsNullOrEmpty(e.PropertyName);
                     if (all || e.PropertyName == "CostSceneText") bindings.Update_ViewModel_CostSceneText(obj.CostSceneText, DATA_CHANGED);
+                    if (all || e.PropertyName == "SubmitButtonText") bindings.Update_ViewModel_SubmitButtonText(obj.SubmitButtonText, DATA_CHANGED);
                     if (all || e.PropertyName == "Title") bindings.Update_ViewModel_Title(obj.Title, DATA_CHANGED);
                     if (all || e.PropertyName == "ImageGenerationCount") bindings.Update_ViewModel_ImageGenerationCount(obj.ImageGenerationCount, DATA_CHANGED);
                     if (all || e.PropertyName == "ImageResolutionIndex") bindings.Update_ViewModel_ImageResolutionIndex(obj.ImageResolutionIndex, DATA_CHANGED);
