@@ -316,7 +316,7 @@ public sealed partial class ComposerPage : Page
         var gallery = new GridView { SelectionMode = ListViewSelectionMode.None, MaxHeight = Math.Max(160, Math.Min(360, XamlRoot.Size.Height - 300)) };
         // The preview shows the originally selected units, not the expanded buyer-show work items.
         gallery.ItemsSource = selectedPhotoUnits;
-        gallery.ItemTemplate = (DataTemplate)Resources["PhotoBatchPreviewTemplate"];
+        gallery.ItemTemplate = CreatePhotoBatchSelectionTemplate();
         confirm.Children.Add(gallery);
         var dialog = new ContentDialog { Title = "确认批量拍照和费用", Content = confirm, XamlRoot = XamlRoot, RequestedTheme = ElementTheme.Dark, PrimaryButtonText = "取消", SecondaryButtonText = $"确认生成 {photoCount} 张 · ¥{combinedBillableHundredths / 100m:0.00}", DefaultButton = ContentDialogButton.None, PrimaryButtonStyle = (Style)WinUiApplication.Current.Resources["GlassButtonStyle"], SecondaryButtonStyle = (Style)WinUiApplication.Current.Resources["PrimaryActionButtonStyle"] };
         dialog.Resources["ContentDialogMaxWidth"] = 720d; dialog.Resources["ContentDialogBackground"] = WinUiApplication.Current.Resources["SurfaceSolidBrush"];

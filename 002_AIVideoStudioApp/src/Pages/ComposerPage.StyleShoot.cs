@@ -186,6 +186,14 @@ public sealed partial class ComposerPage
             return false;
         }
 
+        // A photo or reference batch is prepared and queued unit by unit, never as one job.
+        if (ViewModel.HasPhotoBatch || ViewModel.HasReferenceBatch)
+        {
+            DismissPrecheckFeedback();
+            await ShootPhotoAsync(false, cancellationToken: cancellationToken);
+            return false;
+        }
+
         // Clear the loading overlay whether the client shoot helper takes the
         // work or the normal /tasks submit path continues.
         try

@@ -160,5 +160,6 @@ public partial class ComposerViewModel
         OnPropertyChanged(nameof(ReferenceBatchSelectedPaths));
         OnPropertyChanged(nameof(ReferenceBatchInputsReady));
         OnPropertyChanged(nameof(ReferenceBatchSummary));
+        RefreshReadiness();
     }
 }

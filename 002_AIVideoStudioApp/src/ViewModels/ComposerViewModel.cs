@@ -108,6 +108,7 @@ public partial class ComposerViewModel : ObservableObject
 
     private string? ImageInputProblem()
     {
+        if (HasReferenceBatch) return ReferenceBatchInputsReady ? null : "参考图批量还没准备好：请检查参考图、目标款和当前拍摄模式。";
         if (HasPhotoBatch) return PhotoBatchInputsReady ? null : "请勾选要拍的批量任务。";
         if (AllImagePaths.Count == 0 && ProductImagePaths.Count == 0) return "请先添加模特图或产品图。";
         if (Image.HasErrors) return Image.Errors;
