@@ -6,12 +6,23 @@ public sealed partial class ComposerPage
 {
     /// <summary>
     /// The client-shoot contract takes a photo shoot unless library actions are matched (those stay
-    /// on the image-action route); the fixed actions of slots 1-3 go along as the poses of shots 1-3.
+    /// on the image-action route); the fixed actions of slots 1-3, or a buyer-show set's photos, go
+    /// along as the poses of the first shots.
     /// </summary>
     private bool CanUseNormalShootContract(out IReadOnlyList<PhotoFixedActionSource> fixedActions)
     {
         fixedActions = Array.Empty<PhotoFixedActionSource>();
         if (ViewModel.CaptureLibraryActionMatchCount() > 0) return false;
+        // A buyer-show set keeps the pose of each of its photos for one shot, as a batch's set does.
+        if (ViewModel.PendingBuyerShow is { } buyerShow)
+        {
+            if (buyerShow is { SceneMode: "photo", ActionMode: not "design" })
+                fixedActions = (ViewModel.BuyerShowFixedActionPaths ?? []).Where(File.Exists).Take(12).Select((path, shot) =>
+                    new PhotoFixedActionSource(shot + 1, "buyer-show-ref-" + (shot + 1), "照片批次 " + (shot + 1), path, "", false)).ToArray();
+            return true;
+        }
+        // Otherwise the contract is planned from the photography references; without one the photo goes the normal way.
+        if (!ViewModel.StyleReferenceImagePaths.Any(File.Exists)) return false;
         var actions = new List<PhotoFixedActionSource>();
         var slots = ViewModel.CaptureFixedActions();
         for (var slot = 0; slot < slots.Count; slot++)
