@@ -10,7 +10,7 @@ public sealed partial class ComposerPage
 {
     /// <summary>
     /// Picks saved (or public) accessories of the style library; their images go to the long-video
-    /// workspace while it asks for images, otherwise into the outfit images.
+    /// workspace while it asks for images, to a style shoot's own pieces, otherwise into the outfit images.
     /// </summary>
     private async Task PickMyAccessoriesAsync()
     {
@@ -70,7 +70,8 @@ public sealed partial class ComposerPage
         {
             if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
             var paths = new List<string>();
-            foreach (var item in state.all.Concat(state.publicAll).Where(item => state.picker.SelectedIds.Contains(item.ItemId)).DistinctBy(item => item.ItemId))
+            var picked = state.all.Concat(state.publicAll).Where(item => state.picker.SelectedIds.Contains(item.ItemId)).DistinctBy(item => item.ItemId).ToList();
+            foreach (var item in picked)
                 paths.Add(state.publicLookup.TryGetValue(item.ItemId, out var shared)
                     ? await client.PublicAccessoryPhotoAsync(shared.ReferenceKey, shared.Source, false, lifetime.Token)
                     : await client.AccessoryPhotoAsync(item, false, lifetime.Token));
@@ -78,6 +79,17 @@ public sealed partial class ComposerPage
             if (_longVideoImageSink is { } sink)
             {
                 sink(paths);
+                return;
+            }
+            // A style shoot wears the picks as the user's own pieces beside the style, not as outfit images.
+            if (ViewModel.IsImageMode && ViewModel.HasPhotoStyleReference)
+            {
+                ViewModel.SelectedAccessoryPaths = paths;
+                ViewModel.SelectedAccessories = picked.Select((item, index) => new SelectedAccessoryImage
+                {
+                    ItemId = item.ItemId, Name = item.Name, NameEnglish = item.NameEnglish, Category = item.Category, Path = paths[index],
+                }).ToArray();
+                App.ViewModel.StatusBar = $"已选 {paths.Count} 件搭配品，按风格拍摄时一起穿上。";
                 return;
             }
             var appended = ViewModel.AppendImagePathsDetailed(paths);
