@@ -14,11 +14,9 @@ public sealed partial class ComposerPage
         fixedActions = Array.Empty<PhotoFixedActionSource>();
         if (ViewModel.CaptureLibraryActionMatchCount() > 0) return false;
         // A buyer-show set keeps the pose of each of its photos for one shot, as a batch's set does.
-        if (ViewModel.PendingBuyerShow is { } buyerShow)
+        if (ViewModel.PendingBuyerShow is not null)
         {
-            if (buyerShow is { SceneMode: "photo", ActionMode: not "design" })
-                fixedActions = (ViewModel.BuyerShowFixedActionPaths ?? []).Where(File.Exists).Take(12).Select((path, shot) =>
-                    new PhotoFixedActionSource(shot + 1, "buyer-show-ref-" + (shot + 1), "照片批次 " + (shot + 1), path, "", false)).ToArray();
+            fixedActions = ViewModel.CaptureBuyerShowFixedActions();
             return true;
         }
         // Otherwise the contract is planned from the photography references; without one the photo goes the normal way.

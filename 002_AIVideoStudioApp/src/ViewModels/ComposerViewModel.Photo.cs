@@ -244,6 +244,16 @@ public partial class ComposerViewModel
     public bool HasAnyBuyerShowPhotoBatch =>
         BuyerShowPhotoBatches is { Length: > 0 } || BuyerShowFixedActionPaths is { Length: > 0 } || PendingBuyerShow is not null;
 
+    /// <summary>
+    /// A pending buyer-show photo set's photos as the poses of its shots, one each from shot 1 (at most 12);
+    /// none when the template designs new actions or is not a photo set.
+    /// </summary>
+    public IReadOnlyList<PhotoFixedActionSource> CaptureBuyerShowFixedActions() =>
+        PendingBuyerShow is { SceneMode: "photo", ActionMode: not "design" }
+            ? (BuyerShowFixedActionPaths ?? []).Where(File.Exists).Take(12).Select((path, shot) => new PhotoFixedActionSource(
+                shot + 1, "buyer-show-ref-" + (shot + 1), "照片批次 " + (shot + 1), path, "", false)).ToArray()
+            : [];
+
     /// <summary>Clears what an earlier shoot left before a buyer-show template is applied.</summary>
     public void ResetForBuyerShowTemplate()
     {
