@@ -19,33 +19,42 @@ namespace AIVideoStudio.Tests.Photo;
 /// page's own steps and queued through the workspace, then shot by the runner against the stand-in.
 /// </summary>
 [Collection("DataFolder")]
-public sealed class ComposerPhotoJobsTests : IDisposable
+public sealed class ComposerPhotoJobsTests : IAsyncLifetime
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("aivs-photo-jobs-").FullName;
     private readonly AppSettings _before = Services.CloneCurrentSettings();
     private readonly List<JobRecord> _queued = [];
+    private StandIn _standIn = null!;
+    private JobRunner? _runner;
 
-    public void Dispose()
+    public async Task InitializeAsync() => _standIn = await StandIn.StartAsync();
+
+    public async Task DisposeAsync()
     {
+        _runner?.Dispose();
+        await _standIn.DisposeAsync();
         Services.SaveSettings(_before);
         Directory.Delete(_folder, true);
     }
 
     private string Picture(string name, SKColor color) => Pictures.Png(_folder, name + ".png", color);
 
-    /// <summary>A signed-in account with a balance, and a workspace whose jobs the runner shoots.</summary>
-    private async Task<(ComposerViewModel Composer, JobRunner Runner)> WorkspaceAsync(StandIn standIn, string email)
+    /// <summary>A signed-in account with a balance, and a photo workspace whose jobs the runner shoots.</summary>
+    private async Task<ComposerViewModel> WorkspaceAsync()
     {
-        await MainViewModelTests.SignInAsync(standIn, email);
-        (await Services.HttpClient.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email, balanceCent = 10000 })).EnsureSuccessStatusCode();
+        const string email = "shop@example.com";
+        await MainViewModelTests.SignInAsync(_standIn, email);
+        (await Services.HttpClient.PostAsJsonAsync(_standIn.BaseUrl + "api/test/balance", new { email, balanceCent = 10000 })).EnsureSuccessStatusCode();
         var settings = Services.CloneCurrentSettings();
-        var runner = new JobRunner(new JobStore(Path.Combine(_folder, "jobs")), new HttpClient(), () => settings,
+        _runner = new JobRunner(new JobStore(Path.Combine(_folder, "jobs")), new HttpClient(), () => settings,
             () => Path.Combine(_folder, "output")) { PollInterval = TimeSpan.FromMilliseconds(20) };
-        return (new ComposerViewModel(job =>
-        {
-            lock (_queued) _queued.Add(job);
-            runner.Enqueue(job);
-        }) { IsImageMode = true }, runner);
+        return new ComposerViewModel(Queue) { IsImageMode = true };
+    }
+
+    private void Queue(JobRecord job)
+    {
+        lock (_queued) _queued.Add(job);
+        _runner!.Enqueue(job);
     }
 
     /// <summary>The queued jobs once the runner has finished every one of them.</summary>
@@ -71,8 +80,8 @@ public sealed class ComposerPhotoJobsTests : IDisposable
     }
 
     /// <summary>The vision model's outfit plan for <paramref name="target"/> worn in <paramref name="shots"/> shots.</summary>
-    private static Task AnswerPlanAsync(StandIn standIn, string target, int shots) => Services.HttpClient.PostAsJsonAsync(
-        standIn.BaseUrl + "api/vision/v1/stand-in/answers", new
+    private Task AnswerPlanAsync(string target, int shots) => Services.HttpClient.PostAsJsonAsync(
+        _standIn.BaseUrl + "api/vision/v1/stand-in/answers", new
         {
             content = JsonSerializer.Serialize(new
             {
@@ -88,7 +97,7 @@ public sealed class ComposerPhotoJobsTests : IDisposable
     /// A client shoot as the page prepares it from the workspace (ClientShootGenerator) and queues it for the
     /// runner: the person, the targets, the photography references and the poses it was given.
     /// </summary>
-    private async Task<ClientShootPrepared> ClientShootAsync(JobRunner runner, ComposerViewModel composer, IReadOnlyList<string> styleFiles,
+    private async Task<ClientShootPrepared> ClientShootAsync(ComposerViewModel composer, IReadOnlyList<string> styleFiles,
         IReadOnlyList<string>? authorStyleFiles, IReadOnlyList<PhotoFixedActionSource> fixedActions, bool buyerShowPhotoSet)
     {
         var jobId = Guid.NewGuid().ToString("N");
@@ -109,17 +118,14 @@ public sealed class ComposerPhotoJobsTests : IDisposable
                 }).ToList(),
             },
         };
-        lock (_queued) _queued.Add(job);
-        runner.Enqueue(job);
+        Queue(job);
         return prepared;
     }
 
     [Fact]
-    public async Task APersonPhotoWithAPhotographyReferenceIsPreparedShotByShotAndShot()
+    public async Task APersonPhotoWithAPhotographyReferenceIsPreparedShotByShotThenShot()
     {
-        await using var standIn = await StandIn.StartAsync();
-        var (composer, runner) = await WorkspaceAsync(standIn, "person@example.com");
-        using var _ = runner;
+        var composer = await WorkspaceAsync();
         var dress = Picture("dress", SKColors.Linen);
         composer.SetImagePath(dress);
         composer.SetAppearanceImagePath(Picture("model", SKColors.Peru), "模特 A");
@@ -127,9 +133,9 @@ public sealed class ComposerPhotoJobsTests : IDisposable
         composer.ImageGenerationCount = 2;
         composer.AppendStyleReferenceImagePathsDetailed([Picture("garden", SKColors.OliveDrab)]);
         Assert.True(composer.CanRun, composer.ReadinessMessage);
-        await AnswerPlanAsync(standIn, dress, 2);
+        await AnswerPlanAsync(dress, 2);
 
-        var prepared = await ClientShootAsync(runner, composer, composer.StyleReferenceImagePaths, null, [], false);
+        var prepared = await ClientShootAsync(composer, composer.StyleReferenceImagePaths, null, [], false);
 
         var job = Assert.Single(await FinishedAsync());
         Assert.Equal(2, prepared.Shots.Count);
@@ -140,9 +146,7 @@ public sealed class ComposerPhotoJobsTests : IDisposable
     [Fact]
     public async Task ABuyerShowSetGivesItsShotsThePoseOfEveryPhoto()
     {
-        await using var standIn = await StandIn.StartAsync();
-        var (composer, runner) = await WorkspaceAsync(standIn, "buyer-show@example.com");
-        using var _ = runner;
+        var composer = await WorkspaceAsync();
         var photos = new[] { Picture("show-1", SKColors.Beige), Picture("show-2", SKColors.Tan), Picture("show-3", SKColors.Wheat) };
         // As the page applies one photo batch: its photos are the set, the first one lends the person.
         composer.ResetForBuyerShowTemplate();
@@ -155,10 +159,10 @@ public sealed class ComposerPhotoJobsTests : IDisposable
         var dress = Picture("dress", SKColors.Linen);
         composer.SetImagePath(dress);
         Assert.True(composer.CanRun, composer.ReadinessMessage);
-        await AnswerPlanAsync(standIn, dress, photos.Length);
+        await AnswerPlanAsync(dress, photos.Length);
 
         var poses = composer.CaptureBuyerShowFixedActions();
-        var prepared = await ClientShootAsync(runner, composer, [], photos, poses, true);
+        var prepared = await ClientShootAsync(composer, [], photos, poses, true);
 
         Assert.Equal([1, 2, 3], poses.Select(pose => pose.Shot));
         // Every photo of the set is a pose the shots are given, not only the first.
@@ -171,10 +175,8 @@ public sealed class ComposerPhotoJobsTests : IDisposable
     [Fact]
     public async Task AStyleShootWearsThePickedStyleWithTheAccessoriesPickedForIt()
     {
-        await using var standIn = await StandIn.StartAsync();
-        var (composer, runner) = await WorkspaceAsync(standIn, "style@example.com");
-        using var _ = runner;
-        var client = new CloudStyleLibraryClient(Services.HttpClient, standIn.BaseUrl, Services.Settings.CloudAccountToken, Path.Combine(_folder, "styles"));
+        var composer = await WorkspaceAsync();
+        var client = new CloudStyleLibraryClient(Services.HttpClient, _standIn.BaseUrl, Services.Settings.CloudAccountToken, Path.Combine(_folder, "styles"));
         var photo = Picture("street-look", SKColors.SlateGray);
         var file = NativeFile.InspectFile(photo, 20L * 1024 * 1024);
         var upload = await client.CreateUploadInitializationAsync(Guid.NewGuid().ToString(), file.Hash, file.SizeBytes, file.Hash, default);
@@ -208,8 +210,7 @@ public sealed class ComposerPhotoJobsTests : IDisposable
             UserCompanions: composer.SelectedAccessories.Select(item => new StyleShootV2Companion(item.ItemId, item.Name, item.Category,
                 item.Path, StyleShootV2CompanionSource.User, item.NameEnglish)).ToArray(), RunCache: new StyleShootV2RunCache()), default);
         Assert.True(result.Job is not null, string.Join(",", result.Readiness.BlockingReasons));
-        lock (_queued) _queued.Add(result.Job);
-        runner.Enqueue(result.Job);
+        Queue(result.Job);
 
         var job = Assert.Single(await FinishedAsync());
         Assert.Equal(selection.StyleId, composer.PhotoStyle!.StyleId);
@@ -220,9 +221,7 @@ public sealed class ComposerPhotoJobsTests : IDisposable
     [Fact]
     public async Task AProductPhotoIsShotFromTheProductImagesWithoutAPerson()
     {
-        await using var standIn = await StandIn.StartAsync();
-        var (composer, runner) = await WorkspaceAsync(standIn, "product@example.com");
-        using var _ = runner;
+        var composer = await WorkspaceAsync();
         composer.IsProductPhoto = true;
         composer.ImageGenerationCount = 2;
         composer.AppendProductImagePathsDetailed([Picture("bag", SKColors.Tan), Picture("bag-side", SKColors.Peru)]);
@@ -237,9 +236,7 @@ public sealed class ComposerPhotoJobsTests : IDisposable
     [Fact]
     public async Task AGarmentBatchQueuesOneJobPerUnitWithItsOwnPhotos()
     {
-        await using var standIn = await StandIn.StartAsync();
-        var (composer, runner) = await WorkspaceAsync(standIn, "batch@example.com");
-        using var _ = runner;
+        var composer = await WorkspaceAsync();
         var root = Directory.CreateDirectory(Path.Combine(_folder, "batch")).FullName;
         foreach (var (unit, color) in new[] { ("白衬衫", SKColors.White), ("黑长裙", SKColors.Black) })
             Pictures.Png(Directory.CreateDirectory(Path.Combine(root, unit)).FullName, "front.png", color);
@@ -263,9 +260,7 @@ public sealed class ComposerPhotoJobsTests : IDisposable
     [Fact]
     public async Task AReferenceBatchIsReadyOnceItsReferencesArePickedAndReplicatesEachOne()
     {
-        await using var standIn = await StandIn.StartAsync();
-        var (composer, runner) = await WorkspaceAsync(standIn, "references@example.com");
-        using var _ = runner;
+        var composer = await WorkspaceAsync();
         composer.ImageReplicatePose = true;
         composer.ReferenceBatchVariations = 0;
         composer.SetReferenceBatch([Picture("street", SKColors.SlateGray), Picture("cafe", SKColors.Sienna)]);
