@@ -44,9 +44,9 @@ public sealed partial class StudioPage : Page
 
     private ComboBox CreatePhotoLineSetComboBox() => CreateIndexComboBox("PhotoLineSetIndex");
 
-    private ComboBox CreateImageAspectRatioComboBox() => CreateIndexComboBox("ImageAspectRatioIndex");
+    private ComboBox CreateImageAspectRatioComboBox() => CreateIndexComboBox("ImageAspectRatioIndex", "跟随摄影参考", "3:4", "9:16", "16:9", "1:1", "4:3", "4:5");
 
-    private ComboBox CreateImageResolutionComboBox() => CreateIndexComboBox("ImageResolutionIndex");
+    private ComboBox CreateImageResolutionComboBox() => CreateIndexComboBox("ImageResolutionIndex", "2K", "4K");
 
     private NumberBox CreateImageGenerationCountBox()
     {
@@ -76,9 +76,10 @@ public sealed partial class StudioPage : Page
         return textBlock;
     }
 
-    private ComboBox CreateIndexComboBox(string path)
+    /// <summary>The choices are listed in the order of the indexes the view model and the page read.</summary>
+    private ComboBox CreateIndexComboBox(string path, params string[] choices)
     {
-        var comboBox = new ComboBox();
+        var comboBox = new ComboBox { ItemsSource = choices };
         comboBox.SetBinding(Microsoft.UI.Xaml.Controls.Primitives.Selector.SelectedIndexProperty, CreateViewModelBinding(path, BindingMode.TwoWay));
         return comboBox;
     }

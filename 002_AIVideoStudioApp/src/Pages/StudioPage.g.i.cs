@@ -2,7 +2,8 @@
 //------------------------------------------------------------------------------
 // The part of StudioPage that the XAML compiler generates from StudioPage.xaml: the named elements and
 // InitializeComponent, which loads the markup, hooks the handlers it names and sets the lists' one-time
-// sources and item templates (StudioPage.5.xaml.cs, StudioPage.axaml.cs). Buttons inside item templates
+// sources and item templates (StudioPage.5.xaml.cs, StudioPage.axaml.cs) and places the shot settings that
+// StudioPage.axaml.cs builds. Buttons inside item templates
 // are hooked as each container is filled, as the generated connector does per template instance.
 //------------------------------------------------------------------------------
 
@@ -202,16 +203,28 @@ namespace AIVideoStudio.App.Pages
             StyleGrid.ItemTemplate = StyleTileTemplate;
             MaterialGrid.ItemsSource = Materials;
             MaterialGrid.ItemTemplate = MaterialTileTemplate;
-            // The material template's first button is the tile; its second shows on image tiles only: removal.
+            // The material template's first button is the tile (the add tile's only one); its second holds the photo
+            // of an image tile: a click makes that photo the active one, a right tap removes it.
             MaterialGrid.ContainerContentChanging += (_, args) =>
             {
                 if (args.ItemContainer.ContentTemplateRoot is not global::Microsoft.UI.Xaml.Controls.Grid tile) return;
                 HookClick(tile.Children[0], OnMaterialTileClick);
-                HookClick(tile.Children[1], OnRemoveMaterial);
+                HookClick(tile.Children[1], OnMaterialTileClick);
+                tile.Children[1].RightTapped -= OnRemoveMaterial;
+                tile.Children[1].RightTapped += OnRemoveMaterial;
             };
             TaskStrip.ItemsSource = TaskChips;
             TaskStrip.ItemTemplate = (global::Microsoft.UI.Xaml.DataTemplate)global::Microsoft.UI.Xaml.Markup.XamlReader.Load(TaskChipTemplateXaml);
             TaskStrip.ContainerContentChanging += (_, args) => HookClick(args.ItemContainer.ContentTemplateRoot, OnTaskChipClick);
+            // Under the cost row: the count, ratio and resolution (StudioPage.axaml.cs), then the framing and shot-mix summaries.
+            var costColumn = (global::Microsoft.UI.Xaml.Controls.StackPanel)HintText.Parent;
+            var settingsRow = new global::Microsoft.UI.Xaml.Controls.StackPanel { Orientation = global::Microsoft.UI.Xaml.Controls.Orientation.Horizontal, Spacing = 8 };
+            foreach (var control in new global::Microsoft.UI.Xaml.UIElement[] { CreateImageGenerationCountBox(), CreateImageAspectRatioComboBox(), CreateImageResolutionComboBox() })
+                settingsRow.Children.Add(control);
+            costColumn.Children.Insert(1, settingsRow);
+            costColumn.Children.Insert(2, CreateImageFramingPlanSummaryText());
+            costColumn.Children.Insert(3, CreateImageFramingMixSummaryText());
+            costColumn.Children.Insert(4, CreatePhotoShotMixSummaryText());
         }
 
         /// <summary>Recycled containers keep their template root, so a handler is removed before it is added.</summary>
