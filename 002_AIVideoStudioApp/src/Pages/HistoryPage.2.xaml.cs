@@ -52,6 +52,10 @@ public sealed partial class HistoryPage
         // while a history action is running.
         ContinueSelectedButton.IsEnabled = !_historyActionBusy && jobs.Any(ViewModel.CanContinueHistory);
         DeleteSelectedButton.IsEnabled = !_historyActionBusy && jobs.Any(ViewModel.CanRemoveHistory);
+        // The diagnostics pack is made for the one selected task.
+        ViewModel.SelectedJobs.Clear();
+        foreach (var job in jobs) ViewModel.SelectedJobs.Add(job);
+        ExportDiagnosticsButton.Tag = jobs.Length == 1 ? jobs[0] : null;
     }
 
     private void OnSelectPage(object sender, RoutedEventArgs e)

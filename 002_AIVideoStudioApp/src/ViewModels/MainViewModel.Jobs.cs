@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Net;
+using System.Text.Json;
 using AIVideoStudio.Core.Batch;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
@@ -150,6 +151,10 @@ public sealed partial class MainViewModel
         copy.BilledCent = null;
         foreach (var shot in copy.ClientShoot?.Shots ?? []) shot.TaskId = shot.UsageId = null;
         if (count is { } photos) copy.ImageGenerationCount = photos;
+        // A prepared shoot is planned from its shots: they are taken in turn until there are as many as the count.
+        if (count is { } shots && copy.ClientShoot is { Shots.Count: > 0 } shoot)
+            shoot.Shots = Enumerable.Range(0, shots).Select(index =>
+                JsonSerializer.Deserialize<ClientShootShot>(JsonSerializer.Serialize(shoot.Shots[index % shoot.Shots.Count]))!).ToList();
         if (job.IsImageTask)
         {
             Services.Runner.Enqueue(copy);
