@@ -298,6 +298,7 @@ public sealed partial class ComposerPage
             {
                 Id = jobId,
                 CatalogSource = catalogSource,
+                QianchuanSource = ViewModel.CurrentQianchuanSource,
                 Title = title,
                 TaskKind = JobTaskKind.ClientShoot,
                 ImageGenerationCount = count,

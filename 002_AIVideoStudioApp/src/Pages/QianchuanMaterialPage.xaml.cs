@@ -29,7 +29,7 @@ public sealed partial class QianchuanMaterialPage : Page
     private bool _copyBusy;
 
     /// <summary>创建时带的「生成文案」按钮。
-    /// 有结果就直接展示，没有就直接发起——¥0.20 是实打实的分析费。</summary>
+    /// 有结果就直接展示，没有就直接发起——按线路单价收的是实打实的分析费。</summary>
     private Button CreateCopyButton(QianchuanProduct product)
     {
         var button = new Button { Content = CopyButtonText(product) };
@@ -62,7 +62,25 @@ public sealed partial class QianchuanMaterialPage : Page
     /// "generate" until the detail panel is rebuilt.
     /// </summary>
     private string CopyButtonText(QianchuanProduct product)
-        => TryLoadCachedCopy(product) is null ? "生成文案（¥0.20）" : "查看文案";
+        => TryLoadCachedCopy(product) is null ? $"生成文案（{CopyPrice}）" : "查看文案";
+
+    /// <summary>One copy's price on the analysis route it is charged to, read when the page loads; null until read.</summary>
+    private int? _copyPriceCent;
+
+    private string CopyPrice => _copyPriceCent is { } cent ? $"¥{cent / 100m:F2}" : "按次计费";
+
+    private async Task LoadCopyPriceAsync()
+    {
+        try
+        {
+            if (Services.Billing is { } billing && await Services.ResolveAnalysisOptionAsync(_lifetime.Token) is { } option)
+                _copyPriceCent = (await billing.GetUnitPriceAsync(option.ProviderId, option.ModelId, _lifetime.Token, "")).CostFor(1);
+        }
+        catch (Exception failure)
+        {
+            Services.Logger.Write("千川文案报价读取失败：" + failure.Message);
+        }
+    }
 
     /// <summary>
     /// Billing order is authorize, call model, parse, then settle. Any failure after authorization
@@ -141,7 +159,7 @@ public sealed partial class QianchuanMaterialPage : Page
                 throw new InvalidOperationException("商品图下载失败，请稍后重试。");
             }
 
-            StatusText.Text = "正在生成小红书/抖音标题与文案（按次计费约 ¥0.20）…";
+            StatusText.Text = $"正在生成小红书/抖音标题与文案（{CopyPrice}）…";
             // A fresh GUID key on every attempt means a retry after failure is a new
             // authorization, not a replay of the old one.
             var authorization = await billing.AuthorizeAsync(new BillingAuthorizeRequest(
@@ -208,8 +226,7 @@ public sealed partial class QianchuanMaterialPage : Page
             // The copy is cached only after settlement, so a stored result always matches a paid
             // usage.
             SaveCopy(product, copy);
-            // AmountCent is in cents. For example, 20 shows as ¥0.20. The shown price comes from
-            // the server, not from the fixed label.
+            // AmountCent is in cents. For example, 20 shows as ¥0.20: the amount this authorization held.
             StatusText.Text = $"文案已生成（本次 ¥{authorization.AmountCent / 100m:F2}）。";
             // Cleared before the dialog is awaited so that the regenerate button inside it can
             // pass the busy guard and start a new paid run.
@@ -350,7 +367,7 @@ public sealed partial class QianchuanMaterialPage : Page
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
             },
             PrimaryButtonText = "关闭",
-            SecondaryButtonText = regenerate is null ? null : "重新生成（¥0.20）",
+            SecondaryButtonText = regenerate is null ? null : $"重新生成（{CopyPrice}）",
             DefaultButton = ContentDialogButton.Primary,
             XamlRoot = XamlRoot,
         };
@@ -508,6 +525,7 @@ public sealed partial class QianchuanMaterialPage : Page
         HookJobs();
         if (QianchuanAccess.Allowed)
         {
+            await LoadCopyPriceAsync();
             await LoadProductsAsync();
         }
         RebuildOutputIndex();
@@ -964,9 +982,6 @@ public sealed partial class QianchuanMaterialPage : Page
     // --- 左侧商品行 -------------------------------------------------------
     private Border BuildRow(QianchuanProduct product)
     {
-        // This creates an empty selection entry for each rendered product, which is used for its
-        // own sake in BuildDetail.
-        SelectionFor(product);
         var urls = product.ImageUrls();
 
         var thumb = new Image { Stretch = Stretch.UniformToFill };

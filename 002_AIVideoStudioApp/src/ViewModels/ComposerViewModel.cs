@@ -292,6 +292,7 @@ public partial class ComposerViewModel : ObservableObject
         var job = JobRecordFactory.Create(Settings, GeneratedTitle(), transferPackage);
         job.TaskKind = TaskKind;
         job.CatalogSource = CurrentCatalogSource;
+        job.QianchuanSource = CurrentQianchuanSource;
         job.ImagePath = AllImagePaths.FirstOrDefault();
         job.ExtraImagePaths = AllImagePaths.Skip(1).ToList();
         job.ProductImagePaths = ProductImagePaths.ToList();

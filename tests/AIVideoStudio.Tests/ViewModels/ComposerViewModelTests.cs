@@ -126,6 +126,23 @@ public sealed class ComposerViewModelTests : IDisposable
     }
 
     [Fact]
+    public async Task AJobShotFromQianchuanMaterialNamesItsProductForTheQianchuanPagesOutputs()
+    {
+        var settings = Services.CloneCurrentSettings();
+        settings.CloudBaseUrl = "http://127.0.0.1:9/";
+        Services.SaveSettings(settings);
+        var queued = new List<JobRecord>();
+        var composer = new ComposerViewModel(queued.Add) { IsImageMode = true };
+        composer.SetImagePathsDetailed([Pictures.Png(_folder, "1.png", SKColors.Navy)]);
+        var source = new QianchuanMaterialSource("p1", "S001", "白T恤");
+        composer.SetQianchuanSource(source);
+
+        await composer.ImageSubmitCommand.ExecuteAsync(null);
+
+        Assert.Equal(source, Assert.Single(queued).QianchuanSource);
+    }
+
+    [Fact]
     public void ShotsAreSplitByTheFramingShareTheDialogSets()
     {
         Assert.Equal([PhotoFraming.FullBody, PhotoFraming.FullBody, PhotoFraming.HalfBody],

@@ -32,6 +32,7 @@ public static class StyleShootV2ComposerPreparer
         if (result.Job is { ClientShoot: { } spec } job)
         {
             job.CatalogSource = input.CatalogSource;
+            job.QianchuanSource = input.ViewModel.CurrentQianchuanSource;
             spec.HidePrivateStyleInputs = input.HidePrivateStyleInputs;
             spec.PublicStylePreviewPath = input.HidePrivateStyleInputs ? input.PublicStylePreviewPath : null;
         }
