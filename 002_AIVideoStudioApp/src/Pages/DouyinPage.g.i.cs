@@ -3,8 +3,8 @@
 // The part of DouyinPage that the XAML compiler generates from DouyinPage.xaml: the named elements and
 // InitializeComponent, which loads the markup and hooks the handlers it names.
 // Elements that have a handler but no name are reached from their nearest named parent.
-// The handlers inside the DownloadedAssetTemplate data template are not hooked: the XAML
-// compiler hooks those per item from its template code, which is not generated here.
+// The handlers inside the DownloadedAssetTemplate data template are hooked as each container is filled,
+// as the generated connector does per template instance.
 //------------------------------------------------------------------------------
 
 namespace AIVideoStudio.App.Pages
@@ -71,6 +71,18 @@ namespace AIVideoStudio.App.Pages
             OpenResultFolderButton.Click += OnOpenResultFolder;
             var element1 = (global::Microsoft.UI.Xaml.Controls.Button)((global::Microsoft.UI.Xaml.Controls.Grid)((global::Microsoft.UI.Xaml.Controls.Grid)this.Content).Children[6]).Children[0];
             element1.Click += OnRefreshList;
+            FileList.ContainerContentChanging += (_, args) =>
+            {
+                if (args.ItemContainer.ContentTemplateRoot is not global::Microsoft.UI.Xaml.Controls.Border { Child: global::Microsoft.UI.Xaml.Controls.Grid card }) return;
+                // Recycled containers keep their template root, so each handler is removed before it is added.
+                card.DoubleTapped -= OnPlayExisting;
+                card.DoubleTapped += OnPlayExisting;
+                var actions = ((global::Microsoft.UI.Xaml.Controls.StackPanel)card.Children[2]).Children;
+                ((global::Microsoft.UI.Xaml.Controls.Button)actions[0]).Click -= OnUseExistingAsReference;
+                ((global::Microsoft.UI.Xaml.Controls.Button)actions[0]).Click += OnUseExistingAsReference;
+                ((global::Microsoft.UI.Xaml.Controls.Button)actions[1]).Click -= OnOpenExistingFolder;
+                ((global::Microsoft.UI.Xaml.Controls.Button)actions[1]).Click += OnOpenExistingFolder;
+            };
         }
     }
 }
