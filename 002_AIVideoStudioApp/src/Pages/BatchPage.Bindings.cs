@@ -3,6 +3,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Data;
+using Microsoft.UI.Xaml.Media;
 
 namespace AIVideoStudio.App.Pages;
 
@@ -39,4 +40,35 @@ public sealed partial class BatchPage
 
     private void Bind(FrameworkElement target, DependencyProperty property, string path, BindingMode mode = BindingMode.OneWay) =>
         target.SetBinding(property, new Binding { Source = ViewModel, Path = new PropertyPath(path), Mode = mode });
+
+    /// <summary>Makes a tap area hittable and shows what it holds, or the hint while it holds nothing; its Tag is that value.</summary>
+    private void ShowPicked(Grid area, string path, string hint)
+    {
+        area.Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent);
+        Bind(area, FrameworkElement.TagProperty, path);
+        var text = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        text.SetBinding(TextBlock.TextProperty, new Binding { Source = ViewModel, Path = new PropertyPath(path), TargetNullValue = hint });
+        area.Children.Add(text);
+    }
+
+    /// <summary>
+    /// A strip of picked images: double-tapping a tile opens its file (the tile's Tag is its path), and the button
+    /// LocalImageItemTemplate puts on a tile (its Tag is the item) takes that image out.
+    /// </summary>
+    private GridView PickedImages(object items, DataTemplate template)
+    {
+        var strip = new GridView { ItemsSource = items, ItemTemplate = template, SelectionMode = ListViewSelectionMode.None };
+        strip.ContainerContentChanging += (_, args) =>
+        {
+            if (args.ItemContainer.ContentTemplateRoot is not Panel root || root.Children[0] is not Border tile) return;
+            // Recycled containers keep their template root, so each handler is removed before it is added.
+            tile.DoubleTapped -= OnOpenBatchAsset;
+            tile.DoubleTapped += OnOpenBatchAsset;
+            if ((tile.Child as Panel)?.Children.OfType<Button>().FirstOrDefault() is not { } remove) return;
+            remove.Content = "×";
+            remove.Click -= OnRemoveSingleImage;
+            remove.Click += OnRemoveSingleImage;
+        };
+        return strip;
+    }
 }

@@ -112,37 +112,42 @@ public sealed partial class BatchPage : Page
         MaterialsPanel.Children.Add(ImageShotsBox);
 
         // 视频素材
-        AddButton(MaterialsPanel, OnPickVideoDirectory);
+        AddButton(MaterialsPanel, OnPickVideoDirectory).Content = "选择参考视频目录";
         var singleVideoArea = new Grid();
+        ShowPicked(singleVideoArea, nameof(ViewModel.SingleVideoPath), "点此选择参考视频（双击打开）");
         singleVideoArea.Tapped += OnPickSingleVideo;
         // The single video area and the appearance area share one double-tap handler, which opens
         // the chosen asset.
         singleVideoArea.DoubleTapped += OnOpenBatchAsset;
         MaterialsPanel.Children.Add(singleVideoArea);
-        AddButton(MaterialsPanel, OnClearSingleVideo);
-        AddButton(MaterialsPanel, OnPickSingleVideo);
-        AddButton(MaterialsPanel, OnPickVideoLibraryModel);
+        AddButton(MaterialsPanel, OnClearSingleVideo).Content = "去掉参考视频";
+        AddButton(MaterialsPanel, OnPickSingleVideo).Content = "选择参考视频";
+        AddButton(MaterialsPanel, OnPickVideoLibraryModel).Content = "从模特库选模特";
 
         // 形象图
         var appearanceArea = new Grid();
+        ShowPicked(appearanceArea, nameof(ViewModel.AppearanceImagePath), "点此选择模特形象图（双击查看）");
         appearanceArea.Tapped += OnPickAppearanceImage;
         appearanceArea.DoubleTapped += OnOpenBatchAsset;
         MaterialsPanel.Children.Add(appearanceArea);
-        AddButton(MaterialsPanel, OnClearAppearanceImage);
-        AddButton(MaterialsPanel, OnPickAppearanceImage);
+        AddButton(MaterialsPanel, OnClearAppearanceImage).Content = "清除形象图";
+        AddButton(MaterialsPanel, OnPickAppearanceImage).Content = "选择形象图";
 
         // 参考目录
-        AddButton(MaterialsPanel, OnClearReferenceDirectory);
-        AddButton(MaterialsPanel, OnPickReferenceDirectory);
+        AddButton(MaterialsPanel, OnClearReferenceDirectory).Content = "清除参考图目录";
+        AddButton(MaterialsPanel, OnPickReferenceDirectory).Content = "选择参考图目录";
+        MaterialsPanel.Children.Add(PickedImages(ViewModel.ReferenceImages, CreateLocalImageThumbnailTemplate()));
 
         // 图片素材
-        AddButton(MaterialsPanel, OnPickImageDirectory);
-        AddButton(MaterialsPanel, OnPickGroup);
+        AddButton(MaterialsPanel, OnPickImageDirectory).Content = "选择模特图目录";
+        AddButton(MaterialsPanel, OnPickGroup).Content = "选择群模特";
         var singleImageArea = new Grid();
+        ShowPicked(singleImageArea, nameof(ViewModel.SingleImageDisplay), "");
         singleImageArea.Tapped += OnPickSingleImage;
         MaterialsPanel.Children.Add(singleImageArea);
-        AddButton(MaterialsPanel, OnRemoveSingleImage);
-        AddButton(MaterialsPanel, OnPickSingleImage);
+        MaterialsPanel.Children.Add(PickedImages(ViewModel.SingleImageTiles, LocalImageItemTemplate));
+        AddButton(MaterialsPanel, OnClearSingleImage).Content = "清空模特图";
+        AddButton(MaterialsPanel, OnPickSingleImage).Content = "添加模特图";
 
         // 模式与画幅
         ModeHint = AddText(PageContent);
