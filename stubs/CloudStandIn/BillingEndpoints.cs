@@ -160,6 +160,14 @@ internal static class BillingEndpoints
         return null;
     }
 
+    /// <summary>Takes <paramref name="amount"/> from the request's account for a paid route: null when taken, else 401 without a session or the refusal.</summary>
+    internal static IResult? Charge(HttpRequest request, int amount)
+    {
+        var state = request.HttpContext.RequestServices.GetRequiredService<StandInState>();
+        var book = AccountBook.Of(state);
+        return book.Locked(() => book.Principal(request) is { } who ? Deduct(Ledger.Of(state), who, amount) : Fail(401, "请先登录。"));
+    }
+
     /// <summary>Why <paramref name="amount"/> cannot be held: a subaccount's cap, or the main balance less what is already held.</summary>
     internal static IResult? Refusal(Ledger ledger, AccountBook.Who who, int amount)
     {
@@ -260,6 +268,8 @@ internal static class BillingEndpoints
         public List<Order> Orders { get; } = [];
         public Dictionary<string, (byte[] Bytes, string Type)> Uploads { get; } = [];
 
-        public static Ledger Of(WebApplication app) => Ledgers.GetValue(app.Services.GetRequiredService<StandInState>(), _ => new());
+        public static Ledger Of(WebApplication app) => Of(app.Services.GetRequiredService<StandInState>());
+
+        public static Ledger Of(StandInState state) => Ledgers.GetValue(state, _ => new());
     }
 }

@@ -4,7 +4,8 @@
 // batches that apply one board's style to a product group. Data lives in the garment library of
 // GarmentEndpoints (same signed-in sessions). A batch's queued items are finished when the batch is
 // read: each item whose product is still there, not archived, with its photos, gets a board; the
-// others fail and can be retried.
+// others fail and can be retried. A batch takes 50 a queued row from the balance, a retry 50 a row again,
+// refused when it is short.
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
@@ -207,13 +208,16 @@ internal static class CatalogEndpoints
         return batch;
     }
 
-    private static void Requeue(JsonObject batch, IEnumerable<JsonObject> items)
+    /// <summary>Queues the failed items again, 50 each taken from the balance; null when done, else the refusal.</summary>
+    private static IResult? Requeue(HttpRequest r, JsonObject batch, JsonObject[] items)
     {
+        if (BillingEndpoints.Charge(r, items.Length * 50) is { } refused) return refused;
         foreach (var item in items)
         {
             item["state"] = "QUEUED";
             batch["cost_cent"] = (int)batch["cost_cent"]! + 50;
         }
+        return null;
     }
 
     private static IEnumerable<JsonObject> Failed(JsonObject batch) =>
@@ -252,6 +256,7 @@ internal static class CatalogEndpoints
                         : selected.Contains(S(item, "item_id")) ? ("QUEUED", "GENERATE") : ("SKIPPED", "USER_SKIPPED");
                 var planned = items.Count(i => S(i, "state") == "QUEUED");
                 if (planned == 0) return Conflict("没有可生成的商品颜色。");
+                if (BillingEndpoints.Charge(r, planned * 50) is { } refused) return refused;
                 var batch = new JsonObject
                 {
                     ["batch_id"] = S(body, "batch_id"), ["style_id"] = S(preview, "style_id"), ["group_id"] = S(body, "group_id"),
@@ -274,8 +279,7 @@ internal static class CatalogEndpoints
             {
                 if (BatchesOf(a).FirstOrDefault(b => S(b, "batch_id") == id) is not { } batch) return NotFound("批次");
                 if (Failed(batch).FirstOrDefault(i => S(i, "item_id") == item) is not { } failed) return Conflict("该商品颜色不是失败状态，无需重试。");
-                Requeue(batch, [failed]);
-                return Json(new JsonObject { ["batch_id"] = id });
+                return Requeue(r, batch, [failed]) ?? Json(new JsonObject { ["batch_id"] = id });
             });
         });
         api.MapPost("/group-style-batches/{id}/retry-preview", (HttpRequest r, string id) => GarmentEndpoints.With(r, a =>
@@ -298,8 +302,8 @@ internal static class CatalogEndpoints
                 if (keys.Any(k => k?.ToString() == S(body, "idempotency_key"))) return Json(Dashboard(batch).DeepClone());
                 var failed = Failed(batch).ToArray();
                 if (Fingerprint(failed.Select(i => S(i, "item_id"))) != S(body, "retry_fingerprint")) return Conflict("失败项已变化，请重新选择。");
+                if (Requeue(r, batch, [.. failed.Where(i => A(body, "selected_rows").Contains(S(i, "item_id")))]) is { } refused) return refused;
                 keys.Add(S(body, "idempotency_key"));
-                Requeue(batch, failed.Where(i => A(body, "selected_rows").Contains(S(i, "item_id"))));
                 return Json(Dashboard(batch).DeepClone());
             });
         });

@@ -4,7 +4,8 @@
 // Only signed-in sessions of the account stand-in are served; data is kept in memory per main account,
 // shared by its subaccounts (the team library). Generation keeps each operation or job pending until it
 // is read, then finishes it with outputs built from the request: blank PNGs, style records named
-// from the request, a blank video made with ffmpeg.
+// from the request, a blank video made with ffmpeg. New operations, jobs, plans and material
+// extractions are taken from the balance at the page's prices and refused when it is short.
 using System.Diagnostics;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
@@ -17,6 +18,9 @@ namespace CloudStandIn;
 
 internal static class GarmentEndpoints
 {
+    /// <summary>The prices the library page quotes: a board, look or material extraction, an analysis or plan, a video second.</summary>
+    private const int BoardCent = 50, AnalysisCent = 20, VideoSecondCent = 100;
+
     internal sealed class Account
     {
         public readonly List<JsonObject> Groups = [];
@@ -202,7 +206,7 @@ internal static class GarmentEndpoints
             });
         });
         api.MapGet("/garments/{g}/capabilities", (HttpRequest r, string g) => With(r, a => Json(new JsonObject { ["director_look"] = true })));
-        api.MapGet("/garments/{g}/video-options", (HttpRequest r, string g) => With(r, a => Json(new JsonObject { ["price_per_second_cent"] = 100 })));
+        api.MapGet("/garments/{g}/video-options", (HttpRequest r, string g) => With(r, a => Json(new JsonObject { ["price_per_second_cent"] = VideoSecondCent })));
     }
 
     // Records, files and attributes.
@@ -445,17 +449,20 @@ internal static class GarmentEndpoints
 
     // Generation operations and paid jobs.
 
-    private static JsonObject Operation(Account a, string garment, string kind, string key, JsonObject request)
+    /// <summary>The operation an earlier request with this key started, else a new one, taken from the balance.</summary>
+    private static IResult Operation(HttpRequest r, Account a, string garment, string kind, string key, JsonObject request)
     {
         if (key.Length > 0 && a.Operations.FirstOrDefault(o => S(o, "garment_id") == garment && S(o, "request_key") == key) is { } existing)
-            return existing;
+            return Json(existing);
+        var price = kind switch { "ANALYSIS" => AnalysisCent, "VIDEO" => VideoSecondCent * Math.Clamp((int?)request["seconds"] ?? 5, 1, 30), _ => BoardCent };
+        if (BillingEndpoints.Charge(r, price) is { } refused) return refused;
         var operation = new JsonObject
         {
             ["operation_id"] = NewId(), ["garment_id"] = garment, ["request_key"] = key, ["kind"] = kind, ["state"] = "PENDING",
             ["style_id"] = S(request, "style_id"), ["request"] = request, ["dismissed"] = false,
         };
         a.Operations.Add(operation);
-        return operation;
+        return Json(operation);
     }
 
     /// <summary>A read of an unfinished operation finishes it, making what it was asked for.</summary>
@@ -526,7 +533,7 @@ internal static class GarmentEndpoints
             {
                 var body = await Body(r) as JsonObject ?? [];
                 return With(r, a => a.Garments.Any(p => S(p, "garment_id") == g)
-                    ? Json(Operation(a, g, kind, S(body, "request_key"), body)) : NotFound("商品"));
+                    ? Operation(r, a, g, kind, S(body, "request_key"), body) : NotFound("商品"));
             });
         api.MapGet("/garments/{g}/operations", (HttpRequest r, string g) => With(r, a =>
             a.Operations.FirstOrDefault(o => S(o, "garment_id") == g && S(o, "request_key") == r.Query["request_key"].ToString()) is { } operation
@@ -590,6 +597,9 @@ internal static class GarmentEndpoints
                 if (!B(request, "force") && a.Jobs.LastOrDefault(j => S(j, "garment_id") == garment && S(j, "operation_key") == key
                                                                       && S(j, "operation") == S(request, "operation")) is { } existing)
                     return Json(existing);
+                // A board job without material images fails unpaid; the styling analysis costs an analysis.
+                var price = key != "garment.board" ? AnalysisCent : A(request, "material_image_ids").Length == 0 ? 0 : BoardCent;
+                if (BillingEndpoints.Charge(r, price) is { } refused) return refused;
                 var job = new JsonObject
                 {
                     ["id"] = NewId(), ["garment_id"] = garment, ["operation_key"] = key, ["operation"] = S(request, "operation"), ["state"] = "PENDING",
@@ -655,6 +665,7 @@ internal static class GarmentEndpoints
                 if (a.Garments.All(p => S(p, "garment_id") != g)) return NotFound("商品");
                 var key = S(body, "request_key");
                 if (a.Sessions.FirstOrDefault(s => S(s, "garment_id") == g && S(s, "request_key") == key) is { } existing) return Json(existing);
+                if (BillingEndpoints.Charge(r, AnalysisCent) is { } refused) return refused;
                 var session = new JsonObject
                 {
                     ["operation_id"] = NewId(), ["garment_id"] = g, ["request_key"] = key, ["kind"] = "DIRECTOR", ["state"] = "PENDING",
@@ -702,11 +713,11 @@ internal static class GarmentEndpoints
                 var revision = (int?)session["looks"]!.AsArray().FirstOrDefault(l => (int?)l?["index"] == index)?["plan_revision"];
                 if (revision is null) return NotFound("Look");
                 if (body?["plan_revision"] is { } asked && (int)asked != revision) return Conflict("方案已被修改，请刷新后重试。");
-                return Json(Operation(a, g, "DIRECTOR_LOOK", S(body, "request_key"), new JsonObject
+                return Operation(r, a, g, "DIRECTOR_LOOK", S(body, "request_key"), new JsonObject
                 {
                     ["style_id"] = S(session, "style_id"), ["session"] = op, ["look_index"] = index,
                     ["source_ids"] = Arr(A(session["request"], "source_ids")),
-                }));
+                });
             });
         });
         api.MapGet("/garments/{g}/looks/{look}/review", (HttpRequest r, string g, string look) => With(r, a =>
@@ -771,6 +782,7 @@ internal static class GarmentEndpoints
                 if (Package(a, g, p) is not { } package) return NotFound("素材包");
                 var items = package["items"]!.AsArray();
                 if (ids.Length is < 1 or > 8 || ids.Any(id => items.All(i => S(i, "item_id") != id))) return Conflict("所选素材无效。");
+                if (BillingEndpoints.Charge(r, BoardCent) is { } refused) return refused;
                 var columns = (int)Math.Ceiling(Math.Sqrt(ids.Length));
                 var rows = (int)Math.Ceiling(ids.Length / (double)columns);
                 var atlas = NewRecord(a, g, "ASSET", "MATERIAL_ATLAS", S(package, "board_id"), new JsonObject(), BlankPng(columns * 256, rows * 256));

@@ -1,7 +1,10 @@
-// Stand-in for the cloud's AI generation tasks (api/generation/tasks): each submitted task is kept
-// in memory and finishes when it is first read. An image task gives a blank PNG and a video task a
-// short blank MP4 (made with ffmpeg), both at the size the request's aspect ratio and resolution
-// give; a request with an aspect ratio or resolution the service doesn't take fails with the reason.
+// Stand-in for the cloud's AI generation tasks (api/generation/tasks): each submitted task is taken
+// from the balance (10 a shot as billing quotes a call, 5 more for a photo's finish pass, 500 a LIVE
+// clip; refused when short), kept in memory and finishes when it is first read. An image task gives
+// a blank PNG (and its finished copy) and a video or LIVE task a short blank MP4 (made with ffmpeg),
+// both at the size the request's aspect ratio and resolution give; a request with an aspect ratio or
+// resolution the service doesn't take fails with the reason. A task read gives back the request and
+// the names of the files sent with it.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
@@ -11,12 +14,14 @@ namespace CloudStandIn;
 
 internal static class GenerationEndpoints
 {
-    private sealed record Request(string JobId, int Shot, string Kind, string Prompt, string AspectRatio, string Resolution, double Seconds);
+    private sealed record Request(string JobId, int Shot, string Kind, string Prompt, string AspectRatio, string Resolution, double Seconds, bool Finish);
 
-    private sealed class GenerationTask(string id, Request request)
+    private sealed class GenerationTask(string id, Request request, JsonElement sent, string[] files)
     {
         public string Id { get; } = id;
         public Request Request { get; } = request;
+        public JsonElement Sent { get; } = sent;
+        public string[] Files { get; } = files;
         public string Status { get; set; } = "running";
         public string? Error { get; set; }
         public byte[]? Output { get; set; }
@@ -30,10 +35,13 @@ internal static class GenerationEndpoints
         app.MapPost("/api/generation/tasks", async (HttpRequest http) =>
         {
             var form = await http.ReadFormAsync();
-            var request = JsonSerializer.Deserialize<Request>(form["request"].ToString(), Json);
-            if (request is null || request.Kind is not ("image" or "video"))
+            var sent = JsonSerializer.Deserialize<JsonElement>(form["request"].ToString());
+            var request = sent.Deserialize<Request>(Json);
+            if (request is null || request.Kind is not ("image" or "video" or "live"))
                 return Results.Json(new { message = "请求无法识别。" }, statusCode: 400);
-            var task = new GenerationTask(Guid.NewGuid().ToString("N"), request);
+            if (BillingEndpoints.Charge(http, request.Kind == "live" ? 500 : BillingEndpoints.PerCallCent + (request.Finish ? 5 : 0)) is { } refused)
+                return refused;
+            var task = new GenerationTask(Guid.NewGuid().ToString("N"), request, sent, [.. form.Files.Select(file => file.Name + ":" + file.FileName)]);
             Tasks[task.Id] = task;
             return Results.Json(Describe(task));
         });
@@ -49,9 +57,9 @@ internal static class GenerationEndpoints
             if (task.Status == "running") task.Status = "cancelled";
             return Results.Json(Describe(task));
         });
-        app.MapGet("/api/generation/tasks/{id}/outputs/0", (string id) =>
-            Tasks.TryGetValue(id, out var task) && task.Output is { } output
-                ? Results.File(output, task.Request.Kind == "video" ? "video/mp4" : "image/png")
+        app.MapGet("/api/generation/tasks/{id}/outputs/{index:int}", (string id, int index) =>
+            Tasks.TryGetValue(id, out var task) && task.Output is { } output && (index == 0 || index == 1 && task.Request.Finish)
+                ? Results.File(output, task.Request.Kind == "image" ? "image/png" : "video/mp4")
                 : Results.NotFound(new { message = "结果不存在。" }));
     }
 
@@ -60,7 +68,10 @@ internal static class GenerationEndpoints
         id = task.Id,
         status = task.Status,
         error = task.Error,
-        outputs = task.Output is null ? Array.Empty<string>() : [$"api/generation/tasks/{task.Id}/outputs/0"]
+        outputs = task.Output is null ? Array.Empty<string>()
+            : Enumerable.Range(0, task.Request.Finish ? 2 : 1).Select(index => $"api/generation/tasks/{task.Id}/outputs/{index}").ToArray(),
+        request = task.Sent,
+        files = task.Files,
     };
 
     private static async Task FinishAsync(GenerationTask task)
@@ -73,7 +84,7 @@ internal static class GenerationEndpoints
             task.Error = $"不支持的画幅或清晰度：{request.AspectRatio} / {request.Resolution}";
             return;
         }
-        task.Output = await BlankAsync(pixels.Width, pixels.Height, request.Kind == "video" ? Math.Clamp(request.Seconds, 1, 15) : null);
+        task.Output = await BlankAsync(pixels.Width, pixels.Height, request.Kind == "image" ? null : Math.Clamp(request.Seconds, 1, 15));
         task.Status = "succeeded";
     }
 
@@ -101,11 +112,11 @@ internal static class GenerationEndpoints
     {
         var parts = request.AspectRatio.Split(':');
         if (parts.Length != 2 || !int.TryParse(parts[0], out var w) || !int.TryParse(parts[1], out var h) || w <= 0 || h <= 0) return null;
-        int? edge = request.Kind == "video"
+        int? edge = request.Kind != "image"
             ? request.Resolution switch { "480p" => 480, "720p" => 720, "1080p" => 1080, _ => null }
             : request.Resolution switch { "1K" => 1024, "2K" => 2048, "4K" => 4096, _ => null };
         if (edge is not { } e) return null;
-        var longEdge = request.Kind == "video" ? e * Math.Max(w, h) / Math.Min(w, h) : e;
+        var longEdge = request.Kind != "image" ? e * Math.Max(w, h) / Math.Min(w, h) : e;
         var other = longEdge * Math.Min(w, h) / Math.Max(w, h);
         longEdge -= longEdge % 2;
         other -= other % 2;

@@ -1,6 +1,7 @@
 // Stand-in for the cloud's digital humans (数字人): AI portrait jobs in two stages, head-shoulder six views
 // then full-body three views, kept in the model stand-in's portrait store. A stage finishes when the job is
-// refreshed, with blank images as results; prices are checked against what the client says it confirmed.
+// refreshed, with blank images as results; prices are checked against what the client says it confirmed
+// and taken from the balance when a stage starts (refused when it is short).
 using System.Text.Json;
 
 namespace CloudStandIn;
@@ -41,6 +42,7 @@ internal static partial class ModelEndpoints
             {
                 if (portraits.Values.Any(other => other.Owner == owner && other.Status is "QUEUED" or "GENERATING"))
                     return Results.Json(new { message = "已有进行中的 AI 模特任务。" }, statusCode: 409);
+                if (BillingEndpoints.Charge(request, price) is { } refused) return refused;
                 var created = new Portrait
                 {
                     Id = "portrait-" + Guid.NewGuid().ToString("N"), Owner = owner, IdentityMode = mode, AppearancePrompt = "",
@@ -64,6 +66,7 @@ internal static partial class ModelEndpoints
                     return Results.Json(new { message = "请先确认全身阶段的费用。" }, statusCode: 400);
                 if (!portrait.IsDigitalHuman || portrait.Head is null || portrait.Status is not ("AWAITING_BODY" or "FAILED"))
                     return Results.Json(new { message = "这个任务现在不能制作全身。" }, statusCode: 409);
+                if (BillingEndpoints.Charge(request, BodyPrice) is { } refused) return refused;
                 portrait.Status = "GENERATING"; portrait.Stage = "body"; portrait.Error = null;
                 return Results.Json(portrait.Json());
             });

@@ -1,6 +1,7 @@
 // Stand-in for the cloud model library (模特库: the account's and the shared models, their grooming assets
 // and grooming looks) and its AI portrait jobs (AI 模特). Data is kept in memory per account, named by the
-// bearer token's "sub"; a portrait job finishes when it is refreshed, with blank images as results.
+// bearer token's "sub"; a portrait job is taken from the balance (50, refused when short) and finishes
+// when it is refreshed, with blank images as results.
 using System.Buffers.Binary;
 using System.IO.Compression;
 using System.Security.Cryptography;
@@ -11,6 +12,8 @@ namespace CloudStandIn;
 
 internal static partial class ModelEndpoints
 {
+    private const int PortraitPrice = 50;
+
     private sealed record Image(byte[] Bytes, string Mime)
     {
         public string Sha256 { get; } = Convert.ToHexString(SHA256.HashData(Bytes));
@@ -217,6 +220,7 @@ internal static partial class ModelEndpoints
             {
                 if (portraits.Values.Any(job => job.Owner == owner && job.Status is "QUEUED" or "GENERATING"))
                     return Results.Json(new { message = "已有进行中的 AI 模特任务。" }, statusCode: 409);
+                if (BillingEndpoints.Charge(request, PortraitPrice) is { } refused) return refused;
                 var job = new Portrait
                 {
                     Id = "portrait-" + Guid.NewGuid().ToString("N"), Owner = owner, IdentityMode = mode,

@@ -3,7 +3,8 @@
 // analysis and extraction jobs, batches, and the payment of charged requests. Images are kept by
 // SHA-256, and a thumbnail is the image itself. Jobs finish when polled (a read of their style or of
 // the job moves them one step), with results built from the request. Charged requests need a paid
-// order, and orders stay unpaid until a test pays one by POSTing to its payment page.
+// order, and orders stay unpaid until a test pays one by POSTing to its payment page; a generated
+// cover is taken from the balance instead, refused when it is short.
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
@@ -15,6 +16,8 @@ namespace CloudStandIn;
 internal static class StyleEndpoints
 {
     private const int MaxBackgrounds = 20;
+    /// <summary>A generated cover, taken from the balance (the dialog quotes ≈¥1.00).</summary>
+    private const int CoverCent = 100;
     private static readonly string[] Policies = ["AUTO", "REQUIRED", "FORBIDDEN"];
 
     private sealed class State
@@ -379,6 +382,7 @@ internal static class StyleEndpoints
         {
             if (OwnStyle(caller, id) is not { } style) return Error(404, "风格不存在。");
             if (Str(fields, "modelId") is not { Length: > 0 } modelId) return Error(400, "缺少模特。");
+            if (BillingEndpoints.Charge(request, CoverCent) is { } refused) return refused;
             if (files["identity"] is { } identity) state.ModelMedia[modelId] = Put(identity);
             // The generated cover: a blank poster, 3:4, one pixel row per reference photo taller.
             var sha = PutBytes(BlankPng(600, 800 + Array(style, "photos").Count), "image/png");

@@ -1,7 +1,8 @@
 // Stand-in for the cloud's style-match service (api/style-match/…): grading the team's products
 // against a style, and the recipe batches of outfit images. The products are the team's garment
 // library and the style comes from the style library, both read through this host's own API with the
-// caller's token. A matching run finishes when it is read; a product's grades come from the characters
+// caller's token. A new matching run is taken from the balance (50 a product not graded before, refused
+// when short) and finishes when it is read; a product's grades come from the characters
 // its name and colours share with the style's name and description. Recipe batches are made by a test's
 // own POST (the app's submission of one is not in its code); a read moves each image one step on, a
 // finished image being kept as an outfit board record of its product in the garment library.
@@ -57,6 +58,7 @@ internal static class StyleMatchEndpoints
                 // An unchanged product pool gives the style's earlier run back instead of a new one.
                 if (earlier.LastOrDefault(r => S(r, "_pool") == pool) is not { } run)
                 {
+                    if (BillingEndpoints.Charge(request, products.Sum(p => p["price_cent"]!.GetValue<int>())) is { } refused) return refused;
                     run = new JsonObject
                     {
                         ["batch_id"] = Guid.NewGuid().ToString("N"), ["style_id"] = styleId, ["status"] = "RUNNING", ["_owner"] = owner,

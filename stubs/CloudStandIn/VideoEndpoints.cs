@@ -8,6 +8,8 @@
 // uploaded clip, made with ffmpeg when first polled) and video workflows (recommendations built
 // from the request, made when polled); and the image line (relay/v1/images) a billing
 // authorization can point to, whose tasks give a white PNG of the requested shape. All in memory.
+// Voices (0.1 a MB of sample), previews, narrations and speech, and analyses are taken from the
+// balance at the quoted prices and refused when it is short.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
@@ -21,6 +23,7 @@ namespace CloudStandIn;
 internal static partial class VideoEndpoints
 {
     private const string Root = "/api/video-workflows";
+    private const int AnalysisCent = 20, AudioCent = 100;
     private sealed record StoredFile(byte[] Bytes, string ContentType);
     private sealed class Voice
     {
@@ -35,6 +38,7 @@ internal static partial class VideoEndpoints
     private static readonly ConcurrentDictionary<string, StoredFile> Files = new();
     private static readonly ConcurrentDictionary<string, Voice> Voices = new();
     private static readonly ConcurrentDictionary<string, JsonObject> Narrations = new();
+    private static readonly ConcurrentDictionary<string, string> Previews = new();
     private static readonly ConcurrentDictionary<string, string> Separations = new();
     private static readonly ConcurrentDictionary<string, JsonObject> Speech = new();
     private static readonly ConcurrentDictionary<string, JsonObject> Workflows = new();
@@ -102,7 +106,9 @@ internal static partial class VideoEndpoints
             var sampleId = Text(body, "sampleId");
             if (Voices.Values.FirstOrDefault(voice => voice.Owner == Owner(request) && key.Length > 0 && voice.RequestKey == key) is { } existing)
                 return Results.Json(Describe(existing));
-            if (!Files.ContainsKey(sampleId)) return Error(400, "声音样本不存在，请重新上传。");
+            if (!Files.TryGetValue(sampleId, out var sample)) return Error(400, "声音样本不存在，请重新上传。");
+            if (BillingEndpoints.Charge(request, (int)Math.Round(sample.Bytes.Length / 1048576.0 * 10, MidpointRounding.AwayFromZero)) is { } refused)
+                return refused;
             var voice = new Voice { Id = Guid.NewGuid().ToString("N")[..12], Owner = Owner(request), SampleId = sampleId, RequestKey = key, Label = Text(body, "label") };
             Voices[voice.Id] = voice;
             return Results.Json(Describe(voice));
@@ -133,14 +139,18 @@ internal static partial class VideoEndpoints
         app.MapPost(Root + "/my-voices/{id}/preview", async (HttpRequest request, string id, JsonElement body) =>
         {
             if (!Voices.TryGetValue(id, out var voice) || voice.Owner != Owner(request)) return Error(404, "音色不存在。");
+            // The client's request id keeps a repeated preview from being charged twice.
+            var key = id + "/" + Text(body, "clientRequestId");
+            if (Previews.TryGetValue(key, out var known)) return Results.Json(new { id, previewUrl = known });
+            if (BillingEndpoints.Charge(request, BillingEndpoints.PerCallCent) is { } refused) return refused;
             var text = Text(body, "demoText") is { Length: > 0 } demo ? demo : "你好，这是我的专属音色。";
-            return Results.Json(new { id, previewUrl = FileUrl(Store(await SpeakAsync(text, 1, "mp3"), "audio/mpeg")) });
+            return Results.Json(new { id, previewUrl = Previews[key] = FileUrl(Store(await SpeakAsync(text, 1, "mp3"), "audio/mpeg")) });
         });
     }
 
     private static void MapNarration(WebApplication app)
     {
-        app.MapGet(Root + "/narrations/quote", (string? model) => Results.Json(new { model, audioCent = 100 }));
+        app.MapGet(Root + "/narrations/quote", (string? model) => Results.Json(new { model, audioCent = AudioCent }));
         app.MapPost(Root + "/narrations", async (HttpRequest request, JsonElement body) =>
         {
             var key = Text(body, "idempotencyKey");
@@ -151,6 +161,7 @@ internal static partial class VideoEndpoints
             if (!voiceId.StartsWith("builtin-", StringComparison.Ordinal)
                 && !Voices.Values.Any(voice => voice.Owner == Owner(request) && VoiceId(voice) == voiceId && voice.State == "ready"))
                 return Results.Json(new { state = "failed", reason = "音色不存在或尚未就绪。" });
+            if (BillingEndpoints.Charge(request, AudioCent) is { } refused) return refused;
             var speed = body.TryGetProperty("speed", out var value) && value.ValueKind == JsonValueKind.Number ? value.GetDouble() : 1;
             var audio = await SpeakAsync(text, speed, "mp3");
             var result = new JsonObject
@@ -179,6 +190,7 @@ internal static partial class VideoEndpoints
     {
         app.MapPost(Root + "/speech/analyses", (HttpRequest request, JsonElement body) =>
         {
+            if (BillingEndpoints.Charge(request, AnalysisCent) is { } refused) return refused;
             var seconds = Number(body, "durationSeconds");
             var transcript = $"（{Text(body, "video")}，约 {seconds:0} 秒的讲解）";
             return Results.Json(new
@@ -196,10 +208,11 @@ internal static partial class VideoEndpoints
                 fallbackReason = "",
             });
         });
-        app.MapPost(Root + "/speech/syntheses", async (JsonElement body) =>
+        app.MapPost(Root + "/speech/syntheses", async (HttpRequest request, JsonElement body) =>
         {
             var text = Text(body, "text");
             if (text.Length == 0) return Error(400, "文案为空。");
+            if (BillingEndpoints.Charge(request, AudioCent) is { } refused) return refused;
             var taskId = Guid.NewGuid().ToString("N");
             var seconds = ReadingSeconds(text, 1);
             var video = Number(body, "durationSeconds");
@@ -428,9 +441,9 @@ internal static partial class VideoEndpoints
 
     private static object Quote(double seconds) => new
     {
-        analysisCent = 20,
+        analysisCent = AnalysisCent,
         videoCent = (int)Math.Ceiling(Math.Max(seconds, 1)) * 30,
-        audioCent = 100,
+        audioCent = AudioCent,
     };
 
     private static object Describe(Voice voice) => new

@@ -219,7 +219,7 @@ public sealed partial class HistoryPage
     private string OwnerNow()
     {
         var settings = Services.Settings;
-        var claim = CloudTokenClaims.Read(settings.CloudSubaccountToken);
+        var claim = CloudTokenClaims.Read(Views.CloudLogin.TokenOrNull);
         return claim is null ? "" : settings.CloudBaseUrl.TrimEnd('/') + "|" + claim.Kind + ":" + claim.Subject;
     }
 }

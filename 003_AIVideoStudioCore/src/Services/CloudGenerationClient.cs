@@ -4,28 +4,33 @@ using System.Net.Http.Json;
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>
-/// The cloud's generation tasks (api/generation/tasks): a task is submitted with its prompt and
-/// reference images, read until it has finished, and its outputs are downloaded.
+/// The cloud's generation tasks (api/generation/tasks): a task is submitted with its prompt, the
+/// job's options and its files (reference images, video, backgrounds), read until it has finished,
+/// and its outputs are downloaded.
 /// </summary>
 public sealed class CloudGenerationClient(HttpClient http, string baseUrl, string? token)
 {
     private const string Tasks = "api/generation/tasks";
 
-    /// <summary>One image or video to make.</summary>
-    public sealed record Request(string JobId, int Shot, string Kind, string Prompt, string AspectRatio, string Resolution, double Seconds);
+    /// <summary>
+    /// One image, video or LIVE clip ("image", "video", "live") to make; Finish asks for the photo's finish
+    /// pass (a second output), Options carry what the job holds for it by name.
+    /// </summary>
+    public sealed record Request(string JobId, int Shot, string Kind, string Prompt, string AspectRatio, string Resolution, double Seconds,
+        bool Finish, IReadOnlyDictionary<string, string?> Options);
 
     /// <summary>A task as the cloud reports it; Status is queued, running, succeeded, failed or cancelled.</summary>
     public sealed record RemoteTask(string Id, string Status, string? Error, List<string>? Outputs);
 
-    /// <summary>Sends the request and its reference images; returns the new task's id.</summary>
-    public async Task<string> SubmitAsync(Request request, IReadOnlyList<string> referencePaths, CancellationToken cancellationToken)
+    /// <summary>Sends the request and its files, each under its part ("references", "video", …); returns the new task's id.</summary>
+    public async Task<string> SubmitAsync(Request request, IEnumerable<(string Part, string Path)> files, CancellationToken cancellationToken)
     {
         using var form = new MultipartFormDataContent { { JsonContent.Create(request, options: CloudHttp.Json), "request" } };
-        foreach (var path in referencePaths)
+        foreach (var (part, path) in files)
         {
             var file = new ByteArrayContent(await File.ReadAllBytesAsync(path, cancellationToken));
             file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-            form.Add(file, "references", Path.GetFileName(path));
+            form.Add(file, part, Path.GetFileName(path));
         }
         using var response = await CloudHttp.SendRawAsync(http, HttpMethod.Post, baseUrl, Tasks, token, form, cancellationToken);
         var task = await response.Content.ReadFromJsonAsync<RemoteTask>(CloudHttp.Json, cancellationToken);

@@ -149,8 +149,9 @@ public sealed class JobRunner : IDisposable
             string taskId;
             try
             {
-                taskId = await client.SubmitAsync(
-                    new(job.Id, shot.Index, video ? "video" : "image", shot.Prompt, shot.AspectRatio, shot.Resolution, shot.Seconds), shot.References, token);
+                taskId = await client.SubmitAsync(new(job.Id, shot.Index, LiveItems(job) is not null ? "live" : video ? "video" : "image", shot.Prompt,
+                        shot.AspectRatio, shot.Resolution, shot.Seconds, !video && job.PhotoFinish is { Enabled: true }, Options(job, video, shot.Index)),
+                    shot.References.Select(path => ("references", path)).Concat(Files(job)), token);
             }
             catch (HttpRequestException error) when (error.StatusCode is not null)
             {
@@ -173,6 +174,9 @@ public sealed class JobRunner : IDisposable
             var output = task.Outputs?.FirstOrDefault() ?? throw new InvalidOperationException("云端任务没有返回结果。");
             var file = OutputPath(job, video, shot.Index);
             await client.DownloadAsync(output, file, token);
+            // The photo finish (后期) comes back as a second output, saved beside the original.
+            if (!video && job.PhotoFinish is { Enabled: true } && task.Outputs!.ElementAtOrDefault(1) is { } finished)
+                await client.DownloadAsync(finished, Path.ChangeExtension(file, null) + "-后期.png", token);
             if (LiveItems(job) is { } clips) clips[shot.Index].OutputPath = file;
             else if (video) job.OutputVideoPath = file;
             else job.ImageOutputPaths.Add(file);
@@ -241,6 +245,26 @@ public sealed class JobRunner : IDisposable
         };
     }
 
+    /// <summary>What the composer set on the job, by name, as the request carries it; a photo shot's framing is its entry of the plan.</summary>
+    private static Dictionary<string, string?> Options(JobRecord job, bool video, int shot) => video
+        ? new()
+        {
+            ["mode"] = job.Mode, ["method"] = job.Method, ["templateId"] = job.TemplateId, ["preserveVideoIdentity"] = job.PreserveVideoIdentity.ToString(),
+            ["sceneEdit"] = job.SceneEdit is { } edit ? VideoSceneEdit.Injection(edit) : null,
+            ["removedAccessories"] = string.Join("、", job.RemovedVideoAccessories.Select(VideoAccessoryRemoval.DisplayName).Concat(job.RemovedVideoAccessoriesCustom)),
+        }
+        : new()
+        {
+            ["captureMode"] = job.PhotoCaptureMode.ToString(), ["lineSet"] = job.PhotoLineSet, ["textCompanions"] = job.PhotoTextCompanions,
+            ["framing"] = job.ImageFramingPlan.Count > shot ? job.ImageFramingPlan[shot].ToString() : null,
+        };
+
+    /// <summary>The files a job sends beside its pictures: the reference video it sends, the scene's background, the style tone and photo backgrounds.</summary>
+    private static IEnumerable<(string Part, string Path)> Files(JobRecord job) =>
+        new[] { ("video", job.SendReferenceVideo ? job.VideoPath : null), ("background", job.SceneEdit?.BackgroundImagePath), ("styleTone", job.StyleToneTargetPath) }
+            .Concat(job.PhotoBackgroundPaths.Select(path => ("backgrounds", (string?)path)))
+            .Where(file => File.Exists(file.Item2)).Select(file => (file.Item1, file.Item2!));
+
     /// <summary>The clips of a live job, one per reference picture; null for any other job.</summary>
     private static List<LiveVideoItem>? LiveItems(JobRecord job)
     {
@@ -284,13 +308,12 @@ public sealed class JobRunner : IDisposable
     private CloudGenerationClient Client()
     {
         var settings = _settings();
-        return new CloudGenerationClient(_http, CloudEndpointConfiguration.RequireConfiguredBaseUrl(settings.CloudBaseUrl),
-            string.IsNullOrWhiteSpace(settings.CloudSubaccountToken) ? settings.CloudAccountToken : settings.CloudSubaccountToken);
+        return new CloudGenerationClient(_http, CloudEndpointConfiguration.RequireConfiguredBaseUrl(settings.CloudBaseUrl), CloudIdentity.ActiveToken(settings));
     }
 
     /// <summary>The signed-in account as the history page keys jobs: base URL, then the session's kind and subject.</summary>
     private static string OwnerKey(AppSettings settings) =>
-        CloudTokenClaims.Read(settings.CloudSubaccountToken) is { } claim
+        CloudTokenClaims.Read(CloudIdentity.ActiveToken(settings)) is { } claim
             ? (settings.CloudBaseUrl ?? "").TrimEnd('/') + "|" + claim.Kind + ":" + claim.Subject
             : "";
 }

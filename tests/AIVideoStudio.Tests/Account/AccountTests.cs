@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using AIVideoStudio.App;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core.Services;
@@ -13,6 +14,14 @@ public class AccountTests
     /// <summary>Registers <paramref name="email"/> with the stand-in, as the login dialog's register form does.</summary>
     internal static Task<CloudAccountClient.SignIn> RegisterAsync(StandIn standIn, string email) =>
         new CloudAccountClient(Http).RegisterAsync(standIn.BaseUrl, email, "password1", "INVITE-1", "", CancellationToken.None);
+
+    /// <summary>Registers <paramref name="email"/>, whose balance the test's own call then sets; returns its session token.</summary>
+    internal static async Task<string> RegisterWithBalanceAsync(StandIn standIn, string email, int balanceCent)
+    {
+        var signIn = await RegisterAsync(standIn, email);
+        (await Http.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email, balanceCent })).EnsureSuccessStatusCode();
+        return signIn.Token;
+    }
 
     [Fact]
     public async Task ARegisteredAccountSignsInAndAWrongPasswordIsRefused()

@@ -16,7 +16,7 @@ public abstract class CatalogTestSite : IAsyncLifetime
     {
         Directory.CreateDirectory(Folder);
         StandIn = await CloudStandIn.StandIn.StartAsync();
-        Client = new CloudGarmentClient(_http, StandIn.BaseUrl, (await Account.AccountTests.RegisterAsync(StandIn, "owner@example.com")).Token);
+        Client = new CloudGarmentClient(_http, StandIn.BaseUrl, await Account.AccountTests.RegisterWithBalanceAsync(StandIn, "owner@example.com", 1000));
     }
 
     public async Task DisposeAsync()

@@ -17,7 +17,7 @@ public sealed class CloudGarmentClientTests : IAsyncLifetime
     {
         Directory.CreateDirectory(_folder);
         _standIn = await CloudStandIn.StandIn.StartAsync();
-        _client = Client((await Account.AccountTests.RegisterAsync(_standIn, "owner@example.com")).Token);
+        _client = Client(await Account.AccountTests.RegisterWithBalanceAsync(_standIn, "owner@example.com", 1000));
     }
 
     public async Task DisposeAsync()

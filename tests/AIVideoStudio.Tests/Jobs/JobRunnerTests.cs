@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 
@@ -5,11 +6,26 @@ namespace AIVideoStudio.Tests.Jobs;
 
 public class JobRunnerTests
 {
+    private static readonly HttpClient Http = new();
     private readonly string _root = Path.Combine(Path.GetTempPath(), "aivideo-jobs-tests", Guid.NewGuid().ToString("N"));
 
-    private JobRunner Runner(CloudStandIn.StandIn standIn, JobStore? store = null) =>
-        new(store ?? new JobStore(_root), new HttpClient(), () => new AppSettings { CloudBaseUrl = standIn.BaseUrl },
+    private JobRunner Runner(CloudStandIn.StandIn standIn, string token, JobStore? store = null) =>
+        new(store ?? new JobStore(_root), new HttpClient(), () => new AppSettings { CloudBaseUrl = standIn.BaseUrl, CloudAccountToken = token },
             () => Path.Combine(_root, "output")) { PollInterval = TimeSpan.FromMilliseconds(20) };
+
+    /// <summary>Signs up shop@example.com, whose balance the test's own call sets; returns its token.</summary>
+    private static async Task<string> SignInAsync(CloudStandIn.StandIn standIn, int balanceCent = 1000)
+    {
+        var signIn = await Account.AccountTests.RegisterAsync(standIn, "shop@example.com");
+        await SetBalanceAsync(standIn, balanceCent);
+        return signIn.Token;
+    }
+
+    private static async Task SetBalanceAsync(CloudStandIn.StandIn standIn, int balanceCent) =>
+        (await Http.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email = "shop@example.com", balanceCent })).EnsureSuccessStatusCode();
+
+    private static async Task<int> BalanceAsync(CloudStandIn.StandIn standIn, string token) =>
+        (await new CloudAccountClient(Http).MeAsync(standIn.BaseUrl, token)).Account.BalanceCent;
 
     private static JobRecord ImageJob(int count = 1, string aspect = "1:1") => new()
     {
@@ -43,7 +59,7 @@ public class JobRunnerTests
     public async Task AQueuedJobRunsToDoneWithItsOutputsDownloaded()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        using var runner = Runner(standIn);
+        using var runner = Runner(standIn, await SignInAsync(standIn));
         var job = ImageJob(count: 2, aspect: "3:4");
 
         var done = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.Enqueue(job));
@@ -56,10 +72,31 @@ public class JobRunnerTests
     }
 
     [Fact]
+    public async Task EachShotAndItsFinishPassArePaidAndAShortBalanceFailsTheJob()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var token = await SignInAsync(standIn, 0);
+        using var runner = Runner(standIn, token);
+        var job = ImageJob(count: 2);
+        job.PhotoFinish = new PhotoFinishSettings { Enabled = true };
+
+        var refused = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.Enqueue(job));
+        Assert.Equal((JobStatus.Failed, "余额不足，请先充值。"), (refused.Status, refused.ErrorMessage));
+        await SetBalanceAsync(standIn, 100);
+        var done = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.Enqueue(job));
+
+        Assert.Equal(JobStatus.Completed, done.Status);
+        Assert.All(done.ImageOutputPaths, path => Assert.True(File.Exists(Path.ChangeExtension(path, null) + "-后期.png")));
+        // Two photos at the unit price (10) and the finish pass (5) each, as the batch quotes say.
+        Assert.Equal(70, await BalanceAsync(standIn, token));
+    }
+
+    [Fact]
     public async Task ALiveJobMakesOneVideoPerReferenceIntoItsClips()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        using var runner = Runner(standIn);
+        var token = await SignInAsync(standIn);
+        using var runner = Runner(standIn, token);
         var pictures = Enumerable.Range(0, 3).Select(index => Path.Combine(_root, $"picture-{index}.png")).ToList();
         Directory.CreateDirectory(_root);
         pictures.ForEach(path => File.WriteAllBytes(path, [0x89, (byte)'P', (byte)'N', (byte)'G']));
@@ -79,13 +116,15 @@ public class JobRunnerTests
         Assert.All(done.LiveVideo.Items, item => Assert.True(File.Exists(item.OutputPath)));
         Assert.Equal(2, done.LiveVideo.Items.Select(item => item.OutputPath).Distinct().Count());
         Assert.Null(done.OutputVideoPath);
+        // The page quotes 500 a clip.
+        Assert.Equal(0, await BalanceAsync(standIn, token));
     }
 
     [Fact]
     public async Task AFailedTaskMarksTheJobFailedWithItsReason()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        using var runner = Runner(standIn);
+        using var runner = Runner(standIn, await SignInAsync(standIn));
         var job = ImageJob(aspect: "wide");
 
         var failed = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.Enqueue(job));
@@ -100,7 +139,8 @@ public class JobRunnerTests
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
         var job = ImageJob();
-        var first = Runner(standIn);
+        var token = await SignInAsync(standIn);
+        var first = Runner(standIn, token);
         // The app closes once the shot has been submitted, before its result has been read.
         first.JobUpdated += j =>
         {
@@ -110,7 +150,7 @@ public class JobRunnerTests
         while (first.IsRunning(job.Id)) await Task.Delay(10);
         var taskId = job.ImageShotTaskIds[0];
 
-        using var second = Runner(standIn, new JobStore(_root));
+        using var second = Runner(standIn, token, new JobStore(_root));
         Assert.Equal(JobStatus.Generating, second.Jobs.Single().Status);
         var done = await UntilAsync(second, job.Id, j => j.Status >= JobStatus.Completed, () => Assert.Equal(1, second.ResumeInterrupted()));
 
@@ -129,7 +169,7 @@ public class JobRunnerTests
         job.Status = JobStatus.Submitting;
         job.ImageSubmissionUnconfirmed = true;
         store.Save(job);
-        using var runner = Runner(standIn, store);
+        using var runner = Runner(standIn, await SignInAsync(standIn), store);
 
         var failed = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.ResumeInterrupted());
 
@@ -142,7 +182,7 @@ public class JobRunnerTests
     public async Task CancellingARunningJobStopsItAndItsCloudTask()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        using var runner = Runner(standIn);
+        using var runner = Runner(standIn, await SignInAsync(standIn));
         var job = ImageJob();
         runner.JobUpdated += j =>
         {

@@ -18,7 +18,7 @@ public sealed class ModelPortraitTests : IDisposable
     public async Task APortraitIsStartedRefreshedToDoneSavedAndAnotherAbandoned()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var token = ModelLibraryTests.Token("dana");
+        var token = await Account.AccountTests.RegisterWithBalanceAsync(standIn, "dana@example.com", 100);
         var portraits = new CloudModelPortraitClient(_http, standIn.BaseUrl, token, Path.Combine(_folder, "portraits"), _ => { });
         var library = new CloudModelLibraryClient(_http, standIn.BaseUrl, token, Path.Combine(_folder, "models"));
         var photo = ModelLibraryTests.Png(_folder, "dana.png", SKColors.Orange);
@@ -57,7 +57,7 @@ public sealed class ModelPortraitTests : IDisposable
     public async Task ADigitalHumanMakesItsHeadThenItsBodyAndIsSavedWithItsSpecAndFace()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var token = ModelLibraryTests.Token("fay");
+        var token = await Account.AccountTests.RegisterWithBalanceAsync(standIn, "fay@example.com", 200);
         var portraits = new CloudModelPortraitClient(_http, standIn.BaseUrl, token, Path.Combine(_folder, "portraits"), _ => { });
         var library = new CloudModelLibraryClient(_http, standIn.BaseUrl, token, Path.Combine(_folder, "models"));
         var face = ModelLibraryTests.Png(_folder, "fay.png", SKColors.Orange);

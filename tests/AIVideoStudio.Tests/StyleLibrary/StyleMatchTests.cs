@@ -16,7 +16,7 @@ public class StyleMatchTests
     public async Task ProductMatchingIsStartedAndReadBackRankedByGrade()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var token = (await Account.AccountTests.RegisterAsync(standIn, "owner@example.com")).Token;
+        var token = await Account.AccountTests.RegisterWithBalanceAsync(standIn, "owner@example.com", 100);
         var client = new CloudStyleMatchClient(new HttpClient(), standIn.BaseUrl, token);
         var garments = new CloudGarmentClient(new HttpClient(), standIn.BaseUrl, token, Path.Combine(AppPaths.TempDir, "match-tests"), null);
         var style = await client.CreateAsync("法式碎花", "碎花连衣裙", None);

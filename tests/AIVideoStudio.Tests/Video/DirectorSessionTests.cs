@@ -18,7 +18,7 @@ public sealed class DirectorSessionTests : IDisposable
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
         using var http = new HttpClient();
-        var client = new CloudGarmentClient(http, standIn.BaseUrl, (await Account.AccountTests.RegisterAsync(standIn, "director@example.com")).Token);
+        var client = new CloudGarmentClient(http, standIn.BaseUrl, await Account.AccountTests.RegisterWithBalanceAsync(standIn, "director@example.com", 20));
         var garment = (await client.CreateAsync("针织开衫", Guid.NewGuid().ToString(), "UPPER", CancellationToken.None)).GetProperty("garment_id").GetString()!;
         var path = Path.Combine(_folder, "garment-cache", "scope", "director-sessions.json");
         var draft = new DirectorSessionDraft(garment, "style-1", Guid.NewGuid().ToString(), 2, ["photo-1"], "FEMALE",

@@ -14,7 +14,7 @@ public sealed class TalkingReplicaQuoteTests : IDisposable
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
         using var http = new HttpClient();
-        var client = new CloudVideoWorkflowClient(http, standIn.BaseUrl, "token-a");
+        var client = new CloudVideoWorkflowClient(http, standIn.BaseUrl, await Account.AccountTests.RegisterWithBalanceAsync(standIn, "a@example.com", 100));
         var video = await TestMedia.VideoAsync(_folder, 6);
         var made = await client.SynthesizeSpeechAsync(video, "speech-replica", "这件外套很轻，也很保暖。", "builtin-1");
         var speech = new ComposedSpeech("这件外套很轻，也很保暖。", "builtin-1", "音色", made.AudioPath, made.Seconds, "original", "",

@@ -19,7 +19,7 @@ public sealed class VoiceNarrationTests : IDisposable
     public async Task ReferenceVoiceIsClonedAndSpeaksTheNarration()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var client = new CloudVideoWorkflowClient(_http, standIn.BaseUrl, "token-a");
+        var client = new CloudVideoWorkflowClient(_http, standIn.BaseUrl, await Account.AccountTests.RegisterWithBalanceAsync(standIn, "a@example.com", 200));
         var video = await TestMedia.VideoAsync(_folder, 8);
 
         var sample = await LocalVoiceSample.PrepareAsync(video, Path.Combine(_folder, "sample"), cancellationToken: CancellationToken.None);
@@ -69,7 +69,7 @@ public sealed class VoiceNarrationTests : IDisposable
     public async Task VoiceLibraryCreatesRenamesAndDeletes()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var client = new CloudVideoWorkflowClient(_http, standIn.BaseUrl, "token-a");
+        var client = new CloudVideoWorkflowClient(_http, standIn.BaseUrl, await Account.AccountTests.RegisterWithBalanceAsync(standIn, "a@example.com", 100));
         var source = new FileInfo(await TestMedia.VideoAsync(_folder, 12));
         var sample = await VoiceSampleExtractor.PrepareSampleAsync(source, TimeSpan.FromSeconds(1), 10, _folder, CancellationToken.None);
 

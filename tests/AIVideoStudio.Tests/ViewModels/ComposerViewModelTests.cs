@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using AIVideoStudio.App;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Models;
@@ -21,11 +22,10 @@ public sealed class ComposerViewModelTests : IDisposable
         Directory.Delete(_folder, true);
     }
 
-    private JobRunner Runner(StandIn standIn)
+    private async Task<JobRunner> RunnerAsync(StandIn standIn)
     {
+        await MainViewModelTests.SignInAsync(standIn, "shop@example.com", 1000);
         var settings = Services.CloneCurrentSettings();
-        settings.CloudBaseUrl = standIn.BaseUrl;
-        Services.SaveSettings(settings);
         return new JobRunner(new JobStore(_folder), new HttpClient(), () => settings, () => Path.Combine(_folder, "output"))
         {
             PollInterval = TimeSpan.FromMilliseconds(20)
@@ -52,11 +52,15 @@ public sealed class ComposerViewModelTests : IDisposable
         return await done.Task.WaitAsync(TimeSpan.FromSeconds(60));
     }
 
+    /// <summary>What the cloud task was sent: its request and the parts and names of its files.</summary>
+    private static async Task<JsonNode> SentAsync(StandIn standIn, string taskId) =>
+        JsonNode.Parse(await Services.HttpClient.GetStringAsync(standIn.BaseUrl + "api/generation/tasks/" + taskId))!;
+
     [Fact]
     public async Task ProductPhotosAndAModelAreShotAsAPhotoJobThatTheRunnerCompletes()
     {
         await using var standIn = await StandIn.StartAsync();
-        using var runner = Runner(standIn);
+        using var runner = await RunnerAsync(standIn);
         var queued = new List<JobRecord>();
         var composer = Composer(runner, queued);
         composer.IsImageMode = true;
@@ -64,6 +68,10 @@ public sealed class ComposerViewModelTests : IDisposable
         composer.SetImagePath(Pictures.Png(_folder, "model.png", SKColors.Beige));
         var products = composer.AppendProductImagePathsDetailed(
             [Pictures.Png(_folder, "top.png", SKColors.Navy), Pictures.Png(_folder, "skirt.png", SKColors.Olive)]);
+        composer.PhotoLineSetIndex = 2;
+        composer.PhotoTextCompanions = "草编包";
+        composer.SetFramingWeights([0, 50, 0, 50, 0, 0]);
+        composer.SetPhotoBackgroundPaths([Pictures.Png(_folder, "street.png", SKColors.Gray)]);
 
         var done = await SubmitAsync(runner, () => composer.ImageSubmitCommand.ExecuteAsync(null), queued);
 
@@ -75,19 +83,27 @@ public sealed class ComposerViewModelTests : IDisposable
         Assert.Equal(3, done.Inputs.Count(input => File.Exists(input.LocalPath)));
         Assert.Equal(2, done.ImageOutputPaths.Count(File.Exists));
         Assert.False(composer.IsSubmitting);
+        // Each shot's request carries the photo options and its own framing, the background goes with it.
+        var shots = await Task.WhenAll(done.ImageShotTaskIds.OrderBy(shot => shot.Key).Select(shot => SentAsync(standIn, shot.Value)));
+        Assert.Equal(["FullBody", "HalfBody"], shots.Select(shot => shot["request"]!["options"]!["framing"]!.ToString()));
+        var options = shots[0]["request"]!["options"]!;
+        Assert.Equal(("ModelWorn", "B", "草编包"), (options["captureMode"]!.ToString(), options["lineSet"]!.ToString(), options["textCompanions"]!.ToString()));
+        Assert.Contains("backgrounds:street.png", shots[0]["files"]!.AsArray().Select(file => file!.ToString()));
     }
 
     [Fact]
     public async Task AReferenceVideoAndAPickedModelAreMadeIntoAVideoJob()
     {
         await using var standIn = await StandIn.StartAsync();
-        using var runner = Runner(standIn);
+        using var runner = await RunnerAsync(standIn);
         var queued = new List<JobRecord>();
         var composer = Composer(runner, queued);
         composer.VideoIdentityIndex = 1;
         composer.SetImagePath(Pictures.Png(_folder, "outfit.png", SKColors.Coral));
         composer.SetVideoPath(await TestMedia.VideoAsync(_folder, 2));
         composer.SetAppearanceImagePath(Pictures.Png(_folder, "face.png", SKColors.Tan), "模特 A");
+        var scene = new VideoSceneEdit { Mode = "remake", Title = "海边", TargetScene = "a beach at sunset" };
+        composer.ApplySceneEdit(scene);
 
         var done = await SubmitAsync(runner, () => composer.SubmitCommand.ExecuteAsync(null), queued);
 
@@ -97,6 +113,10 @@ public sealed class ComposerViewModelTests : IDisposable
         Assert.Equal(composer.CurrentPreparedVideo!.Path, done.VideoPath);
         Assert.InRange(done.ReferenceSeconds, 1.5, 2.5);
         Assert.True(File.Exists(done.OutputVideoPath));
+        // The request carries the scene change, and the reference video goes with it.
+        var sent = await SentAsync(standIn, done.RemoteTaskId!);
+        Assert.Equal(VideoSceneEdit.Injection(scene), sent["request"]!["options"]!["sceneEdit"]!.ToString());
+        Assert.Contains("video:" + Path.GetFileName(done.VideoPath), sent["files"]!.AsArray().Select(file => file!.ToString()));
     }
 
     [Fact]

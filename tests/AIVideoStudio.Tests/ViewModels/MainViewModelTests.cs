@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using AIVideoStudio.App;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.ViewModels;
@@ -18,10 +19,15 @@ internal sealed class TestUi : IUiDispatcher
 [Collection("DataFolder")]
 public class MainViewModelTests
 {
-    /// <summary>Signs <paramref name="email"/> in as a main account in the app's settings, against the stand-in.</summary>
-    internal static async Task SignInAsync(StandIn standIn, string email)
+    /// <summary>
+    /// Signs <paramref name="email"/> in as a main account in the app's settings, against the stand-in;
+    /// the test's own call gives it <paramref name="balanceCent"/>.
+    /// </summary>
+    internal static async Task SignInAsync(StandIn standIn, string email, int balanceCent = 0)
     {
         var signIn = await Account.AccountTests.RegisterAsync(standIn, email);
+        if (balanceCent > 0)
+            (await Services.HttpClient.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email, balanceCent })).EnsureSuccessStatusCode();
         var settings = Services.CloneCurrentSettings();
         settings.CloudBaseUrl = standIn.BaseUrl;
         CloudIdentity.ApplyMainAccount(settings, signIn.Token, email);
@@ -52,7 +58,7 @@ public class MainViewModelTests
     public async Task AnEnqueuedJobRunsToDoneInTheJobList()
     {
         await using var standIn = await StandIn.StartAsync();
-        await SignInAsync(standIn, "shop@example.com");
+        await SignInAsync(standIn, "shop@example.com", 100);
         var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
         var job = PhotoJob();
 
@@ -72,7 +78,7 @@ public class MainViewModelTests
     public async Task AnUnconfirmedSubmissionIsOnlySentAgainOnRetry()
     {
         await using var standIn = await StandIn.StartAsync();
-        await SignInAsync(standIn, "retry@example.com");
+        await SignInAsync(standIn, "retry@example.com", 100);
         var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
         var job = PhotoJob();
         job.Status = JobStatus.Failed;
