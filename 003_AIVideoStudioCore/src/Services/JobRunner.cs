@@ -4,10 +4,11 @@ using AIVideoStudio.Core.Models;
 namespace AIVideoStudio.Core.Services;
 
 /// <summary>
-/// Runs queued jobs through the cloud's generation tasks: submits each shot, waits for it, saves
-/// its output into the task's output folder and marks the job done, failed or cancelled. Every
-/// change is saved to the <see cref="JobStore"/> at once, so jobs cut off by a restart are picked up
-/// again by <see cref="ResumeInterrupted"/> without submitting (and paying for) a shot twice.
+/// Runs queued jobs through the cloud's generation tasks: submits each shot with what the job holds
+/// (its options and files; the cloud takes the shot's price, and refuses it when the balance is short),
+/// waits for it, saves its output (and a photo's finish, "-后期") into the task's output folder and
+/// marks the job done, failed or cancelled. Every change is saved to the <see cref="JobStore"/> at
+/// once, so jobs cut off by a restart are picked up again by <see cref="ResumeInterrupted"/> without submitting (and paying for) a shot twice.
 /// </summary>
 public sealed class JobRunner : IDisposable
 {

@@ -59,7 +59,8 @@ public class JobRunnerTests
     public async Task AQueuedJobRunsToDoneWithItsOutputsDownloaded()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        using var runner = Runner(standIn, await SignInAsync(standIn));
+        var token = await SignInAsync(standIn);
+        using var runner = Runner(standIn, token);
         var job = ImageJob(count: 2, aspect: "3:4");
 
         var done = await UntilAsync(runner, job.Id, j => j.Status >= JobStatus.Completed, () => runner.Enqueue(job));
@@ -69,6 +70,8 @@ public class JobRunnerTests
         Assert.All(done.ImageOutputPaths, path => Assert.Equal((768, 1024), PngSize(path)));
         Assert.StartsWith(Path.Combine(_root, "output"), done.ImageOutputDirectory);
         Assert.Equal(JobStatus.Completed, JobStore.Read(_root).Single(saved => saved.Id == job.Id).Status);
+        // A main account's job is kept under its own key, which the history compares with the signed-in identity's.
+        Assert.True(CloudOwnerKey.Same(standIn.BaseUrl + "|account:" + CloudTokenClaims.Read(token)!.Subject, done.CloudOwnerKey));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System.Net.Http.Json;
 using AIVideoStudio.App;
+using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core.Services;
 using CloudStandIn;
 
@@ -59,5 +60,27 @@ public sealed class QianchuanPromotionClientTests
         {
             Services.SaveSettings(before);
         }
+    }
+
+    /// <summary>The Qianchuan page opens on the entitlement and the account access list on the admin role, both granted by the test's own call.</summary>
+    [Fact]
+    public async Task TheEntitlementAndTheAdminRoleOpenThePageAndTheAccountAccessList()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await ViewModels.MainViewModelTests.SignInAsync(standIn, "boss@example.com");
+        Assert.False(await QianchuanAccess.RefreshAsync(force: true));
+        Assert.False(CloudAdmin.IsSignedInAsAdmin(Services.Settings));
+
+        (await Services.HttpClient.PostAsJsonAsync(standIn.BaseUrl + "api/test/grants", new { email = "boss@example.com", role = "admin", qianchuan = true }))
+            .EnsureSuccessStatusCode();
+        var admin = await new CloudAccountClient(Services.HttpClient).LoginAsync(standIn.BaseUrl, "boss@example.com", "password1", CancellationToken.None);
+        var settings = Services.CloneCurrentSettings();
+        CloudIdentity.ApplyMainAccount(settings, admin.Token, "boss@example.com");
+        Services.SaveSettings(settings);
+
+        Assert.True(await QianchuanAccess.RefreshAsync(force: true));
+        Assert.True(CloudAdmin.IsSignedInAsAdmin(Services.Settings));
+        var access = Assert.Single(await new CloudEntitlementsClient(Services.HttpClient, standIn.BaseUrl, admin.Token).QianchuanAccountsAsync());
+        Assert.Equal(("boss@example.com", "active"), (access.OwnerEmail, access.Status));
     }
 }
