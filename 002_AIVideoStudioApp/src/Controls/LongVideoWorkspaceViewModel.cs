@@ -482,7 +482,7 @@ public sealed partial class LongVideoWorkspaceViewModel : INotifyPropertyChanged
             ApplyBackground(state.BackgroundImagePath);
         }
         // Saved subjects win. The older form that stored only pet image paths is turned into a
-        // single pet subject. If an analysis exists but neither form was saved, subjects are
+        // single pet subject. If generation state was saved holding neither form, subjects are
         // cleared instead of keeping ones from before the load.
         if (state.Subjects.Count > 0)
         {
@@ -594,7 +594,7 @@ public sealed partial class LongVideoWorkspaceViewModel : INotifyPropertyChanged
                 item.EditEndSeconds = saved.EditEndSeconds;
                 item.Status = failed ? "失败" : record?.Status switch
                 {
-                    AIVideoStudio.Core.Models.JobStatus.Running => "生成中",
+                    AIVideoStudio.Core.Models.JobStatus.Running or AIVideoStudio.Core.Models.JobStatus.Submitting or AIVideoStudio.Core.Models.JobStatus.Generating => "生成中",
                     AIVideoStudio.Core.Models.JobStatus.Queued => "排队中",
                     AIVideoStudio.Core.Models.JobStatus.Uploading => "上传中",
                     AIVideoStudio.Core.Models.JobStatus.Analyzing => "分析中",

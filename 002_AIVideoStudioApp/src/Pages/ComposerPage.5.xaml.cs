@@ -267,7 +267,7 @@ public sealed partial class ComposerPage : Page
                         JobStatus.Completed => "完成",
                         JobStatus.Failed => "失败",
                         JobStatus.Cancelled => "已取消",
-                        JobStatus.Running => "生成中",
+                        JobStatus.Running or JobStatus.Submitting or JobStatus.Generating => "生成中",
                         JobStatus.Queued => "排队中",
                         JobStatus.Uploading => "上传中",
                         JobStatus.Analyzing => "分析中",

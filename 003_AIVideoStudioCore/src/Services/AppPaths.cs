@@ -32,7 +32,7 @@ public static class AppPaths
     public static string WebView2Directory => Path.Combine(LocalDirectory, "webview2");
 
     public static string LongVideoAnalysesDirectory() =>
-        Directory.CreateDirectory(Path.Combine(RootDirectory, "long-video", "analyses")).FullName;
+        Directory.CreateDirectory(Path.Combine(RootDirectory, "long-video-analysis")).FullName;
 
     /// <summary>
     /// Runs at start, before anything opens a data file: copies the data folder to the scheduled new

@@ -13,9 +13,9 @@ public static class LongVideoAnalysisStore
     private const string ProjectFileName = "project.json";
     private static readonly JsonSerializerOptions Options = new() { WriteIndented = true };
 
+    /// <summary>Generation state was saved for the analysis (its generation.json), so it holds the subjects to restore.</summary>
     public static bool Exists(string? analysisDirectory) =>
-        !string.IsNullOrWhiteSpace(analysisDirectory)
-        && (File.Exists(Path.Combine(analysisDirectory, PlanFileName)) || File.Exists(Path.Combine(analysisDirectory, ProjectFileName)));
+        !string.IsNullOrWhiteSpace(analysisDirectory) && File.Exists(Path.Combine(analysisDirectory, "generation.json"));
 
     /// <summary>Blank folders never match; others compare as full paths, ignoring case and a trailing separator.</summary>
     public static bool SameAnalysisDirectory(string? left, string? right)

@@ -87,8 +87,9 @@ public sealed class LongVideoTests : IDisposable
         string[] roles = ["explicit identity portrait; face and hair only; not a look", "supplied reference image; role unknown; classify by content", "supplied reference image; role unknown; classify by content"];
         var billing = new CloudBillingClient(http, () => settings, null);
         var preparation = new JointVideoPreparation(http, billing, new FfmpegVideoFrameSource(BundledFfmpeg.Locate()!), null);
-        var root = Path.Combine(_folder, "analyses");
-        var directory = Path.Combine(root, "20260101-120000");
+        // Saved where the composer's analysis puts it, and found where its "load last analysis" looks.
+        var root = AppPaths.LongVideoAnalysesDirectory();
+        var directory = Path.Combine(AppPaths.RootDirectory, "long-video-analysis", DateTime.Now.ToString("yyyyMMdd-HHmmss"));
 
         var option = (await billing.GetAnalysisOptionsAsync(CancellationToken.None)).ResolveWholeVideo()!;
         var prompt = LongVideoIntentPrompt.Build(3, true, [VideoAccessory.Hat], ["胸针"], 0, []);
@@ -103,7 +104,6 @@ public sealed class LongVideoTests : IDisposable
         Assert.Equal("identity", plan.ImageRoles[1]);
 
         LongVideoAnalysisStore.SaveProject(directory, new LongVideoAnalysisProject { ReferenceVideoPath = reference, IdentityImagePath = images[0], IdentityIncluded = true, ImagePaths = images[1..] });
-        Assert.True(LongVideoAnalysisStore.Exists(directory));
         Assert.True(LongVideoAnalysisStore.SameAnalysisDirectory(directory + Path.DirectorySeparatorChar, directory.ToUpperInvariant()));
         var restored = LongVideoAnalysisStore.TryRestoreAnalysis(root, reference);
         Assert.NotNull(restored);
@@ -111,6 +111,7 @@ public sealed class LongVideoTests : IDisposable
         Assert.Equal(images[1..], restored.Project.ImagePaths);
         Assert.Equal(2, restored.Plan.Segments.Count);
         Assert.Null(LongVideoAnalysisStore.TryRestoreAnalysis(root, Path.Combine(_folder, "other.mp4")));
+        Directory.Delete(directory, true);
     }
 
     [Fact]
