@@ -4,7 +4,7 @@ using Windows.Media.Core;
 
 namespace AIVideoStudio.App
 {
-    /// <summary>The windows the long-video workspace opens: a video player, an image album, a segment clip.</summary>
+    /// <summary>The windows the long-video workspace opens: a video player and an image album.</summary>
     public sealed partial class MainWindow
     {
         /// <summary>Plays a video in a window of its own, sized by the caller.</summary>
@@ -28,17 +28,6 @@ namespace AIVideoStudio.App
         {
             if (App.Window?.Content?.XamlRoot is not { } root || paths.Count == 0) return;
             _ = Controls.ImageViewer.ShowAsync(root, paths, 0, title);
-        }
-
-        /// <summary>
-        /// Opens a generated segment clip for review. Refused (false) while the long-video run is
-        /// working, since the run may still replace the clip.
-        /// </summary>
-        public bool ShowLongVideoSegmentEditor(string path, int segmentIndex, bool orchestratorRunning)
-        {
-            if (orchestratorRunning || !File.Exists(path)) return false;
-            OpenVideoWindow(path, $"分镜 {segmentIndex:000}", 960, 600);
-            return true;
         }
     }
 }

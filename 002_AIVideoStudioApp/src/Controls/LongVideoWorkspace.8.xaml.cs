@@ -76,6 +76,23 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         var inLabel = new TextBlock { FontSize = 11, Margin = new Thickness(0, 0, 0, 2) };
         var outLabel = new TextBlock { FontSize = 11, Margin = new Thickness(0, 4, 0, 2) };
         var rangeLabel = new TextBlock { FontSize = 11, Opacity = 0.7, Margin = new Thickness(0, 2, 0, 0) };
+        // The dialog's handlers are ClipTrimState's, which seek the reference to the same moment of
+        // the segment (its start plus the clip time).
+        var trim = new ClipTrimState
+        {
+            inLabel = inLabel, inSlider = inSlider, outLabel = outLabel, outSlider = outSlider, rangeLabel = rangeLabel, planSeconds = planSeconds,
+            duration = duration, clipPlayer = clipPlayer, timeText = timeText, positionSlider = positionSlider, referencePlayer = referencePlayer,
+            segment = segment, playGlyph = playGlyph
+        };
+        playButton.Click += trim.OnPlayClick;
+        markInButton.Click += trim.OnSetInClick;
+        markOutButton.Click += trim.OnSetOutClick;
+        resetButton.Click += trim.OnUsePlanLengthClick;
+        fullButton.Click += trim.OnUseFullLengthClick;
+        inSlider.ValueChanged += trim.OnInSliderChanged;
+        outSlider.ValueChanged += trim.OnOutSliderChanged;
+        positionSlider.ValueChanged += trim.OnPositionSliderChanged;
+#if false // the same handlers as lambdas, whose reference seeks miss the segment's start; ClipTrimState's are built
         // This flag lets the in and out handlers adjust each other without re-entering. Any value
         // change made while it is set skips that slider's own correction and seek logic.
         var updating = false;
@@ -145,6 +162,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             if (playGlyph.Glyph == "\uE768") clipPlayer.MediaPlayer.Position = TimeSpan.FromSeconds(Math.Clamp(positionSlider.Value, inSlider.Value, outSlider.Value));
         };
 
+#endif
         var timeline = new StackPanel { Spacing = 2 };
         timeline.Children.Add(new TextBlock { Text = "播放位置（对照参考片段）", FontSize = 11, Opacity = 0.7 });
         timeline.Children.Add(positionSlider);
@@ -162,6 +180,8 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         body.Children.Add(hint);
 
         var syncTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(120) };
+        syncTimer.Tick += trim.OnTimerTick;
+#if false // ClipTrimState.OnTimerTick is built
         syncTimer.Tick += (_, _) =>
         {
             // The glyph doubles as the play state: E768 means paused and E769 means playing. The
@@ -179,6 +199,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             positionSlider.Value = Math.Clamp(current, inSlider.Value, outSlider.Value);
             UpdateLabels();
         };
+#endif
 
         var dialog = new ContentDialog
         {
@@ -196,16 +217,15 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             }
         };
 
-        UpdateLabels();
-        // This runs with the flag set so the position handler does not fire during setup. Both
-        // players start at the initial in point.
-        SeekBoth(initIn, true);
+        trim.UpdateRangeLabels();
+        // Both players start at the initial in point, with the position handler held off.
+        trim.SeekTo(initIn, true);
         syncTimer.Start();
         var result = await dialog.ShowAsync();
         // The timer and both players are stopped before the sources are released, so no tick
         // touches a player without a source.
         syncTimer.Stop();
-        StopPlayback();
+        trim.Pause();
         try
         {
             referencePlayer.Source = null;
@@ -224,6 +244,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         segment.EditEndSeconds = outSlider.Value >= duration - 0.01 ? 0 : outSlider.Value;
         Project.SaveGenerationState();
         FooterStatusText.Text = "剪辑已保存；点右侧成片面板的「重新拼接」生成新成片。";
+#if false // ClipTrimState's SeekTo, Pause and UpdateRangeLabels are built
 
         void SetRange(double rangeIn, double rangeOut)
         {
@@ -259,6 +280,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             referencePlayer.MediaPlayer.Pause();
             playGlyph.Glyph = "\uE768";
         }
+#endif
     }
 
     private static async Task SetImageAsync(Microsoft.UI.Xaml.Controls.Image image, string path)

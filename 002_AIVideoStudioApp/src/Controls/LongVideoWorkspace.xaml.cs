@@ -538,11 +538,11 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             FooterStatusText.Text = "这段还没有视频可剪辑。";
             return;
         }
-        if (App.Window is not MainWindow main) return;
 
-        // A false result means the editor declined to open; the only message shown for that case
-        // asks the user to wait for orchestration to pause or finish.
-        if (!main.ShowLongVideoSegmentEditor(segment.GeneratedOutputPath, segment.Index, orchestratorRunning))
+        // The clip editor does not open while orchestration runs; the only message shown for that
+        // case asks the user to wait for orchestration to pause or finish.
+        if (orchestratorRunning)
             FooterStatusText.Text = "请先等「长视频编排」暂停或完成，再剪辑分镜。";
+        else await EditClip(segment);
     }
 }
