@@ -65,15 +65,12 @@ public sealed partial class ComposerPage
         try
         {
             var settings = Services.Settings;
-            var providerId = settings.ActiveProviderId;
-            if (string.IsNullOrWhiteSpace(providerId)) return;
-            var modelId = Services.ResolveModelId(providerId);
-            // No price is fetched while the model is still at the unset placeholder.
-            if (string.IsNullOrWhiteSpace(modelId) || modelId == "(未设置)") return;
             var resolution = QualityTiers.NormalizeVideo(settings.DefaultVideoResolution);
-            var billing = Services.Billing ?? new CloudBillingClient(
-                Services.HttpClient, () => Services.Settings, t => Services.Logger.Write(t));
-            var price = await billing.GetUnitPriceAsync(providerId, modelId, cts.Token, resolution);
+            // Priced as the composer's video batch is, by the cloud's video quote (here of one second
+            // of output), for the provider and resolution the segments are queued with.
+            var quote = await new CloudVideoWorkflowClient(Services.HttpClient, () => Services.Settings, t => Services.Logger.Write(t))
+                .SendAsync(HttpMethod.Post, "quote", new { outputSeconds = 1, providerId = settings.ActiveProviderId, resolution }, cts.Token);
+            var price = new UnitPrice(settings.ActiveProviderId ?? "", "", false, 0, quote.GetProperty("videoCent").GetInt32());
             // A newer refresh may have cancelled this token while the request was finishing, in
             // which case its result is stale and discarded.
             if (!cts.IsCancellationRequested)

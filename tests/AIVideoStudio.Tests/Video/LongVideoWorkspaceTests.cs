@@ -1,0 +1,61 @@
+using AIVideoStudio.App.Controls;
+using AIVideoStudio.Core.Models;
+using AIVideoStudio.Core.Services;
+using SkiaSharp;
+
+namespace AIVideoStudio.Tests.Video;
+
+/// <summary>The long-video workspace's project as the composer page drives it, after an analysis.</summary>
+[Collection("DataFolder")]
+public sealed class LongVideoWorkspaceTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("aivs-long-workspace-").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    private static readonly LongVideoIntentPlan Plan = LongVideoIntentPlan.Parse(
+        """{"images":[{"image":2,"role":"complete_look","look":"A"}],"segments":[{"start":0,"end":6,"look":"A"}]}""");
+
+    /// <summary>
+    /// The subject sent with a fresh analysis stays, so the pool image keeps the role of its number; a
+    /// clip trimmed in the segment editor is saved with the analysis and comes back on the segment the
+    /// stitch plan is filled from, with the subject.
+    /// </summary>
+    [Fact]
+    public async Task AnalysisKeepsTheSubjectsAndAClipTrimComesBack()
+    {
+        var directory = Path.Combine(_folder, "20260101-120000");
+        LongVideoAnalysisStore.SaveProject(directory, new LongVideoAnalysisProject());
+        var project = new LongVideoWorkspaceViewModel();
+        project.AddImages([Pictures.Png(_folder, "look.png", SKColors.Gray)]);
+        project.AddSubject(LongVideoSubjectItem.FromModel(new JobSubject { Kind = "pet", Label = "小狗", ImagePaths = [Pictures.Png(_folder, "dog.png", SKColors.Brown)] }));
+
+        project.ApplyPlan(Plan, analysisDirectory: directory);
+        Assert.Equal("小狗", Assert.Single(project.Subjects).Label);
+        Assert.Equal(LongVideoSegmentItem.RoleLabel("complete_look"), project.Images[0].Role);
+
+        project.SetGeneratedOutput(1, "job-1", await TestMedia.VideoAsync(_folder, 6), "完成");
+        (project.Segments[0].EditStartSeconds, project.Segments[0].EditEndSeconds) = (1, 4);
+        project.SaveGenerationState();
+        var reopened = new LongVideoWorkspaceViewModel();
+        reopened.ApplyPlan(Plan, analysisDirectory: directory);
+        Assert.Equal((1d, 4d), (reopened.Segments[0].EditStartSeconds, reopened.Segments[0].EditEndSeconds));
+        Assert.Equal("小狗", Assert.Single(reopened.Subjects).Label);
+    }
+
+    /// <summary>The segments are priced by the cloud's video quote, and the generate button shows it.</summary>
+    [Fact]
+    public async Task TheGenerateButtonShowsTheQuotedPrice()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var settings = new AppSettings { CloudBaseUrl = standIn.BaseUrl };
+        var quote = await new CloudVideoWorkflowClient(new HttpClient(), () => settings, null)
+            .SendAsync(HttpMethod.Post, "quote", new { outputSeconds = 1, providerId = settings.ActiveProviderId, resolution = "720p" }, CancellationToken.None);
+        var project = new LongVideoWorkspaceViewModel();
+        project.ApplyPlan(Plan, analysisDirectory: Path.Combine(_folder, "analysis"));
+        Assert.Equal("开始生成", project.GenerateButtonText);
+
+        project.SetVideoPrice(new UnitPrice("", "", false, 0, quote.GetProperty("videoCent").GetInt32()));
+        Assert.Equal("开始生成 · ¥1.80", project.GenerateButtonText);
+    }
+}
