@@ -21,7 +21,7 @@ public sealed partial class DetailProductionPage : Page
         // Returns silently while another operation runs or the account cannot be used, so only the
         // empty-selection case reports a status.
         if (_busy || !CanUseCurrentAccount()) { return; }
-        var targets = _products.Where(OverLimit).ToArray();
+        var targets = _products.Where(product => product.Selected?.IsChecked == true && OverLimit(product)).ToArray();
         if (targets.Length == 0)
         {
             PageStatus.Text = "选中的商品里没有细节图/搭配图超限的项。";

@@ -308,10 +308,12 @@ public sealed partial class DetailProductionPage : Page
         }
         // UpdatedAt is set to now, which lets devices tell newer settings from older ones. The
         // hash comes from the promoted file's bytes, or is null when there is no logo.
-        _mediaSettings = new DetailProductionMediaSettings(
-            logoPath, logoX, logoY, logoHeight, footerBox.Text, _mediaSettings.MainBackground,
-            DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-            logoPath != null && File.Exists(logoPath) ? CloudDetailBrandSettingsClient.Sha256(File.ReadAllBytes(logoPath)) : null).Normalized();
+        _mediaSettings = (_mediaSettings with
+        {
+            LogoPath = logoPath, LogoX = logoX, LogoY = logoY, LogoHeight = logoHeight, FooterText = footerBox.Text,
+            UpdatedAt = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+            LogoSha256 = logoPath != null && File.Exists(logoPath) ? CloudDetailBrandSettingsClient.Sha256(File.ReadAllBytes(logoPath)) : null
+        }).Normalized();
         // The local save happens before any cloud attempt, so a failed or skipped upload still
         // leaves the device updated.
         DetailProductionMediaSettingsStore.Save(MediaSettingsPath, _mediaSettings);

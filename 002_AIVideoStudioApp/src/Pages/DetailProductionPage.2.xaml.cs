@@ -96,7 +96,7 @@ public sealed partial class DetailProductionPage : Page
             // A failure while checking requirements counts as nothing missing, so saving still
             // completes and the status is not stuck waiting.
             state.MissingRequirements = DetailProductionAutomaticRecipeBuilder
-                .FindMissingRequiredInformation(_template, state.Input, facts);
+                .FindMissingRequiredInformation(TemplateFor(state.TemplateId), state.Input, facts);
         }
         catch (Exception)
         {
@@ -208,6 +208,7 @@ public sealed partial class DetailProductionPage : Page
         value.Replace("\r\n", "\n").Replace('\r', '\n')
             .Split('\n', StringSplitOptions.TrimEntries)
             .Where(line => line.Length > 0));
+#if false // an earlier per-product order kept on the card (MainImageOrder), which composition never read; EditMainImageOrderAsync (.16) is built
     private async Task ShowMainImageOrderAsync(ProductState state)
     {
         if (state.Input is null) return;
@@ -230,6 +231,7 @@ public sealed partial class DetailProductionPage : Page
         state.RefreshVisuals();
         PageStatus.Text = $"主图顺序已记录：{state.TaskName}。";
     }
+#endif
     private void LoadMediaSettings()
     {
         _mediaSettings = DetailProductionMediaSettingsStore.Load(MediaSettingsPath);
@@ -243,8 +245,10 @@ public sealed partial class DetailProductionPage : Page
         var logoToggle = new ToggleSwitch { Header = "显示 Logo", IsOn = _mediaSettings.LogoEnabled, OnContent = "开启", OffContent = "隐藏" };
         var backgroundToggle = new ToggleSwitch { Header = "纯色背景", IsOn = _mediaSettings.BackgroundEnabled, OnContent = "开启", OffContent = "关闭" };
         var hex = new TextBox { Header = "背景色", Text = _mediaSettings.MainBackground, Width = 180, PlaceholderText = "#FFFFFF" };
-        var x = new NumberBox { Header = "横向偏移 px（负左正右）", Value = _mediaSettings.LogoX, Minimum = -3000, Maximum = 3000, SmallChange = 1 };
-        var y = new NumberBox { Header = "纵向偏移 px（负上正下）", Value = _mediaSettings.LogoY, Minimum = -3000, Maximum = 3000, SmallChange = 1 };
+        // The offsets are pixels from the centre of the 768-pixel preview asset; the settings keep
+        // the logo's centre as fractions of the image, so 0.5 shows as 0.
+        var x = new NumberBox { Header = "横向偏移 px（负左正右）", Value = (_mediaSettings.LogoX - 0.5) * 768, Minimum = -3000, Maximum = 3000, SmallChange = 1 };
+        var y = new NumberBox { Header = "纵向偏移 px（负上正下）", Value = (_mediaSettings.LogoY - 0.5) * 768, Minimum = -3000, Maximum = 3000, SmallChange = 1 };
         var height = new NumberBox { Header = "Logo 高度 px", Value = _mediaSettings.LogoHeight, Minimum = 12, Maximum = 500, SmallChange = 1 };
         // The quote is entered as a double and stored as decimal, within 0.01–1.
         var quote = new NumberBox { Header = "分析报价 元（M4，≤ ¥1.00）", Value = (double)_mediaSettings.AnalysisQuote, Minimum = 0.01, Maximum = 1, SmallChange = 0.01, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Inline, NumberFormatter = new Windows.Globalization.NumberFormatting.DecimalFormatter() };
@@ -277,8 +281,8 @@ public sealed partial class DetailProductionPage : Page
             preview.Background = backgroundToggle.IsOn
                 ? new SolidColorBrush(chosen)
                 : new SolidColorBrush(Windows.UI.Color.FromArgb(255, 255, 255, 255));
-            // Offsets and height are scaled by 250/768 for the 250 px preview. For example, LogoX
-            // = 300 moves the logo about 97.7 px, and LogoHeight = 40 gives 13 px, which is raised
+            // Offsets and height are scaled by 250/768 for the 250 px preview. For example, an
+            // offset of 300 moves the logo about 97.7 px, and LogoHeight = 40 gives 13 px, which is raised
             // to the 18 px minimum.
             var asset = 250d / 768;
             image.Opacity = logoToggle.IsOn ? 1 : 0;
@@ -321,8 +325,8 @@ public sealed partial class DetailProductionPage : Page
             LogoEnabled = logoToggle.IsOn,
             BackgroundEnabled = backgroundToggle.IsOn,
             MainBackground = hex.Text,
-            LogoX = (int)x.Value,
-            LogoY = (int)y.Value,
+            LogoX = 0.5 + x.Value / 768,
+            LogoY = 0.5 + y.Value / 768,
             LogoHeight = (int)height.Value,
             AnalysisQuote = (decimal)quote.Value
         });
@@ -460,7 +464,8 @@ public sealed partial class DetailProductionPage : Page
         }
         var destination = OutputDirectoryFor(state.Folder);
         var mainDirectory = Path.Combine(destination, "主图");
-        var logo = File.Exists(_mediaSettings.LogoPath) ? _mediaSettings.LogoPath : null;
+        // 显示 Logo off leaves the logo out; 纯色背景 off puts the photos on white, as its preview shows.
+        var logo = _mediaSettings.LogoEnabled && File.Exists(_mediaSettings.LogoPath) ? _mediaSettings.LogoPath : null;
 
         state.Status.Text = "正在按云端 1:1/3:4 逻辑制作主图…";
         PageStatus.Text = $"正在制作主图：{state.TaskName}（{sources.Count} 张原图 × 2 个尺寸）…";
@@ -472,7 +477,7 @@ public sealed partial class DetailProductionPage : Page
         // starts.
         var result = await Task.Run(() => MainImageComposer.Compose(
             sources, mainDirectory, logo, _mediaSettings.LogoX, _mediaSettings.LogoY,
-            _mediaSettings.LogoHeight, _mediaSettings.MainBackground, orders), _lifetime.Token);
+            _mediaSettings.LogoHeight, _mediaSettings.BackgroundEnabled ? _mediaSettings.MainBackground : "#FFFFFF", orders), _lifetime.Token);
         state.MainImages = result.Files;
         state.MainDirectory = mainDirectory;
         state.MainArchive = result.Archive;

@@ -520,13 +520,16 @@ namespace AIVideoStudio.App.Pages
                         }
                         if (shown && this.nwh.saved)
                         {
-                            // New settings are built from this dialog's values plus the existing
-                            // footer text, so the footer is carried over unchanged. They are
-                            // normalized again before they are stored and saved.
-                            page._mediaSettings = new global::AIVideoStudio.Core.Services.DetailProductionMediaSettings(nwi, this.nwh.logoX, this.nwh.logoY, this.nwh.logoHeight, page._mediaSettings.FooterText, this.nwh.mainBackground, 0L, null).Normalized();
+                            // The settings take this dialog's values over the existing ones, so the
+                            // footer and the switches are carried over unchanged, stamped now so
+                            // the cloud copy does not win over them. They are normalized again
+                            // before they are stored and saved.
+                            page._mediaSettings = (page._mediaSettings with { LogoPath = nwi, LogoX = this.nwh.logoX, LogoY = this.nwh.logoY, LogoHeight = this.nwh.logoHeight, MainBackground = this.nwh.mainBackground, UpdatedAt = global::System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), LogoSha256 = null }).Normalized();
                             // The file is written only after the in-memory settings are replaced,
-                            // so the page and the file hold the same normalized values.
+                            // so the page and the file hold the same normalized values; the cloud
+                            // copy follows, as the brand settings' save sends it.
                             global::AIVideoStudio.Core.Services.DetailProductionMediaSettingsStore.Save(page.MediaSettingsPath, page._mediaSettings);
+                            if (global::AIVideoStudio.App.Pages.DetailProductionPage.BrandSettingsClient() is { } brandClient) _ = page.UploadBrandSettingsToCloudAsync(brandClient, page._mediaSettings, page._lifetime.Token);
                             page.PageStatus.Text = "主图设置已保存：背景 " + page._mediaSettings.MainBackground + "；主图免费。";
                             // The action buttons are refreshed because the saved settings may
                             // change what the page offers.

@@ -548,6 +548,20 @@ public sealed partial class DetailProductionPage
         ApplyButtonStyle(state.MainOrderButton, "GlassButtonStyle");
         ToolTipService.SetToolTip(state.MainOrderButton, new ToolTip { Content = "分别设置 1:1 和 3:4 主图的排列顺序；保存到商品事实 JSON，供导出资料包读取。" });
         state.MainOrderButton.Click += (_, _) => _ = OpenMainImageOrderAsync(state);
+        // The listing package (main images, detail slices, originals, 商品资料.json) that automatic
+        // listing takes a product from, exported beside the product's output.
+        state.AutoListingButton = new Button { Content = "导出上架资料包", FontSize = 12, HorizontalAlignment = HorizontalAlignment.Stretch };
+        ApplyButtonStyle(state.AutoListingButton, "GlassButtonStyle");
+        state.AutoListingButton.Click += async (_, _) =>
+        {
+            if (state.Input is null || state.Facts is null) return;
+            try
+            {
+                await ShowListingExportedAsync(AIVideoStudio.Core.Services.UnifiedListingPackageExporter.Export(Path.Combine(state.OutputDirectory ?? OutputDirectoryFor(state.Folder), "上架资料"),
+                    state.TaskName, state.Input, state.Facts, state.LastOutput, state.MainImages, AutoListingOriginalRoles));
+            }
+            catch (Exception ex) { state.Status.Text = "上架资料包导出失败：" + ex.Message; }
+        };
         state.ManualButton = new Button
         {
             Content = "手动填写资料",
@@ -560,6 +574,7 @@ public sealed partial class DetailProductionPage
         // 插在按钮行最后一项之前
         actionRow.Children.Insert(actionRow.Children.Count - 1, state.ManualButton);
         moreStack.Children.Add(state.MainOrderButton);
+        moreStack.Children.Add(state.AutoListingButton);
         // The open-folder button only appears inside the "更多" flyout. The ZIP button is created
         // and wired up but never added to any panel here.
         moreStack.Children.Add(state.OpenFolderButton);   // 成品目录收进「更多」

@@ -59,12 +59,4 @@ public sealed partial class DetailProductionPage
     /// <summary>Opens the facts editor for a product; after an AI identification it opens for review.</summary>
     private Task EditFactsAsync(ProductState state, bool aiStart, bool aiStartPro) =>
         ShowMissingInformationAsync(state, manualSeed: !aiStart && !aiStartPro, reviewOnly: aiStart || aiStartPro);
-
-    private async Task<bool> ConfirmMainImageOrderAsync(ProductState state, IReadOnlyList<DetailProductionInputImage> sources) =>
-        await ShowDialogAsync(new ContentDialog
-        {
-            Title = "调整主图顺序 · " + state.TaskName,
-            Content = new TextBlock { Text = $"按「主图设置」的顺序重排 {sources.Count} 张原始主图（1:1 与 3:4）。", TextWrapping = TextWrapping.Wrap },
-            PrimaryButtonText = "重排", CloseButtonText = "取消", DefaultButton = ContentDialogButton.Primary, XamlRoot = XamlRoot
-        }) == ContentDialogResult.Primary;
 }

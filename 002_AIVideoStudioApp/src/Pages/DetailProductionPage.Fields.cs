@@ -136,9 +136,9 @@ public sealed partial class DetailProductionPage
     private void StartMainImageOnlyFlow(ProductState state) => _ = MakeMainImagesAsync(state);
     private void StartManualDetailFlow(ProductState state) => _ = ShowMissingInformationAsync(state, manualSeed: true);
     private void OpenProductMetadataEditor(ProductState state, bool force) => _ = ShowMissingInformationAsync(state, reviewOnly: force);
-    private void OpenPreview(ProductState state) => _ = OpenPreviewAsync(state);
-    private Task OpenMainImageOrderAsync(ProductState state) => ShowMainImageOrderAsync(state);
-    private Task ResolveAndBindProductState(ProductState state) => RescanProductAsync(state);
+    private void OpenPreview(ProductState state) => _ = PreviewAsync(state);
+    private Task OpenMainImageOrderAsync(ProductState state) => EditMainImageOrderAsync(state);
+    private async Task ResolveAndBindProductState(ProductState state) { await RescanProductAsync(state); await RunIdentifyOnlyAsync(state); }
     private Task RunIdentifyOnlyAsync(ProductState state) => IdentifyProductsAsync([state]);
     private Task SupplementMissingMaterialsAsync(ProductState state) => SupplementAndContinueAsync(state);
     private Task ProductMainImageActionAsync(ProductState state) => MakeMainImagesAsync(state);

@@ -13,7 +13,6 @@ public sealed partial class DetailProductionPage
         public IReadOnlyList<string> Warnings { get; set; } = [];
         public string? Shop { get; set; }
         public TextBlock Amount => PhaseText!;
-        public int[] MainImageOrder { get; set; } = [];
         public int PreviewIndex { get; set; }
         public int SelectedIndex { get; set; }
         public AssetReadiness Readiness => Input == null && ScanError == null ? AssetReadiness.Detecting : AssetReadiness.Ready;

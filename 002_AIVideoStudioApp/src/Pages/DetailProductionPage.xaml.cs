@@ -81,15 +81,17 @@ public sealed partial class DetailProductionPage : Page
 
             // The cloud timestamp is stored locally, so the next comparison at the UpdatedAt check
             // treats both sides as equal until one changes.
-            _mediaSettings = new DetailProductionMediaSettings(
-                logoPath,
-                cloud.LogoX,
-                cloud.LogoY,
-                cloud.LogoHeight,
-                string.IsNullOrWhiteSpace(cloud.FooterText) ? null : cloud.FooterText,
-                cloud.MainBackground,
-                cloud.UpdatedAt,
-                cloud.Logo?.Sha256).Normalized();
+            _mediaSettings = (_mediaSettings with
+            {
+                LogoPath = logoPath,
+                LogoX = cloud.LogoX,
+                LogoY = cloud.LogoY,
+                LogoHeight = cloud.LogoHeight,
+                FooterText = string.IsNullOrWhiteSpace(cloud.FooterText) ? null : cloud.FooterText,
+                MainBackground = cloud.MainBackground,
+                UpdatedAt = cloud.UpdatedAt,
+                LogoSha256 = cloud.Logo?.Sha256
+            }).Normalized();
             // The file is saved only after the whole cloud state is applied, so a failed download
             // or hash check earlier never writes a half-merged file.
             DetailProductionMediaSettingsStore.Save(MediaSettingsPath, _mediaSettings);
@@ -200,7 +202,7 @@ public sealed partial class DetailProductionPage : Page
         {
             state.MissingRequirements =
                 DetailProductionAutomaticRecipeBuilder.FindMissingRequiredInformation(
-                    _template, state.Input, trim.Facts);
+                    TemplateFor(state.TemplateId), state.Input, trim.Facts);
         }
         catch (Exception)
         {

@@ -5,7 +5,7 @@ public static class DetailProductionMainImagePlan
 {
     /// <summary>
     /// One order per format, with paths relative to the product folder. A saved order keeps its
-    /// photos that are still sources, followed by sources added since.
+    /// photos that are still sources, and only those: photos the editor left out stay out.
     /// </summary>
     public static IReadOnlyList<DetailProductionMainImageOrder> Build(DetailProductionFacts facts, DetailProductionFolderInput input, IReadOnlyList<string> sourceFiles)
     {
@@ -18,7 +18,7 @@ public static class DetailProductionMainImagePlan
             return new DetailProductionMainImageOrder
             {
                 Size = size.Key,
-                SourceFiles = kept.Concat(relative.Where(file => !kept.Contains(file, StringComparer.OrdinalIgnoreCase))).ToArray(),
+                SourceFiles = kept,
                 Source = saved.Source,
             };
         }).ToArray();

@@ -157,8 +157,9 @@ public class DetailProductionTests
 
         Assert.Equal(["product_name", "selling_points", "model", "size_table", "detail_count"],
             DetailProductionAutomaticRecipeBuilder.FindMissingRequiredInformation(DetailProductionTemplateCatalog.Yep, input, facts).Select(item => item.Key));
-        Assert.Contains("look_count", DetailProductionAutomaticRecipeBuilder.FindMissingRequiredInformation(DetailProductionTemplateCatalog.Hu with { MaxLooks = 1 }, input, facts)
-            .Select(item => item.Key));
+        // A product on the HU template is judged by it: no model photo is required.
+        Assert.Equal(["product_name", "selling_points", "size_table", "detail_count", "look_count"], DetailProductionAutomaticRecipeBuilder
+            .FindMissingRequiredInformation(DetailProductionTemplateCatalog.Hu with { MaxLooks = 1 }, input, facts).Select(item => item.Key));
         var trim = DetailProductionAutomaticRecipeBuilder.AutoTrimImageRoles(facts, 1);
         Assert.Equal(["img6", "img8"], trim.Demoted);
         Assert.Equal(["hero", "detail", "fabric", "zipper", "edge", "other", "look", "other"], trim.Facts.ImageRoles.Select(role => role.Role));
@@ -194,16 +195,41 @@ public class DetailProductionTests
         Assert.NotEqual(original.Fingerprint, combined.Fingerprint);
     }
 
+    /// <summary>
+    /// Main images follow the order the card's 主图顺序 editor saves in the facts, and carry the logo at
+    /// the centre 基础设置 keeps when saved unchanged; its switches survive the settings store.
+    /// </summary>
     [Fact]
-    public void MainImageListOrderFollowsTheSetting()
+    public async Task MainImagesFollowTheSavedOrderAndTheLogoSettings()
     {
-        var settings = DetailProductionMediaSettings.Default;
-        Assert.Equal([0, 1, 2, 3], DetailProductionMediaSettingsStore.ResolveMainImageOrder(settings, "fp", 4));
-        Assert.Equal([3, 2, 1, 0], DetailProductionMediaSettingsStore.ResolveMainImageOrder(
-            settings with { MainCarouselOrder = DetailProductionMediaSettings.MainCarouselReversed }, "fp", 4));
-        Assert.Equal([2, 1, 3, 0], DetailProductionMediaSettingsStore.ResolveMainImageOrder(
-            settings with { MainCarouselOrder = DetailProductionMediaSettings.MainCarouselIntentOrdered, MainReversePickerValue = 2, MainReverseSkip = 1 }, "fp", 4));
+        var folder = Folder("外套");
+        var photos = new[] { SKColors.Red, SKColors.Lime, SKColors.Blue }.Select((color, index) =>
+        {
+            Photo(Path.Combine(folder, $"{index + 1}.jpg"), color);
+            return new DetailProductionInputImage($"img{index + 1}", $"f{index + 1}", Path.Combine(folder, $"{index + 1}.jpg"), "");
+        }).ToArray();
+        var input = new DetailProductionFolderInput(folder, [], photos, [], [], "fp");
+        var factsPath = Path.Combine(folder, "..", "facts.json");
+        await DetailProductionFactsStore.SaveAsync(factsPath, input, new DetailProductionFacts(new Dictionary<string, DetailProductionValue>(), [], [], [], [], [], [], [], null, null,
+            [new DetailProductionMainImageOrder { Size = "1:1", SourceFiles = ["3.jpg", "1.jpg"], Source = "manual" }]), CancellationToken.None);
+        var facts = (await DetailProductionFactsStore.ReadAsync(factsPath, input, CancellationToken.None))!;
+        var settingsPath = Path.Combine(folder, "..", "media.json");
+        await DetailProductionMediaSettingsStore.SaveAsync(settingsPath, DetailProductionMediaSettings.Default with
+        {
+            LogoPath = Pictures.Png(Path.Combine(folder, ".."), "logo.png", SKColors.Black), LogoX = 0.5 + 0d / 768, BackgroundEnabled = false
+        });
+        var settings = DetailProductionMediaSettingsStore.Load(settingsPath);
+        Assert.Equal((true, false), (settings.LogoEnabled, settings.BackgroundEnabled));
+
+        var sources = DetailProductionMainImageSources.Resolve(input, facts);
+        var result = MainImageComposer.Compose(sources, Path.Combine(folder, "..", "主图"), settings.LogoPath, settings.LogoX, settings.LogoY,
+            settings.LogoHeight, settings.MainBackground, DetailProductionMainImagePlan.ComposeOrders(facts, input, sources));
+        var squares = result.Files.Where(file => file.SizeKey == "1:1").Select(file => SKBitmap.Decode(file.Path)).ToArray();
+        Assert.Equal([SKColors.Blue, SKColors.Red], squares.Select(square => Rounded(square.GetPixel(720, 100))));
+        Assert.Equal(SKColors.Black, Rounded(squares[0].GetPixel(720, 720)));
+        Assert.Equal(3, result.Files.Count(file => file.SizeKey == "3:4"));
         Assert.Equal("#AABBCC", DetailProductionMediaSettings.NormalizeMainBackground("abc"));
-        Assert.Equal("#FFFFFF", DetailProductionMediaSettings.NormalizeMainBackground("#12345"));
+
+        static SKColor Rounded(SKColor color) => new((byte)(color.Red > 128 ? 255 : 0), (byte)(color.Green > 128 ? 255 : 0), (byte)(color.Blue > 128 ? 255 : 0));
     }
 }
