@@ -1,4 +1,3 @@
-using System.Text.Json;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;
@@ -10,7 +9,7 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>The template editor's form: its controls, and the layout settings it keeps beside template.json.</summary>
 public sealed partial class DetailProductionPage
 {
-    private const string EditorLayoutFile = "layout.json", EditorLogoFile = "brand-logo.png", EditorPortraitFile = "model-portrait.png";
+    private const string EditorLogoFile = DetailProductionTemplateLayout.LogoFileName, EditorPortraitFile = DetailProductionTemplateLayout.PortraitFileName;
 
     private sealed class TemplateEditorState
     {
@@ -33,10 +32,6 @@ public sealed partial class DetailProductionPage
         public CancellationTokenSource? PreviewCts;
         public int PreviewVersion;
     }
-
-    /// <summary>The editor's settings as saved in the template's layout.json.</summary>
-    private sealed record TemplateLayout(double Zoom, string Focus, Dictionary<string, int> Limits, string DetailsFit, string GalleryModelFit,
-        List<string> SectionOrder, List<string[]> ModelLines);
 
     private NumberBox LimitBox(TemplateEditorState state, string key, string header, int minimum, int maximum)
     {
@@ -110,7 +105,7 @@ public sealed partial class DetailProductionPage
         try
         {
             var directory = state.Current?.TemplateDirectory;
-            var layout = directory is null ? null : ReadTemplateLayout(directory);
+            var layout = DetailProductionTemplateLayout.Read(directory);
             state.Name.Text = state.Current?.Name ?? "";
             state.Brand.Text = state.Current?.Brand ?? "";
             state.Zoom.Value = layout?.Zoom ?? 1.55;
@@ -139,12 +134,6 @@ public sealed partial class DetailProductionPage
         ScheduleEditorPreview(state);
     }
 
-    private static TemplateLayout? ReadTemplateLayout(string directory)
-    {
-        var path = Path.Combine(directory, EditorLayoutFile);
-        return File.Exists(path) ? JsonSerializer.Deserialize<TemplateLayout>(File.ReadAllText(path)) : null;
-    }
-
     /// <summary>Saves name and brand into template.json, the form into layout.json, and the picked logo and portrait beside them.</summary>
     private void SaveTemplateForm(TemplateEditorState state)
     {
@@ -153,10 +142,9 @@ public sealed partial class DetailProductionPage
         if (name.Length == 0) throw new InvalidOperationException("模板名称不能为空。");
         var template = state.Current with { Name = name, Brand = state.Brand.Text.Trim() };
         PrivateDetailTemplateStore.Save(template);
-        var layout = new TemplateLayout(state.Zoom.Value, Tag(state.Focus) ?? "top",
+        new DetailProductionTemplateLayout(state.Zoom.Value, Tag(state.Focus) ?? "top",
             state.Limits.ToDictionary(pair => pair.Key, pair => (int)pair.Value.Value), Tag(state.DetailsFit) ?? "mixed", Tag(state.GalleryModelFit) ?? "contain",
-            state.SectionOrder.ToList(), state.ModelLines.Select(line => new[] { line.Tag.Text.Trim(), line.Value.Text.Trim() }).ToList());
-        File.WriteAllText(Path.Combine(directory, EditorLayoutFile), JsonSerializer.Serialize(layout));
+            state.SectionOrder.ToList(), state.ModelLines.Select(line => new[] { line.Tag.Text.Trim(), line.Value.Text.Trim() }).ToList()).Write(directory);
         if (state.PendingLogoPath is { } logo) File.Copy(logo, Path.Combine(directory, EditorLogoFile), overwrite: true);
         var portrait = Path.Combine(directory, EditorPortraitFile);
         if (state.PendingPortraitPath is { } picked) File.Copy(picked, portrait, overwrite: true);

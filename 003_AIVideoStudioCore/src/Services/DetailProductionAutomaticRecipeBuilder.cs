@@ -65,25 +65,37 @@ public static class DetailProductionAutomaticRecipeBuilder
         string[] Images(Func<string, bool> match, int take = int.MaxValue) =>
             roles.Where(role => match(role.Role)).Take(take).Select(role => role.ImageId).ToArray();
         string[] Lines(string key) => facts.Field(key).Split(['\r', '\n'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-        var looks = Images(role => role == "look", template.MaxLooks);
+        // A private template's editor settings (layout.json) cap each section and set their order.
+        var layout = DetailProductionTemplateLayout.Read(template.TemplateDirectory);
+        int Limit(string key, int most) => layout?.Limit(key, most) ?? most;
+        var looks = Images(role => role == "look", Limit("looks", template.MaxLooks));
         // The Hu outfit block shows two full-length looks side by side or nothing.
         if (template.LayoutId == DetailProductionTemplateCatalog.Hu.LayoutId && looks.Length < 2) looks = [];
         var info = new[] { ("composition", "面料成分"), ("filling_composition", "填充物成分"), ("product_code", "款号"), ("category", "品类") }
             .Where(field => facts.Field(field.Item1).Trim().Length > 0)
-            .Select(field => $"{field.Item2}：{facts.Field(field.Item1).Trim()}").ToArray();
+            .Select(field => $"{field.Item2}：{facts.Field(field.Item1).Trim()}")
+            .Prepend(facts.Colors.Count > 0 ? "颜色：" + string.Join("、", facts.Colors.Select(color => color.Name)) : "").Where(line => line.Length > 0).ToArray();
+        var columns = facts.SizeTable.SelectMany(row => row.Measurements.Keys).Distinct(StringComparer.Ordinal)
+            .Take(Limit("measurements", int.MaxValue)).ToHashSet(StringComparer.Ordinal);
+        var models = Images(role => role == "model");
+        // 模特资料 is the template's portrait (drawn in place of the first model photo) with its lines.
+        var modelLines = (layout?.ModelLines ?? []).Where(line => line.Length == 2 && line[1].Length > 0)
+            .Select(line => line[0].Length > 0 ? $"{line[0]}：{line[1]}" : line[1]).ToArray();
         var sections = new[]
         {
             Section("hero", facts.Field("product_name").Trim(), Images(role => role == "hero", 1), SellingPoints(facts)),
-            Section("details", "细节展示", Images(DetailProductionImageRole.IsDetail, MaxDetails), Lines("detail_features")),
+            Section("details", "细节展示", Images(DetailProductionImageRole.IsDetail, Limit("details", MaxDetails)), Lines("detail_features")),
             Section("looks", "推荐搭配", looks, []),
-            Section("info", "商品信息", [], info),
-            new DetailProductionRecipeSection("size", "尺码信息", [], [], facts.SizeTable.Take(template.MaxSizeRows).ToArray(),
+            Section("info", "商品信息", Images(role => role == "color"), info),
+            new DetailProductionRecipeSection("size", "尺码信息", [], [], facts.SizeTable.Take(Limit("size_rows", template.MaxSizeRows))
+                .Select(row => row with { Measurements = row.Measurements.Where(item => columns.Contains(item.Key)).ToDictionary() }).ToArray(),
                 facts.Field("size_unit").Trim() is { Length: > 0 } unit ? unit : "cm"),
-            Section("model_info", "模特展示", Images(role => role == "model"), []),
-            Section("gallery", "颜色展示", Images(role => role == "color"), facts.Colors.Select(color => color.Name).ToArray()),
+            Section("model_info", "模特资料", layout is null ? [] : models.Take(1).ToArray(), modelLines),
+            Section("gallery", "模特展示", models.Take(Limit("models", int.MaxValue)).ToArray(), []),
         };
         return new DetailProductionRecipe(template.Id, template.LayoutId, template.Brand,
-            sections.Where(section => section.ImageIds.Count > 0 || section.Lines.Count > 0 || section.SizeRows.Count > 0).ToArray());
+            sections.Where(section => section.ImageIds.Count > 0 || section.Lines.Count > 0 || section.SizeRows.Count > 0)
+                .OrderBy(section => layout?.Position(section.Kind) ?? 0).ToArray());
     }
 
     internal static string[] SellingPoints(DetailProductionFacts facts) =>

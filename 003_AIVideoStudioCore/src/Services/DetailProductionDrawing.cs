@@ -39,6 +39,21 @@ internal static class DetailProductionDrawing
         canvas.DrawImage(picture, target, new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear));
     }
 
+    /// <summary>
+    /// Draws <paramref name="image"/> scaled to fill <paramref name="frame"/>, cut to it: centred, or
+    /// from its top when <paramref name="centre"/> is false.
+    /// </summary>
+    public static void DrawCovering(SKCanvas canvas, SKBitmap image, SKRect frame, bool centre)
+    {
+        var scale = Math.Max(frame.Width / image.Width, frame.Height / image.Height);
+        float w = image.Width * scale, h = image.Height * scale;
+        using var picture = SKImage.FromBitmap(image);
+        canvas.Save();
+        canvas.ClipRect(frame);
+        canvas.DrawImage(picture, SKRect.Create(frame.MidX - w / 2, centre ? frame.MidY - h / 2 : frame.Top, w, h), new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear));
+        canvas.Restore();
+    }
+
     public static SKBitmap Load(string path, int maxSide = 2048) => ImageFiles.LoadUpright(path, maxSide);
 
     /// <summary>Loads a PNG keeping its transparency (logos), scaled so the long side is at most <paramref name="maxSide"/>.</summary>

@@ -5,7 +5,9 @@ namespace AIVideoStudio.Core.Services;
 /// <summary>
 /// Draws a detail page on this machine with SkiaSharp, one 750-pixel-wide slice per recipe
 /// section: a title band (brand and logo on the first), the section's images, its text and, for
-/// sizes, the table. A private template's header.png goes first and the footer slice last.
+/// sizes, the table. A private template's header.png goes first and the footer slice last; its
+/// editor settings (<see cref="DetailProductionTemplateLayout"/>) set how photos fit, the brand logo
+/// and the model portrait.
 /// </summary>
 public sealed class DetailProductionRenderer
 {
@@ -24,6 +26,7 @@ public sealed class DetailProductionRenderer
         var directory = Path.Combine(workDirectory, "detail-render", DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "-" + Guid.NewGuid().ToString("N")[..8]);
         Directory.CreateDirectory(directory);
         var slices = new List<string>();
+        DetailProductionTemplateLayout? layout = null;
         string Next() => Path.Combine(directory, $"slice-{slices.Count + 1:00}.png");
         if (privateDirectory is not null)
         {
@@ -38,12 +41,23 @@ public sealed class DetailProductionRenderer
                 using var scaled = ImageFiles.Resize(picture, (double)PageWidth / picture.Width);
                 slices.Add(DetailProductionDrawing.SavePng(scaled, Next()));
             }
+            layout = DetailProductionTemplateLayout.Read(privateDirectory);
+            var portrait = Path.Combine(privateDirectory, DetailProductionTemplateLayout.PortraitFileName);
+            if (File.Exists(portrait))
+                images = new Dictionary<string, string>(images) { [DetailProductionTemplateLayout.PortraitFileName] = portrait };
         }
         using var logo = logoPath is not null && File.Exists(logoPath) ? DetailProductionDrawing.LoadWithAlpha(logoPath, 512) : null;
-        foreach (var section in recipe.Sections)
+        var brandLogoPath = Path.Combine(privateDirectory ?? "", DetailProductionTemplateLayout.LogoFileName);
+        using var brandLogo = privateDirectory is not null && File.Exists(brandLogoPath) ? DetailProductionDrawing.LoadWithAlpha(brandLogoPath, 512) : null;
+        foreach (var recipeSection in recipe.Sections)
         {
             token.ThrowIfCancellationRequested();
-            using var slice = DrawSection(section, images, slices.Count == 0 ? recipe.Brand : null, slices.Count == 0 ? logo : null);
+            var section = recipeSection.Kind == "model_info" && images.ContainsKey(DetailProductionTemplateLayout.PortraitFileName)
+                ? recipeSection with { ImageIds = [DetailProductionTemplateLayout.PortraitFileName] } : recipeSection;
+            // The template's brand logo takes the brand text's place on the first section, below any header.
+            var lead = ReferenceEquals(recipeSection, recipe.Sections[0]);
+            using var slice = DrawSection(section, images, slices.Count == 0 && brandLogo is null ? recipe.Brand : null, slices.Count == 0 ? logo : null,
+                lead ? brandLogo : null, layout);
             slices.Add(DetailProductionDrawing.SavePng(slice, Next()));
         }
         if (footerSlice is not null)
@@ -56,7 +70,8 @@ public sealed class DetailProductionRenderer
         return new DetailProductionRenderResult(directory, slices);
     }
 
-    private static SKBitmap DrawSection(DetailProductionRecipeSection section, IReadOnlyDictionary<string, string> images, string? brand, SKBitmap? logo)
+    private static SKBitmap DrawSection(DetailProductionRecipeSection section, IReadOnlyDictionary<string, string> images, string? brand, SKBitmap? logo,
+        SKBitmap? brandLogo, DetailProductionTemplateLayout? layout)
     {
         var blocks = new List<(float Height, Action<SKCanvas, float> Draw)>();
         using var titleFont = DetailProductionDrawing.Font(section.Kind == "hero" ? 44 : 36);
@@ -70,20 +85,36 @@ public sealed class DetailProductionRenderer
             canvas.DrawText(section.Title, PageWidth / 2f, top + 76, SKTextAlign.Center, titleFont, ink);
             using var muted = DetailProductionDrawing.Paint(Muted);
             if (!string.IsNullOrWhiteSpace(brand)) canvas.DrawText(brand, Pad, top + 36, SKTextAlign.Left, smallFont, muted);
+            if (brandLogo is not null) DetailProductionDrawing.DrawContained(canvas, brandLogo, SKRect.Create(Pad, top + 12, 160, 48));
             if (logo is not null) DetailProductionDrawing.DrawContained(canvas, logo, SKRect.Create(PageWidth - Pad - 160, top + 12, 160, 48));
         }));
         var loaded = section.ImageIds.Where(images.ContainsKey).Select(id => DetailProductionDrawing.Load(images[id], 1600)).ToArray();
         try
         {
-            var columns = section.Kind is "hero" or "model_info" || loaded.Length == 1 ? 1 : 2;
+            var columns = section.Kind is "hero" or "model_info" or "gallery" || loaded.Length == 1 ? 1 : 2;
             var cell = (PageWidth - 2 * Pad - (columns - 1) * Gap) / columns;
+            // With editor settings the hero is cropped to its factor at its focus, close-ups fill their
+            // cells but the middle two ("mixed"), and model photos fill or fit as chosen.
+            bool Covers(int index) => layout is not null && section.Kind switch
+            {
+                "hero" => true,
+                "details" => layout.DetailsFit == "cover" || (layout.DetailsFit == "mixed" && index is not (1 or 2)),
+                "gallery" => layout.GalleryModelFit == "cover",
+                _ => false,
+            };
+            var index = 0;
             foreach (var row in loaded.Chunk(columns))
             {
-                var height = row.Max(image => cell * Math.Min(1.5f, (float)image.Height / image.Width));
+                var height = section.Kind == "hero" && layout is not null ? cell * (float)layout.Zoom
+                    : row.Max(image => cell * Math.Min(1.5f, (float)image.Height / image.Width));
+                var first = index;
+                index += row.Length;
                 blocks.Add((height + Gap, (canvas, top) =>
                 {
                     for (var column = 0; column < row.Length; column++)
-                        DetailProductionDrawing.DrawContained(canvas, row[column], SKRect.Create(Pad + column * (cell + Gap), top, cell, height));
+                        if (Covers(first + column))
+                            DetailProductionDrawing.DrawCovering(canvas, row[column], SKRect.Create(Pad + column * (cell + Gap), top, cell, height), section.Kind != "hero" || layout!.Focus != "top");
+                        else DetailProductionDrawing.DrawContained(canvas, row[column], SKRect.Create(Pad + column * (cell + Gap), top, cell, height));
                 }));
             }
             var lines = section.Lines.SelectMany(line => DetailProductionDrawing.Wrap(section.Kind == "hero" ? "· " + line : line, textFont, PageWidth - 2 * Pad)).ToArray();
