@@ -111,7 +111,7 @@ public sealed partial class ComposerPage
         {
             var option = await Services.ResolveAnalysisOptionAsync(lifetime.Token);
             // When no analysis option resolves, an empty option id is sent.
-            var quote = await client.SendAsync(HttpMethod.Post, "quote", new { seconds, analysisOptionId = option?.OptionId ?? "", providerId = Services.Settings.ActiveProviderId, resolution = Services.Settings.DefaultVideoResolution }, lifetime.Token);
+            var quote = await client.SendAsync(HttpMethod.Post, "quote", new { outputSeconds = seconds, analysisOptionId = option?.OptionId ?? "", providerId = Services.Settings.ActiveProviderId, resolution = Services.Settings.DefaultVideoResolution }, lifetime.Token);
             if (lifetime.IsCancellationRequested || !IsActiveWorkflowPage() || request != quoteVersion) return;
             initialQuote = quote;
         }

@@ -228,6 +228,7 @@ public sealed partial class ComposerPage
                     list.ItemsSource = refreshed;
                     list.SelectedItem = saved;
                     Settings.SelectedLongformVoiceId = saved.Id;
+                    ViewModel.SelectOwnVoice(saved.Id, saved.Name);
                     status.Text = "音色已保存。";
                 }
                 catch (Exception exception)
@@ -260,6 +261,7 @@ public sealed partial class ComposerPage
                 if (list.SelectedItem is VoiceLibraryItem item)
                 {
                     Settings.SelectedLongformVoiceId = item.Id;
+                    ViewModel.SelectOwnVoice(item.Id, item.Name);
                     state.Text = "已设为默认配音音色。";
                 }
             };

@@ -270,10 +270,10 @@ public sealed partial class ComposerPage : Page
         // check below then falls back to the default address.
         var baseUrl = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL")
                       ?? s.CloudBaseUrl ?? "https://api.videocloud.example:18444/cloud";
-        // 账号 Token 优先，没有时用子账号 Token。
-        var token = string.IsNullOrWhiteSpace(s.CloudAccountToken)
-            ? s.CloudSubaccountToken
-            : s.CloudAccountToken;
+        // 子账号 Token 优先，没有时用账号 Token。
+        var token = string.IsNullOrWhiteSpace(s.CloudSubaccountToken)
+            ? s.CloudAccountToken
+            : s.CloudSubaccountToken;
         return (string.IsNullOrWhiteSpace(baseUrl) ? "https://api.videocloud.example:18444/cloud" : baseUrl,
                 token ?? "");
     }

@@ -17,6 +17,7 @@ public partial class ComposerViewModel
         ensureCurrent();
         if (!string.IsNullOrWhiteSpace(authoredPrompt)) record.AuthoredPrompt = authoredPrompt;
         if (!string.IsNullOrWhiteSpace(inventoryJson)) record.ShotContextJson = inventoryJson;
+        record.RemovedVideoAccessories = CaptureVideoAccessoryRemoval().ToList();
         record.RemovedVideoAccessoriesCustom = CaptureVideoAccessoryRemovalCustom().ToList();
         record.ServiceId ??= Settings.ActiveProviderId;
         record.AspectRatioOverride ??= SelectedAspectRatio;

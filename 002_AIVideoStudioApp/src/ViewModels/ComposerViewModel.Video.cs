@@ -298,6 +298,7 @@ public partial class ComposerViewModel
 
     private JsonElement? _appliedWorkflow;
     private string? _appliedWorkflowMode;
+    private string? _appliedSpeechAssetToken;
 
     public bool HasSceneEdit => SelectedSceneEdit is not null;
     public string SceneEditPreview => SelectedSceneEdit is { } edit ? VideoSceneEdit.Injection(edit) : "";
@@ -322,6 +323,7 @@ public partial class ComposerViewModel
     {
         _appliedWorkflow = workflow.Clone();
         _appliedWorkflowMode = mode;
+        _appliedSpeechAssetToken = speechAssetToken;
         OnPropertyChanged(nameof(HasOriginalBadge));
         OnPropertyChanged(nameof(OriginalBadgeText));
         OnPropertyChanged(nameof(VideoRerunWorkflowMode));
@@ -349,8 +351,15 @@ public partial class ComposerViewModel
     public IReadOnlyList<string> CaptureVideoAccessoryRemovalCustom() => _removedAccessoriesCustom.ToList();
 
     /// <summary>The dialog's choice: <paramref name="custom"/> is the user's own items, separated by commas or lines.</summary>
-    public void ApplyVideoAccessoryRemoval(IEnumerable<VideoAccessory> accessories, string custom) =>
+    public void ApplyVideoAccessoryRemoval(IEnumerable<VideoAccessory> accessories, string custom)
+    {
         RestoreVideoAccessoryRemoval(accessories, VideoAccessoryRemoval.ParseCustom(custom));
+        // Saved, so the next time the composer opens it starts from this choice.
+        var settings = Services.CloneCurrentSettings();
+        settings.RemovedVideoAccessories = [.. _removedAccessories];
+        settings.RemovedVideoAccessoriesCustom = [.. _removedAccessoriesCustom];
+        Services.SaveSettings(settings);
+    }
 
     /// <summary>Sets the removal; nulls go back to what the settings keep.</summary>
     public void RestoreVideoAccessoryRemoval(IEnumerable<VideoAccessory>? accessories, IEnumerable<string>? custom)
@@ -376,9 +385,13 @@ public partial class ComposerViewModel
         job.AppearanceImagePath = VideoUsesSpecifiedModel && AppearanceImage.IsValid ? AppearanceImage.Path : null;
         job.PreserveVideoIdentity = VideoPreservesReferenceIdentity;
         job.PreserveReferenceOutfit = PreserveReferenceOutfit;
+        job.RemovedVideoAccessories = CaptureVideoAccessoryRemoval().ToList();
         job.RemovedVideoAccessoriesCustom = CaptureVideoAccessoryRemovalCustom().ToList();
+        job.ReplacementScope = ReplacementScope;
         job.SceneEdit = SelectedSceneEdit?.Snapshot();
-        if (_appliedWorkflow is { } workflow && workflow.TryGetProperty("workflowId", out var id)) job.TemplateId = id.ToString();
+        if (_appliedWorkflow is { } workflow && (workflow.TryGetProperty("workflowId", out var id)
+                || workflow.TryGetProperty(nameof(WorkflowTemplateSnapshot.TemplateId), out id))) job.TemplateId = id.ToString();
+        job.SpeechAssetToken = _appliedSpeechAssetToken;
         // Each image of a group video is one of the people shown together.
         if (IsVideoGroup)
             job.Subjects = AllImagePaths.Select((path, index) => new JobSubject

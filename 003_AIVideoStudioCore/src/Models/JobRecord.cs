@@ -96,6 +96,8 @@ public sealed partial class JobRecord
     public string CatalogFitLock { get; set; } = "";
     public string? ShotContextJson { get; set; }
     public string? TemplateId { get; set; }
+    /// <summary>The applied workflow's speech: the cloud's asset token, or the talking replica's synthesized audio.</summary>
+    public string? SpeechAssetToken { get; set; }
     public string? ServiceId { get; set; }
     public string? Model { get; set; }
     public string? ModelDisplayName { get; set; }
