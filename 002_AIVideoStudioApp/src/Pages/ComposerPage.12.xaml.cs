@@ -286,6 +286,7 @@ public sealed partial class ComposerPage : Page
         // handlers they reach can use named elements.
         InitializeComponent();
         ViewModel.BeforeImageSubmitAsync = BeforeComposerSubmitAsync;
+        ViewModel.VideoBatchSubmitRequested = () => Submit_Click(VideoFooterSubmit, new RoutedEventArgs());
         ViewModel.VideoIdentityHeadRequested =
             request => RequestVideoIdentityHeadAsync(request);
         ProductVideoRailList.Loaded += (_, _) => HookProductVideoRailScroll();

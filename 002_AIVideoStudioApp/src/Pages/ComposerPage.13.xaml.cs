@@ -608,6 +608,12 @@ public sealed partial class ComposerPage : Page
         {
             return;
         }
+        // 套图批量模式：选的是勾选搭配共用的参考视频。
+        if (ViewModel.IsVideoBatch)
+        {
+            await PickVideoBatchReferenceAsync(null!);
+            return;
+        }
         // 参考视频修正模式下改走参考视频列表选择。
         if (ViewModel.IsVideoTask && ViewModel.IsReferenceEditVideo && ViewModel.IsVideoSingle)
         {

@@ -327,7 +327,8 @@ public sealed partial class ComposerPage
                 return;
             if (units.Count == 0) throw new InvalidOperationException("没有子文件夹，请按每套一个文件夹整理图片。");
             ViewModel.AdvancePhotoBatchCatalogPreparation(0, units.Count, $"已发现 {units.Count} 套视频任务，正在加载列表…");
-            ViewModel.SetVideoBatch(units);
+            // The units belong to the account they were scanned under, as catalog picks do.
+            ViewModel.SetVideoBatch(units.Select(unit => unit with { Account = account }));
         }
         catch (Exception ex) { App.ViewModel!.StatusBar = ex.Message; }
         finally

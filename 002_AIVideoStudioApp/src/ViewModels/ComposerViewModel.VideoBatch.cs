@@ -125,6 +125,8 @@ public partial class ComposerViewModel
     public ObservableCollection<PhotoBatchSelection> VideoBatchItems { get; } = [];
     /// <summary>The reference videos every picked unit is made after, unless the unit has its own.</summary>
     public ObservableCollection<string> VideoBatchVideos { get; } = [];
+    /// <summary>The page's batch submission (person, quote, confirmation, one job per planned video).</summary>
+    public Action? VideoBatchSubmitRequested { get; set; }
     private CancellationTokenSource? _videoBatchSubmission;
 
     public bool IsVideoBatch => VideoBatchItems.Count > 0;

@@ -208,7 +208,7 @@ public partial class ComposerViewModel : ObservableObject
         }
     }
 
-    /// <summary>The video footer's submit: the reference video prepared, the person settled, then a video job.</summary>
+    /// <summary>The video footer's submit: a batch goes to the page; else the reference video prepared, the person settled, then a video job.</summary>
     [RelayCommand]
     private async Task SubmitAsync(CancellationToken cancellationToken)
     {
@@ -219,6 +219,11 @@ public partial class ComposerViewModel : ObservableObject
             return;
         }
         SubmitError = "";
+        if (IsVideoBatch)
+        {
+            VideoBatchSubmitRequested?.Invoke();
+            return;
+        }
         if (Video.HasFile && CurrentPreparedVideo is null && !await CheckSelectedVideoTimestampAsync()) return;
         if (!await EnsureVideoIdentityForSubmitAsync()) return;
         IsSubmitting = true;
