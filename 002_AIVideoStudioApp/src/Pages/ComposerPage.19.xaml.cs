@@ -24,7 +24,7 @@ public sealed partial class ComposerPage
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
                       xmlns:platform="using:AIVideoStudio.App.Platform">
             <Grid Tag="{Binding Mode=OneTime}">
-                <Button Tag="{Binding Mode=OneTime}" />
+                <Button Name="Element442" Tag="{Binding Mode=OneTime}" />
                 <Image platform:AsyncImage.Path="{Binding Path, Mode=OneTime}" />
             </Grid>
         </DataTemplate>
@@ -38,14 +38,14 @@ public sealed partial class ComposerPage
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
                       xmlns:platform="using:AIVideoStudio.App.Platform">
             <Grid>
-                <Button Tag="{Binding Index, Mode=OneTime}"
+                <Button Name="Element449" Tag="{Binding Index, Mode=OneTime}"
                         AutomationProperties.Name="{Binding Name, Mode=OneTime}" />
                 <Border Visibility="{Binding IsSelected, Mode=OneTime, Converter={StaticResource BoolToVisibility}}" />
-                <Button Tag="{Binding Path, Mode=OneTime}">
+                <Button Name="Element451" Tag="{Binding Path, Mode=OneTime}">
                     <Button.Flyout>
                         <MenuFlyout>
-                            <MenuFlyoutItem Tag="{Binding Index, Mode=OneTime}" />
-                            <MenuFlyoutItem Tag="{Binding Index, Mode=OneTime}" />
+                            <MenuFlyoutItem Name="Element452" Tag="{Binding Index, Mode=OneTime}" Text="上移" />
+                            <MenuFlyoutItem Name="Element453" Tag="{Binding Index, Mode=OneTime}" Text="下移" />
                         </MenuFlyout>
                     </Button.Flyout>
                 </Button>

@@ -18,7 +18,7 @@ public sealed partial class ComposerPage
         private global::AIVideoStudio.App.Pages.ComposerPage.ComposerPage_obj365_Bindings.ComposerPage_obj365_BindingsTracking bindingsTracking;
 
         private global::System.WeakReference obj365;
-        private global::Microsoft.UI.Xaml.Controls.Button obj366;
+        private global::Microsoft.UI.Xaml.Controls.Border obj366;
         private global::Microsoft.UI.Xaml.Controls.TextBlock obj367;
         private global::Microsoft.UI.Xaml.Controls.Border obj368;
         private global::Microsoft.UI.Xaml.Controls.Button obj369;
@@ -42,7 +42,7 @@ public sealed partial class ComposerPage
                 this.obj365 = new global::System.WeakReference((global::Microsoft.UI.Xaml.Controls.StackPanel)target);
                 break;
             case 366:
-                this.obj366 = (global::Microsoft.UI.Xaml.Controls.Button)target;
+                this.obj366 = (global::Microsoft.UI.Xaml.Controls.Border)target;
                 break;
             case 367:
                 this.obj367 = (global::Microsoft.UI.Xaml.Controls.TextBlock)target;

@@ -4,7 +4,8 @@
 // elements (typed as the checked-in Connect in ComposerPage.5.cs casts them) and
 // InitializeComponent, which loads the markup and hands each element to that Connect, which fills
 // the field and hooks the handlers. Elements that only carry a handler are named ElementN after
-// their connection id. Items inside data templates are left to their templates.
+// their connection id. The elements of the lists' item templates are handed to Connect (and to
+// their template's x:Bind part, GetBindingConnector) as each item is realized.
 //------------------------------------------------------------------------------
 
 namespace AIVideoStudio.App.Pages
@@ -415,8 +416,6 @@ namespace AIVideoStudio.App.Pages
             Connect(329, FindName("Element329"));
             Connect(330, FindName("Element330"));
             Connect(334, FindName("Element334"));
-            Connect(357, FindName("Element357"));
-            Connect(358, FindName("Element358"));
             Connect(361, FindName("Element361"));
             Connect(362, FindName("ProductVideoPlayer"));
             Connect(378, FindName("Element378"));
@@ -491,6 +490,7 @@ namespace AIVideoStudio.App.Pages
             Connect(528, FindName("Element528"));
             Connect(531, FindName("Element531"));
             _noInventedAccessories = (global::Microsoft.UI.Xaml.Controls.CheckBox)FindName("_noInventedAccessories");
+            ConnectItemTemplates();
 
             var bindings = GetBindingConnector(1, this);
             bindings.Connect(10, FindName("VideoWorkspace"));
@@ -823,8 +823,106 @@ namespace AIVideoStudio.App.Pages
                     element1.Loading += bindings.Loading;
                 }
                 break;
+            case 365: // the storyboard frame's template root
+                {
+                    global::Microsoft.UI.Xaml.Controls.StackPanel element365 = (global::Microsoft.UI.Xaml.Controls.StackPanel)target;
+                    ComposerPage_obj365_Bindings bindings = new ComposerPage_obj365_Bindings();
+                    returnValue = bindings;
+                    bindings.SetDataRoot(element365.DataContext);
+                    bindings.SetConverterLookupRoot(this);
+                    element365.DataContextChanged += bindings.DataContextChangedHandler;
+                    global::Microsoft.UI.Xaml.DataTemplate.SetExtensionInstance(element365, bindings);
+                    global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.SetDataTemplateComponent(element365, bindings);
+                }
+                break;
+            case 397: // the reference video's template root
+                {
+                    global::Microsoft.UI.Xaml.Controls.Grid element397 = (global::Microsoft.UI.Xaml.Controls.Grid)target;
+                    ComposerPage_obj397_Bindings bindings = new ComposerPage_obj397_Bindings();
+                    returnValue = bindings;
+                    bindings.SetDataRoot(element397.DataContext);
+                    bindings.SetConverterLookupRoot(this);
+                    element397.DataContextChanged += bindings.DataContextChangedHandler;
+                    global::Microsoft.UI.Xaml.DataTemplate.SetExtensionInstance(element397, bindings);
+                    global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.SetDataTemplateComponent(element397, bindings);
+                }
+                break;
+            case 435: // the outfit image's problem line, the template root
+                {
+                    global::Microsoft.UI.Xaml.Controls.TextBlock element435 = (global::Microsoft.UI.Xaml.Controls.TextBlock)target;
+                    ComposerPage_obj435_Bindings bindings = new ComposerPage_obj435_Bindings();
+                    returnValue = bindings;
+                    bindings.SetDataRoot(element435.DataContext);
+                    bindings.SetConverterLookupRoot(this);
+                    element435.DataContextChanged += bindings.DataContextChangedHandler;
+                    global::Microsoft.UI.Xaml.DataTemplate.SetExtensionInstance(element435, bindings);
+                    global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.SetDataTemplateComponent(element435, bindings);
+                }
+                break;
             }
             return returnValue;
+        }
+
+        /// <summary>
+        /// The lists' item templates, connected as the compiled templates were: each realized item hands
+        /// its elements, by connection id (x:Name "Element" and the id), to its template's x:Bind part
+        /// and to Connect. The video batch rows and shared videos, which Connect does not name, hook
+        /// their handlers here.
+        /// </summary>
+        private void ConnectItemTemplates()
+        {
+            ConnectItems("Element321", CreateLiveVideoReferenceTemplate(), root => ConnectIds(root, 325, 327));
+            ConnectItems("Element348", CreateProductVideoScriptTemplate(), root => ConnectIds(root, 357, 358));
+            ConnectItems("Element363", CreateStoryboardSlotTemplate(), root => ConnectIds(root, 365, 366, 367, 368, 369, 370, 371, 372, 373, 374, 375));
+            ConnectItems("Element393", CreateReferenceVideoTemplate(), root => ConnectIds(root, 397, 398, 399, 400, 401, 402, 403, 404, 405, 406));
+            ConnectItems("Element431", ExtraImageSlotTemplate, root => ConnectIds(root, 435));
+            ConnectItems("Element439", CreateLocalImageItemTemplate(), root => ConnectIds(root, 441, 442));
+            ConnectItems("Element445", CreateVideoSourceTileTemplate(), root => ConnectIds(root, 449, 451, 452, 453));
+            ConnectItems("Element486", CreateProductVideoMaterialTemplate(), root => ConnectIds(root, 488));
+            ConnectItems("Element498", CreateProductVideoImageTemplate(), root => ConnectIds(root, 502, 503));
+            ConnectItems("Element460", CreateVideoBatchItemTemplate(), root =>
+            {
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("PickReferenceButton")).Click += OnPickVideoBatchItemReference;
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("ClearReferenceButton")).Click += OnClearVideoBatchItemReference;
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("MoveUpButton")).Click += OnVideoBatchUnitUp;
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("MoveDownButton")).Click += OnVideoBatchUnitDown;
+                return null;
+            });
+            ConnectItems("VideoBatchVideoList", CreateVideoBatchVideoTemplate(), root =>
+            {
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("MoveUpButton")).Click += OnVideoBatchVideoUp;
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("MoveDownButton")).Click += OnVideoBatchVideoDown;
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("RemoveButton")).Click += OnVideoBatchVideoRemove;
+                return null;
+            });
+            ((global::Microsoft.UI.Xaml.Controls.ItemsControl)FindName("VideoBatchVideoList")).ItemsSource = ViewModel.VideoBatchVideos;
+            ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)FindName("VideoBatchCatalogItem")).Click += OnPickVideoBatchCatalog;
+        }
+
+        private void ConnectItems(string list, global::Microsoft.UI.Xaml.DataTemplate template, global::System.Func<global::Microsoft.UI.Xaml.FrameworkElement, object?> connect)
+        {
+            var view = (global::Microsoft.UI.Xaml.Controls.ListViewBase)FindName(list);
+            view.ItemTemplate = template;
+            view.ContainerContentChanging += (sender, args) =>
+            {
+                if (args.InRecycleQueue || args.ItemContainer.ContentTemplateRoot is not global::Microsoft.UI.Xaml.FrameworkElement root) return;
+                // A recycled container keeps its elements, their handlers and its x:Bind part.
+                args.ItemContainer.Tag ??= connect(root) ?? root;
+                (args.ItemContainer.Tag as global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent)?.ProcessBindings(args.Item, args.ItemIndex, (int)args.Phase, out _);
+            };
+        }
+
+        // The first id is the template root's when the template has an x:Bind part; a root may carry no name.
+        private object? ConnectIds(global::Microsoft.UI.Xaml.FrameworkElement root, params int[] ids)
+        {
+            var part = GetBindingConnector(ids[0], root);
+            foreach (var id in ids)
+            {
+                var element = root.FindName("Element" + id) ?? root;
+                part?.Connect(id, element);
+                Connect(id, element);
+            }
+            return part;
         }
     }
 }

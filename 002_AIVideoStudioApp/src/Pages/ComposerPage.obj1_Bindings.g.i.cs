@@ -379,6 +379,7 @@ namespace AIVideoStudio.App.Pages
                 {
                     this.Update_ViewModel(obj.ViewModel, phase);
                     this.Update_ProductVideo(obj.ProductVideo, phase);
+                    this.Update_LiveVideo(obj.LiveVideo, phase);
                 }
             }
 
@@ -387,6 +388,22 @@ namespace AIVideoStudio.App.Pages
                 this.bindingsTracking.UpdateChildListeners_ViewModel(obj);
                 if (obj != null)
                 {
+                    this.Update_ViewModel_IsImageMode(obj.IsImageMode, phase);
+                    this.Update_ViewModel_IsVideoTask(obj.IsVideoTask, phase);
+                    this.Update_ViewModel_IsLongVideoWorkspace(obj.IsLongVideoWorkspace, phase);
+                    this.Update_ViewModel_HasSubmissionLayer(obj.HasSubmissionLayer, phase);
+                    this.Update_ViewModel_HasSubmissionLayerProgress(obj.HasSubmissionLayerProgress, phase);
+                    this.Update_ViewModel_SubmissionLayerTitle(obj.SubmissionLayerTitle, phase);
+                    this.Update_ViewModel_SubmissionLayerMessage(obj.SubmissionLayerMessage, phase);
+                    this.Update_ViewModel_HasSubmissionProgress(obj.HasSubmissionProgress, phase);
+                    this.Update_ViewModel_SubmissionProgressValue(obj.SubmissionProgressValue, phase);
+                    this.Update_ViewModel_SubmissionProgressText(obj.SubmissionProgressText, phase);
+                    this.Update_ViewModel_SubmitCommand(obj.SubmitCommand, phase);
+                    this.Update_ViewModel_ReferenceVideos(obj.ReferenceVideos, phase);
+                    this.Update_ViewModel_ImageTiles(obj.ImageTiles, phase);
+                    this.Update_ViewModel_ProductImages(obj.ProductImages, phase);
+                    this.Update_ViewModel_VideoSources(obj.VideoSources, phase);
+                    this.Update_ViewModel_VideoBatchItems(obj.VideoBatchItems, phase);
                     this.Update_ViewModel_CostSceneText(obj.CostSceneText, phase);
                     this.Update_ViewModel_Title(obj.Title, phase);
                     this.Update_ViewModel_ImageGenerationCount(obj.ImageGenerationCount, phase);
@@ -468,6 +485,8 @@ namespace AIVideoStudio.App.Pages
                 this.bindingsTracking.UpdateChildListeners_ProductVideo(obj);
                 if (obj != null)
                 {
+                    this.Update_ProductVideo_Scripts(obj.Scripts, phase);
+                    this.Update_ProductVideo_StoryboardSlots(obj.StoryboardSlots, phase);
                     this.Update_ProductVideo_VideoModeNames(obj.VideoModeNames, phase);
                     this.Update_ProductVideo_VideoModeIndex(obj.VideoModeIndex, phase);
                     this.Update_ProductVideo_VideoModeDescription(obj.VideoModeDescription, phase);
@@ -505,6 +524,17 @@ namespace AIVideoStudio.App.Pages
                 {
                     if (TryGetBindingObject() is not { } bindings || sender is not global::AIVideoStudio.App.ViewModels.ComposerViewModel obj) return;
                     var all = string.IsNullOrEmpty(e.PropertyName);
+                    if (all || e.PropertyName == "IsImageMode") bindings.Update_ViewModel_IsImageMode(obj.IsImageMode, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsVideoTask") bindings.Update_ViewModel_IsVideoTask(obj.IsVideoTask, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsLongVideoWorkspace") bindings.Update_ViewModel_IsLongVideoWorkspace(obj.IsLongVideoWorkspace, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasSubmissionLayer") bindings.Update_ViewModel_HasSubmissionLayer(obj.HasSubmissionLayer, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasSubmissionLayerProgress") bindings.Update_ViewModel_HasSubmissionLayerProgress(obj.HasSubmissionLayerProgress, DATA_CHANGED);
+                    if (all || e.PropertyName == "SubmissionLayerTitle") bindings.Update_ViewModel_SubmissionLayerTitle(obj.SubmissionLayerTitle, DATA_CHANGED);
+                    if (all || e.PropertyName == "SubmissionLayerMessage") bindings.Update_ViewModel_SubmissionLayerMessage(obj.SubmissionLayerMessage, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasSubmissionProgress") bindings.Update_ViewModel_HasSubmissionProgress(obj.HasSubmissionProgress, DATA_CHANGED);
+                    if (all || e.PropertyName == "SubmissionProgressValue") bindings.Update_ViewModel_SubmissionProgressValue(obj.SubmissionProgressValue, DATA_CHANGED);
+                    if (all || e.PropertyName == "SubmissionProgressText") bindings.Update_ViewModel_SubmissionProgressText(obj.SubmissionProgressText, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoSources") bindings.Update_ViewModel_VideoSources(obj.VideoSources, DATA_CHANGED);
                     if (all || e.PropertyName == "CostSceneText") bindings.Update_ViewModel_CostSceneText(obj.CostSceneText, DATA_CHANGED);
                     if (all || e.PropertyName == "Title") bindings.Update_ViewModel_Title(obj.Title, DATA_CHANGED);
                     if (all || e.PropertyName == "ImageGenerationCount") bindings.Update_ViewModel_ImageGenerationCount(obj.ImageGenerationCount, DATA_CHANGED);

@@ -97,10 +97,11 @@ public partial class ComposerViewModel
 
     // ---- The images a video is made from ----
 
-    [ObservableProperty] [NotifyPropertyChangedFor(nameof(VideoSourcePreviewPath))] private int _selectedVideoSourceIndex;
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(VideoSourcePreviewPath), nameof(VideoSources))] private int _selectedVideoSourceIndex;
 
-    /// <summary>The outfit images the video shows, in order.</summary>
-    public IReadOnlyList<ExtraImageSlot> VideoSources => ImageTiles.Where(tile => !tile.IsAddPlaceholder && tile.HasFile).ToList();
+    /// <summary>The outfit images the video shows, in order, the previewed one selected.</summary>
+    public IReadOnlyList<VideoSourceTile> VideoSources => AllImagePaths
+        .Select((path, index) => new VideoSourceTile(index, Path.GetFileName(path), path, path == VideoSourcePreviewPath)).ToList();
     public string? VideoSourcePreviewPath => AllImagePaths.ElementAtOrDefault(SelectedVideoSourceIndex) ?? AllImagePaths.FirstOrDefault();
 
     public void SelectVideoSource(int index) => SelectedVideoSourceIndex = index;
