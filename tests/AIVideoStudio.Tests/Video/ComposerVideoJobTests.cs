@@ -69,6 +69,19 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
         Assert.Empty(job.RemovedVideoAccessoriesCustom);
     }
 
+    /// <summary>The video source list's tiles: the outfit images in order, the previewed one selected, moved by the tile's menu.</summary>
+    [Fact]
+    public void TheVideoSourceTilesFollowTheImagesAndTheirMenu()
+    {
+        var composer = Composer();
+        composer.SetImagePathsDetailed([Png("a.png"), Png("b.png")]);
+
+        composer.SelectVideoSource(1);
+        composer.MoveVideoSource(1, -1);
+
+        Assert.Equal([(0, "b.png", true), (1, "a.png", false)], composer.VideoSources.Select(tile => (tile.Index, tile.Name, tile.IsSelected)));
+    }
+
     /// <summary>An extend is priced by the length the dialog asks for; its confirmed workflow and speech go on the next video.</summary>
     [Fact]
     public async Task AnExtendIsPricedByItsLengthAndItsWorkflowGoesOnTheVideo()
