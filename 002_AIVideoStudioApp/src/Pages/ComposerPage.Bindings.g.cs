@@ -72,6 +72,11 @@ namespace AIVideoStudio.App.Pages
                 obj.Command = value;
             }
 
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_RangeBase_Value(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase obj, global::System.Double value)
+            {
+                obj.Value = value;
+            }
+
             public static void Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj, global::System.Int32 value)
             {
                 obj.SelectedIndex = value;
