@@ -95,6 +95,13 @@ namespace AIVideoStudio.App.Pages
             Gallery.SelectionChanged += OnSelectionChanged;
             // The binding the markup's x:Bind would compile.
             Gallery.ItemsSource = VisibleModels;
+            // A card's "⋯" button opens its menu, as the template's Click="OnMenu" would.
+            Gallery.ContainerContentChanging += (_, args) =>
+            {
+                if ((args.ItemContainer.ContentTemplateRoot as global::Microsoft.UI.Xaml.FrameworkElement)?.FindName("ModelActionsButton") is not global::Microsoft.UI.Xaml.Controls.Button menu) return;
+                menu.Click -= OnMenu;
+                menu.Click += OnMenu;
+            };
         }
 
         // The handlers are hooked in InitializeComponent, so the markup has no connection ids to connect.
