@@ -185,7 +185,7 @@ public sealed partial class ModelLibraryPage : Page
                     () => Session,
                     back.ShowSavedAsync,
                     back.ShowProgress,
-                    () => ShowPortraitStudioAsync(),
+                    back.ReturnToLibrary,
                     reference, editTarget);
             }
             else if (reference != null)
