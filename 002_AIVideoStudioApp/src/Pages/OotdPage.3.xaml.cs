@@ -444,6 +444,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         var recipe = _currentRecipe;
         if (recipe is null || _currentPlans.Count == 0 || lookIndexes.Count == 0) return;
         // 重入保护：已有同一套在出图时直接返回，避免重复出图。
+        Array.Resize(ref _imageBatchInFlight, Math.Max(_imageBatchInFlight.Length, lookIndexes.Max() + 1));
         if (lookIndexes.Any(index => Interlocked.Exchange(ref _imageBatchInFlight[index], 1) != 0))
             return;
         // A look index can occur twice; never spend two image jobs re-rendering one look.

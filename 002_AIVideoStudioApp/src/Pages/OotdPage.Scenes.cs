@@ -16,8 +16,8 @@ public sealed partial class OotdPage
         public StackPanel panel;
     }
 
-    /// <summary>1 while a look's scene image is being made, indexed by look number (1..10).</summary>
-    private readonly int[] _imageBatchInFlight = new int[11];
+    /// <summary>1 while a look's scene image is being made, indexed by look number; grown as looks are appended.</summary>
+    private int[] _imageBatchInFlight = new int[11];
 
     private readonly object _sceneRunLock = new();
     private SceneGenerationRun? _sceneRun;
