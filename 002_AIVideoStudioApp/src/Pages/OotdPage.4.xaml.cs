@@ -226,7 +226,8 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
         {
             var tasks = new List<Task>();
             foreach (var card in resumable)
-                tasks.Add(Task.Run(async () =>
+                // On the page's thread, so the bound card properties below are set where their bindings live.
+                tasks.Add(((Func<Task>)(async () =>
                 {
                     // If cancellation happens while a task is waiting here, it throws before
                     // entering the try block. The finally block then does not run, so Release is
@@ -238,8 +239,6 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
                         var output = Path.Combine(Path.GetDirectoryName(card.Path)!, $"look-{card.Number}-{seconds}s-{DateTime.Now:HHmmss}.mp4");
                         var path = await OotdVideoGenerator.ResumeAsync(card.VideoTaskId, card.VideoUsageId, card.VideoJobId, seconds, tier, output, LogVideoResume, cancellation.Token,
                             musicPath: track?.FilePath, musicStartSeconds: track is null ? 0 : OotdMusicPlanner.StartFor(track, seconds));
-                        // These card properties are set from a thread-pool thread and are not
-                        // marshalled through the dispatcher, unlike the progress callback.
                         card.VideoPath = path;
                         card.VideoStatus = "已生成";
                         card.VideoTaskId = "";
@@ -265,7 +264,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
                         var done = Interlocked.Increment(ref _videoDone);
                         App.MainWindowDispatcher.TryEnqueue(() => OotdSceneProgress.Value = done);
                     }
-                }, cancellation.Token));
+                }))());
             await Task.WhenAll(tasks);
         }
         catch (OperationCanceledException) { }
@@ -493,7 +492,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
     // ------------------------------------------------------------ assets
     private async void OnPickAssets(object sender, RoutedEventArgs e)
     {
-        var picked = await FilePickerHelpers.PickImagesCheckedAsync(AIVideoStudio.App.App.MainWindowHandle, single: true);
+        var picked = await FilePickerHelpers.PickImagesCheckedAsync(AIVideoStudio.App.App.MainWindowHandle, single: false);
         AddAssetPaths(picked.Paths, picked.Problems);
     }
 

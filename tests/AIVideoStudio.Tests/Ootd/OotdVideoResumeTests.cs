@@ -2,41 +2,51 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using AIVideoStudio.App;
 using AIVideoStudio.App.Platform;
+using SkiaSharp;
 
 namespace AIVideoStudio.Tests.Ootd;
 
+/// <summary>OOTD videos on the relay line the signed-in account's billing authorization names.</summary>
 [Collection("DataFolder")]
-public sealed class OotdVideoResumeTests : IDisposable
+public sealed class OotdVideoResumeTests(OotdSite site) : IClassFixture<OotdSite>, IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("aivs-ootd-resume-").FullName;
 
     public void Dispose() => Directory.Delete(_folder, true);
 
+    private async Task BalanceAsync(int cents) =>
+        (await Services.HttpClient.PostAsJsonAsync(site.StandIn.BaseUrl + "api/test/balance", new { email = "owner@example.com", balanceCent = cents }))
+            .EnsureSuccessStatusCode();
+
+    [Fact]
+    public async Task AVideoIsMadeOnTheAuthorizedRelayAndRefusedWithoutBalance()
+    {
+        await BalanceAsync(1000);
+        var look = Pictures.Png(_folder, "look.png", SKColors.Beige);
+        var sku = Pictures.Png(_folder, "sku.png", SKColors.White);
+        var output = Path.Combine(_folder, "look-1.mp4");
+
+        var path = await OotdVideoGenerator.GenerateAsync("竖屏 9:16，2秒。", look, [sku], 2, "720P", output, null, CancellationToken.None);
+
+        Assert.True(new FileInfo(path).Length > 0);
+        await BalanceAsync(0);
+        var refused = await Assert.ThrowsAsync<HttpRequestException>(() =>
+            OotdVideoGenerator.GenerateAsync("竖屏 9:16，2秒。", look, [sku], 2, "720P", Path.Combine(_folder, "look-2.mp4"), null, CancellationToken.None));
+        Assert.Equal(System.Net.HttpStatusCode.PaymentRequired, refused.StatusCode);
+    }
+
     [Fact]
     public async Task AResumedVideoIsFetchedFromItsRelayTaskWithoutResubmitting()
     {
-        await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var before = Services.CloneCurrentSettings();
-        var settings = Services.CloneCurrentSettings();
-        settings.Sd2RelayBase = standIn.BaseUrl + "relay";
-        settings.Sd2ApiKey = "relay-key";
-        settings.CloudBillingBaseUrl = standIn.BaseUrl;
-        Services.SaveSettings(settings);
-        try
-        {
-            // The task the app queued before it was closed.
-            var queued = await Services.HttpClient.PostAsJsonAsync(standIn.BaseUrl + "relay/v1/videos", new { duration = 2 });
-            var taskId = (await queued.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString()!;
-            var output = Path.Combine(_folder, "look-1.mp4");
+        await BalanceAsync(1000);
+        // The task the app queued before it was closed.
+        var queued = await Services.HttpClient.PostAsJsonAsync(site.StandIn.BaseUrl + "relay/v1/videos", new { duration = 2 });
+        var taskId = (await queued.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString()!;
+        var output = Path.Combine(_folder, "look-1.mp4");
 
-            var path = await OotdVideoGenerator.ResumeAsync(taskId, 0, "job-1", 2, "720P", output, null, CancellationToken.None);
+        var path = await OotdVideoGenerator.ResumeAsync(taskId, 0, "job-1", 2, "720P", output, null, CancellationToken.None);
 
-            Assert.Equal(output, path);
-            Assert.True(new FileInfo(output).Length > 0);
-        }
-        finally
-        {
-            Services.SaveSettings(before);
-        }
+        Assert.Equal(output, path);
+        Assert.True(new FileInfo(output).Length > 0);
     }
 }
