@@ -1804,6 +1804,18 @@ public static class OotdVideoPlanner
             }
         }
 
+        // The prompt is written in JSON mode (OotdPlanner.AuthorPromptAsync), so it can come as {"prompt":"…"}.
+        try
+        {
+            if (text.StartsWith('{') && JsonNode.Parse(text)?["prompt"] is JsonValue wrapped && wrapped.TryGetValue(out string? unwrapped))
+            {
+                text = unwrapped;
+            }
+        }
+        catch (JsonException)
+        {
+        }
+
         return text.Trim();
     }
 

@@ -81,7 +81,7 @@ public sealed class OotdPlanningTests(OotdSite site) : IClassFixture<OotdSite>, 
 
         var prompt = await OotdVideoPlanner.BuildPromptAsync(recipe, 1, 10, Picture("look.png", SKColors.LightGray), null, CancellationToken.None);
 
-        Assert.Contains("10秒。镜头1（0-10s）：试衣间对镜自拍", prompt);
+        Assert.StartsWith("竖屏 9:16，10秒。镜头1（0-10s）：试衣间对镜自拍", prompt);
         Assert.Contains("【对镜自拍硬约束】", prompt);
         Assert.Contains("【一镜到底】", prompt);
         Assert.Contains("【声音】BGM 100-120 BPM", prompt);
