@@ -235,7 +235,7 @@ internal static class StyleEndpoints
             if (body["revision"] is { } revision && revision.GetValue<long>() != style["revision"]!.GetValue<long>())
                 return Error(409, "风格已在别处修改，请刷新后重试。");
             if (Str(body, "name") is { } name) style["name"] = name;
-            if (Str(body, "summary") is { } summary) style["summary"] = style["baseSummary"] = summary;
+            if (Str(body, "summary") is { } summary) (style["summary"], style["baseSummary"]) = (summary, summary);
             foreach (var change in Array(body, "photoChanges").Select(c => c!.AsObject()))
                 if (Photo(style, Str(change, "photoId")) is { } photo)
                 {
@@ -248,6 +248,9 @@ internal static class StyleEndpoints
         }));
         api.MapPut("/styles/{id}", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>
         {
+            // While a job still works on the style, its settings stay as the job read them.
+            if (state.Jobs.Values.Any(j => Str(j, "styleId") == id && Str(j, "status") is "QUEUED" or "RUNNING"))
+                return Error(409, "风格正在分析，请稍后再改。");
             foreach (var key in new[] { "name", "description", "profileJson", "style", "styleSubcategory", "outfitCount", "uncertainTolerance", "mode",
                 "preferNanoBanana", "nanoPreferred", "nanoApproved", "globalReferences", "descriptionMode", "styleSpecificity",
                 "garmentExpression", "showSummary", "showPoolOnCard", "cardPreviewPhotoId", "excluded", "textExcluded", "photoOrder",

@@ -190,10 +190,10 @@ public sealed partial class StyleLibraryPage : Page
                         pair => pair.Value.SelectedIndex == 1
                             ? "REQUIRED"
                             : pair.Value.SelectedIndex == 2 ? "FORBIDDEN" : "AUTO");
-                    await client.UpdateStylePolicyAsync(
+                    UpdateStyle(await client.UpdateStylePolicyAsync(
                         style.StyleId,
                         policy,
-                        ct);
+                        ct));
                     // Cleared before Hide, because the Closing handler would otherwise cancel this
                     // close.
                     saving = false;

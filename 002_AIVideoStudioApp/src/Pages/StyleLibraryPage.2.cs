@@ -130,6 +130,9 @@ public sealed partial class StyleLibraryPage
                 ErrorBanner.Success("风格已更新", result?.ProductMatchWarning ?? "名称、描述、类型和顺序已保存。");
         };
         actionMenu.Items.Add(editStyle);
+        var editPhotos = new MenuFlyoutItem { Text = "编辑参考照片", Icon = new SymbolIcon(Symbol.Camera) };
+        editPhotos.Click += async (_, _) => await Create(_selected);
+        actionMenu.Items.Add(editPhotos);
         // The visibility and cover entry appears only for a signed-in cloud admin. This is checked
         // once per render.
         if (CloudAdmin.IsSignedInAsAdmin(Services.Settings))
@@ -438,9 +441,9 @@ public sealed partial class StyleLibraryPage
                 results.Children.Add(saveSelected);
                 results.Children.Add(Text("保存已有提取结果不额外收费，可在其他风格中复用。", 12));
             }
-            // The large original is loaded by CardPreviewPhotoId, not by the main photo chosen
-            // above, so the two can show different pictures.
-            detailTasks.Add(LoadDetailImage(_detailOriginal, () => Client.OriginalPathAsync(_selected.StyleId, _selected.CardUploadedAt, null, _selected.CardPreviewPhotoId, ct), version, ct));
+            // The large original is the card's preview photo when one is set, else the main photo
+            // chosen above.
+            detailTasks.Add(LoadDetailImage(_detailOriginal, () => Client.OriginalPathAsync(_selected.StyleId, _selected.CardUploadedAt, null, _selected.CardPreviewPhotoId ?? photo.PhotoId, ct), version, ct));
         }
         // Uploaded accessories are the linked items that have no PhotoId. Duplicates are removed
         // by ItemId using an ordinal comparison, so each item gets one card.

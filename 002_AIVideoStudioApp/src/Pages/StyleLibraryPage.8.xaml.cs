@@ -107,13 +107,8 @@ public sealed partial class StyleLibraryPage : Page
         // previous page are not kept alive after their cards leave the gallery.
         ReleaseCardPreviews(true);
         Cards.Clear();
-        // A card passes when the query matches its name or, for styles, any vibe, and the filter
-        // is empty or "全部". Boards and trash cards always pass the readiness filter, and public
-        // cards are checked on their own record.
-        var filtered = _allCards.Where(card =>
-            (query is "" || card.Name.Contains(query, StringComparison.OrdinalIgnoreCase) ||
-                (card.Style is { Vibes: { } v } && v.Any(x => x.Contains(query, StringComparison.OrdinalIgnoreCase)))) &&
-            (filter is "" or "全部" || card.Board != null || card.IsTrash || (card.Public != null ? IsReady(card.Public) : card.Published && IsReady(card.Style!) || !card.Published && IsReady(card.Style!)))).ToList();
+        // A card passes the query and the tab's status, category or board-source filter (CardFilter).
+        var filtered = _allCards.Where(new CardFilter { query = query, filter = filter, owner = this }.Matches).ToList();
         // Ceiling division with a floor of one page, so an empty result still shows "1/1".
         // Example: 41 cards at a page size of 20 gives 3 pages.
         _pageCount = Math.Max(1, (filtered.Count + PageSize - 1) / PageSize);

@@ -24,7 +24,7 @@ public sealed partial class StyleLibraryPage
     }
 
     Task OpenDetailImageViewerAsync(int version, CancellationToken ct) => ShowDetailPictureAsync(version, ct, "原图", style =>
-        Client.OriginalPathAsync(style.StyleId, style.CardUploadedAt, null, style.CardPreviewPhotoId, ct));
+        Client.OriginalPathAsync(style.StyleId, style.CardUploadedAt, null, style.CardPreviewPhotoId ?? _photoId, ct));
 
     Task ViewSourceReferencePhotoAsync(StyleLibraryItem item, int version, CancellationToken ct) => ShowDetailPictureAsync(version, ct, "来源照片", style =>
         style.Photos.FirstOrDefault(photo => photo.PhotoId == item.PhotoId) is { } photo

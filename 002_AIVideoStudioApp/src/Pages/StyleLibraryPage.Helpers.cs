@@ -92,10 +92,6 @@ public sealed partial class StyleLibraryPage : Page
 
     static string LocalPath(string path) => Path.GetFullPath(path);
 
-    static bool IsReady(StyleLibraryStyle style) => StyleLightweightPresentation.Ready(style);
-
-    static bool IsReady(PublicStyle style) => !string.IsNullOrWhiteSpace(style.Summary);
-
     void StatusNote(string message) => Status.Text = message;
 
     // Runs one step of a detail action; a failure is shown with the action's name (or as

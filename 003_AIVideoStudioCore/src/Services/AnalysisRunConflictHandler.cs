@@ -16,13 +16,13 @@ public static class AnalysisRunConflictHandler
         {
             return (AnalysisRunConflictOutcome.Updated, await update(client));
         }
-        catch (HttpRequestException conflict) when (conflict.StatusCode == HttpStatusCode.Conflict)
+        catch (StyleLibraryRequestException conflict) when (conflict.StatusCode == HttpStatusCode.Conflict)
         {
             try
             {
                 return (AnalysisRunConflictOutcome.ReturnedLatest, await client.GetAsync(selected.StyleId, cancellationToken));
             }
-            catch (HttpRequestException)
+            catch (Exception unread) when (unread is StyleLibraryRequestException or HttpRequestException)
             {
                 return (AnalysisRunConflictOutcome.NotCompleted, null);
             }
