@@ -478,6 +478,8 @@ internal static class StyleEndpoints
                 ["thumbnailUrl"] = $"items/{id}/image?thumbnail=true", ["_owner"] = caller.Id,
             };
             state.Items[id] = item;
+            // An accessory uploaded or imported for a style is one of the style's own.
+            if (style is not null) Array(style, "_linked").Add(id);
             return item;
         }
 

@@ -211,7 +211,7 @@ public sealed partial class StyleLibraryPage : Page
         view.Click += async (_, _) =>
         {
             if (card.PublicItemOwner is { } owner) await PublicAccessoryDialog(owner, item);
-            else await AccessoryDialog(item);
+            else await AddAccessoryAsync(item);
         };
         MenuFlyoutItem fromVideo = new() { Text = "带入拍视频" };
         fromVideo.Click += async (_, _) => await ImportStylingItemAsync(card, true);

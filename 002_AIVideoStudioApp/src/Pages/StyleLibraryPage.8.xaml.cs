@@ -328,7 +328,7 @@ public sealed partial class StyleLibraryPage : Page
         else if (card.Item is { } item)
         {
             if (card.PublicItemOwner is { } owner) await PublicAccessoryDialog(owner, item);
-            else await AccessoryDialog(item);
+            else await AddAccessoryAsync(item);
         }
     }
 

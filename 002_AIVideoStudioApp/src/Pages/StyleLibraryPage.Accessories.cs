@@ -1,5 +1,6 @@
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core.Services;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
@@ -53,6 +54,9 @@ public sealed partial class StyleLibraryPage : Page
         catch (OperationCanceledException) { }
         catch (Exception ex) { Status.Text = $"{failure}：{ex.Message}"; }
     }
+
+    // The accessories tab's upload into the account's own accessories (上传搭配品 → 上传图片).
+    async void OnUploadOwnAccessory(object sender, RoutedEventArgs e) => await UploadAccessoryAsync();
 
     // An accessory made for the style goes on into the style's batch outfits.
     void OnOutfitClick(StyleLibraryStyle style) => _ = ShowBatchActionsAsync(style, null);

@@ -195,8 +195,11 @@ namespace AIVideoStudio.App.Pages
             case 6:
                 ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += OnCreate;
                 break;
+            case 7:
+                ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += OnCreateBoard;
+                break;
             case 8:
-                ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += OnUploadAccessory;
+                ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)target).Click += OnUploadAccessory;
                 break;
             case 9:
                 ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += OnRefresh;
@@ -230,6 +233,9 @@ namespace AIVideoStudio.App.Pages
                 break;
             case 19:
                 ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += OnNextPage;
+                break;
+            case 20:
+                ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)target).Click += OnUploadOwnAccessory;
                 break;
             }
         }
