@@ -682,6 +682,8 @@ internal static class StyleEndpoints
             if (photoIds.Length == 0 || photoIds.Any(p => Photo(style, p) is null)) return Error(400, "请选择风格的照片。");
             var depth = body["depthVersion"]!.GetValue<int>();
             var price = AnalysisPrice(style, depth, photoIds, body["forceRefresh"]?.GetValue<bool>() == true);
+            // A request paid at the price it was quoted (a forced refresh included) is taken at that price.
+            if (PaidOrder("analysis", id, key)?["amountCent"]?.GetValue<int>() is { } paid && paid == body["expectedPriceCent"]?.GetValue<int>()) price = paid;
             if (body["expectedPriceCent"]?.GetValue<int>() != price) return Error(409, $"费用已变为 {price} 分，请重新确认。");
             if (price > 0)
             {

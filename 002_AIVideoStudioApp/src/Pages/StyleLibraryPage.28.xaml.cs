@@ -233,6 +233,10 @@ public sealed partial class StyleLibraryPage : Page
 
             Update();
             bool submitted = false, submitting = false, quoteChanged = false;
+            // Submits the paid request once the payment is through (OnSubmitClick).
+            var submitter = new ExtractionSubmitState { page = this, analysis = analysis, forceRefresh = forceRefresh, legacy = legacyPending, journal = journal,
+                retryFromJobId = retryFromJobId, analysisPrice = analysisPrice, depthVersion = depthVersion, style = style, client = client, maxPhotos = maxPhotos,
+                batchProgress = batchProgress, message = message, dialog = dialog, options = options, ct = ct };
             dialog.Closing += (_, d) =>
             {
                 if (submitting) return;
@@ -247,6 +251,10 @@ public sealed partial class StyleLibraryPage : Page
                 var deferral = args.GetDeferral();
                 try
                 {
+                    // A new request is written before paying: the paid order is matched by its batch id.
+                    if (pending is null)
+                        await journal.WriteAsync(pending = new StyleExtractionSubmission(style.StyleId, options.Where(o => o.Check.IsChecked == true).Select(o => o.Photo.PhotoId).ToArray(),
+                            Guid.NewGuid().ToString(), analysis ? depthVersion : 3, analysis ? analysisPrice : null, analysis ? retryFromJobId : null), ct);
                     // A pending request resubmits its own batch, photos and depth so the server
                     // treats it as the same request.
                     var paymentUrl = analysis ? await client.PrepareImageStyleAnalysisPaymentAsync(
@@ -276,11 +284,12 @@ public sealed partial class StyleLibraryPage : Page
                     finally { Win32Modal.End(MainWindow.Current, owner); }
                     ct.ThrowIfCancellationRequested(); CheckSession();
                     // The user action is recorded only after payment and entitlement refresh
-                    // succeed. Only then is the dialog marked submitted.
+                    // succeed. Only then is the paid request submitted; the dialog closes once it is.
                     if (analysis) await AnalysisDepot.ForStyleAsync(style.StyleId).RecordUserActionAsync(ct);
                     else await AccessoryDepot.ForStyleAsync(style.StyleId).RecordUserActionAsync(ct);
                     ct.ThrowIfCancellationRequested(); CheckSession();
-                    submitted = true; dialog.Hide();
+                    submitter.pending = pending;
+                    submitter.OnSubmitClick(sender, args);
                 }
                 catch (OperationCanceledException) { return; }
                 catch (PaymentCallbackTransactionException transaction)
@@ -299,6 +308,7 @@ public sealed partial class StyleLibraryPage : Page
             await dialog.ShowAsync();
             // A stale quote closes without charging and asks the user to reopen and confirm the
             // new price.
+            quoteChanged |= submitter.quoteChanged; submitted = submitter.submitted;
             if (quoteChanged) { await ShowDetailSafe(); Status.Text = "免费缓存已失效，请重新打开提取风格并确认费用；未自动提交收费分析。"; return; }
             // Tracking starts only after a submitted payment.
             if (!submitted) return;
