@@ -138,7 +138,7 @@ internal static class CatalogEndpoints
     private static List<JsonObject> BatchesOf(GarmentEndpoints.Account a) => Batches.GetValue(a, _ => []);
 
     /// <summary>The photos of each colour of a product: its attributes' colours, or all its product photos as one colour.</summary>
-    private static List<(string Color, string[] Sources)> Colors(GarmentEndpoints.Account a, string garment)
+    internal static List<(string Color, string[] Sources)> Colors(GarmentEndpoints.Account a, string garment)
     {
         bool Live(string id) => a.Records.Any(x => S(x, "record_id") == id && S(x, "garment_id") == garment && !B(x, "deleted"));
         var colors = a.Attributes.GetValueOrDefault(garment)?["attributes"]?["colors"] as JsonArray ?? [];

@@ -981,13 +981,33 @@ internal static class StyleEndpoints
             item["status"] = "running";
             return Results.NoContent();
         }));
-        api.MapPost("/styles/{id}/batch-previews", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, _) =>
-            // The products of a garment group are the garment library's; without them nothing is to generate.
-            Results.Json(new JsonObject
+        // Each colour of the group's products in the caller's garment library; a colour that already has a
+        // look of this style (made from an earlier client batch's record) is skipped unless asked again.
+        api.MapPost("/styles/{id}/batch-previews", (HttpRequest request, string id, JsonObject body) => GarmentEndpoints.With(request, library =>
+            WithStyle(request, id, (_, _) =>
             {
-                ["style_id"] = id, ["group_id"] = Str(body, "groupId"), ["duplicate_mode"] = Str(body, "duplicateMode"),
-                ["gender"] = Str(body, "gender"), ["has_model"] = body["model"] is not null, ["generate_count"] = 0, ["items"] = new JsonArray(),
-                ["fingerprint"] = Fingerprint(body.ToJsonString()),
+                var items = new JsonArray();
+                foreach (var product in library.Garments.Where(p => Str(p, "group_id") == Str(body, "groupId")))
+                    foreach (var (color, sources) in CatalogEndpoints.Colors(library, Str(product, "garment_id")!))
+                    {
+                        var garment = Str(product, "garment_id");
+                        var made = state.Imports.Values.Any(i => Str(i, "style_id") == id && Str(i, "garment_id") == garment && Str(i, "color") == color
+                            && library.Records.Any(r => Str(r, "kind") == "LOOK" && Str(r, "style_id") == Str(i, "record_id")));
+                        items.Add(new JsonObject
+                        {
+                            ["item_id"] = garment + ":" + color, ["garment_id"] = garment, ["name"] = Str(product, "name"), ["color"] = color,
+                            ["source_ids"] = new JsonArray(sources.Select(source => (JsonNode)source).ToArray()),
+                            ["reason"] = product["archived"]?.GetValue<bool>() == true ? "ARCHIVED" : sources.Length == 0 ? "MISSING_DATA"
+                                : made && Str(body, "duplicateMode") != "REGENERATE" ? "EXISTING" : "GENERATE",
+                        });
+                    }
+                var count = items.Count(item => Str(item, "reason") == "GENERATE");
+                return Results.Json(new JsonObject
+                {
+                    ["style_id"] = id, ["group_id"] = Str(body, "groupId"), ["duplicate_mode"] = Str(body, "duplicateMode"),
+                    ["gender"] = Str(body, "gender"), ["has_model"] = body["model"] is not null, ["generate_count"] = count, ["cost_cent"] = count * 50,
+                    ["items"] = items, ["fingerprint"] = Fingerprint(body.ToJsonString() + items.ToJsonString()),
+                });
             })));
         api.MapPost("/styles/{id}/imports", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (caller, _) =>
         {

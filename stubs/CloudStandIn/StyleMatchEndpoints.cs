@@ -38,7 +38,7 @@ internal static class StyleMatchEndpoints
             {
                 var id = S(garment, "garment_id");
                 var colors = (await ReadAsync(request, $"api/v3/garments/{id}/attributes"))?["attributes"]?["colors"]?.AsArray() ?? [];
-                products.Add(new JsonObject { ["garment_id"] = id, ["name"] = S(garment, "name"), ["colors"] = Texts(colors.Select(c => S(c, "name"))) });
+                products.Add(new JsonObject { ["garment_id"] = id, ["name"] = S(garment, "name"), ["group_id"] = S(garment, "group_id"), ["colors"] = Texts(colors.Select(c => S(c, "name"))) });
             }
             if (body["maxProducts"]?.GetValue<int>() is int max and > 0) products = products.Take(max).ToList();
             var styleText = S(style, "name") + S(style, "summary");
@@ -60,6 +60,8 @@ internal static class StyleMatchEndpoints
                     run = new JsonObject
                     {
                         ["batch_id"] = Guid.NewGuid().ToString("N"), ["style_id"] = styleId, ["status"] = "RUNNING", ["_owner"] = owner,
+                        // The garment group the report is applied to: the one most of its products are in.
+                        ["group_id"] = products.GroupBy(p => S(p, "group_id")).MaxBy(g => g.Count())?.Key,
                         ["_pool"] = pool, ["threshold"] = body["threshold"]?.DeepClone(), ["created_at"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
                         ["total_price_cent"] = products.Sum(p => p["price_cent"]!.GetValue<int>()),
                         ["items"] = Arr(products.Select(p => new JsonObject

@@ -346,13 +346,14 @@ public sealed partial class StyleLibraryPage
         // accessories below.
         if (style.LinkedItems.Count > 0)
             original.Children.Add(Text("已复用：" + string.Join("、", style.LinkedItems.Select(i => i.Name))));
+        AddGeneratedOutfits(original, style, version, ct);
         _detailResults = new StackPanel { Spacing = 16 };
         _detailGrid.Children.Add(original);
         _detailGrid.Children.Add(_detailResults);
         DetailContent.Children.Add(_detailGrid);
         ArrangeDetail();
         if (photo is null)
-            _detailResults.Children.Add(Text("还没有照片。点击“编辑风格”添加穿搭参考图。"));
+            _detailResults.Children.Add(Text("还没有照片。点击“更多 → 编辑参考照片”添加穿搭参考图。"));
         else
         {
             ShowAnalysisProgress(style);

@@ -67,18 +67,19 @@ public sealed partial class StyleLibraryPage : Page
             panel.Children.Add(legacy);
             if (ids.Length == 0) panel.Children.Add(StyleLibraryPage.Text("暂无新批量搭配记录。旧流程记录仍可从下方查看。", 13));
             Microsoft.UI.Xaml.Controls.ContentDialog select = MatchConfirmation($"批量搭配记录 · {style.Name}", panel, "查看所选批次");
-            // The primary button closes; the secondary one opens the selected batch and is
-            // disabled when there are no ids.
-            select.PrimaryButtonText = "关闭"; select.IsSecondaryButtonEnabled = ids.Length != 0;
+            // The primary button closes; the secondary one opens the selected batch, or starts
+            // the first one when there are no ids.
+            select.PrimaryButtonText = "关闭"; if (ids.Length == 0) select.SecondaryButtonText = "新建批量搭配";
             // Hiding the dialog from the legacy button returns a result other than Secondary, so
             // the method exits and the finally block shows the legacy records.
             legacy.Click += (_, _) => { legacyHistory = true; select.Hide(); };
             if (await select.ShowAsync() != ContentDialogResult.Secondary)
                 return;
             CheckSession();
+            // Without a batch the finally block starts one with the style applied to a group.
             if (combo.SelectedItem is not ComboBoxItem { Tag: string chosen }
                 || string.IsNullOrWhiteSpace(chosen))
-                return;
+            { restoreOriginalStyling = ids.Length == 0; return; }
             var continuation = journal.FirstOrDefault(x => x.BatchId == chosen);
             var setupVersion = StylingBatchReview.Number(
                 scoped.FirstOrDefault(x => BatchText(x, "batch_id") == chosen), "workflow_version");

@@ -242,6 +242,10 @@ public sealed partial class StyleLibraryPage : Page
                 // open.
                 if (picker.Items.Count > 0) picker.SelectedIndex = 0;
                 var pollingTask = LivePollingAsync();
+                // The apply button keeps the report shown with its filter (ReportDetails_Click); the
+                // filtered colours are applied once the dialog has closed, below.
+                reportDialog.SecondaryButtonClick += ReportDetails_Click;
+#if false // a rebuild of the report, which the refresh button (刷新原批次) already does
                 reportDialog.SecondaryButtonClick += (dialog, args) =>
                 {
                     dialog.Hide();
@@ -275,6 +279,7 @@ public sealed partial class StyleLibraryPage : Page
                     // close handling. The rebuild task runs on its own and is not awaited.
                     args.Cancel = true;
                 };
+#endif
                 try
                 {
                     await reportDialog.ShowAsync();

@@ -1,6 +1,8 @@
 using System.Text.Json;
 using AIVideoStudio.Core.Services;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
 
 namespace AIVideoStudio.App.Pages;
 
@@ -26,5 +28,27 @@ public sealed partial class StyleLibraryPage : Page
         var stored = await (_client ?? throw new InvalidOperationException("风格库尚未加载。")).GetStyleAsync(style.StyleId, ct);
         CheckSession();
         return stored.StyleId;
+    }
+
+    // The products of a match dry run, ticked into the quote (AnalyzeStyleMatches).
+    private sealed partial class QuoteDialogScope
+    {
+        // One product: its cover, name and price; ticking it counts it in the quote.
+        internal Border Card(JsonElement row)
+        {
+            var id = BatchText(row, "garment_id");
+            var check = new CheckBox { Content = BatchText(row, "name") };
+            var cover = new Image { Height = 160, Stretch = Stretch.Uniform };
+            var placeholder = Text("正在加载商品图片…", 11);
+            var counts = Text(MatchFlag(row, "cached") ? "已有结果 · 免费读取" : $"¥{BatchNumber(row, "price_cent") / 100m:0.00}", 11);
+            var card = new Border { Child = new StackPanel { Spacing = 4, Children = { new Grid { Children = { cover, placeholder } }, check, counts } },
+                Padding = new Thickness(8), CornerRadius = new CornerRadius(10), BorderThickness = new Thickness(1) };
+            UpdateBatchCardBrushes(card, check);
+            check.Checked += (_, _) => SelectBatchCard(id, card, check);
+            check.Unchecked += (_, _) => DeselectBatchCard(id, card, check);
+            checks.Add(check);
+            coverStarts.Add(() => LoadBatchCardCoverAsync(row, cover, placeholder, counts));
+            return card;
+        }
     }
 }
