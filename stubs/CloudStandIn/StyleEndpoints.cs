@@ -464,6 +464,11 @@ internal static class StyleEndpoints
             return StyleResult(style);
         }));
         api.MapGet("/styles/{id}/grooming", (HttpRequest request, string id) => WithStyle(request, id, (_, style) => Image(Str(style["grooming"], "sha256"))));
+        api.MapDelete("/styles/{id}/grooming", (HttpRequest request, string id) => WithStyle(request, id, (_, style) =>
+        {
+            style["grooming"] = null;
+            return StyleResult(style);
+        }));
 
         // Accessories
 

@@ -355,8 +355,11 @@ public sealed partial class StyleLibraryPage : Page
                 extract.IsEnabled = true;
             }
         }
-        internal void OnDeleteClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b)
+        internal async void OnDeleteClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b)
         {
+            // The cloud copy goes first; otherwise the next sync would bring the local one back.
+            try { await openScope.client.DeleteGroomingAsync(openScope.style.StyleId, ct); }
+            catch (Exception exception) { status.Text = "删除云端固定妆发失败：" + exception.Message; return; }
             AIVideoStudio.App.Platform.StyleMakeupStore.Remove(openScope.style.StyleId);
             preview.Source = null;
             previewPath = null;

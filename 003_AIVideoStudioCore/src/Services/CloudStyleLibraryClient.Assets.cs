@@ -90,6 +90,10 @@ public partial class CloudStyleLibraryClient
         UploadAsync<StyleLibraryStyle>(HttpMethod.Put, $"styles/{Id(styleId)}/grooming",
             new { photoId, sourceSha256, description }, [("image", boardPath)], cancellationToken);
 
+    /// <summary>Takes the style's grooming board off the style, so no client syncs it back.</summary>
+    public Task<StyleLibraryStyle> DeleteGroomingAsync(string styleId, CancellationToken cancellationToken) =>
+        SendAsync<StyleLibraryStyle>(HttpMethod.Delete, $"styles/{Id(styleId)}/grooming", null, cancellationToken);
+
     public Task<string> GroomingBoardAsync(string styleId, StyleGrooming grooming, bool thumbnail, CancellationToken cancellationToken) =>
         DownloadAsync($"styles/{Id(styleId)}/grooming{Query(thumbnail)}",
             CacheName("grooming", grooming.Sha256, styleId + "/grooming", thumbnail, grooming.Mime), cancellationToken);
