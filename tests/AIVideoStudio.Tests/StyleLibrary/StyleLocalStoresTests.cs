@@ -23,7 +23,7 @@ public class StyleLocalStoresTests
     }
 
     [Fact]
-    public async Task AMakeupBoardIsSavedUploadedToTheStyleAndSyncedBackAfterRemoval()
+    public async Task AMakeupBoardIsSavedUploadedToTheStyleSyncedBackAfterRemovalAndGoneOnceDeleted()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
         var token = (await Account.AccountTests.RegisterAsync(standIn, "owner@example.com")).Token;
@@ -46,6 +46,11 @@ public class StyleLocalStoresTests
         Assert.Equal(("soft coral lips", photo.PhotoId), (synced!.Description, synced.PhotoId));
         Assert.Equal(saved.Sha256, synced.Sha256, ignoreCase: true);
         Assert.Equal(synced, StyleMakeupStore.Get(style.StyleId));
+
+        // The fixed-makeup dialog's delete takes it off the style in the cloud too, so no sync brings it back.
+        await client.DeleteGroomingAsync(style.StyleId, default);
+        StyleMakeupStore.Remove(style.StyleId);
+        Assert.Null(await StyleMakeupStore.SyncAsync(client, await client.GetAsync(style.StyleId, default), null, default));
     }
 
     private static string Face()
