@@ -238,7 +238,7 @@ internal static class StyleEndpoints
             if (body["revision"] is { } revision && revision.GetValue<long>() != style["revision"]!.GetValue<long>())
                 return Error(409, "风格已在别处修改，请刷新后重试。");
             if (Str(body, "name") is { } name) style["name"] = name;
-            if (Str(body, "summary") is { } summary) style["summary"] = style["baseSummary"] = summary;
+            if (Str(body, "summary") is { } summary) (style["summary"], style["baseSummary"]) = (summary, summary);
             foreach (var change in Array(body, "photoChanges").Select(c => c!.AsObject()))
                 if (Photo(style, Str(change, "photoId")) is { } photo)
                 {
@@ -251,6 +251,9 @@ internal static class StyleEndpoints
         }));
         api.MapPut("/styles/{id}", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>
         {
+            // While a job still works on the style, its settings stay as the job read them.
+            if (state.Jobs.Values.Any(j => Str(j, "styleId") == id && Str(j, "status") is "QUEUED" or "RUNNING"))
+                return Error(409, "风格正在分析，请稍后再改。");
             foreach (var key in new[] { "name", "description", "profileJson", "style", "styleSubcategory", "outfitCount", "uncertainTolerance", "mode",
                 "preferNanoBanana", "nanoPreferred", "nanoApproved", "globalReferences", "descriptionMode", "styleSpecificity",
                 "garmentExpression", "showSummary", "showPoolOnCard", "cardPreviewPhotoId", "excluded", "textExcluded", "photoOrder",
@@ -465,6 +468,11 @@ internal static class StyleEndpoints
             return StyleResult(style);
         }));
         api.MapGet("/styles/{id}/grooming", (HttpRequest request, string id) => WithStyle(request, id, (_, style) => Image(Str(style["grooming"], "sha256"))));
+        api.MapDelete("/styles/{id}/grooming", (HttpRequest request, string id) => WithStyle(request, id, (_, style) =>
+        {
+            style["grooming"] = null;
+            return StyleResult(style);
+        }));
 
         // Accessories
 
@@ -479,6 +487,8 @@ internal static class StyleEndpoints
                 ["thumbnailUrl"] = $"items/{id}/image?thumbnail=true", ["_owner"] = caller.Id,
             };
             state.Items[id] = item;
+            // An accessory uploaded or imported for a style is one of the style's own.
+            if (style is not null) Array(style, "_linked").Add(id);
             return item;
         }
 
@@ -681,6 +691,8 @@ internal static class StyleEndpoints
             if (photoIds.Length == 0 || photoIds.Any(p => Photo(style, p) is null)) return Error(400, "请选择风格的照片。");
             var depth = body["depthVersion"]!.GetValue<int>();
             var price = AnalysisPrice(style, depth, photoIds, body["forceRefresh"]?.GetValue<bool>() == true);
+            // A request paid at the price it was quoted (a forced refresh included) is taken at that price.
+            if (PaidOrder("analysis", id, key)?["amountCent"]?.GetValue<int>() is { } paid && paid == body["expectedPriceCent"]?.GetValue<int>()) price = paid;
             if (body["expectedPriceCent"]?.GetValue<int>() != price) return Error(409, $"费用已变为 {price} 分，请重新确认。");
             if (price > 0)
             {
@@ -978,13 +990,33 @@ internal static class StyleEndpoints
             item["status"] = "running";
             return Results.NoContent();
         }));
-        api.MapPost("/styles/{id}/batch-previews", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, _) =>
-            // The products of a garment group are the garment library's; without them nothing is to generate.
-            Results.Json(new JsonObject
+        // Each colour of the group's products in the caller's garment library; a colour that already has a
+        // look of this style (made from an earlier client batch's record) is skipped unless asked again.
+        api.MapPost("/styles/{id}/batch-previews", (HttpRequest request, string id, JsonObject body) => GarmentEndpoints.With(request, library =>
+            WithStyle(request, id, (_, _) =>
             {
-                ["style_id"] = id, ["group_id"] = Str(body, "groupId"), ["duplicate_mode"] = Str(body, "duplicateMode"),
-                ["gender"] = Str(body, "gender"), ["has_model"] = body["model"] is not null, ["generate_count"] = 0, ["items"] = new JsonArray(),
-                ["fingerprint"] = Fingerprint(body.ToJsonString()),
+                var items = new JsonArray();
+                foreach (var product in library.Garments.Where(p => Str(p, "group_id") == Str(body, "groupId")))
+                    foreach (var (color, sources) in CatalogEndpoints.Colors(library, Str(product, "garment_id")!))
+                    {
+                        var garment = Str(product, "garment_id");
+                        var made = state.Imports.Values.Any(i => Str(i, "style_id") == id && Str(i, "garment_id") == garment && Str(i, "color") == color
+                            && library.Records.Any(r => Str(r, "kind") == "LOOK" && Str(r, "style_id") == Str(i, "record_id")));
+                        items.Add(new JsonObject
+                        {
+                            ["item_id"] = garment + ":" + color, ["garment_id"] = garment, ["name"] = Str(product, "name"), ["color"] = color,
+                            ["source_ids"] = new JsonArray(sources.Select(source => (JsonNode)source).ToArray()),
+                            ["reason"] = product["archived"]?.GetValue<bool>() == true ? "ARCHIVED" : sources.Length == 0 ? "MISSING_DATA"
+                                : made && Str(body, "duplicateMode") != "REGENERATE" ? "EXISTING" : "GENERATE",
+                        });
+                    }
+                var count = items.Count(item => Str(item, "reason") == "GENERATE");
+                return Results.Json(new JsonObject
+                {
+                    ["style_id"] = id, ["group_id"] = Str(body, "groupId"), ["duplicate_mode"] = Str(body, "duplicateMode"),
+                    ["gender"] = Str(body, "gender"), ["has_model"] = body["model"] is not null, ["generate_count"] = count, ["cost_cent"] = count * 50,
+                    ["items"] = items, ["fingerprint"] = Fingerprint(body.ToJsonString() + items.ToJsonString()),
+                });
             })));
         api.MapPost("/styles/{id}/imports", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (caller, _) =>
         {

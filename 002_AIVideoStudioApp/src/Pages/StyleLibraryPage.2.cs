@@ -130,6 +130,9 @@ public sealed partial class StyleLibraryPage
                 ErrorBanner.Success("风格已更新", result?.ProductMatchWarning ?? "名称、描述、类型和顺序已保存。");
         };
         actionMenu.Items.Add(editStyle);
+        var editPhotos = new MenuFlyoutItem { Text = "编辑参考照片", Icon = new SymbolIcon(Symbol.Camera) };
+        editPhotos.Click += async (_, _) => await Create(_selected);
+        actionMenu.Items.Add(editPhotos);
         // The visibility and cover entry appears only for a signed-in cloud admin. This is checked
         // once per render.
         if (CloudAdmin.IsSignedInAsAdmin(Services.Settings))
@@ -343,13 +346,14 @@ public sealed partial class StyleLibraryPage
         // accessories below.
         if (style.LinkedItems.Count > 0)
             original.Children.Add(Text("已复用：" + string.Join("、", style.LinkedItems.Select(i => i.Name))));
+        AddGeneratedOutfits(original, style, version, ct);
         _detailResults = new StackPanel { Spacing = 16 };
         _detailGrid.Children.Add(original);
         _detailGrid.Children.Add(_detailResults);
         DetailContent.Children.Add(_detailGrid);
         ArrangeDetail();
         if (photo is null)
-            _detailResults.Children.Add(Text("还没有照片。点击“编辑风格”添加穿搭参考图。"));
+            _detailResults.Children.Add(Text("还没有照片。点击“更多 → 编辑参考照片”添加穿搭参考图。"));
         else
         {
             ShowAnalysisProgress(style);
@@ -438,9 +442,9 @@ public sealed partial class StyleLibraryPage
                 results.Children.Add(saveSelected);
                 results.Children.Add(Text("保存已有提取结果不额外收费，可在其他风格中复用。", 12));
             }
-            // The large original is loaded by CardPreviewPhotoId, not by the main photo chosen
-            // above, so the two can show different pictures.
-            detailTasks.Add(LoadDetailImage(_detailOriginal, () => Client.OriginalPathAsync(_selected.StyleId, _selected.CardUploadedAt, null, _selected.CardPreviewPhotoId, ct), version, ct));
+            // The large original is the card's preview photo when one is set, else the main photo
+            // chosen above.
+            detailTasks.Add(LoadDetailImage(_detailOriginal, () => Client.OriginalPathAsync(_selected.StyleId, _selected.CardUploadedAt, null, _selected.CardPreviewPhotoId ?? photo.PhotoId, ct), version, ct));
         }
         // Uploaded accessories are the linked items that have no PhotoId. Duplicates are removed
         // by ItemId using an ordinal comparison, so each item gets one card.
