@@ -201,7 +201,7 @@ public sealed partial class PrintCenterPage
             {
                 // Each thumbnail swaps the large image to that view at 900 px, and the page does
                 // not re-render.
-                LoadImage(image, S(view, "file_id"), 900);
+                _ = LoadThumbAsync(S(view, "file_id"), image, 900);
                 return Task.CompletedTask;
             }, false);
             button.Content = Stack([Photo(S(view, "file_id"), 58),

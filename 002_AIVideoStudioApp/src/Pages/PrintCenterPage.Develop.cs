@@ -87,14 +87,6 @@ public sealed partial class PrintCenterPage
 
     static string Catalog(JsonElement blank) => S(P(blank), "target_scope") switch { "LOWER" => "下装", "FULL_BODY" => "连身服装", "SET" => "套装", _ => "上装" };
 
-    // Keeps a copy of each downloaded print image under the data folder.
-    static void CachePrintImage(string id, string path)
-    {
-        var folder = Path.Combine(AIVideoStudio.Core.Services.AppPaths.RootDirectory, "print-cache");
-        Directory.CreateDirectory(folder);
-        File.Copy(path, Path.Combine(folder, id + ".png"), true);
-    }
-
     Task ArchiveBlank() => ChangeBlank(S(_blank, "status") == "active" ? "/archive" : "/restore", HttpMethod.Post);
 
     async Task DeleteBlank()

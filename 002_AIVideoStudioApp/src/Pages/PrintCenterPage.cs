@@ -98,7 +98,9 @@ public sealed partial class PrintCenterPage : Page
  /// With no decodeWidth given, it is twice the height, clamped to 160–640. For example, a height of
  /// 200 gives 400, and an infinite height is treated as 200.
  /// </summary>
- Image Photo(string id,double height=200,int? decodeWidth=null){var image=new Image{Height=height,Stretch=Stretch.Uniform,HorizontalAlignment=HorizontalAlignment.Stretch};if(id.Length>0)_=LoadImage(image,id,decodeWidth??Math.Clamp((int)Math.Ceiling((double.IsFinite(height)?height:200)*2),160,640));return image;}
+ Image Photo(string id,double height=200,int? decodeWidth=null){var image=new Image{Height=height,Stretch=Stretch.Uniform,HorizontalAlignment=HorizontalAlignment.Stretch};if(id.Length>0)_=LoadThumbAsync(id,image,decodeWidth??Math.Clamp((int)Math.Ceiling((double.IsFinite(height)?height:200)*2),160,640));return image;}
+ // A second copy of the image loader; LoadThumbAsync (PrintCenterPage.12.xaml.cs) is the one that is built.
+#if false
  /// <summary>
  /// Loads are capped at four at a time by _imageLoads. An id already in _images is reused. The
  /// download is kept only when the returned checksum equals the id, compared case-insensitively.
@@ -107,6 +109,7 @@ public sealed partial class PrintCenterPage : Page
  /// </summary>
  async Task LoadImage(Image image,string id,int decodeWidth=480)
  {try{await _imageLoads.WaitAsync();try{if(_images.TryGetValue(id,out var cached)){image.Source=cached;return;}var client=new CloudFileClient(Services.HttpClient,Endpoint,Token);var temp=Path.Combine(Path.GetTempPath(),"avideo-print-"+Convert.ToHexString(Guid.NewGuid().ToByteArray())+".png");var checksum=await client.DownloadPublicFileAsync(id,temp,CancellationToken.None);if(!string.Equals(checksum,id,StringComparison.OrdinalIgnoreCase))return;CachePrintImage(id,temp);using var data=File.OpenRead(temp);using var stream=data.AsRandomAccessStream();var source=new BitmapImage{DecodePixelWidth=decodeWidth};await source.SetSourceAsync(stream);if(image.XamlRoot!=null){image.Source=source;_images[id]=source;}}finally{_imageLoads.Release();}}catch{}}
+#endif
  static string FirstFile(JsonElement blank)=>S(A(P(blank),"variants").FirstOrDefault().TryField("front"),"file_id");
  void Blanks()
  {
