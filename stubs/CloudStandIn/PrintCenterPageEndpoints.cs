@@ -1,9 +1,12 @@
 // Stand-in for the print center routes its page calls beyond calibration and packages: blanks saved by
 // the batch import, archived, restored or deleted; styles moved to the recycle bin and exported to the
-// catalog; the account's brands; the quote; the reference analysis (built from the reference photo's
-// colours); blank recommendations and the L-size pre-calibration (from the blanks and photos themselves);
-// and generation jobs, kept until polled, whose result is a transparent print at the requested size
-// added to the design library. Analyses and jobs are charged to the account's balance.
+// catalog (a product of the caller's garment library, made through this host's garment routes); the
+// account's brands; the quote; the reference analysis (built from the reference photo's colours); blank
+// recommendations, the L-size pre-calibration, the artwork banks, AI detection and the cut-out mask (from
+// the blanks, photos and anchors themselves); and generation jobs, kept until polled, whose result is a
+// print of the reference's palette at the requested size added to the design library. Analyses,
+// detections, cut-outs and jobs are charged to the account's balance.
+using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
 using SkiaSharp;
 using static CloudStandIn.AccountEndpoints;
@@ -14,6 +17,7 @@ namespace CloudStandIn;
 internal static partial class PrintEndpoints
 {
     private const int PriceCent = 200, AnalysisCent = 20;
+    private static readonly HttpClient Http = new();
 
     private static void MapPrintCenterPage(WebApplication app, RouteGroupBuilder print, PrintCenter center)
     {
@@ -49,13 +53,33 @@ internal static partial class PrintEndpoints
                 style.Row["status"] = status; style.Row["updated_at"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 return Results.Json(style.Row);
             }));
-        print.MapPost("/styles/{id}/catalog-export", (HttpRequest request, string id, JsonObject body) => Signed(request, who =>
+        // The export makes the style a product of the caller's garment library, through this host's own garment
+        // routes, with its previews as the product's photos.
+        print.MapPost("/styles/{id}/catalog-export", async (HttpRequest request, string id, JsonObject body) =>
         {
-            if (Own(center.Styles, id, who.Account) is not { } style) return Fail(404, "没有这个款式。");
-            if (style.Row["status"]?.ToString() != "confirmed") return Fail(409, "请先确认款式。");
-            var name = body["name"]?.ToString() is { Length: > 0 } given ? given : style.Row["payload"]?["name"]?.ToString() ?? "";
-            return Results.Json(new { style_id = id, name, group_id = body["group_id"]?.DeepClone() });
-        }));
+            JsonObject? payload = null;
+            var photos = new List<(byte[] Bytes, string Name)>();
+            var refused = Signed(request, who =>
+            {
+                if (Own(center.Styles, id, who.Account) is not { } style) return Fail(404, "没有这个款式。");
+                if (style.Row["status"]?.ToString() != "confirmed") return Fail(409, "请先确认款式。");
+                payload = style.Row["payload"]!.AsObject();
+                photos.AddRange((payload["previews"] as JsonArray ?? []).Select(preview => center.Files[preview!["file_id"]!.ToString()]).Select(file => (file.Bytes, file.Name)));
+                return Results.Ok();
+            });
+            if (payload is null) return refused;
+            var name = body["name"]?.ToString() is { Length: > 0 } given ? given : payload["name"]?.ToString() ?? "";
+            using var made = await Garments(request, "api/v3/garments", JsonContent.Create(new { name, group_id = body["group_id"]?.ToString(), target_scope = payload["blank_snapshot"]?["target_scope"]?.ToString() }));
+            var product = JsonNode.Parse(await made.Content.ReadAsStringAsync())!.AsObject();
+            if (!made.IsSuccessStatusCode) return Fail((int)made.StatusCode, product["message"]?.ToString() ?? "");
+            foreach (var (bytes, file) in photos)
+            {
+                using var form = new MultipartFormDataContent { { new StringContent("{\"asset_type\":\"PRODUCT_SOURCE\"}"), "request" }, { new ByteArrayContent(bytes) { Headers = { ContentType = new("image/png") } }, "file", file } };
+                (await Garments(request, $"api/v3/garments/{product["garment_id"]}/assets", form)).Dispose();
+            }
+            product["style_id"] = id;
+            return Results.Json(product);
+        });
 
         print.MapGet("/brands", (HttpRequest request) => Signed(request, who => Results.Json(new { items = Rows(brands, who.Account) })));
         print.MapPost("/brands", (HttpRequest request, JsonObject body) => Signed(request, who =>
@@ -114,6 +138,56 @@ internal static partial class PrintEndpoints
             });
         }));
 
+        // The account's artwork banks: one per blank, holding its photos, with the detection profile of its garment scope.
+        print.MapGet("/ai/artwork-banks", (HttpRequest request) => Signed(request, who => Results.Json(new
+        {
+            presets = Rows(center.Blanks, who.Account).Select(blank => new
+            {
+                id = blank["id"]!.ToString(), name = blank["payload"]?["name"]?.ToString() ?? "",
+                profileId = blank["payload"]?["target_scope"]?.ToString() is { Length: > 0 } scope ? scope : "UPPER",
+                fileIds = (blank["payload"]?["variants"] as JsonArray ?? []).SelectMany(variant => new[] { variant?["front"]?["file_id"], variant?["back"]?["file_id"] }).OfType<JsonNode>().Select(file => file.ToString()),
+            }),
+        })));
+        print.MapGet("/ai/profiles/{id}", (HttpRequest request, string id) => Signed(request, _ => Results.Json(new { id, settings = Profile(id) })));
+        // AI detection on a photo: the garment's box as the pre-calibration finds it, the chest ruler a quarter down
+        // across it, the length ruler down its middle, and the printable box where the profile puts it in the garment.
+        print.MapPost("/calibration/detect", (HttpRequest request, JsonObject body) => Signed(request, who =>
+        {
+            using var photo = center.Files.TryGetValue(body["file_id"]?.ToString() ?? "", out var file) && file.Owner == who.Account ? SKBitmap.Decode(file.Bytes) : null;
+            if (photo is null) return Fail(400, "底图无法读取。");
+            if (Deduct(ledger, who, AnalysisCent) is { } refused) return refused;
+            var (left, top, right, bottom) = GarmentBox(photo);
+            var profile = Profile(body["profile_id"]?.ToString() ?? "UPPER");
+            double width = right - left, height = bottom - top, inset = (double)profile["side_inset"]!, chest = top + height / 4, middle = (left + right) / 2.0;
+            return Results.Json(new
+            {
+                calibrated_image = new { width = photo.Width, height = photo.Height },
+                candidates = new[]
+                {
+                    new
+                    {
+                        body_box = new double[] { left, top, right, bottom }, center_x = middle, neck_y = top,
+                        printable_box = new[] { left + width * inset, top + height * (double)profile["top"]!, right - width * inset, top + height * (double)profile["bottom"]! },
+                        chest_reference = new { x1 = left, y1 = chest, x2 = right, y2 = chest }, length_reference = new { x1 = middle, y1 = top, x2 = middle, y2 = bottom },
+                    },
+                },
+            });
+        }));
+        // AI cut-out: a mask of the photo's size, opaque over the garment's box that the anchors give (thousandths of the photo).
+        print.MapPost("/photo/segment", (HttpRequest request, JsonObject body) => Signed(request, who =>
+        {
+            var box = (body["box"] as JsonArray ?? []).Select(value => (double?)value ?? 0).ToArray();
+            int width = (int?)body["width"] ?? 0, height = (int?)body["height"] ?? 0;
+            if (box.Length != 4 || width < 1 || height < 1) return Fail(400, "抠图范围无效。");
+            if (Deduct(ledger, who, AnalysisCent) is { } refused) return refused;
+            using var mask = new SKBitmap(width, height);
+            mask.Erase(SKColors.Transparent);
+            using (var canvas = new SKCanvas(mask))
+            using (var paint = new SKPaint { Color = SKColors.White })
+                canvas.DrawRect(new SKRect((float)(box[0] * width / 1000), (float)(box[1] * height / 1000), (float)(box[2] * width / 1000), (float)(box[3] * height / 1000)), paint);
+            return Results.Json(new { mask_png_base64 = Convert.ToBase64String(Png(mask)) });
+        }));
+
         // L-size pre-calibration: the garment is the box of pixels unlike the photo's corner; neck at its top,
         // chest line a quarter down across it, length line down its middle (0-1000 per axis).
         print.MapPost("/calibration/analyze", (HttpRequest request, JsonObject body) => Signed(request, who =>
@@ -128,16 +202,7 @@ internal static partial class PrintEndpoints
                     var fileId = image["fileId"]?.ToString() ?? "";
                     using var photo = center.Files.TryGetValue(fileId, out var file) && file.Owner == who.Account ? SKBitmap.Decode(file.Bytes) : null;
                     if (photo is null) return (object)new { fileId, imageIndex = index + 1, ok = false, error = "底图无法读取" };
-                    var background = photo.GetPixel(0, 0);
-                    int left = photo.Width, top = photo.Height, right = 0, bottom = 0;
-                    for (var y = 0; y < photo.Height; y++)
-                        for (var x = 0; x < photo.Width; x++)
-                        {
-                            var pixel = photo.GetPixel(x, y);
-                            if (Math.Abs(pixel.Red - background.Red) + Math.Abs(pixel.Green - background.Green) + Math.Abs(pixel.Blue - background.Blue) < 48) continue;
-                            left = Math.Min(left, x); right = Math.Max(right, x); top = Math.Min(top, y); bottom = Math.Max(bottom, y);
-                        }
-                    if (right <= left || bottom <= top) (left, top, right, bottom) = (0, 0, photo.Width - 1, photo.Height - 1);
+                    var (left, top, right, bottom) = GarmentBox(photo);
                     double X(int x) => Math.Round(x * 1000.0 / photo.Width);
                     double Y(int y) => Math.Round(y * 1000.0 / photo.Height);
                     var chest = top + (bottom - top) / 4;
@@ -166,14 +231,29 @@ internal static partial class PrintEndpoints
             return Deduct(ledger, who, PriceCent * count) is { } refused ? refused : Results.Json(new { items = Enumerable.Range(0, count).Select(_ => NewJob(who, body)).ToArray() });
         }));
         print.MapGet("/jobs", (HttpRequest request) => Signed(request, who => Results.Json(new { items = Enumerable.Reverse(Rows(jobs, who.Account)) })));
-        // A job finishes when it is polled: the print is a transparent PNG of the requested size, stored as a design.
+        // A job finishes when it is polled: the print, a transparent PNG of the requested size with bands of the first
+        // reference's palette across its middle, is stored as a design; a job whose reference can't be read fails.
         print.MapGet("/jobs/{id}", (HttpRequest request, string id) => Signed(request, who =>
         {
             if (Own(jobs, id, who.Account) is not { } job) return Fail(404, "没有这个任务。");
             if (job.Row["status"]?.ToString() != "running") return Results.Json(job.Row);
             var size = (job.Row["request"]?["size"]?.ToString() ?? "1024x1024").Split('x').Select(int.Parse).ToArray();
+            using var reference = center.Files.TryGetValue((job.Row["request"]?["references"] as JsonArray)?.FirstOrDefault()?.ToString() ?? "", out var file)
+                && file.Owner == who.Account ? SKBitmap.Decode(file.Bytes) : null;
+            if (reference is null || Palette(reference) is not { Length: > 0 } palette)
+            {
+                job.Row["status"] = "failed"; job.Row["error"] = "参考图无法读取。";
+                return Results.Json(job.Row);
+            }
             using var art = new SKBitmap(size[0], size[1]);
             art.Erase(SKColors.Transparent);
+            using (var canvas = new SKCanvas(art))
+            using (var paint = new SKPaint())
+                for (var i = 0; i < palette.Length; i++)
+                {
+                    paint.Color = SKColor.Parse(palette[i]);
+                    canvas.DrawRect(SKRect.Create(size[0] / 8f, size[1] / 8f + size[1] * .75f * i / palette.Length, size[0] * .75f, size[1] * .75f / palette.Length), paint);
+                }
             var fileId = center.NextId("file");
             center.Files[fileId] = (who.Account, Png(art), id + ".png");
             var designId = center.NextId("design");
@@ -189,6 +269,35 @@ internal static partial class PrintEndpoints
         ["id"] = id, ["name"] = body["name"]?.DeepClone(), ["logo_file_id"] = body["logo_id"]?.DeepClone(), ["brand_text"] = body["brand_text"]?.DeepClone(),
         ["deformation_style"] = body["deformation_style"]?.DeepClone(), ["deformation_strength"] = body["deformation_strength"]?.DeepClone(), ["is_default"] = body["is_default"]?.DeepClone(),
     };
+
+    /// <summary>A detection profile: where a garment scope's printable box sits in the garment's box, in fractions of it.</summary>
+    private static JsonObject Profile(string scope) => new()
+    {
+        ["target_scope"] = scope, ["side_inset"] = .22, ["top"] = scope == "LOWER" ? .05 : .12, ["bottom"] = scope == "LOWER" ? .45 : .7,
+    };
+
+    /// <summary>The garment on a photo: the box of pixels unlike the photo's corner (edges included), else the whole photo.</summary>
+    private static (int Left, int Top, int Right, int Bottom) GarmentBox(SKBitmap photo)
+    {
+        var background = photo.GetPixel(0, 0);
+        int left = photo.Width, top = photo.Height, right = 0, bottom = 0;
+        for (var y = 0; y < photo.Height; y++)
+            for (var x = 0; x < photo.Width; x++)
+            {
+                var pixel = photo.GetPixel(x, y);
+                if (Math.Abs(pixel.Red - background.Red) + Math.Abs(pixel.Green - background.Green) + Math.Abs(pixel.Blue - background.Blue) < 48) continue;
+                left = Math.Min(left, x); right = Math.Max(right, x); top = Math.Min(top, y); bottom = Math.Max(bottom, y);
+            }
+        return right <= left || bottom <= top ? (0, 0, photo.Width - 1, photo.Height - 1) : (left, top, right, bottom);
+    }
+
+    /// <summary>A request to this host's own garment library, made as the caller.</summary>
+    private static async Task<HttpResponseMessage> Garments(HttpRequest request, string path, HttpContent content)
+    {
+        using var call = new HttpRequestMessage(HttpMethod.Post, $"{request.Scheme}://{request.Host}/{path}") { Content = content };
+        call.Headers.Authorization = AuthenticationHeaderValue.Parse(request.Headers.Authorization.ToString());
+        return await Http.SendAsync(call);
+    }
 
     /// <summary>The photo's distinct colours, coarsely quantised, most frequent first (at most six).</summary>
     private static string[] Palette(SKBitmap photo)

@@ -1,5 +1,6 @@
 // Stand-in for the print center's cloud service (api/print): uploaded files and their thumbnails,
-// L-size blanks and developed styles kept as sent (with revisions and states), the design library
+// L-size blanks and developed styles kept as sent (with revisions and states; a style gets a preview of
+// each colour's photo with its prints placed by that colour's calibration), the design library
 // with its recycle bin, the capability flags, and a style's production package — a ZIP made from
 // the style itself: each face's print as a PNG at 300 DPI for its width in cm, and parameters.json
 // with the placement, where it lands on every colour's calibrated photo, and how far the artwork
@@ -139,6 +140,10 @@ internal static partial class PrintEndpoints
                     ["faces"] = faces, ["blank_snapshot"] = blank.Row["payload"]!.DeepClone(),
                 },
             };
+            var payload = row["payload"]!.AsObject();
+            payload["design_snapshot"] = (faces["front"] ?? faces.FirstOrDefault().Value)?["design_snapshot"]?.DeepClone();
+            try { payload["previews"] = Previews(center, owner, payload); }
+            catch (InvalidDataException error) { return Fail(400, error.Message); }
             center.Styles[id] = new Stored(owner, row);
             return Results.Json(row);
         }));
@@ -172,40 +177,32 @@ internal static partial class PrintEndpoints
     private static byte[] Package(PrintCenter center, JsonObject style)
     {
         var payload = style["payload"]!.AsObject();
-        var variants = payload["blank_snapshot"]?["variants"] as JsonArray ?? [];
         var faces = new JsonArray();
         using var zip = new MemoryStream();
         using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
         {
             foreach (var (side, face) in payload["faces"]!.AsObject())
             {
-                var fileId = face!["design_snapshot"]!["file_id"]!.ToString();
-                using var art = SKBitmap.Decode(center.Files[fileId].Bytes) ?? throw new InvalidDataException("印花原稿无法解码。");
-                var opaque = OpaqueBounds(art);
-                var widthCm = (double)face["width_cm"]!;
+                using var opaque = Artwork(center, face!);
+                var widthCm = (double)face!["width_cm"]!;
                 var ratio = (double)opaque.Height / opaque.Width;
                 var width = (int)Math.Round(widthCm / CmPerInch * Dpi);
                 var height = (int)Math.Round(width * ratio);
-                using var cropped = new SKBitmap();
-                art.ExtractSubset(cropped, opaque);
-                using var output = cropped.Resize(new SKImageInfo(width, height), new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear));
+                using var output = opaque.Resize(new SKImageInfo(width, height), new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear));
                 using (var entry = archive.CreateEntry($"{side}.png").Open()) entry.Write(Png(output));
-                var offsetCm = (double)face["offset_cm"]!;
-                var centerCm = (double)face["center_offset_cm"]!;
                 var placements = new JsonArray();
-                foreach (var variant in variants.OfType<JsonObject>().Where(variant => (payload["colors"] as JsonArray ?? []).Any(color => color?.ToString() == variant["color"]?.ToString())))
-                    if (variant[side] is JsonObject zone && (double?)zone["px_per_cm_x"] is > 0 and var pxX && (double?)zone["px_per_cm_y"] is > 0 and var pxY)
+                foreach (var variant in Chosen(payload))
+                    if (Placed(variant, side, face, ratio) is { } placed)
                         placements.Add(new JsonObject
                         {
-                            ["color"] = variant["color"]!.ToString(), ["px_per_cm_x"] = pxX, ["px_per_cm_y"] = pxY,
-                            ["left_px"] = Math.Round((double)zone["center_x"]! + centerCm * pxX - widthCm * pxX / 2, 1),
-                            ["top_px"] = Math.Round((double)zone["neck_y"]! + offsetCm * pxY, 1),
-                            ["width_px"] = Math.Round(widthCm * pxX, 1), ["height_px"] = Math.Round(widthCm * ratio * pxX, 1),
+                            ["color"] = variant["color"]!.ToString(), ["px_per_cm_x"] = (double)variant[side]!["px_per_cm_x"]!, ["px_per_cm_y"] = (double)variant[side]!["px_per_cm_y"]!,
+                            ["left_px"] = Math.Round(placed.Left, 1), ["top_px"] = Math.Round(placed.Top, 1),
+                            ["width_px"] = Math.Round(placed.Width, 1), ["height_px"] = Math.Round(placed.Height, 1),
                         });
                 faces.Add(new JsonObject
                 {
                     ["side"] = side, ["file"] = $"{side}.png", ["design_id"] = face["design_id"]!.ToString(), ["process"] = face["process"]?.DeepClone(),
-                    ["width_cm"] = widthCm, ["height_cm"] = Math.Round(widthCm * ratio, 2), ["offset_cm"] = offsetCm, ["center_offset_cm"] = centerCm,
+                    ["width_cm"] = widthCm, ["height_cm"] = Math.Round(widthCm * ratio, 2), ["offset_cm"] = (double)face["offset_cm"]!, ["center_offset_cm"] = (double)face["center_offset_cm"]!,
                     ["dpi"] = Dpi, ["output_width_px"] = width, ["output_height_px"] = height,
                     ["source_width_px"] = opaque.Width, ["source_height_px"] = opaque.Height,
                     ["scale"] = Math.Round((double)width / opaque.Width, 3), ["upscaled"] = width > opaque.Width, ["placements"] = placements,
@@ -222,6 +219,53 @@ internal static partial class PrintEndpoints
         }
         return zip.ToArray();
     }
+
+    /// <summary>Each chosen colour's photo of each face with the face's print drawn where it lands, kept as print files.</summary>
+    private static JsonArray Previews(PrintCenter center, AccountBook.Account owner, JsonObject payload)
+    {
+        var previews = new JsonArray();
+        foreach (var (side, face) in payload["faces"]!.AsObject())
+        {
+            using var art = Artwork(center, face!);
+            foreach (var variant in Chosen(payload))
+            {
+                if (Placed(variant, side, face!, (double)art.Height / art.Width) is not { } placed
+                    || !center.Files.TryGetValue(variant[side]?["file_id"]?.ToString() ?? "", out var photo) || SKBitmap.Decode(photo.Bytes) is not { } shot) continue;
+                using var preview = new SKBitmap(shot.Width, shot.Height);
+                using (shot)
+                using (var canvas = new SKCanvas(preview))
+                {
+                    canvas.DrawBitmap(shot, 0, 0);
+                    canvas.DrawBitmap(art, SKRect.Create((float)placed.Left, (float)placed.Top, (float)placed.Width, (float)placed.Height));
+                }
+                var id = center.NextId("file");
+                center.Files[id] = (owner, Png(preview), $"{variant["color"]}-{side}.png");
+                previews.Add(new JsonObject { ["color"] = variant["color"]?.DeepClone(), ["side"] = side, ["file_id"] = id });
+            }
+        }
+        return previews;
+    }
+
+    /// <summary>The colour variants of the style's blank that the style is made in.</summary>
+    private static IEnumerable<JsonObject> Chosen(JsonObject payload) =>
+        (payload["blank_snapshot"]?["variants"] as JsonArray ?? []).OfType<JsonObject>()
+            .Where(variant => (payload["colors"] as JsonArray ?? []).Any(color => color?.ToString() == variant["color"]?.ToString()));
+
+    /// <summary>A face's artwork cropped to its opaque pixels.</summary>
+    private static SKBitmap Artwork(PrintCenter center, JsonNode face)
+    {
+        using var art = SKBitmap.Decode(center.Files[face["design_snapshot"]!["file_id"]!.ToString()].Bytes) ?? throw new InvalidDataException("印花原稿无法解码。");
+        using var opaque = new SKBitmap();
+        art.ExtractSubset(opaque, OpaqueBounds(art));
+        return opaque.Copy();
+    }
+
+    /// <summary>Where a face's print lands on a colour's photo, in its pixels, from that colour's calibration; none where the face is not calibrated.</summary>
+    private static (double Left, double Top, double Width, double Height)? Placed(JsonObject variant, string side, JsonNode face, double ratio) =>
+        variant[side] is JsonObject zone && (double?)zone["px_per_cm_x"] is > 0 and var pxX && (double?)zone["px_per_cm_y"] is > 0 and var pxY
+            ? ((double)zone["center_x"]! + (double)face["center_offset_cm"]! * pxX - (double)face["width_cm"]! * pxX / 2,
+                (double)zone["neck_y"]! + (double)face["offset_cm"]! * pxY, (double)face["width_cm"]! * pxX, (double)face["width_cm"]! * ratio * pxX)
+            : null;
 
     private static SKRectI OpaqueBounds(SKBitmap art)
     {

@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Net.Http.Json;
 using System.Text.Json;
 using AIVideoStudio.App.Pages;
@@ -43,8 +44,17 @@ public class PrintWorkspaceTests
         var job = await client.SendAsync("jobs/" + ids[0], HttpMethod.Get, null, CancellationToken.None);
         Assert.Equal("succeeded", job.GetProperty("status").GetString());
         var design = job.GetProperty("result");
-        var art = SKBitmap.Decode(await client.FileAsync(design.GetProperty("payload").GetProperty("file_id").GetString()!, CancellationToken.None));
-        Assert.Equal((512, 256), (art.Width, art.Height));
+        var file = design.GetProperty("payload").GetProperty("file_id").GetString()!;
+        var art = SKBitmap.Decode(await client.FileAsync(file, CancellationToken.None));
+        Assert.Equal((512, 256, new SKColor(0xC0, 0, 0)), (art.Width, art.Height, art.GetPixel(256, 128)));
         Assert.Equal("active", (await client.SendAsync("designs/" + design.GetProperty("id").GetString(), HttpMethod.Get, null, CancellationToken.None)).GetProperty("status").GetString());
+
+        // 使用: the print is placed on a blank and its style packaged for production.
+        var package = await client.ProductionPackageAsync((await PrintCenterTests.StyleAsync(client, file)).GetProperty("id").GetString()!, CancellationToken.None);
+        using var zip = new ZipArchive(new MemoryStream(package));
+        using var copy = new MemoryStream();
+        zip.GetEntry("front.png")!.Open().CopyTo(copy);
+        using var print = SKBitmap.Decode(copy.ToArray());
+        Assert.Equal(new SKColor(0xC0, 0, 0), print.GetPixel(print.Width / 2, print.Height / 2));
     }
 }
