@@ -1,8 +1,9 @@
 // Stand-in for the cloud's buyer-show packs: published photo batches (buyer-show-photo-batches) and
-// template packs (buyer-show-template-packs). A main account publishes a pack's zip as a new version,
-// switches it public or off; a signed-in caller lists and downloads the enabled packs that are public
-// or its own main account's (a private template pack reaches subaccounts only with include_children).
-// Packs are kept in memory for the run.
+// template packs (buyer-show-template-packs). An account publishes a pack's zip as a new version and
+// switches it public or off, a subaccount for its main account (the app decides which subaccount may);
+// a signed-in caller lists and downloads the enabled packs that are public or its own main account's
+// (a private template pack reaches subaccounts only with include_children). Packs are kept in memory
+// for the run.
 using System.IO.Compression;
 using System.Text.Json.Nodes;
 using static CloudStandIn.AccountEndpoints;
@@ -70,7 +71,6 @@ internal static class BuyerShowEndpoints
             return book.Locked(() =>
             {
                 if (book.Principal(request) is not { } who) return Fail(401, "请先登录。");
-                if (who.Sub is not null) return Fail(403, "请用主账号发布。");
                 var id = form["pack_id"].ToString();
                 if (id.Length == 0 || zip.Length == 0) return Fail(400, "缺少 pack_id 或文件。");
                 JsonObject manifest;
@@ -102,7 +102,7 @@ internal static class BuyerShowEndpoints
         app.MapMethods(root + "/{id}", ["PATCH"], (HttpRequest request, string id, Change change) => book.Locked(() =>
         {
             if (book.Principal(request) is not { } who) return Fail(401, "请先登录。");
-            if (packs.FirstOrDefault(p => p.Id == id && p.Owner == who.Account && who.Sub is null) is not { } pack) return Fail(404, "没有这个包。");
+            if (packs.FirstOrDefault(p => p.Id == id && p.Owner == who.Account) is not { } pack) return Fail(404, "没有这个包。");
             pack.Public = change.Public ?? pack.Public;
             pack.Enabled = change.Enabled ?? pack.Enabled;
             return Results.NoContent();

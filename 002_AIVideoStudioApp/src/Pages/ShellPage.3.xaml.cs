@@ -612,6 +612,7 @@ public sealed partial class ShellPage : Page
             "studio" => typeof(StudioPage),
             "ootd-video" => typeof(OotdPage),
             "buyer-show" => typeof(PhotoBatchPage),
+            "buyer-show-templates" => typeof(BuyerShowPage),
             "batch" => typeof(BatchPage),
             "garments" => typeof(GarmentLibraryPage),
             "detail-production" => typeof(DetailProductionPage),
