@@ -5,6 +5,7 @@ using SkiaSharp;
 
 namespace AIVideoStudio.Tests.BuyerShow;
 
+[Collection("BuyerShowTemplates")]
 public sealed class BuyerShowTemplatePackTests : IDisposable
 {
     private static readonly HttpClient Http = new();
