@@ -154,6 +154,7 @@ internal static partial class VideoEndpoints
         app.MapPost(Root + "/narrations", async (HttpRequest request, JsonElement body) =>
         {
             var key = Text(body, "idempotencyKey");
+            if (key.Length > 0) key = Owner(request) + "|" + key;
             if (key.Length > 0 && Narrations.TryGetValue(key, out var done)) return Results.Json(done);
             var text = Text(body, "text");
             var voiceId = Text(body, "voiceId");
