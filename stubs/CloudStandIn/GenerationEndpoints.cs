@@ -1,6 +1,6 @@
 // Stand-in for the cloud's AI generation tasks (api/generation/tasks): each submitted task is taken
-// from the balance (10 a shot as billing quotes a call, 5 more for a photo's finish pass, 500 a LIVE
-// clip; refused when short), kept in memory and finishes when it is first read. An image task gives
+// from the balance (an image 10 as billing quotes a call, 5 more for its finish pass; a video at the
+// video workflow quote's price for its seconds; 500 a LIVE clip; refused when short), kept in memory and finishes when it is first read. An image task gives
 // a blank PNG (and its finished copy) and a video or LIVE task a short blank MP4 (made with ffmpeg),
 // both at the size the request's aspect ratio and resolution give; a request with an aspect ratio or
 // resolution the service doesn't take fails with the reason. A task read gives back the request and
@@ -39,7 +39,13 @@ internal static class GenerationEndpoints
             var request = sent.Deserialize<Request>(Json);
             if (request is null || request.Kind is not ("image" or "video" or "live"))
                 return Results.Json(new { message = "请求无法识别。" }, statusCode: 400);
-            if (BillingEndpoints.Charge(http, request.Kind == "live" ? 500 : BillingEndpoints.PerCallCent + (request.Finish ? 5 : 0)) is { } refused)
+            var price = request.Kind switch
+            {
+                "live" => 500,
+                "video" => VideoEndpoints.VideoCent(request.Seconds),
+                _ => BillingEndpoints.PerCallCent + (request.Finish ? 5 : 0),
+            };
+            if (BillingEndpoints.Charge(http, price) is { } refused)
                 return refused;
             var task = new GenerationTask(Guid.NewGuid().ToString("N"), request, sent, [.. form.Files.Select(file => file.Name + ":" + file.FileName)]);
             Tasks[task.Id] = task;

@@ -440,10 +440,13 @@ internal static partial class VideoEndpoints
         return Results.Json(new { assetId = id, url = FileUrl(id) });
     }
 
+    /// <summary>A video's price: 30 a started second of output.</summary>
+    public static int VideoCent(double seconds) => (int)Math.Ceiling(Math.Max(seconds, 1)) * 30;
+
     private static object Quote(double seconds) => new
     {
         analysisCent = AnalysisCent,
-        videoCent = (int)Math.Ceiling(Math.Max(seconds, 1)) * 30,
+        videoCent = VideoCent(seconds),
         audioCent = AudioCent,
     };
 

@@ -253,6 +253,7 @@ public sealed class JobRunner : IDisposable
             ["mode"] = job.Mode, ["method"] = job.Method, ["templateId"] = job.TemplateId, ["preserveVideoIdentity"] = job.PreserveVideoIdentity.ToString(),
             ["sceneEdit"] = job.SceneEdit is { } edit ? VideoSceneEdit.Injection(edit) : null,
             ["removedAccessories"] = string.Join("、", job.RemovedVideoAccessories.Select(VideoAccessoryRemoval.DisplayName).Concat(job.RemovedVideoAccessoriesCustom)),
+            ["speechAsset"] = job.SpeechAssetToken,
         }
         : new()
         {
@@ -260,9 +261,9 @@ public sealed class JobRunner : IDisposable
             ["framing"] = job.ImageFramingPlan.Count > shot ? job.ImageFramingPlan[shot].ToString() : null,
         };
 
-    /// <summary>The files a job sends beside its pictures: the reference video it sends, the scene's background, the style tone and photo backgrounds.</summary>
+    /// <summary>The files a job sends beside its pictures: the reference video it sends, the applied workflow's speech audio, the scene's background, the style tone and photo backgrounds.</summary>
     private static IEnumerable<(string Part, string Path)> Files(JobRecord job) =>
-        new[] { ("video", job.SendReferenceVideo ? job.VideoPath : null), ("background", job.SceneEdit?.BackgroundImagePath), ("styleTone", job.StyleToneTargetPath) }
+        new[] { ("video", job.SendReferenceVideo ? job.VideoPath : null), ("speech", job.SpeechAssetToken), ("background", job.SceneEdit?.BackgroundImagePath), ("styleTone", job.StyleToneTargetPath) }
             .Concat(job.PhotoBackgroundPaths.Select(path => ("backgrounds", (string?)path)))
             .Where(file => File.Exists(file.Item2)).Select(file => (file.Item1, file.Item2!));
 

@@ -25,7 +25,7 @@ public sealed class VideoBatchRunTests : IDisposable
     public async Task EachPickedUnitIsQueuedAndTheTaskManagerReportsItsVideo()
     {
         await using var standIn = await StandIn.StartAsync();
-        await ViewModels.MainViewModelTests.SignInAsync(standIn, "batch@example.com", 100);
+        await ViewModels.MainViewModelTests.SignInAsync(standIn, "batch@example.com", 1000);
         var composer = new ComposerViewModel(Services.Runner.Enqueue) { VideoCaptureIndex = 2 };
         composer.SetVideoBatch([new PhotoBatchUnit("米白针织套装", [Pictures.Png(_folder, "1.png", SKColors.Beige)]),
             new PhotoBatchUnit("黑色阔腿裤", [Pictures.Png(_folder, "2.png", SKColors.Black)])]);
