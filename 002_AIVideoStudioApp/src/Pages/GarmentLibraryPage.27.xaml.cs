@@ -530,6 +530,7 @@ public sealed partial class GarmentLibraryPage : Page
             styles.Items.Add(row);
         }
 
+        foreach (var group in _productGroups) groupPicker.Items.Add(new ComboBoxItem { Content = Text(group, "name"), Tag = Text(group, "group_id") });
         groupPicker.SelectedItem = groupPicker.Items.OfType<ComboBoxItem>().FirstOrDefault(i => i.Tag?.ToString() == plan.GroupId);
         groupPicker.SelectionChanged += (_, _) =>
         {
@@ -568,6 +569,52 @@ public sealed partial class GarmentLibraryPage : Page
         {
             foreach (var v in plan.Styles.Where(v => !v.Completed)) v.Selected = false;
             SaveResults(); UpdateResults();
+        };
+        // Analysis and import run as the activity's one background job, under the account and server the dialog was
+        // opened with. A stop ends the wait at once, and the job once the style it is on is done.
+        var client = new CloudGarmentClient(Services.HttpClient, root, token);
+        async Task RunStylesAsync(Func<SupplierImportStyle, bool> chosen, Func<SupplierImportStyle, int, int, Task> step, string done)
+        {
+            if (offline || busy || lifetime.IsCancellationRequested) return;
+            await activity.Run(async () =>
+            {
+                busy = true; stopRequested = false; UpdateResults();
+                try
+                {
+                    var targets = plan.Styles.Where(s => s.Selected && !s.Completed && chosen(s)).ToArray();
+                    for (var index = 0; index < targets.Length && !stopRequested; index++)
+                    {
+                        ThrowIfBoundaryChanged();
+                        try { await step(targets[index], index + 1, targets.Length); }
+                        catch (Exception ex) when (ex is not OperationCanceledException) { targets[index].Error = ex.Message; SaveResults(); }
+                        UpdateResults();
+                    }
+                    var failed = targets.Count(s => s.Error.Length > 0);
+                    if (failed > 0) ReportError($"{targets.Length - failed} 款完成，{failed} 款未完成，请查看左侧失败原因。"); else ReportStatus(done);
+                }
+                catch (OperationCanceledException) { ReportStatus("任务已停止，已保存进度。"); }
+                finally { busy = false; UpdateResults(); }
+            });
+        }
+        analyze.Click += async (_, _) => await RunStylesAsync(s => !s.Analyzed && s.Images.Any(SupplierImportPolicy.IsAnalyzable), (style, index, count) =>
+            SupplierImportRunner.AnalyzeWithProgressAsync(client, style, RenderProgress, SaveResults, lifetime.Token, index, count, plan.IsSingleProduct),
+            "分类完成，请核对上传清单。尺码图仅保存原始资料，不自动转写；本机成品不上传。");
+        stopTask.Click += (_, _) =>
+        {
+            if (!busy || stopRequested) return;
+            stopRequested = true; activity.Status = "正在停止，已保存的进度会保留。"; activity.Stop(); UpdateResults();
+        };
+        // The import runs inside the dialog, which stays open to show it.
+        dialog.PrimaryButtonClick += async (_, args) =>
+        {
+            args.Cancel = true;
+            var group = plan.GroupId is { Length: > 0 } id ? id : "";
+            await RunStylesAsync(s => s.Images.Any(i => i.Selected && SupplierImportPolicy.IsCloud(i)), async (style, _, _) =>
+            {
+                if (group.Length == 0 && plan.GroupName is { Length: > 0 } name) group = Text(await client.CreateGroupAsync(name, lifetime.Token), "group_id");
+                await SupplierImportRunner.ImportAsync(client, style, targetProductId, group, SaveResults, lifetime.Token);
+            }, "导入完成，商品资料已保存到商品库。");
+            if (plan.Styles.Any(s => s.Completed)) await RunAsync(RefreshAsync, false);
         };
         // Selectors react to selection changes; the text boxes only react when they lose focus, to
         // avoid saving on every keystroke.

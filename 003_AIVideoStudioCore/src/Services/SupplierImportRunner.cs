@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace AIVideoStudio.Core.Services;
 
-/// <summary>Runs the cloud's AI classification over a supplier import's styles.</summary>
+/// <summary>Runs the cloud's AI classification over a supplier import's styles, and saves reviewed styles to the library.</summary>
 public static class SupplierImportRunner
 {
     /// <summary>
@@ -58,6 +58,38 @@ public static class SupplierImportRunner
         {
             try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
+    }
+
+    /// <summary>
+    /// Saves a reviewed style to the garment library: its product (made in <paramref name="group"/> unless the style or
+    /// <paramref name="productId"/> names one), each picture bound for the cloud imported as its kind with its place on
+    /// this machine (which the page's references are prepared from), and the pictures' reviews (kind, view, colour).
+    /// What is done is kept on the style, so a stopped import goes on where it stopped.
+    /// </summary>
+    public static async Task ImportAsync(CloudGarmentClient client, SupplierImportStyle style, string? productId, string group,
+        Action saved, CancellationToken ct)
+    {
+        if (style.ProductId.Length == 0)
+            style.ProductId = productId ?? Text(await client.CreateAsync(style.DisplayName, Guid.NewGuid().ToString(), style.TargetScope, group, ct), "garment_id");
+        saved();
+        foreach (var image in style.Images.Where(image => SupplierImportPolicy.IsCloud(image) && image.UploadedId.Length == 0))
+        {
+            var (ids, attempt, upload) = await client.UploadImportedAssetAsync(style.ProductId, image.Path, "", ct);
+            var fields = new Dictionary<string, object>
+            {
+                ["garment_id"] = style.ProductId, ["attempt_id"] = attempt, ["idempotency_key"] = attempt, ["asset_type"] = image.Kind,
+                ["object_name"] = upload.objectName, ["sha256"] = upload.sha256, ["size_bytes"] = upload.sizeBytes, ["mime_type"] = upload.mimeType,
+                ["file_name"] = image.FileName, ["local_path"] = image.Path,
+            };
+            image.UploadedId = Text(await client.AppendJournalAsync("asset_import", ids[0],
+                fields.ToDictionary(field => field.Key, field => JsonSerializer.SerializeToElement(field.Value)), ct), "record_id");
+            saved();
+        }
+        await client.SaveSourceReviewsAsync(style.ProductId, style.Images.Where(image => image.UploadedId.Length > 0)
+            .Select(image => new GarmentSourceReview(image.UploadedId, image.Kind, image.View, [image.Color])), ct);
+        style.Completed = true;
+        style.Error = "";
+        saved();
     }
 
     private static string Text(JsonElement value, string name) =>

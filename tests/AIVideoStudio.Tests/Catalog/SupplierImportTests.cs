@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using System.Text.Json;
 using AIVideoStudio.Core.Services;
 
@@ -45,6 +46,28 @@ public sealed class SupplierImportTests : CatalogTestSite
         // The plan is journaled as JSON and read back as it was.
         var copy = JsonSerializer.Deserialize<SupplierImportPlan>(JsonSerializer.Serialize(plan))!;
         Assert.Equal(style.SizeChartId, copy.Styles.Single(s => s.StyleNo == "C300").SizeChartId);
+    }
+
+    [Fact]
+    public async Task AnAnalysedStyleIsImportedIntoItsGroupWithEachPictureAsItsKindAndReview()
+    {
+        File("D400/D400_正面_白色.png");
+        File("D400/D400_尺码.png");
+        (await AIVideoStudio.App.Services.HttpClient.PostAsJsonAsync(StandIn.BaseUrl + "api/test/balance", new { email = "owner@example.com", balanceCent = 10000 })).EnsureSuccessStatusCode();
+        var style = Assert.Single(SupplierImportPlan.ScanLight(Folder, null, None).Styles);
+        await SupplierImportRunner.AnalyzeWithProgressAsync(Client, style, _ => { }, () => { }, None, 1, 1, false);
+        var group = (await Client.CreateGroupAsync("秋季", None)).GetProperty("group_id").GetString()!;
+        var saves = 0;
+
+        await SupplierImportRunner.ImportAsync(Client, style, null, group, () => saves++, None);
+
+        Assert.Equal((true, 4), (style.Completed, saves));
+        Assert.Equal(group, (await Client.GetAsync("garments/" + style.ProductId, None)).GetProperty("group_id").GetString());
+        var records = await Client.ListAsync($"garments/{style.ProductId}/records", None);
+        static string Payload(JsonElement record, string name) => record.GetProperty("payload").GetProperty(name) is var value
+            && value.ValueKind == JsonValueKind.Array ? string.Join("/", value.EnumerateArray()) : value.ToString();
+        Assert.Equal([("SIZE_CHART", "UNKNOWN", ""), ("PRODUCT_SOURCE", "FRONT", "白色")],
+            records.Select(r => (Payload(r, "asset_type"), Payload(r, "source_view"), Payload(r, "source_color_names"))));
     }
 
     [Fact]
