@@ -49,8 +49,10 @@ public sealed partial class GarmentLibraryPage
         content.Children.Add(scroll);
         content.Children.Add(progress);
         content.Children.Add(status);
-        var rows = new List<(CheckBox Check, QianchuanProduct Product)>();
         ContentDialog? dialog = null;
+        SupplierImportPlan? preview = null;
+#if false // a second copy of WireQianchuanImportDialog (.25), which wires this dialog: it reads the shared pool and downloads the chosen products' pictures into the plan the import opens with
+        var rows = new List<(CheckBox Check, QianchuanProduct Product)>();
         QianchuanSupplierImportPlan? plan = null;
         string planKey = "";
         bool busy = false;
@@ -224,6 +226,7 @@ public sealed partial class GarmentLibraryPage
             try { await LoadProductsAsync(); }
             finally { busy = false; }
         };
+#endif
 
         dialog = new ContentDialog
         {
@@ -239,6 +242,8 @@ public sealed partial class GarmentLibraryPage
         // The dialog's own maximum is the window width less 32, capped at 700, so the 620-wide
         // content still fits on narrow windows.
         dialog.Resources["ContentDialogMaxWidth"] = Math.Min(700, XamlRoot.Size.Width - 32);
+        WireQianchuanImportDialog(dialog, userId, reload, shopPicker, progress, products, status, client, lifetime, token ?? PreparedSupplierAssetsToken, (built, _) => preview = built);
+#if false // the rest of the second copy above
         dialog.PrimaryButtonClick += (_, e) =>
         {
             var drafts = new List<QianchuanSupplierImportDraft>();
@@ -290,6 +295,7 @@ public sealed partial class GarmentLibraryPage
                 busy = false;
             }
         };
+#endif
         // If ShowAsync fails, for instance because another dialog is already open, the failure is
         // logged and nothing is imported.
         try { await dialog.ShowAsync(); }
@@ -300,8 +306,8 @@ public sealed partial class GarmentLibraryPage
         }
         // The import dialog is opened only after this dialog has fully closed, because WinUI
         // allows one open ContentDialog at a time.
-        if (plan is not null)
-            await ShowSupplierImportAsync(null, false, null, null, plan, planKey);
+        if (preview is not null)
+            await ShowSupplierImportAsync(null, false, null, preview, null, null);
     }
 
     private async Task ShowSupplierImportProgressAsync()

@@ -14,7 +14,7 @@ public sealed partial class GarmentLibraryPage
 
     /// <summary>
     /// Opens the import for the given pictures, a preview plan's pictures, or a picked folder's files; while an
-    /// import runs, its progress instead. A Qianchuan plan brings no files of its own, so a folder is picked.
+    /// import runs, its progress instead. The Qianchuan dialog hands in its downloaded pictures as the preview plan.
     /// </summary>
     private async Task ShowSupplierImportAsync(string? targetProductId = null, bool singleProduct = false, IReadOnlyList<string>? files = null,
         SupplierImportPlan? preview = null, QianchuanSupplierImportPlan? prepared = null, string? preparedKey = null)
