@@ -167,7 +167,8 @@ internal static class CatalogEndpoints
         }
         return new JsonObject
         {
-            ["style_id"] = style, ["group_id"] = S(body, "group_id"), ["items"] = items,
+            ["style_id"] = style, ["style"] = new JsonObject { ["style_id"] = style, ["name"] = StyleName(a, style) }, ["group_id"] = S(body, "group_id"),
+            ["group_name"] = S(a.Groups.FirstOrDefault(g => S(g, "group_id") == S(body, "group_id")), "name"), ["items"] = items,
             ["generate_count"] = items.Count(i => S(i, "reason") == "GENERATE"),
             ["fingerprint"] = Fingerprint(items.Select(i => S(i, "item_id") + "|" + S(i, "reason") + "|" + string.Join(",", A(i, "source_ids")))),
         };
@@ -254,7 +255,8 @@ internal static class CatalogEndpoints
                 if (planned == 0) return Conflict("没有可生成的商品颜色。");
                 var batch = new JsonObject
                 {
-                    ["batch_id"] = S(body, "batch_id"), ["style_id"] = S(preview, "style_id"), ["group_id"] = S(body, "group_id"),
+                    ["batch_id"] = S(body, "batch_id"), ["style_id"] = S(preview, "style_id"), ["style"] = preview["style"]!.DeepClone(),
+                    ["group_id"] = S(body, "group_id"), ["group_name"] = S(preview, "group_name"),
                     ["garment_id"] = S(body, "garment_id"), ["generate_count"] = planned, ["cost_cent"] = planned * 50,
                     ["items"] = new JsonArray([.. items]), ["retry_keys"] = new JsonArray(),
                 };

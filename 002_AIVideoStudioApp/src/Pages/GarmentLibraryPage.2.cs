@@ -255,6 +255,10 @@ public sealed partial class GarmentLibraryPage : Page
         var originalToken = _lifetime!.Token;
         var identity = new GroupStyleActionGuard(originalScope, originalToken);
         var journal = new GroupStyleBatchJournal(System.IO.Path.Combine(AppPaths.RootDirectory, "garment-cache", originalScope, "group-confirmations"));
+        // GroupStyleApplyScope (.4.cs) asks for the group, the person and the items, journals the batch and confirms it.
+        var apply = new GroupStyleApplyScope { page = this, client = client, source = source, board = board, originalScope = originalScope, originalToken = originalToken, identity = identity, journal = journal };
+        await RunAsync(apply.RunGroupStyleDialogAsync, true);
+#if false // a second copy of GroupStyleApplyScope.RunGroupStyleDialogAsync, for a group-style-jobs service whose dialog names (GroupStyleNumbering, …) the markup has not
         await RunAsync(async () =>
         {
             var preview = await client.CreateAsync("group-style-jobs", new { name = _garment, board, action = "preview", source_verified = true }, originalToken);
@@ -431,6 +435,7 @@ public sealed partial class GarmentLibraryPage : Page
             var current = jobs.FirstOrDefault(item => Text(item, "name") == source);
             Render(current);
         }
+#endif
     }
     static int GroupCount(JsonElement value, string field) => value.TryGetProperty(field, out var item) && item.TryGetInt32(out var count) ? count : 0;
     static Windows.UI.Color HexColor(string hex)

@@ -164,7 +164,7 @@ public sealed partial class GarmentLibraryPage
         // Opening a product takes precedence over reloading records once the dialog has closed.
         if (openProduct is not null)
         {
-            await OpenProductAsync(JsonSerializer.SerializeToElement(new { product_id = openProduct }));
+            await OpenProductAsync(JsonSerializer.SerializeToElement(new { garment_id = openProduct }));
         }
         else if (_garment is not null)
         {

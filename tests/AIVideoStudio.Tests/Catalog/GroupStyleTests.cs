@@ -38,6 +38,9 @@ public sealed class GroupStyleTests : CatalogTestSite
         Assert.Equal(batch, Text(Assert.Single(journal.Load()), "batch_id"));
         journal.Acknowledge(batch);
         Assert.Empty(journal.Load());
+        // The batch viewer names each batch by its group and its style.
+        var listed = Assert.Single(await Client.ListAsync("group-style-batches", None));
+        Assert.Equal(("春季", "style-1"), (Text(listed, "group_name"), Text(listed.GetProperty("style"), "name")));
 
         // The coat is archived before its board is made, so that item fails and can be retried.
         await Client.SetArchivedAsync(coat, true);
