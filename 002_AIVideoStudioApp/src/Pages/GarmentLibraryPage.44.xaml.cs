@@ -78,9 +78,23 @@ public sealed partial class GarmentLibraryPage
         var materialPage = 0;
         var reviewKinds = new[] { "PRODUCT_SOURCE", "COLOR_COLLECTION", "DETAIL", "DETAIL_COLLECTION", "SIZE_CHART", "COMPOSITION_LABEL", "WORN", "OTHER" };
         var reviewLabels = new[] { "单色商品图", "颜色合集", "细节图", "细节合集", "尺码表", "成分图", "上身图", "其他资料" };
+        // Each picture's review: whether it joins the recognition, its use, view and colours, edited in place.
+        FrameworkElement ReviewEditor(GarmentSourceReview review)
+        {
+            var image = new Image { Height = 120 }; _ = LoadSourceThumbnailAsync(image, review.Record);
+            var select = new CheckBox { Content = "参加识别", IsChecked = selectedSources.Contains(review.Id) };
+            select.Checked += (_, _) => selectedSources.Add(review.Id); select.Unchecked += (_, _) => selectedSources.Remove(review.Id);
+            var kind = new ComboBox { ItemsSource = reviewLabels, SelectedIndex = Array.IndexOf(reviewKinds, review.Kind), Style = choiceStyle };
+            kind.SelectionChanged += (_, _) => { if (kind.SelectedIndex >= 0) review.Kind = reviewKinds[kind.SelectedIndex]; };
+            var view = new ComboBox { ItemsSource = new[] { "正面", "背面", "多面", "未知" }, SelectedIndex = Array.IndexOf(new[] { "FRONT", "BACK", "MULTI", "UNKNOWN" }, review.View), Style = choiceStyle };
+            view.SelectionChanged += (_, _) => review.View = view.SelectedIndex switch { 0 => "FRONT", 1 => "BACK", 2 => "MULTI", _ => "UNKNOWN" };
+            var color = new TextBox { Text = review.ColorText, PlaceholderText = "颜色，多个用 / 分隔", Style = inputStyle };
+            color.TextChanged += (_, _) => review.ColorText = color.Text;
+            return new StackPanel { Width = 180, Spacing = 6, Children = { image, select, kind, view, color } };
+        }
         void RenderMaterials()
         {
-            materialGrid.ItemsSource = sourceReviews.Skip(materialPage * 6).Take(6).Select(x => x.Record).ToArray();
+            materialGrid.ItemsSource = sourceReviews.Skip(materialPage * 6).Take(6).Select(ReviewEditor).ToArray();
             // Pages hold 6 items each, with at least one page. For example, 13 reviews give
             // Ceiling(13/6.0) = 3 pages, and page index 2 shows only item 13.
             var pages = Math.Max(1, (int)Math.Ceiling(sourceReviews.Length / 6.0));
@@ -213,6 +227,7 @@ public sealed partial class GarmentLibraryPage
                 var attributes = new { category = category.Text.Trim(), request_category = Text(draftReport, "request_category").Length==0?Text(_basicAttributes,"request_category"):Text(draftReport,"request_category"), product_type = Text(draftReport, "product_type").Length==0?Text(_basicAttributes,"product_type"):Text(draftReport,"product_type"), colors, fit = fit.SelectedItem.ToString(), length = length.SelectedItem.ToString(), features = features.Text.Trim(), summary = summary.Text.Trim(), evidence = new string[0], assessment = new string[0], uncertainty = Array.Empty<string>(), measurement_source = Element(draftReport, "measurement_source") ?? Element(_basicAttributes, "measurement_source") ?? new { kind = "none", status = "missing", values = new { }, source_ids = Array.Empty<string>(), size_labels = Array.Empty<string>(), uncertainty = Array.Empty<string>() }, evidence_summary = Element(_basicAttributes, "evidence_summary") ?? new { image_count = 0, basis = Array.Empty<string>() } };
                 // _attributeDialogOpen is cleared here as well as in the finally block, so a new
                 // dialog can open as soon as this one is hidden.
+                await client.SaveSourceReviewsAsync(garment, sourceReviews, lifetime.Token);
                 var detail=await client.SaveAsync(garment,attributes,false,lifetime.Token); FinishSave(detail,notice); closePicturePicker?.Invoke(); dialog.Hide(); _attributeDialogOpen=false; supplementAfterSave = false;
             }
             catch(Exception ex) when(ex is not OperationCanceledException) { notice.Text="保存属性失败："+ex.Message; args.Cancel=true; }

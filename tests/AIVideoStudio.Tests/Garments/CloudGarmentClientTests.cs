@@ -102,8 +102,11 @@ public sealed class CloudGarmentClientTests : IAsyncLifetime
         var garment = await NewProductAsync("针织开衫");
         var front = Text(await _client.UploadAssetAsync(garment, Photo("a.png"), "a", "PRODUCT_SOURCE", null, None), "record_id");
         var back = Text(await _client.UploadAssetAsync(garment, Photo("b.png"), "b", "PRODUCT_SOURCE", null, None), "record_id");
-        await _client.SaveSourceReviewsAsync(garment,
-            [new GarmentSourceReview(front, "PRODUCT_SOURCE", "FRONT", ["米白"]), new GarmentSourceReview(back, "PRODUCT_SOURCE", "BACK", ["米白"])], None);
+        // The attribute dialog's picture reviews, edited as its boxes edit them, are saved with the attributes.
+        var reviews = (await _client.ListAsync($"garments/{garment}/records", None)).Select(r => new GarmentSourceReview(r, false) { ColorText = "米白" }).ToArray();
+        reviews[0].View = "FRONT";
+        reviews[1].View = "BACK";
+        await _client.SaveSourceReviewsAsync(garment, reviews, None);
 
         var report = await _client.RecognizeAsync(garment, GarmentRecognitionLimits.MaxSources, [front, back], None);
         var color = Assert.Single(report.GetProperty("colors").EnumerateArray());
