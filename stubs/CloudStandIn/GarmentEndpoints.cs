@@ -4,7 +4,7 @@
 // Only signed-in sessions of the account stand-in are served; data is kept in memory per main account,
 // shared by its subaccounts (the team library). Generation keeps each operation or job pending until it
 // is read, then finishes it with outputs built from the request: blank PNGs, style records named
-// from the request, a blank video made with ffmpeg.
+// from the request (each with a blank photography reference), a blank video made with ffmpeg.
 using System.Diagnostics;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
@@ -498,18 +498,19 @@ internal static class GarmentEndpoints
                 NewRecord(a, garment, "ASSET", "VIDEO", S(request, "board_id"), new JsonObject { ["operation_id"] = id, ["seconds"] = seconds }, video, "video/mp4");
                 break;
             default:
-                operation["look_id"] = Board(a, garment, id, S(request, "style_id"), A(request, "source_ids"), S(request, "session"));
+                operation["look_id"] = Board(a, garment, id, S(request, "style_id"), A(request, "source_ids"), S(request, "session"), request["companions"]);
                 break;
         }
         operation["state"] = "SUCCEEDED";
         return operation;
     }
 
-    internal static string Board(Account a, string garment, string operation, string style, string[] sources, string session)
+    internal static string Board(Account a, string garment, string operation, string style, string[] sources, string session, JsonNode? companions = null)
     {
         var look = NewRecord(a, garment, "LOOK", "", "", new JsonObject
         {
             ["style_id"] = style, ["operation_id"] = operation, ["source_ids"] = Arr(sources), ["session"] = session,
+            ["companions"] = companions?.DeepClone() ?? new JsonArray(),
         });
         NewRecord(a, garment, "ASSET", "LOOK_BOARD", S(look, "record_id"), new JsonObject { ["operation_id"] = operation, ["style_id"] = style },
             BlankPng(720, 1280));
@@ -527,12 +528,19 @@ internal static class GarmentEndpoints
         var product = Product(a, garment);
         var scope = target is "" or "AUTO" ? S(product, "target_scope") : target;
         for (var index = 1; index <= count; index++)
-            NewRecord(a, garment, "STYLE", "", "", new JsonObject
+        {
+            var style = NewRecord(a, garment, "STYLE", "", "", new JsonObject
             {
                 ["batch_id"] = batch, ["name"] = $"{S(product, "name")} · 风格 {index}", ["target_scope"] = scope,
                 ["gender"] = gender is "" ? "FEMALE" : gender, ["source_ids"] = Arr(sources),
                 ["garment_compatibility"] = $"{S(product, "name")}（{scope}）适合{(gender == "MALE" ? "男装" : "女装")}搭配，方案 {index}/{count}。",
             });
+            // The style's photography reference, which a board is drawn after: a blank portrait photo.
+            NewRecord(a, garment, "ASSET", "STYLE_REFERENCE", "", new JsonObject
+            {
+                ["reference_role"] = "STYLE_AESTHETIC", ["source_style_id"] = S(style, "record_id"),
+            }, BlankPng(720, 1280));
+        }
     }
 
     private static void MapGeneration(RouteGroupBuilder api)
@@ -610,6 +618,7 @@ internal static class GarmentEndpoints
                 {
                     ["id"] = NewId(), ["garment_id"] = garment, ["operation_key"] = key, ["operation"] = S(request, "operation"), ["state"] = "PENDING",
                     ["style_id"] = S(request, "style_id"), ["material_image_ids"] = Arr(A(request, "material_image_ids")), ["references"] = references,
+                    ["count"] = request?["count"]?.DeepClone(),
                 };
                 a.Jobs.Add(job);
                 return Json(job);
@@ -625,7 +634,7 @@ internal static class GarmentEndpoints
                     if (A(job, "material_image_ids").Length == 0) { job["state"] = "FAILED"; job["error_message"] = "没有商品原图，未扣费。"; }
                     else job["result_image_url"] = "/api/v3/garment-jobs/" + id + "/result";
                 }
-                else Styles(a, S(job, "garment_id"), id, 3, "", "", []);
+                else Styles(a, S(job, "garment_id"), id, (int?)job["count"] ?? 3, "", "", []);
                 if (S(job, "state") == "PENDING") job["state"] = "SUCCEEDED";
             }
             return Json(job);
@@ -638,7 +647,7 @@ internal static class GarmentEndpoints
 
     private static JsonObject PlanLook(JsonNode request, int index, string style) => new()
     {
-        ["index"] = index, ["concept"] = $"{style} · 方案 {index}", ["silhouette"] = index % 2 == 0 ? "修身" : "宽松",
+        ["index"] = index, ["scheme_id"] = $"{style}:{index}", ["concept"] = $"{style} · 方案 {index}", ["silhouette"] = index % 2 == 0 ? "修身" : "宽松",
         ["palette"] = Arr(["主色", $"点缀色 {index}"]), ["layers"] = Arr(["内搭", "外层"]), ["bottom"] = "同色系下装", ["shoes"] = "简约鞋款",
         ["bag"] = "小号手袋", ["accessories"] = "细链", ["hair_makeup"] = "自然妆容", ["body_fit_constraints"] = S(request, "gender") == "MALE" ? "男装版型" : "女装版型",
         ["variation_reason"] = $"第 {index} 套改变廓形与配色", ["plan_revision"] = 1, ["featured"] = index == 1,

@@ -1,7 +1,7 @@
 // Stand-in for the vision language model behind the analysis routes (an OpenAI-style chat endpoint), and
-// for the list of those routes that billing hands out. The answer is built from the request: the model, the
-// images and their labels, and the request text. A test may queue failures (an HTTP status and message), or
-// the model's own answers, that the next calls answer with.
+// for the list of those routes that billing hands out. The answer is built from the request: an outfit author's
+// plan for its products and shots, else the model, the images and their labels, and the request text. A test
+// may queue failures (an HTTP status and message), or the model's own answers, that the next calls answer with.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -11,6 +11,26 @@ internal static class VisionEndpoints
 {
     private sealed record Failure(int Status, string Message, int Times);
     private sealed record Answer(string Content);
+
+    /// <summary>
+    /// An outfit author's plan for the request's data: the target products worn (a frozen outfit's own pieces stand),
+    /// a person when one is to be generated, and the asked number of shots.
+    /// </summary>
+    private static JsonObject OutfitPlan(JsonNode data, JsonArray products, int shots) => new()
+    {
+        ["summary"] = $"{products.Count} 件商品的整套搭配",
+        ["pieces"] = new JsonArray([.. products.Where(p => p?["target"]?.GetValue<bool>() == true).Select(p => (JsonNode)new JsonObject
+        {
+            ["product_id"] = p!["id"]?.ToString(), ["role"] = "upper", ["color"] = "", ["wearing"] = "as shown",
+        })]),
+        ["hair_makeup"] = "natural hair, light makeup",
+        ["person"] = data["GeneratedIdentity"]?.GetValue<bool>() == true ? "a model in her twenties" : "",
+        ["context"] = new JsonObject { ["environment"] = "plain studio", ["lighting"] = "soft daylight", ["mood"] = "calm" },
+        ["shots"] = new JsonArray([.. Enumerable.Range(1, shots).Select(i => (JsonNode)new JsonObject
+        {
+            ["id"] = "shot-" + i, ["framing"] = "", ["pose"] = "pose " + i, ["camera"] = "eye level", ["expression"] = "relaxed",
+        })]),
+    };
 
     public static void Map(WebApplication app)
     {
@@ -63,7 +83,9 @@ internal static class VisionEndpoints
             catch (JsonException) { }
             string? queued;
             lock (answers) answers.TryDequeue(out queued);
-            var answer = queued ?? (wantsJson
+            var answer = queued ?? (wantsJson && requestJson?["Products"] is JsonArray products && requestJson["ShotCount"] is { } shots
+                ? OutfitPlan(requestJson, products, (int)shots).ToJsonString()
+                : wantsJson
                 ? new JsonObject
                 {
                     ["model"] = model,

@@ -63,13 +63,12 @@ public sealed partial class GarmentLibraryPage : Microsoft.UI.Xaml.Controls.Page
             _records.Any(x => Text(x, "kind") == "ASSET" && Text(Payload(x), "asset_type") is "PRODUCT_SOURCE" or "WEAR_REFERENCE" or "DETAIL");
         string[] styleSelection = SelectedBoardStyles();
         GenerateButton.IsEnabled = !loading && !_demo && !_archived && CatalogReady && styleSelection.Length > 0;
-        // The director button is computed but then always collapsed on the next line, so its
-        // enabled state and caption have no visible effect here.
+        // The director button shows, with a caption that says what it waits for.
         DirectorPlanButton.IsEnabled = _directorAvailable && !loading && !_demo && !_archived && CatalogReady
             && styleSelection.Length == 1 && SelectedStylingModel is not null;
-        DirectorPlanButton.Visibility = Microsoft.UI.Xaml.Visibility.Collapsed;
+        DirectorPlanButton.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
         if (OpenDirectorPlanButton is not null)
-            OpenDirectorPlanButton.Visibility = Microsoft.UI.Xaml.Visibility.Collapsed;
+            OpenDirectorPlanButton.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
         DirectorPlanButton.Content = !_directorAvailable ? "新版搭配等待后台更新"
             : styleSelection.Length != 1 ? "请选择 1 个风格规划搭配"
             : !HasDirectorOutfitReference(styleSelection[0]) ? "补充穿搭参考后规划 · 20分"

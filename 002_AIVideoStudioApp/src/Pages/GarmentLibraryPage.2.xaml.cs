@@ -218,7 +218,7 @@ public sealed partial class GarmentLibraryPage
             list.Items.Add(panel);
         }
         var result = await CreateDialog("AI 推荐搭配", list, look=>Text(look,"appearance_plan_id"), "选用此推荐").ShowAsync();
-        if (result == ContentDialogResult.Primary) await ShowDirectorLookEditorAsync(draft, looks);
+        if (result == ContentDialogResult.Primary) await ReviewDirectorLooksAsync(draft);
     }
 
     private static FrameworkElement FullLookRoleDetails(JsonElement roles)
@@ -319,7 +319,16 @@ public sealed partial class GarmentLibraryPage
         }
         var result = await new ContentDialog { XamlRoot=XamlRoot, Title="按此方向继续微调造型", PrimaryButtonText="只生成文字方案", CloseButtonText="返回", Content=new ScrollViewer { MaxHeight=460, Content=content } }.ShowAsync();
         if (result != ContentDialogResult.Primary) return;
-        await StartFullLookPlanAsync(draft.Style, draft.Count);
+        // The tagged boxes are the look's changes; two palette slots share a tag, and the later one stands.
+        var changes = new Dictionary<string, object?>();
+        foreach (var control in content.Children.OfType<Control>().Where(c => c.Tag is string))
+            changes[(string)control.Tag] = control is TextBox box ? box.Text.Trim() : ((ComboBox)control).SelectedItem;
+        await RunAsync(async () =>
+        {
+            await _client!.EditDirectorLookAsync(draft.Garment, draft.Operation!, look.GetProperty("index").GetInt32(), look.GetProperty("plan_revision").GetInt32(), changes, _lifetime.Token);
+            CheckIdentity();
+            Message("已保存这套 Look 的调整，可在方案里生成带模特图。", InfoBarSeverity.Success);
+        }, true);
     }
 
     private async Task ShowLookFeedbackAsync(string lookId)

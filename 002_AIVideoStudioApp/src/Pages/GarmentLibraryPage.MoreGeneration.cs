@@ -28,8 +28,9 @@ public sealed partial class GarmentLibraryPage
                 if (_client is null || string.IsNullOrEmpty(_garment)) return;
                 // Runs off the UI thread. The garment id is read when the lambda runs, not when
                 // the click happened.
+                var count = (int)StyleCount.Value;
                 submission = await Task.Run(() => ExecuteSubmission(AsyncGoodJobCatalog.StylingAnalysis,
-                    () => _client!.StartStylingAnalysisAsync(_garment, false), _garment, null, "ANALYSIS"));
+                    () => _client!.StartStylingAnalysisAsync(_garment, false, count: count), _garment, null, "ANALYSIS"));
             });
         }
         finally
@@ -322,6 +323,20 @@ public sealed partial class GarmentLibraryPage
             }
         });
         if (!confirmed || clientSources is null || _lifetime.IsCancellationRequested) return;
+        if (CatalogPaired)
+        {
+            // A pair is made in the cloud, which wears the chosen companion's photos with the product's.
+            await RunSubmissionAsync(async () =>
+            {
+                var (target, companions) = await SelectCatalogCompanionsAsync();
+                var requests = selected.SelectMany(style => Enumerable.Range(1, count).Select(index => new PendingRequest(garment, "BOARD", Guid.NewGuid().ToString(),
+                    target, 1, style, VariantIndex: index, VariantCount: count, Companions: companions, ModelReference: model))).ToArray();
+                _pending.AddRange(requests);
+                SavePending();
+                await SubmitBoardBatchAsync(requests);
+            });
+            return;
+        }
         Message("正在生成搭配图…可以切页或继续浏览其他商品，完成后会自动出现在右侧搭配列表。", InfoBarSeverity.Informational);
         _ = RunClientBoardsInBackgroundAsync(garment, selected, clientSources.Value, count, card, targetScope);
     }

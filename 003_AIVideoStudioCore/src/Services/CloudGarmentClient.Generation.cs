@@ -140,9 +140,9 @@ public sealed partial class CloudGarmentClient
         return ToPresentation(await SendAsync(HttpMethod.Post, "garment-jobs", content, ct));
     }
 
-    /// <summary>Starts the paid styling analysis of the product; a finished one is answered again unless forced.</summary>
-    public async Task<Presentation> StartStylingAnalysisAsync(string garment, bool force, CancellationToken ct = default) =>
-        ToPresentation(await JsonAsync(HttpMethod.Post, "garment-jobs", new { garment_id = garment, operation_key = AsyncGoodJobCatalog.StylingAnalysis.Code, force }, ct));
+    /// <summary>Starts the paid styling analysis of the product (<paramref name="count"/> styles, else the service's own number); a finished one is answered again unless forced.</summary>
+    public async Task<Presentation> StartStylingAnalysisAsync(string garment, bool force, CancellationToken ct = default, int? count = null) =>
+        ToPresentation(await JsonAsync(HttpMethod.Post, "garment-jobs", new { garment_id = garment, operation_key = AsyncGoodJobCatalog.StylingAnalysis.Code, force, count }, ct));
 
     /// <summary>The job's current state.</summary>
     public async Task<Presentation> PresentationAsync(string id, CancellationToken ct = default) =>

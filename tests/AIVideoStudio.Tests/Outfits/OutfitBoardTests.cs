@@ -99,6 +99,29 @@ public sealed class OutfitBoardTests(Ootd.OotdSite site) : IClassFixture<Ootd.Oo
     }
 
     [Fact]
+    public async Task AnAnalysedStyleIsDrawnIntoABoardFromItsOwnReferenceAndAPlanMadeForTheRequest()
+    {
+        (await Services.HttpClient.PostAsJsonAsync(site.StandIn.BaseUrl + "api/test/balance", new { email = "owner@example.com", balanceCent = 1000 }))
+            .EnsureSuccessStatusCode();
+        var garment = (await Garments.CreateAsync("条纹衬衫", Guid.NewGuid().ToString("N"), "UPPER", CancellationToken.None))
+            .GetProperty("garment_id").GetString()!;
+        var target = Picture("stripes.png", SKColors.AliceBlue);
+        var targetId = await ImportAsync(garment, target, new() { ["asset_type"] = "PRODUCT_SOURCE" });
+        var analysis = await Garments.StartStylingAnalysisAsync(garment, false, count: 1);
+        while (analysis.State is "PENDING" or "RUNNING") analysis = await Garments.PresentationAsync(analysis.Id!);
+        var style = Assert.Single(CloudGarmentClient.LatestStyleBatch(await Garments.ListAsync($"garments/{garment}/records", CancellationToken.None)));
+
+        var board = await ClientLookBoardGenerator.GenerateAsync(Garments,
+            new CloudModelLibraryClient(Services.HttpClient, site.StandIn.BaseUrl, Token, Path.Combine(_folder, "models")),
+            garment, style.GetProperty("record_id").GetString()!, [target], [targetId], null, "FEMALE", "AUTO", 1, 1, _ => { },
+            _ => { }, _ => { }, _ => { }, CancellationToken.None);
+
+        Assert.True(File.Exists(board.OutputPath));
+        Assert.Contains(await Garments.ListAsync($"garments/{garment}/records", CancellationToken.None),
+            record => record.GetProperty("record_id").GetString() == board.AssetId && record.GetProperty("parent_id").GetString() == board.LookId);
+    }
+
+    [Fact]
     public async Task AnInterruptedBoardArchiveIsFinishedOnceWithoutGeneratingAgain()
     {
         var garment = (await Garments.CreateAsync("牛仔裤", Guid.NewGuid().ToString("N"), "LOWER", CancellationToken.None))

@@ -1,0 +1,57 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using AIVideoStudio.App;
+using AIVideoStudio.Core.Services;
+
+namespace AIVideoStudio.Tests.Garments;
+
+/// <summary>The garment library's director plans and paired boards, through the client calls the page makes.</summary>
+public sealed class GarmentLibraryJobsTests : Catalog.CatalogTestSite
+{
+    private static string Text(JsonElement value, string name) => value.GetProperty(name).ToString();
+
+    /// <summary>A product with one source photo, on an account with a balance for paid work.</summary>
+    private async Task<(string Garment, string Photo)> ProductAsync(string name)
+    {
+        (await Services.HttpClient.PostAsJsonAsync(StandIn.BaseUrl + "api/test/balance", new { email = "owner@example.com", balanceCent = 10000 })).EnsureSuccessStatusCode();
+        var garment = Text(await Client.CreateAsync(name, Guid.NewGuid().ToString(), "UPPER", None), "garment_id");
+        return (garment, Text(await Client.UploadAssetAsync(garment, File(name + ".png"), name, "PRODUCT_SOURCE", null, None), "record_id"));
+    }
+
+    [Fact]
+    public async Task ADirectorLookIsEditedOnItsRevisionAndTheEditedPlanIsGenerated()
+    {
+        var (garment, photo) = await ProductAsync("针织开衫");
+        var operation = Text(await Client.CreateDirectorSessionAsync(garment, "style-1", Guid.NewGuid().ToString(), 2, [photo], "FEMALE", null, [], None), "operation_id");
+        var look = (await Client.GetDirectorSessionAsync(garment, operation, None)).GetProperty("looks")[0];
+        // The plan list finds a look again by its scheme id.
+        Assert.Equal("style-1:1", Text(look, "scheme_id"));
+
+        var edited = (await Client.EditDirectorLookAsync(garment, operation, 1, look.GetProperty("plan_revision").GetInt32(),
+            new Dictionary<string, object?> { ["OUTFIT"] = "单件连衣裙" }, None)).GetProperty("look");
+        Assert.Equal(("单件连衣裙", "2"), (Text(edited, "OUTFIT"), Text(edited, "plan_revision")));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Client.EditDirectorLookAsync(garment, operation, 1, 1, new Dictionary<string, object?>(), None));
+
+        await Client.GenerateDirectorLookAsync(garment, operation, 1, "look-1", None, 2);
+        var generated = (await Client.FindOperationAsync(garment, "look-1", None))!.Value;
+        Assert.Equal("SUCCEEDED", Text(generated, "state"));
+        Assert.Contains(await Client.ListAsync($"garments/{garment}/records", None), r => Text(r, "parent_id") == Text(generated, "look_id"));
+    }
+
+    [Fact]
+    public async Task APairedBoardIsMadeWithItsCompanionWhichItsLookNames()
+    {
+        var (shirt, shirtPhoto) = await ProductAsync("衬衫");
+        var (skirt, skirtPhoto) = await ProductAsync("半裙");
+        CloudGarmentClient.CatalogCompanion companion = new(skirt, "LOWER", [skirtPhoto]);
+
+        await Client.BoardsAsync(shirt, [new("style-1", "pair-1", null, "BOARD", 0, 1, 1, [shirtPhoto], [companion], "FEMALE", null)],
+            _ => Task.CompletedTask, None);
+
+        var look = Text((await Client.FindOperationAsync(shirt, "pair-1", None))!.Value, "look_id");
+        var references = CatalogBoardReferences.FromLook(shirt, (await Client.ListAsync($"garments/{shirt}/records", None)).Single(r => Text(r, "record_id") == look))!;
+        Assert.Equal([shirtPhoto], references.Sources);
+        var paired = Assert.Single(references.Companions);
+        Assert.Equal((skirt, "LOWER", skirtPhoto), (paired.SourceGarment, paired.Role, Assert.Single(paired.Sources)));
+    }
+}
