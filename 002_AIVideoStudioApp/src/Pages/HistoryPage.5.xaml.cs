@@ -536,6 +536,9 @@ namespace AIVideoStudio.App.Pages
                         or Windows.System.VirtualKey.Space)
                         _ = ImageViewer.ShowAsync(XamlRoot, gallery, previewIndex);
                 };
+                // A photo whose finish (后期) came back opens beside it in the before/after viewer.
+                if (output && PhotoFinishOf(path) is { } finish)
+                    panel.Children.Add(Action("对比后期", () => _ = ComparePhotoFinishAsync(path, finish), true));
             }
             return panel;
         }

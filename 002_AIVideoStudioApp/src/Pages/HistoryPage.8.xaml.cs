@@ -14,6 +14,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class HistoryPage
 {
+#if false // second copies: the page builds these steps inline in BuildTaskActions (.5.xaml.cs), RenderDetail (.2.cs), RenderInlinePanel and OnHistoryRowSizeChanged (.4.xaml.cs); its filter runs through OnFilterChanged/ScheduleFilter and RenderList (HistoryPage.cs)
     private static bool IsStatusColumn(TextBlock child) => Grid.GetColumn(child) == 3;
 
     private static bool IsResultsScroller(ScrollViewer child) => child.Tag as string == "results";
@@ -207,4 +208,5 @@ public sealed partial class HistoryPage
     private async void DeleteTask(JobItemViewModel job) => await DeleteHistoryAsync([job]);
 
     private void ResumeLiveFromCloud(JobItemViewModel job) => ViewModel.ResumeLiveVideoFromCloud(job);
+#endif
 }

@@ -17,6 +17,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class HistoryPage : Page
 {
+#if false // second copies: BuildTaskActions (.5.xaml.cs) builds these actions inline; LocalTile, AttachLocalPreview (.5.xaml.cs) and SaveAsset (.6.xaml.cs) open, preview and download the results
     private async void RerunAsNewFromHistory(JobItemViewModel job)
     {
         var owner = _owner;
@@ -185,4 +186,5 @@ public sealed partial class HistoryPage : Page
             return null;
         }
     }
+#endif
 }

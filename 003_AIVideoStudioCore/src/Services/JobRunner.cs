@@ -177,7 +177,7 @@ public sealed class JobRunner : IDisposable
             await client.DownloadAsync(output, file, token);
             // The photo finish (后期) comes back as a second output, saved beside the original.
             if (!video && job.PhotoFinish is { Enabled: true } && task.Outputs!.ElementAtOrDefault(1) is { } finished)
-                await client.DownloadAsync(finished, Path.ChangeExtension(file, null) + "-后期.png", token);
+                await client.DownloadAsync(finished, PhotoFinishPath(file), token);
             if (LiveItems(job) is { } clips) clips[shot.Index].OutputPath = file;
             else if (video) job.OutputVideoPath = file;
             else job.ImageOutputPaths.Add(file);
@@ -284,6 +284,9 @@ public sealed class JobRunner : IDisposable
         return File.Exists(file) && (LiveItems(job) is { } clips ? clips[index].OutputPath == file
             : video ? job.OutputVideoPath == file : job.ImageOutputPaths.Contains(file));
     }
+
+    /// <summary>Where a photo's finish (后期) is saved: beside the photo, its name ending in "-后期".</summary>
+    public static string PhotoFinishPath(string photo) => Path.ChangeExtension(photo, null) + "-后期.png";
 
     private static string OutputPath(JobRecord job, bool video, int index) => video
         ? Path.Combine(job.VideoOutputDirectory ?? "", MediaOutputDirectories.SafeName(job.Title, "视频")
