@@ -120,6 +120,8 @@ public sealed partial class ComposerPage : Page
             // The ids are saved per style key, so reopening this style restores the same rotation
             // order.
             selectedBackgroundsByStyle[key] = selectedBackgrounds.Select(item => item.BackgroundId).ToList();
+            // Kept on disk too, so the studio's shoot of this style takes the same backgrounds.
+            StyleBackgroundMemory.Remember(key, selectedBackgroundsByStyle[key]);
             // The path is cleared first so the view button stays hidden until the path for the new
             // first selection has loaded.
             selectedBackgroundPreviewPath = null;

@@ -55,6 +55,7 @@ public sealed partial class StudioPage : Page
         await ShootWithContractAsync(styles);
     }
 
+#if false // second copy: the shoot waits for its job by id through WaitForImageJobAsync (below)
     private static async Task<JobItemViewModel> WaitForNewImageJobAsync(
         HashSet<string> before)
     {
@@ -71,6 +72,7 @@ public sealed partial class StudioPage : Page
         }
         throw new TaskCanceledException("提交后没有看到风格拍摄任务。");
     }
+#endif
 
     private static async Task<JobItemViewModel> WaitForImageJobAsync(string jobId)
     {
@@ -191,11 +193,13 @@ public sealed partial class StudioPage : Page
         return (restored, single, board);
     }
 
+#if false // second copy: the page's job subscriptions go through TrackJob and UnsubscribeTrackedJobs (StudioPage.2.cs)
     private void DetachJob()
     {
         if (_job is not null) _job.PropertyChanged -= OnJobPropertyChanged;
         _job = null;
     }
+#endif
 
     private void OnJobPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {

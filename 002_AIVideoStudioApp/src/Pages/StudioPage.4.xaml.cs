@@ -30,6 +30,7 @@ public sealed partial class StudioPage : Page
         return string.IsNullOrWhiteSpace(path) || File.Exists(path);
     }
 
+#if false // second copy: LoadTargetFactsAsync (StudioPage.2.cs) reads these attributes through its local Attr
     private static string GetStringAttribute(string name, ref StudioPage.AttributeEntry a)
     {
         // Missing properties and non-string values such as numbers or null both yield an empty
@@ -41,4 +42,5 @@ public sealed partial class StudioPage : Page
         }
         return value.GetString()?.Trim() ?? "";
     }
+#endif
 }

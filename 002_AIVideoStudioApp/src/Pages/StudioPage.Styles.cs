@@ -1,4 +1,3 @@
-using System.Text.Json;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Services;
@@ -12,11 +11,6 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>The style list: personal and public styles, newest first, shown a page at a time.</summary>
 public sealed partial class StudioPage
 {
-    private struct AttributeEntry
-    {
-        public JsonElement attributes;
-    }
-
     /// <summary>Every tile of the last load; <see cref="Styles"/> shows the first <see cref="_styleOffset"/>.</summary>
     private List<StudioStyleTile> _styleSource = new();
 
@@ -94,6 +88,9 @@ public sealed partial class StudioPage
         await _styleThumbnailGate.WaitAsync(ct);
         try
         {
+            // Without a cover or a background the card shows a reference photo, and choosing it asks once for a background.
+            tile.NeedsBackgroundPrompt = (tile.Public?.Cover ?? tile.Style?.Cover) is null
+                && (tile.Public?.Background ?? tile.Style?.Background) is null && tile.Style?.Backgrounds is not { Count: > 0 };
             tile.ThumbnailPath = tile.Public is { } publicStyle
                 ? publicStyle.Cover is not null
                     ? await client.PublicCoverAsync(publicStyle, backgroundOnly: true, ct)
@@ -142,6 +139,11 @@ public sealed partial class StudioPage
         tile.IsSelected = !tile.IsSelected;
         var client = CreateStyleClient();
         if (tile.IsSelected && client is not null) await ApplyStyleTileAsync(tile, client);
+        if (tile.IsSelected && tile.NeedsBackgroundPrompt && !tile.BackgroundPromptShown)
+        {
+            tile.BackgroundPromptShown = true;
+            await ShowMissingBackgroundPromptAsync(tile);
+        }
         RefreshStudioStyleMakeupChoice();
         UpdateStyleSelectionStatus();
         RefreshAll();

@@ -332,6 +332,8 @@ public sealed partial class StudioPage : Page
             Materials.Add(tile);
             index++;
         }
+        // The grid ends with the add tile, whose click picks more photos (OnMaterialTileClick).
+        Materials.Add(StudioMaterialTile.Add());
         UpdateMaterialTip(paths.Count);
         // Queued on the dispatcher so the scroll runs after this method has refilled the grid.
         DispatcherQueue.TryEnqueue(() =>

@@ -2,8 +2,8 @@
 //------------------------------------------------------------------------------
 // The part of StudioPage that the XAML compiler generates from StudioPage.xaml: the named elements and
 // InitializeComponent, which loads the markup, hooks the handlers it names and sets the lists' one-time
-// sources and item templates (StudioPage.5.xaml.cs, StudioPage.axaml.cs) and places the shot settings that
-// StudioPage.axaml.cs builds. Buttons inside item templates
+// sources and item templates (StudioPage.5.xaml.cs, StudioPage.axaml.cs) and places the style and material lists
+// and shot settings that StudioPage.axaml.cs builds. Buttons inside item templates
 // are hooked as each container is filled, as the generated connector does per template instance.
 //------------------------------------------------------------------------------
 
@@ -125,7 +125,8 @@ namespace AIVideoStudio.App.Pages
             MaterialCountText = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("MaterialCountText");
             MaterialTipTitle = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("MaterialTipTitle");
             MaterialTipBody = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("MaterialTipBody");
-            MaterialGrid = (global::Microsoft.UI.Xaml.Controls.GridView)FindName("MaterialGrid");
+            // The style and material lists are the ones StudioPage.axaml.cs builds, put where the markup holds their place.
+            MaterialGrid = Place((global::Microsoft.UI.Xaml.Controls.GridView)FindName("MaterialGrid"), CreateMaterialsGridView());
             MaterialDropZone = (global::Microsoft.UI.Xaml.Controls.Button)FindName("MaterialDropZone");
             TaskStrip = (global::Microsoft.UI.Xaml.Controls.GridView)FindName("TaskStrip");
             StageHost = (global::Microsoft.UI.Xaml.Controls.Grid)FindName("StageHost");
@@ -150,7 +151,7 @@ namespace AIVideoStudio.App.Pages
             StyleCountText = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("StyleCountText");
             StyleStatus = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("StyleStatus");
             UseStyleMakeupCheck = (global::Microsoft.UI.Xaml.Controls.CheckBox)FindName("UseStyleMakeupCheck");
-            StyleGrid = (global::Microsoft.UI.Xaml.Controls.GridView)FindName("StyleGrid");
+            StyleGrid = Place((global::Microsoft.UI.Xaml.Controls.GridView)FindName("StyleGrid"), CreateStylesGridView());
             IdentityValue = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("IdentityValue");
             IdentitySub = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("IdentitySub");
             IdentityAutoItem = (global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem)FindName("IdentityAutoItem");
@@ -199,9 +200,7 @@ namespace AIVideoStudio.App.Pages
             ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)element4.Items[1]).Click += ShotMixButton_Click;
             ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)element4.Items[2]).Click += OnOpenAdvanced;
 
-            StyleGrid.ItemsSource = Styles;
             StyleGrid.ItemTemplate = StyleTileTemplate;
-            MaterialGrid.ItemsSource = Materials;
             MaterialGrid.ItemTemplate = MaterialTileTemplate;
             // The material template's first button is the tile (the add tile's only one); its second holds the photo
             // of an image tile: a click makes that photo the active one, a right tap removes it.
@@ -225,6 +224,16 @@ namespace AIVideoStudio.App.Pages
             costColumn.Children.Insert(2, CreateImageFramingPlanSummaryText());
             costColumn.Children.Insert(3, CreateImageFramingMixSummaryText());
             costColumn.Children.Insert(4, CreatePhotoShotMixSummaryText());
+        }
+
+        /// <summary>Puts <paramref name="list"/> in the panel where <paramref name="slot"/> stands, with its row and selection mode.</summary>
+        private static global::Microsoft.UI.Xaml.Controls.GridView Place(global::Microsoft.UI.Xaml.Controls.GridView slot, global::Microsoft.UI.Xaml.Controls.GridView list)
+        {
+            var panel = (global::Microsoft.UI.Xaml.Controls.Panel)slot.Parent;
+            list.SelectionMode = slot.SelectionMode;
+            global::Microsoft.UI.Xaml.Controls.Grid.SetRow(list, global::Microsoft.UI.Xaml.Controls.Grid.GetRow(slot));
+            panel.Children[panel.Children.IndexOf(slot)] = list;
+            return list;
         }
 
         /// <summary>Recycled containers keep their template root, so a handler is removed before it is added.</summary>
