@@ -5,6 +5,7 @@ static readonly SolidColorBrush Muted=Brush("#AEB5C5"), Purple=Brush("#A78EFF"),
   if(parent is Image image)yield return image;
   for(int i=0;i<VisualTreeHelper.GetChildrenCount(parent);i++)foreach(var child in FindImages(VisualTreeHelper.GetChild(parent,i)))yield return child;
  }
+#if false // second copies: the constructor (Pages/SubaccountsPage.SubaccountPage.cs) hooks the same steps to SizeChanged, PropertyChanged, the task timer, Unloaded and Loaded
  /// <summary>
  /// Keeps an 18-pixel margin on each side, e.g. a 400-pixel surface gives a 364-pixel panel.
  /// </summary>
@@ -29,4 +30,5 @@ static readonly SolidColorBrush Muted=Brush("#AEB5C5"), Purple=Brush("#A78EFF"),
      _previewCache.ScheduleCleanup();
      _visible=true;_model.ResumeReads();await Refresh(()=>_model.LoadAsync(1),false);await LoadBalance();if(_model.GlobalTasks)_taskRefresh.Start();
      await CaptureManagementProbe(); }
+#endif
 }

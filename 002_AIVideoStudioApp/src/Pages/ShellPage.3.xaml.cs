@@ -692,6 +692,7 @@ public sealed partial class ShellPage : Page
         ContentFrame.Navigate(typeof(SubaccountsPage));
         Nav.SelectedItem = SubaccountsNavItem;
         // Over the page, the admin dialog: create, rename, quota, Qianchuan, sign-in, enable, delete.
+        ClearSubaccountAdminInputs();
         await AdmReloadAsync();
         await ShowDialogAsync(SubaccountAdminDialog);
     }

@@ -76,6 +76,7 @@ public sealed partial class ShellPage : Page, IComponentConnector
             flyout.ShowAt((FrameworkElement)sender);
     }
 
+#if false // second copies: OnAdmCreate and OnAdmSaveCredentials (ShellPage.4.xaml.cs) create a subaccount and save its sign-in
     private async Task<string> CreateSubaccountWithClientAsync(CloudAccountClient client, string name, int? quotaCent, string email, string password)
     {
         var created = (await client.CreateSubaccountAsync(CloudBaseUrl, AdminAccountToken, name, quotaCent.Value, CancellationToken.None, email, password)).Item1;
@@ -93,6 +94,7 @@ public sealed partial class ShellPage : Page, IComponentConnector
         AdmPasswordBox.Password = string.Empty;
         return $"「{saved.Name}」的登录凭据已保存（邮箱 {saved.Email}）——本人用它登录客户端。";
     }
+#endif
 
     private async void OnTopUpPrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
     {

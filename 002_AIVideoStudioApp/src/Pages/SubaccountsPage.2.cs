@@ -180,9 +180,11 @@ public sealed partial class SubaccountsPage : Page
     /// </summary>
     void ShowFeedback(string message) { StatusText.Text = TaskStatusText.Text = message; StatusText.Visibility = Visibility.Visible; TaskStatusText.Visibility = _taskView ? Visibility.Visible : Visibility.Collapsed; }
 
+#if false // second copy: the page's dialogs open through the fuller ShowDialogAsync (SubaccountsPage.3.xaml.cs)
     /// <summary>Shows a ContentDialog while marking the page as having a dialog open.</summary>
     async Task<ContentDialogResult> Dialog(ContentDialog dialog)
     { _dialogOpen = true; try { dialog.XamlRoot ??= XamlRoot; return await dialog.ShowAsync(); } finally { _dialogOpen = false; WasOpenedNow(); } }
+#endif
 
     async void OnCreate(object sender, RoutedEventArgs e)
     {
@@ -212,7 +214,7 @@ public sealed partial class SubaccountsPage : Page
             }
             finally { dialog.IsPrimaryButtonEnabled = true; deferral.Complete(); }
         };
-        await Dialog(dialog);
+        await ShowDialogAsync(dialog);
         // Releasing the shared inputs lets the next dialog add them without a second-parent error.
         form.Children.Clear();
         Render(true);
@@ -284,14 +286,14 @@ public sealed partial class SubaccountsPage : Page
             try { await _model.PasswordAsync(password.Password); args.Cancel = _model.Message != "已更新"; error.Text = args.Cancel ? _model.Message : ""; }
             finally { dialog.IsPrimaryButtonEnabled = true; deferral.Complete(); }
         };
-        await Dialog(dialog); password.Password = ""; Render(false);
+        await ShowDialogAsync(dialog); password.Password = ""; Render(false);
     }
 
     async void OnDelete(object sender, RoutedEventArgs e)
     {
         // Same dialog serves delete and restore depending on which list is shown; anything but the
         // primary button aborts.
-        if (_model.Selected is not { } row || await Dialog(new ContentDialog
+        if (_model.Selected is not { } row || await ShowDialogAsync(new ContentDialog
         {
             Title = $"{(_model.Deleted ? "恢复" : "删除")}「{row.Data.Name}」？",
             Content = _model.Deleted ? "恢复后可使用原邮箱和密码登录。" : "删除后本人无法登录；任务与费用历史保留，之后可恢复。",

@@ -185,7 +185,7 @@ public sealed partial class SubaccountsPage
         // preview and download action on the card.
         var open = new Button { Width = asset.Kind == "video" ? 48 : double.NaN, Height = asset.Kind == "video" ? 48 : double.NaN, HorizontalAlignment = asset.Kind == "video" ? HorizontalAlignment.Center : HorizontalAlignment.Stretch, VerticalAlignment = asset.Kind == "video" ? VerticalAlignment.Center : VerticalAlignment.Stretch, CornerRadius = new CornerRadius(asset.Kind == "video" ? 30 : 5), Background = asset.Kind == "video" ? Brush("#414552") : new SolidColorBrush(Colors.Transparent), BorderThickness = new Thickness(0), Content = asset.Kind == "video" ? new FontIcon { Glyph = "\uE768", FontSize = 18 } : null, IsEnabled = asset.Status == "ready" };
         AutomationProperties.SetName(open, "预览 " + (string.IsNullOrWhiteSpace(asset.FileName) ? asset.Role : asset.FileName));
-        if (asset.Kind == "video") open.Click += (_, _) => ShowVideo(asset.FileName, asset.LocalPath);
+        if (asset.Kind == "video") open.Click += async (_, _) => await OpenAsset(asset, false);
         else open.AddHandler(UIElement.DoubleTappedEvent, new Microsoft.UI.Xaml.Input.DoubleTappedEventHandler((_, _) => ShowImage(asset.FileName, asset.LocalPath)), true);
         frame.Children.Add(open);
         stack.Children.Add(frame);
@@ -251,7 +251,7 @@ public sealed partial class SubaccountsPage
         var preview2 = new Button { Content = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { new FontIcon { Glyph = "\uE8A7", FontSize = 12 }, Text(output ? asset.Kind == "video" ? "查看成片" : "查看图片" : "预览", 12) } }, Padding = new Thickness(10, 7, 10, 7), IsEnabled = asset.Status == "ready" };
         // Image outputs open as a set of candidates from ImageAssetIds, while image inputs open on
         // their own.
-        preview2.Click += (_, _) => { if (asset.Kind == "video") ShowVideo(asset.FileName, asset.LocalPath); else if (output) PreviewImageCandidates(asset.ImageAssetIds, asset.LocalPath); else ShowImage(asset.FileName, asset.LocalPath); };
+        preview2.Click += async (_, _) => { if (asset.Kind == "video") await OpenAsset(asset, false); else if (output) PreviewImageCandidates(asset.ImageAssetIds, asset.LocalPath); else ShowImage(asset.FileName, asset.LocalPath); };
         var save = new Button { Content = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { new FontIcon { Glyph = "\uE896", FontSize = 12 }, Text("下载", 12) } }, Padding = new Thickness(10, 7, 10, 7), IsEnabled = asset.Status == "ready" };
         save.Click += async (_, _) => await SaveAsync(asset);
         actions.Children.Add(preview2); actions.Children.Add(save);

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using AIVideoStudio.App.Controls;
 using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Services;
@@ -38,9 +37,6 @@ public sealed partial class SubaccountsPage : Page
 
     private static bool IsImage(CloudJobAsset asset) => asset.Kind is "image" or "avatar";
 
-    /// <summary>After a dialog closes, the page shows the model's state again.</summary>
-    private void WasOpenedNow() => UpdateLoadingState();
-
     /// <summary>Notes in the log which management view was opened and whether the account may use it.</summary>
     private Task CaptureManagementProbe()
     {
@@ -52,12 +48,6 @@ public sealed partial class SubaccountsPage : Page
     {
         if (path is null || !File.Exists(path)) { ShowFeedback($"「{name}」还没有下载到本机，请先下载。"); return; }
         _ = ImageViewer.ShowAsync(XamlRoot, path, name);
-    }
-
-    private void ShowVideo(string name, string? path)
-    {
-        if (path is null || !File.Exists(path)) { ShowFeedback($"「{name}」还没有下载到本机，请先下载。"); return; }
-        Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
     }
 
     /// <summary>An output's candidates are the images of this one file on this machine.</summary>

@@ -45,14 +45,6 @@ public sealed class CloudAccountClient(HttpClient http, Action<string>? log = nu
         Send<CloudSubaccountInfo>(HttpMethod.Post, baseUrl, "api/account/subaccounts", token,
             new { name, email, password, quotaCent }, cancellationToken);
 
-    /// <summary>Creates a subaccount and returns it with the main account's subaccounts as they now stand.</summary>
-    public async Task<(CloudSubaccountInfo, List<CloudSubaccountInfo>)> CreateSubaccountAsync(string baseUrl, string token, string name,
-        int quotaCent, CancellationToken cancellationToken, string email, string password)
-    {
-        var created = await CreateSubaccountAsync(baseUrl, token, name, email, password, quotaCent, cancellationToken);
-        return (created, (await MeAsync(baseUrl, token, cancellationToken)).Subaccounts);
-    }
-
     public Task<CloudSubaccountInfo> RenameSubaccountAsync(string baseUrl, string token, int id, string name,
         CancellationToken cancellationToken = default) => Patch(baseUrl, token, id, new { name }, cancellationToken);
 
@@ -71,9 +63,6 @@ public sealed class CloudAccountClient(HttpClient http, Action<string>? log = nu
     public Task<CloudSubaccountInfo> UpdateSubaccountCredentialsAsync(string baseUrl, string token, int id, string email, string? password,
         CancellationToken cancellationToken = default) =>
         Patch(baseUrl, token, id, new { email, password = string.IsNullOrEmpty(password) ? null : password }, cancellationToken);
-
-    public Task<CloudSubaccountInfo> SetSubaccountCredentialsAsync(string baseUrl, string token, int id, string email, string? password,
-        CancellationToken cancellationToken) => UpdateSubaccountCredentialsAsync(baseUrl, token, id, email, password, cancellationToken);
 
     /// <summary>Deletes a subaccount: it can no longer sign in; its billing records stay and it can be restored.</summary>
     public Task DeleteSubaccountAsync(string baseUrl, string token, int id, CancellationToken cancellationToken = default) =>
