@@ -333,6 +333,7 @@ public sealed class BatchPersonSelector
         }
     }
 
+#if false // second copies: the constructor hooks _reload.Click and _clear.Click to the same steps
     private async void RestoreInitial(object _, RoutedEventArgs e)
     {
         try { if (_restoreInitial is { } restore) await restore(); }
@@ -351,6 +352,7 @@ public sealed class BatchPersonSelector
         _name.Text = "从模特库选择头像";
         _clear.Visibility = _preview.Visibility = _reload.Visibility = Visibility.Collapsed;
     }
+#endif
 
     public static string Summary(JsonElement batch)
     {

@@ -45,6 +45,7 @@ public sealed partial class BatchPage : Page
             "</DataTemplate>");
     }
 
+#if false // second copy: the page's image strips use CreateLocalImageThumbnailTemplate (below) and LocalImageItemTemplate (.4.xaml.cs)
     // Local image tile: a border tagged with the file path and the file name below it.
     private static DataTemplate CreateLocalImageTemplate()
     {
@@ -57,6 +58,7 @@ public sealed partial class BatchPage : Page
             "  </StackPanel>" +
             "</DataTemplate>");
     }
+#endif
 
     // Local image tile with a thumbnail preview.
     private static DataTemplate CreateLocalImageThumbnailTemplate()

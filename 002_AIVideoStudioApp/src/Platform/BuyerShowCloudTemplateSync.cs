@@ -30,6 +30,7 @@ public static class BuyerShowCloudTemplateSync
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
     };
 
+#if false // second copy: the template library syncs page by page through SyncPageAsync and PruneMissingAsync (BuyerShowPage.SyncAsync)
     public static async Task<int> SyncAsync(
         HttpClient http,
         AppSettings settings,
@@ -59,6 +60,7 @@ public static class BuyerShowCloudTemplateSync
         // The result counts both updated and removed packs.
         return await ApplyPacksAsync(client, settings, packs, log, token).ConfigureAwait(false) + removed;
     }
+#endif
 
     /// <summary>
     /// Fetches one cloud-ordered page and imports only its package updates. The

@@ -1,3 +1,4 @@
+using AIVideoStudio.App.Pages;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core.Services;
 using CloudStandIn;
@@ -36,14 +37,14 @@ public sealed class BuyerShowTemplatePackTests : IDisposable
         Assert.Equal((template.Id.Replace(' ', '_'), 1), (published.PackId, published.Version));
         Assert.Equal(1, (await new CloudBuyerShowTemplatePackClient(Http, () => viewer, null).PageAsync(10, 0, CancellationToken.None)).Total);
 
-        Assert.True(await BuyerShowCloudTemplateSync.SyncAsync(Http, viewer, null, CancellationToken.None) >= 1);
+        Assert.True(await BuyerShowPage.SyncAsync(Http, viewer, null, null, CancellationToken.None) >= 1);
         var installed = BuyerShowTemplateStore.Load().Single(t => t.CloudPackId == published.PackId);
         Assert.Equal(("cloud-" + published.PackId, "咖啡店随拍", 1), (installed.Id, installed.Name, installed.CloudVersion));
         Assert.True(File.Exists(installed.ScenePlateFile) && File.Exists(installed.CoverFile));
         Assert.Single(installed.Previews!);
 
         await BuyerShowCloudPackPublisher.SetEnabledAsync(Http, owner, published.PackId, false, CancellationToken.None);
-        await BuyerShowCloudTemplateSync.SyncAsync(Http, viewer, null, CancellationToken.None);
+        await BuyerShowPage.SyncAsync(Http, viewer, null, null, CancellationToken.None);
         Assert.DoesNotContain(BuyerShowTemplateStore.Load(), t => t.CloudPackId == published.PackId);
     }
 }
