@@ -84,6 +84,11 @@ public sealed partial class StyleLibraryPage
         // than the photo count.
         title.Children.Add(Text($"{style.Photos.Count} 张参考照片 · {genericAnalyzed} · 已提取搭配品 {style.Photos.Count(p => p.Status == "SUCCEEDED")} 张{backgroundCount}", 12));
         _detailHeader.Children.Add(title);
+        // The main photo is the first one with status SUCCEEDED, or else the first photo of any
+        // status. It is null only when the style has no photos at all.
+        var photo = style.Photos.FirstOrDefault(p => p.Status == "SUCCEEDED") ?? style.Photos.FirstOrDefault();
+        // The detail's menu entries act on this render's style and main photo.
+        var scope = new PhotoActionScope(this, style, photo, Client, version, ct);
         var actions = _detailActions = new StyleToolbarPanel { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Left };
         var styles = new Button { Content = StyleToolContent("我的风格", Symbol.Back), Style = (Style)Application.Current.Resources["GlassButtonStyle"] };
         styles.Click += OnStylesTab;
@@ -92,11 +97,11 @@ public sealed partial class StyleLibraryPage
         actions.Children.Add(_analysisButton);
         _applyStyleButton = StyleToolButton("批量搭配", Symbol.Pictures, () => _ = CreateBatchOutfitsAsync(_lifetime.Token));
         actions.Children.Add(_applyStyleButton);
-        _matchStyleButton = StyleToolButton("商品匹配分析", Symbol.Find, () => _ = RunProductMatchAnalysisAsync(_lifetime.Token));
+        _matchStyleButton = StyleToolButton("商品匹配分析", Symbol.Find, scope.AnalyzeMatchesRequested);
         actions.Children.Add(_matchStyleButton);
-        actions.Children.Add(StyleToolButton("商品匹配报告", Symbol.Document, () => _ = OpenMatchReportAsync()));
-        actions.Children.Add(StyleToolButton("背景管理", Symbol.Pictures, () => _ = ManageBackgroundsAsync(_lifetime.Token)));
-        actions.Children.Add(StyleToolButton("固定妆发", Symbol.Contact, () => _ = OpenSharedLookSettingsAsync()));
+        actions.Children.Add(StyleToolButton("商品匹配报告", Symbol.Document, scope.ShowMatchesRequested));
+        actions.Children.Add(StyleToolButton("背景管理", Symbol.Pictures, scope.ShowBackgroundManagementRequested));
+        actions.Children.Add(StyleToolButton("固定妆发", Symbol.Contact, scope.ShowMakeupFixRequested));
         actions.Children.Add(StyleToolButton("搭配品设置", Symbol.Setting, () => _ = OpenPoolSettingsAsync()));
         actions.Children.Add(CreateBatchProgressButton(style));
         var actionMenu = new MenuFlyout();
@@ -155,11 +160,11 @@ public sealed partial class StyleLibraryPage
         if (style.AnalysisTargetDepthVersion == 4)
         {
             var migrateLegacy = new MenuFlyoutItem { Text = "旧版详细提取（V4）", Icon = new SymbolIcon(Symbol.Document) };
-            migrateLegacy.Click += async (_, _) => await MigrateLegacyStyleAsync(_lifetime.Token);
+            migrateLegacy.Click += (_, _) => scope.ExtractFourWithFlag();
             actionMenu.Items.Add(migrateLegacy);
         }
         var legacyJob = new MenuFlyoutItem { Text = "旧批量生成记录", Icon = new SymbolIcon(Symbol.Document) };
-        legacyJob.Click += async (_, _) => await AttachLegacyJobAsync();
+        legacyJob.Click += (_, _) => scope.ShowBatchRecordsRequested();
         actionMenu.Items.Add(legacyJob);
         actionMenu.Items.Add(new MenuFlyoutSeparator());
         var delete = new MenuFlyoutItem { Text = "删除风格", Icon = new SymbolIcon(Symbol.Delete), Foreground = (Brush)Application.Current.Resources["DangerOnGlassBrush"] };
@@ -183,14 +188,11 @@ public sealed partial class StyleLibraryPage
         _detailGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         _detailGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         var original = new StackPanel { Spacing = 12 };
-        // The main photo is the first one with status SUCCEEDED, or else the first photo of any
-        // status. It is null only when the style has no photos at all.
-        var photo = style.Photos.FirstOrDefault(p => p.Status == "SUCCEEDED") ?? style.Photos.FirstOrDefault();
         _photoId = photo?.PhotoId;
         _detailOriginal = new Image { Height = 400, Stretch = Stretch.Uniform };
         ToolTipService.SetToolTip(_detailOriginal, "双击查看大图，可拖动和滚轮缩放");
         var viewerOpening = false;
-        _detailOriginal.DoubleTapped += (_, _) => _ = OpenDetailImageViewerAsync(version, ct);
+        _detailOriginal.DoubleTapped += scope.OpenOriginal;
         original.Children.Add(new Border
         {
             Child = _detailOriginal,
@@ -249,14 +251,14 @@ public sealed partial class StyleLibraryPage
                     {
                         backgroundPreview,
                         Text($"当前背景 · 已抽取 {style.Backgrounds?.Count ?? 1} 张" + (backgroundNumber > 0 ? $" · 来源照片 {backgroundNumber}" : ""), 12),
-                        Button("管理背景", (Action)(() => _ = ManageBackgroundsAsync(_lifetime.Token)))
+                        Button("管理背景", (Action)scope.OpenBackgroundManagementRequested)
                     }
                 }
             });
             _ = LoadDetailImage(backgroundPreview, () => Client.CardBackgroundPreviewPathAsync(_selected.StyleId, _selected.CardUploadedAt, ct), version, ct);
         }
         // This is 0 when there is no photo, so the label reads "照片 0 / 0".
-        var referenceIndex = photo is null ? 0 : style.Photos.ToList().FindIndex(p => p.PhotoId == photo.PhotoId) + 1;
+        var referenceIndex = photo is null ? 0 : style.Photos.ToList().FindIndex(scope.IsSamePhoto) + 1;
         var referenceLabel = photo is null ? null : StyleLightweightPresentation.Number(style, photo.PhotoId);
         original.Children.Add(Text(referenceLabel is null
             ? $"{(photo is null ? "没有照片" : PhotoStatus(photo))} · 照片 {referenceIndex} / {style.Photos.Count}"
@@ -375,7 +377,7 @@ public sealed partial class StyleLibraryPage
                 _detailResults.Children.Add(Text(style.LightweightAnalysisPriceCent is int price
                     ? $"点击“提取风格”，确认整组轻量分析费用 {price} 分；按实际张数疏拼，一次分析。"
                     : "轻量分析服务尚未启用，请更新服务后确认；历史详细提取保留在更多操作中。"));
-            _detailResults.Children.Add(Button("编辑风格描述", (Action)(() => _ = EditReferenceAsync(version, ct))));
+            _detailResults.Children.Add(Button("编辑风格描述", (Action)scope.EditSummaryRequested));
             if (photo.Status != "SUCCEEDED")
                 _detailResults.Children.Add(Text("搭配品 · " + PhotoStatus(photo), 18));
             if (!string.IsNullOrWhiteSpace(photo.Error))
@@ -386,7 +388,7 @@ public sealed partial class StyleLibraryPage
             if (jobId is not null and not "")
             {
                 _detailResults.Children.Add(Text("原任务会继续处理。查询进度不会重新提交图片，也不会再次扣费。"));
-                _detailResults.Children.Add(Button("查询原任务", (Action)(() => _ = FindOriginalOutfitJobAsync(jobId, version, ct)), true));
+                _detailResults.Children.Add(Button("查询原任务", (Action)(() => _ = Recover(style.StyleId, jobId)), true));
             }
             else if (photo.Status != "SUCCEEDED")
                 _detailResults.Children.Add(Text("照片已保存。选择需要的照片提取，提交前确认张数和费用。"));
@@ -435,7 +437,7 @@ public sealed partial class StyleLibraryPage
                     box.Items.Add(card);
                     // The lambda reads _selected when it runs, so a load that starts late asks for
                     // the currently selected style.
-                    _ = LoadDetailImage(image, () => Client.OutfitItemPathAsync(_selected.StyleId, item.OutfitJobId, item.PhotoId, "accessory", item.Uploaded, ct), version, ct);
+                    _ = LoadDetailImage(image, AccessoryPhotoLoader(Client, item, ct), version, ct);
                 }
                 if (candidates.Count == 0) results.Children.Add(Text("未找到可信完整配饰。"));
                 results.Children.Add(box);
@@ -465,7 +467,7 @@ public sealed partial class StyleLibraryPage
                 linkedCard.Children.Add(Text(CategoryLabel(linkedItem.Category) + " · 已关联此风格", 12));
                 linkedCard.Children.Add(Button("删除此搭配品", (Action)(() => _ = DeleteExtractedAccessoryAsync(linkedItem, version, ct))));
                 linkedBox.Items.Add(linkedCard);
-                _ = LoadDetailImage(linkedImage, () => Client.OutfitItemPathAsync(_selected.StyleId, linkedItem.OutfitJobId, linkedItem.PhotoId, "accessory", linkedItem.Uploaded, ct), version, ct);
+                _ = LoadDetailImage(linkedImage, AccessoryPhotoLoader(Client, linkedItem, ct), version, ct);
             }
             linked.Children.Add(linkedBox);
         }

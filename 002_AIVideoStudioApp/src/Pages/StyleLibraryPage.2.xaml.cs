@@ -55,7 +55,7 @@ public sealed partial class StyleLibraryPage : Page
             AddHeadline("廓形比例", silhouetteText, primary?.FullText ?? silhouetteText);
             var coordination = overview.Coordination.FirstOrDefault();
             AddHeadline("配色搭配", coordination?.ShortText ?? "未观察到独立规则", coordination?.FullText ?? "未观察到独立规则");
-            var headlineRecipe = overview.Recipes.FirstOrDefault(item => string.Equals(item.PhotoId, current.PhotoId, StringComparison.Ordinal));
+            var headlineRecipe = overview.Recipes.FirstOrDefault(item => RecipeShowsPhoto(item, current));
             var recipeText = headlineRecipe is null ? "当前图未观察到配方" : $"{headlineRecipe.Shot} · {headlineRecipe.Camera} · {headlineRecipe.Light}";
             AddHeadline("", recipeText, recipeText);
         }
@@ -151,7 +151,7 @@ public sealed partial class StyleLibraryPage : Page
         modules.Add(coordinationModule);
 
         var photography = OverviewModule("摄影语言");
-        var recipe = overview.Recipes.FirstOrDefault(item => string.Equals(item.PhotoId, current.PhotoId, StringComparison.Ordinal));
+        var recipe = overview.Recipes.FirstOrDefault(item => RecipeShowsPhoto(item, current));
         if (recipe is not null)
         {
             var grid = new Grid { ColumnSpacing = 10 };

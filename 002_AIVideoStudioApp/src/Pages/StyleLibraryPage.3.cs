@@ -60,6 +60,9 @@ namespace AIVideoStudio.App.Pages
             photo.Children.Add(Text("商品库当前款图", 12));
             var counts = Text("正在读取商品资产…", 12);
             photo.Children.Add(counts);
+            // The cover loads once the image is in the tree (ReportCoverLoader.StartLoad).
+            image.Loaded += new ReportCoverLoader { image = image, ct = ct, page = this, item = item, placeholder = placeholder, counts = counts, gate = gate, loads = loads }.StartLoad;
+#if false // second copy of the cover load, whose load step is lost: ReportCoverLoader.StartLoad (StyleLibraryPage.Report.cs)
             // This guard makes a card start at most one load. Loaded can fire again when a
             // recycled card re-enters the tree, and each firing would otherwise queue another
             // task.
@@ -97,6 +100,7 @@ namespace AIVideoStudio.App.Pages
                 // cards add to it.
                 lock (loads) loads.Add(task);
             };
+#endif
             root.Children.Add(photo);
 
             var text = new StackPanel { Spacing = 12 };
@@ -327,6 +331,7 @@ namespace AIVideoStudio.App.Pages
         }
 
         private event Action? CoverJobChanged;
+#if false // second copy of the cover flow: the detail's 封面与公共风格 opens EditStyleCover (StyleLibraryPage.29.xaml.cs)
         private async Task ShowCoverAndPublishAsync(StyleLibraryStyle style)
         {
             var model = GetStyleModel(style);
@@ -394,6 +399,7 @@ namespace AIVideoStudio.App.Pages
             CoverPublish.IsEnabled = decision.CanPublish;
             CoverCancel.IsEnabled = job is not null;
         }
+#endif
 
         private async Task RunCoverGenerationAsync(CoverJobState job, CloudStyleLibraryClient client)
         {

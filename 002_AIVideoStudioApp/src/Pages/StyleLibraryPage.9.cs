@@ -46,6 +46,7 @@ public sealed partial class StyleLibraryPage : Page
     static Func<Task<string>> AccessoryPhotoLoader(StyleLibraryClient client, StyleLibraryItem item, CancellationToken ct)
         => () => client.AccessoryPhotoAsync(item, true, ct);
 
+#if false // second copy of the choice tracking: the detail's 设置图片用途 (ReferenceRoleDialog, StyleLibraryPage.2.cs) saves only a non-empty choice
     static void TrackChoices(ContentDialog dialog, (string Key, CheckBox Box)[] choices)
     {
         void RefreshConfirm()
@@ -61,7 +62,9 @@ public sealed partial class StyleLibraryPage : Page
         // ticked; an empty choice array leaves it disabled for good.
         RefreshConfirm();
     }
+#endif
 
+#if false // second copies of overview parts: AddAnalysisOverview (StyleLibraryPage.2.xaml.cs) builds its headlines, layout, shape picker and notes itself
     static void AddOverviewHeadline(StackPanel headlines, string label, string shortText, string fullText)
     {
         var text = OverviewText(label + " · " + shortText, 13, 1, false);
@@ -72,9 +75,12 @@ public sealed partial class StyleLibraryPage : Page
     static bool ShapeShowsPhoto(StyleOverviewSilhouette shape, StyleLibraryPhoto current)
         => shape.PhotoIds.Contains(current.PhotoId);
 
+#endif
+
     static bool RecipeShowsPhoto(StyleOverviewRecipe recipe, StyleLibraryPhoto current)
         => recipe.PhotoId == current.PhotoId;
 
+#if false // second copies of overview parts (AddAnalysisOverview, StyleLibraryPage.2.xaml.cs)
     static void KeepOverviewResponsive(Grid hero, StackPanel previews, StackPanel headlines)
     {
         hero.SizeChanged += (_, _) =>
@@ -130,4 +136,5 @@ public sealed partial class StyleLibraryPage : Page
         // Rendered once up front so the initial selection shows before any SelectionChanged fires.
         RenderShape();
     }
+#endif
 }

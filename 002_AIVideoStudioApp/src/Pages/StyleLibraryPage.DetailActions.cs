@@ -26,23 +26,6 @@ public sealed partial class StyleLibraryPage : Page
         await ShowBatchActionsAsync(style, null);
     }
 
-    async Task RunProductMatchAnalysisAsync(CancellationToken ct)
-    {
-        if (_selected is not { } style || ct.IsCancellationRequested) return;
-        await AnalyzeStyleMatches(style);
-    }
-
-    async Task ManageBackgroundsAsync(CancellationToken ct)
-    {
-        if (_selected is not { } style || ct.IsCancellationRequested) return;
-        await ShowBackgroundManagementAsync(style);
-    }
-
-    async Task OpenSharedLookSettingsAsync()
-    {
-        if (_selected is { } style) await FixMakeupAsync(style);
-    }
-
     async Task OpenPoolSettingsAsync()
     {
         if (_selected is { } style) await StyleItemPolicyAsync(style);
@@ -110,9 +93,4 @@ public sealed partial class StyleLibraryPage : Page
 
     // The match report dialog lists the earlier runs and starts a new one from inside.
     Task ShowStyleMatches(StyleLibraryStyle style) => StartMatchBatch(style);
-
-    async Task OpenMatchReportAsync()
-    {
-        if (_selected is { } style) await StartMatchBatch(style);
-    }
 }

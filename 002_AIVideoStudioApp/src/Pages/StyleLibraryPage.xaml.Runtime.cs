@@ -18,16 +18,19 @@ public sealed partial class StyleLibraryPage : Page
 
         internal async void EditSummaryRequested() => await page.EditSummary(style);
 
+#if false // second copies: the large picture loads through OriginalPathAsync and 提取风格 submits through ExtractAsync (StyleLibraryPage.2.cs)
         internal Task<string> LoadOriginalUrl() => client.PhotoAsync(style.StyleId, photo, false, ct);
 
         internal async void ExtractFiveWithFlag() => await page.ExtractDialog(true, 5);
 
         internal async void ExtractFiveWithoutFlag() => await page.ExtractDialog(false, 5);
+#endif
 
         internal async void ExtractFourWithFlag() => await page.ExtractDialog(true, 4);
 
         internal async void ShowBatchRecordsRequested() => await page.ShowRecipeBatchRecordsRecoverable(style);
 
+#if false // second copies: 删除风格 deletes through Act, 批量搭配 opens ShowBatchActionsAsync (which starts this first batch), 封面与公共风格 opens EditStyleCover
         internal async void ChangeTrashRequested() => await page.ChangeTrash(style);
 
         /// <summary>
@@ -37,6 +40,7 @@ public sealed partial class StyleLibraryPage : Page
         internal async void ApplyIntrinsicGradeRequested() => await page.ApplyStyleGroupAsync(style, default(JsonElement), "intrinsic_grade", "ALL");
 
         internal async void ShowCoverAndPublishRequested() => await page.ShowCoverAndPublishAsync(style);
+#endif
 
         internal async void ShowBackgroundManagementRequested() => await page.ShowBackgroundManagementAsync(style);
 

@@ -1,8 +1,8 @@
 namespace AIVideoStudio.Core.Services;
 
-// The pictures the style detail view shows: reference thumbnails, the large original, the current
-// background and the accessory candidates. The card's upload time keeps a replaced card from
-// reading an older cached file.
+// The pictures the style detail view shows: reference thumbnails, the large original and the
+// current background. The card's upload time keeps a replaced card from reading an older cached
+// file.
 public partial class CloudStyleLibraryClient
 {
     public Task<string> CardPreviewPathAsync(string styleId, long cardUploadedAt, string photoId, string? thumb,
@@ -25,19 +25,5 @@ public partial class CloudStyleLibraryClient
         return style.Background is { } background
             ? await BackgroundThumbnailAsync(styleId, background, cancellationToken)
             : throw new InvalidOperationException("风格还没有当前背景。");
-    }
-
-    /// <summary>
-    /// The small image of the style's item of <paramref name="kind"/> that the outfit job made from
-    /// the photo (or that was uploaded, without job and photo).
-    /// </summary>
-    public async Task<string> OutfitItemPathAsync(string styleId, string? outfitJobId, string photoId, string kind, bool uploaded,
-        CancellationToken cancellationToken)
-    {
-        var style = await GetAsync(styleId, cancellationToken);
-        var item = style.Photos.SelectMany(photo => photo.Items).Concat(style.LinkedItems).FirstOrDefault(item =>
-            item.OutfitJobId == outfitJobId && item.PhotoId == photoId && item.Uploaded == uploaded)
-            ?? throw new InvalidOperationException($"风格里没有这件{(kind == "accessory" ? "搭配品" : kind)}。");
-        return await AccessoryPhotoAsync(item, true, cancellationToken);
     }
 }

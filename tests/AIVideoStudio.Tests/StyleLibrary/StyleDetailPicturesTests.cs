@@ -1,4 +1,6 @@
+using System.Reflection;
 using System.Text;
+using AIVideoStudio.App.Pages;
 using AIVideoStudio.Core.Services;
 
 namespace AIVideoStudio.Tests.StyleLibrary;
@@ -35,10 +37,20 @@ public class StyleDetailPicturesTests
             await client.CardPreviewPathAsync(style.StyleId, style.CardUploadedAt, reference.PhotoId, reference.Thumb, default)));
         await Assert.ThrowsAsync<InvalidOperationException>(() => client.CardBackgroundPreviewPathAsync(style.StyleId, style.CardUploadedAt, default));
 
-        var shoes = Image("shoes");
-        var item = await client.CreateAccessoryAsync(shoes, "小白鞋", null, "SHOES", default);
-        await client.AttachAccessoryAsync(style.StyleId, item.ItemId, default);
-        Assert.Equal(File.ReadAllBytes(shoes), File.ReadAllBytes(
-            await client.OutfitItemPathAsync(style.StyleId, item.OutfitJobId, item.PhotoId, "accessory", item.Uploaded, default)));
+        // Each accessory uploaded for the style shows its own picture, loaded as the detail loads it (AccessoryPhotoLoader).
+        var pictures = new Dictionary<string, string>();
+        foreach (var (name, category) in new[] { ("小白鞋", "SHOES"), ("托特包", "BAG") })
+        {
+            var path = Image(category);
+            var item = await client.CreateAccessoryAsync(path, name, null, category, default);
+            await client.AttachAccessoryAsync(style.StyleId, item.ItemId, default);
+            pictures[item.ItemId] = path;
+        }
+        var loader = typeof(StyleLibraryPage).GetMethod("AccessoryPhotoLoader", BindingFlags.NonPublic | BindingFlags.Static)!;
+        var linked = (await client.GetAsync(style.StyleId, default)).LinkedItems;
+        Assert.Equal(2, linked.Count);
+        foreach (var item in linked)
+            Assert.Equal(File.ReadAllBytes(pictures[item.ItemId]), File.ReadAllBytes(
+                await ((Func<Task<string>>)loader.Invoke(null, [client, item, CancellationToken.None])!)()));
     }
 }
