@@ -60,10 +60,10 @@ public sealed partial class StyleLibraryPage : Page
                 var canLoadMore = reports.Count == 100;
                 var localReports = await Task.Run(journal.Load, ownerToken);
                 CheckSession();
-                // Journal rows are kept only when they belong to the current lineage and shop.
+                // Journal rows are kept only when they belong to this style, the current lineage and shop.
                 // They are added at the top only if the server list lacks that batch id.
-                foreach (var row in localReports.Where(r => MatchHistoryRowIsOwn(r, traffic.CurrentLineageToken, _shop?.Id)))
-                    if (!reports.Any(record => BatchText(record, "batch_id") == BatchText(row, "batch_id")))
+                foreach (var row in localReports.Where(IsCurrentStyleRun).Where(r => MatchHistoryRowIsOwn(r, traffic.CurrentLineageToken, _shop?.Id)))
+                    if (!reports.Any(record => IsSameBatch(record, row)))
                         reports.Insert(0, row);
 
                 picker = new ComboBox { Header = "分析批次", HorizontalAlignment = HorizontalAlignment.Stretch };
@@ -168,8 +168,8 @@ public sealed partial class StyleLibraryPage : Page
                         reports.RemoveAll(record => BatchText(record, "batch_id") == oldBatch);
                         var localReports = await Task.Run(journal.Load, ownerToken);
                         CheckSession();
-                        foreach (var newRow in localReports.Where(r => MatchHistoryRowIsOwn(r, traffic.CurrentLineageToken, _shop?.Id)))
-                            if (!reports.Any(record => BatchText(record, "batch_id") == BatchText(newRow, "batch_id")))
+                        foreach (var newRow in localReports.Where(IsCurrentStyleRun).Where(r => MatchHistoryRowIsOwn(r, traffic.CurrentLineageToken, _shop?.Id)))
+                            if (!reports.Any(record => IsSameBatch(record, newRow)))
                                 reports.Insert(0, newRow);
                         var replacement = reports.FirstOrDefault(record => BatchText(record, "batch_id") == started.BatchId);
                         // Retagging the selected item makes this picker entry point at the new

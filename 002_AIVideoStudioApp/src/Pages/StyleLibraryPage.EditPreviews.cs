@@ -12,20 +12,13 @@ public sealed partial class StyleLibraryPage : Page
 {
     static nint WindowHandle() => App.MainWindowHandle;
 
-    // A stored photo's thumbnail; the cache is keyed by the photo's hash, so an edited photo shows
-    // its new version.
-    async Task LoadVersionedImageAsync(StyleLibraryPhoto photo, Image image)
+    // A stored photo's thumbnail (LoadThumbnailAsync) from the style that holds it; the cache is
+    // keyed by the photo's hash, so an edited photo shows its new version.
+    Task LoadVersionedImageAsync(StyleLibraryPhoto photo, Image image)
     {
         var style = _selected is { } selected && selected.Photos.Any(p => p.PhotoId == photo.PhotoId)
             ? selected : _styles.FirstOrDefault(s => s.Photos.Any(p => p.PhotoId == photo.PhotoId));
-        if (style is null || _client is not { } client) return;
-        try
-        {
-            var path = await client.PhotoAsync(style.StyleId, photo, true, _lifetime.Token);
-            image.Source = await LocalBitmap.LoadAsync(path, 220, _lifetime.Token);
-        }
-        catch (OperationCanceledException) { }
-        catch (Exception ex) { Services.Logger.Write("风格照片缩略图读取失败：" + ex.Message); }
+        return style is null || _client is not { } client ? Task.CompletedTask : LoadThumbnailAsync(image, client, style.StyleId, photo, _lifetime.Token);
     }
 
     // The prepared (uploadable) form of a picked photo, decoded to prove it is an image; null when
@@ -64,6 +57,4 @@ public sealed partial class StyleLibraryPage : Page
             return null;
         }
     }
-
-    static int PageCount(int count, int pageSize) => Math.Max(1, (count + pageSize - 1) / pageSize);
 }

@@ -55,14 +55,14 @@ public sealed partial class StyleLibraryPage : Page
         return block;
     }
 
-    // One score of a match result: its label over its value, "—" when the result has none.
+    // One score of a match result: its label over its grade (MatchGrade), "—" when the result has none.
     static FrameworkElement MatchMetric(string label, string value)
     {
         var panel = new StackPanel { Spacing = 2 };
         var caption = Text(label, 12);
         caption.Foreground = ReportBrush("TextSecondaryOnGlassBrush");
         panel.Children.Add(caption);
-        panel.Children.Add(ReportHeading(value.Length == 0 ? "—" : value, 16));
+        panel.Children.Add(ReportHeading(MatchGrade(value), 16));
         return panel;
     }
 
