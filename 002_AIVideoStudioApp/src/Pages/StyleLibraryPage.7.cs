@@ -159,6 +159,7 @@ public sealed partial class StyleLibraryPage : Page
             }
         }
 
+#if false // second copies of the viewers: LoadSampleImageAsync and LoadResultImageAsync (StyleLibraryPage.19.xaml.cs) open a shown sample or result on a double tap
         void AttachSampleViewer(UIElement image, UIElement fallback, string path)
         {
             image.DoubleTapped += (_, args) =>
@@ -181,6 +182,7 @@ public sealed partial class StyleLibraryPage : Page
                 if (IsActive()) _ = ImageViewer.ShowAsync(page.XamlRoot, path, null);
             };
         }
+#endif
 
         static Func<string, bool> NotSelected(HashSet<string> selected) => id => !selected.Contains(id);
 
@@ -216,6 +218,7 @@ public sealed partial class StyleLibraryPage : Page
         }
     }
 
+#if false // second copy of the recipe settings dialog's handlers: ConfigureRecipeSettingsAsync (StyleLibraryPage.7.xaml.cs) hooks and unhooks its own
     void AttachRecipeBatchDialog(ContentDialog dialog, XamlRoot xamlRoot, RecipeBatchSettingsView view, BatchPersonSelector person, StyleLibraryStyle style)
     {
         void Resize()
@@ -253,6 +256,7 @@ public sealed partial class StyleLibraryPage : Page
             }
         };
     }
+#endif
 
     static Func<StylingBatchConfirmation, bool> ReplacesOutfit(StyleLibraryStyle style, StyleGeneratedOutfit item) => x => x.SourceStyleId == style.StyleId && x.ReplacesAssetId == item.AssetId;
     Action SaveToJournal(StylingBatchConfirmation prepared) => () => RecipeJournal.Save(prepared);

@@ -172,9 +172,11 @@ public sealed partial class StyleLibraryPage : Page
         return card;
     }
     private StyleExtractionJournal Journal => new(Path.Combine(AppPaths.RootDirectory, "style-library-requests"), _session!, 8);
+#if false // second copies of the journal steps: ExtractAsync (StyleLibraryPage.28.xaml.cs) and ExtractionSubmitState read, write and clear the journal they pick
     private Task<StyleExtractionSubmission> ReadSubmission(string style, CancellationToken ct) => Journal.ReadAsync(style, ct);
     private Task WriteSubmission(StyleExtractionSubmission submission, CancellationToken ct) => Journal.WriteAsync(submission, ct);
     private Task ClearSubmission(string style, string key, CancellationToken ct) => Journal.ClearAsync(style, key, ct);
+#endif
     private StyleExtractionJournal AccessoryJournal => new(Path.Combine(AppPaths.RootDirectory, "style-accessory-extraction-requests-v1"), _session!, PageSize);
     private StyleExtractionJournal AnalysisJournal => new(Path.Combine(AppPaths.RootDirectory, "style-analysis-requests"), _session!, PageSize);
     private async void OnStyleAction(object sender, RoutedEventArgs e) {

@@ -84,7 +84,7 @@ public sealed partial class StyleLibraryPage
             JsonElement[] items = StylingBatchReview.Items(current);
             HashSet<string> samples = StylingBatchReview.SampleIds(current).ToHashSet(StringComparer.Ordinal);
             HashSet<string> ids = items.Select(GroupStyleSelection.Id).ToHashSet(StringComparer.Ordinal);
-            foreach (string stale in resultCards.Keys.Where(id => !ids.Contains(id)).ToArray())
+            foreach (string stale in resultCards.Keys.Where(NotSelected(ids)).ToArray())
             {
                 resultCards.Remove(stale);
                 resultVersions.Remove(stale);
@@ -114,6 +114,10 @@ public sealed partial class StyleLibraryPage
                 element.Children.Add(new Grid { Height = 200, Background = ReportBrush("SurfaceInsetBrush"), Children = { image, placeholder } });
                 element.Children.Add(ReportHeading(BatchText(item, "name"), 13));
                 element.Children.Add(status);
+                // 单品精修: the result's product opens once the workbench closes (ChooseGarment).
+                var open = new Button { Content = "打开商品", HorizontalAlignment = HorizontalAlignment.Stretch };
+                open.Click += ChooseGarment(BatchText(item, "garment_id"));
+                element.Children.Add(open);
                 resultCards[id] = (key, element, image, placeholder, status);
                 // Unfinished items show the product's cover until their own image exists.
                 if (ready) _ = LoadResultImageAsync(item, version, image, placeholder);
