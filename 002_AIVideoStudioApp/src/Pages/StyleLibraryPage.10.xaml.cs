@@ -155,6 +155,7 @@ public sealed partial class StyleLibraryPage : Page
     }
 #endif
 
+#if false // second copy of the edit dialog's duplicate check: Create (StyleLibraryPage.27.xaml.cs) skips a photo picked twice by its hash
     private sealed class PathMatch
     {
         public string path;
@@ -165,7 +166,9 @@ public sealed partial class StyleLibraryPage : Page
         /// </summary>
         internal bool Matches((string, string) candidate) => candidate.Item2 == path;
     }
+#endif
 
+#if false // second copy of the extraction dialog's state: ExtractAsync (StyleLibraryPage.28.xaml.cs) holds it, with its recover button, fee line and ExtractionSubmitState
     private sealed partial class ExtractionSession
     {
         public CancellationToken ct;
@@ -244,4 +247,5 @@ public sealed partial class StyleLibraryPage : Page
             args.Cancel = submitting && !ct.IsCancellationRequested;
         }
     }
+#endif
 }

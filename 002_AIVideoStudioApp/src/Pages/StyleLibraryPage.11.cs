@@ -17,6 +17,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage
 {
+#if false // second copy of the board detail: a board card and its 查看 / 重命名 open BoardDialogAsync (StyleLibraryPage.4.xaml.cs)
     async Task ShowBoardDetailAsync(StyleLibraryBoard board)
     {
         // One detail dialog at a time; the outer finally always clears _dialogOpen, including on
@@ -142,6 +143,7 @@ public sealed partial class StyleLibraryPage
         catch (Exception ex) { Status.Text = ex.Message; }
         finally { _dialogOpen = false; }
     }
+#endif
 
     async Task CaptureBatchSelectionProbe(string folder)
     {

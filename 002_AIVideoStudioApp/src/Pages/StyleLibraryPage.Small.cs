@@ -29,13 +29,6 @@ public sealed partial class StyleLibraryPage : Page
         else Filter();
     }
 
-    // Opens a board's preview image full size.
-    async Task SelectBoardAssetAsync(StyleLibraryBoard board, string previewPath)
-    {
-        if (string.IsNullOrEmpty(previewPath) || !File.Exists(previewPath)) { Status.Text = $"搭配板「{board.Name}」的预览还在加载。"; return; }
-        await ImageViewer.ShowAsync(XamlRoot, previewPath, null);
-    }
-
     // A cloud image opened full size under its label; nothing until it has been loaded.
     async Task ShowCloudStylePreviewAsync(string label, string? path)
     {
