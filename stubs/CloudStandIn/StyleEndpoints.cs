@@ -836,16 +836,6 @@ internal static class StyleEndpoints
             board["_confirmed"] = true;
             return Results.Json(Public(board));
         }));
-        api.MapPost("/boards/{id}/try-on", (HttpRequest request, string id, JsonObject body) => Run(request, caller =>
-        {
-            if (Board(caller, id, true) is not { } board) return Error(404, "搭配板不存在。");
-            var photo = body["photo"]?.GetValue<bool>() == true;
-            var style = NewStyle(caller, Guid.NewGuid().ToString("N"), $"{Str(board, "name")} · {(photo ? "拍照" : "试穿")}", "");
-            var items = Array(board, "items");
-            style["style"] = items.Count == 1 ? Str(items[0], "category") : null;
-            AddPhoto(style, Str(board, "sha256")!);
-            return StyleResult(style);
-        }));
         api.MapPost("/boards/import", (HttpRequest request, JsonObject body) => Run(request, caller =>
         {
             var style = Str(body, "styleId") is { Length: > 0 } styleId ? OwnStyle(caller, styleId)

@@ -17,17 +17,11 @@ public partial class CloudStyleLibraryClient
     public Task<StyleLibraryBoard> RenameBoardAsync(string boardId, string name, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryBoard>(HttpMethod.Patch, "boards/" + Id(boardId), new { name }, cancellationToken);
 
-    public Task<StyleLibraryBoard> RenameStyleLibraryBoardAsync(string boardId, string name, CancellationToken cancellationToken) =>
-        RenameBoardAsync(boardId, name, cancellationToken);
-
     /// <summary>Deletes the board for good; returns it as it was.</summary>
     public Task<StyleLibraryBoard> DeleteBoardAsync(string boardId, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryBoard>(HttpMethod.Delete, "boards/" + Id(boardId), null, cancellationToken);
 
     public Task RemoveBoardAsync(string boardId, CancellationToken cancellationToken) => DeleteBoardAsync(boardId, cancellationToken);
-
-    public Task DeleteStyleLibraryBoardAsync(string boardId, CancellationToken cancellationToken) =>
-        DeleteBoardAsync(boardId, cancellationToken);
 
     /// <summary>Shows the board to every account (<paramref name="isPublic"/>) or only to its owner.</summary>
     public Task<StyleLibraryBoard> SetBoardPublicAsync(string boardId, bool isPublic, CancellationToken cancellationToken) =>
@@ -51,13 +45,6 @@ public partial class CloudStyleLibraryClient
     /// <summary>Freezes the board's images as a reusable reference of the same outfit.</summary>
     public Task<StyleLibraryBoard> ConfirmAsync(string boardId, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryBoard>(HttpMethod.Post, $"boards/{Id(boardId)}/confirm", null, cancellationToken);
-
-    /// <summary>
-    /// Makes a style of the board's items to try on (or, with <paramref name="photo"/>, to shoot
-    /// photos of); returns that style.
-    /// </summary>
-    public Task<StyleLibraryStyle> BoardTryOnAsync(StyleLibraryBoard board, CancellationToken cancellationToken, bool photo = false) =>
-        SendAsync<StyleLibraryStyle>(HttpMethod.Post, $"boards/{Id(board.BoardId)}/try-on", new { photo }, cancellationToken);
 
     /// <summary>
     /// Saves a board of the garment library's <paramref name="garmentId"/> into the style
