@@ -31,9 +31,11 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             ? project.ReferenceDuration.TotalSeconds
             : project.Segments.Max(segment => segment.End);
         var boxes = new List<(NumberBox start, NumberBox end)>();
+#if false // RangeDialogState.syncing is the shared guard of the built handlers
         // Shared guard for the linked boxes. Writing a neighbour's value raises that box's
         // ValueChanged, which would write back and bounce between the two boxes without it.
         bool syncing = false;
+#endif
 
         var rows = new StackPanel { Spacing = 6 };
         var header = new Grid { ColumnSpacing = 8 };
@@ -66,6 +68,9 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         }
 
         var errorText = new TextBlock { FontSize = 11, Foreground = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 232, 106, 106)), TextWrapping = TextWrapping.Wrap };
+        // The dialog's handlers are RangeDialogState's and RangeBoxSync's, which keep each boundary
+        // inside its neighbours and a segment within 15 s.
+        var state = new RangeDialogState { boxes = boxes, errorText = errorText, duration = duration, project = project, owner = this };
 
         // 联动：把「上一段的 End」绑到「下一段的 Start」，只改一个就够了。
         for (int i = 0; i < boxes.Count; i++)
@@ -74,13 +79,17 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             // variable and see its final value.
             int current = i;
             var (startBox, endBox) = boxes[current];
+            var sync = new RangeBoxSync { current = current, state = state };
             if (current == 0)
             {
                 // The first segment's start has no previous end to stay linked to, so it is
                 // locked.
                 startBox.IsEnabled = false;
             }
-            else
+            else startBox.ValueChanged += sync.OnStartValueChanged;
+            endBox.ValueChanged += sync.OnEndValueChanged;
+#if false // the same links as lambdas, with no bounds; RangeBoxSync's are built
+            if (current != 0)
             {
                 startBox.ValueChanged += (_, args) =>
                 {
@@ -100,6 +109,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
                 if (current + 1 < boxes.Count) boxes[current + 1].start.Value = args.NewValue;
                 syncing = false;
             };
+#endif
         }
 
         var hint = new TextBlock
@@ -128,7 +138,11 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             RequestedTheme = ElementTheme.Dark
         };
         dialog.Resources["ContentDialogMaxWidth"] = 640d;
+        state.dialog = dialog;
+        mergeButton.Click += state.OnMergeClick;
+        dialog.PrimaryButtonClick += state.OnPrimaryButtonClick;
 
+#if false // the merge and save as lambdas over a draft of the boxes; RangeDialogState's are built
         mergeButton.Click += (_, _) =>
         {
             var draft = BuildDraft();
@@ -158,18 +172,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             eventArgs.Cancel = true;
         };
 
-        SegmentRangeDraft BuildDraft() =>
-            new(project.Segments.Select((segment, i) => (segment.Look, boxes[i].start.Value, boxes[i].end.Value)));
-
-        bool TryApplySegments(out string message, out int changed)
-        {
-            var ranges = boxes.Select(pair => (Start: pair.start.Value, End: pair.end.Value)).ToList();
-            changed = ranges.Where((range, i) => range.Start != project.Segments[i].Start || range.End != project.Segments[i].End).Count();
-            message = "";
-            // An emptied NumberBox holds NaN, which no range check below would catch.
-            if (ranges.Any(range => double.IsNaN(range.Start) || double.IsNaN(range.End))) { message = "开始/结束时间必须是数字。"; return false; }
-            return changed == 0 || project.SetSegmentRanges(ranges, out message);
-        }
+#endif
 
         // The timeline is redrawn only after a successful save; Cancel leaves the project as it
         // was.
@@ -183,6 +186,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
 
     // MARK: - File picking, probing, trimming
 
+#if false // second copy: OnPickReferenceVideo prepares the video through PrepareReferenceWithinLimitAsync (.xaml.cs)
     /// <summary>
     /// 视频预检：超过 3 分钟就问用户要不要截取前 3 分钟。取消或截取失败时返回空路径。
     /// </summary>
@@ -226,6 +230,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         }
         return (trimmed, true, duration);
     }
+#endif
 
     // MARK: - Extra subjects
 

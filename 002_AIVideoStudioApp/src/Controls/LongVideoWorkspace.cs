@@ -12,6 +12,7 @@ namespace AIVideoStudio.App.Controls;
 
 public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyChanged
 {
+#if false // second copy: AddSegmentThumbnail (.3.xaml.cs) builds the timeline's segment previews
     /// <summary>时间线预览格的共享状态：往格里加参考图缩略图、判断当前身份图、双击打开查看器。</summary>
     private sealed class PreviewCellState
     {
@@ -49,6 +50,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             _ = ImageViewer.ShowAsync(owner.XamlRoot, paths, 0, segment.Look);
         }
     }
+#endif
 
     /// <summary>按时间点查找所在段落/子造型的判定。</summary>
     private sealed class SegmentTimeQuery
@@ -69,8 +71,10 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         public bool ContainsSubLook(LongVideoSubLook item)
             => seconds >= item.Start && seconds < item.End;
 
+#if false // second copy: AddSegmentThumbnail (.3.xaml.cs) tests the identity against the supplied images
         public bool IsSegmentIdentityImage(string path)
             => string.Equals(path, segment.IdentityImagePath, StringComparison.OrdinalIgnoreCase);
+#endif
     }
 
     /// <summary>段落剪辑对话框的状态：入点/出点滑块、成片播放器与参考视频同步播放。</summary>
@@ -361,6 +365,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
 
     #region 清空（新建一个空白长视频项目）
 
+#if false // second copy: OnClearProject asks through ConfirmClearProjectAsync (.xaml.cs)
     /// <summary>清空确认：参考视频、参考图、出镜人物、背景、配饰和分段计划都会清掉。
     /// 已经提交的生成任务不会被取消，仍会继续跑完并按实际用量计费。</summary>
     public async Task<bool> ConfirmClearAsync()
@@ -379,11 +384,13 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         // all return false.
         return await dialog.ShowAsync() == ContentDialogResult.Primary;
     }
+#endif
 
     #endregion
 
     #region 新开项目确认（换参考视频 = 起新项目）
 
+#if false // second copy: OnPickReferenceVideo asks through ConfirmReferenceVideoChangeAsync (.xaml.cs)
     /// <summary>换参考视频 = 切到一个新项目。当前计划/段落/剪辑/成片都在本地工区保留，可从「打开项目」切回。</summary>
     public async Task<bool> ConfirmNewProjectAsync()
     {
@@ -410,6 +417,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         };
         return await dialog.ShowAsync() == ContentDialogResult.Primary;
     }
+#endif
 
     #endregion
 }
