@@ -17,6 +17,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ModelLibraryPage : Page
 {
+#if false // second copy of the AI-portrait panel (six views and a head shot), whose controls no file builds; ShowPortraitStudioAsync (.4.xaml.cs) builds PortraitPanel
     private sealed partial class bez
     {
         internal void Refresh()
@@ -428,4 +429,5 @@ public sealed partial class ModelLibraryPage : Page
             }
         }
     }
+#endif
 }

@@ -318,6 +318,7 @@ public sealed partial class ModelLibraryPage : Page
         }
     }
 
+#if false // second copy of the AI-portrait panel (six views and a head shot), whose controls no file builds; ShowPortraitStudioAsync (.4.xaml.cs) builds PortraitPanel
     /// <summary>
     /// Per-Load/account-session state for the in-panel 制作模特 UI.
     /// Every async continuation checks its token and session before touching
@@ -388,4 +389,5 @@ public sealed partial class ModelLibraryPage : Page
             UpdateProgress();
         }
     }
+#endif
 }

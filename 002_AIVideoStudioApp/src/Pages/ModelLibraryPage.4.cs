@@ -126,6 +126,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
         }
     }
 
+#if false // second copies: PopulateStylePicker's and FilterStylePicker's lambdas (.3.cs) select a row and scroll to the first match
     private sealed class StyleChipScope
     {
         public int capturedIndex;
@@ -147,6 +148,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
             owner.stylePicker.ScrollIntoView(firstMatch);
         }
     }
+#endif
 
     private sealed class GroomingAssetScope
     {
@@ -243,6 +245,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
         }
     }
 
+#if false // second copy: the preview run reports through GroomingDialogState.ReportStatus (.3.cs), which drops a report once the dialog closes
     private sealed class GroomingStatusScope
     {
         public string message;
@@ -257,6 +260,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
             }
         }
     }
+#endif
 
     private sealed class ModelEditorScope
     {
@@ -481,6 +485,7 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
         }
     }
 
+#if false // second copy of the model-or-look picker: PickIdentityAsync (.xaml.cs) opens ModelIdentityLookPicker
     private sealed partial class PickResultScope
     {
         public ContentDialog dialog;
@@ -493,4 +498,5 @@ public sealed partial class ModelLibraryPage : Page, IComponentConnector
             dialog.IsPrimaryButtonEnabled = page.Selected != null;
         }
     }
+#endif
 }

@@ -194,6 +194,7 @@ public sealed partial class ModelLibraryPage : Page
         }
     }
 
+#if false // second copy of the model-or-look picker: PickIdentityAsync (.xaml.cs) opens ModelIdentityLookPicker
     /// <summary>同上，allowLooks 为 true 时还可以选妆发图。</summary>
     public static async Task<ModelLibraryPickResult> PickAsync(XamlRoot root, bool allowLooks)
     {
@@ -237,4 +238,5 @@ public sealed partial class ModelLibraryPage : Page
             }
         }
     }
+#endif
 }

@@ -59,8 +59,7 @@ public sealed partial class ModelLibraryPage
             try
             {
                 var job = pendingPreview = await start();
-                var done = await ModelGroomingPreviewRunner.RunAsync(job, model, cloud,
-                    text => page.DispatcherQueue.TryEnqueue(() => new GroomingStatusScope { message = text, owner = this }.ShowStatus()));
+                var done = await ModelGroomingPreviewRunner.RunAsync(job, model, cloud, ReportStatus);
                 if (dialogClosed) return;
                 var path = done.ResultPath ?? done.OutputPath;
                 if (done.State == "done" && File.Exists(path))

@@ -5,7 +5,6 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ModelLibraryPage
 {
-    /// <summary>Opens the model/look picker and keeps a look (妆发图) pick; a plain model pick or a cancel gives null.</summary>
-    public static async Task<ModelGroomingPreview?> PickLookAsync(XamlRoot root) =>
-        (await ModelIdentityLookPicker.PickAsync(root, false, "选择妆发图"))?.Look;
+    /// <summary>Picks one of the saved model looks (妆发图), downloaded again when its file is gone; a cancel gives null.</summary>
+    public static Task<ModelGroomingPreview?> PickLookAsync(XamlRoot root) => PickGroomingPreviewAsync(root);
 }

@@ -12,6 +12,7 @@ public sealed partial class ModelLibraryPage
 {
     private sealed partial class PortraitPanel
     {
+#if false // second copy: the panel's 保存 button is hooked to Save_Click (.3.xaml.cs)
         internal async void SavePortrait(object sender, RoutedEventArgs e)
         {
             if (working || !save.IsEnabled) return;
@@ -35,7 +36,9 @@ public sealed partial class ModelLibraryPage
             catch (Exception ex) { message.Text = $"保存失败：{ex.Message}（六视图可能已保存，可点保存重试，不会再次制作或收费）"; }
             finally { working = false; Busy(); }
         }
+#endif
 
+#if false // second copy: the page's 停止等待 button (PortraitWait) runs StopPortraitWaitAsync (.axaml.cs)
         internal async void AbandonPanelAsync(object sender, RoutedEventArgs e)
         {
             // Only a pending job can be abandoned, and never while another action is running.
@@ -74,6 +77,7 @@ public sealed partial class ModelLibraryPage
             catch (Exception ex) { message.Text = $"停止等待失败：{ex.Message}"; }
             finally { working = false; Busy(); }
         }
+#endif
 
         internal async Task ViewResultAsync()
         {
@@ -112,6 +116,7 @@ public sealed partial class ModelLibraryPage
             catch (Exception ex) { message.Text = "无法打开六视图原图：" + ex.Message; }
         }
 
+#if false // second copy: a failed submit is picked up again by RecoverSubmissionAsync (.3.xaml.cs)
         internal async Task RestorePortrait()
         {
             if (page._portraitLifetime.IsCancellationRequested || panelSession != Session) return;
@@ -129,6 +134,7 @@ public sealed partial class ModelLibraryPage
             }
             catch (Exception ex) { Services.Logger.Write($"模特制作提交记录恢复：{ex.Message}"); }
         }
+#endif
     }
 
     private sealed class WorkspaceOpening
@@ -139,6 +145,7 @@ public sealed partial class ModelLibraryPage
         public CancellationTokenSource openLifetime;
         public CloudModelLibraryClient library;
 
+#if false // second copy: OpenDigitalHumanStudioAsync (.cs) checks openCancellation and the studio's session inline
         internal void ThrowIfStale()
         {
             openCancellation.ThrowIfCancellationRequested();
@@ -148,6 +155,7 @@ public sealed partial class ModelLibraryPage
                 || page._lifetime != openLifetime || page._client != library)
                 throw new OperationCanceledException("页面或账号已切换，已停止打开数字人工作区。", openCancellation);
         }
+#endif
     }
 
     private sealed class WorkspaceReturn
@@ -184,6 +192,7 @@ public sealed partial class ModelLibraryPage
         }
     }
 
+#if false // second copy of the digital human's original viewer: PreviewDigitalHumanAsync (.5.xaml.cs) builds it
     private sealed class PreviewState
     {
         public bool closed;
@@ -324,4 +333,5 @@ public sealed partial class ModelLibraryPage
             if (!closed) ResetShown("页面已变化，原图预览已停止。请关闭后重新打开。");
         }
     }
+#endif
 }

@@ -199,6 +199,7 @@ public sealed partial class ModelLibraryPage : Page
             PortraitStatus.Visibility = Visibility.Visible;
         }
     }
+#if false // second copy of the model-or-look picker: PickIdentityAsync (.xaml.cs) opens ModelIdentityLookPicker
     sealed partial class PickResultScope
     {
         internal void CancelClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
@@ -251,4 +252,5 @@ public sealed partial class ModelLibraryPage : Page
             }
         }
     }
+#endif
 }

@@ -39,7 +39,7 @@ namespace AIVideoStudio.App.Pages
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.ProgressBar PortraitProgress;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
-        private global::Microsoft.UI.Xaml.Controls.TextBlock PortraitWait;
+        private global::Microsoft.UI.Xaml.Controls.Button PortraitWait;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.GridView Gallery;
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
@@ -77,7 +77,7 @@ namespace AIVideoStudio.App.Pages
             Status = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("Status");
             PortraitStatus = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("PortraitStatus");
             PortraitProgress = (global::Microsoft.UI.Xaml.Controls.ProgressBar)FindName("PortraitProgress");
-            PortraitWait = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("PortraitWait");
+            PortraitWait = (global::Microsoft.UI.Xaml.Controls.Button)FindName("PortraitWait");
             Gallery = (global::Microsoft.UI.Xaml.Controls.GridView)FindName("Gallery");
             Empty = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("Empty");
             Unloaded += OnUnloaded;
@@ -86,6 +86,8 @@ namespace AIVideoStudio.App.Pages
             CreateButton.Click += OnCreate;
             PortraitButton.Click += OnPortrait;
             DigitalHumanButton.Click += OnDigitalHuman;
+            // Shown after ten minutes of waiting on an AI portrait (ShowPortraitState).
+            PortraitWait.Click += (_, _) => StopPortraitWaitAsync();
             Search.TextChanged += OnSearch;
             IdentityKindFilter.SelectionChanged += OnIdentityKindChanged;
             LibrarySource.SelectionChanged += OnSourceChanged;
