@@ -278,7 +278,7 @@ public sealed partial class OotdPage
         {
             // With UseExistingScenes on, no confirmation is shown for either the refill or the
             // append path.
-            if (!UseExistingScenes && !await ConfirmResumeImagesAsync(missing.Count, readyImageCount))
+            if (!UseExistingScenes && !await ConfirmGeneration(missing.Count, readyImageCount))
             {
                 return;
             }
@@ -301,7 +301,7 @@ public sealed partial class OotdPage
         }
 
         var addCount = SelectedLookCount;
-        if (!UseExistingScenes && !await ConfirmAppendImagesAsync(addCount, readyImageCount))
+        if (!UseExistingScenes && !await ConfirmAddGeneration(addCount, readyImageCount))
         {
             return;
         }
@@ -309,6 +309,7 @@ public sealed partial class OotdPage
         await AppendLooksAsync(addCount);
     }
 
+#if false // second copies without the price: the refill and append confirm through ConfirmGeneration and ConfirmAddGeneration (.8.xaml.cs)
     private Task<bool> ConfirmResumeImagesAsync(int missing, int existing)
     {
         return AppDialog.ConfirmAsync(
@@ -326,6 +327,7 @@ public sealed partial class OotdPage
             $"本次会新增 {addCount} 张搭配图，已有 {existing} 张会保留；需要重生某一张时，点这张图上的「重生成」。",
             "新增搭配图");
     }
+#endif
 
     /// <summary>在现有搭配图后追加新方案；已生成图片不动。</summary>
     private async Task AppendLooksAsync(int addCount)

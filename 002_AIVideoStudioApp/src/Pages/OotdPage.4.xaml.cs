@@ -222,10 +222,14 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
         // At most three resume requests run at once. The using declaration disposes the gate only
         // after WhenAll has finished in this method.
         using var gate = new SemaphoreSlim(3);
+        // Each card's item sets its result, the progress and the saved project as the card comes back.
+        var run = new VideoResumeRun { Gate = gate, Cancellation = cancellation, Page = this, Seconds = seconds, Tier = tier, Resumable = resumable, Failures = failures };
         try
         {
             var tasks = new List<Task>();
             foreach (var card in resumable)
+            {
+                var item = new VideoResumeItem { Card = card, Run = run };
                 // On the page's thread, so the bound card properties below are set where their bindings live.
                 tasks.Add(((Func<Task>)(async () =>
                 {
@@ -239,32 +243,23 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
                         var output = Path.Combine(Path.GetDirectoryName(card.Path)!, $"look-{card.Number}-{seconds}s-{DateTime.Now:HHmmss}.mp4");
                         var path = await OotdVideoGenerator.ResumeAsync(card.VideoTaskId, card.VideoUsageId, card.VideoJobId, seconds, tier, output, LogVideoResume, cancellation.Token,
                             musicPath: track?.FilePath, musicStartSeconds: track is null ? 0 : OotdMusicPlanner.StartFor(track, seconds));
-                        card.VideoPath = path;
-                        card.VideoStatus = "已生成";
-                        card.VideoTaskId = "";
-                        card.VideoUsageId = 0;
-                        card.VideoJobId = "";
-                        card.VideoLineId = "";
-                        card.VideoSeconds = seconds;
-                        card.VideoTier = tier;
-                        Interlocked.Increment(ref completed);
+                        item.ApplyVideo(path, Interlocked.Increment(ref completed));
                     }
-                    catch (OperationCanceledException) { throw; }
+                    catch (OperationCanceledException) { item.MarkCanceled(); throw; }
+                    // A task still running upstream keeps its ids, so it can be resumed again.
+                    catch (OotdVideoGenerationException ex) when (ex.CanResume) { item.MarkStillPending(ex); }
                     catch (Exception ex)
                     {
-                        card.VideoStatus = "续查失败";
+                        item.MarkFailed(ex);
                         failures.Enqueue(ex.Message);
                         Services.Logger.Write($"OOTD 第{card.Number:00}套：续查视频失败：" + ex.Message);
                     }
                     finally
                     {
                         gate.Release();
-                        // _videoDone is incremented on both success and failure, so the progress
-                        // bar reaches the total even when some cards fail.
-                        var done = Interlocked.Increment(ref _videoDone);
-                        App.MainWindowDispatcher.TryEnqueue(() => OotdSceneProgress.Value = done);
                     }
                 }))());
+            }
             await Task.WhenAll(tasks);
         }
         catch (OperationCanceledException) { }
@@ -564,11 +559,13 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
         }
     }
 
+#if false // second copy: the 移除 button removes the selected asset (OnRemoveSelectedAsset, .2.xaml.cs); an asset tile has no remove button
     private void OnRemoveAsset(object sender, RoutedEventArgs e)
     {
         if (sender is FrameworkElement { Tag: OotdAssetItem item })
             Assets.Remove(item);
     }
+#endif
 
     private void OnClearAssets(object sender, RoutedEventArgs e) => Assets.Clear();
 

@@ -229,6 +229,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
 /// Non-object elements and missing properties both yield "" rather than throwing.
 /// </summary>
 private static string ReadString(JsonElement x, string name) { return x.ValueKind==JsonValueKind.Object && x.TryGetProperty(name,out var v) ? v.ToString() : ""; }
+#if false // second copy: AppendLooksAsync (.2.xaml.cs) removes its placeholder cards in its own loops
     private void RemovePlaceholders(ref OotdPage.PlaceholderScope scope)
     {
         foreach (var item in scope.placeholders)
@@ -240,6 +241,7 @@ private static string ReadString(JsonElement x, string name) { return x.ValueKin
         scope.placeholders.Clear();
         RefreshGenerateState();
     }
+#endif
 
     private static JsonElement Payload(JsonElement x) { return x.TryGetProperty("payload", out var p) ? p : default; }
     /// <summary>
@@ -249,6 +251,7 @@ private static string ReadString(JsonElement x, string name) { return x.ValueKin
     private static bool IsDeleted(JsonElement x) { return new[] { "1", "2", "true", "True" }.Contains(ReadString(Payload(x), "deleted")); }
     private static string AssetType(JsonElement x) { return ReadString(Payload(x), "asset_type"); }
     private static string AssetTypeLabel(string type)=>type switch{"PRODUCT_SOURCE"=>"商品图","WEAR_REFERENCE"=>"穿着参考","DETAIL"=>"细节图","LOOK_BOARD"=>"搭配图","MODEL_PHOTO"=>"模特图",_=>"图片"};
+#if false // second copy: the scene config dialog writes its lines with Row (SceneConfigButton_Click, .cs)
     private static void AddLabeledLine(string label,string value,ref OotdPage.DetailScope scope)
     {
         // Empty or whitespace values add no line at all, not even the label.
@@ -258,4 +261,5 @@ private static string ReadString(JsonElement x, string name) { return x.ValueKin
         tb.Inlines.Add(new Microsoft.UI.Xaml.Documents.Run{Text=value});
         scope.panel.Children.Add(tb);
     }
+#endif
 }

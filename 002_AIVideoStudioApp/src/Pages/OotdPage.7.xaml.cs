@@ -13,9 +13,11 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class OotdPage : Page, INotifyPropertyChanged
 {
+#if false // second copies of the lambdas the page's methods hold (OotdPage.cs, .2/.3/.4.xaml.cs)
     private static string DescribeLook(string id) => id + " " + OotdPlanner.Describe(id);
 
     private static bool IsSelectedWithImage(OotdSceneCard card) => card.HasImage && card.IsSelected;
+#endif
 
     private static string AssetPath(OotdAssetItem item) => item.Path;
 
@@ -23,11 +25,15 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
 
     private static void LogVideo(string message) => Logger.Write("[OOTD video] " + message);
 
+#if false // second copies of the lambdas the page's methods hold (OotdPage.cs, .2/.3/.4.xaml.cs)
     private static bool CanResumeVideo(OotdSceneCard card) => card.CanResumeVideo;
+#endif
 
     private static void LogVideoResume(string message) => Logger.Write("[OOTD video-resume] " + message);
 
+#if false // second copies of the lambdas the page's methods hold (OotdPage.cs, .2/.3/.4.xaml.cs)
     private static string StorageFilePath(Windows.Storage.StorageFile file) => file.Path;
+#endif
 
     private static bool HasPath(string path) => !string.IsNullOrWhiteSpace(path);
 
@@ -43,11 +49,13 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         public List<string> SkuPaths = [];
         public string SceneDirectory = "";
 
+#if false // second copies of the lambdas the page's methods hold (OotdPage.cs, .2/.3/.4.xaml.cs)
         public bool IsOutOfRange(int index) => index < 1 || index > Page.Scenes.Count;
 
         public bool IsNotSkipped(int index) => !Page.IsSkippedLookNumber(index);
 
         public bool IsSkipped(OotdSceneCard card) => Page.IsSkippedLookNumber(card.Number);
+#endif
 
         public async Task GenerateLookAsync(int lookIndex)
         {
@@ -220,6 +228,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         public void MarkFailed(Exception ex) => Card.VideoStatus = "续查失败：" + ex.Message;
     }
 
+#if false // second copy of a card's video: the card's 播放视频 button plays it (OnPlayVideo, .4.xaml.cs); no card template has a player
     private sealed class VideoCardPlayer
     {
         public MediaPlayerElement Player = null!;
@@ -256,6 +265,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
             }
         }
     }
+#endif
 
     private sealed class ProductPickerSession
     {
@@ -276,7 +286,9 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
             }
         }
 
+#if false // second copy: closing the picker (its 取消) stops its work in Pick_Closed (.8.xaml.cs)
         public void CancelLifetime(object sender, RoutedEventArgs e) => Lifetime.Cancel();
+#endif
     }
 
     private sealed partial class ProductPicker

@@ -260,6 +260,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         }.ShowAsync() == ContentDialogResult.Secondary;
     }
 
+#if false // second copy: the asset card's Drop is OnAssetDrop (.4.xaml.cs), which holds a deferral
     private async void AssetsDrop_Drop(object sender, DragEventArgs e)
     {
         if (!e.DataView.Contains(StandardDataFormats.StorageItems)) return;
@@ -270,4 +271,5 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
             .Where(path => !string.IsNullOrWhiteSpace(path)).ToList();
         if (paths.Count > 0) AddAssetPaths(paths, []);
     }
+#endif
 }

@@ -6,16 +6,6 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>The scene-image run's per-look entry and the page state its fragments share.</summary>
 public sealed partial class OotdPage
 {
-    private struct PlaceholderScope
-    {
-        public List<OotdSceneCard> placeholders;
-    }
-
-    private struct DetailScope
-    {
-        public StackPanel panel;
-    }
-
     /// <summary>1 while a look's scene image is being made, indexed by look number; grown as looks are appended.</summary>
     private int[] _imageBatchInFlight = new int[11];
 

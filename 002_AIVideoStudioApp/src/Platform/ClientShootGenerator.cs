@@ -7,6 +7,7 @@ namespace AIVideoStudio.App.Platform;
 
 public static partial class ClientShootGenerator
 {
+#if false // second copy: ModelIdentityLookPicker.IsSixViewImage is the six-view test
     private static bool IsWideIdentitySheet(string path)
     {
         try
@@ -20,6 +21,7 @@ public static partial class ClientShootGenerator
         }
         catch { return false; }
     }
+#endif
 
     private static StyleOutfitBoundPrompt RenderGroupedShotWithOwnStyle(
         StyleOutfitPreparedSession session, StyleOutfitShot shot, int localIndex, int globalIndex,

@@ -224,6 +224,7 @@ public static class ModelGroomingPreviewStore
         }
     }
 
+#if false // second copy: the store checks its images with MatchesContentHash, which hashes the file
     /// <summary>
     /// Once no marker is present, a size equal to sourceLength is taken as a match and the expected
     /// hash is written as the marker without hashing the file.
@@ -242,6 +243,7 @@ public static class ModelGroomingPreviewStore
         WriteHash(path, expected);
         return true;
     }
+#endif
 
     private static void WriteHash(string path, string hash)
     {

@@ -220,6 +220,7 @@ internal static class ModelThumbnailUi
         _ = LoadAsync(image, source, maxEdge, queue);
     }
 
+#if false // second copy: model thumbnails are put on their Image through Load/Set
     public static async System.Threading.Tasks.Task<Microsoft.UI.Xaml.Media.Imaging.BitmapImage?> LoadAsync(
         string source, int maxEdge)
     {
@@ -230,6 +231,7 @@ internal static class ModelThumbnailUi
             UriSource = new System.Uri(path)
         };
     }
+#endif
 
     private static async System.Threading.Tasks.Task LoadAsync(
         Microsoft.UI.Xaml.Controls.Image image,

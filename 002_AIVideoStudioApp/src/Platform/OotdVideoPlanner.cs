@@ -667,6 +667,7 @@ public static class OotdVideoPlanner
                choreographyId.EndsWith("-retreat", StringComparison.Ordinal);
     }
 
+#if false // second copy: BuildPromptAsync writes the 【节奏】 clause inline
     static string PacingClauseFor(string formatId, string? choreographyId)
     {
         // 节奏说明：首镜/中段/末镜的时长和步频要求。
@@ -681,6 +682,7 @@ public static class OotdVideoPlanner
             _ => "首镜 2.5-3.5 秒（让人物从画面深处/侧边走进来，走完两步再切），中段 1.2-1.8 秒，末镜 1.2-1.8 秒；先交代人和场景，再加速，不要一上来就全身站定；动作有步频（约每秒 1.5-2 步）；慢动作只允许在【速度编排】指定的记忆点镜头使用（最多一次、0.5 倍、不超过 1.2 秒），其余镜头禁止慢动作、慢走、慢推、慢摇、慢转身和定格；硬切按镜头表秒数，误差不超过 0.2 秒，切点落在迈步、转身、遮挡这些动作节点上。"
         };
     }
+#endif
 
     /// 这套造型的首帧类型：写视频和首帧都读它，两边才能一致。
     /// F13 和近景/自拍开场的编排返回 "near"，其余返回空。
@@ -1475,6 +1477,7 @@ public static class OotdVideoPlanner
         };
     }
 
+#if false // second copy: BuildPromptAsync writes the 【转场】 clause inline
     static string TransitionClause(string sceneId)
     {
         return sceneId switch
@@ -1489,6 +1492,7 @@ public static class OotdVideoPlanner
             _ => "门框/衣摆/手经过镜头做遮挡转场"
         };
     }
+#endif
 
     static bool IsTop(string category)
     {

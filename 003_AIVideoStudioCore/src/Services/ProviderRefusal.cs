@@ -15,10 +15,6 @@ public static class ProviderRefusal
     public static bool LooksLikeOotdRunwayLineMisselection(string? text) =>
         IsRefusal(text) && Mentions(text!, "runway", "catwalk", "走秀", "T台");
 
-    /// <summary>The prompt was turned down for its length, whatever the wording.</summary>
-    public static bool LooksLikePromptLimitRejection(string? text) =>
-        text is not null && Mentions(text, "media_prompt_too_long", "prompt too long", "prompt must not exceed", "超过审核长度", "提示词超过");
-
     private static bool IsRefusal(string? text) =>
         text is not null && Mentions(text, "sensitive", "content policy", "moderation", "refus", "rejected", "敏感", "审核", "违规", "拒绝");
 
