@@ -78,4 +78,27 @@ public sealed class ModelLibraryTests : IDisposable
         Assert.Equal(await File.ReadAllBytesAsync(Path.Combine(_folder, "b2.png")), await File.ReadAllBytesAsync(board.BoardPath));
         Assert.Equal(first.AssetId, (await ModelGroomingStore.ResolveForShootAsync(client, model, "m2", "s1", CancellationToken.None))!.AssetId);
     }
+
+    /// <summary>
+    /// 选择妆发图 (PickGroomingPreviewAsync) lists the looks synced from the cloud and, for a picked look
+    /// whose file is gone, downloads it again through the model it names, checked against its hash.
+    /// </summary>
+    [Fact]
+    public async Task APickedLookWhoseFileIsGoneIsDownloadedAgain()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var client = Client(standIn, "gina");
+        var model = await client.SaveAsync("m3", "Gina", "FEMALE", Png(_folder, "gina.png", SKColors.Red), true);
+        var image = Png(_folder, "gina-look.png", SKColors.Teal);
+        await client.SaveLookAsync(model, null, "s3", "度假", "编发", image);
+        await ModelGroomingPreviewStore.SyncAsync(client, model, null);
+
+        var look = Assert.Single(ModelGroomingPreviewStore.ListAll(), item => item.ModelId == "m3");
+        Assert.False(File.Exists(look.Path));
+        // The page names the look's model by the look's own fields.
+        var named = new LibraryModel(look.ModelId, look.ModelName, "FEMALE", look.Sha256, "image/jpeg", false,
+            look.ModelScope, null, null, 0L, null, null, null, null, 0, 0);
+        var path = await ModelGroomingPreviewStore.EnsureImageAsync(client, named, look);
+        Assert.Equal(await File.ReadAllBytesAsync(image), await File.ReadAllBytesAsync(path!));
+    }
 }

@@ -58,4 +58,24 @@ public sealed class LongVideoWorkspaceTests : IDisposable
         project.SetVideoPrice(new UnitPrice("", "", false, 0, quote.GetProperty("videoCent").GetInt32()));
         Assert.Equal("开始生成 · ¥1.80", project.GenerateButtonText);
     }
+
+    /// <summary>
+    /// 编辑分段's 合并同 look 相邻段 (RangeDialogState.OnMergeClick) folds the neighbours of one look into one
+    /// segment of the project, and its save (OnPrimaryButtonClick) refuses a segment over 15 s.
+    /// </summary>
+    [Fact]
+    public void TheSegmentEditorMergesOneLooksNeighboursAndRefusesASegmentOver15Seconds()
+    {
+        var project = new LongVideoWorkspaceViewModel();
+        project.AddImages([Pictures.Png(_folder, "look.png", SKColors.Gray)]);
+        project.ApplyPlan(LongVideoIntentPlan.Parse(
+            """{"images":[{"image":1,"role":"complete_look","look":"A"}],"segments":[{"start":0,"end":4,"look":"A"},{"start":4,"end":9,"look":"A"},{"start":9,"end":14,"look":"B"}]}"""),
+            analysisDirectory: Path.Combine(_folder, "segments"));
+
+        Assert.True(project.MergeSameLookSegments(out _));
+        Assert.Equal([(1, 0d, 9d), (2, 9d, 14d)], project.Segments.Select(segment => (segment.Index, segment.Start, segment.End)));
+        Assert.False(project.SetSegmentRanges([(0, 9), (9, 25)], out var error));
+        Assert.Contains("单段最长 15 秒", error);
+        Assert.Equal(14d, project.Segments[1].End);
+    }
 }
