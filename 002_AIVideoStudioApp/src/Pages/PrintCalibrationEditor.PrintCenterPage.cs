@@ -17,7 +17,8 @@ internal sealed partial class PrintCalibrationEditor
 
     internal Task SetImageAsync(BitmapImage bitmap)
     {
-        image.Source = bitmap; firstPoint = false; if (mask is not null) mask.Source = null; Fit();
+        if (mask is not null) mask.Source = null;
+        SetImage(bitmap, state!);
         return Task.CompletedTask;
     }
 

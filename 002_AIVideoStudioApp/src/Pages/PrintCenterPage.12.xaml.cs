@@ -181,8 +181,9 @@ public sealed partial class PrintCenterPage : Page
             styleChoices[style] = (check, itemStatus);
             // The row checkbox writes straight into the style's Selected flag, and the plan object
             // carries the user's choices.
-            check.Checked += (_, _) => style.Selected = true;
-            check.Unchecked += (_, _) => style.Selected = false;
+            var selection = new StyleSelection { style = style, owner = console };
+            check.Checked += selection.Checked;
+            check.Unchecked += selection.Unchecked;
             console.tzn(style);
         }
         styleList.SelectionChanged += (_, __) =>
@@ -194,22 +195,8 @@ public sealed partial class PrintCenterPage : Page
         // button can be pressed. With no styles, currentStyle stays null and the buttons do
         // nothing.
         styleList.SelectedIndex = 0;
-        allSelected.Click += (_, __) =>
-        {
-            var style = currentStyle; if (style == null) return;
-            foreach (var face in style.Faces) face.Selected = true;
-            // After a bulk change to the faces, the row's count text and the import marks are
-            // refreshed so the list matches the face selections.
-            if (styleChoices.TryGetValue(style, out var row)) row.Status.Text = StyleCountText(style);
-            console.tzo();
-        };
-        clearSelected.Click += (_, __) =>
-        {
-            var style = currentStyle; if (style == null) return;
-            foreach (var face in style.Faces) face.Selected = false;
-            if (styleChoices.TryGetValue(style, out var row)) row.Status.Text = StyleCountText(style);
-            console.tzo();
-        };
+        allSelected.Click += console.SelectAnalyzableImages;
+        clearSelected.Click += console.ClearImageSelection;
 
         var scrollHost = new ScrollViewer
         {
@@ -234,14 +221,13 @@ public sealed partial class PrintCenterPage : Page
         dialog.Resources["ContentDialogMaxHeight"] = Math.Max(300, XamlRoot.Size.Height - 32);
         _blankImportDialog = dialog;
         _blankImportTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
-        _blankImportTimer.Tick += (_, __) => console.tzp();
-        stopTask.Click += (_, __) =>
+        _blankImportTimer.Tick += console.TimerTick;
+        stopTask.Click += (sender, args) =>
         {
             // Cancelling only signals the running analysis. The log text says it waits for the
             // current face to finish, so the bar is hidden before the work actually stops.
-            session.Stop();
             reviewStatus.Text = "正在等待当前面完成后停止智能分析...";
-            console.tzp();
+            console.StopClicked(sender, args);
         };
         dialog.PrimaryButtonClick += console.CloseButtonClick;
         dialog.SecondaryButtonClick += console.PrimaryButtonClick;

@@ -145,7 +145,7 @@ public sealed partial class PrintCenterPage : Page
             // check), and the preview colour and blank are still the ones read at the start. This
             // check runs again after each await, so a slow load cannot draw over a newer
             // selection.
-            bool Current() => (epoch == 0 || epoch == _workbenchEpoch) && previewColor == _previewColor && blankId == S(_blank, "id");
+            bool Current() => PreviewIsCurrent(epoch, previewColor, blankId);
             if (geo.ValueKind != JsonValueKind.Object)
             {
                 editor.IsHitTestVisible = false;
@@ -181,7 +181,7 @@ public sealed partial class PrintCenterPage : Page
             var scaleY = blank.PixelHeight / imageHeight;
             // The printable box alternates x and y values, so even indexes take the horizontal
             // scale and odd ones the vertical scale.
-            var box = l ? A(geo, "printable_box").Select((v, i) => Num(v) * (i % 2 == 0 ? scaleX : scaleY)).ToArray() : new[] { 0.0, 0.0, (double)blank.PixelWidth, (double)blank.PixelHeight };
+            var box = l ? ScalePoints(A(geo, "printable_box"), scaleX, scaleY).ToArray() : new[] { 0.0, 0.0, (double)blank.PixelWidth, (double)blank.PixelHeight };
             editor.SetImages(blank, l ? artwork : null, blank.PixelWidth, blank.PixelHeight, traceScale,
                 l ? double.Parse(S(geo, "center_x")) * scaleX : blank.PixelWidth / 2,
                 l ? double.Parse(S(geo, "neck_y")) * scaleY : 0,

@@ -96,14 +96,7 @@ public sealed partial class PrintCenterPage : Page
         {
             cards.Items.Clear();
             var q = search.Text.Trim();
-            var filtered = _styles.Where(s =>
-            {
-                var status = S(s, "status");
-                // "all" hides trashed styles; each other filter value must equal the status
-                // exactly.
-                return (filter == "all" ? status != "trashed" : status == filter) &&
-                    (q.Length == 0 || P(s).GetRawText().Contains(q, StringComparison.OrdinalIgnoreCase));
-            }).ToArray();
+            var filtered = _styles.Where(s => MatchesStyleFilter(s, filter, q)).ToArray();
             count.Text = $"共 {filtered.Length} 款";
             const double gutter = 14;
             // With fewer styles than four, columns match the count so one or two cards grow wider,
@@ -138,7 +131,7 @@ public sealed partial class PrintCenterPage : Page
                 badge.Margin = new Thickness(8);
                 preview.Children.Add(badge);
                 // Marked handled so the tap does not also reach the card or grid beneath.
-                preview.Tapped += async (_, pointer) => { pointer.Handled = true; await Development(s); };
+                preview.Tapped += (_, pointer) => { pointer.Handled = true; OpenUnlessTrashed(s, status, Development); };
                 var title = Label(S(payload, "name").Length > 0 ? S(payload, "name") : "未命名款式", 16);
                 title.FontWeight = FontWeights.SemiBold;
                 var meta = Quiet($"{(S(payload, "code").Length > 0 ? $"款号 {S(payload, "code")}" : "未填写款号")} · {A(payload, "colors").Length} 色", 12);
@@ -146,9 +139,8 @@ public sealed partial class PrintCenterPage : Page
                 var detail = string.Join(" · ", new[] { blank.Length > 0 ? $"胚衫 {blank}" : "", UpdatedText(s) }.Where(x => x.Length > 0));
                 var main = new StackPanel { Spacing = 5, Children = { title, meta } };
                 if (detail.Length > 0) main.Children.Add(Quiet(detail, 11));
-                // For trashed styles the same open path serves as restore; Development itself does
-                // not change status.
-                var open = Action(status == "trashed" ? "恢复款式" : status == "confirmed" ? "打开并存档" : "打开款式", () => Development(s), true);
+                // A trashed style's button restores it; the others open it.
+                var open = Action(status == "trashed" ? "恢复款式" : status == "confirmed" ? "打开并存档" : "打开款式", () => RestoreOrOpenStyleAsync(s, status, Development), true);
                 open.MinHeight = 34; open.FontSize = 13; open.HorizontalAlignment = HorizontalAlignment.Stretch;
                 FrameworkElement actions = open;
                 if (status != "trashed")
@@ -174,15 +166,7 @@ public sealed partial class PrintCenterPage : Page
                 var empty = Label(filter == "trashed" ? "回收站是空的" : "没有符合筛选的款式", 20);
                 empty.FontWeight = FontWeights.SemiBold;
                 var detail = Quiet(allEmpty ? "还没有开发款式。先从胚衫库选择一款开始开发。" : "换个关键词或筛选条件试试；草稿和已确认款式都会保留在这里。", 12);
-                var action = Action(allEmpty ? "从胚衫库开始开发" : "清除筛选", () =>
-                {
-                    if (allEmpty) return Show("develop");
-                    filter = "all";
-                    search.Text = "";
-                    RenderStyles();
-                    RenderCards();
-                    return Task.CompletedTask;
-                }, true);
+                var action = Action(allEmpty ? "从胚衫库开始开发" : "清除筛选", () => EmptyLibraryAction(allEmpty, value => filter = value, search, RenderStyles, RenderCards), true);
                 var content = SurfaceCard(Stack(empty, detail, action), 24);
                 content.MaxWidth = 460; content.HorizontalAlignment = HorizontalAlignment.Center; content.VerticalAlignment = VerticalAlignment.Center;
                 host.Children.Add(content);

@@ -37,7 +37,4 @@ public sealed class SupplierImportStyle
     public List<SupplierImportImage> Images { get; set; } = [];
 
     [JsonIgnore] public string DisplayName => Name.Length > 0 ? Name : StyleNo;
-
-    /// <summary>The files that can be analysed as views of the garment.</summary>
-    [JsonIgnore] public IEnumerable<SupplierImportImage> Faces => Images.Where(SupplierImportPolicy.IsAnalyzable);
 }

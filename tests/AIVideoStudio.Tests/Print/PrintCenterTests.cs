@@ -186,6 +186,23 @@ public class PrintCenterTests
         Assert.NotEmpty(await garments.DownloadThumbnailAsync(product.GetProperty("garment_id").GetString()!));
     }
 
+    /// <summary>开发款式's 移入回收站, then 恢复款式 (RestoreOrOpenStyleAsync): the style leaves the recycle bin as a draft.</summary>
+    [Fact]
+    public async Task ATrashedStyleIsRestoredAsADraft()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        var client = new CloudPrintCenterClient(Http, standIn.BaseUrl, (await AccountTests.RegisterAsync(standIn, "restore@example.com")).Token);
+        var art = (await client.UploadAsync(Png(400, 400, new SKRectI(100, 100, 300, 300)), CancellationToken.None)).GetProperty("id").GetString()!;
+        var style = (await StyleAsync(client, art)).GetProperty("id").GetString();
+        async Task<string?> Status() => (await client.SendAsync("styles?include_trashed=true", HttpMethod.Get, null, CancellationToken.None))
+            .GetProperty("items").EnumerateArray().Single(row => row.GetProperty("id").GetString() == style).GetProperty("status").GetString();
+
+        await client.SendAsync("styles/" + style + "/trash", HttpMethod.Post, null, CancellationToken.None);
+        Assert.Equal("trashed", await Status());
+        await client.SendAsync("styles/" + style + "/restore", HttpMethod.Post, null, CancellationToken.None);
+        Assert.Equal("draft", await Status());
+    }
+
     [Fact]
     public void ACalibrationIsApprovedOnlyWhenCompleteAndEditsWithdrawIt()
     {
