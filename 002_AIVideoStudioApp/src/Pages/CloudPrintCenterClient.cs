@@ -39,9 +39,6 @@ public sealed class CloudPrintCenterClient(HttpClient http, string endpoint, str
     public Task<byte[]> ThumbnailAsync(string id, int width, CancellationToken cancellationToken) =>
         BytesAsync($"files/{Uri.EscapeDataString(id)}/thumbnail?width={width}", cancellationToken);
 
-    public Task<JsonElement> BrandDeleteAsync(string id, CancellationToken cancellationToken) =>
-        SendAsync("brands/" + Uri.EscapeDataString(id), HttpMethod.Delete, null, cancellationToken);
-
     /// <summary>The ZIP a printer works from: the print as a 300 DPI PNG and parameters.json.</summary>
     public Task<byte[]> ProductionPackageAsync(string styleId, CancellationToken cancellationToken) =>
         BytesAsync($"styles/{Uri.EscapeDataString(styleId)}/production-package", cancellationToken);

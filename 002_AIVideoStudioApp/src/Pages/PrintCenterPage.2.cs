@@ -43,10 +43,15 @@ public sealed partial class PrintCenterPage : Page
     private static Border Badge(string text, SolidColorBrush foreground, SolidColorBrush background) => new() { Background=background, CornerRadius=new(4), Padding=new(6,1,6,1), VerticalAlignment=VerticalAlignment.Center, Child=new TextBlock { Text=text, FontSize=11, Foreground=foreground } };
     private static Border StatusBadge(string status) => status == "confirmed" ? Badge("已确认", Ink(104,200,137), Ink(27,52,38)) : status == "trashed" ? Badge("回收站", Muted, Ink(50,50,55)) : Badge("草稿", Ink(238,178,90), Ink(58,44,28));
     private static string UpdatedText(JsonElement style) => long.TryParse(S(style,"updated_at"), out long unix) && unix>0 ? $"更新于 {System.DateTimeOffset.FromUnixTimeSeconds(unix).ToLocalTime():MM-dd HH:mm}" : "";
+    // Second copies of the page's button factories; Action (PrintCenterPage.xaml.cs) and Toolbar are the ones that are built.
+#if false
     private static Button AppBarButton(string text) => new() { Content=text, MinHeight=32, Padding=new(12,4,12,4), FontSize=13 };
     private static Button PrimaryButton(string text) => new() { Content=text, MinHeight=32, Padding=new(14,4,14,4), FontSize=13, CornerRadius=new(6), BorderThickness=new(1) };
+#endif
     private static Border Pill(string text, SolidColorBrush fg, SolidColorBrush bg) => new() { Background=bg, CornerRadius=new(4), Padding=new(6,1,6,1), VerticalAlignment=VerticalAlignment.Center, Child=new TextBlock { Text=text, FontSize=11, Foreground=fg } };
     private static void Size(int width, int height) { (App.Window.AppWindow.Presenter as OverlappedPresenter)?.Restore(); App.Window.AppWindow.Resize(new SizeInt32(width, height)); }
+    // Second copies: Hint (.10.cs) and RefreshRecentAsync check the pending job inline; Action builds the page's buttons.
+#if false
     private bool Selected(JsonElement j) => S(j,"id") == _pendingJob && S(j,"status") is "succeeded" or "failed";
     private bool Tracked(JsonElement j) => S(j,"id") == _pendingJob;
     private static Button Button(string text, Func<Task> action, bool accent=false)
@@ -55,6 +60,7 @@ public sealed partial class PrintCenterPage : Page
         if (accent) { b.Foreground=Accent; b.BorderBrush=Accent; }
         b.Click += async (_, _) => await action(); return b;
     }
+#endif
     private sealed record BlankColorOption(string Color, string ServerColor, JsonElement Variant);
     private sealed partial record FaceDraft(JsonElement Design, double Width, double Offset, double Center, string Process);
     internal static IEnumerable<DependencyObject> Descendants(DependencyObject parent)

@@ -89,7 +89,7 @@ public sealed partial class PrintCenterPage
                     tools.Children.Add(Quiet("确认删除？", 11));
                     // After the server delete succeeds the pending id is cleared and the list
                     // reloaded from the server.
-                    tools.Children.Add(page.Action("确认", async () => { var result = await page._client.BrandDeleteAsync(id, page._life.Token); page.Check(); deleteId = ""; await LoadAsync(); }, true));
+                    tools.Children.Add(page.Action("确认", () => DeleteBrand(id), true));
                     tools.Children.Add(page.Action("取消", CancelDelete, false));
                 }
                 else
@@ -126,6 +126,8 @@ public sealed partial class PrintCenterPage
             return thumb;
         }
 
+        // Second copies of the logo pick and cancel handlers that AddBrand (PrintCenterPage.13.xaml.cs) hooks, which are built.
+#if false
         internal async void UploadClicked(object sender, RoutedEventArgs e)
         {
             try
@@ -143,6 +145,7 @@ public sealed partial class PrintCenterPage
         {
             ResetEditor();
         }
+#endif
 
         internal async void DialogOpened(ContentDialog sender, ContentDialogOpenedEventArgs e)
         {

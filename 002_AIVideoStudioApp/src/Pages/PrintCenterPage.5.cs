@@ -17,6 +17,8 @@ public sealed partial class PrintCenterPage
     // The brand dialog's save, load and delete steps (its closure class BrandManager, .3.2.cs).
     sealed partial class BrandManager
     {
+    // A second copy of the brand save that AddBrand (PrintCenterPage.13.xaml.cs) hooks, which sends the fields the print service takes.
+#if false
     async void EditBrand()
     {
         if (logoId.Length == 0) { SetStatus("请先上传品牌 Logo。", InfoBarSeverity.Warning); return; }
@@ -46,6 +48,7 @@ public sealed partial class PrintCenterPage
         }
         catch (Exception ex) { SetStatus(ex.Message, InfoBarSeverity.Error); }
     }
+#endif
     internal async Task LoadAsync()
     {
         try
@@ -57,6 +60,8 @@ public sealed partial class PrintCenterPage
         }
         catch (Exception ex) { SetStatus(ex.Message, InfoBarSeverity.Error); }
     }
+    // Second copies of the brand list's 编辑 and 删除 handlers that Render (PrintCenterPage.3.2.cs) builds.
+#if false
     Task EditBrandItem(JsonElement brand)
     {
         Edit(brand);
@@ -70,6 +75,7 @@ public sealed partial class PrintCenterPage
         Render();
         return Task.CompletedTask;
     }
+#endif
     async Task DeleteBrand(string id)
     {
         await page.Api("brands/" + Uri.EscapeDataString(id), null, HttpMethod.Delete);
@@ -107,6 +113,8 @@ public sealed partial class PrintCenterPage
         details.Children.Add(delete);
         details.Children.Add(Label("此处管理未印花胚衫，成品款式另存商品中心。", 14));
     }
+    // A second copy of the blank list over page fields, with its filter and card handlers; Blanks (PrintCenterPage.cs) builds the list with its own.
+#if false
     void RenderBlanks()
     {
         cards.Items.Clear();
@@ -161,6 +169,7 @@ public sealed partial class PrintCenterPage
             RenderBlanks();
         }
     }
+#endif
     sealed class ResponsiveColumns
     {
         internal PrintCenterPage page = null!;

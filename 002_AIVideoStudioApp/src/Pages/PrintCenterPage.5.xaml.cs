@@ -118,11 +118,14 @@ public sealed partial class PrintCenterPage : Page
             UpdatePrice();
             Sync();
         }
+        // A second copy of the pending-job check that RefreshRecentAsync (PrintCenterPage.7.xaml.cs) makes inline.
+#if false
         /// <summary>
         /// A job counts as finished only when it is the pending job and has reached a terminal
         /// status; pending and running jobs do not match.
         /// </summary>
         internal bool IsPendingJobFinished(JsonElement j) => S(j, "id") == tqf._pendingJob && S(j, "status") is "succeeded" or "failed";
+#endif
         internal void OnInstructionChanged(object a, Microsoft.UI.Xaml.Controls.TextChangedEventArgs b) => Sync();
         internal void RenderPrintJobs(JsonElement[] jobs)
         {
@@ -214,11 +217,17 @@ public sealed partial class PrintCenterPage : Page
             catch (Exception ex) { SetStatus(ex.Message, InfoBarSeverity.Error); }
             finally { busy = false; addRef.IsEnabled = references.Count < 6; Sync(); }
         }
+        // A second copy of OnGenerateClick, the generate button's handler that WireBridgeApi hooks.
+#if false
         internal async void OnGenerateBrandsClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await Generate();
+#endif
         internal async void OnAnalyzeClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await Analyze();
         internal async void OnGenerateClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await Generate();
         internal async void OnRefreshRecentClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => await RefreshRecentAsync();
+        // A second copy of the dialog's own close button (CloseButtonText, PrintCenterPage.AiWorkspace.cs), which closes it.
+#if false
         internal void OnCloseClick(object a, Microsoft.UI.Xaml.RoutedEventArgs b) => dialog.Hide();
+#endif
         internal void SizeContent()
         {
             double windowWidth = tqf.XamlRoot?.Size.Width ?? 1200;

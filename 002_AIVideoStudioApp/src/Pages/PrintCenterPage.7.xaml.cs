@@ -61,6 +61,8 @@ public sealed partial class PrintCenterPage : Page
         finally { usingJob=false; busy=false; if(!closed)Sync(); }
     }
 
+    // Second copies of the handlers RenderPrintJobs, RenderReferences and RenderBrands (PrintCenterPage.5.xaml.cs, .4.xaml.cs) hook inline.
+#if false
     private RoutedEventHandler OpenJobHandler(JsonElement job) => async (_, _) => await OpenJobAsync(job);
 
     private void RemoveReference(string id)
@@ -80,10 +82,14 @@ public sealed partial class PrintCenterPage : Page
     {
         selectedBrands.Remove(id); brandHint.Text = $"已选 {selectedBrands.Count} / 3 个品牌，每个品牌生成 1 张。"; RenderBrands(); Sync();
     }
+#endif
     }
 
+    // A second copy of the batch's items, which Generate (PrintCenterPage.6.xaml.cs) builds in the fields the print service takes.
+#if false
     private static IEnumerable<object> BrandEntries(IEnumerable<string> ids, string style, string strength) =>
         ids.Select(id => new { id, style, strength });
+#endif
 
     /// <summary>
     /// An epoch of 0 skips the epoch check; the colour and blank must still match the current ones,
@@ -96,9 +102,12 @@ public sealed partial class PrintCenterPage : Page
     private static IEnumerable<double> ScalePoints(IEnumerable<JsonElement> points, double scaleX, double scaleY) =>
         points.Select((x, index) => x.GetDouble() * (index % 2 == 0 ? scaleX : scaleY));
 
+    // Second copies of the recommendation dialog's row choice and blank lookup, which Recommend (PrintCenterPage.10.cs) makes with its own locals.
+#if false
     private bool IsSelectedBlank(JsonElement blank) => S(blank, "id") == S(selected, "blank_id");
 
     private RoutedEventHandler SelectRowHandler(JsonElement row) => (_, _) => selected = row;
+#endif
 
     private async void VisualProbeOpened(ContentDialog dialog, string label, string output)
     {
@@ -136,7 +145,10 @@ public sealed partial class PrintCenterPage : Page
         dialog.Hide();
     }
 
+    // A second copy of the footer's 取消, which shows the blanks (Footer, PrintCenterPage.cs).
+#if false
     private Task ShowBlanks() => Show("blanks");
+#endif
 
     private bool IsPreviewColor(BlankColorOption option) => option.Color == _previewColor;
 

@@ -50,10 +50,13 @@ namespace AIVideoStudio.App.Pages { public sealed partial class PrintCenterPage:
         public ContentDialog dialog; public TextBlock aiButtonLabel; public JsonElement original;
         public Func<PrintCalibrationValue,PrintCalibrationValue> adjustValue;
         public Action refresh,refreshSummary,refreshChart,refreshAi;
+        // A second copy of the state key, which LoadImageAsync (PrintCenterPage.3.cs) builds inline.
+#if false
         /// <summary>
         /// Keys calibration states by current index and face, e.g. "2/back".
         /// </summary>
         internal string StateKey(){return current.ToString()+"/"+face;}
+#endif
         /// <summary>
         /// switching stays true while the number boxes are filled so change handlers can skip these
         /// programmatic updates. The scale warning fires when the X/Y px/cm ratio exceeds 1.2

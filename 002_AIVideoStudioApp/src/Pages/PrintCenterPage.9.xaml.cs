@@ -24,6 +24,8 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class PrintCenterPage : Page
 {
+    // Second copies of CopySource and CopyScale (PrintCenterPage.2.2.cs), the closure ApplyToOtherColorsAsync builds.
+#if false
     private sealed class bkw
     {
         public LPrintCalibrationState source;
@@ -35,6 +37,7 @@ public sealed partial class PrintCenterPage : Page
         public double sy;
         public bkw twb;
     }
+#endif
 
     private sealed partial class bkp
     {

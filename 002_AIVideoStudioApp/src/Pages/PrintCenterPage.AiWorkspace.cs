@@ -8,9 +8,6 @@ namespace AIVideoStudio.App.Pages;
 // Its state is the closure class GenerateDialogState (.4.xaml.cs), its steps .5/.6/.7.xaml.cs.
 public sealed partial class PrintCenterPage
 {
-    // The recommendation picked in the recommendation dialog (.7.xaml.cs row helpers).
-    JsonElement selected;
-
     /// <summary>Opens the workspace; the answer is the design the user chose to use, or default.</summary>
     Task<JsonElement> ShowAiWorkspaceAsync()
     {

@@ -139,7 +139,10 @@ public sealed partial class PrintCenterPage
             previewLayer.Visibility = Visibility.Visible;
         }
 
+        // A second copy of the preview's 关闭 handler, which the preview hooks inline (close.Click above).
+#if false
         internal void ClosePreview_Click(object sender, RoutedEventArgs e) => ClosePreview();
+#endif
 
         /// <summary>
         /// Ids are processed one after another. Only the last response is kept for draft cleanup.
