@@ -109,6 +109,13 @@ public sealed partial class DetailProductionPage : Page
             BorderBrush = stroke,
             Foreground = secondary
         };
+        // The dialog's closure (akl, DetailProductionPage.11/12.xaml.cs) holds the logo being edited and runs the upload,
+        // remove, save and cancel buttons; the upload clears the logo's light background as the dialog says.
+        var logo = new akl { nko = this, logoPreview = logoPreview, logoEmpty = logoEmpty, upload = upload, logoNote = logoNote, footerBox = footerBox, logoPath = logoPath, logoX = logoX, logoY = logoY, logoHeight = logoHeight };
+        upload.Click += logo.OnImportLogoClick;
+        removeLogo.Click += logo.nkr;
+        // A second copy of the upload and remove handlers above (akl.OnImportLogoClick and nkr are built); it copies the file as it is.
+#if false
         // Each upload goes to a fresh, uniquely named temp copy. The previous temp copy is deleted
         // only after the new copy is fully written, so a failed copy keeps the last good preview.
         upload.Click += async (_, _) =>
@@ -130,6 +137,7 @@ public sealed partial class DetailProductionPage : Page
         // Removing deletes only a pending upload, never the stored logo file. Clearing logoPath is
         // what makes Save write a null logo.
         removeLogo.Click += (_, _) => { if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo); temporaryLogo = null; logoPath = null; RefreshLogo(logoPath); };
+#endif
         var reset = new Button
         {
             Content = "恢复默认",
@@ -276,8 +284,9 @@ public sealed partial class DetailProductionPage : Page
             RequestedTheme = ElementTheme.Dark,
             XamlRoot = XamlRoot
         };
-        save.Click += (_, _) => { saved = true; dialog.Hide(); };
-        cancel.Click += (_, _) => dialog.Hide();
+        logo.dialog = dialog;
+        save.Click += logo.OnSaveClick;
+        cancel.Click += logo.OnCancelClick;
         dialog.Resources["ContentDialogBackground"] = Application.Current.Resources["SurfaceSolidBrush"];
         dialog.Resources["ContentDialogCornerRadius"] = new CornerRadius(16);
         dialog.Resources["ContentDialogMaxWidth"] = 720d;
@@ -294,6 +303,7 @@ public sealed partial class DetailProductionPage : Page
             PageStatus.Text = "已有其他弹窗打开，请先关闭后再进入品牌设置。";
             return;
         }
+        (temporaryLogo, logoPath, saved) = (logo.temporaryLogo, logo.logoPath, logo.saved);
         if (!saved)
         {
             if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo);

@@ -195,6 +195,28 @@ public class DetailProductionTests
         Assert.NotEqual(original.Fingerprint, combined.Fingerprint);
     }
 
+    /// <summary>品牌设置's 上传 Logo (OnImportLogoClick): the logo loses its white background and is cropped to what is left.</summary>
+    [Fact]
+    public void AnUploadedBrandLogoLosesItsLightBackground()
+    {
+        var folder = Directory.CreateTempSubdirectory("detail-logo-").FullName;
+        var picked = Path.Combine(folder, "logo.png");
+        using (var bitmap = new SKBitmap(200, 100))
+        {
+            bitmap.Erase(SKColors.White);
+            using (var canvas = new SKCanvas(bitmap)) canvas.DrawRect(new SKRect(50, 20, 130, 60), new SKPaint { Color = SKColors.Navy });
+            using var file = File.Create(picked);
+            bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+        }
+
+        var target = Path.Combine(folder, "logo-upload.png");
+        LogoTransparency.RemoveLightBackground(picked, target);
+
+        using var logo = SKBitmap.Decode(target);
+        Assert.Equal((80, 40), (logo.Width, logo.Height));
+        Assert.Equal(SKColors.Navy, logo.GetPixel(40, 20));
+    }
+
     /// <summary>
     /// Main images follow the order the card's 主图顺序 editor saves in the facts, and carry the logo at
     /// the centre 基础设置 keeps when saved unchanged; its switches survive the settings store.
