@@ -24,6 +24,8 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class DetailProductionPage : Page
 {
+    // A second copy of the quote round (its per-product state machine and gate); PrepareQuotesAsync (DetailProductionPage.cs) quotes each product.
+#if false
     private sealed partial class ajm
     {
         internal partial struct ctk : IAsyncStateMachine
@@ -171,6 +173,7 @@ public sealed partial class DetailProductionPage : Page
             try { await nir.niq(product); } finally { gate.Release(); }
         }
     }
+#endif
 
     private sealed class ajq
     {
@@ -205,6 +208,8 @@ public sealed partial class DetailProductionPage : Page
         internal void nja(object sender, RoutedEventArgs e) => dialog.Hide();
     }
 
+    // The facts dialog's closure once more; ShowMissingInformationAsync (DetailProductionPage.2.cs) builds the dialog with its own fields and handlers.
+#if false
     private sealed class aka
     {
         public Facts facts;
@@ -263,7 +268,10 @@ public sealed partial class DetailProductionPage : Page
             firstOverPicker.Focus(FocusState.Programmatic);
         }
     }
+#endif
 
+    // The main-image order dialog once more (its closure and restore button); EditMainImageOrderAsync (DetailProductionPage.16.xaml.cs) builds it, with RebuildMainOrderList.
+#if false
     private sealed class akg
     {
         public DetailProductionFolderInput input;
@@ -351,6 +359,7 @@ public sealed partial class DetailProductionPage : Page
             nkm.nkf(key);
         }
     }
+#endif
 
     private sealed partial class akl
     {
@@ -389,6 +398,8 @@ public sealed partial class DetailProductionPage : Page
             upload.Content = "替换 Logo";
             logoNote.Text = "已扣透明底，可在「主图设置」调整位置。";
         }
+        // A second copy of OnImportLogoClick (DetailProductionPage.12.xaml.cs), the logo upload that is built.
+#if false
         internal async void nkq(object sender, RoutedEventArgs e)
         {
             try
@@ -404,11 +415,14 @@ public sealed partial class DetailProductionPage : Page
                 Services.Logger.Write("详情 Logo 处理失败：" + DetailProductionAutomaticDiagnostics.SafeMessage(exception));
             }
         }
+#endif
         /// <summary>
         /// Removing clears the saved logo path and deletes only the temporary upload, never the
         /// saved logo file.
         /// </summary>
         internal void nkr(object sender, RoutedEventArgs e) { logoPath = null; if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo); temporaryLogo = null; nkp(null); }
+        // A second copy of the dialog's 恢复默认, which ShowMediaSettingsAsync (DetailProductionPage.15.xaml.cs) hooks to clear the brand line; the logo has its own 移除 (nkr).
+#if false
         internal void nks(object sender, RoutedEventArgs e)
         {
             // Resetting restores the centred position (0.5, 0.5), height 79 and an empty footer,
@@ -417,5 +431,6 @@ public sealed partial class DetailProductionPage : Page
             if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo);
             temporaryLogo = null; footerBox.Text = string.Empty; nkp(null); logoNote.Text = "已恢复品牌默认；保存后使用 Lumio 默认头尾。";
         }
+#endif
     }
 }

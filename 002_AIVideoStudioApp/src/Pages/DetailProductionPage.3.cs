@@ -562,6 +562,8 @@ namespace AIVideoStudio.App.Pages
             }
         }
         
+        // The compiler's state machine of ResolveRoleOverflowAsync (DetailProductionPage.17.xaml.cs), the readable copy that is built; nothing starts it.
+#if false
         [global::System.Runtime.InteropServices.StructLayoutAttribute(global::System.Runtime.InteropServices.LayoutKind.Auto)]
         private partial struct amn
             : global::System.Runtime.CompilerServices.IAsyncStateMachine
@@ -589,5 +591,6 @@ namespace AIVideoStudio.App.Pages
             private global::System.Runtime.CompilerServices.TaskAwaiter<global::Microsoft.UI.Xaml.Controls.ContentDialogResult> nwn;
             
         }
+#endif
     }
 }

@@ -208,8 +208,6 @@ public sealed partial class DetailProductionPage
         : AutomaticFixture?.CreateBillingSession(AnalysisSettingsForService()).VoidAsync(id, token) ?? LayoutBilling().VoidAsync(id, token);
     private static CloudBillingClient LayoutBilling() => new(Services.HttpClient, () => Services.Settings, Services.Logger.Write);
 
-    private static void TraceDetailAutoList(string message) => Services.Logger.Write("详情自动上架：" + message);
-
     /// <summary>What the card menu's identify entry records; nothing else reads the page's workflow yet.</summary>
     private sealed class DetailWorkflow
     {

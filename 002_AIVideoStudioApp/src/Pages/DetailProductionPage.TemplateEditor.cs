@@ -1,4 +1,3 @@
-using AIVideoStudio.App.Platform;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -200,16 +199,5 @@ public sealed partial class DetailProductionPage
         var titles = state.SectionOrder.Select(key => state.SectionRows.TryGetValue(key, out var row) && row.Header is Grid grid
             && grid.Children.FirstOrDefault() is TextBlock text ? text.Text.TrimStart('≡', ' ').Split(" · ")[0] : key);
         state.PreviewHint.Text = (image is null ? "导入模板包后显示模板图。" : "") + "区块顺序：" + string.Join(" → ", titles);
-    }
-
-    /// <summary>Picks a logo for the listing package, clears its light background, and hands the result to the caller.</summary>
-    private async Task UploadListingLogoAsync(Action<string, string> ready)
-    {
-        var picked = await FilePickerHelpers.PickImageAsync(App.MainWindowHandle);
-        if (string.IsNullOrWhiteSpace(picked)) return;
-        Directory.CreateDirectory(MediaSettingsDirectory);
-        var target = Path.Combine(MediaSettingsDirectory, "logo-upload-" + Guid.NewGuid().ToString("N") + ".png");
-        await Task.Run(() => LogoTransparency.RemoveLightBackground(picked, target), _lifetime.Token);
-        ready(target, "已扣透明底（免费），可在「主图设置」调整位置。");
     }
 }

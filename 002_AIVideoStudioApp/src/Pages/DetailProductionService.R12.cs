@@ -275,8 +275,11 @@ public sealed partial class DetailProductionPage
         return name.Length <= 80 ? name : name[..80];
     }
 
+    // A second copy of OpenOutputAsync (DetailProductionPage.xaml.shell.cs), which opens a folder or file through the launcher and is built.
+#if false
     private static Task OpenOutputShellAsync(string path)
         => Task.Run(() => Process.Start(new ProcessStartInfo(path) { UseShellExecute = true })!.Dispose());
+#endif
 
     private static readonly string[] AutoListingOriginalRoles =
     [
