@@ -50,7 +50,7 @@ private async void Submit_Click(object sender, RoutedEventArgs e)
         var batchPlan = ViewModel.CaptureVideoBatchPlan();
         // Every planned unit must belong to the account captured at click time; units left over
         // from another account stop the batch before any quote or dialog.
-        if (batchPlan.Any(x => x.Unit.Account != submittedAccount))
+        if (batchPlan.Any(x => x.Unit.Account != submittedAccount || IsOtherAccountItem(x, submittedBaseUrl, submittedAccount)))
             throw new InvalidOperationException("搭配来自其他账号，请从当前商品库重新选择。");
         ViewModel.SubmissionStage = "正在确认各套搭配的出镜人物…";
         // Yields so the stage text can render before identity resolution starts.
@@ -65,9 +65,8 @@ private async void Submit_Click(object sender, RoutedEventArgs e)
         var template = ViewModel.CaptureVideoBatchTemplate(batchPlan[0].Unit.Paths.Count);
         var limits = AppServices.ActiveInputLimits;
         var imageLimit = ComposerViewModel.InputImageLimit;
-        // Counts how many plan entries share an identical path list; when more than imageLimit
-        // entries reuse the same set, the batch is rejected.
-        if (batchPlan.Any(x => batchPlan.Count(y => y.Unit.Paths.SequenceEqual(x.Unit.Paths)) > imageLimit))
+        // A unit's images and the person image it is given together may not exceed imageLimit.
+        if (batchPlan.Any(x => ExceedsImageLimit(x, identity, imageLimit)))
             throw new InvalidOperationException($"每套素材加人物头像最多 {imageLimit} 张，请减少该文件夹中的图片。");
         var templateJson = JsonSerializer.Serialize(template);
         using var quoteCancellation = CancellationTokenSource.CreateLinkedTokenSource(submissionCancellation.Token);
@@ -108,6 +107,7 @@ private async void Submit_Click(object sender, RoutedEventArgs e)
         {
             submissionCancellation.Token.ThrowIfCancellationRequested();
             identity.ThrowIfChanged();
+            EnsureBatchContext(submittedAccount, submittedBaseUrl, submittedProvider);
             var pair = batchPlan[index];
             // Clamp keeps the index inside selected; selected is assumed to be non-empty whenever
             // batchPlan has entries.

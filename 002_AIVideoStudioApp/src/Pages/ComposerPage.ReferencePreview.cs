@@ -382,6 +382,7 @@ public sealed partial class ComposerPage
 
     private void OnStopVideoBatch(object sender, RoutedEventArgs e) => ViewModel.CancelVideoBatchSubmission();
 
+#if false // second copy of the video batch run: the footer's submit (VideoBatchSubmitRequested) runs Submit_Click (.60.xaml.cs)
     private async Task SubmitVideoBatchAsync()
     {
         if (ViewModel.VideoBatchItems.Count == 0)
@@ -504,4 +505,5 @@ public sealed partial class ComposerPage
         }
         finally { AIVideoStudio.App.Platform.MediaImportScope.ReleaseMedia(executionPaths); await AIVideoStudio.App.Services.TaskManager.ReleaseAsync(executions.Select(execution => execution.Id)); }
     }
+#endif
 }

@@ -8,7 +8,7 @@ namespace AIVideoStudio.App.Pages;
 // .38/.39 parts hold, and the shooting-stage and base-address helpers beside it.
 public sealed partial class ComposerPage
 {
-    private static string CurrentBaseUrl() => CloudEndpointConfiguration.RequireConfiguredBaseUrl(Services.Settings.CloudBaseUrl);
+    private static string CurrentBaseUrl() => ResolveCloudBaseUrl();
 
     // Generator stage lines end in key=value diagnostics; the user sees the words before them.
     private static string UserFacingShootStage(string message)

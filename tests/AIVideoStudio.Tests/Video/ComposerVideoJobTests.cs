@@ -174,4 +174,29 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
 
         Assert.Equal((_standIn.BaseUrl, "sub-token"), ((string, string))endpoint.Invoke(null, null)!);
     }
+
+    /// <summary>
+    /// The video batch's checks as the footer's submit (Submit_Click) makes them: a set's images with its person
+    /// within the limit, a catalog set of another account refused, and an account switched after the start
+    /// stopping the sets not yet prepared.
+    /// </summary>
+    [Fact]
+    public async Task AVideoBatchKeepsToItsLimitAndToTheAccountItStartedUnder()
+    {
+        static object? Call(string name, params object?[] args) =>
+            typeof(ComposerPage).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args);
+        await ViewModels.MainViewModelTests.SignInAsync(_standIn, "video-batch@example.com");
+        var (account, provider, baseUrl) = (Services.Settings.CloudAccountToken, Services.Settings.ActiveProviderId, (string)Call("KlingBaseUrl")!);
+        var own = new CatalogGenerationSource("g1", "a1", "米白", CatalogMediaSync.AccountScope(baseUrl, account));
+        var plan = SingleVideoBatchPlanner.Create([new PhotoBatchUnit("米白针织套装", [Png("a.png"), Png("b.png")], own),
+            new PhotoBatchUnit("黑色阔腿裤", [Png("c.png")], own with { AccountScope = CatalogMediaSync.AccountScope(baseUrl, "another") })], []);
+        var identity = new VideoBatchIdentity(new Dictionary<int, string> { [0] = Png("person.png") }, keepVideoPerson: false, () => "");
+
+        Assert.Equal([true, false], plan.Select(item => (bool)Call("ExceedsImageLimit", item, identity, 2)!));
+        Assert.Equal([false, true], plan.Select(item => (bool)Call("IsOtherAccountItem", item, baseUrl, account)!));
+        Call("EnsureBatchContext", account, baseUrl, provider);
+        await ViewModels.MainViewModelTests.SignInAsync(_standIn, "someone-else@example.com");
+        var stopped = Assert.Throws<TargetInvocationException>(() => Call("EnsureBatchContext", account, baseUrl, provider));
+        Assert.IsType<OperationCanceledException>(stopped.InnerException);
+    }
 }
