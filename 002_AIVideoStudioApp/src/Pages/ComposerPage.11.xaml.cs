@@ -395,7 +395,8 @@ public sealed partial class ComposerPage
             // Boxes ticked while the rows are built are not the user's picks.
             var suppressed = _suppressSelection;
             _suppressSelection = true;
-            foreach (var entry in matches.Take(visibleCount)) library.Children.Add(LibraryRow(entry));
+            foreach (var entry in matches.Take(visibleCount))
+                library.Children.Add(LibraryCard(entry, selected.Contains(entry.Id), ToggleEntry, () => { RefreshSlots(); ApplyFilter(resetPager: false); }, selected));
             _suppressSelection = suppressed;
             if (matches.Count > visibleCount)
             {
@@ -406,52 +407,22 @@ public sealed partial class ComposerPage
             _ = LoadCroppedThumbnailsAsync();
         }
 
-        Grid LibraryRow(PhotoWhiteModelEntry entry)
+        // A ticked entry joins the picks (at most three); an unticked one leaves them. False refuses the tick.
+        bool ToggleEntry(PhotoWhiteModelEntry entry, bool isChecked)
         {
-            var row = new Grid { ColumnSpacing = 8 };
-            row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            row.Children.Add(new Image { Width = 48, Height = 64, Stretch = Stretch.UniformToFill, Tag = entry.Path });
-            var check = new CheckBox { Content = $"{entry.Name} · {entry.Category}", IsChecked = selected.Contains(entry.Id), VerticalAlignment = VerticalAlignment.Center };
-            check.Checked += (_, _) =>
+            if (_suppressSelection) return true;
+            if (!isChecked) selected.Remove(entry.Id);
+            else if (!selected.Contains(entry.Id))
             {
-                if (_suppressSelection || selected.Contains(entry.Id)) return;
                 if (selected.Count >= 3)
                 {
-                    _suppressSelection = true;
-                    check.IsChecked = false;
-                    _suppressSelection = false;
                     ShowMessageOverlay("最多勾选 3 个白模或动作。");
-                    return;
+                    return false;
                 }
                 selected.Add(entry.Id);
-                RefreshSlots();
-            };
-            check.Unchecked += (_, _) =>
-            {
-                if (_suppressSelection) return;
-                selected.Remove(entry.Id);
-                RefreshSlots();
-            };
-            Grid.SetColumn(check, 1);
-            row.Children.Add(check);
-            // Only the user's own white models can be deleted; built-in and imported ones stay.
-            if (entry.Kind == "user")
-            {
-                var delete = new Button { Content = "删除", VerticalAlignment = VerticalAlignment.Center };
-                delete.Click += (_, _) =>
-                {
-                    PhotoWhiteModelStore.Delete(entry.Id);
-                    selected.Remove(entry.Id);
-                    ViewModel.RefreshActionLibraryState();
-                    RefreshSlots();
-                    ApplyFilter(resetPager: false);
-                };
-                Grid.SetColumn(delete, 2);
-                row.Children.Add(delete);
             }
-            return row;
+            RefreshSlots();
+            return true;
         }
 
         // Ticked entries fill slots 1-3 in ticking order; the other slots are cleared.

@@ -289,6 +289,12 @@ public sealed partial class ComposerPage : Page
         ViewModel.VideoBatchSubmitRequested = () => Submit_Click(VideoFooterSubmit, new RoutedEventArgs());
         ViewModel.VideoIdentityHeadRequested =
             request => RequestVideoIdentityHeadAsync(request);
+        ViewModel.VideoIdentityRequested = AskVideoIdentityAsync;
+        // Ctrl+Z puts back the images the last removal took (the removals remember the set).
+        var undo = new KeyboardAccelerator { Key = Windows.System.VirtualKey.Z, Modifiers = Windows.System.VirtualKeyModifiers.Control };
+        undo.Invoked += OnUndoRemove;
+        KeyboardAccelerators.Add(undo);
+        WarnIfElevated();
         ProductVideoRailList.Loaded += (_, _) => HookProductVideoRailScroll();
         ApplyPresetPathsFromEnvironment();
         // Product video polling is stopped on Unload because a cached page instance can outlive

@@ -17,6 +17,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
+#if false // second copy: AccessoryRemovalButton (Connect 412) opens ConfigureAccessoryRemovalAsync (.50.xaml.cs)
     /// <summary>
     /// Opens the accessory removal editor; Save writes a cloned settings object and then updates
     /// the view model.
@@ -64,6 +65,7 @@ public sealed partial class ComposerPage : Page
         // Fire and forget; all work happens in the button handler.
         _ = dialog.ShowAsync();
     }
+#endif
 
     /// <summary>
     /// Holds the controls of the script edit dialog; Result stays null unless Save passes
@@ -102,12 +104,12 @@ public sealed partial class ComposerPage : Page
             var editor = new ProductVideoShotEditor
             {
                 Seconds = seconds,
-                Visual = ScriptField("画面", shot.VisualCn, 200, false),
-                Action = ScriptField("动作", shot.ActionCn, 200, false),
-                Camera = ScriptField("机位", shot.CameraCn, 200, false),
-                Focus = ScriptField("产品重点", shot.ProductFocusCn, 200, false),
-                Dialogue = ScriptField("台词（可为空）", shot.DialogueCn, 200, true),
-                Speaker = ScriptField("说话人", string.IsNullOrWhiteSpace(shot.SpeakerCn) ? "出镜人物" : shot.SpeakerCn, 20, false)
+                Visual = AuditTextField("画面", shot.VisualCn, 200, false),
+                Action = AuditTextField("动作", shot.ActionCn, 200, false),
+                Camera = AuditTextField("机位", shot.CameraCn, 200, false),
+                Focus = AuditTextField("产品重点", shot.ProductFocusCn, 200, false),
+                Dialogue = AuditTextField("台词（可为空）", shot.DialogueCn, 200, true),
+                Speaker = AuditTextField("说话人", string.IsNullOrWhiteSpace(shot.SpeakerCn) ? "出镜人物" : shot.SpeakerCn, 20, false)
             };
             // The total refreshes on every change so the running sum always matches the boxes.
             seconds.ValueChanged += (_, _) => UpdateTotal();

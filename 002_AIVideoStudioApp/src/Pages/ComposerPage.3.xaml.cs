@@ -153,7 +153,7 @@ public sealed partial class ComposerPage
                     : "拍照片页（新合同）：用户取消使用风格「" + suggested?.Name + "」的固定妆发，按 author 妆发继续。");
         }
         var preparingText = styleMode ? "正在分析风格和商品，请稍候…" : "正在分析人物和服装，请稍候…";
-        var preparingTitle = GeneratedSubmissionTitle();
+        var preparingTitle = DraftTitle(styleMode, styleSelection!, buyerShowPhotoSet, buyerShowDesignAction);
         // The UI enters the submitting state from here on. Every later exit passes through the
         // catch and finally blocks, which report the outcome and reset IsPreparingSubmission. The
         // earlier returns leave the UI untouched.
@@ -418,7 +418,7 @@ public sealed partial class ComposerPage
                 styleFiles,
                 workspaceDirectory,
                 jobId,
-                message => Services.Logger.Write("拍照片页（新合同）：" + message),
+                message => ReportSingleShootStage(message, preparingJob, feedback),
                 cancellationToken,
                 null,
                 null,

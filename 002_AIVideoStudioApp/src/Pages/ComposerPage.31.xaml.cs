@@ -654,8 +654,8 @@ public sealed partial class ComposerPage : Page
             };
             state.overlay.Children.Add(close);
             state.overlay.Children.Add(state.hintText);
-            var copy=ComposerPage.eyj("复制");
-            var save=ComposerPage.eyj("另存为");
+            var copy=ComposerPage.ActionButton("复制");
+            var save=ComposerPage.ActionButton("另存为");
             AutomationProperties.SetName(copy,"复制图片到剪贴板");
             AutomationProperties.SetName(save,"图片另存为");
             var floatingActions=new StackPanel

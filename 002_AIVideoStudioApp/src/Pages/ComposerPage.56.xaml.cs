@@ -27,13 +27,13 @@ public sealed partial class ComposerPage : Page
         // window gives 720 and a 400-wide window gives 320.
         var width = Math.Max(320d, Math.Min(720d, (XamlRoot is null ? ActualWidth : XamlRoot.Size.Width) - 120d));
         var body = new StackPanel { Spacing = 8, Width = width };
-        body.Children.Add(ScriptDetailHeader("核心主张"));
+        body.Children.Add(EyebrowLabel("核心主张"));
         body.Children.Add(ScriptDetailText(script.Angle));
-        body.Children.Add(ScriptDetailHeader("概述"));
+        body.Children.Add(EyebrowLabel("概述"));
         body.Children.Add(ScriptDetailText(script.VideoSummaryCn));
-        body.Children.Add(ScriptDetailHeader("统一场景"));
+        body.Children.Add(EyebrowLabel("统一场景"));
         body.Children.Add(ScriptDetailText(script.SceneCn));
-        body.Children.Add(ScriptDetailHeader($"镜头（{script.Shots.Count} 镜 · {script.Shots.Sum(shot => shot.Seconds)} 秒）"));
+        body.Children.Add(EyebrowLabel($"镜头（{script.Shots.Count} 镜 · {script.Shots.Sum(shot => shot.Seconds)} 秒）"));
         foreach (var shot in script.Shots)
         {
             var shotPanel = new StackPanel { Spacing = 3 };

@@ -178,7 +178,7 @@ public sealed partial class ComposerPage : Page
             return await PhotoBatchPreparationLoop.RunAsync(
                 entries,
                 (localIndex, entry) => PrepareJobAsync(entry.Item1, entry.Item2, anchorFor(entry.Item1)),
-                submission.ReportProgress,
+                ReportProgress,
                 ReportUnitProgress,
                 (localIndex, error) =>
                 {

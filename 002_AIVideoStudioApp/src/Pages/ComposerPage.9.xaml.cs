@@ -443,6 +443,7 @@ public sealed partial class ComposerPage : Page
             or nameof(ComposerViewModel.IsVideoBatch)
             or nameof(ComposerViewModel.VideoTimestampRepairDecisionPending))
             UpdateVideoReferencePlayer();
+        if (e.PropertyName == nameof(ComposerViewModel.CurrentPreparedVideo)) SyncReferenceVideoListFromSelection();
         if (e.PropertyName == nameof(ComposerViewModel.IsVideoTask))
         {
             var now = ViewModel.IsVideoTask;

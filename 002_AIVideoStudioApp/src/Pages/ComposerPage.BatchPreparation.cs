@@ -14,9 +14,6 @@ public sealed partial class ComposerPage
 
     private static string ReferenceBatchBaseUrl() => PhotoBatchBaseUrl();
 
-    private static bool IsSameModelPath(string path, string modelPath) =>
-        string.Equals(Path.GetFullPath(path), Path.GetFullPath(modelPath), StringComparison.OrdinalIgnoreCase);
-
     private void EnsureBatchSubmissionStillValid()
     {
         // Leaving the page or a reset of the submission while a quote or dialog is pending stops the batch.
@@ -83,8 +80,6 @@ public sealed partial class ComposerPage
     private sealed partial class ReferenceBatchSubmission
     {
         internal void EnsureCurrent() => EnsureSameAccount();
-
-        internal void ReportProgress(int current, int total) => page.ViewModel.AdvanceSubmissionProgress(current);
     }
 
     private sealed partial class ReferenceBatchPreparation
@@ -95,29 +90,10 @@ public sealed partial class ComposerPage
             for (var unit = 0; unit < selections.Length; unit++)
             {
                 var selection = selections[unit];
-                var total = jobs.Count(job => job.UnitIndex == unit);
+                var total = jobs.Count(new UnitJobFilter { unitIndex = unit }.Matches);
                 if (total > 0 && Volatile.Read(ref preparedUnits[unit]) >= total && !selection.Submitted)
                     submission.page.DispatcherQueue.TryEnqueue(() => { if (!selection.Submitted) selection.MarkSubmitted(); });
             }
         }
-    }
-
-    private sealed partial class abc
-    {
-        public JobRecord record = null!;
-        public VideoBatchPairScope ktd = null!;
-        public string? unitAppearance;
-    }
-
-    // The batch pair a video batch job is imported from, and the limits of its batch.
-    private sealed class VideoBatchPairScope
-    {
-        public SingleVideoBatchItem pair = null!;
-        public VideoBatchLimitsScope ktb = null!;
-    }
-
-    private sealed class VideoBatchLimitsScope
-    {
-        public Services.InputLimits limits = null!;
     }
 }

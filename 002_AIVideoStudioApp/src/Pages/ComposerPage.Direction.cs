@@ -38,6 +38,4 @@ public sealed partial class ComposerPage
             ? CreativeDirection.Catalog(PhotographyReferenceName, null, null, images)
             : CreativeDirection.UserBrief(PhotographyReferenceName, brief, images, null, null, null, false);
     }
-
-    private string GeneratedSubmissionTitle() => ViewModel.GeneratedSubmissionTitle();
 }

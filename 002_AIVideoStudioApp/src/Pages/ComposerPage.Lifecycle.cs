@@ -22,6 +22,8 @@ public sealed partial class ComposerPage
         _submissionFeedbackTimer.Start();
         ViewModel.PropertyChanged -= OnVideoWorkspacePropertyChanged;
         ViewModel.PropertyChanged += OnVideoWorkspacePropertyChanged;
+        ViewModel.PropertyChanged -= OnWorkspaceMaterialsChanged;
+        ViewModel.PropertyChanged += OnWorkspaceMaterialsChanged;
         HookLongVideoWorkspace();
     }
 
@@ -34,6 +36,7 @@ public sealed partial class ComposerPage
         }
         _submissionFeedbackTimer.Stop();
         ViewModel.PropertyChanged -= OnVideoWorkspacePropertyChanged;
+        ViewModel.PropertyChanged -= OnWorkspaceMaterialsChanged;
     }
 
     private async void OnFilesDroppedFromWindow(IReadOnlyList<string> files, int clientX, int clientY)

@@ -100,7 +100,7 @@ public sealed partial class ComposerPage
 
     /// <summary>
     /// An outfit set of the video batch (PhotoBatchSelection): picked or not, its state and reference
-    /// video, pick or clear that video, move the set up or down.
+    /// video (previewed in the row), pick or clear that video, move the set up or down.
     /// </summary>
     private static DataTemplate CreateVideoBatchItemTemplate() => (DataTemplate)XamlReader.Load("""
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation">
@@ -109,8 +109,10 @@ public sealed partial class ComposerPage
                     <CheckBox IsChecked="{Binding IsSelected, Mode=TwoWay}" IsEnabled="{Binding CanSelect}" Content="{Binding Name}" />
                     <TextBlock Text="{Binding Detail}" />
                     <TextBlock Text="{Binding ReferenceVideoPath}" TextTrimming="CharacterEllipsis" />
+                    <MediaPlayerElement Name="ReferencePlayer" Tag="{Binding}" AutoPlay="False" Height="96" HorizontalAlignment="Left" />
                 </StackPanel>
                 <StackPanel Orientation="Horizontal" Spacing="4" HorizontalAlignment="Right" VerticalAlignment="Top">
+                    <Button Name="PreviewButton" Tag="{Binding}" Content="预览" />
                     <Button Name="PickReferenceButton" Tag="{Binding}" Content="参考视频" />
                     <Button Name="ClearReferenceButton" Tag="{Binding}" Content="清除" />
                     <Button Name="MoveUpButton" Tag="{Binding}" Content="↑" />

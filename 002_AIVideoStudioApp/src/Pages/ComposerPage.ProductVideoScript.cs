@@ -14,10 +14,10 @@ public sealed partial class ComposerPage
         var form = new ProductVideoScriptForm
         {
             Owner = this,
-            Title = ScriptField("标题", script.Title, 40, false),
-            Angle = ScriptField("核心主张", script.Angle, 200, true),
-            Summary = ScriptField("概述", script.VideoSummaryCn, 400, true),
-            Scene = ScriptField("统一场景", script.SceneCn, 300, true),
+            Title = AuditTextField("标题", script.Title, 40, false),
+            Angle = AuditTextField("核心主张", script.Angle, 200, true),
+            Summary = AuditTextField("概述", script.VideoSummaryCn, 400, true),
+            Scene = AuditTextField("统一场景", script.SceneCn, 300, true),
             ShotsHost = new StackPanel { Spacing = 8 },
             Total = new TextBlock { FontWeight = FontWeights.SemiBold },
             Status = new TextBlock { TextWrapping = TextWrapping.Wrap, Foreground = (Microsoft.UI.Xaml.Media.Brush)Application.Current.Resources["SystemFillColorCriticalBrush"] },
@@ -42,18 +42,6 @@ public sealed partial class ComposerPage
         await form.Dialog.ShowAsync();
         return form.Result;
     }
-
-    private static TextBox ScriptField(string header, string? text, int maxLength, bool multiline) => new()
-    {
-        Header = header,
-        Text = text ?? "",
-        MaxLength = maxLength,
-        AcceptsReturn = multiline,
-        TextWrapping = TextWrapping.Wrap,
-    };
-
-    private static TextBlock ScriptDetailHeader(string text) =>
-        new() { Text = text, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 6, 0, 0) };
 
     private static TextBlock ScriptDetailText(string? text) =>
         new() { Text = text ?? "", TextWrapping = TextWrapping.Wrap, IsTextSelectionEnabled = true, Opacity = 0.85 };

@@ -125,11 +125,10 @@ public sealed partial class ComposerPage
             try
             {
                 UpdateChoices();
-                // The shared dialog is already open, so its Opened event does not come again: the
-                // loading (and the probe) start here instead.
-                _ = RefreshWorkflowAndLoadingsAsync();
-                if (OriginalWorkflowProbeEnabled)
-                    _ = RunWorkflowProbeAsync(Environment.GetEnvironmentVariable("AIVIDEO_ORIGINAL_THEME_EDITOR_PROBE") != "1");
+                // The shared dialog is already open, so its Opened event does not come again: its
+                // handlers (the loading, and the probe) run here instead.
+                OnWorkflowDialogOpened(dialog, null!);
+                if (OriginalWorkflowProbeEnabled) OnWorkflowProbeDialogOpened(dialog, null!);
                 await returned.Task;
             }
             finally

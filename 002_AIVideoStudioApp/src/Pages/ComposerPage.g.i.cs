@@ -886,6 +886,10 @@ namespace AIVideoStudio.App.Pages
                 ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("ClearReferenceButton")).Click += OnClearVideoBatchItemReference;
                 ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("MoveUpButton")).Click += OnVideoBatchUnitUp;
                 ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("MoveDownButton")).Click += OnVideoBatchUnitDown;
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("PreviewButton")).Click += OnToggleBatchVideoPreview;
+                var player = (global::Microsoft.UI.Xaml.Controls.MediaPlayerElement)root.FindName("ReferencePlayer");
+                player.Loaded += OnBatchVideoPlayerLoaded;
+                player.Unloaded += OnBatchVideoPlayerUnloaded;
                 return null;
             });
             ConnectItems("VideoBatchVideoList", CreateVideoBatchVideoTemplate(), root =>
@@ -896,6 +900,7 @@ namespace AIVideoStudio.App.Pages
                 return null;
             });
             ((global::Microsoft.UI.Xaml.Controls.ItemsControl)FindName("VideoBatchVideoList")).ItemsSource = ViewModel.VideoBatchVideos;
+            ProductVideoRailList.ItemTemplate = CreateSessionCardTemplate();
             ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)FindName("VideoBatchCatalogItem")).Click += OnPickVideoBatchCatalog;
         }
 

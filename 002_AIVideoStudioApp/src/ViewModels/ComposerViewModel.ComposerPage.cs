@@ -58,8 +58,6 @@ public partial class ComposerViewModel
             foreach (var dependent in dependents) base.OnPropertyChanged(new PropertyChangedEventArgs(dependent));
     }
 
-    public string GeneratedSubmissionTitle() => GeneratedTitle();
-
     // The video tabs: 0 one outfit, 1 a compilation, 2 several people, 3 the product video, 4 LIVE; none while the long video is open.
     public bool IsSingleOutfitPresentationTab => !IsLongVideoWorkspace && VideoPresentationIndex == 0;
     public bool IsCompilationPresentationTab => !IsLongVideoWorkspace && VideoPresentationIndex == 1;

@@ -11,8 +11,11 @@ namespace AIVideoStudio.App.ViewModels;
 // outfits, each made into one video per reference video, priced and queued one after another.
 public partial class ComposerViewModel
 {
-    /// <summary>Asks the page for the person of a video whose outfit images show none.</summary>
+    /// <summary>Asks the page for an identity image the video's single-identity slot requires.</summary>
     public Func<VideoIdentityRequest, Task<VideoIdentityAnswer>>? VideoIdentityHeadRequested { get; set; }
+
+    /// <summary>Asks the page for the person of a video whose outfit images show none; null when cancelled.</summary>
+    public Func<VideoIdentityRequest, Task<VideoIdentityAnswer?>>? VideoIdentityRequested { get; set; }
 
     /// <summary>
     /// Settles who appears before a single video is submitted. When the outfit images' person is
@@ -106,13 +109,13 @@ public partial class ComposerViewModel
 
     private async Task<VideoIdentityAnswer?> AskIdentityAsync(VideoIdentityRequest request)
     {
-        if (VideoIdentityHeadRequested is not { } ask)
+        if (VideoIdentityRequested is not { } ask)
         {
             SubmitError = "素材里没有识别到人脸，请先指定出镜模特。";
             return null;
         }
         var answer = await ask(request);
-        if (answer.Accepted) return answer;
+        if (answer is { Accepted: true }) return answer;
         SubmitNotice = "已取消：没有选择出镜人物。";
         return null;
     }

@@ -109,7 +109,7 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
             null, null, fixedActions, null, false, composer.PhotoTextCompanions, buyerShowPhotoSet: buyerShowPhotoSet);
         var job = new JobRecord
         {
-            Id = jobId, Title = composer.GeneratedSubmissionTitle(), TaskKind = JobTaskKind.ClientShoot, ImageGenerationCount = prepared.Shots.Count,
+            Id = jobId, Title = "拍摄 · 人物照", TaskKind = JobTaskKind.ClientShoot, ImageGenerationCount = prepared.Shots.Count,
             ClientShoot = new ClientShootJobSpec
             {
                 Shots = prepared.Shots.Select(shot => new ClientShootShot
