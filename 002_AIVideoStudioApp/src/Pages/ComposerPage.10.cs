@@ -182,9 +182,11 @@ public sealed partial class ComposerPage
         App.ViewModel.StatusBar = message;
     }
 
+#if false // second copy: the buyer-show batch (.2.cs) grades its photos with ReferenceGrade.ComputeProfile inline, the single shoot (.3.xaml.cs) through BuyerShowGradeWriter
     private static AIVideoStudio.Core.Services.BuyerShowGradeProfile BuyerShowGrade(string[] buyerShowPhotos) =>
         AIVideoStudio.Core.Services.ReferenceGrade.ComputeProfile(buyerShowPhotos, message =>
             Services.Logger.Write("买家秀调色：" + message));
+#endif
 
     private void ReportSingleShootStage(string message, JobRecord? preparingJob, SubmissionFeedbackViewModel? feedback)
     {

@@ -20,6 +20,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Microsoft.UI.Xaml.Markup.IComponentConnector
 {
+#if false // another form of the video batch's asset import: Submit_Click (.60.xaml.cs) copies each unit's inputs itself
     private sealed partial class abc
     {
         internal void ImportJobAssets()
@@ -37,7 +38,9 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             }
         }
     }
+#endif
 
+#if false // the closure of the keep link in AskVideoIdentityAsync (.14.cs), which sets keepChosen and hides the dialog itself
     private sealed class abd
     {
         public bool keepChosen;
@@ -57,6 +60,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             dialog?.Hide();
         }
     }
+#endif
 
     private sealed partial class abe
     {
@@ -634,6 +638,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             materialGallery.Visibility = ((materialThumbnails.Children.Count > 0) ? Visibility.Visible : Visibility.Collapsed);
         }
 
+#if false // second copy: the 移除 button under the background thumbnail (above) removes it with its own delegate
         internal void OnRemoveBackground(object a, Microsoft.UI.Xaml.RoutedEventArgs b)
         {
             if (!working)
@@ -643,7 +648,9 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
                 kuo();
             }
         }
+#endif
 
+#if false // second copy: the thumbnails (above) filter the included images inline
         /// <summary>
         /// An image counts only when its path is set, the file exists and the user has not removed
         /// it.
@@ -656,5 +663,6 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             }
             return false;
         }
+#endif
     }
 }

@@ -87,6 +87,7 @@ public sealed partial class ComposerPage
                     File.Delete(file);
         }
     }
+#if false // second copy: PrepareAnalysisAsync (.44.xaml.cs) keeps each mode's roles with its own filter
     /// <summary>
     /// In extend mode, reference and source videos are left out. In every other mode, the three
     /// continuation roles are left out.
@@ -94,6 +95,7 @@ public sealed partial class ComposerPage
     bool FitsWorkflowMode(WorkflowMaterial x) => WorkflowMode() == "extend"
         ? x.Role is not ("reference_video" or "source_video")
         : x.Role is not ("prefix_video" or "end_frame" or "continuation_video");
+#endif
     /// <summary>Restart only real-time advice; all other form values—including the selected video and supplements—are kept.</summary>
     async Task RefreshQuoteAsync()
     {
@@ -295,9 +297,11 @@ public sealed partial class ComposerPage
             Services.Logger.Write("原创视频历史加载失败：" + ex.Message);
         }
     }
+#if false // second copy: abe.LoadWorkflowAsync (.43.xaml.cs) lists the ready voices with its own filter
     bool VoiceChoiceReady(JsonElement x) => WorkflowText(x, "state") == "ready"
         && readyProviders.Contains(WorkflowText(x, "providerId"))
         && WorkflowText(x, "voiceId").Length > 0;
+#endif
     async void OnReloadVoicesClicked(object sender, RoutedEventArgs e)
     {
         if (!voicesLoading && !working) await LoadVoicesAsync();

@@ -149,6 +149,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
+#if false // second copy: the page's notices open AppDialogs.ShowInfoAsync (Controls/AppDialogs.cs)
     private async Task PageDialogAsync(string? title, string message)
     {
         // Without a XamlRoot the dialog can't be shown, so the message is dropped silently.
@@ -187,6 +188,8 @@ public sealed partial class ComposerPage : Page
         {
         }
     }
+#endif
+
     /// <summary>
     /// Renders the element at its current on-screen size and writes it as PNG; an existing file at
     /// path is overwritten.

@@ -56,6 +56,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
+#if false // second copy: the clothing tiles' ✕ (Connect 206) removes a slot through OnRemovePhotoClothingTile (.12.xaml.cs)
     private void OnRemoveExtraImage(object sender, RoutedEventArgs e)
     {
         if ((sender as FrameworkElement)?.Tag is not ExtraImageSlot slot) return;
@@ -64,6 +65,7 @@ public sealed partial class ComposerPage : Page
         ViewModel.RemoveImageSlot(slot);
         App.ViewModel.StatusBar = "已移除一格。" + ViewModel.ImageCountText;
     }
+#endif
 
     private void OnMoveExtraImageUp(object sender, RoutedEventArgs e)
     {

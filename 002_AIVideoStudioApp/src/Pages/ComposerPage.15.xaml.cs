@@ -14,6 +14,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
+#if false // second copy: AwaitReferenceAnchorsAsync (.ReferenceBatchSubmit.cs) waits through ReferenceAnchorCollector (.8.cs), whose anchors AnchorFor reads
     /// <summary>等待同批所有复刻任务的锚图变为可引用，返回展示名到锚图输入的映射；
     /// 超时（30 分钟）则按已得到的结果继续。</summary>
     private static async Task<Dictionary<string, string>> AwaitReplicationAnchorsAsync(
@@ -72,6 +73,7 @@ public sealed partial class ComposerPage : Page
             if (pending.Count == 0) completion.TrySetResult();
         }
     }
+#endif
 
     internal static Microsoft.UI.Xaml.Controls.Button ActionButton(string label)
     {
@@ -127,15 +129,19 @@ public sealed partial class ComposerPage : Page
         return box;
     }
 
+#if false // second copy: PlainText (below) makes the same block
     internal static TextBlock WorkflowDetail(string value)
     {
         return new TextBlock { Text = value, TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap };
     }
+#endif
 
+#if false // second copy: WorkflowText (below) makes the same block
     internal static TextBlock WorkflowTitle(string s, int size = 14)
     {
         return new TextBlock { Text = s, FontSize = size, TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap };
     }
+#endif
 
     internal static TextBlock WorkflowText(string s, int size = 14)
     {

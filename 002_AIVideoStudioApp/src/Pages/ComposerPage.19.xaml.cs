@@ -6,6 +6,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
+#if false // second copy: ExtraImageSlotTemplate (.17.xaml.cs) is this message as the slot list's item template
     /// <summary>
     /// Problem message of an extra image slot (ExtraImageSlot), visible only
     /// while the slot reports a problem.
@@ -15,6 +16,7 @@ public sealed partial class ComposerPage
                    Text="{Binding Message}"
                    Visibility="{Binding HasProblem, Converter={StaticResource BoolToVisibility}}" />
         """);
+#endif
 
     /// <summary>
     /// Thumbnail of a local image (LocalImageItem); the root and its button carry

@@ -395,12 +395,14 @@ public sealed partial class ComposerPage : Page
         ZoomWorkspaceImage(_photoReferencePreviewPath, e);
     }
 
+#if false // second copy: each style background tile (Connect 81) opens its own image through OnZoomStyleBackgroundTile
     private void OnZoomStyleBackground(object sender, RoutedEventArgs e)
     {
         var path = ViewModel.PhotoStyleBackgroundPath;
         if (!string.IsNullOrWhiteSpace(path) && File.Exists(path))
             OpenWithShell(path);
     }
+#endif
 
     private void OnZoomStyleBackgroundTile(object sender, RoutedEventArgs e)
     {

@@ -399,6 +399,7 @@ public sealed partial class ComposerPage : Page
         return (selected.Model, identityPath, selected.Model.Name);
     }
 
+#if false // second copy: the model library button (Connect 56) takes a look through OnPickLibraryModel
     private async void OnPickLookIdentity(object sender, RoutedEventArgs e)
     {
         try
@@ -426,7 +427,9 @@ public sealed partial class ComposerPage : Page
             App.ViewModel.StatusBar = "选择妆发图失败：" + ex.Message;
         }
     }
+#endif
 
+#if false // second copy: the video model library button (Connect 308) takes a look through OnPickVideoLibraryIdentity
     private async void OnPickVideoLookIdentity(object sender, RoutedEventArgs e)
     {
         try
@@ -453,6 +456,7 @@ public sealed partial class ComposerPage : Page
             App.ViewModel.StatusBar = "选择妆发图失败：" + ex.Message;
         }
     }
+#endif
 
     private async Task<bool> PickStyleIdentityModelAsync(CancellationToken cancellationToken = default)
     {

@@ -52,15 +52,19 @@ public sealed partial class ComposerPage : Page
         }
     }
 
+#if false // second copy: ConfirmReferenceBackgroundHasNoPeopleAsync (.50.xaml.cs) finds the backgrounds with people before a shoot
     private static IReadOnlyList<string> BackgroundPlatesWithPeople(IReadOnlyList<string> backgrounds, string cache)
     {
         return StyleReferenceFaceBlur.BackgroundPlatesWithPeople(backgrounds, cache, Services.Logger.Write);
     }
+#endif
 
+#if false // second copy: BuildReferenceBatchJobAsync (.13.cs) matches the model path against the references with SamePath
     private static Func<string, bool> SameModelPath(string modelPath)
     {
         return path => IsSameModelPath(path, modelPath);
     }
+#endif
 
     private sealed class PhotoBatchSubmission
     {
@@ -78,15 +82,19 @@ public sealed partial class ComposerPage : Page
                 throw new OperationCanceledException("账号已切换，未提交的任务保持待选状态。");
         }
 
+#if false // second copy: ShootPhotoAsync's batch loop (.17.cs) reports its progress through its own callbacks
         internal void ReportPreparing(int current, int total)
         {
             page.ViewModel.SubmissionStage = $"正在准备 {current}/{total} 个任务…";
         }
+#endif
 
+#if false // second copy: ShootPhotoAsync's batch loop (.17.cs) reports its progress through its own callbacks
         internal void ReportProgress(int current, int total)
         {
             page.ViewModel.AdvanceSubmissionProgress(current);
         }
+#endif
     }
 
     private sealed class PhotoBatchPreparation
@@ -114,18 +122,23 @@ public sealed partial class ComposerPage : Page
         public string[] references = null!;
         public PhotoBatchSubmission submission = null!;
 
+#if false // second copy: ShootPhotoAsync (.17.cs) takes each work's selection inline
         internal PhotoBatchSelection SelectionFor(BuyerShowBatchWork work)
         {
             return selections[work.SelectionIndex];
         }
+#endif
 
+#if false // second copy: ShootPhotoAsync (.17.cs) counts each unit's photos with PhotoTaskOutputCount
         internal int PhotoCountFor(PhotoBatchUnit unit)
         {
             // Buyer-show units ask for 1 to 12 photos. For example, 0 paths gives 1 and 15 paths
             // gives 12.
             return unit.BuyerShow ? Math.Clamp(unit.Paths.Count, 1, 12) : productUnitsWithBuyerShow ? buyerShowPhotos.Length : settings.Photo.Count;
         }
+#endif
 
+#if false // second copy: ShootPhotoAsync (.17.cs) builds the batch's preparing records itself
         internal JobRecord CreatePreparingRecord(PhotoBatchUnit unit, int index)
         {
             // buyerShowWork can be shorter than the unit list, and later indices then have no work
@@ -155,6 +168,7 @@ public sealed partial class ComposerPage : Page
                 CatalogSource = unit.CatalogSource
             };
         }
+#endif
 
         /// <summary>
         /// Three paths are tried in order: buyer-show work, client-side shoot, then a clone of the
@@ -225,6 +239,7 @@ public sealed partial class ComposerPage : Page
             submission.page.ViewModel.QueuePhotoBatchRecord(record, preparationSelections[index]);
         }
 
+#if false // second copy: ShootPhotoAsync's batch loop (.17.cs) marks a failed unit's record through its own callback
         internal void ReportFailure(int index, Exception error)
         {
             Services.Logger.Write("批量拍照素材准备失败：" + error.Message);
@@ -241,6 +256,7 @@ public sealed partial class ComposerPage : Page
                 submission.page.ViewModel.UpdateClientShootPreparing(failed);
             }
         }
+#endif
     }
 
     private sealed partial class ReferenceBatchSubmission
@@ -256,10 +272,12 @@ public sealed partial class ComposerPage : Page
                 throw new OperationCanceledException("账号已切换，未提交的任务保持待选状态。");
         }
 
+#if false // second copy: PrepareAllAsync (.8.cs) reports the reference batch's progress through ReportProgress
         internal void ReportPreparing(int current, int totalJobs)
         {
             page.ViewModel.SubmissionStage = $"正在准备 {current}/{totalJobs} 个任务…";
         }
+#endif
     }
 
     private sealed partial class ReferenceBatchPreparation

@@ -317,12 +317,14 @@ public sealed partial class ComposerPage : Page
         catch (Exception) { /* 查不到权限就不提示，别影响主流程 */ }
     }
 
+#if false // second copy: OnRemovePhotoClothing and OnRemovePhotoClothingTile (.4.cs, .12.xaml.cs; Connect 206) remove the model image
     private void OnClearImage(object sender, RoutedEventArgs e)
     {
         RememberImageSet();
         ViewModel.RemovePrimaryImage();
         App.ViewModel.StatusBar = ViewModel.Image.HasFile ? "已移除这张，后面的图自动顶上了（Ctrl+Z 撤销）。" : "已移除模特图（Ctrl+Z 撤销）。";
     }
+#endif
 
     private void OnClearVideo(object sender, RoutedEventArgs e)
     {
@@ -339,6 +341,7 @@ public sealed partial class ComposerPage : Page
         App.ViewModel.StatusBar = "已清空参考视频。";
     }
 
+#if false // second copy of a tile tap no markup has: the 选择图片 buttons (Connect 202, 225) open OnPickImage
     /// <summary>
     /// 槽位是「卡片」不是「按钮」：点到已有的图不会把它清空。
     /// 加号卡片或还没有图的槽位响应这次点击去选图；已经有图的话一律忽略（移除走左上角的 ✕）。
@@ -350,6 +353,7 @@ public sealed partial class ComposerPage : Page
         if (!IsAddTile(sender) && ViewModel.Image.HasFile) return;
         OnPickImage(this, new RoutedEventArgs());
     }
+#endif
 
     /// <summary>双击卡片里的图看原图。</summary>
     private void OnOpenTileFile(object sender, DoubleTappedRoutedEventArgs e)
@@ -363,10 +367,12 @@ public sealed partial class ComposerPage : Page
         OpenWithShell(path);
     }
 
+#if false // second copy: OnZoomPhotoIdentity and OnZoomVideoIdentity (Connect 61, 303) open the appearance image
     private void OnOpenAppearanceFile(object sender, DoubleTappedRoutedEventArgs e)
     {
         OpenWithShell(ViewModel.AppearanceImage.Path);
     }
+#endif
 
     private void OnOpenVideoFile(object sender, DoubleTappedRoutedEventArgs e)
     {
@@ -394,33 +400,43 @@ public sealed partial class ComposerPage : Page
         }
     }
 
+#if false // second copy of a tile tap no markup has: the buttons of Connect 57 and 309 open OnPickAppearanceImage
     /// <summary>形象卡片：还没有形象图时点开选择器。</summary>
     private void OnAppearanceTileTapped(object sender, TappedRoutedEventArgs e)
     {
         if (ViewModel.HasAppearanceImage) return;
         OnPickAppearanceImage(this, new RoutedEventArgs());
     }
+#endif
 
+#if false // second copy of a tile tap no markup has: PhotoDetailsButton (Connect) opens OnPickProductImages
     private void OnProductTileTapped(object sender, TappedRoutedEventArgs e)
     {
         OnPickProductImages(this, new RoutedEventArgs());
     }
+#endif
 
+#if false // second copy of a tile tap no markup has: the buttons of Connect 7 and 142 open OnPickStyleReferenceImages
     /// <summary>参考模特图卡片：点开选择器。</summary>
     private void OnStyleTileTapped(object sender, TappedRoutedEventArgs e)
     {
         OnPickStyleReferenceImages(this, new RoutedEventArgs());
     }
+#endif
 
+#if false // second copy of a tile tap no markup has: the button of Connect 394 opens OnPickVideo
     private void OnVideoTileTapped(object sender, TappedRoutedEventArgs e)
     {
         if (ViewModel.Video.HasFile) return;
 
         OnPickVideo(this, new RoutedEventArgs());
     }
+#endif
 
+#if false // only the tile taps above read a tile's Tag="add"; no element carries it
     /// <summary>判断一次点击是不是落在「添加类」卡片上（卡片自己打的 Tag="add"）。</summary>
     private static bool IsAddTile(object sender) => (sender as FrameworkElement)?.Tag is "add";
+#endif
 
     private async void OnEditFramingMix(object sender, RoutedEventArgs e)
     {

@@ -70,10 +70,6 @@ public static class StyleReferenceFaceBlur
     public static string PrepareBackgroundPlateVerified(string path, string directory, Action<string>? log = null) =>
         ValidateBackgroundPlate(path, directory, log) ?? throw new InvalidOperationException("背景板图片无法读取：" + Path.GetFileName(path));
 
-    /// <summary>The plates, each with the faces of the people in it blurred; unreadable ones are left out.</summary>
-    public static IReadOnlyList<string> BackgroundPlatesWithPeople(IReadOnlyList<string> backgrounds, string directory, Action<string>? log = null) =>
-        backgrounds.Select(path => ValidateBackgroundPlate(path, directory, log)).OfType<string>().ToArray();
-
     /// <summary>
     /// The lower body: below the lowest face, from a little under halfway down to the feet; the lower
     /// half of a photo without a face. Null when the photo cannot be read.
