@@ -90,7 +90,8 @@ public sealed partial class GarmentLibraryPage
     private void ApplyMaterialsLayout()
     {
         if (MaterialsPanel == null) return;
-        bool visible = false;
+        // The materials take the place of the gallery on the last tab.
+        bool visible = ContentTabs.SelectedIndex == 3;
         RenderCatalogPair();
         MaterialsPanel.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         GalleryScroll.Visibility = visible ? Visibility.Collapsed : Visibility.Visible;
@@ -173,7 +174,7 @@ public sealed partial class GarmentLibraryPage
         // A board that already has live entries is only opened; it is never recognised again and
         // never charged.
         if (existing.ValueKind == JsonValueKind.Object && MaterialEntries(existing).Length > 0)
-        { _materialPackageId = Text(existing, "package_id"); await LoadMaterialPackagesAsync(); return; }
+        { _materialPackageId = Text(existing, "package_id"); ContentTabs.SelectedIndex = 3; await LoadMaterialPackagesAsync(); return; }
         if (_demo) { Message("离线验收不调用识别、不收费。", InfoBarSeverity.Informational); return; }
         if (!await ConfirmOutfitExtractionAsync()) return;
         string current = board;
@@ -190,7 +191,7 @@ public sealed partial class GarmentLibraryPage
             // drops the result with no message.
             if (_garment != garment) throw new OperationCanceledException();
             _materialPackages.RemoveAll(p => Text(p, "board_id") == current);
-            _materialPackages.Add(package); _materialPackageId = Text(package, "package_id");
+            _materialPackages.Add(package); _materialPackageId = Text(package, "package_id"); ContentTabs.SelectedIndex = 3;
             _materialRecognitionFailed.Remove(current);
             await LoadMaterialPackagesAsync();
             var drafts = MaterialEntries(package).Where(i => Text(i, "state") == "DRAFT").ToArray();
