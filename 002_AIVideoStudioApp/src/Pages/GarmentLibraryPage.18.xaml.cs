@@ -80,8 +80,8 @@ public sealed partial class GarmentLibraryPage
         stack.Children.Add(name); stack.Children.Add(groupControls.panel); stack.Children.Add(category);
         stack.Children.Add(new TextBlock { Text = "图片、颜色、尺码和成分等商品资料可以创建后补充。", TextWrapping = TextWrapping.Wrap, FontSize = 13, MaxWidth = 380 });
         var dialog = ProductDialog("新建商品", stack, "创建商品");
-        // Creating needs a name, and a new group's name while the new-group box is shown.
-        void Refresh() => dialog.IsSecondaryButtonEnabled = name.Text.Trim().Length > 0 && (groupControls.name.Visibility != Visibility.Visible || groupControls.name.Text.Trim().Length > 0);
+        // Creating needs a name and a valid group: a chosen one, or a new one with its name.
+        void Refresh() => dialog.IsSecondaryButtonEnabled = name.Text.Trim().Length > 0 && IsProductGroupValid(groupControls.picker, groupControls.name);
         name.TextChanged += (_, _) => Refresh();
         groupControls.picker.SelectionChanged += (_, _) => Refresh();
         groupControls.name.TextChanged += (_, _) => Refresh();

@@ -163,6 +163,13 @@ public sealed partial class GarmentLibraryPage : Page
                         more.Items.Add(stop);
                     }
                 }
+                else
+                {
+                    // The failed card's manual retry ("查看失败 / 手动重试") submits the request again under a new key.
+                    var retry = new MenuFlyoutItem { Text = "手动重试" };
+                    retry.Click += async (_, _) => await RetryRequestAsync(task);
+                    more.Items.Add(retry);
+                }
                 if (CanRemovePlaceholder(task))
                 {
                     // The separator is added only when items sit above it, so the menu never
@@ -237,6 +244,7 @@ public sealed partial class GarmentLibraryPage : Page
                     var modelContext = type == "MODEL_PHOTO" ? _modelPhotoContext : "";
                     var imageGarment = type == "MODEL_PHOTO" ? _garment : Text(asset, "garment_id");
                     AttachViewportImage(image, () => EnsureImageLoadedAsync(asset, imageGarment, image, modelContext));
+                    image.DoubleTapped += (sender, e) => { _menuAsset = idName; OnPreviewDoubleTapped(sender, e); };
                     panel.Children.Add(image);
                     if (type == "MODEL_PHOTO")
                     {

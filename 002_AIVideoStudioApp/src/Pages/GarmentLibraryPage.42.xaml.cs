@@ -16,6 +16,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // second copy: ResolveProductGroupAsync (.2.cs) resolves the picked or new group
     private async Task<string> ResolveGroupIdAsync(ComboBox picker, TextBox newName)
     {
         // A missing selection or a missing Tag counts as "NEW", so an empty picker always goes
@@ -40,6 +41,7 @@ public sealed partial class GarmentLibraryPage : Page
         RenderGroupFilter();
         return Text(group, "group_id");
     }
+#endif
 
     private async Task SaveBoardToStyleLibraryAsync(string sourceStyle, string board, Button button)
     {
@@ -151,14 +153,16 @@ public sealed partial class GarmentLibraryPage : Page
         }
 
         var cover = GarmentMaterialPresentation.SelectCover(originals);
-        // When the catalog is for the current garment and a color is picked, the first original
-        // matching those colors replaces the default cover; if none matches, the fallback below
+        var selection = new CatalogSelection();
+        // When the catalog is for the current garment and a color is picked, the first primary
+        // original of that color replaces the default cover; if none matches, the fallback below
         // applies.
         if (garment == _garment &&
             ProductColorChoice.SelectedItem is ComboBoxItem colorItem &&
             colorItem.Tag is string[] colors)
         {
-            cover = originals.FirstOrDefault(s => MaterialMatchesColors(s, colors));
+            selection.currentColor = colors;
+            cover = originals.FirstOrDefault(selection.IsCurrentPrimary);
         }
         // A default JsonElement has ValueKind Undefined, which is how "no match" shows up from
         // FirstOrDefault on JsonElement.
@@ -230,15 +234,13 @@ public sealed partial class GarmentLibraryPage : Page
                 // cancels the whole catalog creation.
                 throw new OperationCanceledException();
             }
-            // The user can uncheck the cover too; selected can then be empty, so no records are
-            // filtered by source_asset_id.
+            // The user can uncheck the cover too; selected can then be empty, and so is the
+            // result.
             selected = checks.Where(x => x.Check.IsChecked == true).Select(x => x.Material).ToArray();
         }
-        var ids = selected.Select(Id).ToHashSet();
-        // Records already selected for the current garment, and records derived from a chosen
-        // reference (matched by nested source_asset_id), are left out of the result.
-        return records.Where(
-            r => !(garment == _garment && _selectedMaterialIds.Contains(Id(r))) &&
-                 !ids.Contains(Text(Payload(Payload(r)), "source_asset_id"))).ToList();
+        selection.ids = selected.Select(Id).ToHashSet();
+        // The chosen references and their prepared copies, which PrepareGarmentReferencesAsync
+        // uploads or reuses.
+        return records.Where(selection.IsSelectedOrPrepared).ToList();
     }
 }

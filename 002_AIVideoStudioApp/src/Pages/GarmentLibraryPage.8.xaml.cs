@@ -69,9 +69,7 @@ public sealed partial class GarmentLibraryPage : Page
         var type = (SourceTypeFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
         var color = (SourceColorFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
         var covers = SourceColorCovers();
-        var records = _sourceLibraryRecords.Where(r =>
-            (type.Length == 0 || SourceDisplayType(r) == type)
-            && (color.Length == 0 ? String.IsNullOrWhiteSpace(Text(r, "color")) : SourceColorMatches(r, color))).ToArray();
+        var records = _sourceLibraryRecords.Where(r => MatchesSourceFilter(r, type, covers, color)).ToArray();
         SourceLibraryCount.Text = records.Length + " 张资料 · 已显示 " + Math.Min(records.Length, _sourceVisibleLimit) + " 张";
         // If the selection is filtered out, fall back to the current colour's front image, then to
         // the first visible record, else null.

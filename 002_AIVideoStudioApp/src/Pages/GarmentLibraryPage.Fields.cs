@@ -18,7 +18,6 @@ public sealed partial class GarmentLibraryPage
     readonly Dictionary<string, Image> _modelPhotoImageViews = [];
     readonly Dictionary<string, string> _modelPhotoImagePaths = [];
     readonly HashSet<FrameworkElement> _pendingContainers = [];
-    readonly HashSet<string> _selectedMaterialIds = [];
     /// <summary>The board and title of the card whose menu was opened last.</summary>
     string _menuAsset = "";
     string _menuTitle = "";

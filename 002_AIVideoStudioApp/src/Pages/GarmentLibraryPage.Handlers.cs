@@ -13,16 +13,11 @@ public sealed partial class GarmentLibraryPage
     private async void GroupStyleTrashClick(object sender, RoutedEventArgs e)
     {
         var groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString();
-        var group = _productGroups.FirstOrDefault(item => Text(item, "group_id") == groupId);
+        var trash = new GroupStyleTrashScope { groupId = groupId!, page = this, client = _client!, scope = _scope };
+        var group = _productGroups.FirstOrDefault(trash.IsGroup);
         if (_demo || string.IsNullOrEmpty(groupId) || group.ValueKind != JsonValueKind.Object) return;
-        await RunAsync(() => new GroupStyleTrashScope
-        {
-            groupId = groupId,
-            page = this,
-            client = _client!,
-            scope = _scope,
-            groupName = Text(group, "name"),
-        }.RunAsync(), false);
+        trash.groupName = Text(group, "name");
+        await RunAsync(trash.RunAsync, false);
     }
 
     /// <summary>按风格删除只对一个具体分组开放，和分组的改名、删除一样。</summary>

@@ -17,13 +17,13 @@ public sealed partial class GarmentLibraryPage
             throw new InvalidOperationException($"请先选择自有{ScopeLabel(CatalogOtherRole)}。");
         var companion = _catalogCompanion;
         var role = CatalogOtherRole;
-        var sourceRecords = await SelectCatalogReferencesAsync(_garment, _records, Heading.Text);
+        var sourceRecords = await CreateNewCatalogFromPhotosAsync(_records, Heading.Text, _garment);
         var sourceGarment = Text(companion, "garment_id");
         var companionRecords = await CatalogRecordsAsync(sourceGarment);
-        var companionReferences = await SelectCatalogReferencesAsync(
-            sourceGarment,
+        var companionReferences = await CreateNewCatalogFromPhotosAsync(
             companionRecords,
-            Text(companion, "name"));
+            Text(companion, "name"),
+            sourceGarment);
         // Paired mode caps each garment at 3 references, while unpaired mode allows 8.
         var target = await PrepareGarmentReferencesAsync(_garment, sourceRecords, 3);
         var sourceCompanion = await PrepareGarmentReferencesAsync(sourceGarment, companionReferences, 3);
