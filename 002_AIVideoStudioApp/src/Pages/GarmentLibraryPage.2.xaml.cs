@@ -42,6 +42,7 @@ public sealed partial class GarmentLibraryPage
         SetEnabled();
     }
 
+#if false // second copy: DirectorPlanning locks the plan's items through ChooseGarmentAccessoriesAsync (.43)
     private async Task<string[]> SelectDirectorItemsAsync()
     {
         var used = UsedRoles();
@@ -66,6 +67,7 @@ public sealed partial class GarmentLibraryPage
         // Cancel or close returns an empty array, the same result as when nothing is ticked.
         return await ok.ShowAsync() == ContentDialogResult.Primary ? checks.Where(x => x.IsChecked == true).Select(x => (string)x.Tag).ToArray() : [];
     }
+#endif
 
     private async void DirectorPlanClick(object sender, RoutedEventArgs e)
     {
@@ -428,16 +430,18 @@ public sealed partial class GarmentLibraryPage
 
     private Button FavoriteButton(string styleId, string? board)
     {
-        // When no board id is given, the newest record of this style is used. With no such record
-        // the id stays empty and the button is disabled.
-        var photo = _records.LastOrDefault(x => Text(x, "style_id") == styleId);
+        // When no board id is given, the newest look board of this style is used. With no such
+        // board the id stays empty and the button is disabled.
+        var save = new StyleBoardSave { page = this, styleId = styleId };
+        var photo = _records.LastOrDefault(save.IsStyleBoard);
         var boardId = board ?? (photo.ValueKind == JsonValueKind.Object ? Id(photo) : "");
         var button = new Button { Content = "☆ 收藏风格", FontSize = 12, Padding = new Thickness(7,4,7,4), HorizontalAlignment = HorizontalAlignment.Right, IsEnabled=!_demo && !string.IsNullOrEmpty(boardId)};
         ToolTipService.SetToolTip(button, string.IsNullOrEmpty(boardId) ? "生成搭配图后可收藏到风格库" : "保存当前搭配图到风格库");
+        save.boardId = boardId; save.button = button;
+#if false // a favourites store no file has; the board is saved to the style library by StyleBoardSave (.8.cs)
         button.Click += async (_,_)=>
         {
             if (_garment is null || _client is null) return;
-#if false // a favourites store no file has; the board is saved to the style library as StyleBoardSave (.8.cs) does
             await RunAsync(async ()=>
             {
                 var client = _client;
@@ -450,10 +454,10 @@ public sealed partial class GarmentLibraryPage
                 button.Content="已收藏";
                 if (styles.SelectedIndex == 3) await LoadFavorites();
             });
-#else
-            await RunAsync(() => SaveBoardToStyleLibraryAsync(styleId, boardId, button), true);
-#endif
         };
+#else
+        button.Click += save.OnClick;
+#endif
         return button;
     }
 
@@ -537,15 +541,13 @@ public sealed partial class GarmentLibraryPage
         var scope = _scope;
         var garment = Text(product, "garment_id");
         var dispatcher = DispatcherQueue;
-        await Task.Run(async () =>
+        // ProductCardLoader (.8.cs) holds the gate, which limits how many product cards load at once,
+        // and fills the card's counts and cover.
+        await Task.Run(() => new ProductCardLoader
         {
-            // The gate limits how many product cards load at once. It is released in finally, so a
-            // cancelled or failed load does not keep a slot.
-            await gate.WaitAsync(ct);
-            try
-            { await CloudProductLoader.LoadProductCardAsync(scope, client, garment!, dispatcher, cover, placeholder, (_, text) => counts.Text = text, ct); }
-            finally { gate.Release(); }
-        }).ConfigureAwait(false);
+            dispatcher = dispatcher, ct = ct, cover = cover, scope = scope, page = this, client = client, gate = gate,
+            garment = garment, counts = counts, product = product, placeholder = placeholder,
+        }.LoadAsync()).ConfigureAwait(false);
     }
 
     private void CancelGroupDownloadClick(object sender, RoutedEventArgs e) => _groupDownloadRequest?.Cancel();

@@ -67,6 +67,7 @@ public sealed partial class GarmentLibraryPage : Page
         /// </summary>
         internal bool IsSelectedOrPrepared(JsonElement x) => ids.Contains(Id(x)) || IsPreparedReference(x) && ids.Contains(Text(x, "parent_id"));
     }
+#if false // second copy: CreateNewCatalogFromPhotosAsync (.42) builds the reference pick
     private sealed class ReferencePicker
     {
         public ContentDialog dialog;
@@ -84,6 +85,8 @@ public sealed partial class GarmentLibraryPage : Page
         internal void OnChecked(object _, RoutedEventArgs __) => UpdateConfirm();
         internal void OnUnchecked(object _, RoutedEventArgs __) => UpdateConfirm();
     }
+#endif
+#if false // second copies: ChooseGarmentAccessoriesAsync (.43) builds the companion lock inline
     private sealed class CompanionPicker
     {
         public bool closed;
@@ -149,6 +152,7 @@ public sealed partial class GarmentLibraryPage : Page
             owner.picker.summary.Text = $"已锁定 {owner.picker.chosen.Count} 件，生成时会使用其实际裁剪图。";
         }
     }
+#endif
     private sealed class DirectorPlanning
     {
         public GarmentLibraryPage page;
@@ -184,7 +188,7 @@ public sealed partial class GarmentLibraryPage : Page
             // prepared.
             var sources = frozenSources is { Length: > 0 } ? frozenSources : await page.PrepareGarmentReferencesAsync(null, null, 8);
             page.CheckIdentity();
-            var chosen = await page.SelectDirectorItemsAsync();
+            var chosen = await page.ChooseGarmentAccessoriesAsync(default);
             // A null selection means the companion picker was cancelled, so planning stops before
             // the cost confirmation.
             if (chosen is null || await page.ProductDialog("完整十角色搭配规划", $"Qwen3.8 Flash 完成 {count} 套完整十角色方案，规划费用 20 分。\n先查看和调整方案，后续每张全身海报再单独确认 50 分。\n发型、发色和妆容可随搭配调整，保持人物身份。\n锁定真实搭配品 {chosen.Length} 件。", "确认规划 · 20分").ShowAsync() != ContentDialogResult.Secondary) return;
@@ -198,6 +202,7 @@ public sealed partial class GarmentLibraryPage : Page
         }
         internal bool HasOutfitReference(JsonElement x) => Text(x, "kind") == "STYLE" && page.HasDirectorOutfitReference(Id(x));
     }
+#if false // second copies: ReviewDirectorLooksAsync (.46) shows and filters the looks inline
     private sealed class LookDetails
     {
         public ComboBox list;
@@ -228,6 +233,7 @@ public sealed partial class GarmentLibraryPage : Page
         /// </summary>
         internal bool Matches(JsonElement x) => Text(x, "look_index") == Text(chosen, "index") && (Text(x, "state") != "FAILED" || Text(x, "usage_id") is not ("" or "null") && Text(x, "retryable") is not ("True" or "true"));
     }
+#endif
     private sealed partial class LookPresentation
     {
         public JsonElement presentation;

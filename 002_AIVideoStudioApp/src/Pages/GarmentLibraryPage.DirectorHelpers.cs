@@ -19,9 +19,6 @@ public sealed partial class GarmentLibraryPage
         return unit == 0 ? $"{size:0} B" : $"{size:0.#} {units[unit]}";
     }
 
-    /// <summary>A record still in use: not moved to the trash.</summary>
-    private static bool RecordActive(JsonElement record) => !IsSourceDeleted(record);
-
     /// <summary>A cloud activity entry counts as paused when the local request for its operation has its polling paused.</summary>
     private bool IsTaskPaused(JsonElement task) => _pending.Any(p => p.Operation == Text(task, "operation_id") && IsTaskPaused(p));
 

@@ -9,18 +9,6 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    /// <summary>The roles the product itself fills: its target layer, once the layer is known.</summary>
-    HashSet<string> UsedRoles() => _targetScope is null or "AUTO" ? [] : [ScopeLabel(_targetScope)];
-
-    /// <summary>The records saved as locked items (payload "locked"), the only ones a look wears as they are.</summary>
-    Task<List<JsonElement>> FilterLockedSavedItemsAsync(IEnumerable<JsonElement> records) =>
-        Task.FromResult(records.Where(x => x.TryGetProperty("payload", out var payload) && payload.ValueKind == JsonValueKind.Object
-            && payload.TryGetProperty("locked", out var locked) && locked.ValueKind == JsonValueKind.True).ToList());
-
-    /// <summary>How a locked item is referenced in the plan: a whole outfit or a single product, worn as it is.</summary>
-    static string ReferenceSummary(string role, string kind) =>
-        (kind == "OUTFIT" ? "整套搭配参考" : "单品原图") + "，" + role + "原样穿着";
-
     /// <summary>A planned look's name in the list: its number and concept.</summary>
     static string SelectorLabel(JsonElement look) =>
         "方案 " + Text(look, "index") + (Text(look, "concept") is { Length: > 0 } concept ? " · " + concept : "");

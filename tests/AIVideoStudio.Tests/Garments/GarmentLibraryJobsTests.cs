@@ -54,4 +54,22 @@ public sealed class GarmentLibraryJobsTests : Catalog.CatalogTestSite
         var paired = Assert.Single(references.Companions);
         Assert.Equal((skirt, "LOWER", skirtPhoto), (paired.SourceGarment, paired.Role, Assert.Single(paired.Sources)));
     }
+
+    [Fact]
+    public async Task ADirectorPlanLocksTheSavedAccessoriesThePickerOffers()
+    {
+        var token = await Account.AccountTests.RegisterWithBalanceAsync(StandIn, "planner@example.com", 1000);
+        var garments = new CloudGarmentClient(Services.HttpClient, StandIn.BaseUrl, token);
+        var styles = new CloudStyleLibraryClient(Services.HttpClient, StandIn.BaseUrl, token, Path.Combine(Folder, "style-cache"));
+        var garment = Text(await garments.CreateAsync("风衣", Guid.NewGuid().ToString(), "UPPER", None), "garment_id");
+        var photo = Text(await garments.UploadAssetAsync(garment, File("风衣.png"), "风衣", "PRODUCT_SOURCE", null, None), "record_id");
+        var bag = await styles.CreateAccessoryAsync(File("包.png"), "托特包", null, "BAG", None);
+
+        // The plan's companion picker (ChooseGarmentAccessoriesAsync) offers the saved accessories; the plan locks the ticked ones.
+        var offered = (await styles.AccessoriesAsync(None)).Where(x => x.Saved).Select(x => x.ItemId).ToArray();
+        var operation = Text(await garments.CreateDirectorSessionAsync(garment, "style-1", Guid.NewGuid().ToString(), 1, [photo], "FEMALE", null, offered, None), "operation_id");
+
+        var look = (await garments.GetDirectorSessionAsync(garment, operation, None)).GetProperty("looks")[0];
+        Assert.Equal([bag.ItemId], look.GetProperty("locked_items").EnumerateArray().Select(i => Text(i, "item_id")));
+    }
 }
