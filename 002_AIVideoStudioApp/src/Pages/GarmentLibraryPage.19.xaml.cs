@@ -8,6 +8,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // second copies: DeleteClick and RenameClick (.14.xaml.cs) archive and rename the product
     /// <summary>
     /// Moves the open product to the deleted list; refuses while any pending task still refers to
     /// it, so no awaiting-confirmation task is left pointing at a deleted product.
@@ -51,4 +52,5 @@ public sealed partial class GarmentLibraryPage : Page
         var changed = await _client.UpdateProductAsync(_garment, name.Text.Trim(), scopeValues[scope.SelectedIndex], selectedGroup, _lifetime.Token); CheckIdentity();
         ReplaceProduct(changed); await OpenProductAsync(changed); Message("商品名称、分组和目标范围已保存，已有内容保留。", InfoBarSeverity.Informational);
     }
+#endif
 }

@@ -95,6 +95,7 @@ public sealed partial class GarmentLibraryPage
         await PreviewAsync(asset);
     }
 
+#if false // second copy: RenderMaterialsAsync (.4.xaml.cs) restores the scroll inline
     void RestoreMaterialScroll(string renderedPackage, double offset)
     {
         // Skipped when another package was rendered meanwhile, so an old offset never applies to a
@@ -103,7 +104,9 @@ public sealed partial class GarmentLibraryPage
         MaterialItemsScroll.UpdateLayout();
         MaterialItemsScroll.ChangeView(null, offset, null, true);
     }
+#endif
 
+#if false // second copies: OpenOutfitComposerAsync (.5.xaml.cs) loads the materials and reports progress inline
     async Task<string> MaterialSourceFileAsync(JsonElement item)
     {
         var asset = Text(item, "asset_id");
@@ -120,4 +123,5 @@ public sealed partial class GarmentLibraryPage
     }
 
     static void ReportOutfitPreparation(MainViewModel main, int completed, int total) => main.StatusBar = $"正在准备搭配素材 {completed}/{total}…";
+#endif
 }

@@ -14,6 +14,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // second copy: CreateModelCoverButton (.6.xaml.cs) marks the preferred cover
     private RoutedEventHandler LinkSelectedModelHandler(JsonElement asset, bool selected)
     {
         // The page state is captured before the await so the checks below can tell whether the
@@ -43,7 +44,9 @@ public sealed partial class GarmentLibraryPage : Page
                 InfoBarSeverity.Informational);
         }, true);
     }
+#endif
 
+#if false // second copy: SaveBoardToStyleLibraryAsync (.42) wires the style-library dialog
     private void WireStyleLibraryDialog(ContentDialog dialog, ComboBox mode, TextBox name, ComboBox existing, CloudStyleLibraryClient client, string board, StyleLibraryStyle[] styles, Button button)
     {
         // Mode 0 creates a new style and needs a non-blank name; mode 1 adds to an existing style
@@ -94,6 +97,7 @@ public sealed partial class GarmentLibraryPage : Page
             }
         };
     }
+#endif
 
     private void WireQianchuanImportDialog(ContentDialog dialog, TextBox userId, Button reload, ComboBox shopPicker, ProgressBar progress, StackPanel products, TextBlock status, QianchuanPromotionClient client, CancellationTokenSource lifetime, string token, Action<SupplierImportPlan, string> accept)
     {
@@ -239,7 +243,9 @@ public sealed partial class GarmentLibraryPage : Page
 
     private int SourceDisplayOrder(JsonElement r) => GarmentMaterialPresentation.Order(SourceDisplayType(r));
 
+#if false // second copies: RenderSourceMaterialsAsync (.7.xaml.cs) and RenderSourceLibraryGrid (.8.xaml.cs) do these inline
     private static bool HasTag(ComboBoxItem item, string tag) => item.Tag?.ToString() == tag;
+#endif
 
     private bool MatchesSourceFilter(JsonElement r, string type, HashSet<string> covers, string color)
     {
@@ -254,6 +260,7 @@ public sealed partial class GarmentLibraryPage : Page
             : SourceColors(Id(r)).Contains(color);
     }
 
+#if false // second copies: RenderSourceMaterialsAsync (.7.xaml.cs) and RenderSourceLibraryGrid (.8.xaml.cs) do these inline
     private bool IsSelectedSource(JsonElement r) => Id(r) == _selectedSource;
 
     private bool IsCurrentColorFront(JsonElement r) => Id(r) == CurrentColorFrontId();
@@ -264,6 +271,7 @@ public sealed partial class GarmentLibraryPage : Page
         _sourceVisibleLimit += 12;
         RenderSourceLibraryGrid();
     }
+#endif
 
     private RoutedEventHandler SourceButtonClickHandler(JsonElement record, Grid grid, JsonElement[] records) => (_, _) =>
     {

@@ -20,6 +20,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
+#if false // second copies: GroupStyleGallery (.9.xaml.cs) builds the style cards with these inline; LoadSourceThumbnailAsync (.8.xaml.cs) checks its loads
     private static async void DoubleTappedRoutedEventHandler(Func<string, Task> previewAsync, JsonElement record, DoubleTappedRoutedEventArgs args)
     {
         // Marking the tap handled before awaiting keeps it from bubbling to parent handlers while
@@ -117,6 +118,7 @@ public sealed partial class GarmentLibraryPage
     }
 
     private Task FillBoardImageAsync(Image image, GarmentStyleGallery.Item item, string garment) => FillGalleryImageAsync(image, item.Id, garment, true);
+#endif
 
     private bool IsStyleLibraryLoadCurrent(string? garment, string? scope, CloudGarmentClient? garmentClient)
         => garment == _garment && scope == _scope && ReferenceEquals(garmentClient, _client);

@@ -130,6 +130,7 @@ public sealed partial class GarmentLibraryPage : Page
         public string Slot;
     }
 
+#if false // second copy: LoadModelPhotoPreviewAsync (.34.xaml.cs) checks its load inline
     /// <summary>
     /// An async model photo load must pass this check before applying its result. Any change of
     /// revision, garment, scope or client, a cancelled token, or an unloaded image means the result
@@ -140,6 +141,7 @@ public sealed partial class GarmentLibraryPage : Page
         !ct.IsCancellationRequested && revision == _modelPhotoRevision &&
         garment == _garment && scope == _scope &&
         ReferenceEquals(client, _client) && image.IsLoaded;
+#endif
 
     static bool SupplierImportStyleCanRegroup(SupplierImportStyle style) =>
         SupplierImportPlan.CanRegroup(style);
@@ -158,11 +160,13 @@ public sealed partial class GarmentLibraryPage : Page
         _ => "准备中"
     };
 
+#if false // second copy: the cached catalog read (.35.xaml.cs) calls ReadCachedListAsync inline
     /// <summary>
     /// Uses the page lifetime token, so the read is cancelled when the page's lifetime ends.
     /// </summary>
     Task<CloudGarmentClient.ListSnapshot> CachedCatalogListAsync(string path) =>
         _client.ReadCachedListAsync(path, _lifetime.Token);
+#endif
 
     static void TraceCoverProbe(string stage, string garmentId, FrameworkElement cover, FrameworkElement counts, CancellationToken ct)
     {
@@ -172,6 +176,7 @@ public sealed partial class GarmentLibraryPage : Page
             Services.Logger.Write($"商品封面探针 {garmentId} {stage} imageLoaded={cover.IsLoaded} labelLoaded={counts.IsLoaded} cancelled={ct.IsCancellationRequested}");
     }
 
+#if false // second copies: ProductCardLoader (.8.cs) counts assets, the product view loads (.35.xaml.cs) check garment and request inline
     /// <summary>
     /// Counts assets whose payload asset_type equals type exactly. Assets with a missing type never
     /// match.
@@ -196,4 +201,5 @@ public sealed partial class GarmentLibraryPage : Page
     /// </summary>
     private bool SameGarment(JsonElement x) => Text(x, "garment_id") == _garment;
     private bool SameGarment(PendingRequest x) => x.Garment == _garment;
+#endif
 }

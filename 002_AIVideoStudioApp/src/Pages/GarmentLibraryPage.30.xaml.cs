@@ -16,6 +16,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // second copies: pieces of the supplier import dialog's other version (.7.cs/.29.xaml.cs); ShowImportDialogAsync (.27.xaml.cs) builds the dialog
     private sealed class StyleDetailEditor
     {
         private readonly StackPanel _fields;
@@ -261,6 +262,7 @@ public sealed partial class GarmentLibraryPage : Page
             refreshStyles();
         };
     }
+#endif
 
     private async Task RunGalleryActionAsync(string action, string id)
     {
@@ -367,6 +369,7 @@ public sealed partial class GarmentLibraryPage : Page
             InfoBarSeverity.Informational);
     }
 
+#if false // second copies: AttachViewportImage and AttachViewportContent (.11.xaml.cs) load images and cards when shown
     private static void LoadImageWhenVisible(Image image, Func<Task> load)
     {
         var view = default(Rect);
@@ -489,7 +492,9 @@ public sealed partial class GarmentLibraryPage : Page
         card.Loaded += (_, _) => Update();
         card.Unloaded += (_, _) => Release();
     }
+#endif
 
+#if false // second copy: RefreshAsync (.12.xaml.cs) shows the first page inline
     private bool IsCurrentLibraryLoad(CloudGarmentClient client, int revision, CancellationToken ct) =>
         !ct.IsCancellationRequested && revision == _libraryRevision && client == _client;
 
@@ -509,6 +514,7 @@ public sealed partial class GarmentLibraryPage : Page
             RenderProducts(false);
         }
     }
+#endif
 
     private bool MatchesProductFilter(JsonElement product, string groupId, string query)
     {

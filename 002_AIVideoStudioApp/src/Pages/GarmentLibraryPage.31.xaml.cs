@@ -54,10 +54,12 @@ public sealed partial class GarmentLibraryPage : Page
         await ChangeBoardTrashAsync(selectedGarment, "delete");
     }
 
+#if false // second copy: the style card's 查看搭配素材 (GroupStyleGallery, .9.xaml.cs) opens the selected board's materials
     async void OpenMaterialsClick(object sender, RoutedEventArgs e)
     {
         await OpenMaterialsAsync(GarmentId());
     }
+#endif
 
     async void ApplyPhotoClick(object sender, RoutedEventArgs e)
     {
@@ -219,7 +221,7 @@ public sealed partial class GarmentLibraryPage : Page
     }
 #endif
 
-#if false // uncalled; calls ApplyTransparentPreview, which no file declares or describes
+#if false // uncalled, with the image preparation only it uses; calls ApplyTransparentPreview, which no file declares or describes
     async Task LoadProductImageAsync(string id, Image image, TextBlock loading, string garment, GarmentProductViewLoading.Request? request)
     {
         // Without a request there is no token, so loading and retries cannot be cancelled.
@@ -241,7 +243,6 @@ public sealed partial class GarmentLibraryPage : Page
                 _garment == garment && image.IsLoaded
                 && (request == null || _productViews.IsCurrent(request)));
     }
-#endif
 
     Task<object> PrepareProductImage(string path, CancellationToken ct)
     {
@@ -250,4 +251,5 @@ public sealed partial class GarmentLibraryPage : Page
             ct,
             _ => VideoThumbnailCache.GetOrExtractAsync(path, ct));
     }
+#endif
 }

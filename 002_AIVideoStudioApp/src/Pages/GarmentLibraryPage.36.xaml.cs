@@ -13,6 +13,7 @@ using SkiaSharp;
 namespace AIVideoStudio.App.Pages;
 public sealed partial class GarmentLibraryPage : Page
 {
+#if false // second copy: PrepareGarmentReferencesAsync (.15.xaml.cs) prepares the garment references
     /// <summary>
     /// Returns the ids of server-side reference assets, one per selected source image and in source
     /// order; at most `maximum` sources are accepted, so the result never exceeds it.
@@ -113,4 +114,5 @@ public sealed partial class GarmentLibraryPage : Page
         }
         return ids.ToArray();
     }
+#endif
 }

@@ -195,6 +195,8 @@ public sealed partial class GarmentLibraryPage : Page
             identity.Check(page._scope);
         }
 
+#if false // second copy: ShowGroupStyleBatchesAsync (.5.cs) lists the batches inline
         public Task<List<JsonElement>> ListBatchesAsync(CancellationToken ct) => client.ListAsync("group-style-batches", ct);
+#endif
     }
 }

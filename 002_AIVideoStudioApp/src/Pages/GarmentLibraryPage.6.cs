@@ -348,6 +348,7 @@ public sealed partial class GarmentLibraryPage : Page, IComponentConnector
         }
     }
 
+#if false // second copy: the page compares record ids inline
     private sealed class RecordMatch
     {
         public JsonElement record;
@@ -357,7 +358,9 @@ public sealed partial class GarmentLibraryPage : Page, IComponentConnector
             return Id(r) == Id(record);
         }
     }
+#endif
 
+#if false // second copy: ShowSupplierImportProgressAsync (.47.xaml.cs) shows the import's progress and stop
     private sealed class ImportProgressScope
     {
         public TextBlock status;
@@ -377,7 +380,9 @@ public sealed partial class GarmentLibraryPage : Page, IComponentConnector
             status.Text = "正在停止，已保存的进度会保留。";
         }
     }
+#endif
 
+#if false // second copy: ShowImportDialogAsync (.27.xaml.cs) scans the chosen files with their progress
     private sealed partial class ScanScope
     {
         public bool collapsed;
@@ -432,4 +437,5 @@ public sealed partial class GarmentLibraryPage : Page, IComponentConnector
             });
         }
     }
+#endif
 }

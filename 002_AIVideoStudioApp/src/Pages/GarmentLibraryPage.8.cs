@@ -187,6 +187,7 @@ public sealed partial class GarmentLibraryPage : Page
         internal async Task SaveAsync() => await page.SaveBoardToStyleLibraryAsync(styleId, boardId, button);
     }
 
+#if false // second copy: RemoveFailedRecordsAsync and ApplyGroupActivity (.2.xaml.cs) pick the removable placeholders inline
     private sealed class PlaceholderFilter
     {
         public string garment;
@@ -201,6 +202,7 @@ public sealed partial class GarmentLibraryPage : Page
         /// </summary>
         internal bool MatchesKeys(PendingRequest x) => CanRemovePlaceholder(x) && keys.Contains(x.Key);
     }
+#endif
 
     private sealed class ProductCardLoader
     {

@@ -39,6 +39,7 @@ namespace AIVideoStudio.App.Pages
             }
         }
 
+#if false // second copy: DownloadGroupClick (.2.cs) downloads the group's pictures through DownloadSelectedProductsAsync
         private sealed class GroupDownloadState
         {
             public GarmentLibraryPage page;
@@ -67,7 +68,9 @@ namespace AIVideoStudio.App.Pages
                 }
             }
         }
+#endif
 
+#if false // second copies: RenderGroupFilter, ProductGroupPicker (.2.cs) and the group dialogs match and toggle inline
         private sealed class PreviousTagMatcher
         {
             public string previous;
@@ -109,7 +112,9 @@ namespace AIVideoStudio.App.Pages
                 return Text(g, "group_id") == groupId;
             }
         }
+#endif
 
+#if false // second copies: DeleteGroupClick and RenameGroupClick (.2.cs) delete and rename the chosen group
         private sealed class GroupDeletion
         {
             public GarmentLibraryPage page;
@@ -182,6 +187,7 @@ namespace AIVideoStudio.App.Pages
                 return Text(g, "group_id") == groupId;
             }
         }
+#endif
 
         private async void CatalogPairMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
