@@ -83,7 +83,7 @@ public sealed partial class ComposerPage
             SetPass(JsonSerializer.SerializeToElement(workflow));
             confirm.IsChecked = true;
             UpdateButtons();
-            await host.CaptureTalkingEditorProbeAsync(dialog, content, ProbeSnapshot, Close);
+            await RunTalkingEditorProbeAsync(content, ProbeSnapshot, Close, dialog);
             return;
         }
         await RunGuardedAsync(LoadSessionAsync);
@@ -104,7 +104,7 @@ public sealed partial class ComposerPage
         if (choice is null) return;
         await RunGuardedAsync(async () =>
         {
-            var edit = await host.EditOriginalPlanAsync(dialog, PlanFor(choice), lifetime.Token, false);
+            var edit = await host.CaptureEditedRecommendationAsync(PlanFor(choice), false, dialog, lifetime.Token);
             if (edit is null) return;
             recommendationEdits[id] = edit;
             RenderRecommendations();

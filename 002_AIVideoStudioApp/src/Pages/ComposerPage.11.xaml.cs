@@ -495,6 +495,7 @@ public sealed partial class ComposerPage
             {
                 var added = await Task.Run(() => PhotoWhiteModelStore.ImportPack(zip, label));
                 status.Text = added > 0 ? $"已导入「{label}」{added} 个动作。" : $"「{label}」的动作都已在库里。";
+                new WhiteModelDialogState { categoryBox = categoryBox }.RefreshCategories();
                 ApplyFilter(resetPager: true);
             }
             catch (Exception ex) when (ex is InvalidDataException or IOException)
@@ -556,6 +557,8 @@ public sealed partial class ComposerPage
             ViewModel.RefreshActionLibraryState();
             LoadSelectionFromSlots();
             RefreshSlots();
+            // The category box offers the library's own categories (an imported pack's) beside the fixed three.
+            new WhiteModelDialogState { categoryBox = categoryBox }.RefreshCategories();
             ApplyFilter(resetPager: true);
             return Task.CompletedTask;
         }

@@ -341,10 +341,9 @@ public sealed partial class ComposerPage
     async void OnWorkflowProbeDialogOpened(ContentDialog sender, ContentDialogOpenedEventArgs args) =>
         await RunWorkflowProbeAsync(Environment.GetEnvironmentVariable("AIVIDEO_ORIGINAL_THEME_EDITOR_PROBE") != "1");
 
-    Task RunWorkflowProbeAsync(bool closeAfter = true) => CaptureOriginalWorkflowProbeAsync(
-        dialog,
-        layout,
+    Task RunWorkflowProbeAsync(bool closeAfter = true) => CaptureOriginalWorkflowEvidence(
         mode,
+        layout,
         () => new
         {
             ownerAuthority = sharedDialog is not null && ReferenceEquals(dialog, sharedDialog),
@@ -372,6 +371,7 @@ public sealed partial class ComposerPage
             retryPriceHint = retryPriceHint.Text
         },
         value => ApplyStatus(value),
-        closeAfter);
+        closeAfter,
+        dialog);
     }
 }

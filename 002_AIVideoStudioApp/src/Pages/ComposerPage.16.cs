@@ -125,6 +125,7 @@ public sealed partial class ComposerPage : Page
         // preview image.
         backgroundPreview.RegisterPropertyChangedCallback(Image.SourceProperty,
             (_, _) => Expand.FadeAndSlide(backgroundPreview));
+        backgroundPreview.RegisterPropertyChangedCallback(Image.SourceProperty, OnPreviewSourceChanged);
         var backgroundActions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         backgroundActions.Children.Add(backgroundButton);
         backgroundActions.Children.Add(clearBackgroundButton);

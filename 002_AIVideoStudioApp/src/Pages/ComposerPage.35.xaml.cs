@@ -50,6 +50,7 @@ namespace AIVideoStudio.App.Pages
             }
         }
 
+#if false // second copy: ShowReleaseFeatureTipAsync (.56) waits for Loaded with its own handler
         private sealed class PageLoadedWaiter
         {
             public RoutedEventHandler loaded;
@@ -64,7 +65,9 @@ namespace AIVideoStudio.App.Pages
                 ready.TrySetResult();
             }
         }
+#endif
 
+#if false // second copy: OnPickReplacementScope (.52) builds the replacement-scope check boxes and their rules
         private sealed class CheckBoxGroupState
         {
             public TextBox otherText;
@@ -135,6 +138,7 @@ namespace AIVideoStudio.App.Pages
                 group.Sync(box);
             }
         }
+#endif
 
         private sealed partial class zr
         {
@@ -301,7 +305,10 @@ namespace AIVideoStudio.App.Pages
                     choices.Children.Add(radio);
                     Button editScene = new Button { Content = "编辑方案", HorizontalAlignment = HorizontalAlignment.Left };
                     choices.Children.Add(editScene);
-                    editScene.Click += new zs { scene = scene, klv = this }.klx;
+                    var sceneActions = new zs { scene = scene, klv = this };
+                    editScene.Click += sceneActions.klx;
+                    // The chosen plan is kept as a snapshot and the buttons follow it (klw).
+                    radio.Checked += sceneActions.klw;
                 }
                 // Re-renders the injection text for a selection that survived the rebuild, since
                 // no Checked event fires for the initial state.

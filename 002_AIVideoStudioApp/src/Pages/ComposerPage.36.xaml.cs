@@ -218,9 +218,9 @@ public sealed partial class ComposerPage : Page
             klv.busy = true; klv.UpdateScene();
             try
             {
-                var edited = await klv.page.EditOriginalPlanAsync(klv.dialog,
-                    scene.CreateRecommendationEdit(), klv.lifetime.Token,
-                    showSavedConfirmation: true);
+                var edited = await klv.page.CaptureEditedRecommendationAsync(
+                    scene.CreateRecommendationEdit(), true, klv.dialog,
+                    klv.lifetime.Token);
                 if (edited is null) return;
                 // Edits are accepted only if the account and materials still match the ones the
                 // choices were analysed against.
@@ -251,6 +251,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
+#if false // second copy: TrySubmitStyleShootV2Async (.9.xaml.cs) picks the user's companions itself
     private sealed class zv
     {
         public IReadOnlyList<string> selectedAccessoryPaths;
@@ -282,6 +283,7 @@ public sealed partial class ComposerPage : Page
             && !plan.Companions.Any(piece => string.Equals(piece.Path, path,
                 StringComparison.OrdinalIgnoreCase));
     }
+#endif
 
     private sealed partial class zy
     {
@@ -371,6 +373,7 @@ public sealed partial class ComposerPage : Page
                     JsonSerializer.Serialize(payload))));
         }
 
+#if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
         internal void kms(object a, RoutedEventArgs b)
         {
             // TrySetResult lets repeated clicks through without throwing once the task has
@@ -382,5 +385,6 @@ public sealed partial class ComposerPage : Page
         {
             dialog.Hide();
         }
+#endif
     }
 }

@@ -138,8 +138,7 @@ public sealed partial class ComposerPage : Page
                 // The captured 'selected' is reassigned here so the large-image double-tap handler
                 // zooms whichever thumbnail was chosen last, not the first source.
                 selected = source;
-                selectedLabel.Text = source.Type;
-                SetPreview(large, source.Path);
+                ShowCandidatePreview(large, thumb, selectedLabel, source);
                 loading.Text = "正在加载图片…";
             };
             button.AddHandler(UIElement.DoubleTappedEvent, new DoubleTappedEventHandler((_, e) =>

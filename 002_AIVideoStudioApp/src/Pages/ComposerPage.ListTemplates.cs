@@ -100,7 +100,7 @@ public sealed partial class ComposerPage
 
     /// <summary>
     /// An outfit set of the video batch (PhotoBatchSelection): picked or not, its state and reference
-    /// video, pick or clear that video, move the set up or down.
+    /// video, preview, pick or clear that video, move the set up or down.
     /// </summary>
     private static DataTemplate CreateVideoBatchItemTemplate() => (DataTemplate)XamlReader.Load("""
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation">
@@ -111,6 +111,7 @@ public sealed partial class ComposerPage
                     <TextBlock Text="{Binding ReferenceVideoPath}" TextTrimming="CharacterEllipsis" />
                 </StackPanel>
                 <StackPanel Orientation="Horizontal" Spacing="4" HorizontalAlignment="Right" VerticalAlignment="Top">
+                    <Button Name="PreviewReferenceButton" Tag="{Binding}" Content="预览" />
                     <Button Name="PickReferenceButton" Tag="{Binding}" Content="参考视频" />
                     <Button Name="ClearReferenceButton" Tag="{Binding}" Content="清除" />
                     <Button Name="MoveUpButton" Tag="{Binding}" Content="↑" />

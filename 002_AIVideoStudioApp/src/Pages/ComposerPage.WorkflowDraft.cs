@@ -82,26 +82,5 @@ public sealed partial class ComposerPage
 
         private async Task OpenSavedWorkflowAsync(string id) =>
             LoadWorkflow(await client.SendAsync(HttpMethod.Get, Uri.EscapeDataString(id), null, lifetime.Token));
-
-        // The self-check behind AIVIDEO_ORIGINAL_THEME_EDITOR_PROBE: applies the fixture workflow when
-        // one is saved, then writes the dialog as drawn and what it shows.
-        private async Task CaptureOriginalWorkflowProbeAsync(ContentDialog owner, FrameworkElement surface, ComboBox modes,
-            Func<object> snapshot, Action<JsonElement> apply, bool closeAfter)
-        {
-            var directory = Path.Combine(AppPaths.RootDirectory, "original-workflow-probe");
-            Directory.CreateDirectory(directory);
-            var fixture = Path.Combine(AppPaths.RootDirectory, "workflow-ui-fixture.json");
-            if (File.Exists(fixture))
-            {
-                using var document = JsonDocument.Parse(await File.ReadAllTextAsync(fixture));
-                apply(document.RootElement.Clone());
-            }
-            surface.UpdateLayout();
-            await Task.Delay(300);
-            await SaveElementPngAsync(surface, Path.Combine(directory, $"mode-{Math.Max(0, modes.SelectedIndex)}.png"));
-            await File.WriteAllTextAsync(Path.Combine(directory, $"mode-{Math.Max(0, modes.SelectedIndex)}.json"),
-                JsonSerializer.Serialize(snapshot()));
-            if (closeAfter) owner.Hide();
-        }
     }
 }

@@ -882,6 +882,7 @@ namespace AIVideoStudio.App.Pages
             ConnectItems("Element498", CreateProductVideoImageTemplate(), root => ConnectIds(root, 502, 503));
             ConnectItems("Element460", CreateVideoBatchItemTemplate(), root =>
             {
+                ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("PreviewReferenceButton")).Click += PreviewPhotoCatalogVideo_Click;
                 ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("PickReferenceButton")).Click += OnPickVideoBatchItemReference;
                 ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("ClearReferenceButton")).Click += OnClearVideoBatchItemReference;
                 ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("MoveUpButton")).Click += OnVideoBatchUnitUp;
