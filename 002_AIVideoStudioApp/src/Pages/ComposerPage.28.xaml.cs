@@ -59,6 +59,7 @@ public sealed partial class ComposerPage : Page
         }
         internal bool jzi(StyleLibraryItem i) => picker.SelectedIds.Contains(i.ItemId);
     }
+#if false // second copy: the plan editor's save and close are CaptureEditedRecommendationAsync's (ComposerPage.50.xaml.cs)
     private sealed class xc
     {
         public TaskCompletionSource<bool> completed;
@@ -84,6 +85,8 @@ public sealed partial class ComposerPage : Page
         /// </summary>
         internal void jzs() => completed.TrySetCanceled(token);
     }
+#endif
+#if false // second copy: the my-voices dialog that is built is ShowMyVoicesAsync (ComposerPage.55.xaml.cs)
     private sealed partial class xd
     {
         public string owner;
@@ -293,4 +296,5 @@ public sealed partial class ComposerPage : Page
                 await jzt.CaptureOwnVoiceProbeAsync(dialog, panel);
         }
     }
+#endif
 }

@@ -322,10 +322,12 @@ public sealed partial class ComposerPage
             kdo();
             kdv();
         }
+#if false // second copy: kdz's own lambda is the colour check that is built
         internal bool kea(JsonElement r)
         {
             return CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r, "garment_id"), ComposerPage.CatalogText(r, "catalog_sku_color")) != focusedSku;
         }
+#endif
         internal void kec(object sender, SelectionChangedEventArgs e)
         {
             CancelMaterialRequests();

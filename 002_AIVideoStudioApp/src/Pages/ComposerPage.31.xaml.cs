@@ -147,6 +147,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
+#if false // second copies: the lambdas of kdo (.29), kds (.29) and kdv (.30) are the rows' handlers that are built
     private sealed class yc
     {
         public IGrouping<string,JsonElement> sku;
@@ -302,6 +303,7 @@ public sealed partial class ComposerPage : Page
             await kgg.kgd.kfz.kfx.kdr(colorImage,kgg.sku.Cover,true);
         }
     }
+#endif
 
     private sealed class yj
     {
@@ -515,6 +517,7 @@ public sealed partial class ComposerPage : Page
             return new PhotoStyleChoice(style.PublicId,style.DisplayTitle,1,true,null,style,style.Background!=null,sourceStyleName);
         }
 
+#if false // second copy: kgo holds the admin rule these two halves split (a published source, a lone public reference photo)
         internal bool kgr(StyleLibraryStyle style)
         {
             return publicSourceIds.Contains(style.StyleId);
@@ -537,6 +540,7 @@ public sealed partial class ComposerPage : Page
         {
             return publicReferenceShas.Contains(photo.Sha256);
         }
+#endif
 
         internal void kgu(object a,DoubleTappedRoutedEventArgs b)
         {

@@ -178,6 +178,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
+#if false // second copy: RenderMoreStyleChoices (.32) hooks the row's click itself
     private sealed class StyleButtonClick
     {
         public int index;
@@ -185,6 +186,7 @@ public sealed partial class ComposerPage : Page
 
         internal void OnClick(object sender, RoutedEventArgs e) => session.SelectPhotoStyle(index);
     }
+#endif
 
     private sealed class PreviewActions
     {
@@ -284,6 +286,7 @@ public sealed partial class ComposerPage : Page
         internal void OnCloseClick(object sender, RoutedEventArgs e) => ClosePreview();
     }
 
+#if false // second copies: ShowBackgroundPickerInner's row handlers and RenderCoverBatchAsync (.32) are built
     private sealed class BackgroundRowContext
     {
         public string key;
@@ -353,7 +356,9 @@ public sealed partial class ComposerPage : Page
             finally { gate.Release(); }
         }
     }
+#endif
 
+#if false // the product garment picker's scope and state (ComposerPage.34.xaml.cs, left out): nothing opens that picker
     private sealed partial class AccountScope
     {
         public CancellationTokenSource lifetime;
@@ -410,4 +415,5 @@ public sealed partial class ComposerPage : Page
         public string id;
         public AccountScope scope;
     }
+#endif
 }

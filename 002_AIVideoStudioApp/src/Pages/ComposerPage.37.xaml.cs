@@ -18,6 +18,7 @@ public sealed partial class ComposerPage : Page
 {
     private sealed partial class zy
     {
+#if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
         internal void OnXamlRootChanged(XamlRoot sender, XamlRootChangedEventArgs args)
         {
             // The content size is clamped to 280–920 wide and 240–640 high; a 1000 px wide root
@@ -52,6 +53,7 @@ public sealed partial class ComposerPage : Page
 
         internal void OnDialogClosed(ContentDialog sender, ContentDialogClosedEventArgs args)
             => returned.TrySetResult();
+#endif
 
         internal string WorkflowId() => WorkflowText(current, "workflowId");
 
@@ -285,8 +287,10 @@ public sealed partial class ComposerPage : Page
             }
         }
 
+#if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
         internal Task RunAnalysisAsync(Func<Task> operation)
             => RunAsync(() => analysisProgress.RunAsync(operation));
+#endif
 
         internal async Task<JsonElement> SendAsync(string path, object body, HttpMethod method = null)
         {
@@ -304,6 +308,7 @@ public sealed partial class ComposerPage : Page
             return await client.SendAsync(method ?? HttpMethod.Post, Uri.EscapeDataString(WorkflowId()) + (path.Length > 0 ? "/" + path : ""), body, lifetime.Token);
         }
 
+#if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
         internal async Task SaveNarrationAsync()
         {
             if (!MatchesInput())
@@ -516,5 +521,6 @@ public sealed partial class ComposerPage : Page
         internal bool AnalysisIdle()
             => analysisProgress.Visibility == Visibility.Collapsed
                && !analysisProgress.Children.OfType<ProgressBar>().Single().IsIndeterminate;
+#endif
     }
 }

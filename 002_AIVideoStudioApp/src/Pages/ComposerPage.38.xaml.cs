@@ -84,6 +84,7 @@ public sealed partial class ComposerPage : Page
                 .Select(p => new { path = p, size = File.Exists(p) ? new FileInfo(p).Length : 0L, modified = File.Exists(p) ? File.GetLastWriteTimeUtc(p).Ticks : 0L }),
             modelChoice = page.ViewModel.VideoUsesSpecifiedModel
         }))));
+#if false // second copy: the remake settings that are built are the workflow dialog (abe) ShowVideoWorkflowAsync opens
         public void OnReturn(object a, RoutedEventArgs b) => returned.TrySetResult();
         public void OnClose(object a, RoutedEventArgs b) => dialog.Hide();
         public void OnXamlRootChanged(XamlRoot sender, XamlRootChangedEventArgs args)
@@ -109,6 +110,7 @@ public sealed partial class ComposerPage : Page
             editSelected.Visibility = compact ? Visibility.Visible : Visibility.Collapsed;
         }
         public void OnClosed(ContentDialog a, ContentDialogClosedEventArgs __) => returned.TrySetResult();
+#endif
         public string WorkflowId() => ComposerPage.WorkflowText(current, "workflowId");
         public int Revision() => ComposerPage.WorkflowField(current, "revision").GetInt32();
         /// <summary>
@@ -124,6 +126,7 @@ public sealed partial class ComposerPage : Page
             ? $"¥{value / 100m:0.00}" : "待报价";
     }
 
+#if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
     private sealed class TargetSwitch
     {
         public string target;
@@ -160,6 +163,7 @@ public sealed partial class ComposerPage : Page
             owner.Render(document);
         }
     }
+#endif
 
     private sealed class MaterialUpload
     {
@@ -176,6 +180,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
+#if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
     private sealed class WorkflowLoad
     {
         public string id;
@@ -208,7 +213,9 @@ public sealed partial class ComposerPage : Page
             if (outcome == "cancel") throw new OperationCanceledException();
         }
     }
+#endif
 
+#if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
     private sealed partial class zy
     {
         private async Task RunTalkingReplicaProbeAsync()
@@ -349,4 +356,5 @@ public sealed partial class ComposerPage : Page
             await RunAsync(koi);
         }
     }
+#endif
 }

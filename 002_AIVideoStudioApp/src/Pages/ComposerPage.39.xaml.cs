@@ -18,6 +18,7 @@ public sealed partial class ComposerPage:Page
 {
     private sealed partial class WorkflowDialogScope
     {
+#if false // second copy: the remake settings that are built are the workflow dialog (abe) ShowVideoWorkflowAsync opens
         internal int PriceCent(string key)
         {
             // An absent or non-integer price throws, and that message reaches the user, so no paid
@@ -28,6 +29,7 @@ public sealed partial class ComposerPage:Page
                     "费用尚未加载，请刷新后再试。");
             return value;
         }
+#endif
 
         internal string SelectedVoiceId()
         {
@@ -369,6 +371,7 @@ public sealed partial class ComposerPage:Page
                 body,lifetime.Token);
         }
 
+#if false // second copy: the remake settings that are built are the workflow dialog (abe) ShowVideoWorkflowAsync opens
         internal async Task SaveNarrationAsync()
         {
             if(!CurrentWorkflowMatches())
@@ -545,5 +548,6 @@ public sealed partial class ComposerPage:Page
                 speechPlayer.Play();
             });
         }
+#endif
     }
 }

@@ -14,6 +14,7 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class ComposerPage
 {
     private sealed partial class zy {
+#if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
     private async Task loadSelectorAsync()
     {
         var data = await client.SendAsync(HttpMethod.Get, "", null, lifetime.Token);
@@ -57,5 +58,6 @@ public sealed partial class ComposerPage
     internal void NarrationCorrectionTest() => editor.Text += "价格改为99元。";
     private bool isSelectedOwnVoice(ComboBoxItem x) => WorkflowText((JsonElement)x.Tag, "voiceId") == kmj.ViewModel.SelectedOwnVoiceId;
     private async void tts_Click(object _, RoutedEventArgs __) { await searchSelectableWorkflowsAsync(); }
+#endif
     }
 }

@@ -222,6 +222,7 @@ public sealed partial class ComposerPage : Page
             categoryBox.SelectedIndex = current == null ? 0 : Math.Max(0, categories.IndexOf(current));
         }
 
+#if false // second copy: ShowWhiteModelManagerAsync (.11.xaml.cs) shows the style's hint itself
         internal void StyleBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The index is range-checked because the selection can be -1 while items are being
@@ -229,6 +230,7 @@ public sealed partial class ComposerPage : Page
             if (styleBox.SelectedIndex >= 0 && styleBox.SelectedIndex < PhotoWhiteModelPrompts.All.Count)
                 styleHint.Text = PhotoWhiteModelPrompts.All[styleBox.SelectedIndex].Hint;
         }
+#endif
 
         internal void LoadSelectedActions()
         {
@@ -262,6 +264,7 @@ public sealed partial class ComposerPage : Page
             confirm.IsEnabled = selected.Count > 0;
         }
 
+#if false // second copy: the manager's timer and OnJobChanged (ShowWhiteModelManagerAsync, .11.xaml.cs) show the running job
         internal bool IsJobRunning()
         {
             WhiteModelJobState? job = page._whiteModelJob;
@@ -274,5 +277,6 @@ public sealed partial class ComposerPage : Page
             if (job != null && job.Running)
                 status.Text = job.Status + "（" + StepElapsedText(job) + "，可关闭窗口后台继续）";
         }
+#endif
     }
 }

@@ -26,6 +26,7 @@ public sealed partial class ComposerPage
         selectedLabel.Text = source.Label;
     }
 
+#if false // second copy: ImportPhotoBatches (.51) counts the checked batches on its button itself
     private static void RefreshBatchImportButton(ContentDialog dialog, HashSet<string> selected)
     {
         // The button always shows the count, including zero, and is enabled only when at least one
@@ -50,6 +51,7 @@ public sealed partial class ComposerPage
     }
 
     private static bool IsBatchSelected(HashSet<string> selected, BuyerShowPhotoBatch batch) => selected.Contains(batch.Id);
+#endif
 
     private async Task AnalyzeLongVideoAsync()
     {

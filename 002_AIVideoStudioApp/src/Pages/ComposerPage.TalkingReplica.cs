@@ -2,7 +2,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The talking-replica settings dialog (zy): the steps its .40 and Workflow parts call.
+// The talking-replica settings dialog (zy): the steps its Workflow part calls.
 public sealed partial class ComposerPage
 {
     private sealed partial class zy
@@ -12,12 +12,5 @@ public sealed partial class ComposerPage
 
         // Runs inside the load's own RunAsync, so it shows the analysis progress without a second lock.
         private Task knz() => analysisProgress.RunAsync(kns);
-
-        private Task searchSelectableWorkflowsAsync() => RunAsync(loadSelectorAsync);
-
-        private string selectedId() => history.SelectedItem is ComboBoxItem { Tag: string id } ? id : "";
-
-        // Recovering or opening a saved setup runs like any other step (.37's OnRecoverClick, OnHistoryChanged).
-        private Task rebuildOrKeepEditAsync(Func<Task> operation) => RunAsync(operation);
     }
 }
