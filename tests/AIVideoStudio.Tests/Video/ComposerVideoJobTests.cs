@@ -113,6 +113,37 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
     }
 
     /// <summary>
+    /// The scene options' paid analysis gives the plans; one edited in the plan editor (CaptureEditedRecommendationAsync,
+    /// through the plan's 编辑方案) and then chosen goes on the video with the user's script.
+    /// </summary>
+    [Fact]
+    public async Task AnEditedScenePlanGoesOnTheVideo()
+    {
+        var settings = Services.CloneCurrentSettings();
+        CloudIdentity.ApplyMainAccount(settings, (await Account.AccountTests.RegisterAsync(_standIn, "scene@example.com")).Token, "scene@example.com");
+        (await Services.HttpClient.PostAsJsonAsync(_standIn.BaseUrl + "api/test/balance", new { email = "scene@example.com", balanceCent = 1000 }))
+            .EnsureSuccessStatusCode();
+        var billing = new CloudBillingClient(Services.HttpClient, () => settings, null);
+        var option = (await billing.GetAnalysisOptionsAsync(CancellationToken.None)).ResolveWholeVideo()!;
+        var price = (await billing.GetUnitPriceAsync(option.ProviderId, option.ModelId, CancellationToken.None, "")).PricePerCallCent;
+        var scenes = new[] { "商场中庭", "海边栈道", "咖啡馆" }.Select(scene => new { title = scene, target_scene = scene, adaptation = "保留扶梯坡度" });
+        await Services.HttpClient.PostAsJsonAsync(_standIn.BaseUrl + "api/vision/v1/stand-in/answers",
+            new { content = JsonSerializer.Serialize(new { original_scene = "地铁扶梯", choices = scenes }) });
+        var result = await new VideoSceneSuggestions(Services.HttpClient, billing, _ => { }).AnalyzeAsync(option,
+            await TestMedia.VideoAsync(_folder, 3), 3, "remake", Path.Combine(_folder, "scene-options"), null, price, CancellationToken.None);
+        var composer = Composer();
+
+        var scene = result.Choices[1];
+        var edited = scene.WithRecommendationEdit(scene.CreateRecommendationEdit() with { Script = "第1秒转身，第3秒走向镜头" });
+        composer.ApplySceneEdit(edited.Snapshot());
+        var job = composer.BuildJobRecord();
+
+        Assert.Equal(3, result.Choices.Count);
+        Assert.Equal(("海边栈道", "第1秒转身，第3秒走向镜头"), (job.SceneEdit!.TargetScene, job.SceneEdit.Script));
+        Assert.Contains("Plan: 第1秒转身，第3秒走向镜头", composer.SceneEditPreview);
+    }
+
+    /// <summary>
     /// A folder batch with a reference video for every set: the footer's submit hands it to the page's
     /// batch submission, whose records each follow that video.
     /// </summary>
