@@ -149,6 +149,7 @@ public sealed partial class ComposerPage
         SetPass(loaded);
     }
 
+#if false // only WorkflowDialogScope's second copy of the workflow dialog uploaded through it; the dialog built is abe (ShowVideoWorkflowAsync)
     private async Task AppendWorkflowMaterial(List<object> materials, string path, string role, string? sourceId = null)
     {
         // A missing file is silently skipped, so the materials list can come back shorter than the
@@ -157,6 +158,7 @@ public sealed partial class ComposerPage
         var uploaded = await client.UploadAsync(path, role, lifetime.Token, sourceId);
         materials.Add(new { role, assetId = WorkflowText(uploaded, "assetId") });
     }
+#endif
     }
 
     private string DraftTitle(bool styleMode, AIVideoStudio.Core.Services.StyleShootSelection styleSelection,

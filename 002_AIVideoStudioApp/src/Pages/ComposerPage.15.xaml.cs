@@ -269,12 +269,14 @@ public sealed partial class ComposerPage : Page
             && rect.Right <= VideoCaptureOptions.ActualWidth + 1 && rect.Bottom <= VideoCaptureOptions.ActualHeight + 1;
     }
 
+#if false // only the white-model dialog's UpdateRunningStatus copy (.45) used it; the built status is the lambda in .11.xaml.cs
     private static string StepElapsedText(WhiteModelJobState job)
     {
         // Clamped at zero so a StartedAt later than now never shows negative seconds.
         var seconds = Math.Max(0, (int)(DateTimeOffset.Now - job.StartedAt).TotalSeconds);
         return "已用 " + seconds + " 秒";
     }
+#endif
 
     private sealed class VideoAnalysisProgress : StackPanel
     {

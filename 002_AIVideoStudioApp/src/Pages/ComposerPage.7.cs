@@ -23,6 +23,7 @@ public sealed partial class ComposerPage : Page
 {
     private sealed partial class VoiceLibraryContext
     {
+#if false // VoiceLibraryContext is a third copy of the my-voices list; ShowMyVoicesAsync (.55) is built
         internal async Task RefreshAsync(string selectedId)
         {
             JsonElement root;
@@ -50,6 +51,7 @@ public sealed partial class ComposerPage : Page
                 ?? list.Items.OfType<ComboBoxItem>().FirstOrDefault();
             unavailableReason = configured ? "" : "后台尚未配置可提炼音色的 Qwen 接入。暂时只能本地提取和试听。";
         }
+#endif
     }
 
 #if false // second copy: ConfirmReferenceBackgroundHasNoPeopleAsync (.50.xaml.cs) finds the backgrounds with people before a shoot

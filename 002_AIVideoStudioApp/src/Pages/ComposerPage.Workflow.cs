@@ -15,6 +15,7 @@ public sealed partial class ComposerPage
 {
     private sealed partial class zy
     {
+#if false // zy's probe snapshot and edit, for its handlers' copy of the talking replica; GenerateTalkingReplica (.57) is built
         internal object kog()
         {
             return new
@@ -32,6 +33,7 @@ public sealed partial class ComposerPage
         {
             editor.Text += "改为99元。";
         }
+#endif
 
         internal async Task koi()
         {
