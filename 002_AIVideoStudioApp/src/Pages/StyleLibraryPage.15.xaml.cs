@@ -270,6 +270,7 @@ public sealed partial class StyleLibraryPage : Page
         }
     }
 
+#if false // second copy of the background manager's photo list (with StyleLibraryPage.16/.18.xaml.cs): the page builds ShowBackgroundManagementAsync (StyleLibraryPage.17.xaml.cs)
     private sealed partial class bwp
     {
         public StyleLibraryPage me;
@@ -297,4 +298,5 @@ public sealed partial class StyleLibraryPage : Page
         public bool IsUnextracted(AIVideoStudio.Core.Services.StyleLibraryPhoto p) =>
             !extractedPhotoIds.Contains(p.PhotoId);
     }
+#endif
 }

@@ -8,6 +8,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage
 {
+#if false // second copy of the full lists' apply: LoadAsync (StyleLibraryPage.7.cs) applies them through ApplyList and RenderPublic
     private sealed partial class bxu
     {
         internal void ApplyLoadedLists()
@@ -58,6 +59,7 @@ public sealed partial class StyleLibraryPage
             Services.Logger.Write((string)$"风格库后台列表：{watch.ElapsedMilliseconds}ms，风格 {styles.Count} / 回收站 {trash.Count} / 公共 {publicStyles.Count}");
         }
     }
+#endif
 
     private sealed class CardFilter
     {
@@ -91,10 +93,7 @@ public sealed partial class StyleLibraryPage
                     }
                     else
                     {
-                        h = Enumerable.Any<AIVideoStudio.Core.Services.StyleLibraryBoardItem>((System.Collections.Generic.IEnumerable<AIVideoStudio.Core.Services.StyleLibraryBoardItem>)g.Items, (AIVideoStudio.Core.Services.StyleLibraryBoardItem item) =>
-                        {
-                            return item.Name.Contains(query, System.StringComparison.OrdinalIgnoreCase);
-                        });
+                        h = Enumerable.Any<AIVideoStudio.Core.Services.StyleLibraryBoardItem>((System.Collections.Generic.IEnumerable<AIVideoStudio.Core.Services.StyleLibraryBoardItem>)g.Items, ItemMatches);
                     }
                     if (!h)
                     {
@@ -113,10 +112,7 @@ public sealed partial class StyleLibraryPage
             // and any other value keeps all boards.
             if ((object)board != null)
             {
-                if (owner._boardSourceFilter == "我的搭配板" && !Enumerable.Any<AIVideoStudio.Core.Services.StyleLibraryBoard>((System.Collections.Generic.IEnumerable<AIVideoStudio.Core.Services.StyleLibraryBoard>)owner._boards, (AIVideoStudio.Core.Services.StyleLibraryBoard mine) =>
-                {
-                    return mine.BoardId == board.BoardId;
-                }))
+                if (owner._boardSourceFilter == "我的搭配板" && !Enumerable.Any<AIVideoStudio.Core.Services.StyleLibraryBoard>((System.Collections.Generic.IEnumerable<AIVideoStudio.Core.Services.StyleLibraryBoard>)owner._boards, new BoardMatch { board = board }.IsSameBoard))
                 {
                     return false;
                 }
@@ -178,6 +174,7 @@ public sealed partial class StyleLibraryPage
         {
         }
 
+#if false // second copy: closures of a service-submitted shape of ApplyStyleGroupAsync (StyleLibraryPage.25.xaml.cs), which the page builds
         /// <summary>
         /// A report belongs to this style when its source style id or its source board equals the
         /// style id.
@@ -193,6 +190,7 @@ public sealed partial class StyleLibraryPage
             // matches.
             return ((object)((Microsoft.UI.Xaml.FrameworkElement)row).Tag)?.ToString() == StyleLibraryPage.BatchText(report, "group_id");
         }
+#endif
     }
 
     private sealed class BatchAcknowledgement
@@ -433,10 +431,12 @@ public sealed partial class StyleLibraryPage
         {
         }
 
+#if false // second copy of the records' style filter: ShowRecipeBatchRecordsRecoverable (StyleLibraryPage.14.cs) keeps the style's batches by style_id
         internal bool IsFromStyle(System.Text.Json.JsonElement b)
         {
             return StyleLibraryPage.BatchText(b, "source_style_id") == style.StyleId || StyleLibraryPage.BatchText(b, "source_board") == style.StyleId;
         }
+#endif
     }
 
     private sealed partial class byg

@@ -64,9 +64,11 @@ public sealed partial class StyleLibraryPage : Page
             // cover, so that copy wins over both list and selection.
             if (_coverJobs.TryGetValue(current.StyleId, out var job) && job.Updated is { } updated)
                 current = updated;
+            // The dialog's session (bwj) holds its controls and handles its buttons.
+            var state = new bwj { page = this, client = client, lifetime = lifetime, current = current };
             var managed = await client.PublicManageAsync(lifetime.Token);
             CheckSession();
-            var published = managed.FirstOrDefault(item => item.StyleId == current.StyleId);
+            var published = managed.FirstOrDefault(state.IsCurrentSource);
             IReadOnlyList<LibraryModel> publicModels = Array.Empty<LibraryModel>();
             // A failed model-library load is logged and treated as an empty library. The dialog
             // still opens so a cover can be uploaded, and the note below tells the user about the
@@ -186,17 +188,21 @@ public sealed partial class StyleLibraryPage : Page
             footer.Children.Add(status);
             Grid.SetRow(footer, 2);
             content.Children.Add(footer);
-            elapsedTimer.Tick += (_, _) => UpdateCoverProgress();
+            state.modelImage = modelImage; state.selectedModel = selectedModel; state.selectedIdentityPath = selectedIdentityPath; state.modelTitle = modelTitle;
+            state.modelName = modelName; state.modelGender = modelGender; state.modelClient = modelClient; state.thumbnailGate = thumbnailGate; state.notice = notice;
+            state.publishButton = publishButton; state.published = published; state.clearButton = clearButton; state.unpublishButton = unpublishButton; state.preview = preview;
+            state.coverCaption = coverCaption; state.previewHint = previewHint; state.generate = generate; state.upload = upload; state.progressBar = progressBar;
+            state.progressText = progressText; state.status = status; state.elapsedTimer = elapsedTimer; state.userSelectedModel = userSelectedModel;
+            elapsedTimer.Tick += state.OnElapsedTick;
             // Unsubscribed in Closed. Without that, the page event would keep this dialog's
             // controls alive and keep updating them after close.
-            CoverJobChanged += UpdateCoverProgress;
-            upload.Click += (_, _) => UploadCover();
-            generate.Click += (_, _) => GenerateTargetCover();
-            // Clearing runs through the shared cover-job path, which re-checks that the style
-            // still has a usable cover.
-            clearButton.Click += (_, _) => RunCoverJob(() => MutateTargetStyleCoverAsync(current, s => s with { Cover = null }, TemplateText.HasUsableCover));
-            publishButton.Click += (_, _) => SetPublic(current, true);
-            unpublishButton.Click += (_, _) => SetPublic(current, false);
+            CoverJobChanged += state.wqm;
+            upload.Click += state.OnUploadCoverClick;
+            generate.Click += state.OnGenerateCoverClick;
+            clearButton.Click += state.OnClearClick;
+            publishButton.Click += state.OnPublishClick;
+            unpublishButton.Click += state.OnUnpublishClick;
+#if false // second copy of the model card: bwj.ShowModel (StyleLibraryPage.14.xaml.cs)
             // Records the chosen person and refreshes the card. A null model only clears the
             // stored choice and leaves the card text as it was.
             void SetModel(LibraryModel? model, string? identityPath)
@@ -230,15 +236,20 @@ public sealed partial class StyleLibraryPage : Page
                     }
                 }
             }
-            SetModel(selectedModel, null);
-            UpdateButtons();
-            UpdateCoverProgress();
-            await LoadCoverPreviewAsync();
+#endif
+            state.ShowModel(selectedModel);
+            state.RefreshJob();
+            await state.LoadCoverPreviewAsync();
             var dialog = Dialog("封面与公共风格", content);
+            state.dialog = dialog;
             dialog.Resources["ContentDialogMaxWidth"] = 900.0;
             dialog.Resources["ContentDialogMaxHeight"] = double.PositiveInfinity;
             dialog.CloseButtonText = "关闭";
             dialog.DefaultButton = ContentDialogButton.Close;
+            dialog.Closed += state.OnDialogClosed;
+            modelButton.Click += state.OnPickModelClick;
+            modelBox.Tapped += state.OnPickModelTapped;
+#if false // second copies of the dialog's close and model picker request: bwj.OnDialogClosed, RequestModelPicker (StyleLibraryPage.15.xaml.cs)
             bool closingForPicker = false;
             bool pickModelRequested = false;
             // Hiding the dialog to open the picker also raises Closed. The flag keeps that hide
@@ -260,14 +271,15 @@ public sealed partial class StyleLibraryPage : Page
             }
             modelButton.Click += (_, _) => OpenModelPicker();
             modelBox.Tapped += (_, _) => OpenModelPicker();
+#endif
 
             // Each pass shows the dialog. A plain close ends the loop; a picker request runs the
             // picker and then shows the same dialog again.
             while (true)
             {
                 await dialog.ShowAsync();
-                if (!pickModelRequested) break;
-                pickModelRequested = false;
+                if (!state.pickModelRequested) break;
+                state.pickModelRequested = false;
                 try
                 {
                     try
@@ -291,7 +303,7 @@ public sealed partial class StyleLibraryPage : Page
                                 : null);
                             if (model != null)
                             {
-                                userSelectedModel = true;
+                                state.userSelectedModel = true;
                                 // For a look, a head crop is derived from the picked image
                                 // (fractions 0.7, 0.3, 0.65), and the full image is used if no
                                 // crop is produced. A plain model pick uses its path as is.
@@ -305,8 +317,8 @@ public sealed partial class StyleLibraryPage : Page
                                         0.7,
                                         0.3,
                                         0.65) ?? picked.Path;
-                                SetModel(model, identityPath);
-                                UpdateButtons();
+                                state.ShowModel(model, identityPath);
+                                state.RefreshButtons();
                             }
                         }
                     }
@@ -322,9 +334,10 @@ public sealed partial class StyleLibraryPage : Page
                     // tears down normally.
                     dialog.Content = content;
                     _activeDialog = dialog;
-                    closingForPicker = false;
+                    state.closingForPicker = false;
                 }
             }
+#if false // second copies of the cover steps: bwj.OnGenerateCoverClick, OnUploadCoverClick (StyleLibraryPage.15.xaml.cs)
 
             void GenerateTargetCover()
             {
@@ -370,6 +383,7 @@ public sealed partial class StyleLibraryPage : Page
             {
                 RunCoverJob(() => UploadTargetStyleCoverAsync(current));
             }
+#endif
         }
         catch (OperationCanceledException) { }
         catch (Exception ex) { Status.Text = $"打开封面设置失败：{ex.Message}"; }

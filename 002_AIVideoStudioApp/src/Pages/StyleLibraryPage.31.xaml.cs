@@ -65,10 +65,10 @@ public sealed partial class StyleLibraryPage : Page
                 HorizontalAlignment = HorizontalAlignment.Left,
                 VerticalAlignment = VerticalAlignment.Top
             };
-            // The handler reads coverPath and previewLabel when the double-tap happens, not when
-            // it is attached, so it picks up whatever the cover load has set by then; before that
-            // coverPath is still null.
-            coverFrame.DoubleTapped += (_, _) => _ = ShowCloudStylePreviewAsync(previewLabel, coverPath);
+            // The cover's load and enlargement (PublicStyleCoverState): the handler reads the path
+            // and label the load has set by the time of the double-tap; before that it is null.
+            var coverState = new PublicStyleCoverState { me = this, style = style, client = client, lifetime = lifetime, coverPath = coverPath, previewLabel = previewLabel, cover = cover, coverLoading = coverLoading };
+            coverFrame.DoubleTapped += coverState.OnCoverDoubleTapped;
             ToolTipService.SetToolTip(coverFrame, "双击放大封面");
 
             var title = string.Join(" · ", style.EffectiveTags);
@@ -106,23 +106,6 @@ public sealed partial class StyleLibraryPage : Page
                 content = row;
             }
 
-            // The cover, or the public background when the style has no cover yet.
-            async void LoadCover()
-            {
-                try
-                {
-                    if (style.Cover is null && style.Background is not null) previewLabel = "当前背景";
-                    var path = style.Cover is not null ? await client.PublicCoverAsync(style, false, lifetime.Token)
-                        : style.Background is not null ? await client.PublicBackgroundAsync(style, false, lifetime.Token) : null;
-                    if (path is null) { coverLoading.Text = "尚未设置封面"; return; }
-                    cover.Source = await AIVideoStudio.App.Platform.LocalBitmap.LoadAsync(path, 440, lifetime.Token);
-                    coverPath = path;
-                    coverLoading.Visibility = Visibility.Collapsed;
-                }
-                catch (OperationCanceledException) { }
-                catch (Exception ex) { coverLoading.Text = "封面加载失败"; Services.Logger.Write("公共风格封面读取失败：" + ex.Message); }
-            }
-
             var dialog = new ContentDialog
             {
                 XamlRoot = XamlRoot,
@@ -143,7 +126,7 @@ public sealed partial class StyleLibraryPage : Page
                 // Start loading the cover only after ShowAsync has begun, so the dialog is already
                 // on screen and the loading text is visible while the image arrives; awaiting
                 // first would delay the load until the dialog closes.
-                LoadCover();
+                _ = coverState.LoadCoverAsync();
                 await showing;
             }
             finally { if (_activeDialog == dialog) _activeDialog = null; }

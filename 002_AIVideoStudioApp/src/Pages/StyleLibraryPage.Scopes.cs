@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using AIVideoStudio.Core.Services;
 using Microsoft.UI.Xaml.Controls;
 
@@ -37,23 +36,6 @@ public sealed partial class StyleLibraryPage : Page
         private void wqj() => RefreshButtons();
         private Task wqk() => LoadCoverPreviewAsync();
         private Task wql(StyleLibraryStyle updated, string message) => ApplyUpdatedStyleAsync(updated, message);
-        private void wqm() => RefreshJob();
-    }
-
-    // Holds the page for the background list load.
-    private sealed class ListLoadOwner
-    {
-        public StyleLibraryPage wvg = null!;
-    }
-
-    // The full lists that LoadAsync applies once all three arrived.
-    private sealed partial class bxu
-    {
-        public ListLoadOwner wvk = null!;
-        public List<StyleLibraryStyle> styles = [];
-        public List<StyleLibraryStyle> trash = [];
-        public List<PublicStyle> publicStyles = [];
-        public CancellationToken token;
-        public Stopwatch watch = null!;
+        internal void wqm() => RefreshJob();
     }
 }

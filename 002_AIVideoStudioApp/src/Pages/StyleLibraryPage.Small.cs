@@ -8,16 +8,6 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
-    // Set while a cover generation started from the cover dialog runs in the background.
-    bool _coverGenerationRunning;
-
-    static string GenderLabel(string? gender) => gender?.ToUpperInvariant() switch
-    {
-        "FEMALE" => "女",
-        "MALE" => "男",
-        _ => "未标性别"
-    };
-
     // The garment group a match report was made for.
     static string ExportTargetGroupId(JsonElement report) => BatchText(report, "group_id");
 
@@ -34,13 +24,6 @@ public sealed partial class StyleLibraryPage : Page
     {
         if (string.IsNullOrEmpty(previewPath) || !File.Exists(previewPath)) { Status.Text = $"搭配板「{board.Name}」的预览还在加载。"; return; }
         await ImageViewer.ShowAsync(XamlRoot, previewPath, null);
-    }
-
-    // A cloud image opened full size under its label; nothing until it has been loaded.
-    async Task ShowCloudStylePreviewAsync(string label, string? path)
-    {
-        if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
-        await ImageViewer.ShowAsync(XamlRoot, path, label);
     }
 
     // Image bytes as the stream BitmapImage.SetSourceAsync reads.

@@ -230,4 +230,28 @@ public class StyleLibraryPageJobsTests
         var saved = Assert.Single(await client.BoardsAsync(None));
         Assert.Equal((board.BoardId, "周末", 2), (saved.BoardId, saved.Name, saved.Items.Count));
     }
+
+    [Fact]
+    public async Task AnAdminsCoverIsPublishedWithTheStyleAndShownOnItsPublicDetailUntilWithdrawn()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        await Account.AccountTests.RegisterAsync(standIn, "admin@example.com");
+        (await new HttpClient().PostAsJsonAsync(standIn.BaseUrl + "api/test/grants", new { email = "admin@example.com", role = "admin" })).EnsureSuccessStatusCode();
+        var token = (await new CloudAccountClient(new HttpClient()).LoginAsync(standIn.BaseUrl, "admin@example.com", "password1", None)).Token;
+        var client = new CloudStyleLibraryClient(new HttpClient(), standIn.BaseUrl, token, Path.Combine(Folder, "cache", Guid.NewGuid().ToString("N")));
+        var style = await AddPhotoAsync(client, (await client.CreateAsync("通勤", "利落的城市通勤", None)).StyleId, Image("photo"));
+
+        // The cover dialog's session (bwj): 上传封面, then 发布为公共风格, found again by its source style.
+        var cover = Image("cover");
+        style = await client.UploadCoverAsync(style.StyleId, cover, None);
+        await client.PublishAsync(style.StyleId, None);
+        var published = Assert.Single(await client.PublicManageAsync(None), p => p.SourceStyleId == style.StyleId);
+        // The public style's detail loads that cover (PublicStyleCoverState.LoadCoverAsync).
+        Assert.Equal(File.ReadAllBytes(cover), File.ReadAllBytes(await client.PublicCoverAsync(published, false, None)));
+
+        // 取消发布 takes it off the square; 清除封面 leaves the style without a cover.
+        await client.UnpublishAsync(style.StyleId, None);
+        Assert.Empty(await client.PublicListAsync(None));
+        Assert.Null((await client.ClearCoverAsync(style.StyleId, None)).Cover);
+    }
 }
