@@ -76,8 +76,9 @@ public sealed partial class StyleLibraryPage
             dialog.IsSecondaryButtonEnabled = false;
             dialog.Resources["ContentDialogMaxWidth"] = 760d;
             dialog.Opened += async (_, _) => await Refresh(false);
-            var openHistory = false;
-            history.Click += (_, _) => { openHistory = true; dialog.Hide(); };
+            records.scroller = scroller;
+            dialog.Opened += records.OnOpened;
+            history.Click += records.OpenHistory;
             var refreshState = new BatchRecordRefreshState();
             var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(4) };
             var previousPage = new Button { Content = "上一页" }; var nextPage = new Button { Content = "下一页" };
@@ -87,13 +88,14 @@ public sealed partial class StyleLibraryPage
             content.Children.Add(pager);
             records.progressBar = bar; records.progressText = progressText; records.planText = planText; records.summary = summary; records.rows = rows;
             records.dialog = dialog; records.timer = timer; records.pageLabel = pageLabel; records.previousPage = previousPage; records.nextPage = nextPage; records.refreshState = refreshState;
-            // Keep the dialog open unless a retry is armed and no submission or load is in flight.
-            dialog.SecondaryButtonClick += (_, args) => { if (!records.retryArmed || records.retrySubmitting || records.loading) args.Cancel = true; };
-            picker.SelectionChanged += async (_, _) => await Refresh(false);
-            previousPage.Click += async (_, _) => { records.page--; await Refresh(true); };
-            nextPage.Click += async (_, _) => { records.page++; await Refresh(true); };
-            refresh.Click += async (_, _) => await Refresh(false);
-            timer.Tick += async (_, _) => await Refresh(true);
+            // Keep the dialog open while a load, an armed retry or a retry submission is in flight.
+            dialog.SecondaryButtonClick += records.OnButtonClick;
+            picker.SelectionChanged += records.OnPickerChanged;
+            previousPage.Click += records.OnPreviousPage;
+            nextPage.Click += records.OnNextPage;
+            // 刷新进度／续查原任务 goes on with the original batch; paging and polling only read it.
+            refresh.Click += records.OnContinueBatch;
+            timer.Tick += records.OnTimerTick;
             await Refresh(false);
             try
             {
@@ -135,7 +137,7 @@ public sealed partial class StyleLibraryPage
             }
             finally { records.closed = true; timer.Stop(); }
             _dialogOpen = false;
-            if (openHistory) await ShowBatchActionsAsync(style, null).ConfigureAwait(true);
+            if (records.openHistory) await ShowBatchActionsAsync(style, null).ConfigureAwait(true);
             else { CheckSession(); await ShowDetailSafe().ConfigureAwait(true); }
         }
         catch (OperationCanceledException) { }
