@@ -240,9 +240,7 @@ public sealed partial class StyleLibraryPage : Page
             var sourceTag = (source.SelectedItem as ComboBoxItem)?.Tag as string ?? "mine";
             var categoryTag = (categoryFilter.SelectedItem as ComboBoxItem)?.Tag as string ?? "";
             var matches = allPicks
-                .Where(pick => (sourceTag == "public" ? pick.IsPublic : !pick.IsPublic)
-                    && (categoryTag.Length == 0 || string.Equals(CategoryFilterTag(pick.Item.Category), categoryTag, StringComparison.OrdinalIgnoreCase))
-                    && MatchesSearch(pick.Item))
+                .Where(pick => MatchesBoardFilter(pick, sourceTag, categoryTag))
                 .OrderBy(pick => pick.Item.Name)
                 .ToList();
             // Ceiling division with a floor of one page: 61 matches give 3 pages, 0 matches still
@@ -278,11 +276,7 @@ public sealed partial class StyleLibraryPage : Page
                 thumb.Children.Add(image);
                 // The thumbnail marks the tap handled so the row handler below does not open the
                 // same pick a second time.
-                thumb.DoubleTapped += async (_, args) =>
-                {
-                    args.Handled = true;
-                    await ShowPickAsync(pick);
-                };
+                thumb.DoubleTapped += (_, args) => ShowBoardPickOnDoubleTapped(pick, args);
                 var title = new TextBlock
                 {
                     Text = item.Name, FontWeight = FontWeights.SemiBold,
@@ -299,12 +293,7 @@ public sealed partial class StyleLibraryPage : Page
                 text.Children.Add(title);
                 text.Children.Add(meta);
                 var row = new Grid { ColumnSpacing = 12, Padding = new Thickness(4, 6, 4, 6), MinHeight = 92, IsDoubleTapEnabled = true };
-                row.DoubleTapped += async (_, args) =>
-                {
-                    if (args.Handled) return;
-                    args.Handled = true;
-                    await ShowPickAsync(pick);
-                };
+                row.DoubleTapped += (_, args) => ShowBoardPickOnUnhandledDoubleTapped(pick, args);
                 row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
                 row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 row.Children.Add(thumb);
@@ -316,16 +305,9 @@ public sealed partial class StyleLibraryPage : Page
                 // selected.
                 if (selectedIds.Contains(pick.Key))
                     list.SelectedItems.Add(entry);
-                var version = listVersion;
-                var requested = false;
                 // Thumbnails load only when a row is realised, and only once per image; the
                 // version captured here lets a stale load drop itself.
-                image.Loaded += (_, _) =>
-                {
-                    if (requested || image.Source != null) return;
-                    requested = true;
-                    _ = LoadThumbAsync(pick, image, placeholder, version);
-                };
+                HookBoardPreviewHoverPlay(pick, image, placeholder, listVersion);
             }
             rebuilding = false;
             UpdateSelectedCount();

@@ -147,6 +147,7 @@ public sealed partial class StyleLibraryPage : Page
         }
     }
 
+#if false // second copy of a board's delete: a board card's 删除搭配板 is DeleteBoardFromCardAsync (StyleLibraryPage.4.xaml.cs)
     private async void ConfirmDelete(ContentDialog _, ContentDialogButtonClickEventArgs args)
     {
         // The deferral keeps the dialog open until the delete finishes; Complete in finally
@@ -172,5 +173,6 @@ public sealed partial class StyleLibraryPage : Page
             deferral.Complete();
         }
     }
+#endif
     }
 }

@@ -26,9 +26,6 @@ public sealed partial class StyleLibraryPage
     // picker's own helpers as below.
     sealed partial class PickerState
     {
-        public StyleLibraryBoard deleting = null!;
-        public StyleLibraryBoard? pendingGeneratedBoard;
-
         // Builds the picker's dialog on its session and shows it; saving closes it.
         internal async Task ShowAsync()
         {
@@ -100,7 +97,6 @@ public sealed partial class StyleLibraryPage
         private bool MatchesBoardSearch(StyleLibraryItem item) => MatchesSearch(item);
         private static string NormalizeCategory(string? category) => CategoryFilterTag(category);
         private Task RenderPreviewAsync() => PreviewStyleBoardAsync();
-        private Task ShowPickAsync(BoardPick pick) => ShowBoardPickAssemblyAsync(pick);
         private void LoadBoardHoverPreview(BoardPick pick, Image image, Border placeholder, int version) =>
             _ = LoadThumbAsync(pick, image, placeholder, version);
 
