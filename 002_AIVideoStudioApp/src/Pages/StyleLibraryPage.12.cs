@@ -13,6 +13,7 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>风格人物与搭配图。</summary>
 public sealed partial class StyleLibraryPage : Page
 {
+#if false // second copies: a board card's delete is DeleteBoardFromCardAsync, an accessory card's DeleteStylingItemAsync (StyleLibraryPage.4.xaml.cs)
     private async Task DeleteBoardAsync(StyleLibraryBoard board)
     {
         if (_dialogOpen || _busy || _client is null)
@@ -100,6 +101,7 @@ public sealed partial class StyleLibraryPage : Page
             _dialogOpen = false;
         }
     }
+#endif
 
     private async Task StyleItemPolicyAsync(StyleLibraryStyle style)
     {
@@ -240,6 +242,7 @@ public sealed partial class StyleLibraryPage : Page
         Status.Text = "搭配品设置已保存，新生成的搭配图将使用这些设置。";
     }
 
+#if false // second copy of a photo's uses: the detail's 设置图片用途 (StyleLibraryPage.2.cs) saves them through ReferenceRoleDialog
     private async Task StylePhotoScopeAsync(
         StyleLibraryStyle style,
         StyleLibraryPhoto photo)
@@ -333,4 +336,5 @@ public sealed partial class StyleLibraryPage : Page
             Status.Text = $"保存图片用途失败：{ex.Message}";
         }
     }
+#endif
 }

@@ -172,7 +172,7 @@ public sealed partial class StyleLibraryPage : Page
         }
     }
 
-#if false // second copies: RunAsync of the accessory actions (built in StyleLibraryPage.11.xaml.cs) and the item-policy dialog's handlers (built inline in StyleItemPolicyAsync, StyleLibraryPage.12.cs)
+#if false // second copies: RunAsync of the accessory actions (AccessoryDialogState, StyleLibraryPage.11.xaml.cs; a card opens AddAccessoryAsync, .10.cs) and the item-policy dialog's handlers (built inline in StyleItemPolicyAsync, StyleLibraryPage.12.cs)
     /// <summary>
     /// Runs one accessory operation with the buttons disabled, then refreshes the item list so the
     /// view matches the server.

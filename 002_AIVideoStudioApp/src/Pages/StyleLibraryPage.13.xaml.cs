@@ -509,6 +509,7 @@ public sealed partial class StyleLibraryPage : Page
         public BatchScope()
         {
         }
+#if false // second copy: closures of a service-submitted shape of ApplyStyleGroupAsync (StyleLibraryPage.25.xaml.cs), which the page builds
         internal bool IsCurrentStyle(System.Text.Json.JsonElement row)
         {
             return AIVideoStudio.App.Pages.StyleLibraryPage.BatchText(row, "style_id") == style.StyleId;
@@ -529,6 +530,7 @@ public sealed partial class StyleLibraryPage : Page
         {
             journal.Acknowledge(batch);
         }
+#endif
     }
     private sealed class ReviewScope
     {
