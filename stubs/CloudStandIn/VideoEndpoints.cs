@@ -153,7 +153,8 @@ internal static partial class VideoEndpoints
         app.MapGet(Root + "/narrations/quote", (string? model) => Results.Json(new { model, audioCent = AudioCent }));
         app.MapPost(Root + "/narrations", async (HttpRequest request, JsonElement body) =>
         {
-            var key = Text(body, "idempotencyKey");
+            // An idempotency key is the caller's own: another account's narration under the same key is not this one.
+            var key = Text(body, "idempotencyKey") is { Length: > 0 } given ? Owner(request) + "\n" + given : "";
             if (key.Length > 0 && Narrations.TryGetValue(key, out var done)) return Results.Json(done);
             var text = Text(body, "text");
             var voiceId = Text(body, "voiceId");
