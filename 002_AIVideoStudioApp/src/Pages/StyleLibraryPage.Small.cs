@@ -8,16 +8,6 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
-    // Set while a cover generation started from the cover dialog runs in the background.
-    bool _coverGenerationRunning;
-
-    static string GenderLabel(string? gender) => gender?.ToUpperInvariant() switch
-    {
-        "FEMALE" => "女",
-        "MALE" => "男",
-        _ => "未标性别"
-    };
-
     // The garment group a match report was made for.
     static string ExportTargetGroupId(JsonElement report) => BatchText(report, "group_id");
 
@@ -27,13 +17,6 @@ public sealed partial class StyleLibraryPage : Page
     {
         if (rebuild) ShowList();
         else Filter();
-    }
-
-    // A cloud image opened full size under its label; nothing until it has been loaded.
-    async Task ShowCloudStylePreviewAsync(string label, string? path)
-    {
-        if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
-        await ImageViewer.ShowAsync(XamlRoot, path, label);
     }
 
     // Image bytes as the stream BitmapImage.SetSourceAsync reads.
