@@ -86,12 +86,9 @@ public sealed partial class HistoryPage : Page
             IsPrimaryButtonEnabled = false,
             CloseButtonText = "关闭"
         };
-        dialog.PrimaryButtonClick += async (_, args) =>
+        // The pack is made as the dialog opens (its first text says so), and again with 重新生成.
+        async Task ExportAsync()
         {
-            // Cancelling keeps the dialog open so the result and the regenerate button stay
-            // visible; the deferral holds the click until export finishes.
-            args.Cancel = true;
-            var deferral = args.GetDeferral();
             dialog.IsPrimaryButtonEnabled = false;
             try
             {
@@ -115,7 +112,17 @@ public sealed partial class HistoryPage : Page
                 RevealFile(path);
             }
             catch (Exception ex) { status.Text = "导出失败，可重试：" + ex.Message; }
-            finally { dialog.IsPrimaryButtonEnabled = true; deferral.Complete(); }
+            finally { dialog.IsPrimaryButtonEnabled = true; }
+        }
+        dialog.Opened += async (_, _) => await ExportAsync();
+        dialog.PrimaryButtonClick += async (_, args) =>
+        {
+            // Cancelling keeps the dialog open so the result and the regenerate button stay
+            // visible; the deferral holds the click until export finishes.
+            args.Cancel = true;
+            var deferral = args.GetDeferral();
+            await ExportAsync();
+            deferral.Complete();
         };
         await dialog.ShowAsync();
     }
