@@ -8,21 +8,23 @@ public abstract class CatalogTestSite : IAsyncLifetime
 {
     protected readonly string Folder = Path.Combine(Path.GetTempPath(), "aivideo-catalog-tests", Guid.NewGuid().ToString("N"));
     protected static readonly CancellationToken None = CancellationToken.None;
-    private readonly HttpClient _http = new();
+    protected readonly HttpClient Http = new();
     protected CloudStandIn.StandIn StandIn = null!;
     protected CloudGarmentClient Client = null!;
+    protected string Token = null!;
 
     public async Task InitializeAsync()
     {
         Directory.CreateDirectory(Folder);
         StandIn = await CloudStandIn.StandIn.StartAsync();
-        Client = new CloudGarmentClient(_http, StandIn.BaseUrl, await Account.AccountTests.RegisterWithBalanceAsync(StandIn, "owner@example.com", 1000));
+        Token = await Account.AccountTests.RegisterWithBalanceAsync(StandIn, "owner@example.com", 1000);
+        Client = new CloudGarmentClient(Http, StandIn.BaseUrl, Token);
     }
 
     public async Task DisposeAsync()
     {
         await StandIn.DisposeAsync();
-        _http.Dispose();
+        Http.Dispose();
         Directory.Delete(Folder, true);
     }
 

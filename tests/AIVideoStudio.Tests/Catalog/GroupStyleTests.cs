@@ -56,5 +56,7 @@ public sealed class GroupStyleTests : CatalogTestSite
         dashboard = await Client.ResumeGroupStyleBatchAsync(batch, None);
         Assert.Equal((2, 0, "completed", 150), (Count(dashboard, "succeeded"), Count(dashboard, "failed"), Text(dashboard, "status"), Count(dashboard, "cost_cent")));
         await Assert.ThrowsAsync<HttpRequestException>(() => Client.RetryGroupStyleItemAsync(batch, GroupStyleSelection.Id(failed), None));
+        // The board, the batch's two rows and the retried row were each taken from the balance (50 apiece).
+        Assert.Equal(1000 - 4 * 50, (await new CloudAccountClient(Http).MeAsync(StandIn.BaseUrl, Token)).Account.BalanceCent);
     }
 }
