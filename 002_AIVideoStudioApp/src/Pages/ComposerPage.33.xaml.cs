@@ -358,7 +358,6 @@ public sealed partial class ComposerPage : Page
     }
 #endif
 
-#if false // the product garment picker's scope and state (ComposerPage.34.xaml.cs, left out): nothing opens that picker
     private sealed partial class AccountScope
     {
         public CancellationTokenSource lifetime;
@@ -415,5 +414,4 @@ public sealed partial class ComposerPage : Page
         public string id;
         public AccountScope scope;
     }
-#endif
 }
