@@ -36,15 +36,18 @@ public sealed class OotdVideoResumeTests(OotdSite site) : IClassFixture<OotdSite
     }
 
     [Fact]
-    public async Task AResumedVideoIsFetchedFromItsRelayTaskWithoutResubmitting()
+    public async Task AResumedVideoIsFetchedFromItsRelayTaskAndChargedOnTheUsageItsGenerationHeld()
     {
         await BalanceAsync(1000);
-        // The task the app queued before it was closed.
+        // What a generation handed back as still running leaves: its usage held under its job id, and the queued task.
+        var held = await Services.Billing!.BeginAsync("ootd_video", "Studio OOTD 2s", "seedance", OotdVideoGenerator.ModelFor("720P"), 2,
+            "ootd:job-1", OotdVideoGenerator.ProviderId, "720P", CancellationToken.None);
+        await BalanceAsync(held.AmountCent);
         var queued = await Services.HttpClient.PostAsJsonAsync(site.StandIn.BaseUrl + "relay/v1/videos", new { duration = 2 });
         var taskId = (await queued.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString()!;
         var output = Path.Combine(_folder, "look-1.mp4");
 
-        var path = await OotdVideoGenerator.ResumeAsync(taskId, 0, "job-1", 2, "720P", output, null, CancellationToken.None);
+        var path = await OotdVideoGenerator.ResumeAsync(taskId, held.UsageId, "ootd:job-1", 2, "720P", output, null, CancellationToken.None);
 
         Assert.Equal(output, path);
         Assert.True(new FileInfo(output).Length > 0);
