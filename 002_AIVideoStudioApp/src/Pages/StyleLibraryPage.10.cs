@@ -138,6 +138,7 @@ public sealed partial class StyleLibraryPage
             };
             await dialog.ShowAsync();
             CheckSession();
+            if (removed) _items.RemoveAll(candidate => candidate.ItemId == item.ItemId);
             ShowList();
         }
         catch (OperationCanceledException) { }

@@ -382,7 +382,7 @@ public sealed partial class StyleLibraryPage : Page
             dialog.PrimaryButtonClick += async (_, args) =>
             {
                 // Ignored while the Closing handler is saving. This path patches only the name,
-                // using the revision loaded when the dialog opened.
+                // at the revision this dialog's own uploads and removals left the style in.
                 if (current is null || saving) return;
                 args.Cancel = true;
                 saving = true;
@@ -390,7 +390,7 @@ public sealed partial class StyleLibraryPage : Page
                 {
                     var style = await client.PatchAsync(current.StyleId, new StyleLibraryPhotoChanges
                     {
-                        Revision = current.Revision,
+                        Revision = _styles.Find(s => s.StyleId == current.StyleId)?.Revision ?? current.Revision,
                         Name = name.Text.Trim(),
                     }, ct: _lifetime.Token);
                     UpdateStyle(style);

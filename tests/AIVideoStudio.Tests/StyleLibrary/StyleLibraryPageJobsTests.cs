@@ -65,11 +65,12 @@ public class StyleLibraryPageJobsTests
         var style = await client.CreateAsync("通勤", "利落的城市通勤", None);
         var first = Image("first");
 
-        // The edit dialog sends each picked photo, then saves the style's photos and name.
+        // The edit dialog adds each picked photo as it is picked, then 保存风格 patches the name at
+        // the revision those uploads left the style in.
         await AddPhotoAsync(client, style.StyleId, first);
         var second = Image("second");
-        await AddPhotoAsync(client, style.StyleId, second);
-        style = await client.SaveStyleUploadsAsync(style.StyleId, [first, second], "通勤 · 春", [], None);
+        var uploaded = await AddPhotoAsync(client, style.StyleId, second);
+        style = await client.PatchAsync(style.StyleId, new StyleLibraryPhotoChanges { Revision = uploaded.Revision, Name = "通勤 · 春" });
 
         Assert.Equal(("通勤 · 春", 2), (style.Name, style.Photos.Count));
         Assert.Null(style.CardPreviewPhotoId);
