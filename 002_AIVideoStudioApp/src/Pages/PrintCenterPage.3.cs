@@ -116,6 +116,7 @@ public sealed partial class PrintCenterPage : Page
                 label.IsReadOnly = fixedL;
                 NumberBox length = PrintCenterPage.Number("衣长 cm", PrintCenterPage.N(row?["length_cm"], double.NaN), 0.1, 300),
                     chest = PrintCenterPage.Number("平铺胸宽 cm", PrintCenterPage.N(row?["chest_width_cm"], double.NaN), 0.1, 300);
+#if false // the row's handlers again, storing a cleared box as NaN, which no JSON can hold; SizeChartRowEditor and SizeChartRow (.2.2.cs) are built
                 label.TextChanged += (_, _) => { row["size"] = label.Text.Trim(); };
                 foreach (NumberBox n in new[] { length, chest }) n.ValueChanged += (_, _) =>
                 {
@@ -126,6 +127,14 @@ public sealed partial class PrintCenterPage : Page
                 };
                 StackPanel panel = PrintCenterPage.Stack(label, length, chest);
                 if (!fixedL) panel.Children.Add(PrintCenterPage.Toolbar("删除此尺码", () => { sizeChart.Remove(row); RenderSizeChart(); }));
+#endif
+                // Each row's editor writes its label and measurements into the row (a cleared box as null);
+                // an L measurement re-applies the reference, which resets approvals.
+                SizeChartRow owner = new() { row = row, session = this };
+                SizeChartRowEditor rowEditor = new() { label = label, length = length, chest = chest, fixedL = fixedL, owner = owner };
+                label.TextChanged += rowEditor.LabelChanged; length.ValueChanged += rowEditor.ValueChanged; chest.ValueChanged += rowEditor.ValueChanged;
+                StackPanel panel = PrintCenterPage.Stack(label, length, chest);
+                if (!fixedL) panel.Children.Add(PrintCenterPage.Toolbar("删除此尺码", owner.Remove));
                 chartPanel.Children.Add(new Border { Padding = new Thickness(8), BorderThickness = new Thickness(fixedL ? 2 : 1), BorderBrush = new SolidColorBrush(fixedL ? Colors.MediumPurple : Colors.Gray), Child = panel });
             }
         }
