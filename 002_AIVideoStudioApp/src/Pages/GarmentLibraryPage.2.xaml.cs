@@ -325,10 +325,10 @@ public sealed partial class GarmentLibraryPage
         var changes = new Dictionary<string, object?>();
         foreach (var control in content.Children.OfType<Control>().Where(c => c.Tag is string))
             changes[(string)control.Tag] = control is TextBox box ? box.Text.Trim() : ((ComboBox)control).SelectedItem;
+        var edit = new avp { qcm = this, draft = draft, index = look.GetProperty("index").GetInt32(), revision = look.GetProperty("plan_revision").GetInt32(), changes = changes };
         await RunAsync(async () =>
         {
-            await _client!.EditDirectorLookAsync(draft.Garment, draft.Operation!, look.GetProperty("index").GetInt32(), look.GetProperty("plan_revision").GetInt32(), changes, _lifetime.Token);
-            CheckIdentity();
+            await edit.SaveChangesAsync();
             Message("已保存这套 Look 的调整，可在方案里生成带模特图。", InfoBarSeverity.Success);
         }, true);
     }

@@ -12,9 +12,15 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
-#if false // a decompiled closure (look edits) that nothing creates; ShowDirectorLookEditorAsync (.2.xaml.cs) edits looks
+    // The look editor's save (ShowDirectorLookEditorAsync, .2.xaml.cs): the look's changes on the revision they were made on.
     private sealed partial class avp
     {
+        public GarmentLibraryPage qcm = null!;
+        public DirectorSessionDraft draft = null!;
+        public int index, revision;
+        public Dictionary<string, object?> changes = [];
+        public bool ready;
+
         internal async Task SaveChangesAsync()
         {
             if (changes.Count > 0)
@@ -34,7 +40,6 @@ public sealed partial class GarmentLibraryPage : Page
             ready = true;
         }
     }
-#endif
 
     private sealed class LookFeedbackEditor
     {

@@ -27,9 +27,11 @@ public sealed class GarmentLibraryJobsTests : Catalog.CatalogTestSite
         // The plan list finds a look again by its scheme id.
         Assert.Equal("style-1:1", Text(look, "scheme_id"));
 
-        var edited = (await Client.EditDirectorLookAsync(garment, operation, 1, look.GetProperty("plan_revision").GetInt32(),
-            new Dictionary<string, object?> { ["OUTFIT"] = "单件连衣裙" }, None)).GetProperty("look");
-        Assert.Equal(("单件连衣裙", "2"), (Text(edited, "OUTFIT"), Text(edited, "plan_revision")));
+        var saved = await Client.EditDirectorLookAsync(garment, operation, 1, look.GetProperty("plan_revision").GetInt32(),
+            new Dictionary<string, object?> { ["OUTFIT"] = "单件连衣裙" }, None);
+        // The editor's save (avp) takes the edit as saved only when the answer names the session it was sent to.
+        var edited = saved.GetProperty("look");
+        Assert.Equal((operation, "单件连衣裙", "2"), (Text(saved, "operation_id"), Text(edited, "OUTFIT"), Text(edited, "plan_revision")));
         await Assert.ThrowsAsync<HttpRequestException>(() => Client.EditDirectorLookAsync(garment, operation, 1, 1, new Dictionary<string, object?>(), None));
 
         await Client.GenerateDirectorLookAsync(garment, operation, 1, "look-1", None, 2);
