@@ -163,6 +163,26 @@ public sealed class ComposerViewModelTests : IDisposable
     }
 
     [Fact]
+    public async Task ALookBoardSentFromTheGarmentLibraryIsShotAsItsProductsCompleteLook()
+    {
+        var settings = Services.CloneCurrentSettings();
+        settings.CloudBaseUrl = "http://127.0.0.1:9/";
+        Services.SaveSettings(settings);
+        var queued = new List<JobRecord>();
+        var composer = new ComposerViewModel(queued.Add);
+        var board = Pictures.Png(_folder, "board.png", SKColors.Beige);
+        var source = new CatalogGenerationSource("100001", "board-1", "米白", "scope");
+        // What the library card's 去拍照 (ApplyPhotoClick → OpenLookWorkspaceAsync) hands the workspace.
+        composer.ImportLookBoard(board, true);
+        composer.SetCatalogSource(source, board, false);
+
+        await composer.ImageSubmitCommand.ExecuteAsync(null);
+
+        var job = Assert.Single(queued);
+        Assert.Equal((board, true, source), (job.ImagePath, job.OutfitIsCompleteLook, job.CatalogSource));
+    }
+
+    [Fact]
     public void ShotsAreSplitByTheFramingShareTheDialogSets()
     {
         Assert.Equal([PhotoFraming.FullBody, PhotoFraming.FullBody, PhotoFraming.HalfBody],
