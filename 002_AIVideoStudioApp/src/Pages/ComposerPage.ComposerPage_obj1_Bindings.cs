@@ -36,6 +36,7 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(this.obj25, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(this.obj248, obj, null);
                 }
             }
             /// <summary>

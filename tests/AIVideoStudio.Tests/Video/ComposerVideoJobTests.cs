@@ -57,6 +57,28 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
         Assert.Equal(composer.CurrentPreparedVideo!.Path, job.VideoPath);
     }
 
+    /// <summary>An edit of a compilation list of reference videos: one video per reference video, in list order.</summary>
+    [Fact]
+    public async Task EachReferenceVideoOfTheCompilationListIsQueuedAsItsOwnVideo()
+    {
+        var composer = Composer();
+        composer.VideoCaptureIndex = 1;
+        composer.SetImagePath(Png("a.png"));
+        var videos = new List<ReferenceVideoItem>();
+        foreach (var name in new[] { "one.mp4", "two.mp4" })
+        {
+            var path = await TestMedia.VideoAsync(_folder, 2, name);
+            videos.Add(new ReferenceVideoItem(path, await ReferenceVideoPreparation.PrepareAsync(path, Path.Combine(_folder, "staging"), 15,
+                VideoTimestampRepairMode.Off, _ => { }), false));
+        }
+        composer.AddReferenceVideos(videos);
+
+        await composer.SubmitCommand.ExecuteAsync(null);
+
+        Assert.Equal(videos.Select(video => (video.Prepared.Path, "edit")), _queued.Select(job => (job.VideoPath!, job.Mode)));
+        Assert.True(videos[0].IsSelected);
+    }
+
     /// <summary>The removal dialog's ticks go on the job, and are saved for the next time the composer opens.</summary>
     [Fact]
     public void TheAccessoriesTickedInTheRemovalDialogAreTakenOffAndKept()
