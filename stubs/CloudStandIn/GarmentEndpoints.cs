@@ -381,8 +381,6 @@ internal static class GarmentEndpoints
         });
         api.MapGet("/garment-assets/{id}", (HttpRequest r, string id) => With(r, a =>
             a.Records.FirstOrDefault(x => S(x, "record_id") == id) is { } record ? Json(record) : NotFound("资料")));
-        api.MapGet("/garment-uploads/{name}", (HttpRequest r, string name) => With(r, a =>
-            a.Uploads.TryGetValue(name, out var upload) ? Results.Bytes(upload.Bytes, upload.Mime) : NotFound("上传")));
         api.MapGet("/garment-files/{name}", (HttpRequest r, string name) => With(r, a =>
             Served(a, a.Records.FirstOrDefault(x => S(x["payload"], "object_name") == name))));
 

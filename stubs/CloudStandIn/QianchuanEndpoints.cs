@@ -1,7 +1,6 @@
 // Stand-in for the cloud's Qianchuan promotion service (api/qianchuan): the shared pool of promoted
-// products a main account keeps, read shop by shop and page by page, and the shops, promotions and
-// listing titles of its advertiser accounts. A signed-in caller reads only its own main account's
-// pool. Nothing fills the pool here but a test's own call (POST api/test/qianchuan/pool); no
+// products a main account keeps, read shop by shop and page by page. A signed-in caller reads only its
+// own main account's pool. Nothing fills the pool here but a test's own call (POST api/test/qianchuan/pool); no
 // Qianchuan host is ever called.
 using System.Text.Json.Nodes;
 using static CloudStandIn.AccountEndpoints;
@@ -12,7 +11,6 @@ internal static class QianchuanEndpoints
 {
     private sealed record Shop(string Id, string Name, string AccountId);
     private sealed record Seed(string UserId, Shop Shop, List<JsonObject> Products);
-    private sealed record AssetQuery(string UserId, List<string> AssetIds);
 
     public static void Map(WebApplication app)
     {
@@ -28,9 +26,6 @@ internal static class QianchuanEndpoints
         static object ShopInfo(Shop shop, int count) => new { id = shop.Id, name = shop.Name, accountId = shop.AccountId, selectedProductCount = count };
         static IEnumerable<object> Shops(List<(Shop Shop, JsonObject Product)> pool) =>
             pool.GroupBy(item => item.Shop).Select(group => ShopInfo(group.Key, group.Count()));
-        static IEnumerable<JsonObject> Of(List<(Shop Shop, JsonObject Product)> pool, string accountId) =>
-            pool.Where(item => item.Shop.AccountId == accountId).Select(item => item.Product);
-        static IResult Json(IEnumerable<JsonNode> items) => Results.Content(new JsonArray([.. items.Select(i => i.DeepClone())]).ToJsonString(), "application/json");
 
         app.MapGet("/api/qianchuan/pool/shops", (HttpRequest request, string userId) => With(request, userId, pool => Results.Json(Shops(pool))));
         app.MapGet("/api/qianchuan/pool/products", (HttpRequest request, string userId, string? shopId, int? page, int? pageSize) =>
@@ -41,15 +36,6 @@ internal static class QianchuanEndpoints
                 var items = new JsonArray([.. matching.Skip((Math.Max(1, page ?? 1) - 1) * size).Take(size).Select(p => p.DeepClone())]);
                 return Results.Content(new JsonObject { ["items"] = items, ["total"] = matching.Count }.ToJsonString(), "application/json");
             }));
-        app.MapGet("/api/qianchuan/shops", (HttpRequest request, string userId) => With(request, userId, pool => Results.Json(Shops(pool))));
-        app.MapGet("/api/qianchuan/shops/{accountId}/promotions", (HttpRequest request, string accountId, string userId) =>
-            With(request, userId, pool => Results.Json(Of(pool, accountId).Select(p => p["productId"]?.ToString()).Where(id => id is not null))));
-        app.MapPost("/api/qianchuan/shops/{accountId}/products", (HttpRequest request, string accountId, AssetQuery query) =>
-            With(request, query.UserId, pool => Json(Of(pool, accountId).Where(p => query.AssetIds.Contains(p["productId"]?.ToString() ?? "")))));
-        app.MapGet("/api/qianchuan/shops/{accountId}/products/{productId}/title", (HttpRequest request, string accountId, string productId, string userId) =>
-            With(request, userId, pool => Of(pool, accountId).FirstOrDefault(p => p["productId"]?.ToString() == productId) is { } product
-                ? Results.Json(new { text = product["title"]?.ToString() })
-                : Fail(404, "没有这个商品。")));
         app.MapPost("/api/test/qianchuan/pool", (Seed seed) => book.Locked(() =>
         {
             if (!pools.TryGetValue(seed.UserId, out var pool)) pools[seed.UserId] = pool = [];

@@ -3,8 +3,7 @@
 // analysis and extraction jobs, batches, and the payment of charged requests. Images are kept by
 // SHA-256, and a thumbnail is the image itself. Jobs finish when polled (a read of their style or of
 // the job moves them one step), with results built from the request. Charged requests need a paid
-// order, and orders stay unpaid until a test pays one by POSTing to its payment page; a generated
-// cover is taken from the balance instead, refused when it is short.
+// order, and orders stay unpaid until a test pays one by POSTing to its payment page.
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
@@ -16,8 +15,6 @@ namespace CloudStandIn;
 internal static class StyleEndpoints
 {
     private const int MaxBackgrounds = 20;
-    /// <summary>A generated cover, taken from the balance (the dialog quotes ≈¥1.00).</summary>
-    private const int CoverCent = 100;
     private static readonly string[] Policies = ["AUTO", "REQUIRED", "FORBIDDEN"];
 
     private sealed class State
@@ -25,7 +22,7 @@ internal static class StyleEndpoints
         public readonly Dictionary<string, (byte[] Bytes, string Mime)> Blobs = new();
         public readonly Dictionary<string, JsonObject> Styles = new(), Items = new(), Boards = new(), Publics = new(),
             Jobs = new(), Payments = new(), Uploads = new(), Tasks = new(), Batches = new(), RecipeBatches = new(), Imports = new();
-        public readonly Dictionary<string, string> GenerationImages = new(), ModelMedia = new();
+        public readonly Dictionary<string, string> GenerationImages = new();
     }
 
     private sealed record Caller(string Id, bool Admin);
@@ -299,14 +296,6 @@ internal static class StyleEndpoints
             Changed(style);
             return StyleResult(style);
         }));
-        api.MapPut("/styles/{id}/hero", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>
-        {
-            var photoId = Str(body, "photoId") ?? "";
-            if (photoId.Length > 0 && Photo(style, photoId) is null) return Error(404, "照片不存在。");
-            style[Str(body, "slot") == "half" ? "halfBodyHeroPhotoId" : "heroPhotoId"] = photoId.Length == 0 ? null : photoId;
-            Changed(style);
-            return StyleResult(style);
-        }));
         api.MapPut("/styles/{id}/photos/{photoId}/{field}", (HttpRequest request, string id, string photoId, string field, JsonObject body) =>
             WithStyle(request, id, (_, style) =>
             {
@@ -381,19 +370,6 @@ internal static class StyleEndpoints
             style["cover"] = null;
             return StyleResult(style);
         }));
-        api.MapPost("/styles/{id}/cover/generate", (HttpRequest request, string id) => RunForm(request, (caller, fields, files) =>
-        {
-            if (OwnStyle(caller, id) is not { } style) return Error(404, "风格不存在。");
-            if (Str(fields, "modelId") is not { Length: > 0 } modelId) return Error(400, "缺少模特。");
-            if (BillingEndpoints.Charge(request, CoverCent) is { } refused) return refused;
-            if (files["identity"] is { } identity) state.ModelMedia[modelId] = Put(identity);
-            // The generated cover: a blank poster, 3:4, one pixel row per reference photo taller.
-            var sha = PutBytes(BlankPng(600, 800 + Array(style, "photos").Count), "image/png");
-            style["cover"] = new JsonObject { ["sha256"] = sha, ["mime"] = "image/png", ["updatedAt"] = Now() };
-            return StyleResult(style);
-        }));
-        api.MapGet("/models/{modelId}/media", (HttpRequest request, string modelId) =>
-            Run(request, _ => Image(state.ModelMedia.GetValueOrDefault(modelId))));
         api.MapGet("/styles/{id}/backgrounds/{backgroundId}/image", (HttpRequest request, string id, string backgroundId) =>
             WithStyle(request, id, (_, style) => Image(Str(Background(style, backgroundId), "sha256"))));
         api.MapPost("/styles/{id}/backgrounds/claims", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>
@@ -835,20 +811,6 @@ internal static class StyleEndpoints
             if (Board(caller, id, false) is not { } board) return Error(404, "搭配板不存在。");
             board["_confirmed"] = true;
             return Results.Json(Public(board));
-        }));
-        api.MapPost("/boards/import", (HttpRequest request, JsonObject body) => Run(request, caller =>
-        {
-            var style = Str(body, "styleId") is { Length: > 0 } styleId ? OwnStyle(caller, styleId)
-                : NewStyle(caller, Guid.NewGuid().ToString("N"), Str(body, "name") ?? "收藏的搭配风格", "");
-            if (style is null) return Error(404, "风格不存在。");
-            // The garment library's board image stays there; the photo names it until it is fetched.
-            Array(style, "photos").Add(new JsonObject
-            {
-                ["photoId"] = Guid.NewGuid().ToString("N"), ["status"] = "PENDING", ["summary"] = "",
-                ["sourceJobId"] = $"{Str(body, "garmentId")}/{Str(body, "boardId")}",
-            });
-            Changed(style);
-            return StyleResult(style);
         }));
 
         // The public style square

@@ -62,38 +62,4 @@ public sealed class GarmentProductViewLoading
         Current = null;
         Loading = false;
     }
-
-    /// <summary>
-    /// Prepares an image from <paramref name="source"/> and applies it while <paramref name="shouldApply"/>
-    /// allows, showing <paramref name="loading"/> meanwhile; a failed preparation is tried twice more
-    /// (after 1 and 2 seconds) before the loading text says the image is unavailable.
-    /// </summary>
-    public static async Task ApplyAsync(FrameworkElement image, TextBlock loading, string source, Func<string, Task<object>> prepare,
-        Action<object> apply, CancellationToken retryCancellationToken = default, Func<bool>? shouldApply = null)
-    {
-        bool Wanted() => image.IsLoaded && (shouldApply?.Invoke() ?? true);
-        loading.Text = "加载中…";
-        loading.Visibility = Visibility.Visible;
-        for (var attempt = 1; ; attempt++)
-        {
-            try
-            {
-                var value = await prepare(source);
-                if (!Wanted()) return;
-                apply(value);
-                loading.Visibility = Visibility.Collapsed;
-                return;
-            }
-            catch (Exception) when (attempt < 3 && !retryCancellationToken.IsCancellationRequested)
-            {
-                await Task.Delay(TimeSpan.FromSeconds(attempt), retryCancellationToken);
-                if (!Wanted()) return;
-            }
-            catch (Exception error) when (error is not OperationCanceledException)
-            {
-                if (Wanted()) loading.Text = "图片暂不可用";
-                return;
-            }
-        }
-    }
 }

@@ -25,9 +25,4 @@ public static class ImagePreviewSources
             }
         }
     }
-
-    extension(ImagePreviewFactory)
-    {
-        public static ImageSource? Create(CachedImagePreview cached) => cached.Preview.Image;
-    }
 }

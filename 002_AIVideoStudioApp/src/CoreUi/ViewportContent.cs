@@ -16,13 +16,6 @@ public sealed class ViewportContent<T>(Func<T> create) where T : class
         return true;
     }
 
-    /// <summary>Visible: builds the content when missing and returns it. Not visible: releases it.</summary>
-    public T? Update(bool visible)
-    {
-        if (!visible) { Release(); return null; }
-        return Value ??= create();
-    }
-
     /// <summary>Builds the content on a later, low-priority pass of the UI queue, so a fast scroll past
     /// the card builds nothing. False when the card has no visible height or is no longer wanted then.</summary>
     public async Task<bool> EnsureAsync(double visibleHeight, DispatcherQueue queue, Func<bool> wanted)

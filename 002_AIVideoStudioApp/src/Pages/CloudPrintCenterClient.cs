@@ -43,23 +43,6 @@ public sealed class CloudPrintCenterClient(HttpClient http, string endpoint, str
     public Task<byte[]> ProductionPackageAsync(string styleId, CancellationToken cancellationToken) =>
         BytesAsync($"styles/{Uri.EscapeDataString(styleId)}/production-package", cancellationToken);
 
-    /// <summary>A route of the AI print service (such as "/v2/studio/print/quote"): GET without a body, POST with one. Never throws on a refusal; the JSON is null when the answer has none.</summary>
-    public async Task<(int Status, JsonElement? Json)> PrintRawAsync(string path, object? body = null)
-    {
-        using var request = new HttpRequestMessage(body is null ? HttpMethod.Get : HttpMethod.Post, CloudHttp.Url(endpoint, path))
-        {
-            Content = body is null ? null : JsonContent.Create(body, body.GetType(), options: CloudHttp.Json),
-        };
-        if (!string.IsNullOrWhiteSpace(token)) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        using var response = await http.SendAsync(request);
-        var text = await response.Content.ReadAsStringAsync();
-        try { return ((int)response.StatusCode, text.Length == 0 ? null : JsonDocument.Parse(text).RootElement.Clone()); }
-        catch (JsonException) { return ((int)response.StatusCode, null); }
-    }
-
-    public (CloudAuthStatus Status, string Endpoint) GetCloudStatus() =>
-        (string.IsNullOrWhiteSpace(token) ? CloudAuthStatus.SignedOut : CloudAuthStatus.SignedIn, endpoint);
-
     private async Task<byte[]> BytesAsync(string route, CancellationToken cancellationToken)
     {
         using var response = await GetAsync(route, cancellationToken);

@@ -92,8 +92,6 @@ public sealed partial class StyleLibraryPage : Page
 
     static string LocalPath(string path) => Path.GetFullPath(path);
 
-    void StatusNote(string message) => Status.Text = message;
-
     // Runs one step of a detail action; a failure is shown with the action's name (or as
     // errorText words it) instead of escaping the click handler.
     async Task SafeAction(Func<Task> action, string name, string? progress = null, Func<string, string>? errorText = null)

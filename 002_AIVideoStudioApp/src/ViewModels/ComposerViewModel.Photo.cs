@@ -80,8 +80,6 @@ public partial class ComposerViewModel
 
     partial void OnImageResolutionIndexChanged(int value) => ReloadProviderContext();
 
-    public void SetCatalogSource(CatalogGenerationSource? source) => CurrentCatalogSource = source;
-
     public void SetQianchuanSource(QianchuanMaterialSource? source) => CurrentQianchuanSource = source;
 
     /// <summary>Restores what the restored images were: one complete outfit, a look board, or single garments.</summary>

@@ -37,25 +37,6 @@ public sealed record PhotoAngleMix(double Front, double ThreeQuarter, double Pro
     public string Serialize() => string.Join('/', new[] { Front, ThreeQuarter, Profile, LookBack }
         .Select(value => ((int)Math.Round(value)).ToString(CultureInfo.InvariantCulture)));
 
-    /// <summary>
-    /// The angle of each of <paramref name="count"/> shots: the counts follow the shares (largest remainder),
-    /// and the angles take turns so that a short set still varies.
-    /// </summary>
-    public IReadOnlyList<Angle> Plan(int count)
-    {
-        var shares = new[] { Front, ThreeQuarter, Profile, LookBack }.Select(value => (int)Math.Round(value)).ToArray();
-        var left = Split(shares.Sum() > 0 ? shares : [40, 30, 20, 10], Math.Max(0, count));
-        var plan = new List<Angle>(count);
-        while (plan.Count < count)
-            for (var angle = 0; angle < 4; angle++)
-                if (left[angle] > 0)
-                {
-                    left[angle]--;
-                    plan.Add((Angle)angle);
-                }
-        return plan;
-    }
-
     /// <summary>Splits <paramref name="total"/> in proportion to <paramref name="weights"/>; leftovers go to the largest remainders, earlier first.</summary>
     private static int[] Split(int[] weights, int total)
     {

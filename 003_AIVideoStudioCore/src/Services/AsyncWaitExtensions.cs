@@ -18,17 +18,6 @@ public static class AsyncWaitExtensions
         return done.Task;
     }
 
-    public static Task<bool> WaitOneAsync(this WaitHandle handle, int millisecondsTimeout) =>
-        handle.WaitOneAsync(TimeSpan.FromMilliseconds(millisecondsTimeout));
-
-    /// <summary>Completes when the token is cancelled; never faults.</summary>
-    public static Task WhenCanceled(this CancellationToken token)
-    {
-        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        token.Register(() => done.TrySetResult());
-        return done.Task;
-    }
-
     /// <summary>Streams the answer at <paramref name="uri"/> into <paramref name="path"/>, creating its folder.</summary>
     public static async Task DownloadFileAsync(this HttpClient http, Uri uri, string path, CancellationToken cancellationToken = default)
     {

@@ -2,8 +2,8 @@ namespace AIVideoStudio.Core.Services;
 
 /// <summary>
 /// A blank-garment import that outlives the page showing it: its plan, the styles chosen, the run in
-/// progress (one at a time) and how far it got. <see cref="Shared"/> is the folder import's session;
-/// a session made from a scanned plan reports failures as PrintFailed and stops as Stopped.
+/// progress (one at a time) and how far it got. A session made from a scanned plan reports failures
+/// as PrintFailed and stops as Stopped.
 /// <see cref="Changed"/> is raised on the context the run was started from.
 /// </summary>
 public sealed class BlankImportSession : IDisposable
@@ -11,12 +11,6 @@ public sealed class BlankImportSession : IDisposable
     private readonly bool _fromPlan;
     private CancellationTokenSource? _run;
     private SynchronizationContext? _context;
-
-    public static BlankImportSession Shared { get; } = new();
-
-    private BlankImportSession()
-    {
-    }
 
     public BlankImportSession(SupplierImportPlan plan)
     {
@@ -26,8 +20,6 @@ public sealed class BlankImportSession : IDisposable
 
     public event Action? Changed;
 
-    /// <summary>Where the import was started: PC, or WEB for one started from a phone.</summary>
-    public string Source { get; set; } = "PC";
     public SupplierImportPlan? Plan { get; private set; }
     public BlankImportPhase Phase { get; private set; }
     /// <summary>The phase of the last run started, kept after it ends.</summary>
@@ -36,19 +28,6 @@ public sealed class BlankImportSession : IDisposable
     public BlankImportProgress Progress { get; private set; } = BlankImportProgress.None;
     public string Error { get; private set; } = "";
     public IReadOnlyList<SupplierImportStyle> SelectedStyles { get; private set; } = [];
-    /// <summary>The sales channels the last import was started with.</summary>
-    public IReadOnlyList<string> Channels { get; private set; } = [];
-
-    internal void Load(SupplierImportPlan plan)
-    {
-        Stop();
-        Plan = plan;
-        Phase = BlankImportPhase.Scanned;
-        SelectedStyles = [];
-        Error = "";
-        Progress = BlankImportProgress.None;
-        Raise();
-    }
 
     public void SetSelection(IEnumerable<SupplierImportStyle> styles)
     {
@@ -94,15 +73,6 @@ public sealed class BlankImportSession : IDisposable
         }
     }
 
-    /// <summary>Saves the chosen styles for the given sales channels; the answer is the import's closing message.</summary>
-    public async Task<string> BeginImportAsync(string[] channels, Func<CancellationToken, Task<string>> import)
-    {
-        Channels = channels;
-        var message = "";
-        await StartAsync(BlankImportPhase.Importing, BlankImportPhase.Complete, async ct => message = await import(ct));
-        return message;
-    }
-
     public void Update(BlankImportProgress progress)
     {
         Progress = progress;
@@ -110,32 +80,6 @@ public sealed class BlankImportSession : IDisposable
     }
 
     public void Stop() => _run?.Cancel();
-
-    /// <summary>The run in <paramref name="phase"/> goes on with nobody watching; it is kept, not stopped.</summary>
-    public void RunInBackground(BlankImportPhase phase)
-    {
-        if (Running && Phase == phase) LogManager.LogInfo($"胚衫导入转入后台：{phase} · {Progress.StyleIndex}/{Progress.StyleCount}", nameof(BlankImportSession));
-    }
-
-    public void Fail(string message)
-    {
-        Phase = _fromPlan ? BlankImportPhase.PrintFailed : BlankImportPhase.Failed;
-        Error = message;
-        Raise();
-    }
-
-    /// <summary>Stops any run and forgets the plan, back to Idle.</summary>
-    public void Clear()
-    {
-        Stop();
-        Plan = _fromPlan ? Plan : null;
-        Phase = BlankImportPhase.Idle;
-        SelectedStyles = [];
-        Error = "";
-        Progress = BlankImportProgress.None;
-        Source = "PC";
-        Raise();
-    }
 
     public void Dispose()
     {

@@ -8,28 +8,6 @@ public static class BlankImportWorkflow
 
     private static readonly char[] ColorSeparators = ['/', '、', ',', '，', ';', '；', '|'];
 
-    /// <summary>
-    /// Scans the folder (one style per sub-folder, or the folder as one style when it has none),
-    /// ticks the pictures that can be analysed and the styles holding any, and loads the plan into
-    /// the shared session.
-    /// </summary>
-    public static async Task<SupplierImportPlan> SelectFolderAsync(string folder)
-    {
-        var plan = await Task.Run(() => Directory.EnumerateDirectories(folder).Any()
-            ? SupplierImportPlan.ScanLight(folder, null, CancellationToken.None)
-            : SupplierImportPlan.ScanSingleLight(folder, null, CancellationToken.None));
-        foreach (var style in plan.Styles)
-        {
-            foreach (var image in style.Images) image.Selected = SupplierImportPolicy.IsAnalyzable(image);
-            style.Selected = style.Images.Any(image => image.Selected);
-        }
-        BlankImportSession.Shared.Load(plan);
-        return plan;
-    }
-
-    public static IEnumerable<SupplierImportStyle> SelectedStyles(SupplierImportPlan? plan) =>
-        plan?.Styles.Where(style => style.Selected && style.Images.Any(image => image.Selected)) ?? [];
-
     public static IEnumerable<SupplierImportImage> SelectedImages(SupplierImportStyle style) => style.Images.Where(image => image.Selected);
 
     public static SupplierImportImage? Front(SupplierImportStyle style) =>

@@ -120,9 +120,4 @@ public static class CatalogSkuSelection
         }
         return list.Where((_, index) => !dropped.Contains(index));
     }
-
-    /// <summary>The product photos among <paramref name="originals"/> that no colour keeps any more.</summary>
-    public static IReadOnlyList<string> UnboundProductSourceIds(IEnumerable<JsonElement> originals, IReadOnlySet<string> keptIds) =>
-        [.. originals.Where(r => Text(CatalogProductSelection.Payload(r), "asset_type") == "PRODUCT_SOURCE")
-            .Select(r => Text(r, "record_id")).Where(id => id.Length > 0 && !keptIds.Contains(id)).Distinct()];
 }

@@ -25,11 +25,6 @@ public sealed partial class CloudGarmentClient
     public Task<JsonElement> TrashGroupStyleAsync(string group, string[] styleKeys, string fingerprint, CancellationToken ct) =>
         JsonAsync(HttpMethod.Post, GroupBoards(group) + "/trash", new { style_keys = styleKeys, fingerprint }, ct);
 
-    /// <summary>Adds another product's photo (as prepared here) to the product as a wear reference linked to that product.</summary>
-    public Task<JsonElement> UploadCatalogReferenceAsync(string garment, string sourceGarment, string sourceRecord, string path, string key,
-        CancellationToken ct) =>
-        UploadCoreAsync(garment, path, key, "WEAR_REFERENCE", sourceRecord, null, [sourceGarment], ct);
-
     /// <summary>The styles of the outfit catalog within a group (all groups when empty): style_key, name, product_count.</summary>
     public Task<List<JsonElement>> GetOutfitCatalogStylesAsync(string group, CancellationToken ct) =>
         ListAsync("garments/outfit-catalog/styles?group_id=" + E(group), ct);

@@ -76,10 +76,6 @@ public sealed partial class CloudGarmentClient
     public Task<byte[]> DownloadThumbnailAsync(string garment, string? record = null, CancellationToken ct = default) =>
         BytesAsync(Garment(garment) + (record is null ? "/thumbnail" : "/records/" + E(record) + "/thumbnail"), ct);
 
-    /// <summary>A stored upload by its object name.</summary>
-    public Task<byte[]> DownloadUploadAsync(string objectName, CancellationToken ct) =>
-        BytesAsync("garment-uploads/" + E(objectName), ct);
-
     /// <summary>A job's result image (an absolute address is fetched as it is).</summary>
     public Task<byte[]> DownloadResultAsync(string url, CancellationToken ct = default) =>
         Uri.TryCreate(url, UriKind.Absolute, out var absolute) && absolute.Scheme is "http" or "https"

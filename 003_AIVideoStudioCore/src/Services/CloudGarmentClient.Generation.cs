@@ -123,23 +123,6 @@ public sealed partial class CloudGarmentClient
 
     // Paid jobs.
 
-    /// <summary>
-    /// Starts a board job for one operation of the product from its material images (the local
-    /// reference files go with it); an operation already submitted answers with its job unless forced.
-    /// </summary>
-    public async Task<Presentation> CreatePresentationAsync(string garment, string operationKey, string operation, string[] materialImageIds,
-        string[] referenceFiles, string style, bool force, CancellationToken ct)
-    {
-        using var content = new MultipartFormDataContent();
-        content.Add(JsonContent.Create(new
-        {
-            garment_id = garment, operation_key = operationKey, operation, material_image_ids = materialImageIds, style_id = style, force,
-        }, options: CloudHttp.Json), "request");
-        foreach (var file in referenceFiles)
-            content.Add(new ByteArrayContent(await File.ReadAllBytesAsync(file, ct)), "references", Path.GetFileName(file));
-        return ToPresentation(await SendAsync(HttpMethod.Post, "garment-jobs", content, ct));
-    }
-
     /// <summary>Starts the paid styling analysis of the product (<paramref name="count"/> styles, else the service's own number); a finished one is answered again unless forced.</summary>
     public async Task<Presentation> StartStylingAnalysisAsync(string garment, bool force, CancellationToken ct = default, int? count = null) =>
         ToPresentation(await JsonAsync(HttpMethod.Post, "garment-jobs", new { garment_id = garment, operation_key = AsyncGoodJobCatalog.StylingAnalysis.Code, force, count }, ct));

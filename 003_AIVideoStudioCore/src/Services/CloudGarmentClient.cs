@@ -209,14 +209,8 @@ public sealed partial class CloudGarmentClient
     public Task<JsonElement> SetArchivedAsync(string garment, bool archived, CancellationToken ct = default) =>
         JsonAsync(HttpMethod.Patch, Garment(garment), new { archived }, ct);
 
-    public Task<JsonElement> UpdateProductAsync(string garment, string name, string targetScope, string group, CancellationToken ct) =>
-        JsonAsync(HttpMethod.Patch, Garment(garment), new { name, target_scope = targetScope, group_id = group }, ct);
-
     public Task<JsonElement> CreateGroupAsync(string name, CancellationToken ct) =>
         JsonAsync(HttpMethod.Post, "garment-groups", new { name }, ct);
-
-    public Task<JsonElement> RenameGroupAsync(string group, string name, CancellationToken ct) =>
-        JsonAsync(HttpMethod.Patch, "garment-groups/" + E(group), new { name }, ct);
 
     public Task<JsonElement> DeleteGroupAsync(string group, CancellationToken ct) => DeleteAsync("garment-groups/" + E(group), ct);
 

@@ -87,10 +87,6 @@ public sealed partial class CloudModelPortraitClient
         return await Call(HttpMethod.Post, job.JobId, "/saved", cancellationToken);
     }
 
-    /// <summary>The six-view preview of a finished job.</summary>
-    public Task<string> PreviewAsync(ModelPortraitJob job, CancellationToken cancellationToken) =>
-        Download(job, "preview", job.Result, cancellationToken);
-
     public Task<string> PhotoAsync(ModelPortraitJob job, CancellationToken cancellationToken) =>
         Download(job, "result", job.Result, cancellationToken);
 

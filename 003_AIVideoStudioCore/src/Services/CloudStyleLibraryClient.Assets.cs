@@ -19,30 +19,6 @@ public partial class CloudStyleLibraryClient
     public Task<StyleLibraryStyle> ClearCoverAsync(string styleId, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryStyle>(HttpMethod.Delete, $"styles/{Id(styleId)}/cover", null, cancellationToken);
 
-    /// <summary>
-    /// Has the service generate the style's cover with the model <paramref name="modelId"/>, whose
-    /// face is sent from <paramref name="identityPath"/> when given; returns the style with its new cover.
-    /// </summary>
-    public Task<StyleLibraryStyle> GenerateTargetStyleCoverAsync(StyleLibraryStyle style, string modelId, string? identityPath,
-        bool startedByUserModel, CancellationToken cancellationToken = default) =>
-        UploadAsync<StyleLibraryStyle>(HttpMethod.Post, $"styles/{Id(style.StyleId)}/cover/generate",
-            new { modelId, startedByUserModel },
-            string.IsNullOrWhiteSpace(identityPath) ? [] : [("identity", identityPath)], cancellationToken);
-
-    /// <summary>
-    /// The model image that cover generation used, at <paramref name="mediaPath"/>: the local file when
-    /// it still has <paramref name="sha256"/>, else fetched again from the service.
-    /// </summary>
-    public async Task<string> GetModelMediaAsync(string modelId, string sha256, string mediaPath, CancellationToken cancellationToken)
-    {
-        if (File.Exists(mediaPath) && string.Equals(NativeFile.Hash(mediaPath), sha256, StringComparison.OrdinalIgnoreCase))
-            return mediaPath;
-        var fetched = await DownloadAsync($"models/{Id(modelId)}/media", CacheName("models", sha256, modelId, false, MimeOf(mediaPath)),
-            cancellationToken);
-        NativeFile.Copy(fetched, mediaPath);
-        return mediaPath;
-    }
-
     // Backgrounds
 
     public Task<string> BackgroundAsync(string styleId, StyleBackground background, CancellationToken cancellationToken) =>

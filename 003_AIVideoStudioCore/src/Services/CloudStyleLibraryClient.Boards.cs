@@ -21,8 +21,6 @@ public partial class CloudStyleLibraryClient
     public Task<StyleLibraryBoard> DeleteBoardAsync(string boardId, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryBoard>(HttpMethod.Delete, "boards/" + Id(boardId), null, cancellationToken);
 
-    public Task RemoveBoardAsync(string boardId, CancellationToken cancellationToken) => DeleteBoardAsync(boardId, cancellationToken);
-
     /// <summary>Shows the board to every account (<paramref name="isPublic"/>) or only to its owner.</summary>
     public Task<StyleLibraryBoard> SetBoardPublicAsync(string boardId, bool isPublic, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryBoard>(HttpMethod.Put, $"boards/{Id(boardId)}/public", new { @public = isPublic }, cancellationToken);
@@ -45,12 +43,4 @@ public partial class CloudStyleLibraryClient
     /// <summary>Freezes the board's images as a reusable reference of the same outfit.</summary>
     public Task<StyleLibraryBoard> ConfirmAsync(string boardId, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryBoard>(HttpMethod.Post, $"boards/{Id(boardId)}/confirm", null, cancellationToken);
-
-    /// <summary>
-    /// Saves a board of the garment library's <paramref name="garmentId"/> into the style
-    /// <paramref name="styleId"/>, or into a new style called <paramref name="name"/>.
-    /// </summary>
-    public Task<StyleLibraryStyle> ImportBoardAsync(string garmentId, string boardId, string? styleId, string? name,
-        CancellationToken cancellationToken) =>
-        SendAsync<StyleLibraryStyle>(HttpMethod.Post, "boards/import", new { garmentId, boardId, styleId, name }, cancellationToken);
 }

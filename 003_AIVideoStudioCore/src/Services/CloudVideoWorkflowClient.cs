@@ -80,9 +80,6 @@ public sealed partial class CloudVideoWorkflowClient
     public Task DownloadBgmAsync(string url, string target, CancellationToken cancellationToken) =>
         DownloadAsync(url, target, cancellationToken);
 
-    public Task DownloadVoicePreviewAsync(string url, string target, CancellationToken cancellationToken) =>
-        DownloadAsync(url, target, cancellationToken);
-
     /// <summary>The voice models the cloud offers; string feature values come as strings.</summary>
     public async Task<IReadOnlyList<CloudOnlineModelInfo>> GetModelsAsync(CancellationToken cancellationToken)
     {
@@ -149,10 +146,6 @@ public sealed partial class CloudVideoWorkflowClient
             var root = await JsonAsync(HttpMethod.Post, "my-voices/" + Uri.EscapeDataString(id) + "/preview", new { clientRequestId = idempotencyKey }, cancellationToken);
             return CloudHttp.Url(BaseUrl, root.GetProperty("previewUrl").GetString()!);
         });
-
-    /// <summary>The result of an asynchronous job: 202 while it runs, 200 with its JSON once done.</summary>
-    public Task<HttpResponseMessage> GetOutputAsync(string jobId, CancellationToken cancellationToken) =>
-        RawAsync(HttpMethod.Get, "outputs/" + Uri.EscapeDataString(jobId), null, cancellationToken);
 
     /// <summary>Speech of the selected recommendation, measured against the video; the answer has estimated_seconds.</summary>
     public async Task<JsonDocument> MeasurePreviewAsync(string videoPath, IEnumerable<string> persons, IEnumerable<string> images,

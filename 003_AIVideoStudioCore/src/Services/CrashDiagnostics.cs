@@ -6,7 +6,6 @@ namespace AIVideoStudio.Core.Services;
 public static class CrashDiagnostics
 {
     private static int _installed;
-    private static volatile bool _multiImageDegraded;
 
     /// <summary>Hooks unhandled and unobserved exceptions once per process.</summary>
     public static void Install(Action<string> log)
@@ -45,15 +44,4 @@ public static class CrashDiagnostics
         using var process = Process.GetCurrentProcess();
         return $"内存：工作集 {process.WorkingSet64 / 1048576} MB，托管堆 {GC.GetTotalMemory(false) / 1048576} MB";
     }
-
-    /// <summary>Called by generation when a multi-image request came back with a single image.</summary>
-    public static void ReportMultiImageOutput(int requested, int received)
-    {
-        if (requested > 1) _multiImageDegraded = received < requested;
-    }
-
-    /// <summary>What the billing/generation side was last seen to deliver.</summary>
-    public static BillingObservation BillingConfiguration() => new(_multiImageDegraded);
-
-    public sealed record BillingObservation(bool MultiImageDegraded);
 }

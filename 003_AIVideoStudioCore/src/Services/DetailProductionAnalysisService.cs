@@ -56,14 +56,6 @@ public sealed class DetailProductionAnalysisService(
     internal static IReadOnlyList<string> WarningsFor(DetailProductionFolderInput input, DetailProductionAnalysisPlan plan) =>
         input.Images.Count > plan.ImageIds.Count ? [$"共 {input.Images.Count} 张图，只分析前 {plan.ImageIds.Count} 张。"] : [];
 
-    /// <summary>The price of <paramref name="plan"/> for the signed-in account.</summary>
-    public async Task<DetailProductionAnalysisQuote> QuoteAsync(DetailProductionAnalysisPlan plan, CancellationToken token)
-    {
-        var current = settings();
-        var scope = RequireScope(current);
-        return new DetailProductionAnalysisQuote(plan.TemplateId, scope, await billing(current).QuoteAsync(token), plan.Key);
-    }
-
     internal DetailProductionTemplate TemplateFor(string? templateId) =>
         findTemplate(templateId)
         ?? (templateId == DetailProductionTemplateCatalog.Yep.Id ? DetailProductionTemplateCatalog.Yep with { TemplateDirectory = templateDirectory } : null)

@@ -22,6 +22,4 @@ public sealed class FileLogger(string filePath)
             }
         }
     }
-
-    public void WriteException(Exception error) => Write(error.ToString());
 }

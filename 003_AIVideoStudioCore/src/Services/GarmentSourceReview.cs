@@ -65,15 +65,6 @@ public sealed class GarmentSourceReview
         _ => GarmentMaterialRoles.Unknown,
     };
 
-    /// <summary>Why the review cannot be saved as it is; null when it can.</summary>
-    public string? ValidationError() => Kind switch
-    {
-        "PRODUCT_SOURCE" when View == "UNKNOWN" => "请确认这张商品图是正面还是背面。",
-        "PRODUCT_SOURCE" when Colors.Length > 1 => "单色商品图只能填写一个颜色；多个颜色请改为颜色合集。",
-        "COLOR_COLLECTION" when Colors.Length < 2 => "颜色合集请用 / 分隔填写至少两个颜色。",
-        _ => null,
-    };
-
     /// <summary>Whether a stored photo may stand for a colour: a product photo or a detail.</summary>
     public static bool CanUseAsReference(JsonElement record) =>
         new GarmentSourceReview(record, false).Role is GarmentMaterialRoles.Product or GarmentMaterialRoles.Detail;

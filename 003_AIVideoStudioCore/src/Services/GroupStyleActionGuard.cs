@@ -9,9 +9,6 @@ public sealed class GroupStyleActionGuard(string scope, CancellationToken lifeti
     public string Scope { get; } = scope;
     public GroupStyleConfirmation? Current { get; private set; }
 
-    /// <summary>Makes <paramref name="confirmation"/> the one worked on and returns it.</summary>
-    public GroupStyleConfirmation Install(GroupStyleConfirmation confirmation) => Current = confirmation;
-
     /// <summary>Throws when the scope has changed or the lifetime has ended.</summary>
     public void Check(string currentScope)
     {

@@ -35,19 +35,6 @@ public sealed partial class GroupStyleBatchJournal(string directory)
         Write(batchId, node);
     }
 
-    /// <summary>Records a job awaiting its result under the sign-in scope it was started in.</summary>
-    public Task SaveAsync(string scope, GroupStyleBatchSnapshot snapshot, CancellationToken ct) => Task.Run(() =>
-    {
-        var confirmation = snapshot.Confirmation;
-        Write(confirmation.Id, new JsonObject
-        {
-            ["batch_id"] = confirmation.Id, ["scope"] = scope, ["group_id"] = snapshot.GroupId,
-            ["generate_count"] = confirmation.GenerateCount, ["numbering_start_at"] = confirmation.Numbering.StartAt,
-            ["numbering_missing_numbers"] = new JsonArray([.. confirmation.Numbering.MissingNumbers.Select(n => (JsonNode?)n)]),
-            ["numbering_overflow_count"] = confirmation.Numbering.OverflowCount, ["recorded_at"] = DateTimeOffset.UtcNow.ToString("O"),
-        });
-    }, ct);
-
     /// <summary>Records a billed request on a batch as about to be sent, with its key, price and request hash.</summary>
     public void Record(UnresolvedBatch batch)
     {
@@ -79,12 +66,6 @@ public sealed partial class GroupStyleBatchJournal(string directory)
 
     /// <summary>The server has the batch: the entry is no longer needed.</summary>
     public void Acknowledge(string batchId) => File.Delete(PathOf(batchId));
-
-    /// <summary>Drops the entry of a job discarded under <paramref name="scope"/>; an entry of another scope stays.</summary>
-    public void Remove(string scope, string batchId)
-    {
-        if (Read(batchId) is { } entry && (entry["scope"]?.ToString() ?? scope) == scope) File.Delete(PathOf(batchId));
-    }
 
     /// <summary>The batch is known finished; it is kept on file but no longer loaded.</summary>
     public void MarkCovered(string batchId) => Mark(batchId, "COVERED");

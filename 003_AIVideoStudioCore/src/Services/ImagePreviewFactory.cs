@@ -103,30 +103,6 @@ public static class ImagePreviewFactory
         }
     }
 
-    /// <summary>
-    /// Decodes a product view ahead of time. A video is shown by its poster frame, which
-    /// <paramref name="posterOf"/> supplies. Gives a <see cref="CachedImagePreview"/>, or the path
-    /// itself when it could not be decoded here, so the caller can still hand it to the system decoder.
-    /// </summary>
-    public static async Task<object> PrepareDescriptorTransformedAsync(string path, CancellationToken ct, Func<string, Task<string?>> posterOf)
-    {
-        var source = VideoExtensions.Contains(Path.GetExtension(path), StringComparer.OrdinalIgnoreCase)
-            ? await posterOf(path).ConfigureAwait(false)
-            : path;
-        if (source is null) return path;
-        var preview = await LoadAsync(source, ProductPreviewEdge, ct).ConfigureAwait(false);
-        return preview.Succeeded ? new CachedImagePreview(preview) : source;
-    }
-
-    /// <summary>Drops the kept previews of these files.</summary>
-    public static void Forget(IEnumerable<string> paths)
-    {
-        var natives = paths.Select(NativePath).ToHashSet(StringComparer.OrdinalIgnoreCase);
-        foreach (var key in Cache.Keys.Where(key => natives.Contains(key.Path)))
-            if (Cache.TryRemove(key, out var removed))
-                Interlocked.Add(ref _cachedBytes, -removed.Preview.Bgra8888!.Length);
-    }
-
     private static void Remember((string, int) key, FileInfo file, ImagePreview preview)
     {
         // Past the limit the whole cache is dropped: previews are cheap to decode again.

@@ -149,15 +149,6 @@ public sealed class LPrintCalibrationState
         Value = Clamp(value) with { Approved = false };
     }
 
-    /// <summary>Puts back the rulers and confirmations saved with a blank.</summary>
-    public void Restore(LPrintReference chest, LPrintReference length, bool imageConfirmed, bool approved)
-    {
-        ChestReference = chest;
-        LengthReference = length;
-        ImageConfirmed = imageConfirmed;
-        Value = Value with { Approved = approved && MissingForConfirm() is null };
-    }
-
     private string? MissingForConfirm() =>
         !ImageConfirmed ? "请先核对并确认底图是 L 码。"
         : ChestCm <= 0 || LengthCm <= 0 ? "请先填写款级 L 码衣长和平铺胸宽。"

@@ -6,8 +6,7 @@ namespace AIVideoStudio.Core.Services;
 
 /// <summary>
 /// The cloud's Qianchuan promotion service (api/qianchuan), for the signed-in account of the saved
-/// settings: the shared pool of promoted products a main account keeps, and the shops, promotions
-/// and products of its advertiser accounts.
+/// settings: the shared pool of promoted products a main account keeps.
 /// </summary>
 public sealed class QianchuanPromotionClient(HttpClient http)
 {
@@ -18,8 +17,6 @@ public sealed class QianchuanPromotionClient(HttpClient http)
     public sealed record ProductCollection(IReadOnlyList<QianchuanProduct> Products, int Total, bool Truncated);
 
     private sealed record ProductPage(List<QianchuanProduct> Items, int Total);
-
-    private sealed record Title(string? Text);
 
     /// <summary>The shops that have products in the main account's shared pool.</summary>
     public async Task<IReadOnlyList<QianchuanShop>> GetShopsAsync(string userId, CancellationToken ct = default) =>
@@ -43,25 +40,6 @@ public sealed class QianchuanPromotionClient(HttpClient http)
         }
         return new ProductCollection(products, Math.Max(total, products.Count), total > products.Count);
     }
-
-    /// <summary>The advertiser shops of a main account.</summary>
-    public async Task<IReadOnlyList<QianchuanShop>> ListShopsAsync(string userId, CancellationToken ct = default) =>
-        await SendAsync<List<QianchuanShop>>(HttpMethod.Get, "api/qianchuan/shops?userId=" + Uri.EscapeDataString(userId), null, ct) ?? [];
-
-    /// <summary>The ids of the products a shop's account is promoting.</summary>
-    public async Task<IReadOnlyList<string>> ListPromotionAssetIdsAsync(string userId, string accountId, CancellationToken ct = default) =>
-        await SendAsync<List<string>>(HttpMethod.Get, $"{Shop(accountId)}/promotions?userId={Uri.EscapeDataString(userId)}", null, ct) ?? [];
-
-    public async Task<IReadOnlyList<QianchuanProduct>> ListProductsByAssetIdsAsync(string userId, string accountId,
-        IReadOnlyList<string> assetIds, CancellationToken ct = default) =>
-        await SendAsync<List<QianchuanProduct>>(HttpMethod.Post, $"{Shop(accountId)}/products", new { userId, assetIds }, ct) ?? [];
-
-    /// <summary>The product's listing title; null when the shop has none for it.</summary>
-    public async Task<string?> GetProductTitleAsync(string userId, string accountId, string productId, CancellationToken ct = default) =>
-        (await SendAsync<Title>(HttpMethod.Get,
-            $"{Shop(accountId)}/products/{Uri.EscapeDataString(productId)}/title?userId={Uri.EscapeDataString(userId)}", null, ct))?.Text;
-
-    private static string Shop(string accountId) => "api/qianchuan/shops/" + Uri.EscapeDataString(accountId);
 
     /// <summary>A refusal becomes a <see cref="QianchuanApiException"/> carrying the service's message and its Retry-After.</summary>
     private async Task<T?> SendAsync<T>(HttpMethod method, string path, object? body, CancellationToken ct)

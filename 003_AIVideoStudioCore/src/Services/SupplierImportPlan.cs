@@ -56,14 +56,6 @@ public sealed class SupplierImportPlan
     public static SupplierImportPlan FromFiles(IReadOnlyList<string> files, Action<string>? progress, CancellationToken ct) =>
         FromFiles(files, progress is null ? null : p => progress(p.CurrentPath ?? ""), ct);
 
-    /// <summary>Why a file bound for the cloud cannot be uploaded as it is; null when it can.</summary>
-    public static string? ReviewError(SupplierImportImage image)
-    {
-        if (!SupplierImportPolicy.IsImage(image.Path)) return "不是支持的图片（JPG、PNG、WebP），不能上传。";
-        if (image.Kind == "PRODUCT_SOURCE" && image.View is not ("FRONT" or "BACK" or "MULTI")) return "请确认这是正面、背面还是合集图。";
-        return null;
-    }
-
     /// <summary>A style's files can still be moved to or split into other styles: nothing of it is saved yet.</summary>
     public static bool CanRegroup(SupplierImportStyle style) =>
         !style.Completed && style.ProductId.Length == 0 && style.Images.All(image => image.UploadedId.Length == 0);

@@ -29,23 +29,6 @@ public static class SupplierImportPolicy
     public static bool IsAnalyzable(SupplierImportImage image) =>
         IsImage(image.Path) && image.Kind != "LOCAL_OUTPUT" && image.StorageDisposition != "LOCAL";
 
-    public static string Label(SupplierImportImage image) => Destination(image) switch
-    {
-        "SKIP" => "不导入",
-        "LOCAL" => "仅保留本地",
-        "REVIEW" => "待人工核对",
-        _ => "上传云端 · " + image.Kind switch
-        {
-            "PRODUCT_SOURCE" => image.View switch { "FRONT" => "商品正面图", "BACK" => "商品背面图", _ => "商品图" },
-            "SIZE_CHART" => "尺码表",
-            "COMPOSITION_LABEL" => "成分标",
-            "COLOR_COLLECTION" => "颜色合集",
-            "DETAIL" => "细节图",
-            "WEAR_REFERENCE" => "上身参考",
-            _ => "原始资料",
-        },
-    };
-
     public static Counts Summarize(IEnumerable<SupplierImportStyle> styles)
     {
         var destinations = styles.SelectMany(style => style.Images).Select(Destination).ToArray();

@@ -12,9 +12,6 @@ public static class VideoWorkflowSpeech
 
     public static bool Original(JsonElement workflow) => Text(Field(workflow, "sourceVoice"), "mode") == "original";
 
-    /// <summary>New narration is needed: a talking video that does not keep its own voice.</summary>
-    public static bool Required(JsonElement workflow) => Replica(workflow) && !Original(workflow);
-
     /// <summary>The audio is made and made from exactly this text and voice.</summary>
     public static bool Ready(JsonElement workflow, string text, string? voiceId)
     {

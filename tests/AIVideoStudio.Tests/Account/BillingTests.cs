@@ -133,10 +133,9 @@ public class BillingTests
         var human = await portraits.GetDigitalHumanCapabilitiesAsync(CancellationToken.None);
         await PaidAsync(human!.HeadPriceCent, () => portraits.BeginDigitalHumanAsync(photo, new DigitalHumanSpec(), human, true, "new", false, null, null, null, CancellationToken.None));
 
-        // A style's cover (≈¥1.00) and the grading of the team's one product against it (50 a product).
+        // The grading of the team's one product against a style (50 a product).
         var styles = new CloudStyleMatchClient(Http, standIn.BaseUrl, token);
         var style = await styles.CreateAsync("法式碎花", "碎花连衣裙", CancellationToken.None);
-        await PaidAsync(100, () => styles.GenerateTargetStyleCoverAsync(style, "model-1", null, false));
         var garments = new CloudGarmentClient(Http, standIn.BaseUrl, token);
         var garment = Text(await garments.CreateAsync("碎花连衣裙", Guid.NewGuid().ToString(), "UPPER", CancellationToken.None), "garment_id");
         await PaidAsync(50, () => styles.StartMatchingAsync(new StyleMatchStartRequest(style.StyleId, 0.78, 0, 0, DryRun: false), CancellationToken.None));
@@ -148,7 +147,6 @@ public class BillingTests
         var board = Text((await garments.FindOperationAsync(garment, "board-1", CancellationToken.None))!.Value, "look_id");
         await PaidAsync(2 * 100, () => garments.VideoAsync(garment, board, 2, "video-1", CancellationToken.None));
         await PaidAsync(20, () => garments.StartStylingAnalysisAsync(garment, false));
-        await PaidAsync(50, () => garments.CreatePresentationAsync(garment, CloudGarmentClient.BoardOperationKey, "board-2", [source], [], "style-1", false, CancellationToken.None));
         var session = "";
         await PaidAsync(20, async () => session = Text(await garments.CreateDirectorSessionAsync(garment, "style-1", "plan-1", 1, [source], "FEMALE", null, null, CancellationToken.None), "operation_id"));
         await garments.GetDirectorSessionAsync(garment, session, CancellationToken.None);

@@ -5,22 +5,25 @@ namespace AIVideoStudio.Tests.Catalog;
 public sealed class BlankImportTests : CatalogTestSite
 {
     [Fact]
-    public async Task AFolderImportSessionGoesFromScanThroughAnalysisToImport()
+    public async Task AFolderImportSessionGoesFromScanThroughAnalysisToReview()
     {
         File("T1/T1_正面.png");
         File("T1/T1_背面.png");
         File("T2/T2_正面.png");
-        var session = BlankImportSession.Shared;
-        session.Clear();
-
-        var plan = await BlankImportWorkflow.SelectFolderAsync(Folder);
-        Assert.Equal(BlankImportPhase.Scanned, session.Phase);
-        Assert.Same(plan, session.Plan);
+        // The print center's import (ImportBlankBatchAsync and its review) scans, ticks what can be analysed and
+        // hands the plan to a session of its own.
+        var plan = SupplierImportPlan.ScanLight(Folder, null, CancellationToken.None);
+        foreach (var style in plan.Styles)
+        {
+            foreach (var image in style.Images) image.Selected = SupplierImportPolicy.IsAnalyzable(image);
+            style.Selected = style.Images.Any(image => image.Selected);
+        }
+        var session = new BlankImportSession(plan);
         plan.Styles.Single(s => s.StyleNo == "T2").Selected = false;
-        var selected = BlankImportWorkflow.SelectedStyles(plan).ToArray();
+        var selected = (session.Plan?.Styles ?? []).Where(style => style.Selected && style.Images.Any(image => image.Selected)).ToArray();
         session.SetSelection(selected);
         var updates = new List<BlankImportProgress>();
-        await session.StartAsync(BlankImportPhase.Analyzing, BlankImportPhase.Ready, async ct =>
+        await session.StartAsync(BlankImportPhase.Analyzing, BlankImportPhase.ReviewingPrint, async ct =>
         {
             for (var index = 0; index < selected.Length; index++)
                 await SupplierImportRunner.AnalyzeWithProgressAsync(Client, selected[index], p =>
@@ -31,16 +34,10 @@ public sealed class BlankImportTests : CatalogTestSite
                 }, () => { }, ct, index + 1, selected.Length, false);
         });
 
-        Assert.Equal((BlankImportPhase.Ready, "T1"), (session.Phase, Assert.Single(session.SelectedStyles).StyleNo));
+        Assert.Equal((BlankImportPhase.ReviewingPrint, "T1"), (session.Phase, Assert.Single(session.SelectedStyles).StyleNo));
         Assert.Equal(updates.Last(), session.Progress);
         var variant = Assert.Single(BlankImportWorkflow.ColorVariants(selected[0]));
         Assert.Equal(("T1_正面.png", "T1_背面.png"), (variant.Front.FileName, variant.Back?.FileName));
-
-        var message = await session.BeginImportAsync(["Amazon"], _ => Task.FromResult("批量导入完成"));
-        Assert.Equal(("批量导入完成", BlankImportPhase.Complete, BlankImportPhase.Importing), (message, session.Phase, session.LastRunPhase));
-        session.Clear();
-        Assert.Equal(BlankImportPhase.Idle, session.Phase);
-        Assert.Null(session.Plan);
     }
 
     [Fact]

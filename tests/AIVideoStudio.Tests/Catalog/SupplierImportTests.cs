@@ -83,28 +83,5 @@ public sealed class SupplierImportTests : CatalogTestSite
         Assert.Equal("CLOUD", SupplierImportPolicy.Destination(image));
         image.Selected = false;
         Assert.Equal("SKIP", SupplierImportPolicy.Destination(image));
-        Assert.NotNull(SupplierImportPlan.ReviewError(new SupplierImportImage { Path = "a.png", Kind = "PRODUCT_SOURCE", View = "UNKNOWN" }));
-    }
-
-    [Fact]
-    public void ABatchEditChangesOnlyEditableFilesAndItsUndoKeepsLaterHandEdits()
-    {
-        var open = new SupplierImportStyle { StyleNo = "A" };
-        var done = new SupplierImportStyle { StyleNo = "B", Completed = true };
-        var first = new SupplierImportImage { Path = "1.png", Kind = "OTHER" };
-        var second = new SupplierImportImage { Path = "2.png", Kind = "DETAIL", View = "BACK" };
-        var closed = new SupplierImportImage { Path = "3.png", Kind = "OTHER" };
-        open.Images.AddRange([first, second]);
-        done.Images.Add(closed);
-        SupplierImportBatchEntry[] entries = [new(open, first), new(open, second), new(done, closed)];
-
-        var changes = SupplierImportBatchEdit.Apply(entries, new SupplierImportBatchValues("DETAIL", "CLOUD", "BACK", null));
-
-        Assert.Equal([first, second], changes.Select(c => c.Entry.Image));
-        Assert.Equal(("DETAIL", "CLOUD", "OTHER"), (first.Kind, first.StorageDisposition, closed.Kind));
-        first.StorageDisposition = "LOCAL";
-        Assert.Equal(2, SupplierImportBatchEdit.Restore(changes));
-        Assert.Equal(("OTHER", "LOCAL", ""), (first.Kind, first.StorageDisposition, first.View));
-        Assert.Equal(("DETAIL", "AUTO"), (second.Kind, second.StorageDisposition));
     }
 }

@@ -83,7 +83,9 @@ public class DetailProductionTests
         Assert.Single(input.Documents);
 
         var analysis = Analysis(settings, work);
-        var preparation = await DetailProductionAutomaticWorkflow.PrepareAsync(analysis, input, work, CancellationToken.None, "yep-original-v1");
+        var scope = DetailProductionAnalysisService.GetAccountScope(settings);
+        var preparation = await DetailProductionWorkflow.PrepareAsync(folder, Path.Combine(work, "packages"), [input], null, settings, "yep-original-v1",
+            scope, scope, CancellationToken.None);
         DetailProductionFacts? identified = null;
         async Task<DetailProductionAutomaticWorkResult> IdentifyAsync() => (await new DetailProductionAutomaticBatchCoordinator().RunAsync(
             analysis, [Item(work, preparation, null, true)], () => "local", null, CancellationToken.None, analyzeOnly: true,

@@ -108,7 +108,7 @@ public sealed class CloudGarmentClientTests : IAsyncLifetime
         reviews[1].View = "BACK";
         await _client.SaveSourceReviewsAsync(garment, reviews, None);
 
-        var report = await _client.RecognizeAsync(garment, GarmentRecognitionLimits.MaxSources, [front, back], None);
+        var report = await _client.RecognizeAsync(garment, 26, [front, back], None);
         var color = Assert.Single(report.GetProperty("colors").EnumerateArray());
         Assert.Equal("米白", Text(color, "name"));
         Assert.Equal("PRODUCT_BACK", GarmentMaterialPresentation.DisplayType("PRODUCT_SOURCE", back, "", "", report));

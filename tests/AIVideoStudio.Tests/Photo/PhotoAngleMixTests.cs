@@ -1,20 +1,17 @@
 using AIVideoStudio.Core.Models;
-using static AIVideoStudio.Core.Models.PhotoAngleMix.Angle;
 
 namespace AIVideoStudio.Tests.Photo;
 
 public class PhotoAngleMixTests
 {
     [Fact]
-    public void TheDialogsSharesSplitAShotCount()
+    public void TheDialogsSharesAreScaledToAHundredAndStored()
     {
         // ShotMixDialog applies 30/30/30/0 ("合计 90%"): scaled to 100, the spare percent goes to the front.
         var mix = PhotoAngleMix.Normalize(30, 30, 30, 0);
         Assert.Equal("34/33/33/0", mix.Serialize());
         Assert.True(PhotoAngleMix.TryParse(mix.Serialize(), out var stored));
-
-        Assert.Equal([Front, ThreeQuarter, Profile, Front, ThreeQuarter], stored.Plan(5));
-        Assert.Equal(10, PhotoAngleMix.Normalize(0, 0, 100, 0).Plan(10).Count(angle => angle == Profile));
+        Assert.Equal("34/33/33/0", stored.Serialize());
     }
 
     [Fact]

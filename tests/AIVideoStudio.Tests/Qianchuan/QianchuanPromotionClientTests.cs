@@ -48,11 +48,6 @@ public sealed class QianchuanPromotionClientTests
             Assert.Equal(("s1", "店铺s1"), (collection.Products[0].Shop!.Id, collection.Products[0].Shop!.Name));
             Assert.Equal(233, (await client.GetAllProductsAsync(userId)).Products.Count);
 
-            var promoted = await client.ListPromotionAssetIdsAsync(userId, "a2");
-            var products = await client.ListProductsByAssetIdsAsync(userId, "a2", promoted.Take(2).ToList());
-            Assert.Equal(["商品 1", "商品 2"], products.Select(p => p.Name));
-            Assert.Equal("标题 2", await client.GetProductTitleAsync(userId, "a2", products[1].ProductId!));
-
             var refused = await Assert.ThrowsAsync<QianchuanApiException>(() => client.GetShopsAsync("999"));
             Assert.Contains("自己主账号", refused.Message);
         }

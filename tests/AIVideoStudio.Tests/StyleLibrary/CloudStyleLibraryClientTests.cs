@@ -38,7 +38,7 @@ public class CloudStyleLibraryClientTests
     }
 
     [Fact]
-    public async Task AStyleWithPhotosGetsItsHeroAndCoverAndGoesToTheTrashAndBack()
+    public async Task AStyleWithPhotosGetsItsCoverAndGoesToTheTrashAndBack()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
         var client = await ClientAsync(standIn, "owner@example.com");
@@ -46,11 +46,8 @@ public class CloudStyleLibraryClientTests
         style = await client.PatchAsync(style.StyleId, new StyleLibraryPhotoChanges { Revision = style.Revision, Name = "通勤" });
         Assert.Equal(2, style.Photos.Count);
 
-        var hero = style.Photos[1];
-        style = await client.SetHeroAsync(style.StyleId, hero.PhotoId, "full", default);
-        Assert.Equal(hero.PhotoId, style.HeroPhotoId);
-        Assert.Contains("full_body_hero", style.Photos[1].EffectiveReferenceRoles);
-        Assert.Equal(hero.Sha256, FileFingerprint.Sha256(await client.PhotoAsync(style.StyleId, hero, false, default)));
+        var photo = style.Photos[1];
+        Assert.Equal(photo.Sha256, FileFingerprint.Sha256(await client.PhotoAsync(style.StyleId, photo, false, default)));
 
         var cover = Image("cover");
         style = await client.UploadCoverAsync(style.StyleId, cover, default);
@@ -98,7 +95,7 @@ public class CloudStyleLibraryClientTests
         Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(await other.BoardPhotoAsync(shared, false, default)));
         await Assert.ThrowsAsync<StyleLibraryRequestException>(() => other.DeleteBoardAsync(board.BoardId, default));
 
-        await owner.RemoveBoardAsync(board.BoardId, default);
+        await owner.DeleteBoardAsync(board.BoardId, default);
         Assert.Empty(await owner.BoardsAsync(default));
         Assert.Empty(await other.PublicBoardsAsync(default));
     }

@@ -82,8 +82,7 @@ public sealed class VoiceNarrationTests : IDisposable
         await client.RenameVoiceAsync(saved.Id, "新名字", CancellationToken.None);
         Assert.Equal("新名字", Assert.Single(await client.ListVoicesAsync(CancellationToken.None)).Name);
         var preview = await client.VoicePreviewUriAsync(saved.Id, "preview-1", CancellationToken.None);
-        await client.DownloadVoicePreviewAsync(preview.ToString(), Path.Combine(_folder, "preview.mp3"), CancellationToken.None);
-        Assert.True(new FileInfo(Path.Combine(_folder, "preview.mp3")).Length > 0);
+        Assert.NotEmpty(await _http.GetByteArrayAsync(preview));
         await client.DeleteVoiceAsync(saved.Id, CancellationToken.None);
         Assert.Empty(await client.ListVoicesAsync(CancellationToken.None));
     }
