@@ -160,12 +160,30 @@ internal static class BillingEndpoints
         return null;
     }
 
-    /// <summary>Takes <paramref name="amount"/> from the request's account for a paid route: null when taken, else 401 without a session or the refusal.</summary>
-    internal static IResult? Charge(HttpRequest request, int amount)
+    /// <summary>
+    /// Takes <paramref name="amount"/> from the request's account for a paid route: null when taken, else 401 without a session or the refusal.
+    /// With <paramref name="jobId"/> the charge is kept on that job's completed usage (of <paramref name="taskKind"/>), which the job list shows.
+    /// </summary>
+    internal static IResult? Charge(HttpRequest request, int amount, string? jobId = null, string taskKind = "")
     {
         var state = request.HttpContext.RequestServices.GetRequiredService<StandInState>();
         var book = AccountBook.Of(state);
-        return book.Locked(() => book.Principal(request) is { } who ? Deduct(Ledger.Of(state), who, amount) : Fail(401, "请先登录。"));
+        var ledger = Ledger.Of(state);
+        return book.Locked(() => book.Principal(request) is not { } who ? Fail(401, "请先登录。")
+            : Deduct(ledger, who, amount) ?? (jobId is null ? null : Completed(ledger, who, jobId, taskKind, amount)));
+    }
+
+    /// <summary>Adds <paramref name="amount"/> to the job's completed usage, made at its first charge.</summary>
+    private static IResult? Completed(Ledger ledger, AccountBook.Who who, string jobId, string taskKind, int amount)
+    {
+        if (ledger.Usages.FirstOrDefault(u => u.Key == jobId && u.Who.Identity == who.Identity && u.Status == "completed") is not { } usage)
+        {
+            usage = new Usage(ledger.Usages.Count + 1, who, jobId, "generation", taskKind, taskKind, 0, amount)
+                { Status = "completed", CompletedAt = DateTimeOffset.UtcNow.ToUnixTimeSeconds() };
+            ledger.Usages.Add(usage);
+        }
+        usage.ChargedCent += amount;
+        return null;
     }
 
     /// <summary>Why <paramref name="amount"/> cannot be held: a subaccount's cap, or the main balance less what is already held.</summary>

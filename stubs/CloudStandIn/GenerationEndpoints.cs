@@ -1,6 +1,7 @@
 // Stand-in for the cloud's AI generation tasks (api/generation/tasks): each submitted task is taken
 // from the balance (an image 10 as billing quotes a call, 5 more for its finish pass; a video at the
-// video workflow quote's price for its seconds; 500 a LIVE clip; refused when short), kept in memory and finishes when it is first read. An image task gives
+// video workflow quote's price for its seconds; 500 a LIVE clip; refused when short; the job list shows each job's charges as
+// one completed usage), kept in memory and finishes when it is first read. An image task gives
 // a blank PNG (and its finished copy) and a video or LIVE task a short blank MP4 (made with ffmpeg),
 // both at the size the request's aspect ratio and resolution give; a request with an aspect ratio or
 // resolution the service doesn't take fails with the reason. A task read gives back the request and
@@ -45,7 +46,7 @@ internal static class GenerationEndpoints
                 "video" => VideoEndpoints.VideoCent(request.Seconds),
                 _ => BillingEndpoints.PerCallCent + (request.Finish ? 5 : 0),
             };
-            if (BillingEndpoints.Charge(http, price) is { } refused)
+            if (BillingEndpoints.Charge(http, price, request.JobId, request.Kind) is { } refused)
                 return refused;
             var task = new GenerationTask(Guid.NewGuid().ToString("N"), request, sent, [.. form.Files.Select(file => file.Name + ":" + file.FileName)]);
             Tasks[task.Id] = task;

@@ -1,5 +1,5 @@
 // Stand-in for the cloud's job management service: the jobs an identity ran are its billing
-// usages (running until settled or voided), newest first, 50 a page. The stand-in keeps no job
+// usages (running until settled or voided; a generation job's charges completed), newest first, 50 a page. The stand-in keeps no job
 // files, so jobs have no assets and an archive request has nothing to fetch.
 using static CloudStandIn.AccountEndpoints;
 

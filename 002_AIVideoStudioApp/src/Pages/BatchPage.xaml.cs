@@ -74,6 +74,9 @@ public sealed partial class BatchPage : Page
         SummaryColumn = new ColumnDefinition();
         WorkbenchGrid.ColumnDefinitions.Add(new ColumnDefinition());
         WorkbenchGrid.ColumnDefinitions.Add(SummaryColumn);
+        // Row 1 holds the summary below 980 px (OnWorkbenchSizeChanged); above it row 1 stays empty.
+        WorkbenchGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        WorkbenchGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
         MaterialsPanel = new StackPanel();
         SummaryPanel = new StackPanel();

@@ -321,7 +321,7 @@ namespace AIVideoStudio.App.Pages
                         var owner = _owner;
                         // 视频要重新确认方案/人脸；图片/LIVE 复用参考图。
                         // 拍摄任务另给张数（留着还能续查，按钮就不再写死“提交”了）
-                        if (recoverJob.Record.TaskKind == JobTaskKind.Video)
+                        if (recoverJob.Record.TaskKind is JobTaskKind.Video or JobTaskKind.Voice)
                         {
                             // 见 0.9.8：原先静默复制旧记录重建（注释自己写着
                             // deliberately 不问用户），改请求页面回填工作台，
@@ -341,11 +341,11 @@ namespace AIVideoStudio.App.Pages
                         // 1, and a value above LocalPageSize becomes LocalPageSize.
                         var currentCount = Math.Clamp(
                             recoverJob.Record.ImageGenerationCount, 1, LocalPageSize);
-                        var rerunCount = recoverJob.Record.TaskKind == JobTaskKind.ClientShoot
-                            ? await PromptRerunCountAsync(currentCount) : null;
-                        // A null count from the prompt, or an owner change, ends the handler
-                        // without rerunning.
-                        if (rerunCount is null || OwnerNow() != owner) return;
+                        var asksCount = recoverJob.Record.TaskKind is JobTaskKind.ClientShoot or JobTaskKind.Prompt;
+                        var rerunCount = asksCount ? await PromptRerunCountAsync(currentCount) : null;
+                        // A cancelled count prompt, or an owner change, ends the handler without
+                        // rerunning; image, LIVE and style-image jobs rerun with their own count.
+                        if (asksCount && rerunCount is null || OwnerNow() != owner) return;
                         ViewModel.RerunAsNew(recoverJob, rerunCount);
                     }));
 
@@ -528,6 +528,7 @@ namespace AIVideoStudio.App.Pages
                     : "双击查看大图\n" + Path.GetFileName(path));
                 // Images open on double tap, and Enter or Space does the same for keyboard users.
                 // A single click does nothing.
+#if false // second copy: OpenHistoryPreview and OpenHistoryPreviewOnKey (.9.xaml.cs) also open a live photo, and a lone picture (an input) by itself
                 RegisterResultDoubleTap(root, () => _ = ImageViewer.ShowAsync(
                     XamlRoot, gallery, previewIndex));
                 root.KeyDown += (_, args) =>
@@ -536,6 +537,9 @@ namespace AIVideoStudio.App.Pages
                         or Windows.System.VirtualKey.Space)
                         _ = ImageViewer.ShowAsync(XamlRoot, gallery, previewIndex);
                 };
+#endif
+                RegisterResultDoubleTap(root, () => OpenHistoryPreview(path, gallery, previewIndex));
+                root.KeyDown += (_, args) => OpenHistoryPreviewOnKey(args, path, gallery, previewIndex);
                 // A photo whose finish (后期) came back opens beside it in the before/after viewer.
                 if (output && PhotoFinishOf(path) is { } finish)
                     panel.Children.Add(Action("对比后期", () => _ = ComparePhotoFinishAsync(path, finish), true));
@@ -591,8 +595,10 @@ namespace AIVideoStudio.App.Pages
                 else if (EntryStillCurrent(image, entry))
                 {
                     var ct = EnsurePreviewLifetime(ref previewLifetime);
-                    var decoded = await ImagePreviewFactory.LoadAsync(path,
-                        ImagePreviewFactory.GridLimit, ct);
+                    ImagePreview decoded;
+                    try { decoded = await ImagePreviewFactory.LoadAsync(path, ImagePreviewFactory.GridLimit, ct); }
+                    catch (OperationCanceledException) { return; }
+                    catch (Exception ex) { Services.Logger.Write($"历史图片预览失败：{ex.Message}"); return; }
                     if (!decoded.Succeeded) return;
                     if (!EntryStillCurrent(image, entry)) return;
                         image.Source = decoded.Image;

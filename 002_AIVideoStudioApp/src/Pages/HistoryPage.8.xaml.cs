@@ -14,7 +14,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class HistoryPage
 {
-#if false // second copies: the page builds these steps inline in BuildTaskActions (.5.xaml.cs), RenderDetail (.2.cs), RenderInlinePanel and OnHistoryRowSizeChanged (.4.xaml.cs); its filter runs through OnFilterChanged/ScheduleFilter and RenderList (HistoryPage.cs)
+#if false // second copies: the page builds these steps inline in BuildTaskActions (.5.xaml.cs), RenderDetail (.2.cs), RenderInlinePanel and OnHistoryRowSizeChanged (.4.xaml.cs; the 8-column row no template builds); its filter runs through OnFilterChanged/ScheduleFilter, RenderList (HistoryPage.cs) and HistoryFilters.Matches
     private static bool IsStatusColumn(TextBlock child) => Grid.GetColumn(child) == 3;
 
     private static bool IsResultsScroller(ScrollViewer child) => child.Tag as string == "results";
@@ -73,7 +73,10 @@ public sealed partial class HistoryPage
         RenderList();
     }
 
-    private void ShowTaskContextMenu(StackPanel panel, RightTappedRoutedEventArgs args)
+#endif
+
+    /// <summary>A history row's right-tap menu: the actions of the entry the row shows (hooked per row in InitializeComponent).</summary>
+    private void ShowTaskContextMenu(FrameworkElement panel, RightTappedRoutedEventArgs args)
     {
         var menu = new MenuFlyout();
         // The menu items are built from panel.DataContext when the menu opens, so they reflect the
@@ -102,6 +105,7 @@ public sealed partial class HistoryPage
         menu.ShowAt(panel, args.GetPosition(panel));
     }
 
+#if false // second copies: the page builds these steps inline in BuildTaskActions (.5.xaml.cs), RenderDetail (.2.cs) and RenderInlinePanel (.4.xaml.cs)
     private bool IsUnsavedRemoteOutput(HistoryEntry entry, CloudJobAsset a)
         => HistoryEntry.IsOutput(a) && a.Status == "ready"
             && !HistoryResultFiles.MatchesLocal(entry.Local?.Record, a)

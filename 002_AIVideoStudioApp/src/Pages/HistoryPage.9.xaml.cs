@@ -17,7 +17,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class HistoryPage : Page
 {
-#if false // second copies: BuildTaskActions (.5.xaml.cs) builds these actions inline; LocalTile, AttachLocalPreview (.5.xaml.cs) and SaveAsset (.6.xaml.cs) open, preview and download the results
+#if false // second copies: BuildTaskActions (.5.xaml.cs) builds these actions inline
     private async void RerunAsNewFromHistory(JobItemViewModel job)
     {
         var owner = _owner;
@@ -92,6 +92,9 @@ public sealed partial class HistoryPage : Page
             ViewModel.Rerun(job);
     }
 
+#endif
+
+    /// <summary>Opens a result tile's picture: a live photo in its preview, else the gallery at that picture, a lone file by itself.</summary>
     private void OpenHistoryPreview(string path, List<string> gallery, int previewIndex)
     {
         if (TryOpenLivePhoto(path)) return;
@@ -114,6 +117,8 @@ public sealed partial class HistoryPage : Page
             OpenHistoryPreview(path, gallery, previewIndex);
         }
     }
+
+#if false // second copies: AttachLocalPreview (.5.xaml.cs) loads the tiles' previews; SaveAsset (.6.xaml.cs) downloads the results
 
     private void AttachHistoryPreview(Microsoft.UI.Xaml.Controls.Image image, HistoryEntry entry, string path, bool video, bool allowVideoExtraction, SemaphoreSlim? gate)
     {

@@ -43,7 +43,7 @@ public sealed partial class HistoryPage : Page
                 };
             }
             string search = SearchBox.Text?.Trim() ?? "";
-            var entries = map.Values.Where(j => HistoryFilters.Matches(new(j.KindText, j.Status, j.Created),
+            var entries = map.Values.Where(j => HistoryFilters.Matches(new(j.KindText, j.Status, j.Created, j.Title, j.Id),
                 search, KindFilter.SelectedIndex, StateFilter.SelectedIndex, DateFilter.SelectedIndex)).OrderByDescending(j => j.Created).ToList();
             RunDraftsButton.IsEnabled = entries.Any(j => !j.IsExternal && j.Local is { } local && ViewModel.CanQueueDraft(local));
             if (!CloudHistoryEnabled) SyncText.Text = $"本机任务 · {entries.Count} 条";

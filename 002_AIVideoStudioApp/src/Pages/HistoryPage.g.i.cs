@@ -138,11 +138,12 @@ namespace AIVideoStudio.App.Pages
             MoreButton.Click += OnLoadMore;
             // The rows use the runtime template (CreateHistoryEntryTemplate); the markup names none.
             HistoryList.ItemTemplate = CreateHistoryEntryTemplate();
-            // That template names no handlers: each new row's check box and thumbnail are hooked once.
+            // That template names no handlers: each new row's right-tap menu, check box and thumbnail are hooked once.
             HistoryList.ContainerContentChanging += (_, args) =>
             {
                 if (args.ItemContainer.ContentTemplateRoot is not global::Microsoft.UI.Xaml.Controls.Grid row || row.Tag is not null) return;
                 row.Tag = HistoryList;
+                row.RightTapped += (_, args) => ShowTaskContextMenu(row, args);
                 foreach (var node in PrintCenterPage.Descendants(row))
                 {
                     if (node is global::Microsoft.UI.Xaml.Controls.CheckBox box) box.Click += OnTaskCheckClick;

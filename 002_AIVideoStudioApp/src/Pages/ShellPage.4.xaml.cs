@@ -142,6 +142,8 @@ public sealed partial class ShellPage : Page
         await AdmRunAsync("正在新建…", async client =>
         {
             var created = await client.CreateSubaccountAsync(CloudBaseUrl, AdminAccountToken, name, email, password, quotaCent.Value);
+            AdmNewName.Text = AdmNewEmail.Text = AdmNewPassword.Password = string.Empty;
+            AdmNewQuota.Value = 0d;
             return AdminReadyText(created, "新建");
         });
     }

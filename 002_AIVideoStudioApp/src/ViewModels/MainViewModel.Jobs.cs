@@ -88,18 +88,21 @@ public sealed partial class MainViewModel
     public bool CanContinueHistory(JobItemViewModel job) => job.CanContinueShots && !Services.Runner.IsRunning(job.Id);
 
     /// <summary>
-    /// Queues the job for its missing photos: tasks the cloud already has are looked up, unsent
+    /// Runs the job for its missing photos: tasks the cloud already has are looked up, unsent
     /// shots are sent. With <paramref name="retry"/> the old tasks are given up and every missing
-    /// photo is sent again (charged again). False when the job can't continue, or when a
-    /// submission was never confirmed and only <paramref name="retry"/> may send it again.
+    /// photo is sent again (charged again). True once the photos are made; false when the job
+    /// can't continue, ends without them (a cloud task failed), or when a submission was never
+    /// confirmed and only <paramref name="retry"/> may send it again.
     /// </summary>
-    public Task<bool> GenerateMissingImagesAsync(JobItemViewModel job, bool retry = false)
+    public async Task<bool> GenerateMissingImagesAsync(JobItemViewModel job, bool retry = false)
     {
-        if (!CanContinueHistory(job)) return Task.FromResult(false);
+        if (!CanContinueHistory(job)) return false;
         if (retry) StartOver(job.Record);
-        else if (JobRetryFactory.HasUnconfirmedImageSubmission(job.Record)) return Task.FromResult(false);
+        else if (JobRetryFactory.HasUnconfirmedImageSubmission(job.Record)) return false;
+        var finished = UntilFinishedAsync(job.Id);
         Services.Runner.Enqueue(job.Record);
-        return Task.FromResult(true);
+        await finished;
+        return job.IsComplete;
     }
 
     /// <summary>A job of another history folder, kept in this machine's so it can be looked up here.</summary>

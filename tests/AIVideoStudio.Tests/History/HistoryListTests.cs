@@ -8,7 +8,7 @@ public class HistoryListTests
     public void TheFiltersKeepRowsByKindStateDateAndSearch()
     {
         var now = DateTimeOffset.Now;
-        HistoryFilters.Row photo = new("图片", "已完成", now.AddDays(-3)), board = new("搭配图", "生成中", now.AddDays(-10)),
+        HistoryFilters.Row photo = new("图片", "已完成", now.AddDays(-3), "白T恤", "job-7"), board = new("搭配图", "生成中", now.AddDays(-10)),
             video = new("视频", "失败", now.AddDays(-40)), live = new("实况", "已取消", now);
         HistoryFilters.Row[] rows = [photo, board, video, live];
         HistoryFilters.Row[] Kept(string search, int kind, int state, int date) =>
@@ -19,10 +19,12 @@ public class HistoryListTests
         Assert.Equal([video, live], Kept("", 2, 0, 0));
         Assert.Equal([board], Kept("", 0, 1, 0));
         Assert.Equal([photo], Kept("", 0, 2, 0));
-        Assert.Equal([video], Kept("", 0, 3, 0));
+        Assert.Equal([video, live], Kept("", 0, 3, 0));
         Assert.Equal([photo, board, live], Kept("", 0, 0, 1));
         Assert.Equal([photo, live], Kept("", 0, 0, 2));
         Assert.Equal([video], Kept("失败", 0, 0, 0));
+        Assert.Equal([photo], Kept("白t恤", 0, 0, 0));
+        Assert.Equal([photo], Kept("JOB-7", 0, 0, 0));
     }
 
     [Fact]

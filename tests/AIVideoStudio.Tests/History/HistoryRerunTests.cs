@@ -26,15 +26,49 @@ public sealed class HistoryRerunTests
             AspectRatioOverride = "1:1", ImageResolution = "1K", Status = JobStatus.Completed,
             ClientShoot = new ClientShootJobSpec { Shots = [new() { Prompt = "正面", TaskId = "t1" }, new() { Prompt = "侧面", TaskId = "t2" }] },
         };
+        var photo = new JobRecord
+        {
+            Id = Guid.NewGuid().ToString("N"), Title = "白衬衫", TaskKind = JobTaskKind.Image, ImageGenerationCount = 2,
+            AspectRatioOverride = "1:1", ImageResolution = "1K", Status = JobStatus.Completed,
+        };
         main.RegisterOrUpdateOotdJob(shoot);
+        main.RegisterOrUpdateOotdJob(photo);
 
-        main.RerunAsNew(main.Jobs.Single(), 3);
-
-        var rerun = main.Jobs.Single(item => item.Id != shoot.Id);
+        main.RerunAsNew(main.Jobs.Single(item => item.Id == shoot.Id), 3);
+        var rerun = main.Jobs.First();
+        // An image job asks no count: the history reruns it with its own.
+        main.RerunAsNew(main.Jobs.Single(item => item.Id == photo.Id), null);
+        var rerunPhoto = main.Jobs.First();
         var deadline = DateTime.UtcNow.AddSeconds(60);
-        while (rerun.Status < JobStatus.Completed && DateTime.UtcNow < deadline) await Task.Delay(50);
+        while ((rerun.Status < JobStatus.Completed || rerunPhoto.Status < JobStatus.Completed) && DateTime.UtcNow < deadline) await Task.Delay(50);
         Assert.True(rerun.IsComplete);
         Assert.Equal(3, rerun.ImageShotsDone);
         Assert.Equal(["正面", "侧面", "正面"], rerun.Record.ClientShoot!.Shots.Select(shot => shot.Prompt));
+        Assert.True(rerunPhoto.IsComplete);
+        Assert.Equal(2, rerunPhoto.ImageShotsDone);
+    }
+
+    [Fact]
+    public async Task AShotWhoseCloudTaskFailedIsMadeOnTheSecondChargedPass()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await MainViewModelTests.SignInAsync(standIn, "missing@example.com", 100);
+        var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+        var cloud = new CloudGenerationClient(Services.HttpClient, standIn.BaseUrl, Services.Settings.CloudAccountToken);
+        var job = new JobRecord
+        {
+            Id = Guid.NewGuid().ToString("N"), Title = "白T恤", TaskKind = JobTaskKind.Image, ImageGenerationCount = 1,
+            AspectRatioOverride = "1:1", ImageResolution = "1K", Status = JobStatus.Failed,
+        };
+        // The shot's task, sent at a shape the service doesn't take, fails when read.
+        job.ImageShotTaskIds[0] = await cloud.SubmitAsync(new(job.Id, 0, "image", job.Title, "0:0", "1K", 0, false, new Dictionary<string, string?>()), [], default);
+        main.RegisterOrUpdateOotdJob(job);
+        var item = main.Jobs.First();
+
+        Assert.False(await main.GenerateMissingImagesAsync(item));
+        Assert.Equal((JobStatus.Failed, 1), (item.Status, item.MissingShotCount));
+        while (Services.Runner.IsRunning(item.Id)) await Task.Delay(20);
+        Assert.True(await main.GenerateMissingImagesAsync(item, retry: true));
+        Assert.Equal(1, item.ImageShotsDone);
     }
 }

@@ -123,12 +123,14 @@ public class MainViewModelTests
         var held = await billing.AuthorizeAsync(new("aiimage-shot", "image-2.5-sunburst", 1, "job-1", BillingMode.Usage, "4K"), CancellationToken.None);
         await billing.SettleAsync(held.UsageId, 1, CancellationToken.None);
         var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+        var photo = PhotoJob();
+        main.EnqueueClientShoot(photo);
+        await UntilAsync(() => main.Jobs.First().Status >= JobStatus.Completed);
 
         await main.ResetAndLoadReconciliationAsync();
 
-        var job = Assert.Single(main.ReconciliationJobs);
-        Assert.Equal(("job-1", held.AmountCent), (job.JobId, job.BilledCent));
-        Assert.Equal($"共 1 个任务，本页已扣费 ¥{held.AmountCent / 100m:N2}", main.ReconciliationSummary);
+        Assert.Equal([(photo.Id, 10), ("job-1", held.AmountCent)], main.ReconciliationJobs.Select(job => (job.JobId, job.BilledCent)));
+        Assert.Equal($"共 2 个任务，本页已扣费 ¥{(held.AmountCent + 10) / 100m:N2}", main.ReconciliationSummary);
     }
 
     [Fact]
