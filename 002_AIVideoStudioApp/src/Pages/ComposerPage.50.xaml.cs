@@ -112,7 +112,16 @@ public sealed partial class ComposerPage : Page
                 }
                 // An empty custom list is passed as an empty string rather than a joined empty
                 // array.
-                ViewModel.ApplyVideoAccessoryRemoval(values, customValues.Length == 0 ? "" : string.Join("、", customValues));
+                try { ViewModel.ApplyVideoAccessoryRemoval(values, customValues.Length == 0 ? "" : string.Join("、", customValues)); }
+                catch (Exception ex)
+                {
+                    // On failure the dialog stays open with the error shown, so the user's edits are
+                    // not lost.
+                    args.Cancel = true;
+                    error.Text = "配置保存失败：" + ex.Message;
+                    error.Visibility = Visibility.Visible;
+                    return;
+                }
                 // Only a checkbox selection switches on _noInventedAccessories. Custom-only saves
                 // leave it unchanged.
                 if (values.Length > 0) _noInventedAccessories.IsChecked = true;
@@ -183,9 +192,10 @@ public sealed partial class ComposerPage : Page
         // Click or Closing handler that completes the task.
         var completed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         save.Click += (_, _) => completed.TrySetResult(true);
-        // Any close of the host dialog while editing counts as cancel. TrySetResult ignores this
-        // if Save already completed the task.
-        void OnEditCancel(ContentDialog sender, ContentDialogClosingEventArgs args) => completed.TrySetResult(false);
+        // Any close of the host dialog while editing counts as cancel, and is blocked so the host
+        // dialog stays open and shows its content again. TrySetResult ignores this if Save already
+        // completed the task.
+        void OnEditCancel(ContentDialog sender, ContentDialogClosingEventArgs args) { args.Cancel = true; completed.TrySetResult(false); }
         void RefreshCommandRow()
         {
             var empty = Array.Exists(boxes, box => string.IsNullOrWhiteSpace(box.Text));
@@ -201,6 +211,8 @@ public sealed partial class ComposerPage : Page
                 : number.Success ? "保存时会再确认 4 秒镜头和取景/出镜是否都能画完。"
                 : hitTimes.Count > 0 ? "保存时会确认镜头时长和这些时间点是否一致。"
                 : "保存时会再确认镜头时长、时间点和脚本是否一致。";
+            // Save is enabled only when every box has non-blank text.
+            save.IsEnabled = !empty;
             save.Content = empty ? "当外框刷新后，方案内容才可保存" : "保存方案";
             // The caption is set only once the button is in the visual tree. The first refresh,
             // before the dialog content is swapped in, skips it.

@@ -354,12 +354,12 @@ public partial class ComposerViewModel
     /// <summary>The dialog's choice: <paramref name="custom"/> is the user's own items, separated by commas or lines.</summary>
     public void ApplyVideoAccessoryRemoval(IEnumerable<VideoAccessory> accessories, string custom)
     {
-        RestoreVideoAccessoryRemoval(accessories, VideoAccessoryRemoval.ParseCustom(custom));
-        // Saved, so the next time the composer opens it starts from this choice.
+        // Saved, so the next time the composer opens it starts from this choice; the composer takes it only once saved.
         var settings = Services.CloneCurrentSettings();
-        settings.RemovedVideoAccessories = [.. _removedAccessories];
-        settings.RemovedVideoAccessoriesCustom = [.. _removedAccessoriesCustom];
+        settings.RemovedVideoAccessories = [.. accessories];
+        settings.RemovedVideoAccessoriesCustom = [.. VideoAccessoryRemoval.ParseCustom(custom)];
         Services.SaveSettings(settings);
+        RestoreVideoAccessoryRemoval(settings.RemovedVideoAccessories, settings.RemovedVideoAccessoriesCustom);
     }
 
     /// <summary>Sets the removal; nulls go back to what the settings keep.</summary>
@@ -389,6 +389,7 @@ public partial class ComposerViewModel
         job.RemovedVideoAccessories = CaptureVideoAccessoryRemoval().ToList();
         job.RemovedVideoAccessoriesCustom = CaptureVideoAccessoryRemovalCustom().ToList();
         job.ReplacementScope = ReplacementScope;
+        job.ReplacementScopeOther = ReplacementScopeOther;
         job.SceneEdit = SelectedSceneEdit?.Snapshot();
         if (_appliedWorkflow is { } workflow && (workflow.TryGetProperty("workflowId", out var id)
                 || workflow.TryGetProperty(nameof(WorkflowTemplateSnapshot.TemplateId), out id))) job.TemplateId = id.ToString();

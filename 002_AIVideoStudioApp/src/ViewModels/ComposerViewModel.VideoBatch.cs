@@ -258,6 +258,8 @@ public partial class ComposerViewModel
             record.VideoPath = prepared.Path;
             record.ReferenceSeconds = prepared.DurationSeconds;
             record.SendReferenceVideo = true;
+            // The template had no video, so it carried the self-directed length; this video is made at its reference's.
+            record.VideoExecutionSeconds = null;
         }
         else record.VideoExecutionSeconds = SelfDirectedSeconds;
         cancellationToken.ThrowIfCancellationRequested();

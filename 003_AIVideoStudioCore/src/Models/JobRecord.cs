@@ -114,6 +114,8 @@ public sealed partial class JobRecord
     /// <summary>One of <see cref="VideoPresentationMode"/>; null for a video shown on its own.</summary>
     public string? VideoPresentation { get; set; }
     public VideoReplacementScope ReplacementScope { get; set; }
+    /// <summary>What the user wrote under the scope's "other" (e.g. 兔耳发箍).</summary>
+    public string ReplacementScopeOther { get; set; } = "";
     /// <summary>A video made from its images alone, without a reference video.</summary>
     public bool IsSelfDirectedVideo { get; set; }
 

@@ -254,6 +254,7 @@ public sealed class JobRunner : IDisposable
             ["sceneEdit"] = job.SceneEdit is { } edit ? VideoSceneEdit.Injection(edit) : null,
             ["removedAccessories"] = string.Join("、", job.RemovedVideoAccessories.Select(VideoAccessoryRemoval.DisplayName).Concat(job.RemovedVideoAccessoriesCustom)),
             ["speechAsset"] = job.SpeechAssetToken,
+            ["replacementScope"] = job.ReplacementScope.ToString(), ["replacementScopeOther"] = job.ReplacementScopeOther,
         }
         : new()
         {

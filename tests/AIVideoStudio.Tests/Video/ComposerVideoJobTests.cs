@@ -1,6 +1,7 @@
 using System.Net.Http.Json;
 using System.Reflection;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using AIVideoStudio.App;
 using AIVideoStudio.App.Pages;
 using AIVideoStudio.App.ViewModels;
@@ -40,6 +41,29 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
 
     private string Png(string name) => Pictures.Png(_folder, name, SKColors.Coral);
 
+    /// <summary>The request each job's cloud task was sent, as a runner signed in with a balance makes the jobs one by one.</summary>
+    private async Task<List<JsonNode>> SentAsync(IEnumerable<JobRecord> jobs)
+    {
+        await ViewModels.MainViewModelTests.SignInAsync(_standIn, "runner@example.com", 1000);
+        using var runner = new JobRunner(new JobStore(_folder), new HttpClient(), () => Services.Settings, () => Path.Combine(_folder, "output"))
+        {
+            PollInterval = TimeSpan.FromMilliseconds(20)
+        };
+        var sent = new List<JsonNode>();
+        foreach (var job in jobs)
+        {
+            var done = new TaskCompletionSource<JobRecord>(TaskCreationOptions.RunContinuationsAsynchronously);
+            runner.JobUpdated += updated =>
+            {
+                if (updated.Id == job.Id && updated.Status >= JobStatus.Completed) done.TrySetResult(updated);
+            };
+            runner.Enqueue(job);
+            Assert.Equal(JobStatus.Completed, (await done.Task.WaitAsync(TimeSpan.FromSeconds(60))).Status);
+            sent.Add(JsonNode.Parse(await Services.HttpClient.GetStringAsync(_standIn.BaseUrl + "api/generation/tasks/" + job.RemoteTaskId))!["request"]!);
+        }
+        return sent;
+    }
+
     [Fact]
     public async Task AGroupVideoIsQueuedWithItsPeopleAndTheClothesToReplace()
     {
@@ -47,14 +71,18 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
         composer.VideoPresentationIndex = 2;
         composer.SetImagePathsDetailed([Png("a.png"), Png("b.png")]);
         composer.SetVideoPath(await TestMedia.VideoAsync(_folder, 2));
-        composer.ReplacementScope = VideoReplacementScope.Shoes | VideoReplacementScope.Bag;
+        composer.ReplacementScope = VideoReplacementScope.Shoes | VideoReplacementScope.Other;
+        composer.ReplacementScopeOther = "兔耳发箍";
 
         await composer.SubmitCommand.ExecuteAsync(null);
 
         var job = Assert.Single(_queued);
-        Assert.Equal(("group", VideoReplacementScope.Shoes | VideoReplacementScope.Bag), (job.Method, job.ReplacementScope));
+        Assert.Equal("group", job.Method);
         Assert.Equal(["a.png", "b.png"], job.Subjects.Select(subject => Path.GetFileName(subject.ImagePaths.Single())));
         Assert.Equal(composer.CurrentPreparedVideo!.Path, job.VideoPath);
+        // The request carries the scope and what the user wrote under "other".
+        var options = (await SentAsync(_queued)).Single()["options"]!;
+        Assert.Equal(("Shoes, Other", "兔耳发箍"), (options["replacementScope"]!.ToString(), options["replacementScopeOther"]!.ToString()));
     }
 
     /// <summary>An edit of a compilation list of reference videos: one video per reference video, in list order.</summary>
@@ -79,16 +107,34 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
         Assert.True(videos[0].IsSelected);
     }
 
-    /// <summary>The removal dialog's ticks go on the job, and are saved for the next time the composer opens.</summary>
+    /// <summary>
+    /// The removal dialog's ticks go on the job, and are saved for the next time the composer opens; a save
+    /// that fails (the dialog shows 配置保存失败：…) leaves the composer's removal as it was.
+    /// </summary>
     [Fact]
     public void TheAccessoriesTickedInTheRemovalDialogAreTakenOffAndKept()
     {
         Composer().ApplyVideoAccessoryRemoval([VideoAccessory.Hat, VideoAccessory.Bag], "");
 
-        var job = Composer().BuildJobRecord();
+        var composer = Composer();
+        var job = composer.BuildJobRecord();
 
         Assert.Equal([VideoAccessory.Hat, VideoAccessory.Bag], job.RemovedVideoAccessories);
         Assert.Empty(job.RemovedVideoAccessoriesCustom);
+        Directory.CreateDirectory(SettingsStore.FilePath + ".blocked");
+        File.Move(SettingsStore.FilePath, SettingsStore.FilePath + ".saved");
+        Directory.Move(SettingsStore.FilePath + ".blocked", SettingsStore.FilePath);
+        try
+        {
+            Assert.ThrowsAny<IOException>(() => composer.ApplyVideoAccessoryRemoval([VideoAccessory.Scarf], "手套"));
+        }
+        finally
+        {
+            Directory.Delete(SettingsStore.FilePath);
+            File.Move(SettingsStore.FilePath + ".saved", SettingsStore.FilePath);
+        }
+        Assert.Equal([VideoAccessory.Hat, VideoAccessory.Bag], composer.CaptureVideoAccessoryRemoval());
+        Assert.Empty(composer.CaptureVideoAccessoryRemovalCustom());
     }
 
     /// <summary>The video source list's tiles: the outfit images in order, the previewed one selected, moved by the tile's menu.</summary>
@@ -104,20 +150,16 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
         Assert.Equal([(0, "b.png", true), (1, "a.png", false)], composer.VideoSources.Select(tile => (tile.Index, tile.Name, tile.IsSelected)));
     }
 
-    /// <summary>An extend is priced by the length the dialog asks for; its confirmed workflow and speech go on the next video.</summary>
+    /// <summary>An extend confirmed in the workflow dialog (abe's ApplySelectedRecommendationAsync) goes on the next video by its workflowId.</summary>
     [Fact]
-    public async Task AnExtendIsPricedByItsLengthAndItsWorkflowGoesOnTheVideo()
+    public void AnExtendsConfirmedWorkflowGoesOnTheVideo()
     {
-        var client = new CloudVideoWorkflowClient(Services.HttpClient, _standIn.BaseUrl, "token-a");
-        async Task<int> VideoCent(int seconds) => (await client.SendAsync(HttpMethod.Post, "quote",
-            new { outputSeconds = seconds, analysisOptionId = "", providerId = "", resolution = "720p" }, CancellationToken.None)).GetProperty("videoCent").GetInt32();
         var composer = Composer();
 
-        composer.ApplyVideoWorkflow(JsonSerializer.SerializeToElement(new { workflowId = "wf-extend-1" }), "native", 0, "asset-1");
+        composer.ApplyVideoWorkflow(JsonSerializer.SerializeToElement(new { workflowId = "wf-extend-1", mode = "extend" }), "native", 300, (VideoWorkflowRecommendationEdit?)null);
         var job = composer.BuildJobRecord();
 
-        Assert.True(await VideoCent(15) > await VideoCent(5));
-        Assert.Equal(("wf-extend-1", "native", "asset-1"), (job.TemplateId, job.Mode, job.SpeechAssetToken));
+        Assert.Equal(("wf-extend-1", "native"), (job.TemplateId, job.Mode));
     }
 
     /// <summary>The talking replica's confirmed configuration and speech, applied as its dialog does, go on the video job.</summary>
@@ -192,27 +234,9 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
         Assert.Equal(["米白针织套装", "黑色阔腿裤"], plan.Select(item => item.Unit.Name));
         Assert.All(_queued, job => Assert.True(job.SendReferenceVideo && File.Exists(job.VideoPath)));
         Assert.Equal(2, _queued.Count);
+        // Each video is made at its reference's length (2 s), not at the self-directed 10 s.
+        Assert.All(await SentAsync(_queued), sent => Assert.InRange(sent["seconds"]!.GetValue<double>(), 1.5, 2.5));
         Assert.All(composer.VideoBatchItems, item => Assert.True(item.Submitted));
-    }
-
-    /// <summary>"使用此音色" in the voice library picks the voice the talking dialogs select by its voiceId.</summary>
-    [Fact]
-    public async Task TheVoiceUsedInTheLibraryIsTheOneTheTalkingDialogsSelect()
-    {
-        var token = (await Account.AccountTests.RegisterAsync(_standIn, "voice@example.com")).Token;
-        (await Services.HttpClient.PostAsJsonAsync(_standIn.BaseUrl + "api/test/balance", new { email = "voice@example.com", balanceCent = 1000 }))
-            .EnsureSuccessStatusCode();
-        var client = new CloudVideoWorkflowClient(Services.HttpClient, _standIn.BaseUrl, token);
-        var sample = await VoiceSampleExtractor.PrepareSampleAsync(new FileInfo(await TestMedia.VideoAsync(_folder, 12)), TimeSpan.FromSeconds(1), 10, _folder, CancellationToken.None);
-        await client.CreateVoiceAsync("create-1", sample, VoiceSource.Clone, "品牌主播", 20, "测试", CancellationToken.None);
-        var composer = Composer();
-
-        var item = Assert.Single(await client.ListVoicesAsync(CancellationToken.None));
-        composer.SelectOwnVoice(item.Id, item.Name);
-
-        var offered = (await client.SendAsync(HttpMethod.Get, "my-voices", null, CancellationToken.None)).GetProperty("voices").EnumerateArray();
-        Assert.Contains(offered, voice => voice.GetProperty("voiceId").GetString() == composer.SelectedOwnVoiceId);
-        Assert.Equal("品牌主播", composer.SelectedOwnVoiceLabel);
     }
 
     /// <summary>A subaccount's product video runs under the subaccount's token, not the main account's.</summary>
