@@ -282,15 +282,15 @@ public sealed partial class ComposerPage
             }
         };
 
-        // While a job runs, this replaces the status line with elapsed time as mm:ss, for example
-        // 125 s → "02:05". Progress messages show until the next tick.
+        // While a job runs, the status line shows its step with the elapsed time as mm:ss, for example
+        // 125 s → "02:05", and that it goes on in the background once the window closes.
         elapsedTimer.Tick += (_, _) =>
         {
             var job = _whiteModelJob;
             if (job is { Running: true } active)
             {
                 var elapsed = (int)(DateTimeOffset.UtcNow - active.StartedAt).TotalSeconds;
-                status.Text = $"{elapsed / 60:00}:{elapsed % 60:00}";
+                status.Text = $"{active.Status}（已用 {elapsed / 60:00}:{elapsed % 60:00}，可关闭窗口后台继续）";
             }
         };
 

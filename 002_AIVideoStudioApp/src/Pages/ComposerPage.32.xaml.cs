@@ -83,11 +83,16 @@ public sealed partial class ComposerPage : Page
                 {
                     // The handler opens selectedBackgroundPreviewPath, which holds the preview of
                     // the first selected background, whichever environment image is double-tapped.
-                    image.DoubleTapped += (_, _) =>
+                    image.DoubleTapped += async (_, _) =>
                     {
+                        if (ct.IsCancellationRequested) return;
+                        // Double-clicking an unselected row selects it first, so the preview path
+                        // below belongs to this background. An already selected row is not toggled off.
+                        if (!selectedBackgrounds.Any(item => string.Equals(item.BackgroundId, background.BackgroundId, StringComparison.Ordinal)))
+                            await ToggleBackgroundAsync(key, styleName, background, ct);
                         // The path is null until ToggleBackgroundAsync finishes loading it, so a
                         // double-tap before then does nothing.
-                        if (ct.IsCancellationRequested || string.IsNullOrWhiteSpace(selectedBackgroundPreviewPath)) return;
+                        if (string.IsNullOrWhiteSpace(selectedBackgroundPreviewPath)) return;
                         _ = kgz(selectedBackgroundPreviewPath);
                     };
                 }
@@ -301,7 +306,15 @@ public sealed partial class ComposerPage : Page
                 await gate.WaitAsync(kgl.lifetime.Token);
                 try
                 {
-                    var cover = await LoadChoiceCoverAsync(item.choice);
+                    string cover;
+                    // There are two attempts in total, with a 250 ms pause after the first failure
+                    // only; the failure is logged only after both attempts fail.
+                    try { cover = await LoadChoiceCoverAsync(item.choice); }
+                    catch (Exception) when (!kgl.lifetime.Token.IsCancellationRequested)
+                    {
+                        await Task.Delay(250, kgl.lifetime.Token);
+                        cover = await LoadChoiceCoverAsync(item.choice);
+                    }
                     // Once cancelled, the page does not set any image, and the error filter also
                     // keeps load failures from being logged.
                     if (!kgl.lifetime.Token.IsCancellationRequested && !string.IsNullOrWhiteSpace(cover))

@@ -67,14 +67,14 @@ namespace AIVideoStudio.App.Pages
                                 else
                                 {
                                     auto.IsChecked = false;
-                                    // The full set clears every specific box, including Other.
-                                    // Picking any specific box clears the full set, so the two are
-                                    // never checked together.
+                                    // The full set clears every specific box but Other. Picking any
+                                    // specific box but Other clears the full set, so the two are never
+                                    // checked together; the full set may go with Other, as the dialog says.
                                     if (box == full)
                                     {
-                                        foreach (var specific in specificBoxes) specific.IsChecked = false;
+                                        foreach (var specific in specificBoxes.Where(specific => specific != other)) specific.IsChecked = false;
                                     }
-                                    else
+                                    else if (box != other)
                                     {
                                         full.IsChecked = false;
                                     }

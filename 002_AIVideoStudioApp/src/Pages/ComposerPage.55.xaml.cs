@@ -254,11 +254,19 @@ public sealed partial class ComposerPage
                     ApplyVoiceLibraryAvailability();
                 }
             }
-            ((Selector)list).SelectionChanged += delegate { ApplyVoiceLibraryAvailability(); };
-            ((ButtonBase)refresh).Click += delegate { _ = refreshList(); };
+            // The name box starts from the selected voice's name, so a rename edits it.
+            ((Selector)list).SelectionChanged += delegate { if (list.SelectedItem is VoiceLibraryItem item) name.Text = item.Name; ApplyVoiceLibraryAvailability(); };
+            // The list is the account's the dialog opened under; once the account changed, no action is taken on it.
+            bool AccountSwitched()
+            {
+                if (owner == Settings.CloudSubaccountToken + "|" + Settings.CloudAccountToken) return false;
+                status.Text = "账号已切换，请重新打开我的音色。";
+                return true;
+            }
+            ((ButtonBase)refresh).Click += delegate { if (!AccountSwitched()) _ = refreshList(); };
             ((ButtonBase)use).Click += delegate
             {
-                if (list.SelectedItem is VoiceLibraryItem item)
+                if (list.SelectedItem is VoiceLibraryItem item && !AccountSwitched())
                 {
                     Settings.SelectedLongformVoiceId = item.Id;
                     ViewModel.SelectOwnVoice(item.Id, item.Name);
@@ -267,7 +275,7 @@ public sealed partial class ComposerPage
             };
             ((ButtonBase)rename).Click += async delegate
             {
-                if (list.SelectedItem is not VoiceLibraryItem item || busy) return;
+                if (list.SelectedItem is not VoiceLibraryItem item || busy || AccountSwitched()) return;
                 string text = (name.Text ?? "").Trim();
                 if (text.Length == 0 || text.Length > 40) { state.Text = "请输入1–40个字符的音色名称。"; return; }
                 busy = true;
@@ -280,7 +288,7 @@ public sealed partial class ComposerPage
             };
             ((ButtonBase)delete).Click += async delegate
             {
-                if (list.SelectedItem is not VoiceLibraryItem item || busy) return;
+                if (list.SelectedItem is not VoiceLibraryItem item || busy || AccountSwitched()) return;
                 MessageBoxResult decision = MessageBox.Show("删除后将不能再用于视频配音和批量长视频。已保存的历史视频不会因此删除。是否继续？", "删除音色", MessageBoxButton.OKCancel, MessageBoxImage.Warning);
                 if (decision != MessageBoxResult.OK) return;
                 busy = true;
@@ -303,7 +311,7 @@ public sealed partial class ComposerPage
             };
             ((ButtonBase)preview).Click += async delegate
             {
-                if (list.SelectedItem is not VoiceLibraryItem item || busy) return;
+                if (list.SelectedItem is not VoiceLibraryItem item || busy || AccountSwitched()) return;
                 busy = true;
                 state.Text = "正在播放…";
                 try { await player.PlayItemAsync(PlaybackSource.CreateFromUri(await client.VoicePreviewUriAsync(item.Id, previewKey, lifetime.Token)), TimeSpan.Zero); state.Text = "试听中。"; }
@@ -322,6 +330,9 @@ public sealed partial class ComposerPage
                 sample = null;
                 previewCent = null;
                 fileLabel.Text = selected.Name;
+                // The suggested name is the file name without extension, cut to at most 40 characters.
+                var stem = Path.GetFileNameWithoutExtension(selected.Name);
+                name.Text = stem[..Math.Min(40, stem.Length)];
                 status.Text = configured ? "资料已选择。请先确认起点和长度，保存前先在本地提取试听。" : "资料已选择。请先在「买家秀」完成 AI 自动筛选；下载文件前会自动检查文件安全。";
                 ApplyVoiceLibraryAvailability();
                 await ConfirmAndPreparePreviewAsync();
