@@ -3,7 +3,8 @@
 // analysis and extraction jobs, batches, and the payment of charged requests. Images are kept by
 // SHA-256, and a thumbnail is the image itself. Jobs finish when polled (a read of their style or of
 // the job moves them one step), with results built from the request. Charged requests need a paid
-// order, and orders stay unpaid until a test pays one by POSTing to its payment page.
+// order, and orders stay unpaid until a test pays one by POSTing to its payment page, which takes the
+// order's amount from the balance and is refused when it is short.
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
@@ -31,6 +32,7 @@ internal static class StyleEndpoints
     {
         var state = new State();
         var book = AccountBook.Of(app);
+        var ledger = BillingEndpoints.Ledger.Of(app);
         var api = app.MapGroup("/api/style-library");
 
         IResult Run(HttpRequest request, Func<Caller, IResult> handle)
@@ -293,6 +295,14 @@ internal static class StyleEndpoints
             Array(style, "photos").Remove(photo);
             foreach (var slot in new[] { "heroPhotoId", "halfBodyHeroPhotoId" })
                 if (Str(style, slot) == photoId) style[slot] = null;
+            Changed(style);
+            return StyleResult(style);
+        }));
+        api.MapPut("/styles/{id}/hero", (HttpRequest request, string id, JsonObject body) => WithStyle(request, id, (_, style) =>
+        {
+            var photoId = Str(body, "photoId") ?? "";
+            if (photoId.Length > 0 && Photo(style, photoId) is null) return Error(404, "照片不存在。");
+            style[Str(body, "slot") == "half" ? "halfBodyHeroPhotoId" : "heroPhotoId"] = photoId.Length == 0 ? null : photoId;
             Changed(style);
             return StyleResult(style);
         }));
@@ -747,6 +757,10 @@ internal static class StyleEndpoints
             lock (state)
             {
                 if (!state.Payments.TryGetValue(id, out var order)) return Error(404, "订单不存在。");
+                if (order["paid"]!.GetValue<bool>()) return Results.NoContent();
+                // Paying takes the order's amount from its owner's balance, refused when it is short.
+                if (book.Locked(() => BillingEndpoints.Deduct(ledger, new AccountBook.Who(book.Accounts.First(a => a.Id.ToString() == Str(order, "_owner")), null),
+                    order["amountCent"]!.GetValue<int>())) is { } refused) return refused;
                 order["paid"] = true;
                 return Results.NoContent();
             }

@@ -294,6 +294,9 @@ public sealed partial class StyleLibraryPage
                 ? "全身 Hero · 当前这张用于风格参考、头身比和全身"
                 : "全身 Hero · 未指定时使用系统分析选出的代表图", 12));
             original.Children.Add(Button(isHero ? "取消全身 Hero" : "设为全身 Hero", (Action)(async () =>
+                await SetHeroPhoto(style, isHero ? "" : reference.PhotoId, "full"))));
+#if false // second copy of the full-body Hero: the button calls SetHeroPhoto (StyleLibraryPage.5.xaml.cs), which sets and clears it
+            original.Children.Add(Button(isHero ? "取消全身 Hero" : "设为全身 Hero", (Action)(async () =>
             {
                 var index = _selected.Photos.ToList().FindIndex(p => p.PhotoId == reference.PhotoId); if (index < 0) return;
                 MatchProductPropagationJournal.Mark(EffectiveUserId, _selected.StyleId);
@@ -308,6 +311,7 @@ public sealed partial class StyleLibraryPage
                 ErrorBanner.Success(updated.Outcome == AnalysisRunConflictOutcome.Updated ? "全身 Hero 已设定" : "已返回新结果",
                     updated.Result?.ProductMatchWarning ?? "整组只有一张主参考图；其他图仅补充材质和色彩。");
             })));
+#endif
             var isHalfHero = string.Equals(style.HalfBodyHeroPhotoId, reference.PhotoId, StringComparison.Ordinal);
             original.Children.Add(Text(isHalfHero
                 ? "半身 Hero · 当前这张只决定半身裁切、头占比和头顶留白，不替换风格参考"

@@ -206,8 +206,8 @@ public sealed partial class StyleLibraryPage : Page
                         NativeFile.Copy(path, tempSource);
                         var sourceInfo = NativeFile.InspectFile(tempSource, 20L * 1024 * 1024);
                         var sourceReadableHashBeforeDecode = NativeFile.Hash(tempSource);
-                        if (string.Equals(Path.GetExtension(path), ".png", StringComparison.OrdinalIgnoreCase))
-                            StylePhotoOrigin.SanitizePng(tempSource, tempOrigin);
+                        // Every accepted file (.jpg/.jpeg too) gets its decoded copy as the origin.
+                        StylePhotoOrigin.SanitizePng(tempSource, tempOrigin);
                         var inputPhoto = new BitmapImage(new Uri(tempOrigin));
                         var preparationPreview = await NativeFile.ReadAllBytesAsync(tempOrigin, _lifetime.Token);
                         var sourceReadableHashAfterDecode = NativeFile.Hash(tempSource);
@@ -381,14 +381,17 @@ public sealed partial class StyleLibraryPage : Page
             };
             dialog.PrimaryButtonClick += async (_, args) =>
             {
-                // Ignored while the Closing handler is saving. This path patches only the name,
+                // Ignored while the Closing handler is saving. Chosen photos are saved with the name
+                // (a photo the service already held is only in chosen); else the name is patched
                 // at the revision this dialog's own uploads and removals left the style in.
                 if (current is null || saving) return;
                 args.Cancel = true;
                 saving = true;
                 try
                 {
-                    var style = await client.PatchAsync(current.StyleId, new StyleLibraryPhotoChanges
+                    var style = chosen.Count > 0
+                        ? await client.SaveStyleUploadsAsync(current.StyleId, chosen.Select(p => p.Path).ToArray(), name.Text.Trim(), removed, _lifetime.Token)
+                        : await client.PatchAsync(current.StyleId, new StyleLibraryPhotoChanges
                     {
                         Revision = _styles.Find(s => s.StyleId == current.StyleId)?.Revision ?? current.Revision,
                         Name = name.Text.Trim(),
@@ -441,6 +444,7 @@ public sealed partial class StyleLibraryPage : Page
             };
             var dialog = Dialog("编辑风格描述", box, "保存描述");
             if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
+            if (string.IsNullOrWhiteSpace(box.Text)) { Status.Text = "基础描述不能为空。"; return; }
             // The session is checked again after the modal wait and after the network call,
             // because either can outlast a session change.
             CheckSession();
@@ -448,6 +452,7 @@ public sealed partial class StyleLibraryPage : Page
             CheckSession();
             UpdateStyle(updated);
             await ShowDetail();
+            Status.Text = "基础描述已保存，默认风格参考会使用新版本。";
         }
         catch (OperationCanceledException) { }
         catch (Exception ex) { Status.Text = ex.Message; }

@@ -374,7 +374,6 @@ public sealed partial class StyleLibraryPage : Page
         if (_selected?.StyleId == style.StyleId) _selected = style;
     }
 
-#if false // second copy of the Hero slots: the detail's 设为全身 Hero / 设为半身 Hero save them with the style update (StyleLibraryPage.2.cs)
     private async Task SetHeroPhoto(StyleLibraryStyle style, string photoId, string slot)
     {
         var client = _client;
@@ -396,7 +395,6 @@ public sealed partial class StyleLibraryPage : Page
         catch (OperationCanceledException) { }
         catch (Exception ex) { Status.Text = "保存 Hero 图失败：" + ex.Message; }
     }
-#endif
 
     private async Task Recover(string style, string job)
     {

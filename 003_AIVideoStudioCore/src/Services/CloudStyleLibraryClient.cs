@@ -165,6 +165,10 @@ public partial class CloudStyleLibraryClient(HttpClient http, string baseUrl, st
     public Task<StyleLibraryStyle> RemovePhotoAsync(string styleId, string photoId, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryStyle>(HttpMethod.Delete, $"styles/{Id(styleId)}/photos/{Id(photoId)}", null, cancellationToken);
 
+    /// <summary>Makes the photo the style's full-body ("full") or half-body ("half") hero; an empty id clears the slot.</summary>
+    public Task<StyleLibraryStyle> SetHeroAsync(string styleId, string photoId, string slot, CancellationToken cancellationToken) =>
+        SendAsync<StyleLibraryStyle>(HttpMethod.Put, $"styles/{Id(styleId)}/hero", new { photoId, slot }, cancellationToken);
+
     /// <summary>Sets the framings the photo may stand for, given as "full", "half" or "full,half".</summary>
     public Task<StyleLibraryStyle> UpdatePhotoAsync(string styleId, string photoId, string scopes, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryStyle>(HttpMethod.Put, $"styles/{Id(styleId)}/photos/{Id(photoId)}/scopes",

@@ -14,7 +14,7 @@ public class BoardPickerExtractionTests
         var folder = Path.Combine(AppPaths.TempDir, "board-picker-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         var client = new CloudStyleLibraryClient(new HttpClient(), standIn.BaseUrl,
-            (await Account.AccountTests.RegisterAsync(standIn, "picker@example.com")).Token, Path.Combine(folder, "cache"));
+            await Account.AccountTests.RegisterWithBalanceAsync(standIn, "picker@example.com", 1000), Path.Combine(folder, "cache"));
         var photoPath = Path.Combine(folder, "outfit.png");
         File.WriteAllBytes(photoPath, [137, 80, 78, 71, .. Encoding.UTF8.GetBytes("outfit")]);
 

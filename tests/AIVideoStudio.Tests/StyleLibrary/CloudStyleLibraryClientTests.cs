@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using AIVideoStudio.Core.Services;
@@ -38,7 +39,7 @@ public class CloudStyleLibraryClientTests
     }
 
     [Fact]
-    public async Task AStyleWithPhotosGetsItsCoverAndGoesToTheTrashAndBack()
+    public async Task AStyleWithPhotosGetsItsHeroAndCoverAndGoesToTheTrashAndBack()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
         var client = await ClientAsync(standIn, "owner@example.com");
@@ -46,8 +47,15 @@ public class CloudStyleLibraryClientTests
         style = await client.PatchAsync(style.StyleId, new StyleLibraryPhotoChanges { Revision = style.Revision, Name = "通勤" });
         Assert.Equal(2, style.Photos.Count);
 
-        var photo = style.Photos[1];
-        Assert.Equal(photo.Sha256, FileFingerprint.Sha256(await client.PhotoAsync(style.StyleId, photo, false, default)));
+        // 设为全身 Hero / 取消全身 Hero, as SetHeroPhoto sends them.
+        var hero = style.Photos[1];
+        style = await client.SetHeroAsync(style.StyleId, hero.PhotoId, "full", default);
+        Assert.Equal(hero.PhotoId, style.HeroPhotoId);
+        Assert.Equal(new[] { "style_reference", "full_body_hero" }, style.Photos[1].EffectiveReferenceRoles);
+        style = await client.SetHeroAsync(style.StyleId, "", "full", default);
+        Assert.Null(style.HeroPhotoId);
+        Assert.Equal(new[] { "style_reference" }, style.Photos[1].EffectiveReferenceRoles);
+        Assert.Equal(hero.Sha256, FileFingerprint.Sha256(await client.PhotoAsync(style.StyleId, hero, false, default)));
 
         var cover = Image("cover");
         style = await client.UploadCoverAsync(style.StyleId, cover, default);
@@ -117,7 +125,15 @@ public class CloudStyleLibraryClientTests
         Assert.Equal(HttpStatusCode.PaymentRequired, unpaid.StatusCode);
 
         var paymentUrl = await client.PrepareAccessoryAssistPaymentAsync(style.StyleId, pending.BatchId, pending.PhotoIds, default);
-        using (var http = new HttpClient()) (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+        using (var http = new HttpClient())
+        {
+            // Paying takes the order's amount from the balance: refused at 0, taken once there is enough.
+            var refused = await http.PostAsync(paymentUrl, null);
+            Assert.Equal((HttpStatusCode.PaymentRequired, "余额不足，请先充值。"),
+                (refused.StatusCode, JsonDocument.Parse(await refused.Content.ReadAsStringAsync()).RootElement.GetProperty("message").GetString()));
+            (await http.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email = "owner@example.com", balanceCent = 50 })).EnsureSuccessStatusCode();
+            (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+        }
         Assert.Contains(pending.Key, (await client.RefreshEntitlementAsync(default)).PaidBatchIds);
 
         var submitted = await client.ExtractAccessoriesAsync(style.StyleId, pending.PhotoIds, pending.Key, default);
@@ -157,7 +173,11 @@ public class CloudStyleLibraryClientTests
 
         var paymentUrl = await client.PrepareImageStyleAnalysisPaymentAsync(style.StyleId, pending.BatchId, pending.PhotoIds,
             pending.DepthVersion, 50, null, default);
-        using (var http = new HttpClient()) (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+        using (var http = new HttpClient())
+        {
+            (await http.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email = "owner@example.com", balanceCent = 50 })).EnsureSuccessStatusCode();
+            (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+        }
         var taken = await client.SubmitAnalysisAsync((await journal.ReadAsync(style.StyleId, default))!, journal, true, default);
         Assert.False(taken.QuoteChanged);
         Assert.Null(await journal.ReadAsync(style.StyleId, default));

@@ -39,6 +39,14 @@ public class StyleLibraryPageJobsTests
         return (await client.FinalizeStyleUploadAsync(init.Session! with { Photo = init.Photo }, None))!.Style;
     }
 
+    /// <summary>Pays a style library order at its payment page, from a balance the test gives owner@example.com.</summary>
+    private static async Task PayAsync(CloudStandIn.StandIn standIn, string paymentUrl)
+    {
+        using var http = new HttpClient();
+        (await http.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email = "owner@example.com", balanceCent = 1000 })).EnsureSuccessStatusCode();
+        (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+    }
+
     [Fact]
     public void TheListFiltersKeepUnanalysedStylesAndSortAccessoriesByCategory()
     {
@@ -79,6 +87,52 @@ public class StyleLibraryPageJobsTests
     }
 
     [Fact]
+    public async Task AJpgReferencePhotoIsUploadedWithItsDecodedOrigin()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var (client, _) = await ClientAsync(standIn, "owner@example.com");
+        var style = await client.CreateAsync("通勤", "", None);
+        Directory.CreateDirectory(Folder);
+        var jpg = Path.Combine(Folder, Guid.NewGuid().ToString("N") + ".jpg");
+        using (var bitmap = new SKBitmap(48, 64))
+        {
+            bitmap.Erase(SKColors.Coral);
+            using var file = File.Create(jpg);
+            bitmap.Encode(file, SKEncodedImageFormat.Jpeg, 90);
+        }
+
+        // As Create does for every accepted file: the decoded origin is written, then both are sent.
+        var origin = jpg + ".origin.tmp.png";
+        StylePhotoOrigin.SanitizePng(jpg, origin);
+        var info = NativeFile.InspectFile(jpg, 20L * 1024 * 1024);
+        var init = await client.CreateUploadInitializationAsync(style.StyleId, info.Hash, info.SizeBytes, info.Hash, None);
+        await client.UploadPreparedSessionAsync(init.Session!, jpg, origin, info.SizeBytes, info.Hash, None);
+        var finalized = (await client.FinalizeStyleUploadAsync(init.Session! with { Photo = init.Photo }, None))!;
+
+        Assert.Equal(info.Hash, finalized.Photo!.Sha256);
+        Assert.Equal(info.Hash, Assert.Single(finalized.Style.Photos).Sha256);
+    }
+
+    [Fact]
+    public async Task APhotoTheServiceAlreadyHoldsIsSavedWithTheStyle()
+    {
+        await using var standIn = await CloudStandIn.StandIn.StartAsync();
+        var (client, _) = await ClientAsync(standIn, "owner@example.com");
+        var held = Image("held");
+        await AddPhotoAsync(client, Guid.NewGuid().ToString(), held);
+        var style = await client.CreateAsync("通勤", "", None);
+
+        // The upload init answers with the photo and no session: the dialog keeps it in chosen, and
+        // 保存风格 saves chosen with the name.
+        var info = NativeFile.InspectFile(held, 20L * 1024 * 1024);
+        var init = await client.CreateUploadInitializationAsync(style.StyleId, info.Hash, info.SizeBytes, info.Hash, None);
+        Assert.Null(init.Session);
+        style = await client.SaveStyleUploadsAsync(style.StyleId, [held], "通勤 · 春", [], None);
+
+        Assert.Equal(("通勤 · 春", info.Hash), (style.Name, Assert.Single(style.Photos).Sha256));
+    }
+
+    [Fact]
     public async Task AnEditDuringAnExtractionGetsTheStyleBackAndTheDescriptionIsSaved()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
@@ -86,7 +140,7 @@ public class StyleLibraryPageJobsTests
         var style = await AddPhotoAsync(client, Guid.NewGuid().ToString(), Image("photo"));
         var key = Guid.NewGuid().ToString();
         var paymentUrl = await client.PrepareAccessoryAssistPaymentAsync(style.StyleId, key, [style.Photos[0].PhotoId], None);
-        using (var http = new HttpClient()) (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+        await PayAsync(standIn, paymentUrl);
         await client.ExtractAccessoriesAsync(style.StyleId, [style.Photos[0].PhotoId], key, None);
 
         var update = new StyleLibraryUpdate(style.StyleId, "改名", null, null, null, null, null, null, false, false, false, [], null);
@@ -111,7 +165,7 @@ public class StyleLibraryPageJobsTests
             var pending = new StyleExtractionSubmission(style.StyleId, [style.Photos[0].PhotoId], Guid.NewGuid().ToString(), 5, priceCent, null);
             await journal.WriteAsync(pending, None);
             var paymentUrl = await client.PrepareImageStyleAnalysisPaymentAsync(style.StyleId, pending.BatchId, pending.PhotoIds, 5, priceCent, null, None);
-            using (var http = new HttpClient()) (await http.PostAsync(paymentUrl, null)).EnsureSuccessStatusCode();
+            await PayAsync(standIn, paymentUrl);
             await client.RefreshEntitlementAsync(None);
             return (await client.SubmitAnalysisAsync((await journal.ReadAsync(style.StyleId, None))!, journal, true, None)).QuoteChanged;
         }
