@@ -168,7 +168,10 @@ public sealed partial class StyleLibraryPage
         actionMenu.Items.Add(legacyJob);
         actionMenu.Items.Add(new MenuFlyoutSeparator());
         var delete = new MenuFlyoutItem { Text = "删除风格", Icon = new SymbolIcon(Symbol.Delete), Foreground = (Brush)Application.Current.Resources["DangerOnGlassBrush"] };
+        delete.Click += (_, _) => scope.ChangeTrashRequested();
+#if false // second copy of 删除风格: the scope's ChangeTrashRequested (StyleLibraryPage.xaml.Runtime.cs) asks before moving the style to the trash
         delete.Click += async (_, _) => await Act(() => Client.DeleteAsync(_selected.StyleId, _lifetime.Token));
+#endif
         actionMenu.Items.Add(delete);
         actions.Children.Add(new DropDownButton { Content = StyleToolContent("更多", Symbol.More), Flyout = actionMenu, Style = (Style)Application.Current.Resources["GlassButtonStyle"] });
         // DropDownButton derives from Button, so the "More" menu gets the same 36 px height and

@@ -122,10 +122,16 @@ public sealed partial class StyleLibraryPage : Page
                 shapeContent.Children.Clear();
                 if (picker.SelectedItem is not ComboBoxItem { Tag: StyleOverviewSilhouette shape }) return;
                 var volume = shape.VolumeLevel ?? 0;
-                shapeContent.Children.Add(new ProgressBar { Minimum = 0, Maximum = 5, Value = volume });
+                var rail = new ProgressBar { Minimum = 0, Maximum = 5, Value = volume };
+                AutomationProperties.SetName(rail, "相对视觉体积，1至5；当前" + (shape.VolumeLevel?.ToString() ?? "未知"));
+                shapeContent.Children.Add(rail);
+                shapeContent.Children.Add(OverviewText("1–5相对视觉体积，不是衣物尺寸", 11, 1, false));
                 shapeContent.Children.Add(OverviewText($"体积等级 {(shape.VolumeLevel?.ToString() ?? "未知")}/5 · 观察到 {shape.ObservedIn} 图", 12, 1, false));
-                shapeContent.Children.Add(OverviewText($"{shape.Length} · {shape.Structure}", 13, 2, false));
+                var lengthText = OverviewText($"{shape.Length} · {shape.Structure}\n堆积 · {shape.Stacking}", 13, 2, false);
+                ToolTipService.SetToolTip(lengthText, shape.FullText);
+                shapeContent.Children.Add(lengthText);
                 shapeContent.Children.Add(OverviewText($"强度 {shape.Confidence} · {shape.Evidence}", 12, 2, false));
+                shapeContent.Children.Add(OverviewSources(style, shape.PhotoIds, version, ct));
             };
             picker.SelectedIndex = Array.IndexOf(shapeItems, shapeItems.OrderByDescending(shape => shape.VolumeLevel ?? 0).First());
             silhouetteModule.Children.Add(picker);

@@ -137,16 +137,16 @@ public sealed partial class StyleLibraryPage : Page
                 {
                     CheckSession();
                     using var opened = File.OpenRead(path);
-                    var bitmap = new BitmapImage();
+                    var bitmap = new BitmapImage { DecodePixelWidth = 400 };
                     // Skips the decoded-image cache so a rewritten cache file at the same path is
                     // read again.
                     bitmap.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                    bitmap.ImageOpened += (_, _) => rendered.TrySetResult();
+                    bitmap.ImageOpened += (_, _) => { placeholder.Visibility = Visibility.Collapsed; rendered.TrySetResult(); };
                     bitmap.ImageFailed += (_, _) =>
                     {
                         // Only clear the source if it is still this bitmap, so a failure does not
                         // wipe an image set by a later load.
-                        if (cover.Source == bitmap) cover.Source = null;
+                        if (cover.Source == bitmap) { cover.Source = null; placeholder.Text = "图片暂未加载"; }
                         rendered.TrySetResult();
                     };
                     cover.Source = bitmap;

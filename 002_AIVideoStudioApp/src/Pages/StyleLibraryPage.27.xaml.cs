@@ -386,6 +386,7 @@ public sealed partial class StyleLibraryPage : Page
                 // at the revision this dialog's own uploads and removals left the style in.
                 if (current is null || saving) return;
                 args.Cancel = true;
+                if (string.IsNullOrWhiteSpace(name.Text)) { message.Text = "请填写风格名称。"; return; }
                 saving = true;
                 try
                 {

@@ -182,6 +182,7 @@ public sealed partial class StyleLibraryPage : Page
                 recoverButton.Click += async (_, _) =>
                 {
                     var recoverAt = DateTimeOffset.UtcNow;
+                    recoverButton.IsEnabled = false;
                     try
                     {
                         Recovered recovered; nint owner;
@@ -198,6 +199,8 @@ public sealed partial class StyleLibraryPage : Page
                             finally { _completionWindow.EndInterruption(owner); }
                         }
                         await _completionWindow!.ShowAfterHelperAsync(style.StyleId, recovered, recoverAt, polling => StartPolling(style.StyleId, polling));
+                        message.Text = "已请求免费恢复；正在后台处理原结果，不会重新提交或扣费。";
+                        StartTracking();
                     }
                     catch (ImageStyleSavePathException)
                     {
@@ -211,7 +214,7 @@ public sealed partial class StyleLibraryPage : Page
                         MainWindow.Current?.DispatcherQueue.TryEnqueue(() => _ = ProductionCenterWindow.EnsureOpenAsync(uncertain).ContinueWith(t => MainWindow.Current!.DispatcherQueue.TryEnqueue(() => ProductionCenterWindow.ShowExisting(t.Result)), TaskScheduler.Default));
                         await DetailProduction.CloseAfterSaveFailureAsync();
                     }
-                    catch (Exception exception) { Status.Text = exception.Message; }
+                    catch (Exception exception) { message.Text = "免费恢复失败：" + exception.Message; recoverButton.IsEnabled = true; }
                 };
             foreach (var option in options)
             {
@@ -229,6 +232,9 @@ public sealed partial class StyleLibraryPage : Page
                     fee.Text = message.Text.Length == 0 ? "请选择至少一张原图" : message.Text;
                 }
                 else fee.Text = analysis ? $"费用 ¥{analysisPrice / 100m:0.00}，1至20张仅一笔" : legacyPending ? $"费用 ¥{selected.Length * .5m:0.00}；旧版原请求" : "费用 ¥0.50，不按照片张数加价";
+                // A new request needs 1 to maxPhotos photos; analysis also waits while a photo is still being analysed.
+                dialog.IsPrimaryButtonEnabled = pending is not null || selected.Length > 0 && selected.Length <= maxPhotos && (!analysis || !style.Photos.Any(AnalysisPending));
+                message.Text = selected.Length <= maxPhotos ? "" : analysis ? "每个风格最多20张参考照片。" : $"每次最多提取{maxPhotos}张，请分批选择。";
             }
 
             Update();
@@ -239,6 +245,8 @@ public sealed partial class StyleLibraryPage : Page
                 batchProgress = batchProgress, message = message, dialog = dialog, options = options, ct = ct };
             dialog.Closing += (_, d) =>
             {
+                // The dialog cannot close while the paid request is being submitted, unless the page closes.
+                if (submitter.submitting && !ct.IsCancellationRequested) { d.Cancel = true; return; }
                 if (submitting) return;
                 var deferral = d.GetDeferral(); deferral.Complete();
             };

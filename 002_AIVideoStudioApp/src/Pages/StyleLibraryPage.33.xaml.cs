@@ -190,6 +190,7 @@ public sealed partial class StyleLibraryPage : Page
                 };
                 more.Click += async (_, _) =>
                 {
+                    more.IsEnabled = false;
                     try
                     {
                         CheckSession();
@@ -200,7 +201,8 @@ public sealed partial class StyleLibraryPage : Page
                         // after them.
                         offset += newer.Count;
                         var hasOlder = newer.Count == 100;
-                        foreach (var item in newer)
+                        // Runs already in the picker (the one opened with, or added from the journal) are not listed twice.
+                        foreach (var item in newer.Where(row => !picker.Items.Cast<ComboBoxItem>().Any(shown => BatchText((JsonElement)shown.Tag, "batch_id") == BatchText(row, "batch_id"))))
                             picker.Items.Add(new ComboBoxItem
                             {
                                 Content = $"{BatchText(item, "batch_id")[..Math.Min(12, BatchText(item, "batch_id").Length)]} · {MatchState(BatchText(item, "status"))}",
@@ -210,21 +212,22 @@ public sealed partial class StyleLibraryPage : Page
                         Status.Text = $"已载入 {picker.Items.Count} 条分析记录。";
                     }
                     catch (Exception ex) when (!ownerToken.IsCancellationRequested) { Status.Text = ex.Message; }
+                    finally { if (!closed) more.IsEnabled = true; }
                 };
                 sort.SelectionChanged += (_, _) =>
                 {
                     if (picker.SelectedItem is ComboBoxItem container && container.Tag is JsonElement row)
-                        ReportContent(row);
+                        ShowMatchReport(row);
                 };
                 filter.SelectionChanged += (_, _) =>
                 {
                     if (picker.SelectedItem is ComboBoxItem container && container.Tag is JsonElement row)
-                        ReportContent(row);
+                        ShowMatchReport(row);
                 };
                 metric.SelectionChanged += (_, _) =>
                 {
                     if (picker.SelectedItem is ComboBoxItem container && container.Tag is JsonElement row)
-                        ReportContent(row);
+                        ShowMatchReport(row);
                 };
                 nextResults.Click += (_, _) =>
                 {
@@ -236,7 +239,8 @@ public sealed partial class StyleLibraryPage : Page
                 };
                 picker.SelectionChanged += (_, _) =>
                 {
-                    if (picker.SelectedItem is ComboBoxItem item && item.Tag is JsonElement selected) ShowMatchReport(selected);
+                    // The run is shown at once, then fetched fresh (its journal entry acknowledged).
+                    if (picker.SelectedItem is ComboBoxItem item && item.Tag is JsonElement selected) { ShowMatchReport(selected); _ = RefreshOpenGenerationReportAsync(); }
                 };
                 // Selecting the first item fires SelectionChanged, so the newest batch is shown on
                 // open.

@@ -393,7 +393,7 @@ public sealed partial class StyleLibraryPage : Page
                 MenuFlyoutItem publish = new() { Text = board.Public ? "取消公共" : "设为公共" };
                 // The target state is read from board.Public when the item is clicked, not when
                 // the menu is built.
-                publish.Click += async (_, _) => await SetBoardPublicAsync(board, !board.Public);
+                publish.Click += async (_, _) => await ToggleBoardPublicAsync(board, !board.Public);
                 menu.Items.Add(publish);
             }
         }
@@ -441,6 +441,7 @@ public sealed partial class StyleLibraryPage : Page
         catch (Exception ex) { Status.Text = "带入搭配板失败：" + ex.Message; }
     }
 
+#if false // second copy of 设为公共/取消公共: the board card's menu calls ToggleBoardPublicAsync (StyleLibraryPage.publish.cs), which confirms first and updates the public list
     private async Task SetBoardPublicAsync(StyleLibraryBoard board, bool publish)
     {
         try
@@ -463,6 +464,7 @@ public sealed partial class StyleLibraryPage : Page
         }
         catch (Exception ex) { Status.Text = "操作失败：" + ex.Message; }
     }
+#endif
 
     private async Task CopyBoardToMineAsync(StyleLibraryBoard board)
     {

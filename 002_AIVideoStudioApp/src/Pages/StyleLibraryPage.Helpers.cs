@@ -110,21 +110,6 @@ public sealed partial class StyleLibraryPage : Page
         }
     }
 
-    // Runs a change to the open style on the server, then leaves the detail and reloads the lists.
-    async Task Act(Func<Task> action)
-    {
-        try
-        {
-            CheckSession();
-            await action();
-            CheckSession();
-            _selected = null;
-            await Refresh();
-        }
-        catch (OperationCanceledException) { }
-        catch (Exception ex) { Status.Text = ex.Message; }
-    }
-
     // A confirmation for the match and batch flows: the action is the secondary button, the
     // primary one dismisses.
     ContentDialog MatchConfirmation(string title, object content, string action)

@@ -6,7 +6,6 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
-#if false // second copy of 设为公共/取消公共: the board card's menu calls SetBoardPublicAsync (StyleLibraryPage.4.xaml.cs)
     /// <summary>
     /// Asks for confirmation, then sets the board's public flag and updates both the own and public
     /// lists locally instead of reloading them.
@@ -42,5 +41,4 @@ public sealed partial class StyleLibraryPage : Page
         catch (Exception error) { Status.Text = $"更新公共状态失败：{error.Message}"; }
         finally { _dialogOpen = false; }
     }
-#endif
 }

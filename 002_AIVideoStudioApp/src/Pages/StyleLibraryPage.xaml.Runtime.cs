@@ -30,9 +30,9 @@ public sealed partial class StyleLibraryPage : Page
 
         internal async void ShowBatchRecordsRequested() => await page.ShowRecipeBatchRecordsRecoverable(style);
 
-#if false // second copies: 删除风格 deletes through Act, 批量搭配 opens ShowBatchActionsAsync (which starts this first batch), 封面与公共风格 opens EditStyleCover
         internal async void ChangeTrashRequested() => await page.ChangeTrash(style);
 
+#if false // second copies: 批量搭配 opens ShowBatchActionsAsync (which starts this first batch), 封面与公共风格 opens EditStyleCover
         /// <summary>
         /// An empty JsonElement is passed because the intrinsic_grade batch runs over "ALL" photos
         /// of the style.

@@ -25,12 +25,6 @@ public partial class CloudStyleLibraryClient
     public Task<StyleLibraryBoard> SetBoardPublicAsync(string boardId, bool isPublic, CancellationToken cancellationToken) =>
         SendAsync<StyleLibraryBoard>(HttpMethod.Put, $"boards/{Id(boardId)}/public", new { @public = isPublic }, cancellationToken);
 
-    public Task PublishBoardAsync(string boardId, CancellationToken cancellationToken) =>
-        SetBoardPublicAsync(boardId, true, cancellationToken);
-
-    public Task UnpublishBoardAsync(string boardId, CancellationToken cancellationToken) =>
-        SetBoardPublicAsync(boardId, false, cancellationToken);
-
     /// <summary>The board image; <paramref name="selfie"/> asks for its small card version.</summary>
     public Task<string> BoardPhotoAsync(StyleLibraryBoard board, bool selfie, CancellationToken cancellationToken) =>
         DownloadAsync($"boards/{Id(board.BoardId)}/image{Query(selfie)}",

@@ -97,7 +97,7 @@ public class CloudStyleLibraryClientTests
         board = await owner.RenameBoardAsync(board.BoardId, "周末", default);
         Assert.Equal("周末", board.Name);
         Assert.Empty(await other.PublicBoardsAsync(default));
-        await owner.PublishBoardAsync(board.BoardId, default);
+        Assert.True((await owner.SetBoardPublicAsync(board.BoardId, true, default)).Public);
         var shared = Assert.Single(await other.PublicBoardsAsync(default));
         Assert.Equal("周末", shared.Name);
         Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(await other.BoardPhotoAsync(shared, false, default)));
