@@ -1,6 +1,7 @@
 // Stand-in for the cloud garment library (api/v3): product groups, products and their records
 // (source photos, styles, looks, boards, model photos, videos), attributes and their recognition,
-// generation operations and paid jobs, director sessions, material packages, uploads and files.
+// generation operations and paid jobs, director sessions (each planned look with its ten roles' plan and
+// the id its generated look is archived and reviewed under), material packages, uploads and files.
 // Only signed-in sessions of the account stand-in are served; data is kept in memory per main account,
 // shared by its subaccounts (the team library). Generation keeps each operation or job pending until it
 // is read, then finishes it with outputs built from the request: blank PNGs, style records named
@@ -504,20 +505,21 @@ internal static class GarmentEndpoints
                 NewRecord(a, garment, "ASSET", "VIDEO", S(request, "board_id"), new JsonObject { ["operation_id"] = id, ["seconds"] = seconds }, video, "video/mp4");
                 break;
             default:
-                operation["look_id"] = Board(a, garment, id, S(request, "style_id"), A(request, "source_ids"), S(request, "session"), request["companions"]);
+                operation["look_id"] = Board(a, garment, id, S(request, "style_id"), A(request, "source_ids"), S(request, "session"), request["companions"], S(request, "plan_look_id"));
                 break;
         }
         operation["state"] = "SUCCEEDED";
         return operation;
     }
 
-    internal static string Board(Account a, string garment, string operation, string style, string[] sources, string session, JsonNode? companions = null)
+    internal static string Board(Account a, string garment, string operation, string style, string[] sources, string session, JsonNode? companions = null,
+        string planLook = "")
     {
         var look = NewRecord(a, garment, "LOOK", "", "", new JsonObject
         {
             ["style_id"] = style, ["operation_id"] = operation, ["source_ids"] = Arr(sources), ["session"] = session,
             ["companions"] = companions?.DeepClone() ?? new JsonArray(),
-        });
+        }, id: planLook.Length > 0 && Record(a, garment, planLook) is null ? planLook : null);
         NewRecord(a, garment, "ASSET", "LOOK_BOARD", S(look, "record_id"), new JsonObject { ["operation_id"] = operation, ["style_id"] = style },
             BlankPng(720, 1280));
         return S(look, "record_id");
@@ -662,7 +664,23 @@ internal static class GarmentEndpoints
         ["variation_reason"] = $"第 {index} 套改变廓形与配色", ["plan_revision"] = 1, ["featured"] = index == 1,
         ["design_rationale"] = $"按风格 {style} 规划的第 {index} 套。", ["locked_items"] = new JsonArray([.. A(request, "saved_item_ids").Select(id => new JsonObject { ["item_id"] = id })]),
         ["presentation_plan"] = new JsonObject { ["background"] = "plain_studio", ["framing"] = "centered_full_body", ["flat_lay"] = false, ["text_allowlist"] = new JsonArray() },
+        ["roles"] = PlanRoles(request, index, style), ["appearance_plan_id"] = NewId(),
     };
+
+    /// <summary>The ten roles' plan of a look, read off the session's request and the companions (saved items) it locks.</summary>
+    private static JsonObject PlanRoles(JsonNode request, int index, string style)
+    {
+        var companions = A(request, "saved_item_ids");
+        return new JsonObject
+        {
+            ["style_analyst"] = $"风格 {style}，参考 {A(request, "source_ids").Length} 张商品图", ["creative_director"] = $"{style} · 方案 {index}",
+            ["stylist"] = companions.Length == 0 ? "不锁定搭配品" : "锁定搭配品：" + string.Join("、", companions),
+            ["body_fit"] = S(request, "gender") == "MALE" ? "男装版型" : "女装版型",
+            ["grooming"] = S(request["model"], "model_id") is { Length: > 0 } model ? $"按模特 {model} 的妆发" : "自然妆容",
+            ["art"] = "plain_studio", ["photo_light"] = "centered_full_body", ["color_post"] = $"主色，点缀色 {index}",
+            ["compiler"] = $"第 {index}/{Math.Clamp((int?)request["count"] ?? 1, 1, 9)} 套", ["director_qa"] = $"第 {index} 套改变廓形与配色",
+        };
+    }
 
     private static void MapDirector(RouteGroupBuilder api)
     {
@@ -734,20 +752,24 @@ internal static class GarmentEndpoints
             {
                 if (a.Sessions.FirstOrDefault(s => S(s, "garment_id") == g && S(s, "operation_id") == op) is not { } session || session["looks"] is null)
                     return NotFound("方案");
-                var revision = (int?)session["looks"]!.AsArray().FirstOrDefault(l => (int?)l?["index"] == index)?["plan_revision"];
+                var planned = session["looks"]!.AsArray().FirstOrDefault(l => (int?)l?["index"] == index);
+                var revision = (int?)planned?["plan_revision"];
                 if (revision is null) return NotFound("Look");
                 if (body?["plan_revision"] is { } asked && (int)asked != revision) return Conflict("方案已被修改，请刷新后重试。");
                 return Operation(r, a, g, "DIRECTOR_LOOK", S(body, "request_key"), new JsonObject
                 {
                     ["style_id"] = S(session, "style_id"), ["session"] = op, ["look_index"] = index,
-                    ["source_ids"] = Arr(A(session["request"], "source_ids")),
+                    ["source_ids"] = Arr(A(session["request"], "source_ids")), ["plan_look_id"] = S(planned, "appearance_plan_id"),
                 });
             });
         });
-        // A look's automatic review is of the board archived under it; there is none until one is.
+        // A look's automatic review is of the board archived under it; there is none until one is. A planned look's
+        // appearance_plan_id is the id its generated look is archived under.
         api.MapGet("/garments/{g}/looks/{look}/review", (HttpRequest r, string g, string look) => With(r, a =>
         {
-            if (Record(a, g, look) is not { } record || S(record, "kind") != "LOOK") return NotFound("搭配");
+            if (Record(a, g, look) is not { } record || S(record, "kind") != "LOOK")
+                return a.Sessions.Any(s => S(s, "garment_id") == g && s["looks"] is JsonArray planned && planned.Any(l => S(l, "appearance_plan_id") == look))
+                    ? Json(new JsonObject { ["latest_event"] = null }) : NotFound("搭配");
             var board = a.Records.LastOrDefault(x => S(x, "parent_id") == look && S(x, "asset_type") == "LOOK_BOARD" && !B(x, "deleted"));
             return Json(new JsonObject
             {

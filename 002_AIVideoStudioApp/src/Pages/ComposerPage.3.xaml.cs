@@ -411,7 +411,7 @@ public sealed partial class ComposerPage
             var prepared = await ClientShootGenerator.PrepareAsync(
                 direction,
                 targets,
-                "AUTO",
+                catalogSource?.TargetScope ?? "AUTO",
                 styleMode ? identityModel : null,
                 modelPath,
                 randomProfile?.Gender ?? (styleMode ? identityModel?.Gender : null),

@@ -291,11 +291,9 @@ public sealed partial class GarmentLibraryPage : Page
         string groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
         var query2 = _products.Where(p => MatchesProductFilter(p, groupId, query));
         if (ProductState?.SelectedIndex == 2) query2 = query2.Where(HasModelPhotos);
-        // updated_at is sorted as text, which follows time order only if the values share one
-        // sortable format.
-        query2 = ProductSort?.SelectedIndex == 1
-            ? query2.OrderBy(p => Text(p, "updated_at"))
-            : query2.OrderByDescending(p => Text(p, "updated_at"));
+        // 名称 (index 1) sorts by name; otherwise updated_at is sorted as text, which follows time
+        // order only if the values share one sortable format. Product navigation uses the same order.
+        query2 = GarmentProductNavigation.Order(query2, ProductSort?.SelectedIndex == 1);
         var all = query2.ToList();
         // Take then Skip keeps only items beyond those already listed, so append mode adds just
         // the next page; for example with a limit of 60 and 30 items listed, items 31 to 60 are

@@ -302,6 +302,7 @@ public sealed partial class GarmentLibraryPage : Page
     private async void RefreshClick(object sender, RoutedEventArgs e)
         => await RunAsync(InitializeAsync, false);
 
+#if false // second copy: Edit (.19.xaml.cs, which the rename button's EditClick runs) changes the name with the group and target scope
     private async void RenameClick(object sender, RoutedEventArgs e)
     {
         if (_demo || _garment is null) return;
@@ -339,10 +340,13 @@ public sealed partial class GarmentLibraryPage : Page
             Message("商品信息已保存，拍摄和模特图像仍归这个商品。", InfoBarSeverity.Success);
         }, true);
     }
+#endif
 
     private async void DeleteClick(object sender, RoutedEventArgs e)
     {
         if (_demo || _garment is null) return;
+        // No awaiting-confirmation task may be left pointing at a stopped product.
+        if (_pending.Any(x => x.Garment == _garment)) { Message("这个商品还有待确认任务，请先确认任务结果再删除。", InfoBarSeverity.Warning); return; }
         await RunAsync(async () =>
         {
             var authority = _libraryRevision;

@@ -8,7 +8,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
-#if false // second copies: DeleteClick and RenameClick (.14.xaml.cs) archive and rename the product
+#if false // second copy: DeleteClick (.14.xaml.cs) archives the product
     /// <summary>
     /// Moves the open product to the deleted list; refuses while any pending task still refers to
     /// it, so no awaiting-confirmation task is left pointing at a deleted product.
@@ -25,8 +25,16 @@ public sealed partial class GarmentLibraryPage : Page
         var product = await _client.SetArchivedAsync(_garment, true, _lifetime.Token); CheckIdentity();
         ReplaceProduct(product); ShowLibrary(); RenderProducts(false); Message("商品已移入已删除商品，可从商品状态筛选中恢复。", InfoBarSeverity.Informational);
     }
+#endif
+    private async void EditClick(object sender, RoutedEventArgs e)
+    {
+        if (!_demo && _garment is not null) await RunAsync(Edit, true);
+    }
+
+    /// <summary>Changes the open product's name, group and target scope; a library change while the dialog is open drops the edit.</summary>
     async Task Edit()
     {
+        var authority = _libraryRevision; var garment = _garment;
         var name = new TextBox { Style = (Style)Resources["GarmentAttributeInput"], Header = "商品名称 / 款号", MaxLength = 200, Text = Heading.Text };
         var scope = new ComboBox { Style = (Style)Resources["GarmentAttributeChoice"], Header = "指定目标商品", HorizontalAlignment = HorizontalAlignment.Stretch };
         foreach (var x in new[] { "自动识别", "上装", "下装", "连身服装", "套装" }) scope.Items.Add(x);
@@ -41,16 +49,18 @@ public sealed partial class GarmentLibraryPage : Page
         content.Children.Add(name); content.Children.Add(group.panel); content.Children.Add(scope);
         content.Children.Add(new TextBlock { Text = "新范围用于后续分析；已有搭配图和视频保留。", TextWrapping = TextWrapping.Wrap, FontSize = 13 });
         var dialog = ProductDialog("修改商品", content, "保存");
-        // Save needs a non-blank name, and a non-blank new group name whenever the new-group field
+        // Save (the secondary button) needs a non-blank name that is not another product's (ignoring
+        // case and surrounding spaces), and a non-blank new group name whenever the new-group field
         // is visible.
-        void Refresh() => dialog.IsPrimaryButtonEnabled = name.Text.Trim().Length > 0 && (group.name.Visibility != Visibility.Visible || group.name.Text.Trim().Length > 0);
+        void Refresh() => dialog.IsSecondaryButtonEnabled = name.Text.Trim().Length > 0 && (group.name.Visibility != Visibility.Visible || group.name.Text.Trim().Length > 0)
+            && !_products.Any(x => Text(x, "garment_id") != garment && string.Equals(Text(x, "product_name").Trim(), name.Text.Trim(), StringComparison.OrdinalIgnoreCase));
         name.TextChanged += (_, _) => Refresh(); group.picker.SelectionChanged += (_, _) => Refresh(); group.name.TextChanged += (_, _) => Refresh(); Refresh();
         // As in Archive, only Secondary means save.
         if (await dialog.ShowAsync() != ContentDialogResult.Secondary) return;
         CheckIdentity();
+        if (authority != _libraryRevision || _garment != garment) return;
         var selectedGroup = await ResolveProductGroupAsync(group.picker, group.name);
         var changed = await _client.UpdateProductAsync(_garment, name.Text.Trim(), scopeValues[scope.SelectedIndex], selectedGroup, _lifetime.Token); CheckIdentity();
         ReplaceProduct(changed); await OpenProductAsync(changed); Message("商品名称、分组和目标范围已保存，已有内容保留。", InfoBarSeverity.Informational);
     }
-#endif
 }

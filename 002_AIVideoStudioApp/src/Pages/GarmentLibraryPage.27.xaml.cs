@@ -23,7 +23,8 @@ public sealed partial class GarmentLibraryPage : Page
         string token,
         string root,
         SupplierImportActivity activity,
-        string? targetProductId = null)
+        string? targetProductId = null,
+        SupplierImportPlan? preview = null)
     {
         // Invalidate the moment any import boundary changes.
         using var lifetime = CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
@@ -64,10 +65,10 @@ public sealed partial class GarmentLibraryPage : Page
         SupplierImportPlan result = null!;
         // The scan runs off the UI thread. Progress updates are queued back to the dispatcher,
         // which is why the text blocks are captured in locals first. result is assigned only when
-        // FromFiles returns, so it stays unset on cancellation or failure.
+        // FromFiles returns, so it stays unset on cancellation or failure. A plan handed in is taken as it is.
         async Task ScanAsync()
         {
-            result = await Task.Run(() => SupplierImportPlan.FromFiles(files, (SupplierImportScanProgress p) => DispatcherQueue.TryEnqueue(() =>
+            result = preview ?? await Task.Run(() => SupplierImportPlan.FromFiles(files, (SupplierImportScanProgress p) => DispatcherQueue.TryEnqueue(() =>
             {
                 status.Text = $"已发现 {p.Files} 个文件 · {p.Styles} 款";
                 detail.Text = string.IsNullOrWhiteSpace(p.CurrentPath) ? "" : "当前：" + p.CurrentPath;

@@ -121,6 +121,9 @@ public sealed partial class GarmentLibraryPage : Page
         return RunAsync(async () =>
         {
             var service = App.ViewModel ?? throw new InvalidOperationException("拍摄页面尚未就绪，请稍后再试。");
+            // The product's own record must still be readable; its target scope goes on with the board.
+            var product = _demo ? default : await _client!.GetGarmentAsync(_garment!);
+            if (!_demo && Text(product, "garment_id") != _garment) throw new InvalidOperationException("这件商品的原始档案暂时不可用，请刷新后重试。");
             // In demo mode a board whose preview already comes from a local file is used directly;
             // otherwise the original is downloaded.
             var path = _demo && _images.TryGetValue(board, out var image) && image.UriSource is { IsFile: true }
@@ -146,7 +149,7 @@ public sealed partial class GarmentLibraryPage : Page
                 // account scope is derived from that URL and the token.
                 var baseUrl = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;
                 service.Composer.SetCatalogSource(
-                    new CatalogGenerationSource(_garment, board, color, CatalogMediaSync.AccountScope(baseUrl, Services.Settings.CloudAccountToken)),
+                    new CatalogGenerationSource(_garment, board, color, CatalogMediaSync.AccountScope(baseUrl, Services.Settings.CloudAccountToken)) { TargetScope = Text(product, "target_scope") },
                     path, false);
             }
             service.StatusBar = $"已将「{title}」带入穿搭照片，请选择拍摄参考后生成。";

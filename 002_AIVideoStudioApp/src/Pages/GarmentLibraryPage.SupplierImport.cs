@@ -14,7 +14,8 @@ public sealed partial class GarmentLibraryPage
 
     /// <summary>
     /// Opens the import for the given pictures, a preview plan's pictures, or a picked folder's files; while an
-    /// import runs, its progress instead. The Qianchuan dialog hands in its downloaded pictures as the preview plan.
+    /// import runs, its progress instead. The Qianchuan dialog hands in its downloaded pictures as the preview plan,
+    /// which the dialog opens with as it is (its names, categories and supplier).
     /// </summary>
     private async Task ShowSupplierImportAsync(string? targetProductId = null, bool singleProduct = false, IReadOnlyList<string>? files = null,
         SupplierImportPlan? preview = null, QianchuanSupplierImportPlan? prepared = null, string? preparedKey = null)
@@ -33,7 +34,7 @@ public sealed partial class GarmentLibraryPage
         try
         {
             var root = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;
-            await ShowImportDialogAsync(files, _demo, Services.Settings.CloudAccountToken, root, _supplierImportActivity, targetProductId);
+            await ShowImportDialogAsync(files, _demo, Services.Settings.CloudAccountToken, root, _supplierImportActivity, targetProductId, preview);
         }
         catch (Exception ex) when (ex is not OperationCanceledException) { Message("供应商导入未完成：" + ex.Message, InfoBarSeverity.Error); }
         finally { _supplierImportBusy = false; }

@@ -452,7 +452,7 @@ namespace AIVideoStudio.App.Pages
             ProductNavigationCount = (global::Microsoft.UI.Xaml.Controls.TextBlock)FindName("ProductNavigationCount");
             NextProductButton = (global::Microsoft.UI.Xaml.Controls.Button)FindName("NextProductButton");
             BackButton.Click += BackClick;
-            RenameButton.Click += RenameClick;
+            RenameButton.Click += EditClick;
             DeleteButton.Click += DeleteClick;
             RestoreButton.Click += RestoreClick;
             var element1 = (global::Microsoft.UI.Xaml.Controls.AppBarButton)((global::Microsoft.UI.Xaml.Controls.CommandBar)((global::Microsoft.UI.Xaml.Controls.Grid)((global::Microsoft.UI.Xaml.Controls.Grid)this.Content).Children[0]).Children[1]).PrimaryCommands[4];

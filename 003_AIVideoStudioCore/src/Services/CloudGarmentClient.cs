@@ -202,8 +202,9 @@ public sealed partial class CloudGarmentClient
     /// <summary>The product's full record.</summary>
     public Task<JsonElement> GetGarmentAsync(string garment) => GetAsync(Garment(garment));
 
-    public Task<JsonElement> RenameAsync(string garment, string name, CancellationToken ct = default) =>
-        JsonAsync(HttpMethod.Patch, Garment(garment), new { name }, ct);
+    /// <summary>Changes a product's name, target scope and group; everything made for it stays.</summary>
+    public Task<JsonElement> UpdateProductAsync(string garment, string name, string targetScope, string group, CancellationToken ct) =>
+        JsonAsync(HttpMethod.Patch, Garment(garment), new { name, target_scope = targetScope, group_id = group }, ct);
 
     /// <summary>Archives (hides) or restores a product; it keeps its id and everything made for it.</summary>
     public Task<JsonElement> SetArchivedAsync(string garment, bool archived, CancellationToken ct = default) =>

@@ -76,7 +76,11 @@ public sealed class CloudGarmentClientTests : IAsyncLifetime
         var source = await _client.UploadAssetAsync(shirt, photo, "source:front", "PRODUCT_SOURCE", null, None);
         var trousers = Text(await _client.CreateAsync("长裤", Guid.NewGuid().ToString(), "LOWER", group, None), "garment_id");
 
-        Assert.Equal("亚麻衬衫", Text(await _client.RenameAsync(shirt, "亚麻衬衫"), "name"));
+        // The product edit (Edit) saves the name with the group and target scope.
+        var other = Text(await _client.CreateGroupAsync("夏季", None), "group_id");
+        var edited = await _client.UpdateProductAsync(shirt, "亚麻衬衫", "SET", other, None);
+        Assert.Equal(("亚麻衬衫", "SET", other), (Text(edited, "name"), Text(edited, "target_scope"), Text(edited, "group_id")));
+        await _client.UpdateProductAsync(shirt, "亚麻衬衫", "UPPER", group, None);
         await _client.SetArchivedAsync(shirt, true);
         var archived = GarmentProductNavigation.Select(await _client.ListPagesAsync("garments", 30), shirt, group, true, false);
         Assert.Equal((1, 1), (archived.Position, archived.Count));

@@ -41,6 +41,24 @@ public sealed class GarmentLibraryJobsTests : Catalog.CatalogTestSite
     }
 
     [Fact]
+    public async Task ADirectorPlanCarriesItsTenRolesAndTheLookIdItsReviewAnswersTo()
+    {
+        var (garment, photo) = await ProductAsync("连衣裙");
+        var operation = Text(await Client.CreateDirectorSessionAsync(garment, "style-1", Guid.NewGuid().ToString(), 1, [photo], "FEMALE", null, ["bag-1"], None), "operation_id");
+        var look = (await Client.GetDirectorSessionAsync(garment, operation, None)).GetProperty("looks")[0];
+        // The plan dialog (ShowDirectorPlansAsync) lists the roles by the ten names FullLookRoleDetails labels.
+        var roles = look.GetProperty("roles").EnumerateObject().ToDictionary(p => p.Name, p => p.Value.ToString());
+        Assert.Equal(["style_analyst", "creative_director", "stylist", "body_fit", "grooming", "art", "photo_light", "color_post", "compiler", "director_qa"], roles.Keys);
+        Assert.Contains("bag-1", roles["stylist"]);
+        // 评分与审查 asks for the review by the look's appearance_plan_id: none until the look is generated, then its board's.
+        var plan = Text(look, "appearance_plan_id");
+        Assert.Equal(JsonValueKind.Null, (await Client.GetDirectorFeedbackAsync(garment, plan, None)).GetProperty("latest_event").ValueKind);
+        await Client.GenerateDirectorLookAsync(garment, operation, 1, "plan-look", None);
+        Assert.Equal(plan, Text((await Client.FindOperationAsync(garment, "plan-look", None))!.Value, "look_id"));
+        Assert.StartsWith("搭配图已归档", Text((await Client.GetDirectorFeedbackAsync(garment, plan, None)).GetProperty("latest_event"), "conclusion"));
+    }
+
+    [Fact]
     public async Task APairedBoardIsMadeWithItsCompanionWhichItsLookNames()
     {
         var (shirt, shirtPhoto) = await ProductAsync("衬衫");

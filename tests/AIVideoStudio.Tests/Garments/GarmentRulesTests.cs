@@ -30,6 +30,19 @@ public class GarmentRulesTests
     }
 
     [Fact]
+    public void TheNameSortListsAndStepsThroughProductsByName()
+    {
+        var products = JsonSerializer.Deserialize<JsonElement[]>("""
+            [{"garment_id":"b","name":"Blazer","updated_at":"3"},{"garment_id":"c","name":"Coat","updated_at":"2"},{"garment_id":"a","name":"Anorak","updated_at":"1"}]
+            """)!;
+        // RenderProducts lists in this order, and the product arrows step through it (ProductNeighbours).
+        Assert.Equal(["a", "b", "c"], GarmentProductNavigation.Order(products, true).Select(p => p.GetProperty("garment_id").GetString()));
+        var byName = GarmentProductNavigation.Select(products, "b", null, false, true);
+        Assert.Equal((2, "a", "c"), (byName.Position, byName.Previous!.Value.GetProperty("garment_id").GetString(), byName.Next!.Value.GetProperty("garment_id").GetString()));
+        Assert.Equal(1, GarmentProductNavigation.Select(products, "b", null, false, false).Position);
+    }
+
+    [Fact]
     public async Task ACachedFileIsTrustedOnlyWhileItMatchesItsRecord()
     {
         var path = Path.Combine(Path.GetTempPath(), "aivideo-garment-tests", Guid.NewGuid().ToString("N"), "originals", "a.png");

@@ -31,7 +31,7 @@ public sealed class QianchuanImportTests : IDisposable
         (await Services.HttpClient.PostAsJsonAsync(standIn.BaseUrl + "api/test/qianchuan/pool", new
         {
             userId, shop = new { id = "s1", name = "真丝店", accountId = "a1" },
-            products = new[] { new { id = "p1", productId = "a10001", name = "真丝衬衫", styleNo = "QC01", title = "真丝衬衫",
+            products = new[] { new { id = "p1", productId = "a10001", name = "真丝衬衫", styleNo = "QC01", title = "真丝衬衫", categoryName = "衬衫",
                 coverUrl = $"{standIn.BaseUrl}api/v3/garments/{sample}/records/{picture}/content?access_token={owner.Token}" } },
         })).EnsureSuccessStatusCode();
         var before = Services.CloneCurrentSettings();
@@ -44,12 +44,13 @@ public sealed class QianchuanImportTests : IDisposable
             var chosen = (await new QianchuanPromotionClient(Services.HttpClient).GetAllProductsAsync(userId, "s1")).Products;
             var plan = await QianchuanImportPlan.BuildAsync(Services.HttpClient, _folder, "真丝店", chosen, null, CancellationToken.None);
 
-            var style = Assert.Single(SupplierImportPlan.FromFiles(plan.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray(),
-                (Action<string>?)null, CancellationToken.None).Styles);
+            // The import dialog (ShowImportDialogAsync) opens with the plan it is handed, not a scan of its files.
+            var style = Assert.Single(plan.Styles);
             await SupplierImportRunner.AnalyzeWithProgressAsync(garments, style, _ => { }, () => { }, CancellationToken.None, 1, 1, false);
             await SupplierImportRunner.ImportAsync(garments, style, null, "", () => { }, CancellationToken.None);
 
-            Assert.Equal(("QC01", true), (style.StyleNo, style.Completed));
+            Assert.Equal(("QC01", "衬衫", "真丝店", true), (style.StyleNo, style.Category, plan.Supplier, style.Completed));
+            Assert.Equal("真丝衬衫", (await garments.GetGarmentAsync(style.ProductId)).GetProperty("name").GetString());
             var record = Assert.Single(await garments.ListAsync($"garments/{style.ProductId}/records", CancellationToken.None));
             Assert.Equal("PRODUCT_SOURCE", record.GetProperty("asset_type").GetString());
         }
