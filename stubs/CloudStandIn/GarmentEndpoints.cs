@@ -729,8 +729,11 @@ internal static class GarmentEndpoints
             }
             return Json(session);
         }));
+        // The looks generated from the session so far: its look operations (finished as read), each with the index of the
+        // planned look it was made for.
         api.MapGet("/garments/{g}/director-sessions/{op}/looks", (HttpRequest r, string g, string op) => With(r, a =>
-            Json(new JsonObject { ["looks"] = new JsonArray([.. a.Records.Where(x => S(x, "garment_id") == g && S(x, "kind") == "LOOK" && S(x["payload"], "session") == op).Select(x => x.DeepClone())]) })));
+            Json(new JsonObject { ["looks"] = new JsonArray([.. a.Operations.Where(o => S(o, "garment_id") == g && S(o, "kind") == "DIRECTOR_LOOK" && S(o["request"], "session") == op)
+                .ToList().Select(o => { var look = Advance(a, o).DeepClone().AsObject(); look["look_index"] = o["request"]!["look_index"]?.DeepClone(); return look; })]) })));
         api.MapPatch("/garments/{g}/director-sessions/{op}/looks/{index:int}", async (HttpRequest r, string g, string op, int index) =>
         {
             var body = await Body(r);

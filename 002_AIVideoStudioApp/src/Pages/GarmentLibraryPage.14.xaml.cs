@@ -45,6 +45,7 @@ public sealed partial class GarmentLibraryPage : Page
             _originalFileGates[id] = gate = new SemaphoreSlim(1, 1);
         await gate.WaitAsync(_lifetime.Token);
         try { return await OriginalImageFileCoreAsync(id); }
+        catch (Exception error) when (error is not OperationCanceledException) { Services.Logger.Write($"云端预览失败：{error}"); throw; }
         finally { gate.Release(); }
     }
 

@@ -18,6 +18,9 @@ public sealed partial class GarmentLibraryPage : Page
     {
         var groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
         await RunAsync(() => DownloadSelectedProductsAsync([.. _products.Where(p => MatchesProductFilter(p, groupId, "")).Select(p => Text(p, "garment_id"))]));
+        // The progress row and its stop button go once the download ends, however it ends.
+        _groupDownloadRequest = null;
+        GroupDownloadPanel.Visibility = Visibility.Collapsed;
     }
     async Task DownloadSelectedProductsAsync(string[] selectedIds)
     {
@@ -38,8 +41,19 @@ public sealed partial class GarmentLibraryPage : Page
         // "C:\Out" would also accept "C:\Out2\x.png".
         if (!root.EndsWith(System.IO.Path.DirectorySeparatorChar)) root += System.IO.Path.DirectorySeparatorChar;
         using var http = new System.Net.Http.HttpClient();
+        // The download shows its progress with a stop button (中断下载); it stops between files when stopped or when
+        // the client or server changed, and fails when the account did.
+        var download = new System.Threading.CancellationTokenSource();
+        var (client, scope, done) = (_client, _scope, 0);
+        _groupDownloadRequest = download;
+        GroupDownloadPanel.Visibility = Visibility.Visible;
+        GroupDownloadProgress.Maximum = selectedIds.Length;
         foreach (var id in selectedIds)
         {
+            CheckIdentity();
+            if (download.IsCancellationRequested || !ReferenceEquals(client, _client) || scope != _scope) break;
+            GroupDownloadProgress.Value = done;
+            GroupDownloadStatus.Text = $"正在下载：{done++} / {selectedIds.Length}";
             var record = _products.FirstOrDefault(item => Text(item, "garment_id") == id);
             var asset = Text(record, "result_asset_name") is { Length: > 0 } result ? result : Text(record, "model_asset_name");
             // Products with no result or model asset are skipped silently, and so is every product

@@ -5,7 +5,7 @@ using System.Text.Json;
 namespace AIVideoStudio.App.Pages;
 public sealed partial class GarmentLibraryPage
 {
-#if false // second copy: GarmentLibraryPage.5.xaml.cs builds OpenOutfitVideoAsync
+#if false // second copy: OpenMaterialsAsync (GarmentLibraryPage_Materials.cs) opens or recognises a board's material package and extracts it; RetryMaterialExtractionAsync retries it
     async Task OpenOutfitVideoAsync(JsonElement item)
     {
         var board = Text(item, "board_id");

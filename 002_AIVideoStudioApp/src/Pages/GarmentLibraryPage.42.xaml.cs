@@ -225,6 +225,8 @@ public sealed partial class GarmentLibraryPage : Page
                     // enforces the limit of three while still allowing unchecking.
                     check.IsEnabled = check.IsChecked == true || checks.Count(c => c.Check.IsChecked == true) < 3;
                 }
+                // Confirming needs at least one checked reference that is primary material.
+                dialog.IsSecondaryButtonEnabled = checks.Any(c => c.Check.IsChecked == true && IsPrimaryMaterial(c.Material));
             }
             foreach (var (check, _) in checks) { check.Checked += (_, _) => Refresh(); check.Unchecked += (_, _) => Refresh(); }
             Refresh();
@@ -234,8 +236,7 @@ public sealed partial class GarmentLibraryPage : Page
                 // cancels the whole catalog creation.
                 throw new OperationCanceledException();
             }
-            // The user can uncheck the cover too; selected can then be empty, and so is the
-            // result.
+            // The cover may be unchecked as long as another primary reference stays checked.
             selected = checks.Where(x => x.Check.IsChecked == true).Select(x => x.Material).ToArray();
         }
         selection.ids = selected.Select(Id).ToHashSet();

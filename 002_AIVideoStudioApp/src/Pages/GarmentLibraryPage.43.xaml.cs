@@ -60,9 +60,13 @@ public sealed partial class GarmentLibraryPage : Page
                     // Resetting IsChecked raises Unchecked, whose Remove of an absent id changes
                     // nothing, so the set stays at 8.
                     if (chosen.Count >= 8) { box.IsChecked = false; ShowMessage("搭配品最多 8 件", "同一件服饰最多保留 8 个搭配品。"); return; }
+                    // Every category but accessories takes one locked item.
+                    if (item.Category != "ACCESSORY" && items.Any(other => chosen.Contains(other.ItemId) && other.Category == item.Category))
+                    { box.IsChecked = false; summary.Text = "同类上衣、下装、鞋或包只能锁定一件。"; return; }
                     chosen.Add(item.ItemId);
+                    summary.Text = $"已锁定 {chosen.Count} 件，生成时会使用其实际裁剪图。";
                 };
-                box.Unchecked += (_, _) => chosen.Remove(item.ItemId);
+                box.Unchecked += (_, _) => { chosen.Remove(item.ItemId); summary.Text = $"已锁定 {chosen.Count} 件搭配品。"; };
                 list.Items.Add(box);
             }
             stack.Children.Add(list);

@@ -60,6 +60,11 @@ public sealed partial class GarmentLibraryPage : Page
                 AppendLookColumn(text, "模特", look, "model_wearing");
                 AppendLookColumn(text, "细节", look, "detail_closeup");
                 AppendLookColumn(text, "组合", look, "styled_board");
+                // The plan's pieces, its locked items, its revision and the state of the picture made from it.
+                var locked = look.TryGetProperty("locked_items", out var items) && items.ValueKind == JsonValueKind.Array ? string.Join("、", items.EnumerateArray().Select(x => Text(x, "name")).Where(x => x.Length > 0)) : "";
+                var image = childLooks.LastOrDefault(x => Text(x, "look_index") == Text(look, "index"));
+                text.AppendLine($"轮廓：{Text(look, "silhouette")}\n下装：{Text(look, "bottom")}\n鞋：{Text(look, "shoes")}\n包：{Text(look, "bag")}\n已锁定单品：{(locked.Length > 0 ? locked : "无")}\n方案版本：{Text(look, "plan_revision")}\n图片状态：{(image.ValueKind == JsonValueKind.Object ? Text(image, "state") : "尚未出图")}");
+                if (look.TryGetProperty("manual_adjustment", out var manual) && manual.ValueKind == JsonValueKind.True) text.AppendLine("人工调整，未再次 AI 审查");
                 details.Text = text.ToString().Trim();
             }
             list.SelectionChanged += (_, _) => ShowSelectedLook();

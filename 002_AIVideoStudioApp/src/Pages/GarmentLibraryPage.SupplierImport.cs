@@ -26,7 +26,12 @@ public sealed partial class GarmentLibraryPage
         {
             var folder = await FilePickerHelpers.PickFolderAsync(App.MainWindowHandle);
             if (folder is null) return;
-            files = Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).ToArray();
+            // A single product's folder is one product; otherwise each first-level folder is one, and loose
+            // pictures go by the style number their names start with.
+            Action<SupplierImportScanProgress> report = p => DispatcherQueue.TryEnqueue(() => StatusText.Text = $"已发现 {p.Files} 个文件 · {p.Styles} 款");
+            try { preview = await Task.Run(() => singleProduct ? SupplierImportPlan.ScanSingleLight(folder, report, _lifetime.Token) : SupplierImportPlan.ScanLight(folder, report, _lifetime.Token)); }
+            catch (OperationCanceledException) { return; }
+            files = preview.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
         }
         if (singleProduct) targetProductId ??= _garment;
         _supplierImportActivity ??= new SupplierImportActivity();

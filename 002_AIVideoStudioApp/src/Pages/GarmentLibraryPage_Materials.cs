@@ -185,6 +185,7 @@ public sealed partial class GarmentLibraryPage
         UpdateMaterialActions();
         try
         {
+            Message("正在识别可提取素材，识别不收费…", InfoBarSeverity.Informational);
             var package = await _client.PrepareMaterialsAsync(garment, current);
             CheckIdentity();
             // Cancellation here is swallowed by RunMaterialActionAsync, so switching products

@@ -56,6 +56,19 @@ public sealed class GarmentLibraryJobsTests : Catalog.CatalogTestSite
         await Client.GenerateDirectorLookAsync(garment, operation, 1, "plan-look", None);
         Assert.Equal(plan, Text((await Client.FindOperationAsync(garment, "plan-look", None))!.Value, "look_id"));
         Assert.StartsWith("搭配图已归档", Text((await Client.GetDirectorFeedbackAsync(garment, plan, None)).GetProperty("latest_event"), "conclusion"));
+        // The look list (ReviewDirectorLooksAsync) finds the planned look's picture by its index and state.
+        var made = Assert.Single((await Client.GetDirectorLooksAsync(garment, operation, None)).GetProperty("looks").EnumerateArray());
+        Assert.Equal(("1", "SUCCEEDED"), (Text(made, "look_index"), Text(made, "state")));
+    }
+
+    [Fact]
+    public void ASingleProductFolderIsScannedAsOneProductWithItsSubFolders()
+    {
+        File("风衣/正面.png");
+        File("风衣/细节/领口.png");
+        // 选择单款文件夹 (ShowSupplierImportAsync for one product) scans the picked folder as one product.
+        var style = Assert.Single(SupplierImportPlan.ScanSingleLight(Path.Combine(Folder, "风衣"), null, None).Styles);
+        Assert.Equal(("风衣", 2), (style.StyleNo, style.Images.Count));
     }
 
     [Fact]
