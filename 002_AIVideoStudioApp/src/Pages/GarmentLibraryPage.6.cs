@@ -382,7 +382,7 @@ public sealed partial class GarmentLibraryPage : Page, IComponentConnector
     }
 #endif
 
-#if false // second copy: ShowImportDialogAsync (.27.xaml.cs) scans the chosen files with their progress
+#if false // second copy: ShowSupplierImportAsync (GarmentLibraryPage.SupplierImport.cs) scans a picked folder with its progress; ShowImportDialogAsync (.27.xaml.cs) opens with the plan
     private sealed partial class ScanScope
     {
         public bool collapsed;
