@@ -45,6 +45,7 @@ public sealed partial class GarmentLibraryPage : Page
             _originalFileGates[id] = gate = new SemaphoreSlim(1, 1);
         await gate.WaitAsync(_lifetime.Token);
         try { return await OriginalImageFileCoreAsync(id); }
+        catch (Exception error) when (error is not OperationCanceledException) { Services.Logger.Write($"云端预览失败：{error}"); throw; }
         finally { gate.Release(); }
     }
 
@@ -302,6 +303,7 @@ public sealed partial class GarmentLibraryPage : Page
     private async void RefreshClick(object sender, RoutedEventArgs e)
         => await RunAsync(InitializeAsync, false);
 
+#if false // second copy: Edit (.19.xaml.cs, which the rename button's EditClick runs) changes the name with the group and target scope
     private async void RenameClick(object sender, RoutedEventArgs e)
     {
         if (_demo || _garment is null) return;
@@ -339,10 +341,13 @@ public sealed partial class GarmentLibraryPage : Page
             Message("商品信息已保存，拍摄和模特图像仍归这个商品。", InfoBarSeverity.Success);
         }, true);
     }
+#endif
 
     private async void DeleteClick(object sender, RoutedEventArgs e)
     {
         if (_demo || _garment is null) return;
+        // No awaiting-confirmation task may be left pointing at a stopped product.
+        if (_pending.Any(x => x.Garment == _garment)) { Message("这个商品还有待确认任务，请先确认任务结果再删除。", InfoBarSeverity.Warning); return; }
         await RunAsync(async () =>
         {
             var authority = _libraryRevision;
