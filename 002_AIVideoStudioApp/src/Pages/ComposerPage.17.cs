@@ -26,7 +26,7 @@ public sealed partial class ComposerPage : Page
             await SubmitReferenceBatchAsync();
             return;
         }
-        if (ViewModel.IsSubmitting || !ViewModel.PhotoBatchInputsReady) return;
+        if (ViewModel.IsSubmitting || !ViewModel.PhotoBatchInputsReady && !ViewModel.HasBuyerShowPhotoBatchItems) return;
         ViewModel.IsSubmitting = true;
         ViewModel.SubmitError = "";
         ViewModel.SubmitNotice = "";
@@ -52,6 +52,10 @@ public sealed partial class ComposerPage : Page
                 item.Unit.BuyerShowAutoStyle,
                 item.Unit.BuyerShowDesignAction))
             .ToArray();
+        // Several buyer-show batches without a garment batch are shot on the current images, as one
+        // unit, and expanded over the batches below.
+        if (photoBatchUnits.Length == 0 && ViewModel.HasBuyerShowPhotoBatchItems)
+            photoBatchUnits = [new PhotoBatchUnit("当前款", ViewModel.AllImagePaths.Concat(ViewModel.ProductImagePaths).ToArray())];
         // Photo lists are filtered to existing non-blank paths and capped at 12 per batch before
         // the count check below. A batch whose files were all deleted therefore drops out instead
         // of submitting empty.
@@ -121,12 +125,13 @@ public sealed partial class ComposerPage : Page
             }
         }
         // Once expanded, the work items replace the selected units. Units, selections and job ids
-        // below are all indexed in the same order as preparationUnits.
+        // below are all indexed in the same order as preparationUnits; each work item reports to the
+        // unit it came from (the current images, which no unit lists, to a selection of their own).
         var preparationUnits = buyerShowWork.Count > 0
             ? buyerShowWork.Select(work => work.Unit).ToArray()
             : photoBatchUnits;
         var preparationSelections = buyerShowWork.Count > 0
-            ? buyerShowWork.Select(work => new PhotoBatchSelection(work.Unit)).ToArray()
+            ? buyerShowWork.Select(work => selectedPhotoUnits.ElementAtOrDefault(work.SelectionIndex) ?? new PhotoBatchSelection(work.Unit)).ToArray()
             : selectedPhotoUnits;
         // A batch that may take its model identity from the style reference skips the style-shoot
         // restore. batchStyleMode stays false for it as well.
@@ -335,6 +340,22 @@ public sealed partial class ComposerPage : Page
             preparingJobs = preparationUnits.Select((item, i) => new JobRecord
             {
                 Id = batchJobIds![i],
+                CreatedAt = DateTimeOffset.Now,
+                Title = $"批量拍照 {i + 1}/{preparationUnits.Length} · {item.Name}",
+                TaskKind = JobTaskKind.Image,
+                ImageGenerationCount = i < buyerShowWork.Count ? Math.Clamp(buyerShowWork[i].Photos.Count, 1, 12)
+                    : item.BuyerShow ? Math.Clamp(item.Paths.Count, 1, 12) : batchPhotoSettings.Photo.Count,
+                WorkDirectory = Services.JobStore.GetWorkDirectory(batchJobIds![i]),
+                AspectRatioOverride = ViewModel.ImageAspectRatioValue ?? batchPhotoSettings.Photo.AspectRatio,
+                ImageResolution = batchPhotoSettings.Photo.Resolution,
+                PhotoLineSet = ViewModel.PhotoLineSetFor(batchPhotoSettings.CaptureMode),
+                ImageGenerationContractVersion = 2,
+                PhotoCaptureMode = batchPhotoSettings.CaptureMode,
+                PhotoTextCompanions = ViewModel.PhotoTextCompanions,
+                ImageIdentitySource = batchPhotoSettings.Photo.IdentitySource,
+                ImageReplicatePose = !batchStyleMode && batchPhotoSettings.Photo.Replicate,
+                PhotoFinish = batchPhotoSettings.Photo.PhotoFinish,
+                CatalogSource = item.CatalogSource,
                 Status = JobStatus.GeneratingImages,
                 TemplateId = "client_shoot:image",
                 RunningHubTaskId = batchJobIds![i],
@@ -379,8 +400,8 @@ public sealed partial class ComposerPage : Page
                 baseUrl),
             (i, processed) => ViewModel.ReportSubmissionProgress(i, processed),
             (i, submitted) => ViewModel.ReportSubmissionCompleted(i, submitted),
-            (i, error) => { if (error is not OperationCanceledException && preparingJobs is not null) { var job = preparingJobs[i]; job.Status = JobStatus.Failed; job.StatusDetail = "准备失败"; job.ErrorMessage = error.Message; job.CompletedAt = DateTimeOffset.Now; ViewModel.UpdateClientShootPreparing(job); } },
-            null,
+            (i, error) => ReportPhotoBatchFailure(ViewModel, preparationSelections[i], preparingJobs?[i], error),
+            i => ViewModel.SubmissionStage = $"正在准备 {i + 1}/{preparationUnits.Length} 个任务…",
             default,
             Math.Clamp(Settings.MaxConcurrentJobs, 1, 8));
         ViewModel.SubmitNotice = $"已入队 {batchResult.Submitted} 个拍照任务" + (batchResult.Failed > 0 ? $"，{batchResult.Failed} 个未完成，请检查素材后继续。" : "，进度和结果请在任务历史查看。");
@@ -417,5 +438,21 @@ public sealed partial class ComposerPage : Page
         {
             ViewModel.IsSubmitting = false;
         }
+    }
+
+    /// <summary>
+    /// A batch unit whose preparation failed: logged, its unit shows why, and its preparing card (a
+    /// client shoot has one) fails, unless the batch was cancelled, which marks the cards itself.
+    /// </summary>
+    private static void ReportPhotoBatchFailure(ComposerViewModel viewModel, PhotoBatchSelection selection, JobRecord? job, Exception error)
+    {
+        Logger.Write("批量拍照素材准备失败：" + error.Message);
+        selection.SetError(error.Message);
+        if (error is OperationCanceledException || job is null) return;
+        job.Status = JobStatus.Failed;
+        job.StatusDetail = "准备失败";
+        job.ErrorMessage = error.Message;
+        job.CompletedAt = DateTimeOffset.Now;
+        viewModel.UpdateClientShootPreparing(job);
     }
 }

@@ -241,7 +241,7 @@ public sealed partial class ComposerPage : Page
             submission.page.ViewModel.QueuePhotoBatchRecord(record, preparationSelections[index]);
         }
 
-#if false // second copy: ShootPhotoAsync's batch loop (.17.cs) marks a failed unit's record through its own callback
+#if false // second copy: ShootPhotoAsync's batch loop (.17.cs) marks a failed unit and its record through ReportPhotoBatchFailure
         internal void ReportFailure(int index, Exception error)
         {
             Services.Logger.Write("批量拍照素材准备失败：" + error.Message);

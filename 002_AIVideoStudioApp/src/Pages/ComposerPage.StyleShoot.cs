@@ -186,8 +186,9 @@ public sealed partial class ComposerPage
             return false;
         }
 
-        // A photo or reference batch is prepared and queued unit by unit, never as one job.
-        if (ViewModel.HasPhotoBatch || ViewModel.HasReferenceBatch)
+        // A photo or reference batch, or several buyer-show batches, is prepared and queued unit by
+        // unit, never as one job.
+        if (ViewModel.HasPhotoBatch || ViewModel.HasReferenceBatch || ViewModel.HasBuyerShowPhotoBatchItems)
         {
             DismissPrecheckFeedback();
             await ShootPhotoAsync(false, cancellationToken: cancellationToken);
