@@ -38,6 +38,7 @@ public sealed partial class ComposerPage : Page
         if (slot.IsPrimary) ViewModel.RemovePrimaryImage();
         else ViewModel.RemoveImageSlot(slot);
         RefreshPhotoGallery();
+        ReportPhotoClothingRemoved(slot);
     }
     private void OnRemovePhotoReference(object sender, RoutedEventArgs e)
     {

@@ -33,6 +33,22 @@ public sealed partial class ComposerPage
         """);
 
     /// <summary>
+    /// Clothing tile of the photo strip (ExtraImageSlot): its thumbnail shows it in the preview, its ✕
+    /// removes it; a tile with no file (the add tile) shows nothing.
+    /// </summary>
+    private static DataTemplate CreatePhotoClothingTileTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                      xmlns:platform="using:AIVideoStudio.App.Platform">
+            <Grid Visibility="{Binding HasFile, Converter={StaticResource BoolToVisibility}}">
+                <Button Name="Element205" Tag="{Binding}" Padding="0">
+                    <Image Width="56" Height="72" Stretch="UniformToFill" platform:AsyncImage.Path="{Binding Path}" />
+                </Button>
+                <Button Name="Element206" Tag="{Binding}" Content="✕" HorizontalAlignment="Right" VerticalAlignment="Top" />
+            </Grid>
+        </DataTemplate>
+        """);
+
+    /// <summary>
     /// Video source tile (VideoSourceTile): select button, selection marker,
     /// menu button carrying the file path, and the thumbnail.
     /// </summary>

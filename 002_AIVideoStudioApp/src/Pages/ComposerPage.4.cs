@@ -552,5 +552,11 @@ public sealed partial class ComposerPage : Page
         else
             ViewModel.RemoveImageSlot(slot);
         RefreshPhotoGallery();
+        ReportPhotoClothingRemoved(slot);
     }
+
+    /// <summary>The status line after a clothing image was removed; Ctrl+Z (OnUndoRemove) brings the set back.</summary>
+    private void ReportPhotoClothingRemoved(ExtraImageSlot slot) => App.ViewModel.StatusBar = slot.IsPrimary
+        ? ViewModel.Image.HasFile ? "已移除这张，后面的图自动顶上了（Ctrl+Z 撤销）。" : "已移除模特图（Ctrl+Z 撤销）。"
+        : "已移除一格。" + ViewModel.ImageCountText;
 }

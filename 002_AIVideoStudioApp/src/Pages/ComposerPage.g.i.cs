@@ -880,6 +880,7 @@ namespace AIVideoStudio.App.Pages
             ConnectItems("Element445", CreateVideoSourceTileTemplate(), root => ConnectIds(root, 449, 451, 452, 453));
             ConnectItems("Element486", CreateProductVideoMaterialTemplate(), root => ConnectIds(root, 488));
             ConnectItems("Element498", CreateProductVideoImageTemplate(), root => ConnectIds(root, 502, 503));
+            ConnectPanelItems("Element201", CreatePhotoClothingTileTemplate(), root => ConnectIds(root, 205, 206));
             ConnectItems("Element460", CreateVideoBatchItemTemplate(), root =>
             {
                 ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("PreviewReferenceButton")).Click += PreviewPhotoCatalogVideo_Click;
@@ -915,6 +916,22 @@ namespace AIVideoStudio.App.Pages
                 // A recycled container keeps its elements, their handlers and its x:Bind part.
                 args.ItemContainer.Tag ??= connect(root) ?? root;
                 (args.ItemContainer.Tag as global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent)?.ProcessBindings(args.Item, args.ItemIndex, (int)args.Phase, out _);
+            };
+        }
+
+        // An ItemsControl reports no realized containers: after each layout pass, every item laid out in
+        // its panel that is not yet connected is connected once, as a list's container is above.
+        private void ConnectPanelItems(string list, global::Microsoft.UI.Xaml.DataTemplate template, global::System.Func<global::Microsoft.UI.Xaml.FrameworkElement, object?> connect)
+        {
+            var view = (global::Microsoft.UI.Xaml.Controls.ItemsControl)FindName(list);
+            view.ItemTemplate = template;
+            view.LayoutUpdated += (sender, args) =>
+            {
+                for (var index = 0; index < view.Items.Count; index++)
+                    if (view.ContainerFromIndex(index) is global::Microsoft.UI.Xaml.FrameworkElement { Tag: null } container
+                        && global::Microsoft.UI.Xaml.Media.VisualTreeHelper.GetChildrenCount(container) > 0
+                        && global::Microsoft.UI.Xaml.Media.VisualTreeHelper.GetChild(container, 0) is global::Microsoft.UI.Xaml.FrameworkElement root)
+                        container.Tag = connect(root) ?? root;
             };
         }
 

@@ -22,7 +22,8 @@ namespace AIVideoStudio.App.Pages
             {
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj10, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    // The long video has its own workspace in the same cell, so the video workspace gives way to it.
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj10, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj && !this.dataRoot.ViewModel.IsLongVideoWorkspace, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
             }
             private void Update_ViewModel_IsLongVideoWorkspace(global::System.Boolean obj, int phase)
@@ -30,6 +31,7 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj232, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    this.Update_ViewModel_IsVideoTask(this.dataRoot.ViewModel.IsVideoTask, phase);
                 }
             }
             private void Update_ViewModel_HasSubmissionLayer(global::System.Boolean obj, int phase)
@@ -104,6 +106,7 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj431, obj, null);
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj201, obj, null);
                 }
             }
             private void Update_ViewModel_ProductImages(global::System.Collections.ObjectModel.ObservableCollection<global::AIVideoStudio.App.ViewModels.LocalImageItem> obj, int phase)
