@@ -354,6 +354,7 @@ public sealed partial class ComposerPage
                 // The grade profile file work runs on the thread pool. It is written only when
                 // missing.
                 var gradeProfile = await Task.Run(() => BuyerShowGradeWriter.WriteIfMissing(workspaceDirectory, targetFacts, buyerShowPhotos), cancellationToken);
+                Services.Logger.Write("买家秀调色：" + (gradeProfile is null ? "没有可读取的照片，不调色。" : $"已测得 {gradeProfile.Photos} 张照片的色调。"));
                 if (gradeProfile is not null) preparingJob.BuyerShowGradeProfile = gradeProfile.ToJson();
             }
             RandomModelProfile? randomProfile = null;

@@ -251,7 +251,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
-#if false // second copy: TrySubmitStyleShootV2Async (.9.xaml.cs) picks the user's companions itself
+#if false // second copy: TrySubmitStyleShootV2Async (.9.xaml.cs) picks the user's companions itself, leaving out targets and plan companions
     private sealed class zv
     {
         public IReadOnlyList<string> selectedAccessoryPaths;

@@ -184,9 +184,12 @@ public sealed partial class ComposerPage : Page
         // so the style library's fixed makeup does not fight the look.
         if (plan.LookPath != null) Services.Logger.Write("拍照片页V2：目标含 LOOK，跳过风格库固定妆发。");
 
-        // 用户明确选的配饰单图作为 V2 搭配件。
+        // 用户明确选的配饰单图作为 V2 搭配件。A pick that is itself a target or already one of the plan's
+        // companions is not added again.
         var userCompanions = selectedAccessories
             .Where(item => !string.Equals(item.Source, "product", StringComparison.OrdinalIgnoreCase))
+            .Where(item => !targets.Any(target => SamePath(target, item.Path))
+                && !(plan.Companions ?? []).Any(piece => string.Equals(piece.Path, item.Path, StringComparison.OrdinalIgnoreCase)))
             .Select(item => new StyleShootV2Companion(
                 item.ItemId, item.Name, item.Category, item.Path,
                 StyleShootV2CompanionSource.User, item.NameEnglish))
@@ -390,6 +393,8 @@ public sealed partial class ComposerPage : Page
             }
             ViewModel.VideoIdentityIndex = 1;
             ViewModel.SetAppearanceImagePath(identity.Path, identity.Name);
+            if (App.ViewModel is { } shell && _identityLookPreview?.Path == identity.Path)
+                shell.StatusBar = "已选择模特妆发图作为视频人物参考。";
         }
         catch (Exception exception)
         {
