@@ -1,3 +1,6 @@
+using System.Reflection;
+using AIVideoStudio.App.Pages;
+using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Batch;
 
 namespace AIVideoStudio.Tests.Batch;
@@ -25,16 +28,19 @@ public class PhotoBatchTests
     [Fact]
     public async Task AFailedUnitIsCountedAndTheOthersStillQueue()
     {
-        var failedAt = new List<int>();
-        var progress = new List<(int Done, int Total)>();
+        // The composer's batch loop with the callbacks ShootPhotoAsync gives it: the workspace's progress and the page's failure report.
+        var composer = new ComposerViewModel(_ => { });
+        var units = new[] { "白衬衫", "黑长裙", "米白针织" }.Select(name => new PhotoBatchSelection(new PhotoBatchUnit(name, ["front.png"]))).ToArray();
+        var failed = typeof(ComposerPage).GetMethod("ReportPhotoBatchFailure", BindingFlags.NonPublic | BindingFlags.Static)!;
+        composer.BeginSubmissionProgress(units.Length);
 
-        var result = await PhotoBatchPreparationLoop.RunAsync(["a", "b", "c"],
-            (index, item) => item == "b" ? Task.FromException(new InvalidOperationException("素材缺失")) : Task.CompletedTask,
-            (done, total) => { lock (progress) progress.Add((done, total)); }, null,
-            (index, error) => { lock (failedAt) failedAt.Add(index); }, null, default, 2);
+        var result = await PhotoBatchPreparationLoop.RunAsync(units,
+            (index, unit) => unit.Name == "黑长裙" ? Task.FromException(new InvalidOperationException("素材缺失")) : Task.CompletedTask,
+            composer.ReportSubmissionProgress, composer.ReportSubmissionCompleted,
+            (index, error) => failed.Invoke(null, [composer, units[index], null, error]), null, default, 2);
 
         Assert.Equal(new PhotoBatchPreparationLoop.Result(2, 1), result);
-        Assert.Equal([1], failedAt);
-        Assert.Equal(3, progress.Max(entry => entry.Done));
+        Assert.Equal(["1 张", "失败：素材缺失", "1 张"], units.Select(unit => unit.Detail));
+        Assert.True(composer.HasSubmissionProgress);
     }
 }

@@ -1,6 +1,11 @@
+using System.Collections;
+using System.Collections.Concurrent;
 using System.Net.Http.Json;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using AIVideoStudio.App;
+using AIVideoStudio.App.Pages;
 using AIVideoStudio.App.Platform;
 using AIVideoStudio.App.Platform.StyleShootV2;
 using AIVideoStudio.App.ViewModels;
@@ -16,7 +21,9 @@ namespace AIVideoStudio.Tests.Photo;
 
 /// <summary>
 /// The photo page's jobs as its submit takes them: the workspace filled and checked, each job prepared by the
-/// page's own steps and queued through the workspace, then shot by the runner against the stand-in.
+/// page's own steps and queued through the workspace, then shot by the runner against the stand-in. The steps that
+/// run without a window (the batch units, the reference direction) are the page's own members, called on the page
+/// as far as they reach it: its workspace.
 /// </summary>
 [Collection("DataFolder")]
 public sealed class ComposerPhotoJobsTests : IAsyncLifetime
@@ -66,18 +73,55 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
         return _queued;
     }
 
-    /// <summary>A batch unit's job as the page's batch preparation makes it: the workspace's job cloned under the batch's one set of photo settings.</summary>
-    private static JobRecord BatchJob(ComposerViewModel composer, string title, IReadOnlyList<string> photos, IReadOnlyList<string> references,
-        CatalogPhotoBatchSettings settings)
+    /// <summary>The composer page around <paramref name="composer"/> as far as its photo steps reach it: its workspace, no window.</summary>
+    private static ComposerPage Page(ComposerViewModel composer)
     {
-        var job = PhotoBatchDirectory.CloneTemplate(JsonSerializer.Serialize(composer.BuildJobRecord()), title);
-        settings.Photo.Apply(job, 0);
-        settings.Apply(job);
-        job.WorkDirectory = Services.JobStore.GetWorkDirectory(job.Id);
-        ImageTaskAssets.Import(job, photos, references, [], settings.Photo.AppearancePath, null, settings.Photo.Count, null,
-            settings.Photo.Resolution, null);
-        return job;
+        var page = (ComposerPage)RuntimeHelpers.GetUninitializedObject(typeof(ComposerPage));
+        typeof(ComposerPage).GetField("<ViewModel>k__BackingField", Members)!.SetValue(page, composer);
+        return page;
     }
+
+    private const BindingFlags Members = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+    /// <summary>A member of the page (or of one of its batch sessions, <paramref name="target"/>) by its name and arity.</summary>
+    private static object? Call(object target, string name, params object?[] args) =>
+        (target as Type ?? target.GetType()).GetMethods(Members).Single(method => method.Name == name && method.GetParameters().Length == args.Length)
+            .Invoke(target is Type ? null : target, args);
+
+    /// <summary>One of the page's batch sessions (a nested class), its fields set from <paramref name="fields"/>.</summary>
+    private static object Session(string name, object fields)
+    {
+        var session = Activator.CreateInstance(typeof(ComposerPage).GetNestedType(name, Members)!, true)!;
+        foreach (var field in fields.GetType().GetProperties()) session.GetType().GetField(field.Name)!.SetValue(session, field.GetValue(fields));
+        return session;
+    }
+
+    /// <summary>
+    /// Unit <paramref name="index"/> of a photo batch as ShootPhotoAsync hands it to the page: the catalog template's clone
+    /// when <paramref name="template"/> is given, else the client shoot of its buyer-show work.
+    /// </summary>
+    private static Task SubmitUnitAsync(ComposerPage page, int index, PhotoBatchUnit unit, PhotoBatchSelection selection, string? template,
+        IList buyerShowWork, string[]? jobIds = null)
+    {
+        var settings = page.ViewModel.CaptureCatalogPhotoBatchSettings();
+        return (Task)Call(page, "SubmitPhotoBatchUnitAsync", index, unit, selection, settings, template, Array.Empty<string>(),
+            false, false, null, null, null, buyerShowWork, false, false, Array.Empty<string>(), page.ViewModel.BuildFramingPlan(settings.Photo.Count),
+            new StyleOutfitBatchShotLedger(), null, jobIds, jobIds?.Select(id => new JobRecord { Id = id }).ToArray(),
+            Services.Settings.CloudAccountToken, Call(typeof(ComposerPage), "PhotoBatchBaseUrl"))!;
+    }
+
+    /// <summary>A list of the page's buyer-show work items (ShootPhotoAsync's expansion of a unit over the batches).</summary>
+    private static IList BuyerShowWork(params object[][] items)
+    {
+        var type = typeof(ComposerPage).GetNestedType("BuyerShowBatchWork", Members)!;
+        var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type))!;
+        foreach (var item in items) list.Add(Activator.CreateInstance(type, item));
+        return list;
+    }
+
+    /// <summary>The page's reading of photography references as a shoot's direction (the workspace's, or the ones given).</summary>
+    private static Task<CreativeDirection> DirectionAsync(ComposerPage page, params object?[] args) =>
+        (Task<CreativeDirection>)Call(page, "DirectionForPhotographyReferenceAsync", args)!;
 
     /// <summary>The vision model's outfit plan for <paramref name="target"/> worn in <paramref name="shots"/> shots.</summary>
     private Task AnswerPlanAsync(string target, int shots) => Services.HttpClient.PostAsJsonAsync(
@@ -97,12 +141,12 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
     /// A client shoot as the page prepares it from the workspace (ClientShootGenerator) and queues it for the
     /// runner: the person, the targets, the photography references and the poses it was given.
     /// </summary>
-    private async Task<ClientShootPrepared> ClientShootAsync(ComposerViewModel composer, IReadOnlyList<string> styleFiles,
+    private async Task<ClientShootPrepared> ClientShootAsync(ComposerViewModel composer, CreativeDirection direction, IReadOnlyList<string> styleFiles,
         IReadOnlyList<string>? authorStyleFiles, IReadOnlyList<PhotoFixedActionSource> fixedActions, bool buyerShowPhotoSet)
     {
         var jobId = Guid.NewGuid().ToString("N");
         var count = Math.Clamp(composer.ImageGenerationCount, 1, 30);
-        var prepared = await ClientShootGenerator.PrepareAsync(CreativeDirection.Catalog("摄影参考", null, null, null), composer.AllImagePaths,
+        var prepared = await ClientShootGenerator.PrepareAsync(direction, composer.AllImagePaths,
             "AUTO", null, composer.AppearanceImage.Path, null, styleFiles, Path.Combine(_folder, "shoots", jobId), jobId, _ => { },
             CancellationToken.None, null, null, null, false, false, count, composer.BuildFramingPlan(count), null, null, null, authorStyleFiles,
             false, false, false, false, null, false, null, null, null, null, null, false, null, false, false, null, null, null, 0, 0, false,
@@ -133,9 +177,10 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
         composer.ImageGenerationCount = 2;
         composer.AppendStyleReferenceImagePathsDetailed([Picture("garden", SKColors.OliveDrab)]);
         Assert.True(composer.CanRun, composer.ReadinessMessage);
+        var direction = await DirectionAsync(Page(composer), CancellationToken.None);
         await AnswerPlanAsync(dress, 2);
 
-        var prepared = await ClientShootAsync(composer, composer.StyleReferenceImagePaths, null, [], false);
+        var prepared = await ClientShootAsync(composer, direction, composer.StyleReferenceImagePaths, null, [], false);
 
         var job = Assert.Single(await FinishedAsync());
         Assert.Equal(2, prepared.Shots.Count);
@@ -159,10 +204,12 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
         var dress = Picture("dress", SKColors.Linen);
         composer.SetImagePath(dress);
         Assert.True(composer.CanRun, composer.ReadinessMessage);
+        // As the page's submit reads a photo set: its first three photos, no style files.
+        var direction = await DirectionAsync(Page(composer), photos.Take(3).ToArray(), CancellationToken.None, Array.Empty<string>());
         await AnswerPlanAsync(dress, photos.Length);
 
         var poses = composer.CaptureBuyerShowFixedActions();
-        var prepared = await ClientShootAsync(composer, [], photos, poses, true);
+        var prepared = await ClientShootAsync(composer, direction, [], photos, poses, true);
 
         Assert.Equal([1, 2, 3], poses.Select(pose => pose.Shot));
         // Every photo of the set is a pose the shots are given, not only the first.
@@ -170,6 +217,33 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
         Assert.Equal(3, Assert.Single(await FinishedAsync()).ImageOutputPaths.Count(File.Exists));
         composer.PendingBuyerShow = composer.PendingBuyerShow with { ActionMode = "design" };
         Assert.Empty(composer.CaptureBuyerShowFixedActions());
+    }
+
+    [Fact]
+    public async Task SeveralBuyerShowBatchesWithoutAGarmentBatchShootTheCurrentImagesOncePerBatch()
+    {
+        var composer = await WorkspaceAsync();
+        var dress = Picture("dress", SKColors.Linen);
+        composer.SetImagePath(dress);
+        BuyerShowPhotoBatch Batch(string name, int photos) => new("pb-" + name, name,
+            [.. Enumerable.Range(1, photos).Select(i => Picture(name + i, SKColors.Tan))], false, false, 0, DateTimeOffset.Now, "keep");
+        composer.BuyerShowPhotoBatches = [Batch("街拍", 2), Batch("居家", 3)];
+        Assert.True(composer.CanRun, composer.ReadinessMessage);
+
+        // ShootPhotoAsync's expansion of the current images over the batches; each work item is then the page's to prepare.
+        var current = new PhotoBatchUnit("当前款", composer.AllImagePaths.ToArray());
+        var units = composer.BuyerShowPhotoBatches.Select(batch => new PhotoBatchUnit($"当前款 · {batch.Name}", current.Paths)).ToArray();
+        var work = BuyerShowWork([.. composer.BuyerShowPhotoBatches.Select((batch, index) => new object[]
+            { units[index], batch.Photos, current.Paths, false, false, 0 })]);
+        var jobIds = composer.BuyerShowPhotoBatches.Select(_ => Guid.NewGuid().ToString("N")).ToArray();
+        var page = Page(composer);
+        for (var index = 0; index < work.Count; index++)
+            await SubmitUnitAsync(page, index, units[index], new PhotoBatchSelection(current), null, work, jobIds);
+
+        var jobs = await FinishedAsync();
+        Assert.Equal(["买家秀批量 1/2 · 当前款 · 街拍", "买家秀批量 2/2 · 当前款 · 居家"], jobs.Select(job => job.Title));
+        Assert.All(jobs, job => Assert.Equal([dress], job.ClientShoot!.TargetPaths));
+        Assert.Equal([2, 3], jobs.Select(job => job.ImageOutputPaths.Count(File.Exists)));
     }
 
     [Fact]
@@ -244,11 +318,11 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
         composer.SetPhotoBatch(PhotoBatchDirectory.Scan(root));
         Assert.True(composer.CanRun, composer.ReadinessMessage);
 
-        var settings = composer.CaptureCatalogPhotoBatchSettings();
+        // A batch without a client shoot: each unit a clone of the workspace's job, as ShootPhotoAsync hands the units on.
+        var page = Page(composer);
         var units = composer.PhotoBatchItems.ToList();
         foreach (var (selection, index) in units.Select((selection, index) => (selection, index)))
-            composer.QueuePhotoBatchRecord(BatchJob(composer, $"批量拍照 {index + 1}/{units.Count} · {selection.Name}",
-                selection.Unit.Paths, [], settings), selection);
+            await SubmitUnitAsync(page, index, selection.Unit, selection, JsonSerializer.Serialize(composer.BuildJobRecord()), BuyerShowWork());
 
         var jobs = await FinishedAsync();
         Assert.Equal(2, jobs.Count);
@@ -270,14 +344,29 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
         composer.SelectAllReferenceBatch(true);
         Assert.True(composer.CanRun, composer.ReadinessMessage);
 
-        // One replication job for the chunk of references, each reference reshot once.
+        // One replication job for the chunk of references, each reference reshot once, prepared by the page's
+        // ReferenceBatchPreparation as SubmitReferenceBatchAsync sets it up for the current images.
         var plan = new PhotoReferenceBatchPlan(composer.ImageReplicatePose, composer.ReferenceBatchVariations, composer.ReferenceBatchSelectedPaths.Count);
         var chunk = plan.Chunk(composer.ReferenceBatchSelectedPaths, 30).Single();
-        var settings = composer.CaptureCatalogPhotoBatchSettings();
-        settings = settings with { Photo = settings.Photo with { Count = chunk.Count, Replicate = true } };
-        composer.QueueReferenceBatchRecord(BatchJob(composer, "参考图批量 1/1 · 当前款 · 复刻", composer.AllImagePaths, chunk, settings));
+        var jobs = Array.CreateInstance(typeof(ComposerPage).GetNestedType("ReferenceBatchJob", Members)!, 1);
+        jobs.SetValue(Activator.CreateInstance(jobs.GetType().GetElementType()!, Guid.NewGuid().ToString("N"),
+            new PhotoBatchUnit("当前款", composer.AllImagePaths.ToArray()), 0, chunk, 0, true, chunk.Count), 0);
+        var preparation = Session("ReferenceBatchPreparation", new
+        {
+            jobs, settings = composer.CaptureCatalogPhotoBatchSettings(), canUseClientShoot = false, backgroundPaths = composer.PhotoBackgroundPaths,
+            template = JsonSerializer.Serialize(composer.BuildJobRecord()), preparedRecords = new ConcurrentDictionary<string, JobRecord>(),
+            preparedUnits = new int[1], selections = Array.Empty<PhotoBatchSelection>(), anchors = new Dictionary<string, string>(),
+            submission = Session("ReferenceBatchSubmission", new
+            {
+                account = Services.Settings.CloudAccountToken, baseUrl = Call(typeof(ComposerPage), "ReferenceBatchBaseUrl"), page = Page(composer),
+                referenceBatchV2 = true,
+            }),
+        });
+        preparation.GetType().GetField("preparingJobs")!.SetValue(preparation, new[] { (JobRecord)Call(preparation, "CreatePreparingRecord", jobs.GetValue(0), 0)! });
+        await (Task)Call(preparation, "PrepareJobAsync", jobs.GetValue(0), 0, "")!;
 
         var job = Assert.Single(await FinishedAsync());
+        Assert.Equal("参考图批量 1/1 · 当前款 · 复刻", job.Title);
         Assert.True(job.ImageReplicatePose);
         // Each reference gets its reshot photo as the anchor its variations start from.
         Assert.Equal(["street.png", "cafe.png"], ReferenceBatchAnchorMap.Map(chunk, job.ImageOutputPaths, null).Select(anchor => Path.GetFileName(anchor.Key)));
