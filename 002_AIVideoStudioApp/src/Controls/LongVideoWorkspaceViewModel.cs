@@ -573,6 +573,8 @@ public sealed partial class LongVideoWorkspaceViewModel : INotifyPropertyChanged
                 }
 
                 item.JobId = saved.JobId;
+                item.EditStartSeconds = saved.EditStartSeconds;
+                item.EditEndSeconds = saved.EditEndSeconds;
                 // A succeeded job whose output file still exists counts as finished and skips the
                 // remaining status mapping.
                 if (record?.Status == AIVideoStudio.Core.Models.JobStatus.Succeeded && File.Exists(record.OutputVideoPath))
@@ -590,8 +592,6 @@ public sealed partial class LongVideoWorkspaceViewModel : INotifyPropertyChanged
                 var failed = record?.Status is AIVideoStudio.Core.Models.JobStatus.Failed or AIVideoStudio.Core.Models.JobStatus.Cancelled;
                 var hasTask = !string.IsNullOrWhiteSpace(saved.JobId) || !string.IsNullOrWhiteSpace(saved.OutputPath) || record is not null;
                 item.GeneratedOutputPath = failed ? null : File.Exists(saved.OutputPath) ? saved.OutputPath : null;
-                item.EditStartSeconds = saved.EditStartSeconds;
-                item.EditEndSeconds = saved.EditEndSeconds;
                 item.Status = failed ? "失败" : record?.Status switch
                 {
                     AIVideoStudio.Core.Models.JobStatus.Running or AIVideoStudio.Core.Models.JobStatus.Submitting or AIVideoStudio.Core.Models.JobStatus.Generating => "生成中",

@@ -1,4 +1,10 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using AIVideoStudio.App;
 using AIVideoStudio.App.Controls;
+using AIVideoStudio.App.Pages;
+using AIVideoStudio.App.Platform;
+using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using SkiaSharp;
@@ -18,8 +24,8 @@ public sealed class LongVideoWorkspaceTests : IDisposable
 
     /// <summary>
     /// The subject sent with a fresh analysis stays, so the pool image keeps the role of its number; a
-    /// clip trimmed in the segment editor is saved with the analysis and comes back on the segment the
-    /// stitch plan is filled from, with the subject.
+    /// clip trimmed in the segment editor is saved with the analysis and comes back, with the subject, on the
+    /// segment the stitch plan is filled from, also when the job list holds the segment's finished job.
     /// </summary>
     [Fact]
     public async Task AnalysisKeepsTheSubjectsAndAClipTrimComesBack()
@@ -34,28 +40,46 @@ public sealed class LongVideoWorkspaceTests : IDisposable
         Assert.Equal("小狗", Assert.Single(project.Subjects).Label);
         Assert.Equal(LongVideoSegmentItem.RoleLabel("complete_look"), project.Images[0].Role);
 
-        project.SetGeneratedOutput(1, "job-1", await TestMedia.VideoAsync(_folder, 6), "完成");
+        var video = await TestMedia.VideoAsync(_folder, 6);
+        project.SetGeneratedOutput(1, "job-1", video, "完成");
         (project.Segments[0].EditStartSeconds, project.Segments[0].EditEndSeconds) = (1, 4);
         project.SaveGenerationState();
-        var reopened = new LongVideoWorkspaceViewModel();
-        reopened.ApplyPlan(Plan, analysisDirectory: directory);
-        Assert.Equal((1d, 4d), (reopened.Segments[0].EditStartSeconds, reopened.Segments[0].EditEndSeconds));
-        Assert.Equal("小狗", Assert.Single(reopened.Subjects).Label);
+        AIVideoStudio.App.App.ViewModel = new MainViewModel(new ViewModels.TestUi(), NullAssetPicker.Instance, false);
+        AIVideoStudio.App.App.ViewModel.Jobs.Add(new JobItemViewModel(new JobRecord
+        {
+            Id = "job-1", Status = JobStatus.Succeeded, OutputVideoPath = video, LongVideoAnalysisDirectory = directory
+        }, false));
+        try
+        {
+            var reopened = new LongVideoWorkspaceViewModel();
+            reopened.ApplyPlan(Plan, analysisDirectory: directory);
+            Assert.Equal(("完成", 1d, 4d), (reopened.Segments[0].Status, reopened.Segments[0].EditStartSeconds, reopened.Segments[0].EditEndSeconds));
+            Assert.Equal("小狗", Assert.Single(reopened.Subjects).Label);
+        }
+        finally { AIVideoStudio.App.App.ViewModel = null; }
     }
 
-    /// <summary>The segments are priced by the cloud's video quote, and the generate button shows it.</summary>
+    /// <summary>
+    /// The segments are priced by the cloud's video quote (the composer's RefreshLongVideoPriceAsync), and the
+    /// generate button shows it.
+    /// </summary>
     [Fact]
     public async Task TheGenerateButtonShowsTheQuotedPrice()
     {
         await using var standIn = await CloudStandIn.StandIn.StartAsync();
-        var settings = new AppSettings { CloudBaseUrl = standIn.BaseUrl };
-        var quote = await new CloudVideoWorkflowClient(new HttpClient(), () => settings, null)
-            .SendAsync(HttpMethod.Post, "quote", new { outputSeconds = 1, providerId = settings.ActiveProviderId, resolution = "720p" }, CancellationToken.None);
+        var settings = Services.CloneCurrentSettings();
+        settings.CloudBaseUrl = standIn.BaseUrl;
+        Services.SaveSettings(settings);
+        const BindingFlags Own = BindingFlags.NonPublic | BindingFlags.Instance;
+        var workspace = RuntimeHelpers.GetUninitializedObject(typeof(LongVideoWorkspace));
         var project = new LongVideoWorkspaceViewModel();
+        typeof(LongVideoWorkspace).GetField("<Project>k__BackingField", Own)!.SetValue(workspace, project);
+        var composer = RuntimeHelpers.GetUninitializedObject(typeof(ComposerPage));
+        typeof(ComposerPage).GetField("LongVideoWorkspaceControl", Own)!.SetValue(composer, workspace);
         project.ApplyPlan(Plan, analysisDirectory: Path.Combine(_folder, "analysis"));
         Assert.Equal("开始生成", project.GenerateButtonText);
 
-        project.SetVideoPrice(new UnitPrice("", "", false, 0, quote.GetProperty("videoCent").GetInt32()));
+        await (Task)typeof(ComposerPage).GetMethod("RefreshLongVideoPriceAsync", Own)!.Invoke(composer, null)!;
         Assert.Equal("开始生成 · ¥1.80", project.GenerateButtonText);
     }
 
