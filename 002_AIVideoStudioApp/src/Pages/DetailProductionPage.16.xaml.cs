@@ -27,13 +27,15 @@ public sealed partial class DetailProductionPage : Page
         var input = state.Input; var facts = state.Facts;
         var sourceFiles = DetailProductionMainImageSources.Resolve(input, facts);
         if (sourceFiles.Count == 0) { state.Status.Text = "目录里没有主图原图，暂时不能设置主图顺序。"; return; }
+        if (sourceFiles.Count < 2) { await ShowMessageAsync("不能调整", "当前商品至少需要两张原始主图才能调整顺序。"); return; }
         // The automatic baseline is built from the same facts with MainImageOrders cleared, so any
-        // saved manual order cannot leak into what "restore" resets to.
-        var automatic = DetailProductionMainImagePlan.Build(facts with { MainImageOrders = null }, input, sourceFiles)
+        // saved manual order cannot leak into what "restore" resets to; it follows 主图设置's list order.
+        var listOrder = DetailProductionMediaSettingsStore.ResolveMainImageOrder(_mediaSettings, input.Fingerprint, sourceFiles.Count);
+        var automatic = DetailProductionMainImagePlan.Build(facts with { MainImageOrders = null }, input, sourceFiles, listOrder)
             .ToDictionary(order => order.Size, order => order.SourceFiles.ToList(), StringComparer.OrdinalIgnoreCase);
         // The working copy starts from any saved orders. Its lists are mutable copies, so edits
         // never touch the plan objects.
-        var working = DetailProductionMainImagePlan.Build(facts, input, sourceFiles)
+        var working = DetailProductionMainImagePlan.Build(facts, input, sourceFiles, listOrder)
             .ToDictionary(order => order.Size, order => order.SourceFiles.ToList(), StringComparer.OrdinalIgnoreCase);
         var lists = new Dictionary<string, StackPanel>(StringComparer.OrdinalIgnoreCase);
         var summary = new Dictionary<string, TextBlock>(StringComparer.OrdinalIgnoreCase);

@@ -208,7 +208,7 @@ public sealed partial class DetailProductionPage : Page
         value.Replace("\r\n", "\n").Replace('\r', '\n')
             .Split('\n', StringSplitOptions.TrimEntries)
             .Where(line => line.Length > 0));
-#if false // an earlier per-product order kept on the card (MainImageOrder), which composition never read; EditMainImageOrderAsync (.16) is built
+#if false // an earlier per-product order kept on the card (MainImageOrder), which composition never read; EditMainImageOrderAsync (.16) is built and, with composition, starts from the list order through ResolveMainImageOrder
     private async Task ShowMainImageOrderAsync(ProductState state)
     {
         if (state.Input is null) return;
@@ -247,8 +247,8 @@ public sealed partial class DetailProductionPage : Page
         var hex = new TextBox { Header = "背景色", Text = _mediaSettings.MainBackground, Width = 180, PlaceholderText = "#FFFFFF" };
         // The offsets are pixels from the centre of the 768-pixel preview asset; the settings keep
         // the logo's centre as fractions of the image, so 0.5 shows as 0.
-        var x = new NumberBox { Header = "横向偏移 px（负左正右）", Value = (_mediaSettings.LogoX - 0.5) * 768, Minimum = -3000, Maximum = 3000, SmallChange = 1 };
-        var y = new NumberBox { Header = "纵向偏移 px（负上正下）", Value = (_mediaSettings.LogoY - 0.5) * 768, Minimum = -3000, Maximum = 3000, SmallChange = 1 };
+        var x = new NumberBox { Header = "横向偏移 px（负左正右）", Value = LogoOffset(_mediaSettings.LogoX), Minimum = -3000, Maximum = 3000, SmallChange = 1 };
+        var y = new NumberBox { Header = "纵向偏移 px（负上正下）", Value = LogoOffset(_mediaSettings.LogoY), Minimum = -3000, Maximum = 3000, SmallChange = 1 };
         var height = new NumberBox { Header = "Logo 高度 px", Value = _mediaSettings.LogoHeight, Minimum = 12, Maximum = 500, SmallChange = 1 };
         // The quote is entered as a double and stored as decimal, within 0.01–1.
         var quote = new NumberBox { Header = "分析报价 元（M4，≤ ¥1.00）", Value = (double)_mediaSettings.AnalysisQuote, Minimum = 0.01, Maximum = 1, SmallChange = 0.01, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Inline, NumberFormatter = new Windows.Globalization.NumberFormatting.DecimalFormatter() };
@@ -325,13 +325,16 @@ public sealed partial class DetailProductionPage : Page
             LogoEnabled = logoToggle.IsOn,
             BackgroundEnabled = backgroundToggle.IsOn,
             MainBackground = hex.Text,
-            LogoX = 0.5 + x.Value / 768,
-            LogoY = 0.5 + y.Value / 768,
+            LogoX = LogoCentre(x.Value),
+            LogoY = LogoCentre(y.Value),
             LogoHeight = (int)height.Value,
             AnalysisQuote = (decimal)quote.Value
         });
         PageStatus.Text = SettlementTitle;
     }
+    /// <summary>基础设置's logo offset: pixels from the centre of the 768-pixel preview asset, and back to the centre's fraction.</summary>
+    private static double LogoOffset(double centre) => (centre - 0.5) * 768;
+    private static double LogoCentre(double offset) => 0.5 + offset / 768;
 
     private async Task ShowMainImageSettingsAsync()
     {
@@ -453,6 +456,10 @@ public sealed partial class DetailProductionPage : Page
         }
     }
 
+    /// <summary>显示 Logo off leaves the logo out; 纯色背景 off puts the photos on white, as its preview shows.</summary>
+    private static (string? Logo, string Background) MainImageBrand(DetailProductionMediaSettings settings) =>
+        (settings.LogoEnabled && File.Exists(settings.LogoPath) ? settings.LogoPath : null, settings.BackgroundEnabled ? settings.MainBackground : "#FFFFFF");
+
     private async Task<bool> ComposeMainImagesCoreAsync(ProductState state)
     {
         if (state.Input is null) return false;
@@ -464,20 +471,21 @@ public sealed partial class DetailProductionPage : Page
         }
         var destination = OutputDirectoryFor(state.Folder);
         var mainDirectory = Path.Combine(destination, "主图");
-        // 显示 Logo off leaves the logo out; 纯色背景 off puts the photos on white, as its preview shows.
-        var logo = _mediaSettings.LogoEnabled && File.Exists(_mediaSettings.LogoPath) ? _mediaSettings.LogoPath : null;
+        var (logo, background) = MainImageBrand(_mediaSettings);
 
         state.Status.Text = "正在按云端 1:1/3:4 逻辑制作主图…";
         PageStatus.Text = $"正在制作主图：{state.TaskName}（{sources.Count} 张原图 × 2 个尺寸）…";
-        // Without facts no order plan is passed, and the composer uses its own default order.
+        // Without facts no order plan is passed, and the composer uses its own default order; a
+        // format with no order of its own follows 主图设置's list order.
         var orders = state.Facts is not null
-            ? DetailProductionMainImagePlan.ComposeOrders(state.Facts, state.Input, sources)
+            ? DetailProductionMainImagePlan.ComposeOrders(state.Facts, state.Input, sources,
+                DetailProductionMediaSettingsStore.ResolveMainImageOrder(_mediaSettings, state.Input.Fingerprint, sources.Count))
             : null;
         // Composition runs off the UI thread. The token only stops the task if cancelled before it
         // starts.
         var result = await Task.Run(() => MainImageComposer.Compose(
             sources, mainDirectory, logo, _mediaSettings.LogoX, _mediaSettings.LogoY,
-            _mediaSettings.LogoHeight, _mediaSettings.BackgroundEnabled ? _mediaSettings.MainBackground : "#FFFFFF", orders), _lifetime.Token);
+            _mediaSettings.LogoHeight, background, orders), _lifetime.Token);
         state.MainImages = result.Files;
         state.MainDirectory = mainDirectory;
         state.MainArchive = result.Archive;

@@ -5,11 +5,13 @@ public static class DetailProductionMainImagePlan
 {
     /// <summary>
     /// One order per format, with paths relative to the product folder. A saved order keeps its
-    /// photos that are still sources, and only those: photos the editor left out stay out.
+    /// photos that are still sources, and only those: photos the editor left out stay out. A format
+    /// without one follows <paramref name="listOrder"/> (主图设置's list order, indexes of the sources).
     /// </summary>
-    public static IReadOnlyList<DetailProductionMainImageOrder> Build(DetailProductionFacts facts, DetailProductionFolderInput input, IReadOnlyList<string> sourceFiles)
+    public static IReadOnlyList<DetailProductionMainImageOrder> Build(DetailProductionFacts facts, DetailProductionFolderInput input, IReadOnlyList<string> sourceFiles, int[]? listOrder = null)
     {
         var relative = sourceFiles.Select(path => Path.GetRelativePath(input.Folder, path).Replace('\\', '/')).ToArray();
+        if (listOrder?.Length == relative.Length) relative = listOrder.Select(index => relative[index]).ToArray();
         return MainImageComposer.OutputSizes.Select(size =>
         {
             var saved = facts.MainImageOrders?.FirstOrDefault(order => string.Equals(order.Size, size.Key, StringComparison.OrdinalIgnoreCase));
@@ -25,8 +27,8 @@ public static class DetailProductionMainImagePlan
     }
 
     /// <summary>The orders the composer follows, with absolute paths.</summary>
-    public static IReadOnlyList<DetailProductionMainImageOrder> ComposeOrders(DetailProductionFacts facts, DetailProductionFolderInput input, IReadOnlyList<string> sources) =>
-        Build(facts, input, sources).Select(order => order with
+    public static IReadOnlyList<DetailProductionMainImageOrder> ComposeOrders(DetailProductionFacts facts, DetailProductionFolderInput input, IReadOnlyList<string> sources, int[]? listOrder = null) =>
+        Build(facts, input, sources, listOrder).Select(order => order with
         {
             SourceFiles = order.SourceFiles.Select(file => DetailProductionMainImageSources.Absolute(input, file)).ToArray(),
         }).ToArray();

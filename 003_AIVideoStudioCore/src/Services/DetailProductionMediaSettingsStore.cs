@@ -23,4 +23,20 @@ public static class DetailProductionMediaSettingsStore
         await DetailProductionJson.WriteAsync(path, stored, CancellationToken.None);
         return stored;
     }
+
+    /// <summary>
+    /// The order of <paramref name="count"/> main-image sources (indexes in adding order) under the
+    /// list-order setting, which applies alike to every product: as added, reversed, or starting
+    /// at the picked image from the end and walking back, with the first-added images skipped to the end.
+    /// </summary>
+    public static int[] ResolveMainImageOrder(DetailProductionMediaSettings settings, string inputFingerprint, int count)
+    {
+        var indexes = Enumerable.Range(0, Math.Max(0, count)).ToArray();
+        if (settings.MainCarouselOrder == DetailProductionMediaSettings.MainCarouselReversed) return indexes.Reverse().ToArray();
+        if (settings.MainCarouselOrder != DetailProductionMediaSettings.MainCarouselIntentOrdered || count == 0) return indexes;
+        var start = Math.Max(0, count - Math.Clamp(settings.MainReversePickerValue, 1, 5));
+        var walked = indexes.Take(start + 1).Reverse().Concat(indexes.Skip(start + 1).Reverse()).ToArray();
+        var skip = Math.Min(settings.MainReverseSkip, count);
+        return walked.Where(index => index >= skip).Concat(walked.Where(index => index < skip)).ToArray();
+    }
 }

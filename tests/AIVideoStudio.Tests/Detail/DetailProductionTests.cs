@@ -1,5 +1,7 @@
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Text.Json.Nodes;
+using AIVideoStudio.App.Pages;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Tests.Account;
 using CloudStandIn;
@@ -220,12 +222,16 @@ public class DetailProductionTests
     }
 
     /// <summary>
-    /// Main images follow the order the card's 主图顺序 editor saves in the facts, and carry the logo at
-    /// the centre 基础设置 keeps when saved unchanged; its switches survive the settings store.
+    /// Main images follow the order the card's 主图顺序 editor saves in the facts, a size without one follows
+    /// 主图设置's list order, and they carry the logo at the centre 基础设置 keeps when saved unchanged
+    /// (LogoOffset / LogoCentre); its switches survive the settings store, and 纯色背景 off puts them on white
+    /// (MainImageBrand).
     /// </summary>
     [Fact]
     public async Task MainImagesFollowTheSavedOrderAndTheLogoSettings()
     {
+        static object? Page(string name, params object?[] args) =>
+            typeof(DetailProductionPage).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args);
         var folder = Folder("外套");
         var photos = new[] { SKColors.Red, SKColors.Lime, SKColors.Blue }.Select((color, index) =>
         {
@@ -238,20 +244,24 @@ public class DetailProductionTests
             [new DetailProductionMainImageOrder { Size = "1:1", SourceFiles = ["3.jpg", "1.jpg"], Source = "manual" }]), CancellationToken.None);
         var facts = (await DetailProductionFactsStore.ReadAsync(factsPath, input, CancellationToken.None))!;
         var settingsPath = Path.Combine(folder, "..", "media.json");
+        var unchanged = (double)Page("LogoCentre", Page("LogoOffset", DetailProductionMediaSettings.Default.LogoX))!;
         await DetailProductionMediaSettingsStore.SaveAsync(settingsPath, DetailProductionMediaSettings.Default with
         {
-            LogoPath = Pictures.Png(Path.Combine(folder, ".."), "logo.png", SKColors.Black), LogoX = 0.5 + 0d / 768, BackgroundEnabled = false
+            LogoPath = Pictures.Png(Path.Combine(folder, ".."), "logo.png", SKColors.Black), LogoX = unchanged, MainBackground = "#00FF00",
+            BackgroundEnabled = false, MainCarouselOrder = DetailProductionMediaSettings.MainCarouselReversed,
         });
         var settings = DetailProductionMediaSettingsStore.Load(settingsPath);
         Assert.Equal((true, false), (settings.LogoEnabled, settings.BackgroundEnabled));
 
         var sources = DetailProductionMainImageSources.Resolve(input, facts);
-        var result = MainImageComposer.Compose(sources, Path.Combine(folder, "..", "主图"), settings.LogoPath, settings.LogoX, settings.LogoY,
-            settings.LogoHeight, settings.MainBackground, DetailProductionMainImagePlan.ComposeOrders(facts, input, sources));
+        var (logo, background) = ((string?, string))Page("MainImageBrand", settings)!;
+        var result = MainImageComposer.Compose(sources, Path.Combine(folder, "..", "主图"), logo, settings.LogoX, settings.LogoY, settings.LogoHeight, background,
+            DetailProductionMainImagePlan.ComposeOrders(facts, input, sources, DetailProductionMediaSettingsStore.ResolveMainImageOrder(settings, input.Fingerprint, sources.Count)));
         var squares = result.Files.Where(file => file.SizeKey == "1:1").Select(file => SKBitmap.Decode(file.Path)).ToArray();
         Assert.Equal([SKColors.Blue, SKColors.Red], squares.Select(square => Rounded(square.GetPixel(720, 100))));
-        Assert.Equal(SKColors.Black, Rounded(squares[0].GetPixel(720, 720)));
-        Assert.Equal(3, result.Files.Count(file => file.SizeKey == "3:4"));
+        Assert.Equal((SKColors.Black, SKColors.White), (Rounded(squares[0].GetPixel(720, 720)), Rounded(squares[0].GetPixel(2, 720))));
+        var portraits = result.Files.Where(file => file.SizeKey == "3:4").Select(file => SKBitmap.Decode(file.Path)).ToArray();
+        Assert.Equal([SKColors.Blue, SKColors.Lime, SKColors.Red], portraits.Select(portrait => Rounded(portrait.GetPixel(720, 100))));
         Assert.Equal("#AABBCC", DetailProductionMediaSettings.NormalizeMainBackground("abc"));
 
         static SKColor Rounded(SKColor color) => new((byte)(color.Red > 128 ? 255 : 0), (byte)(color.Green > 128 ? 255 : 0), (byte)(color.Blue > 128 ? 255 : 0));
