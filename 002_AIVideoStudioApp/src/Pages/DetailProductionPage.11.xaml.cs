@@ -398,7 +398,7 @@ public sealed partial class DetailProductionPage : Page
             upload.Content = "替换 Logo";
             logoNote.Text = "已扣透明底，可在「主图设置」调整位置。";
         }
-        // A second copy of OnImportLogoClick (DetailProductionPage.12.xaml.cs), the logo upload that is built.
+        // A second copy of OnImportLogoClick (DetailProductionPage.12.xaml.cs), the logo upload that is built and logs a failure as this did.
 #if false
         internal async void nkq(object sender, RoutedEventArgs e)
         {
@@ -421,16 +421,14 @@ public sealed partial class DetailProductionPage : Page
         /// saved logo file.
         /// </summary>
         internal void nkr(object sender, RoutedEventArgs e) { logoPath = null; if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo); temporaryLogo = null; nkp(null); }
-        // A second copy of the dialog's 恢复默认, which ShowMediaSettingsAsync (DetailProductionPage.15.xaml.cs) hooks to clear the brand line; the logo has its own 移除 (nkr).
-#if false
+        /// <summary>品牌设置's 恢复默认, which ShowMediaSettingsAsync (DetailProductionPage.15.xaml.cs) hooks.</summary>
         internal void nks(object sender, RoutedEventArgs e)
         {
             // Resetting restores the centred position (0.5, 0.5), height 79 and an empty footer,
             // besides dropping any logo.
             logoPath = null; logoX = 0.5d; logoY = 0.5d; logoHeight = 79;
             if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo);
-            temporaryLogo = null; footerBox.Text = string.Empty; nkp(null); logoNote.Text = "已恢复品牌默认；保存后使用 Lumio 默认头尾。";
+            temporaryLogo = null; footerBox.Text = string.Empty; nkp(null); logoNote.Text = "已恢复品牌默认；保存后使用 YEP 默认头尾。";
         }
-#endif
     }
 }

@@ -60,6 +60,7 @@ public sealed partial class DetailProductionPage
             catch (Exception ex)
             {
                 logoNote.Text = $"Logo 处理失败：{ex.Message}";
+                Logger.Write($"详情 Logo 处理失败：{ex.GetType().Name} {ex.Message}");
             }
         }
     }

@@ -34,8 +34,8 @@ public sealed partial class DetailProductionPage : Page
         // A stored path whose file has since been deleted is treated as no logo, so the preview,
         // the save message and the hash all see null instead of a broken path.
         string? logoPath = File.Exists(_mediaSettings.LogoPath) ? _mediaSettings.LogoPath : null;
-        // Position and height are carried through unchanged; this dialog only edits which logo is
-        // used and the footer text.
+        // Position and height are carried through unchanged unless 恢复默认 resets them; this dialog
+        // otherwise edits which logo is used and the footer text.
         double logoX = _mediaSettings.LogoX;
         double logoY = _mediaSettings.LogoY;
         int logoHeight = _mediaSettings.LogoHeight;
@@ -149,8 +149,11 @@ public sealed partial class DetailProductionPage : Page
             Foreground = accent,
             FontWeight = FontWeights.SemiBold
         };
+        reset.Click += logo.nks;
+#if false // the footer-only reset; akl.nks (DetailProductionPage.11.xaml.cs), which also drops the logo and resets its position and height, is built
         // This resets only the footer text. The logo has its own remove button.
         reset.Click += (_, _) => { footerBox.Text = ""; };
+#endif
         // Declared after the first call above; a local function can be called before its
         // declaration. It reads logoPreview, logoEmpty and logoNote, which are all assigned before
         // that call.
@@ -303,7 +306,7 @@ public sealed partial class DetailProductionPage : Page
             PageStatus.Text = "已有其他弹窗打开，请先关闭后再进入品牌设置。";
             return;
         }
-        (temporaryLogo, logoPath, saved) = (logo.temporaryLogo, logo.logoPath, logo.saved);
+        (temporaryLogo, logoPath, saved, logoX, logoY, logoHeight) = (logo.temporaryLogo, logo.logoPath, logo.saved, logo.logoX, logo.logoY, logo.logoHeight);
         if (!saved)
         {
             if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo);
