@@ -365,7 +365,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
 
     #region 清空（新建一个空白长视频项目）
 
-#if false // second copy: OnClearProject asks through ConfirmClearProjectAsync (.xaml.cs)
+#if false // second copy: OnClearProject asks through ConfirmClearProjectAsync (.xaml.cs), which also says submitted jobs run on and are billed
     /// <summary>清空确认：参考视频、参考图、出镜人物、背景、配饰和分段计划都会清掉。
     /// 已经提交的生成任务不会被取消，仍会继续跑完并按实际用量计费。</summary>
     public async Task<bool> ConfirmClearAsync()
@@ -390,7 +390,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
 
     #region 新开项目确认（换参考视频 = 起新项目）
 
-#if false // second copy: OnPickReferenceVideo asks through ConfirmReferenceVideoChangeAsync (.xaml.cs)
+#if false // second copy: OnPickReferenceVideo asks through ConfirmReferenceVideoChangeAsync (.xaml.cs), which warns of the analysis fee and the untracked segments too
     /// <summary>换参考视频 = 切到一个新项目。当前计划/段落/剪辑/成片都在本地工区保留，可从「打开项目」切回。</summary>
     public async Task<bool> ConfirmNewProjectAsync()
     {

@@ -218,6 +218,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             Opacity = 0.66,
             FontSize = 12
         });
+        stack.Children.Add(new TextBlock { Text = "已经提交的生成任务不会被取消，仍会继续跑完并按实际用量计费；清空后这里不再跟踪它。", TextWrapping = TextWrapping.Wrap, Opacity = 0.66, FontSize = 12 });
         stack.Children.Add(new TextBlock
         {
             Text = "缺的内容可以随时在编辑页补上。",
@@ -253,10 +254,28 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             originalSeconds = info.Seconds;
             if (info.Seconds > LongVideoLimits.MaxReferenceSeconds)
             {
+                // The user is asked before the trim; declining aborts the pick like a failed trim.
+                if (XamlRoot != null && await new ContentDialog
+                {
+                    Title = "参考视频超过 3 分钟",
+                    Content = new TextBlock
+                    {
+                        Text = $"这个视频 {FormatTime(info.Seconds)}，长视频目前最多支持 {LongVideoLimits.MaxReferenceLabel}。\n" +
+                               $"将自动截取前 {LongVideoLimits.MaxReferenceLabel} 用于分析和生成；原文件不会被修改。继续？",
+                        TextWrapping = TextWrapping.Wrap
+                    },
+                    PrimaryButtonText = "截取前 3 分钟",
+                    CloseButtonText = "取消",
+                    DefaultButton = ContentDialogButton.Primary,
+                    XamlRoot = XamlRoot,
+                    RequestedTheme = ElementTheme.Dark
+                }.ShowAsync() != ContentDialogResult.Primary) return (null, false, originalSeconds);
+                FooterStatusText.Text = "正在截取参考视频…";
                 var trimmed = await TrimReferenceVideoAsync(source);
                 // A null path signals that no trimmed file exists; the caller treats an empty
                 // source as "abort the pick", so a failed trim leaves the current reference video
-                // untouched.
+                // untouched, and says so.
+                if (trimmed == null) FooterStatusText.Text = "截取参考视频失败，请换一个 3 分钟以内的视频。";
                 return (trimmed, trimmed != null, originalSeconds);
             }
         }
@@ -327,6 +346,8 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         };
         var stack = new StackPanel { Spacing = 8 };
         stack.Children.Add(new TextBlock { Text = "已有参考时间轴、正在进行的步骤，以及生成计划。现在换掉参考视频，会清空这些进度。" });
+        if (Project.IsAnalyzing) stack.Children.Add(new TextBlock { Text = "正在进行的分析会被取消，已产生的分析费不退。" });
+        if (Project.IsGenerating) stack.Children.Add(new TextBlock { Text = "已在云端生成的分段任务会继续完成，但这里不再跟踪。" });
         stack.Children.Add(new TextBlock { Text = "可继续加参考素材，再重新识别时间轴。", Opacity = 0.66, FontSize = 12 });
         stack.Children.Add(new TextBlock { Text = "取消将保留当前参考视频和计划。", Opacity = 0.66, FontSize = 12 });
         dialog.Content = stack;
