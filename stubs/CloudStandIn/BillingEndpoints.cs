@@ -35,7 +35,7 @@ internal static class BillingEndpoints
             if (book.Principal(request) is not { } who) return Fail(401, "请先登录。");
             if (ledger.Usages.FirstOrDefault(u => u.Key == body.IdempotencyKey && u.Who.Identity == who.Identity) is { } known)
                 return Results.Json(Authorization(known, request));
-            var amount = body.Seconds > 0 ? body.Seconds * PerSecondCent : Math.Max(1, body.Count) * PerCallCent;
+            var amount = body.Seconds > 0 ? body.Seconds * PerSecondCent : Math.Max(1, body.Count) * DetailEndpoints.CallCent(body.TaskKind);
             if (Refusal(ledger, who, amount) is { } refused) return refused;
             var usage = new Usage(ledger.Usages.Count + 1, who, body.IdempotencyKey, body.ProviderId, body.ModelId,
                 body.TaskKind ?? (body.Seconds > 0 ? "video" : "image"), body.Seconds, amount);
@@ -46,7 +46,7 @@ internal static class BillingEndpoints
         app.MapPost("/api/billing/usages/{id:long}/settle", (HttpRequest request, long id, Settlement body) => book.Locked(() =>
         {
             if (Held(book, ledger, request, id, out var usage) is { } problem) return problem;
-            usage!.ChargedCent = Math.Min(usage.AmountCent, body.Units * (usage.Seconds > 0 ? PerSecondCent : PerCallCent));
+            usage!.ChargedCent = Math.Min(usage.AmountCent, body.Units * (usage.Seconds > 0 ? PerSecondCent : DetailEndpoints.CallCent(usage.TaskKind)));
             usage.Who.Account.BalanceCent -= usage.ChargedCent;
             Close(usage, "completed");
             if (usage.Who.Sub is { } sub) sub.SpentCent += usage.ChargedCent;

@@ -1,7 +1,9 @@
 // Stand-in for the cloud's detail-production services: the vision model that fills a product's
 // facts, answering only against a held analysis charge with facts built from the request (the
 // folder name, the documents' lines and the image file names); the account's detail brand settings
-// with their logo; and the detail template packs assigned to the account, of which it holds none.
+// with their logo; the detail template packs assigned to the account, of which it holds none; and the
+// price of a detail page's layout (task kind detail-layout, held and settled through the billing
+// ledger): 100 cents, what the page's fee dialog confirms.
 using System.Text.Json;
 using static CloudStandIn.AccountEndpoints;
 using static CloudStandIn.BillingEndpoints;
@@ -10,6 +12,9 @@ namespace CloudStandIn;
 
 internal static class DetailEndpoints
 {
+    /// <summary>The price of one call of <paramref name="taskKind"/>: a detail page's layout, else the per-call price.</summary>
+    internal static int CallCent(string? taskKind) => taskKind == "detail-layout" ? 100 : PerCallCent;
+
     private sealed record AnalysisBody(long UsageId, string FolderName, List<ImageBody>? Images, List<DocumentBody>? Documents);
     private sealed record ImageBody(string ImageId, string FileName);
     private sealed record DocumentBody(string FileId, string Name, string Text);
