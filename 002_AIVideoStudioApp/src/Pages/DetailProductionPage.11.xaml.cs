@@ -24,7 +24,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class DetailProductionPage : Page
 {
-    // A second copy of the quote round (its per-product state machine and gate); PrepareQuotesAsync (DetailProductionPage.cs) quotes each product.
+    // A second copy of the quote round (its per-product state machine and gate); PrepareQuotesAsync (DetailProductionPage.cs) quotes each product and logs a failure as this did.
 #if false
     private sealed partial class ajm
     {
@@ -208,7 +208,7 @@ public sealed partial class DetailProductionPage : Page
         internal void nja(object sender, RoutedEventArgs e) => dialog.Hide();
     }
 
-    // The facts dialog's closure once more; ShowMissingInformationAsync (DetailProductionPage.2.cs) builds the dialog with its own fields and handlers.
+    // The facts dialog's closure once more; ShowMissingInformationAsync (DetailProductionPage.2.cs) builds the dialog with its own handlers and fields, which FactsBox fills from the facts as njq did.
 #if false
     private sealed class aka
     {

@@ -270,13 +270,14 @@ public sealed partial class DetailProductionPage : Page
         // window height minus 80.
         dialog.Resources["ContentDialogMaxHeight"] = Math.Max(560, XamlRoot.Size.Height - 80);
         // Only when the user chose to edit the over-limit roles by hand: once the dialog opens,
-        // scroll so the first over-limit role picker is visible. The short delay lets the dialog
+        // focus the first over-limit role picker and scroll it into view. The short delay lets the dialog
         // lay out first, so TransformToVisual and ActualHeight return real values.
         if (choseSave && firstOverPicker is not null)
         {
             dialog.Opened += async (_, _) =>
             {
                 await System.Threading.Tasks.Task.Delay(160);
+                firstOverPicker.Focus(FocusState.Programmatic);
                 var start = firstOverPicker.TransformToVisual(rolePanel)
                     .TransformPoint(new global::Windows.Foundation.Point(0, 0)).Y;
                 var end = start + firstOverPicker.ActualHeight;

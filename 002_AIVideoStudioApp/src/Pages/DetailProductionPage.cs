@@ -388,6 +388,7 @@ public sealed partial class DetailProductionPage : Page
                     if (token.IsCancellationRequested || version != _quoteVersion || !_products.Contains(state)) return;
                     state.Shop = "报价未完成"; state.QuoteError = ex.Message;
                     state.Amount.Text = "分析前报价失败"; state.Status.Text = "报价失败：" + ex.Message;
+                    Services.Logger.Write($"详情自动报价准备失败：{ex.GetType().Name} {ex.Message}");
                 }
                 finally { gate.Release(); }
             }));
