@@ -19,7 +19,7 @@ public sealed class OotdVideoResumeTests(OotdSite site) : IClassFixture<OotdSite
             .EnsureSuccessStatusCode();
 
     [Fact]
-    public async Task AVideoIsMadeOnTheAuthorizedRelayAndRefusedWithoutBalance()
+    public async Task AVideoIsMadeOnTheAuthorizedRelayFromUploadedReferencesAndRefusedWithoutBalance()
     {
         await BalanceAsync(1000);
         var look = Pictures.Png(_folder, "look.png", SKColors.Beige);
@@ -29,6 +29,9 @@ public sealed class OotdVideoResumeTests(OotdSite site) : IClassFixture<OotdSite
         var path = await OotdVideoGenerator.GenerateAsync("竖屏 9:16，2秒。", look, [sku], 2, "720P", output, null, CancellationToken.None);
 
         Assert.True(new FileInfo(path).Length > 0);
+        // The relay refuses a local path, so the clip came from uploaded references; the SKU is among the uploads.
+        var sha = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(sku)));
+        (await Services.HttpClient.GetAsync(site.StandIn.BaseUrl + "api/files/public/" + sha)).EnsureSuccessStatusCode();
         await BalanceAsync(0);
         var refused = await Assert.ThrowsAsync<HttpRequestException>(() =>
             OotdVideoGenerator.GenerateAsync("竖屏 9:16，2秒。", look, [sku], 2, "720P", Path.Combine(_folder, "look-2.mp4"), null, CancellationToken.None));
