@@ -443,10 +443,6 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         // if _currentRecipe is replaced while they run.
         var recipe = _currentRecipe;
         if (recipe is null || _currentPlans.Count == 0 || lookIndexes.Count == 0) return;
-        // 重入保护：已有同一套在出图时直接返回，避免重复出图。
-        Array.Resize(ref _imageBatchInFlight, Math.Max(_imageBatchInFlight.Length, lookIndexes.Max() + 1));
-        if (lookIndexes.Any(index => Interlocked.Exchange(ref _imageBatchInFlight[index], 1) != 0))
-            return;
         // A look index can occur twice; never spend two image jobs re-rendering one look.
         lookIndexes = lookIndexes.Where(number => !IsSkippedLookNumber(number)).Distinct().ToList();
         if (lookIndexes.Count == 0)
@@ -455,10 +451,17 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
             Status(OotdSceneSummary.Text);
             return;
         }
+        // 重入保护：已有同一套在出图时直接返回，避免重复出图。Only looks this run makes are flagged, each
+        // cleared when its image job ends (GenerateOneSceneAsync) or here when existing images are used.
+        Array.Resize(ref _imageBatchInFlight, Math.Max(_imageBatchInFlight.Length, lookIndexes.Max() + 1));
+        if (lookIndexes.Any(index => Volatile.Read(ref _imageBatchInFlight[index]) != 0))
+            return;
+        foreach (var index in lookIndexes) _imageBatchInFlight[index] = 1;
         if (UseExistingScenes)
         {
             ApplyExistingSceneImages(lookIndexes);
             SaveProject();
+            foreach (var index in lookIndexes) _imageBatchInFlight[index] = 0;
             return;
         }
         var count = lookIndexes.Count;
@@ -507,6 +510,8 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         catch (OperationCanceledException) { }
         finally
         {
+            // A look whose task was cancelled before it started is cleared here too.
+            foreach (var index in lookIndexes) Volatile.Write(ref _imageBatchInFlight[index], 0);
             _sceneGenerating = false;
             SceneGenerateButton.IsEnabled = _currentRecipe is not null;
             OotdSceneProgress.Value = completed;

@@ -291,6 +291,18 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
         catch (Exception ex) { Status("打开视频失败：" + ex.Message); }
     }
 
+    /// <summary>打开卡片视频所在的文件夹。</summary>
+    private void OnOpenVideoFolder(object sender, RoutedEventArgs e)
+    {
+        if (sender is not FrameworkElement el || el.Tag is not string path || string.IsNullOrWhiteSpace(path)) return;
+        try { ShellFileLocation.Open(path); }
+        catch (Exception ex)
+        {
+            Services.Logger.Write("OOTD 打开搭配视频文件夹失败：" + ex.Message);
+            Status("打开文件夹失败：" + ex.Message);
+        }
+    }
+
     // ------------------------------------------------------------ 项目恢复
     private void SaveProject()
     {

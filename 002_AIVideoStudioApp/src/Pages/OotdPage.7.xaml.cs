@@ -228,7 +228,7 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         public void MarkFailed(Exception ex) => Card.VideoStatus = "续查失败：" + ex.Message;
     }
 
-#if false // second copy of a card's video: the card's 播放视频 button plays it (OnPlayVideo, .4.xaml.cs); no card template has a player
+#if false // second copy of a card's video: the card's 播放视频 button plays it (OnPlayVideo, .4.xaml.cs) and its 打开文件夹 opens its folder (OnOpenVideoFolder); no card template has a player
     private sealed class VideoCardPlayer
     {
         public MediaPlayerElement Player = null!;

@@ -248,7 +248,10 @@ namespace AIVideoStudio.App.Pages
                 var play = (global::Microsoft.UI.Xaml.Controls.Button)card.Children[4];
                 play.Click -= OnPlayVideo;
                 play.Click += OnPlayVideo;
-                var config = (global::Microsoft.UI.Xaml.Controls.Button)card.Children[5];
+                var folder = (global::Microsoft.UI.Xaml.Controls.Button)card.Children[5];
+                folder.Click -= OnOpenVideoFolder;
+                folder.Click += OnOpenVideoFolder;
+                var config = (global::Microsoft.UI.Xaml.Controls.Button)card.Children[6];
                 config.Click -= SceneConfigButton_Click;
                 config.Click += SceneConfigButton_Click;
             };
