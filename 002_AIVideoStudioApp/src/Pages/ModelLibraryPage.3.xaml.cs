@@ -52,9 +52,15 @@ public sealed partial class ModelLibraryPage : Page
             retryOutput.IsEnabled = current && !panelLifetime.IsCancellationRequested && !working && !loadingResult
                 && sid._portraitJob?.Status == "SUCCEEDED";
             progress.IsActive = working || pending || loadingResult;
+            avatarOutput.Visibility = avatarPath == null ? Visibility.Collapsed : Visibility.Visible;
+            if (avatarPath != null)
+                avatarStatus.Text = "已裁剪 · 模特库展示用";
+            else if (loadingResult)
+                avatarStatus.Text = "正在裁剪单人头像…";
             if (!current)
             {
                 output.Source = null;
+                avatarOutput.Source = null;
                 details.Visibility = retryOutput.Visibility = Visibility.Collapsed;
                 message.Text = "账号已切换，请关闭面板后刷新模特库。";
             }
@@ -88,6 +94,25 @@ public sealed partial class ModelLibraryPage : Page
                 output.Source = bitmap;
                 output.Visibility = Visibility.Visible;
                 details.Visibility = Visibility.Visible;
+                // The head shot is optional for display: its failure leaves the main result
+                // visible and offers the reload button instead of failing the whole load.
+                try
+                {
+                    string croppedPath = await client.AvatarAsync(job, panelLifetime.Token);
+                    if (Stale())
+                        return;
+                    var cropped = await LocalBitmap.LoadAsync(croppedPath, 440, panelLifetime.Token);
+                    if (Stale())
+                        return;
+                    avatarPath = croppedPath;
+                    avatarOutput.Source = cropped;
+                }
+                catch (Exception exception) when (exception is not OperationCanceledException)
+                {
+                    avatarPath = null;
+                    avatarStatus.Text = $"单人头像未载入：{exception.Message}";
+                    retryOutput.Visibility = Visibility.Visible;
+                }
                 name.Text = job.Name;
                 gender.SelectedIndex = job.Gender == "MALE" ? 1 : 0;
                 message.Text = job.Saved
@@ -123,6 +148,8 @@ public sealed partial class ModelLibraryPage : Page
             if (job != null)
             {
                 message.Text = PortraitMessage(job);
+                if (job.Status == "FAILED" && chosen == null)
+                    message.Text += " 原照片未保留：请点“选择一张照片”重新选同一张照片，再点“重新制作”（再次收取50分）。";
                 // shownJob keeps repeated status updates for one succeeded job from starting the
                 // photo load more than once.
                 if (job.Status == "SUCCEEDED" && shownJob != job.JobId)
@@ -138,8 +165,10 @@ public sealed partial class ModelLibraryPage : Page
                 if (job.IsPending || job.Status == "FAILED")
                 {
                     resultPath = null;
+                    avatarPath = null;
                     details.Visibility = retryOutput.Visibility = Visibility.Collapsed;
                     output.Source = null;
+                    avatarOutput.Source = null;
                 }
             }
             UpdateControls();
@@ -308,7 +337,7 @@ public sealed partial class ModelLibraryPage : Page
             }
             catch (Exception ex)
             {
-                message.Text = ex.Message;
+                message.Text = $"保存失败：{ex.Message}（六视图可能已保存，可点保存重试，不会再次制作或收费）";
             }
             finally
             {

@@ -57,6 +57,11 @@ public sealed partial class ModelLibraryPage : Page
             panel.gender.SelectedIndex = 0;
             panel.details = new StackPanel { Spacing = 10, Visibility = Visibility.Collapsed };
             panel.details.Children.Add(panel.openOutput);
+            panel.avatarOutput = new Image { MaxHeight = 220, MaxWidth = 220, Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform, HorizontalAlignment = HorizontalAlignment.Left, Visibility = Visibility.Collapsed };
+            panel.avatarOutput.DoubleTapped += panel.OnAvatarDoubleTapped;
+            panel.avatarStatus = new TextBlock { TextWrapping = TextWrapping.Wrap };
+            panel.details.Children.Add(panel.avatarOutput);
+            panel.details.Children.Add(panel.avatarStatus);
             panel.details.Children.Add(new TextBlock { Text = "双击图片查看大图，可拖动和滚轮缩放。", TextWrapping = TextWrapping.Wrap });
             panel.details.Children.Add(panel.name);
             panel.details.Children.Add(panel.gender);

@@ -15,13 +15,13 @@ public sealed partial class ModelLibraryPage
         public CloudModelPortraitClient client = null!;
         public CloudModelLibraryClient library = null!;
         public string panelSession = "";
-        public string? chosen, resultPath, shownJob;
+        public string? chosen, resultPath, shownJob, avatarPath;
         public bool working, loadingResult;
         public ComboBox mode = null!, gender = null!;
         public TextBox appearance = null!, name = null!;
-        public Image source = null!, output = null!;
+        public Image source = null!, output = null!, avatarOutput = null!;
         public Button pick = null!, openOutput = null!, save = null!, generate = null!, retryOutput = null!;
-        public TextBlock sourceNote = null!, message = null!;
+        public TextBlock sourceNote = null!, message = null!, avatarStatus = null!;
         public CheckBox authorized = null!;
         public StackPanel details = null!;
         public ProgressRing progress = null!;
@@ -38,5 +38,12 @@ public sealed partial class ModelLibraryPage
         }
 
         internal void OnOutputDoubleTapped(object sender, DoubleTappedRoutedEventArgs e) => _ = ViewResultAsync();
+
+        // The head-shot viewer opens only for the session that produced it.
+        internal void OnAvatarDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
+        {
+            if (avatarPath is not null && !panelLifetime.IsCancellationRequested && panelSession == Session)
+                _ = Controls.ImageViewer.ShowAsync(page.XamlRoot, avatarPath, null);
+        }
     }
 }

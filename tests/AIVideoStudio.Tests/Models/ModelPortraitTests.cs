@@ -30,6 +30,9 @@ public sealed class ModelPortraitTests : IDisposable
         Assert.Equal(("SUCCEEDED", false), (done.Status, done.IsPending));
         using (var sheet = SKBitmap.Decode(await portraits.PhotoAsync(done, CancellationToken.None)))
             Assert.True(sheet.Width > 0);
+        // The panel's 单人头像 preview.
+        using (var head = SKBitmap.Decode(await portraits.AvatarAsync(done, CancellationToken.None)))
+            Assert.True(head.Width > 0);
         var saved = await portraits.SaveAsync(library, "Dana", "FEMALE", CancellationToken.None);
         Assert.True(saved.Saved);
         Assert.Equal("Dana", (await library.GetAsync(started.JobId)).Name);
