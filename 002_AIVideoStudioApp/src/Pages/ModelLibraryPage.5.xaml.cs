@@ -301,8 +301,17 @@ public sealed partial class ModelLibraryPage : Page
         }
 
         // Settings changes are marshalled onto this page's dispatcher and force a reload, since
-        // the same kind may now resolve to a different image.
-        void OnSettingsChanged() => DispatcherQueue.TryEnqueue(() => LoadSelected(true));
+        // the same kind may now resolve to a different image; after an account switch the old
+        // account's original is cleared instead.
+        void OnSettingsChanged() => DispatcherQueue.TryEnqueue(() =>
+        {
+            if (closed || previewSession == Session) { LoadSelected(true); return; }
+            revision++;
+            loadLifetime?.Cancel();
+            photo.Source = null; resultPath = null; photoButton.IsEnabled = selector.IsEnabled = retry.IsEnabled = false;
+            progress.Visibility = Visibility.Collapsed;
+            message.Text = "账号或云端已切换，原图预览已清空。请关闭后重新打开。";
+        });
 
         photoButton.Click += (_, _) =>
         {
@@ -312,6 +321,11 @@ public sealed partial class ModelLibraryPage : Page
                 photo.Stretch = photo.Stretch == Stretch.Uniform ? Stretch.None : Stretch.Uniform;
             }
         };
+        // Double-tap opens the loaded original large, as the photo button's tooltip says.
+        photoButton.AddHandler(UIElement.DoubleTappedEvent, new Microsoft.UI.Xaml.Input.DoubleTappedEventHandler((_, _) =>
+        {
+            if (!closed && resultPath is not null && previewSession == Session) Controls.ImageViewer.ShowAsync(XamlRoot, resultPath, card.Name);
+        }), true);
         selector.SelectionChanged += (_, _) => LoadSelected(false);
         retry.Click += (_, _) => LoadSelected(true);
         // The first load starts when the dialog opens, not when it is built; setting SelectedIndex

@@ -18,7 +18,7 @@ using Windows.Storage.Pickers;
 namespace AIVideoStudio.App.Pages;
 public sealed partial class ModelLibraryPage
 {
-#if false
+#if false // second copy of the grooming dialog's fields: ShowModelGroomingAsync (below) fills GroomingDialogState (.3.cs, .4.cs)
     sealed partial class ModelAssetPreviewDialogState
     {
         public ModelLibraryPage Owner = null!;

@@ -166,7 +166,8 @@ public sealed partial class ModelLibraryPage : Page
             RequestedTheme = ElementTheme.Dark,
             Title = "停止等待 AI 模特",
             Content =
-                "原任务可能仍在后台制作。停止等待后可以重新制作；如果原任务之后完成，结果可能不会自动回来，而且重新制作会再次收取50分。确定停止等待吗？",
+                "原任务可能仍在后台制作。停止等待后可以重新制作；如果原任务之后完成，结果可能不会自动回来，而且重新制作会再次收取50分。"
+                + "如果一直无响应，云端会在约 45 分钟后判超时；50 分还停留在预授权时会自动作废、不扣费。确定停止等待吗？",
             PrimaryButtonText = "停止等待",
             CloseButtonText = "继续等待",
             DefaultButton = ContentDialogButton.Close
@@ -185,8 +186,11 @@ public sealed partial class ModelLibraryPage : Page
         }
         try
         {
+            // The account may have switched while the confirmation was open.
+            CheckSession();
             ModelPortraitJob job =
                 await _portraitClient.AbandonAsync(default);
+            CheckSession();
             ShowPortraitState(job);
             PortraitStatus.Text =
                 "已停止等待，可以重新制作。原任务如果之后完成，结果可能不会自动回来；重新制作会再次收取50分。";
