@@ -510,8 +510,6 @@ public sealed partial class OotdPage : Page, INotifyPropertyChanged
         catch (OperationCanceledException) { }
         finally
         {
-            // A look whose task was cancelled before it started is cleared here too.
-            foreach (var index in lookIndexes) Volatile.Write(ref _imageBatchInFlight[index], 0);
             _sceneGenerating = false;
             SceneGenerateButton.IsEnabled = _currentRecipe is not null;
             OotdSceneProgress.Value = completed;
