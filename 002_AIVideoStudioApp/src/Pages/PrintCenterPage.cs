@@ -126,6 +126,7 @@ public sealed partial class PrintCenterPage : Page
    // style, colours and faces picked for the previous one.
    var q=search.Text.Trim();var k=category.SelectedItem?.ToString()??"全部类别";var rows=_blanks.Where(x=>k=="全部类别"||Catalog(x)==k).Where(x=>archived.IsChecked==true||S(x,"status")=="active").Where(x=>q.Length==0||S(x,"name").Contains(q,StringComparison.OrdinalIgnoreCase)||S(P(x),"article_no").Contains(q,StringComparison.OrdinalIgnoreCase)||S(x,"supplier").Contains(q,StringComparison.OrdinalIgnoreCase)).OrderByDescending(x=>S(x,"created_at"));
    foreach(var blank in rows)cards.Items.Add(BlankCard(blank,_blank.ValueKind==JsonValueKind.Object&&S(_blank,"id")==S(blank,"id"),cardWidth,async()=>{_blank=blank;_design=_style=default;_colors.Clear();_faces.Clear();_styleName=_styleCode="";await Show("blanks");}));
+   if(cards.Items.Count==0)cards.Items.Add(Label("暂无符合条件的胚衫。",14));
    this.details=details;ShowBlank();
   }
   // Card width is a third of the panel less 10 px, kept between 180 and 210. For example, a 600 px

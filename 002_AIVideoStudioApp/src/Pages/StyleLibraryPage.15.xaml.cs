@@ -270,7 +270,7 @@ public sealed partial class StyleLibraryPage : Page
         }
     }
 
-#if false // second copy of the background manager's photo list (with StyleLibraryPage.16/.18.xaml.cs): the page builds ShowBackgroundManagementAsync (StyleLibraryPage.17.xaml.cs)
+#if false // second copy of the background manager's photo list (with StyleLibraryPage.16/.18.xaml.cs): the page builds ShowBackgroundManagementAsync (StyleLibraryPage.3.xaml.cs), whose list RefreshSourcePhotos (StyleLibraryPage.17.xaml.cs) fills
     private sealed partial class bwp
     {
         public StyleLibraryPage me;
