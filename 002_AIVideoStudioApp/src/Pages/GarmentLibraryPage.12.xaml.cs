@@ -241,6 +241,8 @@ public sealed partial class GarmentLibraryPage : Page
                         && (!hadProducts || revision == _libraryRevision))
                     {
                         SetEnabled();
+                        // An empty list shows the first page as soon as it arrives.
+                        if (!hadProducts && _products.Count == 0 && revision == _libraryRevision) { CheckIdentity(); _products = loaded; RenderProducts(false); }
                     }
                 }, ct, 100);
             await Task.WhenAll(groups, products);

@@ -18,7 +18,9 @@ public sealed partial class GarmentLibraryPage : Page
     {
         var groupId = (ProductGroupFilter.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
         await RunAsync(() => DownloadSelectedProductsAsync([.. _products.Where(p => MatchesProductFilter(p, groupId, "")).Select(p => Text(p, "garment_id"))]));
-        // The progress row and its stop button go once the download ends, however it ends.
+        // The progress row and its stop button go once the download ends, however it ends; a click refused
+        // while another action (or this download) runs leaves them.
+        if (_busy) return;
         _groupDownloadRequest = null;
         GroupDownloadPanel.Visibility = Visibility.Collapsed;
     }
@@ -168,6 +170,7 @@ public sealed partial class GarmentLibraryPage : Page
             CheckIdentity();
             _productGroups = await _client.ListAsync("garment-groups", _lifetime.Token);
             CheckIdentity();
+            RenderGroupFilter();
             return Text(created, "group_id");
         }
         if (string.IsNullOrEmpty(intent)) throw new GarmentConsoleException("请先选择商品分组。", 409, "PRODUCT_GROUP_REQUIRED");

@@ -54,7 +54,8 @@ public sealed partial class GarmentLibraryPage : Page
                     // Loaded can fire again for the same row, so requested limits each thumbnail
                     // to one fetch.
                     if (closed||requested||string.IsNullOrWhiteSpace(item.ThumbnailUrl))return;requested=true;
-                    try { var thumb=await styleClient.ThumbnailAsync(item,previewToken);if (closed||previewToken.IsCancellationRequested)return;var path=new GarmentStorage().FileForUri(thumb);picture.Source=new Microsoft.UI.Xaml.Media.Imaging.BitmapImage(new Uri(path)); } catch { }
+                    try { var thumb=await styleClient.ThumbnailAsync(item,previewToken);if (closed||previewToken.IsCancellationRequested)return;var path=new GarmentStorage().FileForUri(thumb);picture.Source=new Microsoft.UI.Xaml.Media.Imaging.BitmapImage(new Uri(path)); }
+                    catch (OperationCanceledException) { } catch (Exception ex) { Services.Logger.Write("搭配品预览暂不可用：" + ex.Message); }
                 };
                 box.Checked += (_, _) => {
                     // Resetting IsChecked raises Unchecked, whose Remove of an absent id changes

@@ -202,7 +202,10 @@ public sealed partial class GarmentLibraryPage : Page
         bool Current() => (dialogContext || image.XamlRoot is not null) && !ct.IsCancellationRequested
             && ReferenceEquals(_productViews.Current, request) && !request.Lifetime.IsCancellationRequested
             && ReferenceEquals(_client, client) && _garment == garment && _scope == scope
-            && (image != SourceImage || _selectedSource == selection);
+            && (image != SourceImage || _selectedSource == selection)
+            // A page image also needs its record still listed, and the catalog preview the record it now shows.
+            && (dialogContext || _demo || _records.Any(r => Id(r) == Id(record)))
+            && (image != CatalogPrimaryImage || Id(record) == _catalogPrimaryThumbnailSource);
         if (!Current()) return;
         try
         {

@@ -22,24 +22,28 @@ public sealed partial class GarmentLibraryPage
     {
         if (_supplierImportBusy) { await ShowSupplierImportProgressAsync(); return; }
         files ??= preview?.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
-        if (files is null)
-        {
-            var folder = await FilePickerHelpers.PickFolderAsync(App.MainWindowHandle);
-            if (folder is null) return;
-            // A single product's folder is one product; otherwise each first-level folder is one, and loose
-            // pictures go by the style number their names start with.
-            Action<SupplierImportScanProgress> report = p => DispatcherQueue.TryEnqueue(() => StatusText.Text = $"已发现 {p.Files} 个文件 · {p.Styles} 款");
-            try { preview = await Task.Run(() => singleProduct ? SupplierImportPlan.ScanSingleLight(folder, report, _lifetime.Token) : SupplierImportPlan.ScanLight(folder, report, _lifetime.Token)); }
-            catch (OperationCanceledException) { return; }
-            files = preview.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
-        }
+        var folder = files is null ? await FilePickerHelpers.PickFolderAsync(App.MainWindowHandle) : null;
+        if (files is null && folder is null) return;
         if (singleProduct) targetProductId ??= _garment;
-        _supplierImportActivity ??= new SupplierImportActivity();
+        var activity = _supplierImportActivity ??= new SupplierImportActivity();
         _supplierImportBusy = true;
         try
         {
+            if (folder is not null)
+            {
+                // A single product's folder is one product; otherwise each first-level folder is one, and loose
+                // pictures go by the style number their names start with. The scan runs as the import's activity.
+                Action<SupplierImportScanProgress> report = p =>
+                {
+                    activity.Status = $"正在扫描：{p.Files} 个文件";
+                    DispatcherQueue.TryEnqueue(() => { StatusText.Text = $"已发现 {p.Files} 个文件 · {p.Styles} 款"; DetailText.Text = string.IsNullOrWhiteSpace(p.CurrentPath) ? "" : "当前：" + p.CurrentPath; });
+                };
+                try { preview = await Task.Run(() => singleProduct ? SupplierImportPlan.ScanSingleLight(folder, report, _lifetime.Token) : SupplierImportPlan.ScanLight(folder, report, _lifetime.Token)); }
+                catch (OperationCanceledException) { return; }
+                files = preview.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
+            }
             var root = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;
-            await ShowImportDialogAsync(files, _demo, Services.Settings.CloudAccountToken, root, _supplierImportActivity, targetProductId, preview);
+            await ShowImportDialogAsync(files!, _demo, Services.Settings.CloudAccountToken, root, _supplierImportActivity, targetProductId, preview);
         }
         catch (Exception ex) when (ex is not OperationCanceledException) { Message("供应商导入未完成：" + ex.Message, InfoBarSeverity.Error); }
         finally { _supplierImportBusy = false; }
