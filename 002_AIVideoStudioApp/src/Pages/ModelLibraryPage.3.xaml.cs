@@ -55,8 +55,8 @@ public sealed partial class ModelLibraryPage : Page
             avatarOutput.Visibility = avatarPath == null ? Visibility.Collapsed : Visibility.Visible;
             if (avatarPath != null)
                 avatarStatus.Text = "已裁剪 · 模特库展示用";
-            else if (loadingResult)
-                avatarStatus.Text = "正在裁剪单人头像…";
+            else
+                avatarStatus.Text = loadingResult ? "正在裁剪单人头像…" : "单人头像未载入";
             if (!current)
             {
                 output.Source = null;
