@@ -32,18 +32,25 @@ public sealed partial class HistoryPage : Page
             || OwnerNow() != owner) return;
         int queued = 0, uncertain = 0;
         var retryAnyway = new List<JobItemViewModel>();
+        var firstPass = new List<(JobItemViewModel Job, Task<bool> Made)>();
         foreach (var job in continuable)
         {
-            // Each job's state is checked again because earlier awaits in this loop may have
+            // Each job's state is checked again because the confirmation's await may have
             // changed it.
             if (!ViewModel.CanContinueHistory(job)) { uncertain++; continue; }
+            // Every job is started before any is awaited, so the runner runs them side by side.
+            firstPass.Add((job, ViewModel.GenerateMissingImagesAsync(job)));
+        }
+        await Task.WhenAll(firstPass.Select(pass => pass.Made));
+        if (OwnerNow() != owner) return;
+        foreach (var (job, made) in firstPass)
+        {
             // A false result with missing shots left means images are still tied to the old task,
             // possibly already charged. Such jobs need a separate paid confirmation rather than
             // counting as uncertain.
-            if (await ViewModel.GenerateMissingImagesAsync(job)) queued++;
+            if (made.Result) queued++;
             else if (job.MissingShotCount > 0) retryAnyway.Add(job);
             else uncertain++;
-            if (OwnerNow() != owner) return;
         }
         if (retryAnyway.Count > 0 && OwnerNow() == owner)
         {
@@ -56,15 +63,20 @@ public sealed partial class HistoryPage : Page
                 + "（可能已扣费或仍在上游），本次先只续查、不重复扣费。"
                 + "强制重新生成会按当前价格再次计费，已有图片不受影响。",
                 "再次付费生成") && OwnerNow() == owner)
+            {
+                var secondPass = new List<Task<bool>>();
                 foreach (var job in retryAnyway)
                 {
                     if (!ViewModel.CanContinueHistory(job)) { uncertain++; continue; }
                     // retry: true queues a fresh, charged generation for these jobs instead of
                     // only checking the old task again.
-                    if (await ViewModel.GenerateMissingImagesAsync(job, retry: true)) queued++;
-                    else uncertain++;
-                    if (OwnerNow() != owner) return;
+                    secondPass.Add(ViewModel.GenerateMissingImagesAsync(job, retry: true));
                 }
+                foreach (var made in await Task.WhenAll(secondPass))
+                    if (made) queued++;
+                    else uncertain++;
+                if (OwnerNow() != owner) return;
+            }
             else if (OwnerNow() != owner) return;
         }
         ViewModel.StatusBar = $"已将 {queued} 个任务加入执行队列"
