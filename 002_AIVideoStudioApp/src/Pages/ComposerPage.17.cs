@@ -336,7 +336,7 @@ public sealed partial class ComposerPage : Page
         {
             // W179 multi-item parallel: ONE metadata id per photo.
             batchJobIds = preparationUnits.Select(_ => Guid.NewGuid().ToString("N")).ToArray();
-            // Seed each card as "generating" while preparation runs.
+            // Seed each card as waiting (等待准备) while preparation runs.
             preparingJobs = preparationUnits.Select((item, i) => new JobRecord
             {
                 Id = batchJobIds![i],
@@ -356,7 +356,8 @@ public sealed partial class ComposerPage : Page
                 ImageReplicatePose = !batchStyleMode && batchPhotoSettings.Photo.Replicate,
                 PhotoFinish = batchPhotoSettings.Photo.PhotoFinish,
                 CatalogSource = item.CatalogSource,
-                Status = JobStatus.GeneratingImages,
+                Status = JobStatus.Preparing,
+                StatusDetail = "等待准备",
                 TemplateId = "client_shoot:image",
                 RunningHubTaskId = batchJobIds![i],
                 Items = [new JobItem { OriginalPath = item.Paths.FirstOrDefault() ?? "", Status = JobStatus.GeneratingImages }],
@@ -409,10 +410,10 @@ public sealed partial class ComposerPage : Page
         }
         catch (OperationCanceledException e)
         {
-            // Only cards still generating are touched, so units that already submitted or failed
+            // Only cards still preparing are touched, so units that already submitted or failed
             // keep their status.
             if (preparingJobs is not null)
-                foreach (var job in preparingJobs.Where(item => item.Status == JobStatus.GeneratingImages))
+                foreach (var job in preparingJobs.Where(item => item.Status == JobStatus.Preparing))
                 {
                     job.Status = JobStatus.Cancelled;
                     job.StatusDetail = "已取消（准备阶段）";
@@ -424,7 +425,7 @@ public sealed partial class ComposerPage : Page
         catch (Exception e)
         {
             if (preparingJobs is not null)
-                foreach (var job in preparingJobs.Where(item => item.Status == JobStatus.GeneratingImages))
+                foreach (var job in preparingJobs.Where(item => item.Status == JobStatus.Preparing))
                 {
                     job.Status = JobStatus.Failed;
                     job.StatusDetail = "准备失败";
