@@ -22,8 +22,8 @@ namespace AIVideoStudio.Tests.Photo;
 /// <summary>
 /// The photo page's jobs as its submit takes them: the workspace filled and checked, each job prepared by the
 /// page's own steps and queued through the workspace, then shot by the runner against the stand-in. The steps that
-/// run without a window (the batch units, the reference direction) are the page's own members, called on the page
-/// as far as they reach it: its workspace.
+/// run without a window (the batch units, the reference direction, the V2 style shoot) are the page's own members,
+/// called on the page as far as they reach it: its workspace.
 /// </summary>
 [Collection("DataFolder")]
 public sealed class ComposerPhotoJobsTests : IAsyncLifetime
@@ -269,26 +269,35 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
         [
             new SelectedAccessoryImage { ItemId = "u-jeans", Name = "牛仔裤", Category = "BOTTOM", NameEnglish = "blue jeans", Path = Picture("jeans", SKColors.SteelBlue) },
             new SelectedAccessoryImage { ItemId = "u-shoes", Name = "白色运动鞋", Category = "SHOES", NameEnglish = "white sneakers", Path = Picture("shoes", SKColors.Snow) },
+            new SelectedAccessoryImage { ItemId = "u-target", Name = "目标图", Category = "BAG", NameEnglish = "the target again", Path = tee },
         ];
         Assert.True(composer.HasPhotoStyleReference && composer.CanRun, composer.ReadinessMessage);
 
-        // As the page's V2 shoot takes the workspace: the user's pieces beside the style, in the user's background.
+        // The page's V2 shoot (TrySubmitStyleShootV2Async) as its submit calls it with the prepared style: the user's pieces
+        // beside the style, in the user's background; the pick that is itself the target is not worn twice.
+        var page = Page(composer);
+        typeof(ComposerPage).GetField("_styleShootPrepared", Members)!.SetValue(page, resolved);
+        await Services.HttpClient.PostAsJsonAsync(_standIn.BaseUrl + "api/vision/v1/stand-in/answers", new
+        {
+            content = JsonSerializer.Serialize(new { mode = "match_identities", primary_image = 1, primary_role = "TOP", primary_description = "white cotton tee" })
+        });
         var jobId = Guid.NewGuid().ToString("N");
-        var result = await StyleShootV2ComposerPreparer.PrepareAsync(new StyleShootV2ComposerInput(client, composer, selection, resolved,
-            StyleShootV2TargetPlanBuilder.Build([tee], false, null, "TOP", "T恤", "white cotton tee"), composer.AllImagePaths,
-            Picture("identity", SKColors.Pink), jobId, "风格拍摄", Path.Combine(_folder, "out"), Services.JobStore.GetWorkDirectory(jobId),
-            BackgroundPathsOverride: composer.PhotoBackgroundPaths, BackgroundLabelOverride: "用户背景",
-            BackgroundSource: StyleShootV2BackgroundSource.UserBackground, Count: composer.ImageGenerationCount,
-            FramingPlan: composer.BuildFramingPlan(composer.ImageGenerationCount), AspectRatio: composer.ImageAspectRatioValue,
-            Resolution: composer.ImageResolutionValue, Line: composer.PhotoLineSetFor(PhotoCaptureMode.Both),
-            UserCompanions: composer.SelectedAccessories.Select(item => new StyleShootV2Companion(item.ItemId, item.Name, item.Category,
-                item.Path, StyleShootV2CompanionSource.User, item.NameEnglish)).ToArray(), RunCache: new StyleShootV2RunCache()), default);
-        Assert.True(result.Job is not null, string.Join(",", result.Readiness.BlockingReasons));
-        Queue(result.Job);
+        AIVideoStudio.App.App.ViewModel = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+        try
+        {
+            Assert.True(await (Task<bool>)Call(page, "TrySubmitStyleShootV2Async", client, composer, selection, composer.AllImagePaths,
+                Picture("identity", SKColors.Pink), null, composer.PhotoBackgroundPaths, null, null, false, false, false, false,
+                composer.ImageGenerationCount, jobId, "风格拍摄", null, false, null, composer.SelectedAccessoryPaths, composer.SelectedAccessories,
+                new SubmissionFeedbackViewModel("风格拍摄"), CancellationToken.None, null, null, null, null, 0)!);
+        }
+        finally { AIVideoStudio.App.App.ViewModel = null; }
 
-        var job = Assert.Single(await FinishedAsync());
+        var job = Services.Runner.Jobs.Single(record => record.Id == jobId);
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+        while (job.Status < JobStatus.Completed) await Task.Delay(20, timeout.Token);
         Assert.Equal(selection.StyleId, composer.PhotoStyle!.StyleId);
         Assert.Contains("blue jeans (lower); white sneakers (footwear)", job.ClientShoot!.Shots[0].Prompt);
+        Assert.DoesNotContain("the target again", job.ClientShoot.Shots[0].Prompt);
         Assert.Equal(2, job.ImageOutputPaths.Count(File.Exists));
     }
 
