@@ -186,7 +186,6 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
 
     // MARK: - File picking, probing, trimming
 
-#if false // second copy: OnPickReferenceVideo prepares the video through PrepareReferenceWithinLimitAsync (.xaml.cs), which asks before trimming and reports a failed trim
     /// <summary>
     /// 视频预检：超过 3 分钟就问用户要不要截取前 3 分钟。取消或截取失败时返回空路径。
     /// </summary>
@@ -230,7 +229,6 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         }
         return (trimmed, true, duration);
     }
-#endif
 
     // MARK: - Extra subjects
 

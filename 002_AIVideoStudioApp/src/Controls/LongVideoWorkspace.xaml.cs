@@ -254,29 +254,17 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             originalSeconds = info.Seconds;
             if (info.Seconds > LongVideoLimits.MaxReferenceSeconds)
             {
-                // The user is asked before the trim; declining aborts the pick like a failed trim.
-                if (XamlRoot != null && await new ContentDialog
-                {
-                    Title = "参考视频超过 3 分钟",
-                    Content = new TextBlock
-                    {
-                        Text = $"这个视频 {FormatTime(info.Seconds)}，长视频目前最多支持 {LongVideoLimits.MaxReferenceLabel}。\n" +
-                               $"将自动截取前 {LongVideoLimits.MaxReferenceLabel} 用于分析和生成；原文件不会被修改。继续？",
-                        TextWrapping = TextWrapping.Wrap
-                    },
-                    PrimaryButtonText = "截取前 3 分钟",
-                    CloseButtonText = "取消",
-                    DefaultButton = ContentDialogButton.Primary,
-                    XamlRoot = XamlRoot,
-                    RequestedTheme = ElementTheme.Dark
-                }.ShowAsync() != ContentDialogResult.Primary) return (null, false, originalSeconds);
-                FooterStatusText.Text = "正在截取参考视频…";
+                // PrepareReferenceVideoForUseAsync (.9) asks before the trim and says when it fails; an
+                // empty path (declined or failed) makes the caller abort the pick.
+                var (prepared, cut, _) = await PrepareReferenceVideoForUseAsync(source);
+                return (prepared.Length == 0 ? null : prepared, cut, originalSeconds);
+#if false // the trim without asking; PrepareReferenceVideoForUseAsync (.9) asks first and reports a failed trim
                 var trimmed = await TrimReferenceVideoAsync(source);
                 // A null path signals that no trimmed file exists; the caller treats an empty
                 // source as "abort the pick", so a failed trim leaves the current reference video
-                // untouched, and says so.
-                if (trimmed == null) FooterStatusText.Text = "截取参考视频失败，请换一个 3 分钟以内的视频。";
+                // untouched.
                 return (trimmed, trimmed != null, originalSeconds);
+#endif
             }
         }
         else if (BundledFfmpeg.Locate() == null)

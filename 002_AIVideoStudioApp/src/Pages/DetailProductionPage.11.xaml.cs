@@ -208,17 +208,18 @@ public sealed partial class DetailProductionPage : Page
         internal void nja(object sender, RoutedEventArgs e) => dialog.Hide();
     }
 
-    // The facts dialog's closure once more; ShowMissingInformationAsync (DetailProductionPage.2.cs) builds the dialog with its own handlers and fields, which FactsBox fills from the facts as njq did.
-#if false
+    // The facts dialog's closure: ShowMissingInformationAsync (DetailProductionPage.2.cs) fills its fields through njr.
     private sealed class aka
     {
         public Facts facts;
         public Dictionary<string, TextBox> textBoxes;
+#if false // the rest once more: ShowMissingInformationAsync builds the role filter, the pickers and the Opened handler (focus and scroll to the first over-limit picker) itself
         public bool detailOver;
         public bool lookOver;
         public Dictionary<string, ComboBox> roleCombos;
         public Expander roleEditor;
         public ComboBox firstOverPicker;
+#endif
         internal TextBox njq(string key, string header, string placeholder = null, double minHeight = 0)
         {
             var value = facts.Field(key);
@@ -254,6 +255,7 @@ public sealed partial class DetailProductionPage : Page
             return box;
         }
         internal TextBox njr((string Key, string Header) field) => njq(field.Key, field.Header);
+#if false // (the rest of aka, as above)
         /// <summary>
         /// Detail-type roles are affected only when detailOver is set, and the "look" role only
         /// when lookOver is set.
@@ -267,8 +269,8 @@ public sealed partial class DetailProductionPage : Page
             firstOverPicker.StartBringIntoView(new BringIntoViewOptions { AnimationDesired = true, VerticalAlignmentRatio = 0.3 });
             firstOverPicker.Focus(FocusState.Programmatic);
         }
-    }
 #endif
+    }
 
     // The main-image order dialog once more (its closure and restore button); EditMainImageOrderAsync (DetailProductionPage.16.xaml.cs) builds it, with RebuildMainOrderList.
 #if false

@@ -111,36 +111,12 @@ public sealed partial class DetailProductionPage : Page
         var manual = manualSeed && fillingFacts;
         var textBoxes = new Dictionary<string, TextBox>(StringComparer.Ordinal);
         // Each box is also recorded in textBoxes, which BuildEditedFacts reads when the dialog
-        // closes. The indexer assignment returns the box, so both dictionaries hold the same
+        // closes. aka.njq fills it from the facts and registers it by key, so both dictionaries hold the same
         // instance.
         var fieldBoxes = FactsTextFields.ToDictionary(
             field => field.Name,
-            field => textBoxes[field.Name] = FactsBox(field.Name, field.Item2),
+            new aka { facts = facts, textBoxes = textBoxes }.njr,
             StringComparer.Ordinal);
-        // Each box starts from the facts (selling points and features take several lines); an
-        // empty category falls back to the analysis candidate, by the catalog's name when it matches.
-        TextBox FactsBox(string key, string header)
-        {
-            var candidate = facts.Field("category_candidate");
-            var exact = DetailProductionCategoryCatalog.Match(candidate);
-            var value = facts.Field(key);
-            if (key == "category" && value.Length == 0) value = exact?.Name ?? candidate;
-            var box = new TextBox
-            {
-                Header = header,
-                AcceptsReturn = key == "selling_points" || key == "detail_features",
-                TextWrapping = TextWrapping.Wrap,
-                Text = value,
-            };
-            if (key == "category")
-            {
-                box.PlaceholderText = string.IsNullOrWhiteSpace(candidate)
-                    ? "品类表未匹配；请手动填写自动上架使用的品类名称"
-                    : exact != null ? "已按品类表匹配：" + exact.Name : "分析候选：" + candidate + "；未匹配，请手动修改";
-                ToolTipService.SetToolTip(box, new ToolTip { Content = "该值会写入商品事实 JSON 的 auto_listing.category，供自动上架模块使用。" });
-            }
-            return box;
-        }
         var sizeTextBox = new TextBox
         {
             Header = "尺码表（第一行是表头，列用逗号或 Tab 分隔；至少一行真实尺码）",
