@@ -24,11 +24,13 @@ public sealed partial class DetailProductionPage
             button.Click += (_, _) => { action(); Changed(); };
             return button;
         }
+        // The orders hold paths relative to the product folder (DetailProductionMainImagePlan.Build).
         UIElement Row(string file, string label, params Button[] buttons)
         {
+            var path = DetailProductionMainImageSources.Absolute(input, file);
             var thumb = new Image { Width = 56, Height = 56, Stretch = Microsoft.UI.Xaml.Media.Stretch.UniformToFill,
-                Source = new BitmapImage { DecodePixelWidth = 112, UriSource = new Uri(Path.GetFullPath(file)) } };
-            thumb.DoubleTapped += async (_, _) => await ImageViewer.ShowAsync(XamlRoot, sourceFiles, Math.Max(0, sourceFiles.ToList().IndexOf(file)));
+                Source = new BitmapImage { DecodePixelWidth = 112, UriSource = new Uri(path) } };
+            thumb.DoubleTapped += async (_, _) => await ImageViewer.ShowAsync(XamlRoot, sourceFiles, Math.Max(0, sourceFiles.ToList().FindIndex(source => string.Equals(source, path, StringComparison.OrdinalIgnoreCase))));
             var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
             row.Children.Add(thumb);
             row.Children.Add(new TextBlock { Text = label + Path.GetFileName(file), VerticalAlignment = VerticalAlignment.Center, Width = 170, TextTrimming = TextTrimming.CharacterEllipsis });
@@ -44,7 +46,7 @@ public sealed partial class DetailProductionPage
                 Small("↓", () => { if (position < chosen.Count - 1) (chosen[position + 1], chosen[position]) = (chosen[position], chosen[position + 1]); }),
                 Small("移除", () => chosen.RemoveAt(position))));
         }
-        foreach (var file in sourceFiles.Where(file => !chosen.Contains(file, StringComparer.OrdinalIgnoreCase)))
+        foreach (var file in sourceFiles.Select(source => Path.GetRelativePath(input.Folder, source).Replace('\\', '/')).Where(file => !chosen.Contains(file, StringComparer.OrdinalIgnoreCase)))
             list.Children.Add(Row(file, "未选 · ", Small("加入", () => chosen.Add(file))));
     }
 }

@@ -13,7 +13,7 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>风格人物与搭配图。</summary>
 public sealed partial class StyleLibraryPage : Page
 {
-#if false // second copies: a board card's delete is DeleteBoardFromCardAsync, an accessory card's DeleteStylingItemAsync (StyleLibraryPage.4.xaml.cs)
+#if false // second copies: a board card's delete is DeleteBoardFromCardAsync (which drops it from the public list too), an accessory card's DeleteStylingItemAsync (StyleLibraryPage.4.xaml.cs)
     private async Task DeleteBoardAsync(StyleLibraryBoard board)
     {
         if (_dialogOpen || _busy || _client is null)

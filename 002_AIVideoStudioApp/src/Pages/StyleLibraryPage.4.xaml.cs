@@ -505,6 +505,8 @@ public sealed partial class StyleLibraryPage : Page
         {
             await _client!.DeleteBoardAsync(board.BoardId, _lifetime!.Token);
             if (_boards != null) _boards.RemoveAll(item => item.BoardId == board.BoardId);
+            // A public board leaves the public list too, which is not loaded again.
+            _publicBoards.RemoveAll(item => item.BoardId == board.BoardId);
             // Marks the list as not loaded after removing the board locally. ShowList can then
             // refetch it rather than trust the edited cache.
             _boardsLoaded = false;
