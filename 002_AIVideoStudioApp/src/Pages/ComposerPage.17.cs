@@ -443,16 +443,18 @@ public sealed partial class ComposerPage : Page
 
     /// <summary>
     /// A batch unit whose preparation failed: logged, its unit shows why, and its preparing card (a
-    /// client shoot has one) fails, unless the batch was cancelled, which marks the cards itself.
+    /// client shoot has one) fails, or ends cancelled as the cancel sweep ends it when the unit was
+    /// cancelled (账号已切换, a timeout): the loop runs uncancelled, so that sweep never reaches it.
     /// </summary>
     private static void ReportPhotoBatchFailure(ComposerViewModel viewModel, PhotoBatchSelection selection, JobRecord? job, Exception error)
     {
         Logger.Write("批量拍照素材准备失败：" + error.Message);
         selection.SetError(error.Message);
-        if (error is OperationCanceledException || job is null) return;
-        job.Status = JobStatus.Failed;
-        job.StatusDetail = "准备失败";
-        job.ErrorMessage = error.Message;
+        if (job is null) return;
+        bool cancelled = error is OperationCanceledException;
+        job.Status = cancelled ? JobStatus.Cancelled : JobStatus.Failed;
+        job.StatusDetail = cancelled ? "已取消（准备阶段）" : "准备失败";
+        if (!cancelled) job.ErrorMessage = error.Message;
         job.CompletedAt = DateTimeOffset.Now;
         viewModel.UpdateClientShootPreparing(job);
     }

@@ -32,14 +32,22 @@ public sealed partial class GarmentLibraryPage
             if (folder is not null)
             {
                 // A single product's folder is one product; otherwise each first-level folder is one, and loose
-                // pictures go by the style number their names start with. The scan runs as the import's activity.
+                // pictures go by the style number their names start with. The scan runs as the import's activity, so
+                // 停止任务 ends it; while another of the activity's jobs runs, its progress shows instead.
+                if (activity.Running) { await ShowSupplierImportProgressAsync(); return; }
                 Action<SupplierImportScanProgress> report = p =>
                 {
                     activity.Status = $"正在扫描：{p.Files} 个文件";
                     DispatcherQueue.TryEnqueue(() => { StatusText.Text = $"已发现 {p.Files} 个文件 · {p.Styles} 款"; DetailText.Text = string.IsNullOrWhiteSpace(p.CurrentPath) ? "" : "当前：" + p.CurrentPath; });
                 };
-                try { preview = await Task.Run(() => singleProduct ? SupplierImportPlan.ScanSingleLight(folder, report, _lifetime.Token) : SupplierImportPlan.ScanLight(folder, report, _lifetime.Token)); }
-                catch (OperationCanceledException) { return; }
+                using var scan = CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
+                var scanning = Task.Run(() => singleProduct ? SupplierImportPlan.ScanSingleLight(folder, report, scan.Token) : SupplierImportPlan.ScanLight(folder, report, scan.Token), scan.Token);
+                await activity.Run(() => scanning);
+                // A stop ends the activity's wait at once, and the scan at its next check.
+                scan.Cancel();
+                if (activity.Error is { } error) { Message("供应商导入未完成：" + error, InfoBarSeverity.Error); return; }
+                if (!scanning.IsCompletedSuccessfully) return;
+                preview = scanning.Result;
                 files = preview.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
             }
             var root = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;

@@ -276,21 +276,26 @@ public sealed partial class StyleLibraryPage
                 // The update is skipped on cancel and also when no roles are ticked, so a photo is
                 // never saved with an empty role list.
                 if (await dialog.ShowAsync() != ContentDialogResult.Primary || dialog.Roles.Count == 0) return;
-                // The photo may have been removed after this view was built. In that case the
-                // click does nothing instead of sending an update for a missing id.
-                var index = _selected.Photos.ToList().FindIndex(p => p.PhotoId == reference.PhotoId); if (index < 0) return;
-                MatchProductPropagationJournal.Mark(EffectiveUserId, _selected.StyleId);
-                // The update resends every style field from _selected. Only this photo's roles are
-                // replaced with the dialog result; every other photo keeps its stored
-                // ReferenceRoles, not the effective ones.
-                var update = new StyleLibraryUpdate(_selected.StyleId, _selected.Name, _selected.Description, _selected.Style, _selected.StyleSubcategory, _selected.OutfitCount, _selected.UncertainTolerance, _selected.Mode, _selected.PreferNanoBanana, _selected.NanoPreferred, _selected.NanoApproved, _selected.GlobalReferences, _selected.DescriptionMode, _selected.StyleSpecificity, _selected.GarmentExpression, _selected.ShowSummary, _selected.ShowPoolOnCard, SyncCardPreview, _selected.CardPreviewPhotoId, _selected.Excluded, _selected.TextExcluded, _selected.PhotoOrder, _selected.Photos.Select(p => new StylePhotoUpdate(p.PhotoId, p.Summary, p.PhotoId == reference.PhotoId ? dialog.Roles : p.ReferenceRoles, p.AllowedBackgroundIds)).ToArray(), _selected.InheritedPhotos.Select(p => new StylePhotoUpdate(p.PhotoId, p.Summary, p.ReferenceRoles, p.AllowedBackgroundIds)).ToArray(), _selected.InscriptionExcludedItemIds, _selected.CardBackgroundSource, _selected.SelectedBackgroundId, _selected.Backgrounds?.Select(b => b.BackgroundId).ToArray() ?? []);
-                var updated = await AnalysisRunConflictHandler.ExecuteAsync(
-                    client => client.UpdateStyleLibraryAsync(_selected.StyleId, update), _client, _selected, ct);
-                AnalysisRunConflictHandler.ThrowIfNotCompleted(updated.Outcome);
-                if (updated.Result is null) _ = MatchProductPropagationJournal.ClearAsync(EffectiveUserId, _selected.StyleId);
-                ApplyDetailUpdate(updated.Result);
-                ErrorBanner.Success(updated.Outcome == AnalysisRunConflictOutcome.Updated ? "用途已保存" : "已返回新结果",
-                    updated.Result?.ProductMatchWarning ?? "原照片未修改；生成时按用途借鉴。");
+                try
+                {
+                    // The photo may have been removed after this view was built. In that case the
+                    // click does nothing instead of sending an update for a missing id.
+                    var index = _selected.Photos.ToList().FindIndex(p => p.PhotoId == reference.PhotoId); if (index < 0) return;
+                    MatchProductPropagationJournal.Mark(EffectiveUserId, _selected.StyleId);
+                    // The update resends every style field from _selected. Only this photo's roles are
+                    // replaced with the dialog result; every other photo keeps its stored
+                    // ReferenceRoles, not the effective ones.
+                    var update = new StyleLibraryUpdate(_selected.StyleId, _selected.Name, _selected.Description, _selected.Style, _selected.StyleSubcategory, _selected.OutfitCount, _selected.UncertainTolerance, _selected.Mode, _selected.PreferNanoBanana, _selected.NanoPreferred, _selected.NanoApproved, _selected.GlobalReferences, _selected.DescriptionMode, _selected.StyleSpecificity, _selected.GarmentExpression, _selected.ShowSummary, _selected.ShowPoolOnCard, SyncCardPreview, _selected.CardPreviewPhotoId, _selected.Excluded, _selected.TextExcluded, _selected.PhotoOrder, _selected.Photos.Select(p => new StylePhotoUpdate(p.PhotoId, p.Summary, p.PhotoId == reference.PhotoId ? dialog.Roles : p.ReferenceRoles, p.AllowedBackgroundIds)).ToArray(), _selected.InheritedPhotos.Select(p => new StylePhotoUpdate(p.PhotoId, p.Summary, p.ReferenceRoles, p.AllowedBackgroundIds)).ToArray(), _selected.InscriptionExcludedItemIds, _selected.CardBackgroundSource, _selected.SelectedBackgroundId, _selected.Backgrounds?.Select(b => b.BackgroundId).ToArray() ?? []);
+                    var updated = await AnalysisRunConflictHandler.ExecuteAsync(
+                        client => client.UpdateStyleLibraryAsync(_selected.StyleId, update), _client, _selected, ct);
+                    AnalysisRunConflictHandler.ThrowIfNotCompleted(updated.Outcome);
+                    if (updated.Result is null) _ = MatchProductPropagationJournal.ClearAsync(EffectiveUserId, _selected.StyleId);
+                    ApplyDetailUpdate(updated.Result);
+                    ErrorBanner.Success(updated.Outcome == AnalysisRunConflictOutcome.Updated ? "用途已保存" : "已返回新结果",
+                        updated.Result?.ProductMatchWarning ?? "原照片未修改；生成时按用途借鉴。");
+                }
+                catch (OperationCanceledException) { }
+                catch (Exception ex) { Status.Text = "保存图片用途失败：" + ex.Message; }
             })));
             var isHero = string.Equals(style.HeroPhotoId, reference.PhotoId, StringComparison.Ordinal);
             original.Children.Add(Text(isHero
@@ -321,33 +326,38 @@ public sealed partial class StyleLibraryPage
                 : "半身 Hero · 未指定时半身使用固定兜底（到大腿中部）", 12));
             original.Children.Add(Button(isHalfHero ? "取消半身 Hero" : "设为半身 Hero", (Action)(async () =>
             {
-                // The photo may be gone after this view was built. If so, the click does nothing.
-                var index = _selected.Photos.ToList().FindIndex(p => p.PhotoId == reference.PhotoId);
-                if (index < 0) return;
-                var update = new StyleLibraryUpdate(
-                    _selected.StyleId, _selected.Name, _selected.Description, _selected.Style,
-                    _selected.StyleSubcategory, _selected.OutfitCount, _selected.UncertainTolerance,
-                    _selected.Mode, _selected.PreferNanoBanana, _selected.NanoPreferred, _selected.NanoApproved, _selected.GlobalReferences,
-                    DescriptionMode: _selected.DescriptionMode,
-                    ShowSummary: _selected.ShowSummary,
-                    ShowPoolOnCard: _selected.ShowPoolOnCard,
-                    CardPreview: SyncCardPreview, CardPreviewPhotoId: _selected.CardPreviewPhotoId,
-                    Excluded: _selected.Excluded,
-                    TextExcluded: _selected.TextExcluded,
-                    PhotoOrder: _selected.PhotoOrder,
-                    Photos: _selected.Photos.Select(p => new StylePhotoUpdate(p.PhotoId, p.Summary, p.ReferenceRoles, p.AllowedBackgroundIds)).ToArray(),
-                    InheritedPhotos: _selected.InheritedPhotos.Select(p => new StylePhotoUpdate(p.PhotoId, p.Summary, p.ReferenceRoles, p.AllowedBackgroundIds)).ToArray(),
-                    InscriptionExcludedItemIds: _selected.InscriptionExcludedItemIds,
-                    CardBackgroundSource: _selected.CardBackgroundSource,
-                    SelectedBackgroundId: _selected.SelectedBackgroundId,
-                    BackgroundOrder: _selected.Backgrounds?.Select(x => x.BackgroundId).ToArray() ?? [],
-                    HalfBodyHeroPhotoId: isHalfHero ? "" : reference.PhotoId);
-                // This update goes straight to the client rather than through the conflict
-                // handler, so no conflict outcome or propagation mark applies here.
-                var updated = await Client.UpdateStyleLibraryAsync(_selected.StyleId, update);
-                ApplyDetailUpdate(updated);
-                ErrorBanner.Success(isHalfHero ? "已跟随全身 Hero" : "半身 Hero 已设定",
-                    "原照片未修改；半身裁切、头占比和头顶留白以此图推导。");
+                try
+                {
+                    // The photo may be gone after this view was built. If so, the click does nothing.
+                    var index = _selected.Photos.ToList().FindIndex(p => p.PhotoId == reference.PhotoId);
+                    if (index < 0) return;
+                    var update = new StyleLibraryUpdate(
+                        _selected.StyleId, _selected.Name, _selected.Description, _selected.Style,
+                        _selected.StyleSubcategory, _selected.OutfitCount, _selected.UncertainTolerance,
+                        _selected.Mode, _selected.PreferNanoBanana, _selected.NanoPreferred, _selected.NanoApproved, _selected.GlobalReferences,
+                        DescriptionMode: _selected.DescriptionMode,
+                        ShowSummary: _selected.ShowSummary,
+                        ShowPoolOnCard: _selected.ShowPoolOnCard,
+                        CardPreview: SyncCardPreview, CardPreviewPhotoId: _selected.CardPreviewPhotoId,
+                        Excluded: _selected.Excluded,
+                        TextExcluded: _selected.TextExcluded,
+                        PhotoOrder: _selected.PhotoOrder,
+                        Photos: _selected.Photos.Select(p => new StylePhotoUpdate(p.PhotoId, p.Summary, p.ReferenceRoles, p.AllowedBackgroundIds)).ToArray(),
+                        InheritedPhotos: _selected.InheritedPhotos.Select(p => new StylePhotoUpdate(p.PhotoId, p.Summary, p.ReferenceRoles, p.AllowedBackgroundIds)).ToArray(),
+                        InscriptionExcludedItemIds: _selected.InscriptionExcludedItemIds,
+                        CardBackgroundSource: _selected.CardBackgroundSource,
+                        SelectedBackgroundId: _selected.SelectedBackgroundId,
+                        BackgroundOrder: _selected.Backgrounds?.Select(x => x.BackgroundId).ToArray() ?? [],
+                        HalfBodyHeroPhotoId: isHalfHero ? "" : reference.PhotoId);
+                    // This update goes straight to the client rather than through the conflict
+                    // handler, so no conflict outcome or propagation mark applies here.
+                    var updated = await Client.UpdateStyleLibraryAsync(_selected.StyleId, update);
+                    ApplyDetailUpdate(updated);
+                    ErrorBanner.Success(isHalfHero ? "已跟随全身 Hero" : "半身 Hero 已设定",
+                        "原照片未修改；半身裁切、头占比和头顶留白以此图推导。");
+                }
+                catch (OperationCanceledException) { }
+                catch (Exception ex) { Status.Text = "保存 Hero 图失败：" + ex.Message; }
             })));
             original.Children.Add(Text("原图保留；生成时只借鉴选定用途，不继承广告文字、Logo 或人物身份。", 12));
         }

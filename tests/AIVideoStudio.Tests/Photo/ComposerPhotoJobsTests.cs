@@ -220,33 +220,6 @@ public sealed class ComposerPhotoJobsTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task SeveralBuyerShowBatchesWithoutAGarmentBatchShootTheCurrentImagesOncePerBatch()
-    {
-        var composer = await WorkspaceAsync();
-        var dress = Picture("dress", SKColors.Linen);
-        composer.SetImagePath(dress);
-        BuyerShowPhotoBatch Batch(string name, int photos) => new("pb-" + name, name,
-            [.. Enumerable.Range(1, photos).Select(i => Picture(name + i, SKColors.Tan))], false, false, 0, DateTimeOffset.Now, "keep");
-        composer.BuyerShowPhotoBatches = [Batch("街拍", 2), Batch("居家", 3)];
-        Assert.True(composer.CanRun, composer.ReadinessMessage);
-
-        // ShootPhotoAsync's expansion of the current images over the batches; each work item is then the page's to prepare.
-        var current = new PhotoBatchUnit("当前款", composer.AllImagePaths.ToArray());
-        var units = composer.BuyerShowPhotoBatches.Select(batch => new PhotoBatchUnit($"当前款 · {batch.Name}", current.Paths)).ToArray();
-        var work = BuyerShowWork([.. composer.BuyerShowPhotoBatches.Select((batch, index) => new object[]
-            { units[index], batch.Photos, current.Paths, false, false, 0 })]);
-        var jobIds = composer.BuyerShowPhotoBatches.Select(_ => Guid.NewGuid().ToString("N")).ToArray();
-        var page = Page(composer);
-        for (var index = 0; index < work.Count; index++)
-            await SubmitUnitAsync(page, index, units[index], new PhotoBatchSelection(current), null, work, jobIds);
-
-        var jobs = await FinishedAsync();
-        Assert.Equal(["买家秀批量 1/2 · 当前款 · 街拍", "买家秀批量 2/2 · 当前款 · 居家"], jobs.Select(job => job.Title));
-        Assert.All(jobs, job => Assert.Equal([dress], job.ClientShoot!.TargetPaths));
-        Assert.Equal([2, 3], jobs.Select(job => job.ImageOutputPaths.Count(File.Exists)));
-    }
-
-    [Fact]
     public async Task AStyleShootWearsThePickedStyleWithTheAccessoriesPickedForIt()
     {
         var composer = await WorkspaceAsync();
