@@ -313,7 +313,7 @@ namespace AIVideoStudio.App.Pages
                     && !JobRetryFactory.HasUnconfirmedImageSubmission(recoverJob.Record)
                     && !JobRetryFactory.HasUnconfirmedImageAuthorization(recoverJob.Record)
                     // 素材没了（磁盘清过/参考图丢了）就给不了按钮了，只留态势文字
-                    && recoverJob.Record.AllImagePaths.Any(File.Exists))
+                    && recoverJob.Record.CanRun)
                     actions.Add(new HistoryAction("重新生成（新任务）", async () =>
                     {
                         // The owner is taken before any dialog so that answers given after an

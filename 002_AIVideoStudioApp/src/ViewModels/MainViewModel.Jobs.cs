@@ -153,6 +153,7 @@ public sealed partial class MainViewModel
         copy.ImageOutputDirectory = copy.VideoOutputDirectory = copy.CloudOwnerKey = copy.LookCardPath = null;
         copy.BilledCent = null;
         foreach (var shot in copy.ClientShoot?.Shots ?? []) shot.TaskId = shot.UsageId = null;
+        copy.LiveVideo?.Items.Clear();
         if (count is { } photos) copy.ImageGenerationCount = photos;
         // A prepared shoot is planned from its shots: they are taken in turn until there are as many as the count.
         if (count is { } shots && copy.ClientShoot is { Shots.Count: > 0 } shoot)

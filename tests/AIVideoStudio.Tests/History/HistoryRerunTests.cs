@@ -6,6 +6,7 @@ using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
 using AIVideoStudio.Tests.ViewModels;
 using CloudStandIn;
+using SkiaSharp;
 
 namespace AIVideoStudio.Tests.History;
 
@@ -70,5 +71,32 @@ public sealed class HistoryRerunTests
         while (Services.Runner.IsRunning(item.Id)) await Task.Delay(20);
         Assert.True(await main.GenerateMissingImagesAsync(item, retry: true));
         Assert.Equal(1, item.ImageShotsDone);
+    }
+
+    /// <summary>A finished LIVE job run anew sends (and pays for) a new clip instead of fetching the old one.</summary>
+    [Fact]
+    public async Task ANewRunOfALiveJobMakesAndPaysForANewClip()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await MainViewModelTests.SignInAsync(standIn, "live@example.com", 1000);
+        var main = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false);
+        var reference = Pictures.Png(Directory.CreateTempSubdirectory("aivs-live-rerun-").FullName, "reference.png", SKColors.Beige);
+        main.EnqueueLiveVideo(new JobRecord
+        {
+            Id = Guid.NewGuid().ToString("N"), Title = "LIVE", TaskKind = JobTaskKind.LiveVideo, Status = JobStatus.Queued,
+            LiveVideo = new LiveVideoSpec { ReferencePaths = [reference] },
+        });
+        var live = main.Jobs.First();
+        var deadline = DateTime.UtcNow.AddSeconds(60);
+        while (live.Status < JobStatus.Completed && DateTime.UtcNow < deadline) await Task.Delay(50);
+
+        main.RerunAsNew(live);
+        main.SelectedJob = main.Jobs.First();
+        Assert.True(await main.StartPreparedJobAsync(allowBackground: false));
+
+        Assert.True(live.IsComplete && main.SelectedJob.IsComplete);
+        Assert.NotEqual(live.Record.LiveVideo!.Items[0].CloudJobId, main.SelectedJob.Record.LiveVideo!.Items[0].CloudJobId);
+        // Both clips are paid, 500 each.
+        Assert.Equal(0, (await new CloudAccountClient(Services.HttpClient).MeAsync(standIn.BaseUrl, Services.Settings.CloudAccountToken!)).Account.BalanceCent);
     }
 }
