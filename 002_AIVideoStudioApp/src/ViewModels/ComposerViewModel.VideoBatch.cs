@@ -229,8 +229,10 @@ public partial class ComposerViewModel
         var total = 0;
         foreach (var item in plan)
         {
+            // Priced at the prepared copy's length, which the run is made and charged at; it reuses the copy.
             var seconds = item.VideoPath is { } video && File.Exists(video)
-                ? Math.Min(ReferenceVideoMaxSeconds, (await Task.Run(() => MediaProbe.Probe(video), cancellationToken)).DurationSeconds)
+                ? (await Task.Run(() => ReferenceVideoPreparation.PrepareAsync(video, ReferenceStagingRoot, ReferenceVideoMaxSeconds,
+                    VideoTimestampRepairMode.Auto, Services.Logger.Write), cancellationToken)).DurationSeconds
                 : SelfDirectedSeconds;
             var quote = await client.SendAsync(HttpMethod.Post, "quote",
                 new { outputSeconds = seconds, providerId = settings.ActiveProviderId, resolution = settings.DefaultVideoResolution }, cancellationToken);

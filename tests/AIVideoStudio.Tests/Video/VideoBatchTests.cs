@@ -1,10 +1,18 @@
+using System.Net.Http.Json;
 using System.Text.Json;
+using AIVideoStudio.App;
+using AIVideoStudio.App.Platform;
+using AIVideoStudio.App.ViewModels;
 using AIVideoStudio.Core.Batch;
 using AIVideoStudio.Core.Models;
 using AIVideoStudio.Core.Services;
+using AIVideoStudio.Tests.ViewModels;
+using CloudStandIn;
+using SkiaSharp;
 
 namespace AIVideoStudio.Tests.Video;
 
+[Collection("DataFolder")]
 public sealed class VideoBatchTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("aivs-video-batch-").FullName;
@@ -45,5 +53,32 @@ public sealed class VideoBatchTests : IDisposable
         Assert.True(keep.KeepsVideoPerson(plan[0]));
         Assert.Null(keep.AppearanceFor(plan[0]));
         Assert.Equal("model-a.jpg", keep.AppearanceFor(SingleVideoBatchPlanner.Create(units, [])[0]));
+    }
+
+    /// <summary>
+    /// A batch video is quoted at the length it is made and charged at, its prepared copy's (4.0 s made 4.2 s,
+    /// charged as 5 s), so a balance of the confirmed quote pays for it.
+    /// </summary>
+    [Fact]
+    public async Task ABalanceOfTheQuotePaysForTheBatchVideo()
+    {
+        await using var standIn = await StandIn.StartAsync();
+        await MainViewModelTests.SignInAsync(standIn, "batch@example.com");
+        var composer = new MainViewModel(new TestUi(), NullAssetPicker.Instance, false).Composer;
+        Pictures.Png(Directory.CreateDirectory(Path.Combine(_folder, "米白针织套装")).FullName, "1.png", SKColors.Beige);
+        composer.SetVideoBatch(PhotoBatchDirectory.Scan(_folder));
+        composer.SetVideoBatchReference(null, await TestMedia.VideoAsync(_folder, 4));
+        composer.SelectVideoBatch(true);
+        var plan = composer.CaptureVideoBatchPlan();
+
+        var quote = await composer.QuoteVideoBatchAsync(plan, CancellationToken.None);
+        (await Services.HttpClient.PostAsJsonAsync(standIn.BaseUrl + "api/test/balance", new { email = "batch@example.com", balanceCent = quote.TotalCent }))
+            .EnsureSuccessStatusCode();
+        var record = SingleVideoBatchPlanner.CreateRecord(JsonSerializer.Serialize(composer.CaptureVideoBatchTemplate(1)), plan[0], 0, 1, null);
+        await composer.PrepareVideoBatchRecordAsync(record, composer.VideoBatchItems[0], plan[0].VideoPath, CancellationToken.None, () => { });
+        var deadline = DateTime.UtcNow.AddSeconds(60);
+        while (record.Status < JobStatus.Completed && DateTime.UtcNow < deadline) await Task.Delay(50);
+
+        Assert.Equal((JobStatus.Completed, null), (record.Status, record.ErrorMessage));
     }
 }
