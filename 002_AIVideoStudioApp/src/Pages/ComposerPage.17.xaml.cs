@@ -27,7 +27,7 @@ public sealed partial class ComposerPage : Page
                       xmlns:platform="using:AIVideoStudio.App.Platform">
             <Grid>
                 <Image platform:AsyncImage.Path="{Binding Path}" />
-                <CheckBox IsChecked="{Binding IsSelected}" Tag="{Binding}" />
+                <CheckBox Name="Element139" IsChecked="{Binding IsSelected}" Tag="{Binding}" />
                 <TextBlock Text="{Binding Name}" />
             </Grid>
         </DataTemplate>
@@ -38,19 +38,20 @@ public sealed partial class ComposerPage : Page
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
                       xmlns:platform="using:AIVideoStudio.App.Platform">
             <Grid Visibility="{Binding IsAddPlaceholder, Converter={StaticResource BoolToVisibility}, ConverterParameter=Invert}">
-                <Button Tag="{Binding}" />
-                <Button Tag="{Binding}" />
-                <Image platform:AsyncImage.Path="{Binding PreviewPath}" />
+                <Button Name="Element145" Tag="{Binding}" Padding="0">
+                    <Image platform:AsyncImage.Path="{Binding PreviewPath}" />
+                </Button>
+                <Button Name="Element146" Tag="{Binding}" Content="✕" HorizontalAlignment="Right" VerticalAlignment="Top" />
             </Grid>
         </DataTemplate>
         """;
 
-    // Item layout for a buyer-show preview thumbnail.
+    // Item layout for a buyer-show preview thumbnail (the photo's path).
     private const string BuyerShowPreviewItemTemplateXaml = """
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
                       xmlns:platform="using:AIVideoStudio.App.Platform">
-            <Border Tag="{Binding Path}">
-                <Image platform:AsyncImage.Path="{Binding Path}" />
+            <Border Name="Element163" Tag="{Binding}">
+                <Image platform:AsyncImage.Path="{Binding}" />
             </Border>
         </DataTemplate>
         """;

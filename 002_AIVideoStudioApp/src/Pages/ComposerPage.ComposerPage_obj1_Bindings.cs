@@ -585,7 +585,7 @@ namespace AIVideoStudio.App.Pages
             /// <summary>
             /// One flag has two opposite effects: obj112 is shown only when there is no batch, and
             /// obj151 is enabled only when there is no batch. The cast to bool needs "InverseBool"
-            /// to return a bool; a null would throw.
+            /// to return a bool; a null would throw. The buyer-show panel obj156 shows while there is one.
             /// </summary>
             private void Update_ViewModel_HasAnyBuyerShowPhotoBatch(bool obj, int phase)
             {
@@ -593,6 +593,7 @@ namespace AIVideoStudio.App.Pages
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj112, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", default(string)));
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj151, (bool)(object)LookupConverter("InverseBool").Convert(obj, typeof(bool), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj156, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
                 }
             }
             private void Update_ViewModel_HasBuyerShowPhotoBatchItems(bool obj, int phase)
@@ -646,6 +647,241 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj121, obj, null);
+                }
+            }
+            private void Update_ViewModel_CostStatusText(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(this.obj24, obj, default(object));
+                }
+            }
+            /// <summary>
+            /// The submit button obj25 takes its command and content from the two methods above and its
+            /// tooltip here: what the shoot still lacks, or what it will do.
+            /// </summary>
+            private void Update_ViewModel_ReadinessMessage(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(this.obj25, obj, default(object));
+                }
+            }
+            private void Update_ViewModel_CostTotalAmount(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj26, obj, null);
+                }
+            }
+            /// <summary>
+            /// The batch units fill both grids, obj122 beside the photography reference and obj211 in the
+            /// clothing card; the collection is never replaced, only its items change.
+            /// </summary>
+            private void Update_ViewModel_PhotoBatchItems(global::System.Collections.ObjectModel.ObservableCollection<global::AIVideoStudio.App.Pages.PhotoBatchSelection> obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj122, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj211, obj, null);
+                }
+            }
+            private void Update_ViewModel_PhotoBatchSummary(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj128, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj217, obj, null);
+                }
+            }
+            private void Update_ViewModel_CanRestartPhotoBatch(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj132, obj);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj221, obj);
+                }
+            }
+            private void Update_ViewModel_ReferenceBatchItems(global::System.Collections.ObjectModel.ObservableCollection<global::AIVideoStudio.App.ViewModels.ReferenceBatchItem> obj, int phase)
+            {
+                this.bindingsTracking.UpdateChildListeners_ViewModel_ReferenceBatchItems(obj);
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj135, obj, null);
+                }
+            }
+            private void Update_ViewModel_StyleReferenceImages(global::System.Collections.ObjectModel.ObservableCollection<global::AIVideoStudio.App.ViewModels.LocalImageItem> obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj141, obj, null);
+                }
+            }
+            /// <summary>
+            /// obj149 is the empty line of the reference preview: shown only while no reference is added.
+            /// </summary>
+            private void Update_ViewModel_HasStyleReferenceImages(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj149, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", default(string)));
+                }
+            }
+            /// <summary>
+            /// A style shoot disables adding photography references (obj153) and shows the way out of the
+            /// style (obj154) and its badge (obj155).
+            /// </summary>
+            private void Update_ViewModel_HasPhotoStyleReference(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj153, (bool)(object)LookupConverter("InverseBool").Convert(obj, typeof(bool), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj154, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj155, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                }
+            }
+            private void Update_ViewModel_PhotoStyleLabel(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj158, obj, null);
+                }
+            }
+            /// <summary>
+            /// The photos of the buyer-show batch whose poses the shots follow; each tile carries its path.
+            /// </summary>
+            private void Update_ViewModel_BuyerShowFixedActionPaths(global::System.String[] obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj161, obj, null);
+                }
+            }
+            private void Update_ViewModel_BuyerShowStyling(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj166, obj, null);
+                }
+            }
+            private void Update_ViewModel_ImageAccessorySourceIndex(int obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(this.obj168, obj);
+                }
+            }
+            /// <summary>
+            /// One flag checks exactly one of the two pose choices, obj169 or obj170 through "InverseBool",
+            /// and shows the accessory source choice obj168 only while the pose is replicated.
+            /// </summary>
+            private void Update_ViewModel_ImageReplicatePose(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj168, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(this.obj169, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(this.obj170, (bool?)LookupConverter("InverseBool").Convert(obj, typeof(bool?), default(object), default(string)), null);
+                }
+            }
+            /// <summary>
+            /// A photo batch shows its gallery obj177 in place of the clothing gallery obj178.
+            /// </summary>
+            private void Update_ViewModel_HasPhotoBatch(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj177, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj178, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", default(string)));
+                }
+            }
+            /// <summary>
+            /// The outfit image's problem, as Update_ViewModel_AppearanceImage does for the appearance
+            /// image: the listeners follow the asset, then its error text and flag are pushed.
+            /// </summary>
+            private void Update_ViewModel_Image(global::AIVideoStudio.App.ViewModels.MediaAssetViewModel obj, int phase)
+            {
+                this.bindingsTracking.UpdateChildListeners_ViewModel_Image(obj);
+                if( obj != null && (phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0 )
+                {
+                    this.Update_ViewModel_Image_Errors(obj.Errors, phase);
+                    this.Update_ViewModel_Image_HasErrors(obj.HasErrors, phase);
+                }
+            }
+            private void Update_ViewModel_Image_Errors(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj179, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj209, obj, null);
+                }
+            }
+            private void Update_ViewModel_Image_HasErrors(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj179, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj209, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                }
+            }
+            /// <summary>
+            /// While a batch folder or catalog is listed, both progress panels show and their bars run;
+            /// the count is in the text (PhotoBatchPreparationText).
+            /// </summary>
+            private void Update_ViewModel_IsPreparingPhotoBatch(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj180, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj181, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ProgressBar_IsIndeterminate(this.obj185, obj);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ProgressBar_IsIndeterminate(this.obj188, obj);
+                }
+            }
+            private void Update_ViewModel_ExtraImages(global::System.Collections.ObjectModel.ObservableCollection<global::AIVideoStudio.App.ViewModels.ExtraImageSlot> obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj182, obj, null);
+                }
+            }
+            /// <summary>
+            /// The extra images' problem lines (obj182) show only while some image is missing or unusable.
+            /// </summary>
+            private void Update_ViewModel_AllExtraImagesReady(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj182, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", default(string)));
+                }
+            }
+            private void Update_ViewModel_PhotoBatchPreparationText(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj186, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj189, obj, null);
+                }
+            }
+            private void Update_ViewModel_PhotoTextCompanions(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj199, obj, null);
+                }
+            }
+            private void Update_ViewModel_ImageCountText(string obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj227, obj, null);
+                }
+            }
+            private void Update_ViewModel_IsProductPhoto(bool obj, int phase)
+            {
+                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+                {
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(this.obj229, obj, null);
                 }
             }
         };

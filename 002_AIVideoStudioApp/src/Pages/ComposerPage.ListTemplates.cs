@@ -3,10 +3,51 @@ using Microsoft.UI.Xaml.Markup;
 
 namespace AIVideoStudio.App.Pages;
 
-// The item templates of the video, LIVE, product-video and batch lists that ComposerPage.19 lacks.
+// The item templates of the photo, video, LIVE, product-video and batch lists that ComposerPage.17 and .19 lack.
 // An element its Connect or x:Bind part takes is named "Element" and its connection id.
 public sealed partial class ComposerPage
 {
+    /// <summary>
+    /// A photo background (LocalImageItem): its thumbnail opens it, its ✕ removes it; the trailing add
+    /// placeholder shows only the add button.
+    /// </summary>
+    private static DataTemplate CreatePhotoBackgroundTileTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                      xmlns:platform="using:AIVideoStudio.App.Platform">
+            <Grid>
+                <Button Name="Element74" Tag="{Binding}" Padding="0"
+                        Visibility="{Binding IsAddPlaceholder, Converter={StaticResource BoolToVisibility}, ConverterParameter=Invert}">
+                    <Image Width="56" Height="56" Stretch="UniformToFill" platform:AsyncImage.Path="{Binding PreviewPath}" />
+                </Button>
+                <Button Name="Element75" Tag="{Binding}" Content="✕" HorizontalAlignment="Right" VerticalAlignment="Top"
+                        Visibility="{Binding IsAddPlaceholder, Converter={StaticResource BoolToVisibility}, ConverterParameter=Invert}" />
+                <Button Name="Element76" Content="+" Width="56" Height="56"
+                        Visibility="{Binding IsAddPlaceholder, Converter={StaticResource BoolToVisibility}}" />
+            </Grid>
+        </DataTemplate>
+        """);
+
+    /// <summary>A background plate of the chosen style (its path): the thumbnail opens it.</summary>
+    private static DataTemplate CreateStyleBackgroundTileTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                      xmlns:platform="using:AIVideoStudio.App.Platform">
+            <Button Name="Element81" Tag="{Binding}" Padding="0">
+                <Image Width="56" Height="56" Stretch="UniformToFill" platform:AsyncImage.Path="{Binding}" />
+            </Button>
+        </DataTemplate>
+        """);
+
+    /// <summary>A product image of the photo shoot (LocalImageItem): double-tap to open it, a remove button.</summary>
+    private static DataTemplate CreatePhotoProductImageTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                      xmlns:platform="using:AIVideoStudio.App.Platform">
+            <Grid Name="Element195" Tag="{Binding}" Width="72" Height="72" Background="Transparent">
+                <Image platform:AsyncImage.Path="{Binding PreviewPath}" Stretch="UniformToFill" />
+                <Button Name="Element196" Tag="{Binding}" Content="✕" HorizontalAlignment="Right" VerticalAlignment="Top" />
+            </Grid>
+        </DataTemplate>
+        """);
+
     /// <summary>A LIVE reference photo (LiveVideoReference): select it, or remove it.</summary>
     private static DataTemplate CreateLiveVideoReferenceTemplate() => (DataTemplate)XamlReader.Load("""
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"

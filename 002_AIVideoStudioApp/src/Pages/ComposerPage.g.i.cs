@@ -881,6 +881,15 @@ namespace AIVideoStudio.App.Pages
             ConnectItems("Element486", CreateProductVideoMaterialTemplate(), root => ConnectIds(root, 488));
             ConnectItems("Element498", CreateProductVideoImageTemplate(), root => ConnectIds(root, 502, 503));
             ConnectPanelItems("Element201", CreatePhotoClothingTileTemplate(), root => ConnectIds(root, 205, 206));
+            ConnectPanelItems("Element71", CreatePhotoBackgroundTileTemplate(), root => ConnectIds(root, 74, 75, 76));
+            ConnectPanelItems("Element79", CreateStyleBackgroundTileTemplate(), root => ConnectIds(root, 81));
+            ConnectItems("Element122", CreatePhotoBatchSelectionTemplate(), root => null);
+            ConnectItems("Element135", ReferenceBatchItemTemplate, root => ConnectIds(root, 139));
+            ConnectPanelItems("Element141", LocalImageItemTemplate, root => ConnectIds(root, 145, 146));
+            ConnectPanelItems("Element161", BuyerShowPreviewItemTemplate, root => ConnectIds(root, 163));
+            ConnectPanelItems("Element182", ExtraImageSlotTemplate, root => null);
+            ConnectPanelItems("Element193", CreatePhotoProductImageTemplate(), root => ConnectIds(root, 195, 196));
+            ConnectItems("Element211", CreatePhotoBatchSelectionTemplate(), root => null);
             ConnectItems("Element460", CreateVideoBatchItemTemplate(), root =>
             {
                 ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)root.FindName("PreviewReferenceButton")).Click += PreviewPhotoCatalogVideo_Click;

@@ -470,6 +470,30 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ViewModel_ReferenceBatchSelectionSummary(obj.ReferenceBatchSelectionSummary, phase);
                     this.Update_ViewModel_ReferenceBatchSummary(obj.ReferenceBatchSummary, phase);
                     this.Update_ViewModel_ReferenceBatchHint(obj.ReferenceBatchHint, phase);
+                    this.Update_ViewModel_CostStatusText(obj.CostStatusText, phase);
+                    this.Update_ViewModel_ReadinessMessage(obj.ReadinessMessage, phase);
+                    this.Update_ViewModel_CostTotalAmount(obj.CostTotalAmount, phase);
+                    this.Update_ViewModel_PhotoBatchItems(obj.PhotoBatchItems, phase);
+                    this.Update_ViewModel_PhotoBatchSummary(obj.PhotoBatchSummary, phase);
+                    this.Update_ViewModel_CanRestartPhotoBatch(obj.CanRestartPhotoBatch, phase);
+                    this.Update_ViewModel_ReferenceBatchItems(obj.ReferenceBatchItems, phase);
+                    this.Update_ViewModel_StyleReferenceImages(obj.StyleReferenceImages, phase);
+                    this.Update_ViewModel_HasStyleReferenceImages(obj.HasStyleReferenceImages, phase);
+                    this.Update_ViewModel_HasPhotoStyleReference(obj.HasPhotoStyleReference, phase);
+                    this.Update_ViewModel_PhotoStyleLabel(obj.PhotoStyleLabel, phase);
+                    this.Update_ViewModel_BuyerShowFixedActionPaths(obj.BuyerShowFixedActionPaths, phase);
+                    this.Update_ViewModel_BuyerShowStyling(obj.BuyerShowStyling, phase);
+                    this.Update_ViewModel_ImageAccessorySourceIndex(obj.ImageAccessorySourceIndex, phase);
+                    this.Update_ViewModel_ImageReplicatePose(obj.ImageReplicatePose, phase);
+                    this.Update_ViewModel_HasPhotoBatch(obj.HasPhotoBatch, phase);
+                    this.Update_ViewModel_Image(obj.Image, phase);
+                    this.Update_ViewModel_IsPreparingPhotoBatch(obj.IsPreparingPhotoBatch, phase);
+                    this.Update_ViewModel_ExtraImages(obj.ExtraImages, phase);
+                    this.Update_ViewModel_AllExtraImagesReady(obj.AllExtraImagesReady, phase);
+                    this.Update_ViewModel_PhotoBatchPreparationText(obj.PhotoBatchPreparationText, phase);
+                    this.Update_ViewModel_PhotoTextCompanions(obj.PhotoTextCompanions, phase);
+                    this.Update_ViewModel_ImageCountText(obj.ImageCountText, phase);
+                    this.Update_ViewModel_IsProductPhoto(obj.IsProductPhoto, phase);
                     this.Update_ViewModel_VideoSourcesHint(obj.VideoSourcesHint, phase);
                     this.Update_ViewModel_IsSingleOutfitPresentationTab(obj.IsSingleOutfitPresentationTab, phase);
                     this.Update_ViewModel_IsCompilationPresentationTab(obj.IsCompilationPresentationTab, phase);
@@ -602,6 +626,30 @@ namespace AIVideoStudio.App.Pages
                     if (all || e.PropertyName == "ReferenceBatchSelectionSummary") bindings.Update_ViewModel_ReferenceBatchSelectionSummary(obj.ReferenceBatchSelectionSummary, DATA_CHANGED);
                     if (all || e.PropertyName == "ReferenceBatchSummary") bindings.Update_ViewModel_ReferenceBatchSummary(obj.ReferenceBatchSummary, DATA_CHANGED);
                     if (all || e.PropertyName == "ReferenceBatchHint") bindings.Update_ViewModel_ReferenceBatchHint(obj.ReferenceBatchHint, DATA_CHANGED);
+                    if (all || e.PropertyName == "CostStatusText") bindings.Update_ViewModel_CostStatusText(obj.CostStatusText, DATA_CHANGED);
+                    if (all || e.PropertyName == "ReadinessMessage") bindings.Update_ViewModel_ReadinessMessage(obj.ReadinessMessage, DATA_CHANGED);
+                    if (all || e.PropertyName == "CostTotalAmount") bindings.Update_ViewModel_CostTotalAmount(obj.CostTotalAmount, DATA_CHANGED);
+                    if (all || e.PropertyName == "PhotoBatchItems") bindings.Update_ViewModel_PhotoBatchItems(obj.PhotoBatchItems, DATA_CHANGED);
+                    if (all || e.PropertyName == "PhotoBatchSummary") bindings.Update_ViewModel_PhotoBatchSummary(obj.PhotoBatchSummary, DATA_CHANGED);
+                    if (all || e.PropertyName == "CanRestartPhotoBatch") bindings.Update_ViewModel_CanRestartPhotoBatch(obj.CanRestartPhotoBatch, DATA_CHANGED);
+                    if (all || e.PropertyName == "ReferenceBatchItems") bindings.Update_ViewModel_ReferenceBatchItems(obj.ReferenceBatchItems, DATA_CHANGED);
+                    if (all || e.PropertyName == "StyleReferenceImages") bindings.Update_ViewModel_StyleReferenceImages(obj.StyleReferenceImages, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasStyleReferenceImages") bindings.Update_ViewModel_HasStyleReferenceImages(obj.HasStyleReferenceImages, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasPhotoStyleReference") bindings.Update_ViewModel_HasPhotoStyleReference(obj.HasPhotoStyleReference, DATA_CHANGED);
+                    if (all || e.PropertyName == "PhotoStyleLabel") bindings.Update_ViewModel_PhotoStyleLabel(obj.PhotoStyleLabel, DATA_CHANGED);
+                    if (all || e.PropertyName == "BuyerShowFixedActionPaths") bindings.Update_ViewModel_BuyerShowFixedActionPaths(obj.BuyerShowFixedActionPaths, DATA_CHANGED);
+                    if (all || e.PropertyName == "BuyerShowStyling") bindings.Update_ViewModel_BuyerShowStyling(obj.BuyerShowStyling, DATA_CHANGED);
+                    if (all || e.PropertyName == "ImageAccessorySourceIndex") bindings.Update_ViewModel_ImageAccessorySourceIndex(obj.ImageAccessorySourceIndex, DATA_CHANGED);
+                    if (all || e.PropertyName == "ImageReplicatePose") bindings.Update_ViewModel_ImageReplicatePose(obj.ImageReplicatePose, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasPhotoBatch") bindings.Update_ViewModel_HasPhotoBatch(obj.HasPhotoBatch, DATA_CHANGED);
+                    if (all || e.PropertyName == "Image") bindings.Update_ViewModel_Image(obj.Image, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsPreparingPhotoBatch") bindings.Update_ViewModel_IsPreparingPhotoBatch(obj.IsPreparingPhotoBatch, DATA_CHANGED);
+                    if (all || e.PropertyName == "ExtraImages") bindings.Update_ViewModel_ExtraImages(obj.ExtraImages, DATA_CHANGED);
+                    if (all || e.PropertyName == "AllExtraImagesReady") bindings.Update_ViewModel_AllExtraImagesReady(obj.AllExtraImagesReady, DATA_CHANGED);
+                    if (all || e.PropertyName == "PhotoBatchPreparationText") bindings.Update_ViewModel_PhotoBatchPreparationText(obj.PhotoBatchPreparationText, DATA_CHANGED);
+                    if (all || e.PropertyName == "PhotoTextCompanions") bindings.Update_ViewModel_PhotoTextCompanions(obj.PhotoTextCompanions, DATA_CHANGED);
+                    if (all || e.PropertyName == "ImageCountText") bindings.Update_ViewModel_ImageCountText(obj.ImageCountText, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsProductPhoto") bindings.Update_ViewModel_IsProductPhoto(obj.IsProductPhoto, DATA_CHANGED);
                     if (all || e.PropertyName == "VideoSourcesHint") bindings.Update_ViewModel_VideoSourcesHint(obj.VideoSourcesHint, DATA_CHANGED);
                     if (all || e.PropertyName == "IsSingleOutfitPresentationTab") bindings.Update_ViewModel_IsSingleOutfitPresentationTab(obj.IsSingleOutfitPresentationTab, DATA_CHANGED);
                     if (all || e.PropertyName == "IsCompilationPresentationTab") bindings.Update_ViewModel_IsCompilationPresentationTab(obj.IsCompilationPresentationTab, DATA_CHANGED);
@@ -636,7 +684,21 @@ namespace AIVideoStudio.App.Pages
 
                 public void UpdateChildListeners_ViewModel_StyleReferenceTiles(System.Collections.ObjectModel.ObservableCollection<AIVideoStudio.App.ViewModels.LocalImageItem> obj) => cache_ViewModel_StyleReferenceTiles = obj;
 
-                public void UpdateChildListeners_ViewModel_Image(AIVideoStudio.App.ViewModels.MediaAssetViewModel obj) => cache_ViewModel_Image = obj;
+                public void UpdateChildListeners_ViewModel_Image(AIVideoStudio.App.ViewModels.MediaAssetViewModel obj)
+                {
+                    if (obj == cache_ViewModel_Image) return;
+                    if (cache_ViewModel_Image != null) ((global::System.ComponentModel.INotifyPropertyChanged)cache_ViewModel_Image).PropertyChanged -= PropertyChanged_ViewModel_Image;
+                    cache_ViewModel_Image = obj;
+                    if (obj != null) ((global::System.ComponentModel.INotifyPropertyChanged)obj).PropertyChanged += PropertyChanged_ViewModel_Image;
+                }
+
+                private void PropertyChanged_ViewModel_Image(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
+                {
+                    if (TryGetBindingObject() is not { } bindings || sender is not global::AIVideoStudio.App.ViewModels.MediaAssetViewModel obj) return;
+                    var all = string.IsNullOrEmpty(e.PropertyName);
+                    if (all || e.PropertyName == "Errors") bindings.Update_ViewModel_Image_Errors(obj.Errors, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasErrors") bindings.Update_ViewModel_Image_HasErrors(obj.HasErrors, DATA_CHANGED);
+                }
 
                 public void UpdateChildListeners_ViewModel_ImageTiles(System.Collections.ObjectModel.ObservableCollection<AIVideoStudio.App.ViewModels.ExtraImageSlot> obj) => cache_ViewModel_ImageTiles = obj;
 
