@@ -585,7 +585,7 @@ namespace AIVideoStudio.App.Pages
             /// <summary>
             /// One flag has two opposite effects: obj112 is shown only when there is no batch, and
             /// obj151 is enabled only when there is no batch. The cast to bool needs "InverseBool"
-            /// to return a bool; a null would throw. The buyer-show panel obj156 shows while there is one.
+            /// to return a bool; a null would throw. The buyer-show panel obj155 shows while there is one.
             /// </summary>
             private void Update_ViewModel_HasAnyBuyerShowPhotoBatch(bool obj, int phase)
             {
@@ -593,7 +593,7 @@ namespace AIVideoStudio.App.Pages
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj112, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", default(string)));
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj151, (bool)(object)LookupConverter("InverseBool").Convert(obj, typeof(bool), default(object), default(string)));
-                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj156, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj155, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
                 }
             }
             private void Update_ViewModel_HasBuyerShowPhotoBatchItems(bool obj, int phase)
@@ -729,7 +729,7 @@ namespace AIVideoStudio.App.Pages
             }
             /// <summary>
             /// A style shoot disables adding photography references (obj153) and shows the way out of the
-            /// style (obj154) and its badge (obj155).
+            /// style (obj154) and its makeup choice and label (obj156).
             /// </summary>
             private void Update_ViewModel_HasPhotoStyleReference(bool obj, int phase)
             {
@@ -737,7 +737,7 @@ namespace AIVideoStudio.App.Pages
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj153, (bool)(object)LookupConverter("InverseBool").Convert(obj, typeof(bool), default(object), default(string)));
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj154, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
-                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj155, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj156, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
                 }
             }
             private void Update_ViewModel_PhotoStyleLabel(string obj, int phase)

@@ -325,7 +325,6 @@ namespace AIVideoStudio.App.Pages
             Connect(131, FindName("Element131"));
             Connect(132, FindName("Element132"));
             Connect(142, FindName("Element142"));
-            Connect(145, FindName("Element145"));
             Connect(148, FindName("PhotoReferencePreview"));
             Connect(150, FindName("PhotoReferenceRemove"));
             Connect(151, FindName("Element151"));

@@ -113,6 +113,7 @@ namespace AIVideoStudio.App.Pages
             {
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj193, obj, null);
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj439, obj, null);
                 }
             }
