@@ -100,6 +100,11 @@ namespace AIVideoStudio.App.Pages
                 obj.IsChecked = value;
             }
 
+            public static void Set_Microsoft_UI_Xaml_Controls_ProgressBar_IsIndeterminate(global::Microsoft.UI.Xaml.Controls.ProgressBar obj, global::System.Boolean value)
+            {
+                obj.IsIndeterminate = value;
+            }
+
             public static void Set_Microsoft_UI_Xaml_Controls_ProgressRing_IsActive(global::Microsoft.UI.Xaml.Controls.ProgressRing obj, global::System.Boolean value)
             {
                 obj.IsActive = value;

@@ -136,4 +136,22 @@ public sealed partial class ComposerPage
             </Grid>
         </DataTemplate>
         """);
+
+    /// <summary>An outfit image of a group or compilation video (VideoSourceTile), in order: its picture and name.</summary>
+    private static DataTemplate CreateVideoIdentitySourceTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
+                      xmlns:platform="using:AIVideoStudio.App.Platform">
+            <StackPanel Orientation="Horizontal" Spacing="8">
+                <Image Width="40" Height="52" Stretch="UniformToFill" platform:AsyncImage.Path="{Binding Path}" />
+                <TextBlock Text="{Binding Name}" TextTrimming="CharacterEllipsis" VerticalAlignment="Center" />
+            </StackPanel>
+        </DataTemplate>
+        """);
+
+    /// <summary>A line of text (a string): a planned storyboard caption, a shot of the chosen script.</summary>
+    private static DataTemplate CreateTextLineTemplate() => (DataTemplate)XamlReader.Load("""
+        <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation">
+            <TextBlock Text="{Binding}" TextWrapping="Wrap" />
+        </DataTemplate>
+        """);
 }

@@ -875,6 +875,9 @@ namespace AIVideoStudio.App.Pages
             ConnectItems("Element348", CreateProductVideoScriptTemplate(), root => ConnectIds(root, 357, 358));
             ConnectItems("Element363", CreateStoryboardSlotTemplate(), root => ConnectIds(root, 365, 366, 367, 368, 369, 370, 371, 372, 373, 374, 375));
             ConnectItems("Element393", CreateReferenceVideoTemplate(), root => ConnectIds(root, 397, 398, 399, 400, 401, 402, 403, 404, 405, 406));
+            ConnectPanelItems("Element297", CreateVideoIdentitySourceTemplate(), root => null);
+            ConnectPanelItems("Element339", CreateTextLineTemplate(), root => null);
+            ConnectPanelItems("Element345", CreateTextLineTemplate(), root => null);
             ConnectItems("Element431", ExtraImageSlotTemplate, root => ConnectIds(root, 435));
             ConnectItems("Element439", CreateLocalImageItemTemplate(), root => ConnectIds(root, 441, 442));
             ConnectItems("Element445", CreateVideoSourceTileTemplate(), root => ConnectIds(root, 449, 451, 452, 453));

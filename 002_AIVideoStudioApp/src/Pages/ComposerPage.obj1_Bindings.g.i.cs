@@ -380,6 +380,7 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ViewModel(obj.ViewModel, phase);
                     this.Update_ProductVideo(obj.ProductVideo, phase);
                     this.Update_LiveVideo(obj.LiveVideo, phase);
+                    this.Update_ShootingSettings(obj.ShootingSettings, phase);
                 }
             }
 
@@ -479,6 +480,43 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ViewModel_VideoPageSubtitle(obj.VideoPageSubtitle, phase);
                     this.Update_ViewModel_PhotoWorkspaceHelp(obj.PhotoWorkspaceHelp, phase);
                     this.Update_ViewModel_PhotoFinishStatus(obj.PhotoFinishStatus, phase);
+                    this.Update_ViewModel_IsProductVideo(obj.IsProductVideo, phase);
+                    this.Update_ViewModel_IsLiveVideo(obj.IsLiveVideo, phase);
+                    this.Update_ViewModel_HasOriginalBadge(obj.HasOriginalBadge, phase);
+                    this.Update_ViewModel_OriginalBadgeText(obj.OriginalBadgeText, phase);
+                    this.Update_ViewModel_IsSubmitting(obj.IsSubmitting, phase);
+                    this.Update_ViewModel_ReadinessMessage(obj.ReadinessMessage, phase);
+                    this.Update_ViewModel_CostStatusText(obj.CostStatusText, phase);
+                    this.Update_ViewModel_IsSelfDirectedVideo(obj.IsSelfDirectedVideo, phase);
+                    this.Update_ViewModel_SelectedAspectRatio(obj.SelectedAspectRatio, phase);
+                    this.Update_ViewModel_IsReferenceReshoot(obj.IsReferenceReshoot, phase);
+                    this.Update_ViewModel_VideoEditionIndex(obj.VideoEditionIndex, phase);
+                    this.Update_ViewModel_SelfDirectedDurationIndex(obj.SelfDirectedDurationIndex, phase);
+                    this.Update_ViewModel_IsPreparingReferenceVideos(obj.IsPreparingReferenceVideos, phase);
+                    this.Update_ViewModel_SelectedOwnVoiceLabel(obj.SelectedOwnVoiceLabel, phase);
+                    this.Update_ViewModel_IsVideoGroup(obj.IsVideoGroup, phase);
+                    this.Update_ViewModel_IsVideoCollection(obj.IsVideoCollection, phase);
+                    this.Update_ViewModel_VideoIdentityPreviewPath(obj.VideoIdentityPreviewPath, phase);
+                    this.Update_ViewModel_HasAppearanceImage(obj.HasAppearanceImage, phase);
+                    this.Update_ViewModel_VideoPreservesReferenceIdentity(obj.VideoPreservesReferenceIdentity, phase);
+                    this.Update_ViewModel_PreserveReferenceOutfit(obj.PreserveReferenceOutfit, phase);
+                    this.Update_ViewModel_VideoIdentityIndex(obj.VideoIdentityIndex, phase);
+                    this.Update_ViewModel_Video(obj.Video, phase);
+                    this.Update_ViewModel_IsCompilationMode(obj.IsCompilationMode, phase);
+                    this.Update_ViewModel_VideoThumbnailPath(obj.VideoThumbnailPath, phase);
+                    this.Update_ViewModel_ShowVideoAccessoryRemoval(obj.ShowVideoAccessoryRemoval, phase);
+                    this.Update_ViewModel_IsReferenceEditVideo(obj.IsReferenceEditVideo, phase);
+                    this.Update_ViewModel_IsVideoSingle(obj.IsVideoSingle, phase);
+                    this.Update_ViewModel_HasSceneEdit(obj.HasSceneEdit, phase);
+                    this.Update_ViewModel_SceneEditPreview(obj.SceneEditPreview, phase);
+                    this.Update_ViewModel_IsVideoBatch(obj.IsVideoBatch, phase);
+                    this.Update_ViewModel_ImageCountText(obj.ImageCountText, phase);
+                    this.Update_ViewModel_VideoSourcePreviewPath(obj.VideoSourcePreviewPath, phase);
+                    this.Update_ViewModel_SubmissionStage(obj.SubmissionStage, phase);
+                    this.Update_ViewModel_PhotoBatchPreparationText(obj.PhotoBatchPreparationText, phase);
+                    this.Update_ViewModel_SubmitError(obj.SubmitError, phase);
+                    this.Update_ViewModel_HasSubmitError(obj.HasSubmitError, phase);
+                    this.Update_ViewModel_SubmitNotice(obj.SubmitNotice, phase);
                 }
             }
 
@@ -509,6 +547,26 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ProductVideo_SelectedSession(obj.SelectedSession, phase);
                     this.Update_ProductVideo_RailMoreText(obj.RailMoreText, phase);
                     this.Update_ProductVideo_HasMoreRailSessions(obj.HasMoreRailSessions, phase);
+                    this.Update_ProductVideo_IsBusy(obj.IsBusy, phase);
+                    this.Update_ProductVideo_ProblemText(obj.ProblemText, phase);
+                    this.Update_ProductVideo_HasProblem(obj.HasProblem, phase);
+                    this.Update_ProductVideo_DurationIndex(obj.DurationIndex, phase);
+                    this.Update_ProductVideo_InputsLocked(obj.InputsLocked, phase);
+                    this.Update_ProductVideo_VideoResolution(obj.VideoResolution, phase);
+                    this.Update_ProductVideo_IdentityUrl(obj.IdentityUrl, phase);
+                    this.Update_ProductVideo_IdentityPhotoPath(obj.IdentityPhotoPath, phase);
+                    this.Update_ProductVideo_IdentityModeIndex(obj.IdentityModeIndex, phase);
+                    this.Update_ProductVideo_ReplicateReference(obj.ReplicateReference, phase);
+                    this.Update_ProductVideo_IsStoryboardRunning(obj.IsStoryboardRunning, phase);
+                    this.Update_ProductVideo_HasSelectedScript(obj.HasSelectedScript, phase);
+                    this.Update_ProductVideo_PlannedCaptions(obj.PlannedCaptions, phase);
+                    this.Update_ProductVideo_SelectedScript(obj.SelectedScript, phase);
+                    this.Update_ProductVideo_ShotLines(obj.ShotLines, phase);
+                    this.Update_ProductVideo_CurrentLocalVideoPath(obj.CurrentLocalVideoPath, phase);
+                    this.Update_ProductVideo_VideoError(obj.VideoError, phase);
+                    this.Update_ProductVideo_ReferenceVideoPath(obj.ReferenceVideoPath, phase);
+                    this.Update_ProductVideo_UseFirstFrame(obj.UseFirstFrame, phase);
+                    this.Update_ProductVideo_ScriptStyleIndex(obj.ScriptStyleIndex, phase);
                 }
             }
 
@@ -611,6 +669,43 @@ namespace AIVideoStudio.App.Pages
                     if (all || e.PropertyName == "VideoPageSubtitle") bindings.Update_ViewModel_VideoPageSubtitle(obj.VideoPageSubtitle, DATA_CHANGED);
                     if (all || e.PropertyName == "PhotoWorkspaceHelp") bindings.Update_ViewModel_PhotoWorkspaceHelp(obj.PhotoWorkspaceHelp, DATA_CHANGED);
                     if (all || e.PropertyName == "PhotoFinishStatus") bindings.Update_ViewModel_PhotoFinishStatus(obj.PhotoFinishStatus, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsProductVideo") bindings.Update_ViewModel_IsProductVideo(obj.IsProductVideo, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsLiveVideo") bindings.Update_ViewModel_IsLiveVideo(obj.IsLiveVideo, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasOriginalBadge") bindings.Update_ViewModel_HasOriginalBadge(obj.HasOriginalBadge, DATA_CHANGED);
+                    if (all || e.PropertyName == "OriginalBadgeText") bindings.Update_ViewModel_OriginalBadgeText(obj.OriginalBadgeText, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsSubmitting") bindings.Update_ViewModel_IsSubmitting(obj.IsSubmitting, DATA_CHANGED);
+                    if (all || e.PropertyName == "ReadinessMessage") bindings.Update_ViewModel_ReadinessMessage(obj.ReadinessMessage, DATA_CHANGED);
+                    if (all || e.PropertyName == "CostStatusText") bindings.Update_ViewModel_CostStatusText(obj.CostStatusText, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsSelfDirectedVideo") bindings.Update_ViewModel_IsSelfDirectedVideo(obj.IsSelfDirectedVideo, DATA_CHANGED);
+                    if (all || e.PropertyName == "SelectedAspectRatio") bindings.Update_ViewModel_SelectedAspectRatio(obj.SelectedAspectRatio, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsReferenceReshoot") bindings.Update_ViewModel_IsReferenceReshoot(obj.IsReferenceReshoot, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoEditionIndex") bindings.Update_ViewModel_VideoEditionIndex(obj.VideoEditionIndex, DATA_CHANGED);
+                    if (all || e.PropertyName == "SelfDirectedDurationIndex") bindings.Update_ViewModel_SelfDirectedDurationIndex(obj.SelfDirectedDurationIndex, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsPreparingReferenceVideos") bindings.Update_ViewModel_IsPreparingReferenceVideos(obj.IsPreparingReferenceVideos, DATA_CHANGED);
+                    if (all || e.PropertyName == "SelectedOwnVoiceLabel") bindings.Update_ViewModel_SelectedOwnVoiceLabel(obj.SelectedOwnVoiceLabel, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsVideoGroup") bindings.Update_ViewModel_IsVideoGroup(obj.IsVideoGroup, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsVideoCollection") bindings.Update_ViewModel_IsVideoCollection(obj.IsVideoCollection, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoIdentityPreviewPath") bindings.Update_ViewModel_VideoIdentityPreviewPath(obj.VideoIdentityPreviewPath, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasAppearanceImage") bindings.Update_ViewModel_HasAppearanceImage(obj.HasAppearanceImage, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoPreservesReferenceIdentity") bindings.Update_ViewModel_VideoPreservesReferenceIdentity(obj.VideoPreservesReferenceIdentity, DATA_CHANGED);
+                    if (all || e.PropertyName == "PreserveReferenceOutfit") bindings.Update_ViewModel_PreserveReferenceOutfit(obj.PreserveReferenceOutfit, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoIdentityIndex") bindings.Update_ViewModel_VideoIdentityIndex(obj.VideoIdentityIndex, DATA_CHANGED);
+                    if (all || e.PropertyName == "Video") bindings.Update_ViewModel_Video(obj.Video, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsCompilationMode") bindings.Update_ViewModel_IsCompilationMode(obj.IsCompilationMode, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoThumbnailPath") bindings.Update_ViewModel_VideoThumbnailPath(obj.VideoThumbnailPath, DATA_CHANGED);
+                    if (all || e.PropertyName == "ShowVideoAccessoryRemoval") bindings.Update_ViewModel_ShowVideoAccessoryRemoval(obj.ShowVideoAccessoryRemoval, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsReferenceEditVideo") bindings.Update_ViewModel_IsReferenceEditVideo(obj.IsReferenceEditVideo, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsVideoSingle") bindings.Update_ViewModel_IsVideoSingle(obj.IsVideoSingle, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasSceneEdit") bindings.Update_ViewModel_HasSceneEdit(obj.HasSceneEdit, DATA_CHANGED);
+                    if (all || e.PropertyName == "SceneEditPreview") bindings.Update_ViewModel_SceneEditPreview(obj.SceneEditPreview, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsVideoBatch") bindings.Update_ViewModel_IsVideoBatch(obj.IsVideoBatch, DATA_CHANGED);
+                    if (all || e.PropertyName == "ImageCountText") bindings.Update_ViewModel_ImageCountText(obj.ImageCountText, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoSourcePreviewPath") bindings.Update_ViewModel_VideoSourcePreviewPath(obj.VideoSourcePreviewPath, DATA_CHANGED);
+                    if (all || e.PropertyName == "SubmissionStage") bindings.Update_ViewModel_SubmissionStage(obj.SubmissionStage, DATA_CHANGED);
+                    if (all || e.PropertyName == "PhotoBatchPreparationText") bindings.Update_ViewModel_PhotoBatchPreparationText(obj.PhotoBatchPreparationText, DATA_CHANGED);
+                    if (all || e.PropertyName == "SubmitError") bindings.Update_ViewModel_SubmitError(obj.SubmitError, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasSubmitError") bindings.Update_ViewModel_HasSubmitError(obj.HasSubmitError, DATA_CHANGED);
+                    if (all || e.PropertyName == "SubmitNotice") bindings.Update_ViewModel_SubmitNotice(obj.SubmitNotice, DATA_CHANGED);
                 }
 
                 public void UpdateChildListeners_ViewModel_AppearanceImage(AIVideoStudio.App.ViewModels.MediaAssetViewModel obj)
@@ -640,7 +735,25 @@ namespace AIVideoStudio.App.Pages
 
                 public void UpdateChildListeners_ViewModel_ImageTiles(System.Collections.ObjectModel.ObservableCollection<AIVideoStudio.App.ViewModels.ExtraImageSlot> obj) => cache_ViewModel_ImageTiles = obj;
 
-                public void UpdateChildListeners_LiveVideo(AIVideoStudio.App.ViewModels.LiveVideoViewModel obj) => cache_LiveVideo = obj;
+                public void UpdateChildListeners_LiveVideo(AIVideoStudio.App.ViewModels.LiveVideoViewModel obj)
+                {
+                    if (obj == cache_LiveVideo) return;
+                    if (cache_LiveVideo != null) ((global::System.ComponentModel.INotifyPropertyChanged)cache_LiveVideo).PropertyChanged -= PropertyChanged_LiveVideo;
+                    cache_LiveVideo = obj;
+                    if (obj != null) ((global::System.ComponentModel.INotifyPropertyChanged)obj).PropertyChanged += PropertyChanged_LiveVideo;
+                }
+
+                private void PropertyChanged_LiveVideo(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
+                {
+                    if (TryGetBindingObject() is not { } bindings || sender is not global::AIVideoStudio.App.ViewModels.LiveVideoViewModel obj) return;
+                    var all = string.IsNullOrEmpty(e.PropertyName);
+                    if (all || e.PropertyName == "HasReferences") bindings.Update_LiveVideo_HasReferences(obj.HasReferences, DATA_CHANGED);
+                    if (all || e.PropertyName == "PriceText") bindings.Update_LiveVideo_PriceText(obj.PriceText, DATA_CHANGED);
+                    if (all || e.PropertyName == "CanAdd") bindings.Update_LiveVideo_CanAdd(obj.CanAdd, DATA_CHANGED);
+                    if (all || e.PropertyName == "PreviewPath") bindings.Update_LiveVideo_PreviewPath(obj.PreviewPath, DATA_CHANGED);
+                    if (all || e.PropertyName == "Selected") bindings.Update_LiveVideo_Selected(obj.Selected, DATA_CHANGED);
+                    if (all || e.PropertyName == "CountText") bindings.Update_LiveVideo_CountText(obj.CountText, DATA_CHANGED);
+                }
 
                 public void UpdateChildListeners_ProductVideo(AIVideoStudio.App.ViewModels.ProductVideoViewModel obj)
                 {
@@ -674,9 +787,40 @@ namespace AIVideoStudio.App.Pages
                     if (all || e.PropertyName == "SelectedSession") bindings.Update_ProductVideo_SelectedSession(obj.SelectedSession, DATA_CHANGED);
                     if (all || e.PropertyName == "RailMoreText") bindings.Update_ProductVideo_RailMoreText(obj.RailMoreText, DATA_CHANGED);
                     if (all || e.PropertyName == "HasMoreRailSessions") bindings.Update_ProductVideo_HasMoreRailSessions(obj.HasMoreRailSessions, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsBusy") bindings.Update_ProductVideo_IsBusy(obj.IsBusy, DATA_CHANGED);
+                    if (all || e.PropertyName == "ProblemText") bindings.Update_ProductVideo_ProblemText(obj.ProblemText, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasProblem") bindings.Update_ProductVideo_HasProblem(obj.HasProblem, DATA_CHANGED);
+                    if (all || e.PropertyName == "DurationIndex") bindings.Update_ProductVideo_DurationIndex(obj.DurationIndex, DATA_CHANGED);
+                    if (all || e.PropertyName == "InputsLocked") bindings.Update_ProductVideo_InputsLocked(obj.InputsLocked, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoResolution") bindings.Update_ProductVideo_VideoResolution(obj.VideoResolution, DATA_CHANGED);
+                    if (all || e.PropertyName == "IdentityUrl") bindings.Update_ProductVideo_IdentityUrl(obj.IdentityUrl, DATA_CHANGED);
+                    if (all || e.PropertyName == "IdentityPhotoPath") bindings.Update_ProductVideo_IdentityPhotoPath(obj.IdentityPhotoPath, DATA_CHANGED);
+                    if (all || e.PropertyName == "IdentityModeIndex") bindings.Update_ProductVideo_IdentityModeIndex(obj.IdentityModeIndex, DATA_CHANGED);
+                    if (all || e.PropertyName == "ReplicateReference") bindings.Update_ProductVideo_ReplicateReference(obj.ReplicateReference, DATA_CHANGED);
+                    if (all || e.PropertyName == "IsStoryboardRunning") bindings.Update_ProductVideo_IsStoryboardRunning(obj.IsStoryboardRunning, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasSelectedScript") bindings.Update_ProductVideo_HasSelectedScript(obj.HasSelectedScript, DATA_CHANGED);
+                    if (all || e.PropertyName == "SelectedScript") bindings.Update_ProductVideo_SelectedScript(obj.SelectedScript, DATA_CHANGED);
+                    if (all || e.PropertyName == "CurrentLocalVideoPath") bindings.Update_ProductVideo_CurrentLocalVideoPath(obj.CurrentLocalVideoPath, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoError") bindings.Update_ProductVideo_VideoError(obj.VideoError, DATA_CHANGED);
+                    if (all || e.PropertyName == "ReferenceVideoPath") bindings.Update_ProductVideo_ReferenceVideoPath(obj.ReferenceVideoPath, DATA_CHANGED);
+                    if (all || e.PropertyName == "UseFirstFrame") bindings.Update_ProductVideo_UseFirstFrame(obj.UseFirstFrame, DATA_CHANGED);
+                    if (all || e.PropertyName == "ScriptStyleIndex") bindings.Update_ProductVideo_ScriptStyleIndex(obj.ScriptStyleIndex, DATA_CHANGED);
                 }
 
-                public void UpdateChildListeners_ShootingSettings(AIVideoStudio.App.ViewModels.SettingsViewModel obj) => cache_ShootingSettings = obj;
+                public void UpdateChildListeners_ShootingSettings(AIVideoStudio.App.ViewModels.SettingsViewModel obj)
+                {
+                    if (obj == cache_ShootingSettings) return;
+                    if (cache_ShootingSettings != null) ((global::System.ComponentModel.INotifyPropertyChanged)cache_ShootingSettings).PropertyChanged -= PropertyChanged_ShootingSettings;
+                    cache_ShootingSettings = obj;
+                    if (obj != null) ((global::System.ComponentModel.INotifyPropertyChanged)obj).PropertyChanged += PropertyChanged_ShootingSettings;
+                }
+
+                private void PropertyChanged_ShootingSettings(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
+                {
+                    if (TryGetBindingObject() is not { } bindings || sender is not global::AIVideoStudio.App.ViewModels.SettingsViewModel obj) return;
+                    var all = string.IsNullOrEmpty(e.PropertyName);
+                    if (all || e.PropertyName == "VideoResolutionIndex") bindings.Update_ShootingSettings_VideoResolutionIndex(obj.VideoResolutionIndex, DATA_CHANGED);
+                }
 
                 public void UpdateChildListeners_LiveVideo_References(System.Collections.ObjectModel.ObservableCollection<AIVideoStudio.App.ViewModels.LiveVideoReference> obj) => cache_LiveVideo_References = obj;
 
@@ -690,7 +834,21 @@ namespace AIVideoStudio.App.Pages
 
                 public void UpdateChildListeners_ProductVideo_StoryboardSlots(System.Collections.ObjectModel.ObservableCollection<AIVideoStudio.App.ViewModels.ProductVideoStoryboardSlot> obj) => cache_ProductVideo_StoryboardSlots = obj;
 
-                public void UpdateChildListeners_ViewModel_Video(AIVideoStudio.App.ViewModels.MediaAssetViewModel obj) => cache_ViewModel_Video = obj;
+                public void UpdateChildListeners_ViewModel_Video(AIVideoStudio.App.ViewModels.MediaAssetViewModel obj)
+                {
+                    if (obj == cache_ViewModel_Video) return;
+                    if (cache_ViewModel_Video != null) ((global::System.ComponentModel.INotifyPropertyChanged)cache_ViewModel_Video).PropertyChanged -= PropertyChanged_ViewModel_Video;
+                    cache_ViewModel_Video = obj;
+                    if (obj != null) ((global::System.ComponentModel.INotifyPropertyChanged)obj).PropertyChanged += PropertyChanged_ViewModel_Video;
+                }
+
+                private void PropertyChanged_ViewModel_Video(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
+                {
+                    if (TryGetBindingObject() is not { } bindings || sender is not global::AIVideoStudio.App.ViewModels.MediaAssetViewModel obj) return;
+                    var all = string.IsNullOrEmpty(e.PropertyName);
+                    if (all || e.PropertyName == "Errors") bindings.Update_ViewModel_Video_Errors(obj.Errors, DATA_CHANGED);
+                    if (all || e.PropertyName == "HasFile") bindings.Update_ViewModel_Video_HasFile(obj.HasFile, DATA_CHANGED);
+                }
 
                 public void UpdateChildListeners_ViewModel_ReferenceVideos(System.Collections.ObjectModel.ObservableCollection<AIVideoStudio.App.ViewModels.ReferenceVideoItem> obj) => cache_ViewModel_ReferenceVideos = obj;
 

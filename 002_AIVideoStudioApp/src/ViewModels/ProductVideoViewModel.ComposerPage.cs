@@ -1,3 +1,6 @@
+using System.Collections.ObjectModel;
+using AIVideoStudio.Core.Services;
+
 namespace AIVideoStudio.App.ViewModels;
 
 // What the composer page's bindings read and no other part declares.
@@ -36,4 +39,19 @@ public sealed partial class ProductVideoViewModel
     public string ProductImageCountText => $"{ProductImages.Count}/{MaxProductImages} 张产品图";
 
     public string RailMoreText => $"加载更多（还有 {_sessions.Count - RailSessions.Count} 个）";
+
+    /// <summary>The storyboard's frames as planned, by their captions.</summary>
+    public ObservableCollection<string> PlannedCaptions { get; } = [];
+
+    /// <summary>The chosen script's shots, one line each.</summary>
+    public ObservableCollection<string> ShotLines { get; } = [];
+
+    /// <summary>Fills the two lists from the project shown (see OnProjectChanged).</summary>
+    private void FillComposerPageLists(ProductVideoProjectView? project)
+    {
+        PlannedCaptions.Clear();
+        foreach (var caption in project?.Storyboard?.Captions ?? []) PlannedCaptions.Add(caption);
+        ShotLines.Clear();
+        foreach (var shot in SelectedScript?.Shots ?? []) ShotLines.Add($"第 {shot.Index} 镜 · {shot.Seconds} 秒：{shot.VisualCn}");
+    }
 }

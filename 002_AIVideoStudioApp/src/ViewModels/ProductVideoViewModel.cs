@@ -335,6 +335,7 @@ public sealed partial class ProductVideoViewModel : ObservableObject
         }
         StoryboardSlots.Clear();
         foreach (var slot in Slots(value?.Storyboard)) StoryboardSlots.Add(slot);
+        FillComposerPageLists(value);
         // Everything shown is read from the project; one notice refreshes it all.
         OnPropertyChanged(string.Empty);
     }
