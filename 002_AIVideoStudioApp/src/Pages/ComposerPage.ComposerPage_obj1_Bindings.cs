@@ -654,6 +654,7 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(this.obj24, obj, default(object));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj251, obj, null);
                 }
             }
             /// <summary>
@@ -665,6 +666,7 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(this.obj25, obj, default(object));
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj250, obj, null);
                 }
             }
             private void Update_ViewModel_CostTotalAmount(string obj, int phase)
@@ -861,6 +863,8 @@ namespace AIVideoStudio.App.Pages
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj186, obj, null);
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj189, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj474, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj474, (global::Microsoft.UI.Xaml.Visibility)(object)LookupConverter("StringToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), default(object), default(string)));
                 }
             }
             private void Update_ViewModel_PhotoTextCompanions(string obj, int phase)
@@ -875,6 +879,7 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj227, obj, null);
+                    global::AIVideoStudio.App.Pages.ComposerPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj430, obj, null);
                 }
             }
             private void Update_ViewModel_IsProductPhoto(bool obj, int phase)

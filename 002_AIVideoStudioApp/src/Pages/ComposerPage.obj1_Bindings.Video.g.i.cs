@@ -194,6 +194,9 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj359, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj360, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj387, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(!obj && !this.dataRoot.ViewModel.IsLiveVideo, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    // The outfit card holds the standard sources (428) and the product video's inputs (426).
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj426, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj428, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(!obj && !this.dataRoot.ViewModel.IsLiveVideo, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj477, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj480, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
@@ -229,20 +232,6 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj249, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj462, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj471, (global::System.Boolean)LookupConverter("InverseBool").Convert(obj, typeof(global::System.Boolean), null, null));
-                }
-            }
-            private void Update_ViewModel_ReadinessMessage(global::System.String obj, int phase)
-            {
-                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-                {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj250, obj, null);
-                }
-            }
-            private void Update_ViewModel_CostStatusText(global::System.String obj, int phase)
-            {
-                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-                {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj251, obj, null);
                 }
             }
             private void Update_ViewModel_IsSelfDirectedVideo(global::System.Boolean obj, int phase)
@@ -436,13 +425,7 @@ namespace AIVideoStudio.App.Pages
                 {
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj429, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj459, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
-                }
-            }
-            private void Update_ViewModel_ImageCountText(global::System.String obj, int phase)
-            {
-                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-                {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj430, obj, null);
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj427, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
             }
             private void Update_ViewModel_VideoSourcePreviewPath(global::System.String obj, int phase)
@@ -461,14 +444,6 @@ namespace AIVideoStudio.App.Pages
                 {
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj461, obj, null);
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj461, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("StringToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
-                }
-            }
-            private void Update_ViewModel_PhotoBatchPreparationText(global::System.String obj, int phase)
-            {
-                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-                {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj474, obj, null);
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj474, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("StringToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
             }
             private void Update_ViewModel_SubmitError(global::System.String obj, int phase)

@@ -509,8 +509,6 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ViewModel_HasOriginalBadge(obj.HasOriginalBadge, phase);
                     this.Update_ViewModel_OriginalBadgeText(obj.OriginalBadgeText, phase);
                     this.Update_ViewModel_IsSubmitting(obj.IsSubmitting, phase);
-                    this.Update_ViewModel_ReadinessMessage(obj.ReadinessMessage, phase);
-                    this.Update_ViewModel_CostStatusText(obj.CostStatusText, phase);
                     this.Update_ViewModel_IsSelfDirectedVideo(obj.IsSelfDirectedVideo, phase);
                     this.Update_ViewModel_SelectedAspectRatio(obj.SelectedAspectRatio, phase);
                     this.Update_ViewModel_IsReferenceReshoot(obj.IsReferenceReshoot, phase);
@@ -534,10 +532,8 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ViewModel_HasSceneEdit(obj.HasSceneEdit, phase);
                     this.Update_ViewModel_SceneEditPreview(obj.SceneEditPreview, phase);
                     this.Update_ViewModel_IsVideoBatch(obj.IsVideoBatch, phase);
-                    this.Update_ViewModel_ImageCountText(obj.ImageCountText, phase);
                     this.Update_ViewModel_VideoSourcePreviewPath(obj.VideoSourcePreviewPath, phase);
                     this.Update_ViewModel_SubmissionStage(obj.SubmissionStage, phase);
-                    this.Update_ViewModel_PhotoBatchPreparationText(obj.PhotoBatchPreparationText, phase);
                     this.Update_ViewModel_SubmitError(obj.SubmitError, phase);
                     this.Update_ViewModel_HasSubmitError(obj.HasSubmitError, phase);
                     this.Update_ViewModel_SubmitNotice(obj.SubmitNotice, phase);
@@ -722,8 +718,6 @@ namespace AIVideoStudio.App.Pages
                     if (all || e.PropertyName == "HasOriginalBadge") bindings.Update_ViewModel_HasOriginalBadge(obj.HasOriginalBadge, DATA_CHANGED);
                     if (all || e.PropertyName == "OriginalBadgeText") bindings.Update_ViewModel_OriginalBadgeText(obj.OriginalBadgeText, DATA_CHANGED);
                     if (all || e.PropertyName == "IsSubmitting") bindings.Update_ViewModel_IsSubmitting(obj.IsSubmitting, DATA_CHANGED);
-                    if (all || e.PropertyName == "ReadinessMessage") bindings.Update_ViewModel_ReadinessMessage(obj.ReadinessMessage, DATA_CHANGED);
-                    if (all || e.PropertyName == "CostStatusText") bindings.Update_ViewModel_CostStatusText(obj.CostStatusText, DATA_CHANGED);
                     if (all || e.PropertyName == "IsSelfDirectedVideo") bindings.Update_ViewModel_IsSelfDirectedVideo(obj.IsSelfDirectedVideo, DATA_CHANGED);
                     if (all || e.PropertyName == "SelectedAspectRatio") bindings.Update_ViewModel_SelectedAspectRatio(obj.SelectedAspectRatio, DATA_CHANGED);
                     if (all || e.PropertyName == "IsReferenceReshoot") bindings.Update_ViewModel_IsReferenceReshoot(obj.IsReferenceReshoot, DATA_CHANGED);
@@ -747,10 +741,8 @@ namespace AIVideoStudio.App.Pages
                     if (all || e.PropertyName == "HasSceneEdit") bindings.Update_ViewModel_HasSceneEdit(obj.HasSceneEdit, DATA_CHANGED);
                     if (all || e.PropertyName == "SceneEditPreview") bindings.Update_ViewModel_SceneEditPreview(obj.SceneEditPreview, DATA_CHANGED);
                     if (all || e.PropertyName == "IsVideoBatch") bindings.Update_ViewModel_IsVideoBatch(obj.IsVideoBatch, DATA_CHANGED);
-                    if (all || e.PropertyName == "ImageCountText") bindings.Update_ViewModel_ImageCountText(obj.ImageCountText, DATA_CHANGED);
                     if (all || e.PropertyName == "VideoSourcePreviewPath") bindings.Update_ViewModel_VideoSourcePreviewPath(obj.VideoSourcePreviewPath, DATA_CHANGED);
                     if (all || e.PropertyName == "SubmissionStage") bindings.Update_ViewModel_SubmissionStage(obj.SubmissionStage, DATA_CHANGED);
-                    if (all || e.PropertyName == "PhotoBatchPreparationText") bindings.Update_ViewModel_PhotoBatchPreparationText(obj.PhotoBatchPreparationText, DATA_CHANGED);
                     if (all || e.PropertyName == "SubmitError") bindings.Update_ViewModel_SubmitError(obj.SubmitError, DATA_CHANGED);
                     if (all || e.PropertyName == "HasSubmitError") bindings.Update_ViewModel_HasSubmitError(obj.HasSubmitError, DATA_CHANGED);
                     if (all || e.PropertyName == "SubmitNotice") bindings.Update_ViewModel_SubmitNotice(obj.SubmitNotice, DATA_CHANGED);
