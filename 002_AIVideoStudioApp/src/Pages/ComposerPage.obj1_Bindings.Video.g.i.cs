@@ -188,15 +188,18 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj247, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(!obj && !this.dataRoot.ViewModel.IsLiveVideo, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj248, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(!obj && !this.dataRoot.ViewModel.IsLiveVideo, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj263, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj276, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj276, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", null));
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj277, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj291, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", null));
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj314, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(!obj && !this.dataRoot.ViewModel.IsLiveVideo, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj315, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj346, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj359, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj360, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj387, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(!obj && !this.dataRoot.ViewModel.IsLiveVideo, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
-                    // The outfit card holds the standard sources (428) and the product video's inputs (426).
+                    // The outfit card holds the sources (428, the LIVE job's products too) and the product video's inputs (426).
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj426, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj428, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(!obj && !this.dataRoot.ViewModel.IsLiveVideo, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj428, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(!obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj477, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj480, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
@@ -232,6 +235,7 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj249, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj462, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj471, (global::System.Boolean)LookupConverter("InverseBool").Convert(obj, typeof(global::System.Boolean), null, null));
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj410, (global::System.Boolean)LookupConverter("InverseBool").Convert(obj, typeof(global::System.Boolean), null, null));
                 }
             }
             private void Update_ViewModel_IsSelfDirectedVideo(global::System.Boolean obj, int phase)
@@ -315,7 +319,7 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj304, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
             }
-            private void Update_ViewModel_VideoPreservesReferenceIdentity(global::System.Boolean obj, int phase)
+            private void Update_ViewModel_VideoIdentityIsSingle(global::System.Boolean obj, int phase)
             {
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
@@ -364,14 +368,6 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj395, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", null));
                 }
             }
-            private void Update_ViewModel_IsCompilationMode(global::System.Boolean obj, int phase)
-            {
-                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-                {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj392, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj410, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
-                }
-            }
             private void Update_ViewModel_VideoThumbnailPath(global::System.String obj, int phase)
             {
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
@@ -393,6 +389,7 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(this.obj414, obj, null);
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj392, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
             }
             private void Update_ViewModel_IsVideoSingle(global::System.Boolean obj, int phase)
@@ -426,6 +423,7 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj429, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), "Invert", null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj459, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj427, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    this.Update_ViewModel_VideoIdentityIsSingle(this.dataRoot.ViewModel.VideoIdentityIsSingle, phase);
                 }
             }
             private void Update_ViewModel_VideoSourcePreviewPath(global::System.String obj, int phase)
@@ -528,6 +526,7 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj491, (global::System.Boolean)LookupConverter("InverseBool").Convert(obj, typeof(global::System.Boolean), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj494, (global::System.Boolean)LookupConverter("InverseBool").Convert(obj, typeof(global::System.Boolean), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj505, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj338, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
             }
             private void Update_ProductVideo_VideoResolution(global::System.String obj, int phase)
@@ -579,7 +578,6 @@ namespace AIVideoStudio.App.Pages
             {
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj338, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj379, obj);
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(this.obj380, obj);
                 }

@@ -520,11 +520,10 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ViewModel_IsVideoCollection(obj.IsVideoCollection, phase);
                     this.Update_ViewModel_VideoIdentityPreviewPath(obj.VideoIdentityPreviewPath, phase);
                     this.Update_ViewModel_HasAppearanceImage(obj.HasAppearanceImage, phase);
-                    this.Update_ViewModel_VideoPreservesReferenceIdentity(obj.VideoPreservesReferenceIdentity, phase);
+                    this.Update_ViewModel_VideoIdentityIsSingle(obj.VideoIdentityIsSingle, phase);
                     this.Update_ViewModel_PreserveReferenceOutfit(obj.PreserveReferenceOutfit, phase);
                     this.Update_ViewModel_VideoIdentityIndex(obj.VideoIdentityIndex, phase);
                     this.Update_ViewModel_Video(obj.Video, phase);
-                    this.Update_ViewModel_IsCompilationMode(obj.IsCompilationMode, phase);
                     this.Update_ViewModel_VideoThumbnailPath(obj.VideoThumbnailPath, phase);
                     this.Update_ViewModel_ShowVideoAccessoryRemoval(obj.ShowVideoAccessoryRemoval, phase);
                     this.Update_ViewModel_IsReferenceEditVideo(obj.IsReferenceEditVideo, phase);
@@ -729,11 +728,10 @@ namespace AIVideoStudio.App.Pages
                     if (all || e.PropertyName == "IsVideoCollection") bindings.Update_ViewModel_IsVideoCollection(obj.IsVideoCollection, DATA_CHANGED);
                     if (all || e.PropertyName == "VideoIdentityPreviewPath") bindings.Update_ViewModel_VideoIdentityPreviewPath(obj.VideoIdentityPreviewPath, DATA_CHANGED);
                     if (all || e.PropertyName == "HasAppearanceImage") bindings.Update_ViewModel_HasAppearanceImage(obj.HasAppearanceImage, DATA_CHANGED);
-                    if (all || e.PropertyName == "VideoPreservesReferenceIdentity") bindings.Update_ViewModel_VideoPreservesReferenceIdentity(obj.VideoPreservesReferenceIdentity, DATA_CHANGED);
+                    if (all || e.PropertyName == "VideoIdentityIsSingle") bindings.Update_ViewModel_VideoIdentityIsSingle(obj.VideoIdentityIsSingle, DATA_CHANGED);
                     if (all || e.PropertyName == "PreserveReferenceOutfit") bindings.Update_ViewModel_PreserveReferenceOutfit(obj.PreserveReferenceOutfit, DATA_CHANGED);
                     if (all || e.PropertyName == "VideoIdentityIndex") bindings.Update_ViewModel_VideoIdentityIndex(obj.VideoIdentityIndex, DATA_CHANGED);
                     if (all || e.PropertyName == "Video") bindings.Update_ViewModel_Video(obj.Video, DATA_CHANGED);
-                    if (all || e.PropertyName == "IsCompilationMode") bindings.Update_ViewModel_IsCompilationMode(obj.IsCompilationMode, DATA_CHANGED);
                     if (all || e.PropertyName == "VideoThumbnailPath") bindings.Update_ViewModel_VideoThumbnailPath(obj.VideoThumbnailPath, DATA_CHANGED);
                     if (all || e.PropertyName == "ShowVideoAccessoryRemoval") bindings.Update_ViewModel_ShowVideoAccessoryRemoval(obj.ShowVideoAccessoryRemoval, DATA_CHANGED);
                     if (all || e.PropertyName == "IsReferenceEditVideo") bindings.Update_ViewModel_IsReferenceEditVideo(obj.IsReferenceEditVideo, DATA_CHANGED);
