@@ -260,13 +260,6 @@ namespace AIVideoStudio.App.Pages
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(this.obj259, obj, null);
                 }
             }
-            private void Update_ViewModel_VideoEditionIndex(global::System.Int32 obj, int phase)
-            {
-                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-                {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(this.obj260, obj);
-                }
-            }
             private void Update_ViewModel_SelfDirectedDurationIndex(global::System.Int32 obj, int phase)
             {
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
@@ -636,13 +629,6 @@ namespace AIVideoStudio.App.Pages
                 if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
                 {
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(this.obj476, obj, null);
-                }
-            }
-            private void Update_ProductVideo_ScriptStyleIndex(global::System.Int32 obj, int phase)
-            {
-                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-                {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(this.obj481, obj);
                 }
             }
             private void Update_LiveVideo_HasReferences(global::System.Boolean obj, int phase)

@@ -512,7 +512,6 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ViewModel_IsSelfDirectedVideo(obj.IsSelfDirectedVideo, phase);
                     this.Update_ViewModel_SelectedAspectRatio(obj.SelectedAspectRatio, phase);
                     this.Update_ViewModel_IsReferenceReshoot(obj.IsReferenceReshoot, phase);
-                    this.Update_ViewModel_VideoEditionIndex(obj.VideoEditionIndex, phase);
                     this.Update_ViewModel_SelfDirectedDurationIndex(obj.SelfDirectedDurationIndex, phase);
                     this.Update_ViewModel_IsPreparingReferenceVideos(obj.IsPreparingReferenceVideos, phase);
                     this.Update_ViewModel_SelectedOwnVoiceLabel(obj.SelectedOwnVoiceLabel, phase);
@@ -585,7 +584,6 @@ namespace AIVideoStudio.App.Pages
                     this.Update_ProductVideo_VideoError(obj.VideoError, phase);
                     this.Update_ProductVideo_ReferenceVideoPath(obj.ReferenceVideoPath, phase);
                     this.Update_ProductVideo_UseFirstFrame(obj.UseFirstFrame, phase);
-                    this.Update_ProductVideo_ScriptStyleIndex(obj.ScriptStyleIndex, phase);
                 }
             }
 
@@ -720,7 +718,6 @@ namespace AIVideoStudio.App.Pages
                     if (all || e.PropertyName == "IsSelfDirectedVideo") bindings.Update_ViewModel_IsSelfDirectedVideo(obj.IsSelfDirectedVideo, DATA_CHANGED);
                     if (all || e.PropertyName == "SelectedAspectRatio") bindings.Update_ViewModel_SelectedAspectRatio(obj.SelectedAspectRatio, DATA_CHANGED);
                     if (all || e.PropertyName == "IsReferenceReshoot") bindings.Update_ViewModel_IsReferenceReshoot(obj.IsReferenceReshoot, DATA_CHANGED);
-                    if (all || e.PropertyName == "VideoEditionIndex") bindings.Update_ViewModel_VideoEditionIndex(obj.VideoEditionIndex, DATA_CHANGED);
                     if (all || e.PropertyName == "SelfDirectedDurationIndex") bindings.Update_ViewModel_SelfDirectedDurationIndex(obj.SelfDirectedDurationIndex, DATA_CHANGED);
                     if (all || e.PropertyName == "IsPreparingReferenceVideos") bindings.Update_ViewModel_IsPreparingReferenceVideos(obj.IsPreparingReferenceVideos, DATA_CHANGED);
                     if (all || e.PropertyName == "SelectedOwnVoiceLabel") bindings.Update_ViewModel_SelectedOwnVoiceLabel(obj.SelectedOwnVoiceLabel, DATA_CHANGED);
@@ -856,7 +853,6 @@ namespace AIVideoStudio.App.Pages
                     if (all || e.PropertyName == "VideoError") bindings.Update_ProductVideo_VideoError(obj.VideoError, DATA_CHANGED);
                     if (all || e.PropertyName == "ReferenceVideoPath") bindings.Update_ProductVideo_ReferenceVideoPath(obj.ReferenceVideoPath, DATA_CHANGED);
                     if (all || e.PropertyName == "UseFirstFrame") bindings.Update_ProductVideo_UseFirstFrame(obj.UseFirstFrame, DATA_CHANGED);
-                    if (all || e.PropertyName == "ScriptStyleIndex") bindings.Update_ProductVideo_ScriptStyleIndex(obj.ScriptStyleIndex, DATA_CHANGED);
                 }
 
                 public void UpdateChildListeners_ShootingSettings(AIVideoStudio.App.ViewModels.SettingsViewModel obj)
