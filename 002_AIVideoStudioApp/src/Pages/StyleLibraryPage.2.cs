@@ -115,24 +115,27 @@ public sealed partial class StyleLibraryPage
             // and any other result leaves edited null.
             var edited = await new EditStyleDialog(payload) { XamlRoot = XamlRoot }.ShowAsync() == ContentDialogResult.Primary
                 ? payload : null;
-            CheckSession();
-            if (edited is null) return;
-            // The propagation mark is set before the server call. When no result comes back, the
-            // mark is cleared again, so it only stays set for an update that returned a result.
-            MatchProductPropagationJournal.Mark(EffectiveUserId, payload.Id);
-            var updated = await AnalysisRunConflictHandler.ExecuteAsync(client =>
-                client.UpdateStyleLibraryAsync(payload.Id, edited), _client, _selected, ct);
-            AnalysisRunConflictHandler.ThrowIfNotCompleted(updated.Outcome);
-            if (updated.Result is null) _ = MatchProductPropagationJournal.ClearAsync(EffectiveUserId, payload.Id);
-            var result = updated.Result;
-            ApplyDetailUpdate(result);
-            CheckSession();
-            // Any outcome other than Updated means the conflict handler returned newer server data
-            // instead of applying this edit. The message says so rather than confirming a save.
-            if (updated.Outcome != AnalysisRunConflictOutcome.Updated)
-                ErrorBanner.Success("已返回新结果", "搭配品正在分析，AI 生成期间不会变更风格内容。");
-            else
-                ErrorBanner.Success("风格已更新", result?.ProductMatchWarning ?? "名称、描述、类型和顺序已保存。");
+            // SafeAction checks the session first and shows a failure as 保存风格失败：….
+            await SafeAction(async () =>
+            {
+                if (edited is null) return;
+                // The propagation mark is set before the server call. When no result comes back, the
+                // mark is cleared again, so it only stays set for an update that returned a result.
+                MatchProductPropagationJournal.Mark(EffectiveUserId, payload.Id);
+                var updated = await AnalysisRunConflictHandler.ExecuteAsync(client =>
+                    client.UpdateStyleLibraryAsync(payload.Id, edited), _client, _selected, ct);
+                AnalysisRunConflictHandler.ThrowIfNotCompleted(updated.Outcome);
+                if (updated.Result is null) _ = MatchProductPropagationJournal.ClearAsync(EffectiveUserId, payload.Id);
+                var result = updated.Result;
+                ApplyDetailUpdate(result);
+                CheckSession();
+                // Any outcome other than Updated means the conflict handler returned newer server data
+                // instead of applying this edit. The message says so rather than confirming a save.
+                if (updated.Outcome != AnalysisRunConflictOutcome.Updated)
+                    ErrorBanner.Success("已返回新结果", "搭配品正在分析，AI 生成期间不会变更风格内容。");
+                else
+                    ErrorBanner.Success("风格已更新", result?.ProductMatchWarning ?? "名称、描述、类型和顺序已保存。");
+            }, "保存风格");
         };
         actionMenu.Items.Add(editStyle);
         var editPhotos = new MenuFlyoutItem { Text = "编辑参考照片", Icon = new SymbolIcon(Symbol.Camera) };
