@@ -360,8 +360,9 @@ public sealed partial class GarmentLibraryPage
             status.Text = activity.Status;
         };
         timer.Start();
-        // The timer is stopped however the dialog closes, so it never keeps updating a dialog that
-        // is gone.
-        try { await progress.ShowAsync(); } finally { timer.Stop(); }
+        // The timer is stopped and the dialog forgotten however it closes, so it never keeps updating a
+        // dialog that is gone.
+        _supplierImportDialog = progress;
+        try { await progress.ShowAsync(); } finally { timer.Stop(); _supplierImportDialog = null; }
     }
 }

@@ -20,7 +20,7 @@ public sealed partial class GarmentLibraryPage
     private async Task ShowSupplierImportAsync(string? targetProductId = null, bool singleProduct = false, IReadOnlyList<string>? files = null,
         SupplierImportPlan? preview = null, QianchuanSupplierImportPlan? prepared = null, string? preparedKey = null)
     {
-        if (_supplierImportBusy) { await ShowSupplierImportProgressAsync(); return; }
+        if (_supplierImportBusy || _supplierImportActivity is { Running: true }) { await ShowSupplierImportProgressAsync(); return; }
         files ??= preview?.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
         var folder = files is null ? await FilePickerHelpers.PickFolderAsync(App.MainWindowHandle) : null;
         if (files is null && folder is null) return;
@@ -33,8 +33,7 @@ public sealed partial class GarmentLibraryPage
             {
                 // A single product's folder is one product; otherwise each first-level folder is one, and loose
                 // pictures go by the style number their names start with. The scan runs as the import's activity, so
-                // 停止任务 ends it; while another of the activity's jobs runs, its progress shows instead.
-                if (activity.Running) { await ShowSupplierImportProgressAsync(); return; }
+                // 停止任务 ends it.
                 Action<SupplierImportScanProgress> report = p =>
                 {
                     activity.Status = $"正在扫描：{p.Files} 个文件";
@@ -49,6 +48,8 @@ public sealed partial class GarmentLibraryPage
                 if (!scanning.IsCompletedSuccessfully) return;
                 preview = scanning.Result;
                 files = preview.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
+                // One ContentDialog at a time: the import opens once a progress dialog shown during the scan is gone.
+                while (_supplierImportDialog is not null) await Task.Delay(100);
             }
             var root = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;
             await ShowImportDialogAsync(files!, _demo, Services.Settings.CloudAccountToken, root, _supplierImportActivity, targetProductId, preview);
