@@ -26,8 +26,9 @@ public sealed partial class GarmentLibraryPage : Page
         string? targetProductId = null,
         SupplierImportPlan? preview = null)
     {
-        // Invalidate the moment any import boundary changes.
-        using var lifetime = CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
+        // Invalidate the moment any import boundary changes. A run goes on after the dialog closes, so the source
+        // is disposed once the dialog has closed and no run is left, or when no dialog opens.
+        var lifetime = CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
         // The import is tied to the account token and server root captured when the dialog opened.
         // In offline mode only cancellation is checked. Otherwise a changed token, or a base URL
         // that differs, cancels the shared source so that every pending step stops, then throws.
@@ -85,18 +86,20 @@ public sealed partial class GarmentLibraryPage : Page
         catch (OperationCanceledException)
         {
             StopForBoundaryChange();
+            lifetime.Dispose();
             return;
         }
         catch (Exception ex)
         {
             UiLog.TryWrite("Garment import folder scan failed", ex);
             DialogueRestoreGuard.ReportFailure("无法读取所选服装源目录；请重试或换一个目录。");
+            lifetime.Dispose();
             return;
         }
         // The token can be cancelled after the scan has already finished. The boundary check is
         // repeated so that a plan built for an old account is never shown or saved.
-        if (lifetime.IsCancellationRequested) return;
-        try { ThrowIfBoundaryChanged(); } catch (OperationCanceledException) { return; }
+        if (lifetime.IsCancellationRequested) { lifetime.Dispose(); return; }
+        try { ThrowIfBoundaryChanged(); } catch (OperationCanceledException) { lifetime.Dispose(); return; }
         var plan = result;
 
         // Styles that already have an exact target lose their previous merge preview and context.
@@ -513,7 +516,7 @@ public sealed partial class GarmentLibraryPage : Page
 
         // Saves the reset plan before any control exists. A boundary change found here escapes to
         // the caller instead of opening the dialog.
-        PersistResults();
+        try { PersistResults(); } catch { lifetime.Dispose(); throw; }
 
         foreach (var style in plan.Styles)
         {
@@ -594,7 +597,7 @@ public sealed partial class GarmentLibraryPage : Page
                     if (failed > 0) ReportError($"{targets.Length - failed} 款完成，{failed} 款未完成，请查看左侧失败原因。"); else ReportStatus(done);
                 }
                 catch (OperationCanceledException) { ReportStatus("任务已停止，已保存进度。"); }
-                finally { busy = false; UpdateResults(); }
+                finally { busy = false; UpdateResults(); if (closed) lifetime.Dispose(); }
             });
         }
         analyze.Click += async (_, _) => await RunStylesAsync(s => !s.Analyzed && s.Images.Any(SupplierImportPolicy.IsAnalyzable), (style, index, count) =>
@@ -785,5 +788,6 @@ public sealed partial class GarmentLibraryPage : Page
             if (first != null) styles.SelectedItem = rows[first];
             await dialog.ShowAsync();
         }
+        if (!busy) lifetime.Dispose();
     }
 }
