@@ -20,14 +20,14 @@ public sealed partial class ComposerPage
 
     /// <summary>
     /// Thumbnail of a local image (LocalImageItem); the root and its button carry
-    /// the item itself in Tag.
+    /// the item itself in Tag: double-tap the thumbnail to open it, its ✕ removes it.
     /// </summary>
     private static DataTemplate CreateLocalImageItemTemplate() => (DataTemplate)XamlReader.Load("""
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
                       xmlns:platform="using:AIVideoStudio.App.Platform">
-            <Grid Tag="{Binding Mode=OneTime}">
-                <Button Name="Element442" Tag="{Binding Mode=OneTime}" />
-                <Image platform:AsyncImage.Path="{Binding Path, Mode=OneTime}" />
+            <Grid Tag="{Binding Mode=OneTime}" Width="72" Height="72" Background="Transparent">
+                <Image platform:AsyncImage.Path="{Binding Path, Mode=OneTime}" Stretch="UniformToFill" />
+                <Button Name="Element442" Tag="{Binding Mode=OneTime}" Content="✕" HorizontalAlignment="Right" VerticalAlignment="Top" />
             </Grid>
         </DataTemplate>
         """);
@@ -49,43 +49,47 @@ public sealed partial class ComposerPage
         """);
 
     /// <summary>
-    /// Video source tile (VideoSourceTile): select button, selection marker,
-    /// menu button carrying the file path, and the thumbnail.
+    /// Video source tile (VideoSourceTile): the thumbnail in its select button, selection marker,
+    /// ✕ carrying the file path, and the move menu on the tile's context menu.
     /// </summary>
     private static DataTemplate CreateVideoSourceTileTemplate() => (DataTemplate)XamlReader.Load("""
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
                       xmlns:platform="using:AIVideoStudio.App.Platform">
             <Grid>
-                <Button Name="Element449" Tag="{Binding Index, Mode=OneTime}"
-                        AutomationProperties.Name="{Binding Name, Mode=OneTime}" />
-                <Border Visibility="{Binding IsSelected, Mode=OneTime, Converter={StaticResource BoolToVisibility}}" />
-                <Button Name="Element451" Tag="{Binding Path, Mode=OneTime}">
-                    <Button.Flyout>
-                        <MenuFlyout>
-                            <MenuFlyoutItem Name="Element452" Tag="{Binding Index, Mode=OneTime}" Text="上移" />
-                            <MenuFlyoutItem Name="Element453" Tag="{Binding Index, Mode=OneTime}" Text="下移" />
-                        </MenuFlyout>
-                    </Button.Flyout>
+                <Grid.ContextFlyout>
+                    <MenuFlyout>
+                        <MenuFlyoutItem Name="Element452" Tag="{Binding Index, Mode=OneTime}" Text="上移" />
+                        <MenuFlyoutItem Name="Element453" Tag="{Binding Index, Mode=OneTime}" Text="下移" />
+                    </MenuFlyout>
+                </Grid.ContextFlyout>
+                <Button Name="Element449" Tag="{Binding Index, Mode=OneTime}" Padding="0"
+                        AutomationProperties.Name="{Binding Name, Mode=OneTime}">
+                    <Image Width="56" Height="72" Stretch="UniformToFill" platform:AsyncImage.Path="{Binding Path, Mode=OneTime}" />
                 </Button>
-                <Image platform:AsyncImage.Path="{Binding Path, Mode=OneTime}" />
+                <Border Visibility="{Binding IsSelected, Mode=OneTime, Converter={StaticResource BoolToVisibility}}"
+                        BorderThickness="2" BorderBrush="{ThemeResource AccentFillColorDefaultBrush}" IsHitTestVisible="False" />
+                <Button Name="Element451" Tag="{Binding Path, Mode=OneTime}" Content="✕" HorizontalAlignment="Right" VerticalAlignment="Top" />
             </Grid>
         </DataTemplate>
         """);
 
     /// <summary>
     /// Row of the batch photo picker (PhotoBatchSelection): a check box bound two-way
-    /// to the selection, the thumbnail, the name and the live detail line.
+    /// to the selection with the thumbnail as its content, the name and the live detail line beside it.
     /// </summary>
     private static DataTemplate CreatePhotoBatchSelectionTemplate() => (DataTemplate)XamlReader.Load("""
         <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation"
                       xmlns:platform="using:AIVideoStudio.App.Platform">
-            <Grid>
+            <StackPanel Orientation="Horizontal" Spacing="8">
                 <CheckBox IsChecked="{Binding IsSelected, Mode=TwoWay}"
-                          IsEnabled="{Binding CanSelect}" />
-                <Image platform:AsyncImage.Path="{Binding ThumbnailPath, Mode=OneTime}" />
-                <TextBlock Text="{Binding Name, Mode=OneTime}" />
-                <TextBlock Text="{Binding Detail}" />
-            </Grid>
+                          IsEnabled="{Binding CanSelect}">
+                    <Image Width="56" Height="72" Stretch="UniformToFill" platform:AsyncImage.Path="{Binding ThumbnailPath, Mode=OneTime}" />
+                </CheckBox>
+                <StackPanel VerticalAlignment="Center">
+                    <TextBlock Text="{Binding Name, Mode=OneTime}" />
+                    <TextBlock Text="{Binding Detail}" />
+                </StackPanel>
+            </StackPanel>
         </DataTemplate>
         """);
 }
