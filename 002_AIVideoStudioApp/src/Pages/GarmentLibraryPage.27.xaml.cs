@@ -599,6 +599,8 @@ public sealed partial class GarmentLibraryPage : Page
                 catch (OperationCanceledException) { ReportStatus("任务已停止，已保存进度。"); }
                 finally { busy = false; UpdateResults(); if (closed) lifetime.Dispose(); }
             });
+            // The background dialog's 停止任务 ends the activity's wait; the job then stops once the style it is on is done.
+            if (busy) { stopRequested = true; UpdateResults(); }
         }
         analyze.Click += async (_, _) => await RunStylesAsync(s => !s.Analyzed && s.Images.Any(SupplierImportPolicy.IsAnalyzable), (style, index, count) =>
             SupplierImportRunner.AnalyzeWithProgressAsync(client, style, RenderProgress, SaveResults, lifetime.Token, index, count, plan.IsSingleProduct),
@@ -786,6 +788,8 @@ public sealed partial class GarmentLibraryPage : Page
             // Preselects the first style with images; the selection handler fills the gallery.
             var first = plan.Styles.FirstOrDefault(v => v.Images.Count > 0);
             if (first != null) styles.SelectedItem = rows[first];
+            // One ContentDialog at a time: the import opens once a progress dialog shown during the scan is gone.
+            while (_supplierImportDialog is not null) await Task.Delay(100);
             await dialog.ShowAsync();
         }
         if (!busy) lifetime.Dispose();

@@ -48,8 +48,6 @@ public sealed partial class GarmentLibraryPage
                 if (!scanning.IsCompletedSuccessfully) return;
                 preview = scanning.Result;
                 files = preview.Styles.SelectMany(s => s.Images).Select(i => i.Path).ToArray();
-                // One ContentDialog at a time: the import opens once a progress dialog shown during the scan is gone.
-                while (_supplierImportDialog is not null) await Task.Delay(100);
             }
             var root = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;
             await ShowImportDialogAsync(files!, _demo, Services.Settings.CloudAccountToken, root, _supplierImportActivity, targetProductId, preview);
