@@ -594,7 +594,7 @@ public sealed partial class GarmentLibraryPage : Page
                         UpdateResults();
                     }
                     var failed = targets.Count(s => s.Error.Length > 0);
-                    if (failed > 0) ReportError($"{targets.Length - failed} 款完成，{failed} 款未完成，请查看左侧失败原因。"); else ReportStatus(done);
+                    if (failed > 0) ReportError($"{targets.Length - failed} 款完成，{failed} 款未完成，请查看左侧失败原因。"); else ReportStatus(stopRequested ? "任务已停止，已保存进度。" : done);
                 }
                 catch (OperationCanceledException) { ReportStatus("任务已停止，已保存进度。"); }
                 finally { busy = false; UpdateResults(); if (closed) lifetime.Dispose(); }
