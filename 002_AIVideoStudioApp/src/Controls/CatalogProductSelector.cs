@@ -136,7 +136,7 @@ public sealed class CatalogProductSelector : IDisposable
             _loaded = rows.Where(p => Text(p, "archived") is not ("true" or "True" or "1")).DistinctBy(p => Text(p, "garment_id")).ToList();
             _busy = false; Render();
         }
-        catch (OperationCanceledException) { }
+        catch (OperationCanceledException) when (request.IsCancellationRequested) { }
         catch (Exception ex)
         {
             // Only the current request may report a failure, so an error from a superseded load
