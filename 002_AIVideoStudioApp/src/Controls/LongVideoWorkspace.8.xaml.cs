@@ -92,7 +92,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         inSlider.ValueChanged += trim.OnInSliderChanged;
         outSlider.ValueChanged += trim.OnOutSliderChanged;
         positionSlider.ValueChanged += trim.OnPositionSliderChanged;
-#if false // the same handlers as lambdas, whose reference seeks miss the segment's start; ClipTrimState's are built
+#if false // the same handlers as lambdas; ClipTrimState's are built
         // This flag lets the in and out handlers adjust each other without re-entering. Any value
         // change made while it is set skips that slider's own correction and seek logic.
         var updating = false;
@@ -155,8 +155,8 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         positionSlider.ValueChanged += (_, _) =>
         {
             if (updating) return;
-            referencePlayer.MediaPlayer.Position = TimeSpan.FromSeconds(positionSlider.Value);
-            // The reference always follows the raw slider position. The clip is seeked only while
+            referencePlayer.MediaPlayer.Position = TimeSpan.FromSeconds(segment.Start + positionSlider.Value);
+            // The reference always follows the slider position from the segment start. The clip is seeked only while
             // paused, and is clamped into the in/out range so the preview never shows trimmed-away
             // frames.
             if (playGlyph.Glyph == "\uE768") clipPlayer.MediaPlayer.Position = TimeSpan.FromSeconds(Math.Clamp(positionSlider.Value, inSlider.Value, outSlider.Value));
@@ -265,7 +265,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         void SeekBoth(double seconds, bool updateSlider)
         {
             clipPlayer.MediaPlayer.Position = TimeSpan.FromSeconds(seconds);
-            referencePlayer.MediaPlayer.Position = TimeSpan.FromSeconds(seconds);
+            referencePlayer.MediaPlayer.Position = TimeSpan.FromSeconds(segment.Start + seconds);
             if (updateSlider)
             {
                 updating = true;
