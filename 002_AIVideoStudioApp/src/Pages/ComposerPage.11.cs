@@ -464,11 +464,11 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             WorkflowMaterial workflowMaterial3 = materials.FirstOrDefault((WorkflowMaterial x) => x.Role == "reference_video");
             useCurrentImages.Visibility = ((flag && ktg.ViewModel.AllImagePaths.Any()) ? Visibility.Visible : Visibility.Collapsed);
             reference.Content = "更换视频";
-            // Extend previews the prefix video and other modes the reference video; the chosen
-            // material decides only whether the current video file is checked.
+            // Extend previews the prefix video and other modes the reference video; without a
+            // chosen material with a local file the current video file is used when it exists.
             WorkflowMaterial workflowMaterial4 = (flag ? workflowMaterial2 : workflowMaterial3);
-            string text = ktg.ViewModel.Video.Path;
-            if (workflowMaterial4 == null && File.Exists(ktg.ViewModel.Video.Path))
+            string text = workflowMaterial4?.LocalPath;
+            if (string.IsNullOrWhiteSpace(text) && File.Exists(ktg.ViewModel.Video.Path))
             {
                 text = ktg.ViewModel.Video.Path;
             }
