@@ -266,7 +266,7 @@ public sealed partial class ComposerPage
                 ShowMessageOverlay("请先选择动作照片");
                 return;
             }
-            // Uses SelectedIndex directly; the box starts at 0 and is disabled while a job exists.
+            // Uses SelectedIndex directly; the box starts at 0 and is disabled while a job runs.
             StartWhiteModelJob(slot, sourcePath, PhotoWhiteModelPrompts.All[styleBox.SelectedIndex].Id, nameBox.Text);
         };
         // Takes a local copy because the job field can be cleared by OnJobChanged. The status set
@@ -302,8 +302,8 @@ public sealed partial class ComposerPage
             // job that must not fail because of the UI.
             try
             {
-                styleBox.IsEnabled = _whiteModelJob is null;
-                nameBox.IsEnabled = _whiteModelJob is null;
+                styleBox.IsEnabled = _whiteModelJob?.Running != true;
+                nameBox.IsEnabled = _whiteModelJob?.Running != true;
                 var job = _whiteModelJob;
                 // A live or finished job owns the photo: any pending preview load is cancelled and
                 // the job's photo is shown again.
@@ -318,12 +318,12 @@ public sealed partial class ComposerPage
                 progressBar.Visibility = running ? Microsoft.UI.Xaml.Visibility.Visible : Microsoft.UI.Xaml.Visibility.Collapsed;
                 ring.IsActive = running;
                 ring.Visibility = running ? Microsoft.UI.Xaml.Visibility.Visible : Microsoft.UI.Xaml.Visibility.Collapsed;
-                // Generate is enabled only with no job at all, so an errored or cancelled job that
-                // is still stored also blocks it until it is replaced.
-                generate.IsEnabled = job is null && !string.IsNullOrWhiteSpace(sourcePath);
-                generate.Content = job?.Cancelling == true
+                // Generate is enabled whenever no job is running, so an errored or cancelled job
+                // that is still stored does not block it; the new job replaces it.
+                generate.IsEnabled = job?.Running != true && !string.IsNullOrWhiteSpace(sourcePath);
+                generate.Content = job?.Running == true && job.Cancelling
                     ? "正在取消…"
-                    : job is null
+                    : job?.Running != true
                         ? "生成白模 · 50分/次"
                         : "白模生成中（可关闭窗口）";
                 status.Text = job?.Status ?? "";
@@ -497,7 +497,7 @@ public sealed partial class ComposerPage
                 token.ThrowIfCancellationRequested();
                 preview.Source = bitmap;
                 previewEmpty.Visibility = Microsoft.UI.Xaml.Visibility.Collapsed;
-                generate.IsEnabled = _whiteModelJob is null && !string.IsNullOrWhiteSpace(sourcePath);
+                generate.IsEnabled = _whiteModelJob?.Running != true && !string.IsNullOrWhiteSpace(sourcePath);
             }
             catch (OperationCanceledException) { }
             catch (Exception ex)
