@@ -62,7 +62,10 @@ public sealed partial class ComposerPage : Page
             // Only the last attempt's input counts, and it must resolve as an asset reference to
             // be usable as an anchor.
             if (record.Attempts.LastOrDefault() is not { Input: { } input } || !AssetReferenceResolver.TryResolve(input))
+            {
+                if (pending.Count == 0) completion.TrySetResult();
                 return;
+            }
             var displayName = AIVideoStudio.Shared.TaskDisplayName.Compose(
                 jobsById[record.JobId].Unit.Name, ComposerPage.ReplicationDisplayName);
             // Keys are qualified by job Id so two replicate jobs with the same profile name still
