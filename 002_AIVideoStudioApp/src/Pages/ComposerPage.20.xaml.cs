@@ -11,9 +11,10 @@ public sealed partial class ComposerPage : Page
     private const string SessionCardTemplateXaml =
         "<DataTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">" +
         "<Grid AutomationProperties.Name=\"{Binding Title, Mode=OneWay}\">" +
+        "<Grid.RowDefinitions><RowDefinition Height=\"Auto\" /><RowDefinition Height=\"Auto\" /><RowDefinition Height=\"Auto\" /></Grid.RowDefinitions>" +
         "<TextBlock Text=\"{Binding Title, Mode=OneWay}\" />" +
-        "<TextBlock Text=\"{Binding Badge, Mode=OneWay}\" />" +
-        "<TextBlock Text=\"{Binding Subtitle, Mode=OneWay}\" />" +
+        "<TextBlock Grid.Row=\"1\" Text=\"{Binding Badge, Mode=OneWay}\" />" +
+        "<TextBlock Grid.Row=\"2\" Text=\"{Binding Subtitle, Mode=OneWay}\" />" +
         "</Grid>" +
         "</DataTemplate>";
 
