@@ -75,7 +75,8 @@ public sealed partial class ComposerPage : Page
                 {
                     Logger.Write($"公共风格背景列表读取失败（{choice.Name}）：{exception.Message}");
                 }
-                // Reached when the background list was empty, failed or was cancelled, and the
+                if (ct.IsCancellationRequested) return;
+                // Reached when the background list was empty or failed, and the
                 // style has no single background hash either. The panel is then shown with an
                 // explanatory message instead of an empty list.
                 if (selectedBackgrounds.Count == 0 && !publicHasBackground)
@@ -140,6 +141,7 @@ public sealed partial class ComposerPage : Page
             }
             catch (OperationCanceledException) { }
             catch { }
+            if (ct.IsCancellationRequested) return;
             photoHost.Visibility = Visibility.Collapsed;
             publicInfo.Visibility = Visibility.Visible;
             if (publicInfo.Child is TextBlock privateTip) privateTip.Text = "这里展示风格封面；下方选择本次拍摄背景，纯色棚拍只显示类型标签，不放大空背景。应用后本次随机引用一张风格参考，同一任务共用。";
