@@ -230,12 +230,13 @@ public sealed partial class ComposerPage
         picker.Children.Add(right);
         Grid.SetColumn((FrameworkElement)picker.Children[1], 1);
         dialog.Content = picker;
-        var confirmed = await dialog.ShowAsync() == ContentDialogResult.Primary;
+        var confirmed = await dialog.ShowAsync() == ContentDialogResult.Secondary;
         // Throws if the page's preview scope ended while the dialog was open.
         previews.Token.ThrowIfCancellationRequested();
         // Closing the dialog or confirming without a product is reported as cancellation.
         if (!confirmed || products.SelectedItem is not ListViewItem { Tag: JsonElement })
             throw new OperationCanceledException();
+        if (assets.SelectedItem is GridViewItem { Tag: JsonElement selectedAsset }) { gidSelected = garment; id = CatalogText(selectedAsset, "record_id"); }
         return ct => client.DownloadAsync(gidSelected, id, ct);
     }
     }
