@@ -612,7 +612,7 @@ public sealed partial class ComposerPage : Page
                 HidePrivateStyleInputs = hideStylePrivateInputs,
                 PublicStylePreviewPath = publicStylePreviewPath,
                 StyleMakeupPath = prepared.MakeupPath,
-                BodyReferencePath = styleMode ? _styleShootBodyReferencePath : null,
+                BodyReferencePath = styleMode ? styleBodyReferencePath : null,
                 IdentityLook = prepared.IdentityLook,
                 InputGroups = inputGroups
             }
