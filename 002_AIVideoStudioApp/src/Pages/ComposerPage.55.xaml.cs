@@ -220,7 +220,7 @@ public sealed partial class ComposerPage
                     // than shown under the wrong account.
                     if (lifetime.IsCancellationRequested || owner != Settings.CloudSubaccountToken + "|" + Settings.CloudAccountToken || !dialog.IsLoaded)
                     {
-                        _ = client.DeleteVoiceAsync(saved.Id, lifetime.Token);
+                        _ = client.DeleteVoiceAsync(saved.Id, CancellationToken.None);
                         return;
                     }
                     var refreshed = (list.ItemsSource as ObservableCollection<VoiceLibraryItem>) ?? [];
