@@ -332,7 +332,7 @@ public sealed partial class ComposerPage : Page
                                 backgroundPaths,
                                 referenceBatchV2,
                                 "Images",
-                                job.Replicate ? new[] { reference ?? string.Empty } : null,
+                                job.Replicate ? job.References.ToArray() : null,
                                 creativeGuard: guard);
                             var record = preparingJobs[jobIndex] with
                         {
