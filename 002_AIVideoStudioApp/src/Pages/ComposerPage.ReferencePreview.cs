@@ -503,6 +503,11 @@ public sealed partial class ComposerPage
                 App.ViewModel!.StatusBar = $"视频批量完成 {completed}/{selected.Length}。结果已归档到原任务文件夹下的“生成结果”。";
             });
         }
+        catch
+        {
+            StatusBar.TryEnqueue(() => EnableFrozenEditing());
+            throw;
+        }
         finally { AIVideoStudio.App.Platform.MediaImportScope.ReleaseMedia(executionPaths); await AIVideoStudio.App.Services.TaskManager.ReleaseAsync(executions.Select(execution => execution.Id)); }
     }
 #endif
