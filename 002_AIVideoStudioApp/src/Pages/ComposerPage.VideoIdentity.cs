@@ -8,8 +8,8 @@ using AIVideoStudio.App.ViewModels;
 public sealed partial class ComposerPage
 {
     /// <summary>
-    /// Asks for an identity image in a dialog. Only a dialog confirmed with a library look stored
-    /// in _identityLookPreview is assigned; every other result comes back as not accepted with an
+    /// Asks for an identity image in a dialog. Only a dialog confirmed with a selection from the
+    /// library or an upload is assigned; every other result comes back as not accepted with an
     /// empty path.
     /// </summary>
     private async Task<VideoIdentityAnswer> RequestVideoIdentityHeadAsync(VideoIdentityRequest request)
@@ -25,26 +25,26 @@ public sealed partial class ComposerPage
         var previewHost = new Microsoft.UI.Xaml.Controls.Border { Width = 180, Height = 180, CornerRadius = new CornerRadius(18), BorderThickness = new Thickness(2), BorderBrush = VideoIdentitySemanticColors.Brush(), Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.White), Child = preview, HorizontalAlignment = HorizontalAlignment.Center };
         body.Children.Add(previewHost);
         var pick = new Microsoft.UI.Xaml.Controls.Button { Content = "从模特库选择身份图" };
+        string? chosenPath = null, chosenName = null;
         // A selection replaces the preview host's child with a type badge. The image preview
         // element stays set, but it is no longer displayed.
-        pick.Click += async (_, _) => { var selected = await PickVideoIdentityFromLibraryAsync(); if (selected is not (var path, var name)) return; preview.Source = new BitmapImage(new Uri(path)); var badge = LibraryImagePresentation.CreateTypeBadge(LibraryImageType.Head, name ?? "已选身份图"); previewHost.Child = badge; };
+        pick.Click += async (_, _) => { var selected = await PickVideoIdentityFromLibraryAsync(); if (selected is not (var path, var name)) return; chosenPath = path; chosenName = _identityLookPreview is { } picked ? picked.ModelName : name; preview.Source = new BitmapImage(new Uri(path)); var badge = LibraryImagePresentation.CreateTypeBadge(LibraryImageType.Head, name ?? "已选身份图"); previewHost.Child = badge; };
         var upload = new Microsoft.UI.Xaml.Controls.Button { Content = "上传身份图" };
-        upload.Click += async (_, _) => { var selected = await PickUploadedVideoIdentityAsync(); if (selected is not (var path, var name)) return; preview.Source = new BitmapImage(new Uri(path)); var badge = LibraryImagePresentation.CreateTypeBadge(LibraryImageType.Head, name ?? "已选身份图"); previewHost.Child = badge; };
+        upload.Click += async (_, _) => { var selected = await PickUploadedVideoIdentityAsync(); if (selected is not (var path, var name)) return; _identityLookPreview = null; chosenPath = path; chosenName = null; preview.Source = new BitmapImage(new Uri(path)); var badge = LibraryImagePresentation.CreateTypeBadge(LibraryImageType.Head, name ?? "已选身份图"); previewHost.Child = badge; };
         var row = new Microsoft.UI.Xaml.Controls.StackPanel { Orientation = Microsoft.UI.Xaml.Controls.Orientation.Horizontal, Spacing = 10 };
         row.Children.Add(pick); row.Children.Add(upload); body.Children.Add(row);
         body.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = "取消则中止提交。材料的可用项和问题仍显示在素材面板。", Foreground = Tokens.Ink(.62), FontSize = 12, TextWrapping = TextWrapping.Wrap, LineHeight = 18 });
         var confirmLabel = request.HasUsableLegacyHead ? "保存选择并当旧头像用" : "保存身份图并继续";
-        // A confirmed dialog without a stored look counts as a cancel. Uploaded images never set
-        // _identityLookPreview.
-        if (await UiResources.ChooseAsync("视频生成前需要身份图", body, confirmLabel, "取消", XamlRoot) is not Microsoft.UI.Xaml.Controls.ContentDialogResult.Primary || string.IsNullOrWhiteSpace(_identityLookPreview?.Path))
+        // A confirmed dialog without a selection counts as a cancel.
+        if (await UiResources.ChooseAsync("视频生成前需要身份图", body, confirmLabel, "取消", XamlRoot) is not Microsoft.UI.Xaml.Controls.ContentDialogResult.Primary || string.IsNullOrWhiteSpace(chosenPath))
         {
             // The stored look is cleared on every path out of the dialog, so a later dialog cannot
             // reuse it.
             _identityLookPreview = null; return new VideoIdentityAnswer(false, "");
         }
-        var look = _identityLookPreview; _identityLookPreview = null;
-        var assignment = await ViewModel.AssignVideoSingleIdentityHeadAsync(look.Path, look.ModelName, request.SlotPurpose);
-        return assignment.Accepted ? new VideoIdentityAnswer(true, look.Path) : new VideoIdentityAnswer(false, "");
+        _identityLookPreview = null;
+        var assignment = await ViewModel.AssignVideoSingleIdentityHeadAsync(chosenPath!, chosenName!, request.SlotPurpose);
+        return assignment.Accepted ? new VideoIdentityAnswer(true, chosenPath!) : new VideoIdentityAnswer(false, "");
     }
 
     private async Task<(string Path, string Name)?> PickUploadedVideoIdentityAsync()
@@ -64,6 +64,7 @@ public sealed partial class ComposerPage
         // open. This is checked again after resolution.
         if (pick is null || !ViewModel.VideoIdentityIsSingle) return null;
         if (pick.Look is { } look) { _identityLookPreview = look; return (look.Path, string.IsNullOrWhiteSpace(look.ModelName) ? ("模特妆发图") : look.ModelName + " · 妆发图"); }
+        _identityLookPreview = null;
         if (pick.Model is not { } model) return null;
         // Six-view picks use the picked path directly. Other picks are resolved to the image this
         // app uses for that model.
