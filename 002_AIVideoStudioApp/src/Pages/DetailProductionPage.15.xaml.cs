@@ -130,7 +130,16 @@ public sealed partial class DetailProductionPage : Page
             // The random name stops the preview from clashing with a file that is still open and
             // lets several uploads in one session coexist.
             var next = Path.Combine(Path.GetTempPath(), "yep-logo-" + Guid.NewGuid().ToString("N") + Path.GetExtension(source.Path));
-            using (var input = File.OpenRead(source.Path)) using (var output = File.Create(next)) await input.CopyToAsync(output);
+            try
+            {
+                using (var input = File.OpenRead(source.Path)) using (var output = File.Create(next)) await input.CopyToAsync(output);
+            }
+            catch (Exception)
+            {
+                try { if (File.Exists(next)) File.Delete(next); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+                logoNote.Text = "无法读取该图片，请换一张重试。";
+                return;
+            }
             if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo);
             temporaryLogo = next; logoPath = next; RefreshLogo(logoPath);
         };
