@@ -254,7 +254,7 @@ public sealed partial class DetailProductionPage : Page
             {
                 await System.Threading.Tasks.Task.Delay(160);
                 firstOverPicker.Focus(FocusState.Programmatic);
-                var start = firstOverPicker.TransformToVisual(rolePanel)
+                var start = firstOverPicker.TransformToVisual(panel)
                     .TransformPoint(new global::Windows.Foundation.Point(0, 0)).Y;
                 var end = start + firstOverPicker.ActualHeight;
                 var viewportTop = _detailScroll.VerticalOffset;
