@@ -142,9 +142,7 @@ public sealed partial class DetailProductionPage : Page
             _busy = false;
             // The busy flag is cleared before requesting quotes, since the quote refresh reads
             // product state after the rescan ends.
-            if (state.Preparation is null && IsDetailTemplateId(state.TemplateId))
-                RefreshQuotesForUnpreparedProducts("重新扫描完成，正在获取分析报价…");
-            else UpdateActions();
+            RefreshQuotesForUnpreparedProducts("重新扫描完成，正在获取分析报价…");
         }
     }
 
