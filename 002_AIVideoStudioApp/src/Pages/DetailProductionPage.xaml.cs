@@ -43,7 +43,7 @@ public sealed partial class DetailProductionPage : Page
             }
 
             // Do not let an older cloud document reverse a newer local save.
-            if (_mediaSettings.UpdatedAt > cloud.UpdatedAt && HasBranding(_mediaSettings))
+            if (_mediaSettings.UpdatedAt > cloud.UpdatedAt)
             {
                 await UploadBrandSettingsToCloudAsync(client, _mediaSettings, _lifetime.Token)
                     .ConfigureAwait(false);
