@@ -150,7 +150,7 @@ public sealed partial class DetailProductionPage
                 ToolTipService.SetToolTip(product.EditFactsButton, new ToolTip
                 {
                     Content = roleCountOver
-                        ? "发现细节/搭配超过 " + template!.Name + " 上限：可以自动整理，或手动选择要改的图片。"
+                        ? "发现细节/搭配超过 " + (template?.Name ?? product.TemplateId) + " 上限：可以自动整理，或手动选择要改的图片。"
                         : "核对并修改商品名称、成分、尺码表或图片角色；保存后重新报价并重试。"
                 });
                 product.EditFactsButton.IsEnabled = hasUsableFacts && !_busy && !_quotePreparing && accountOk;
@@ -278,7 +278,7 @@ public sealed partial class DetailProductionPage
     // A second copy of OpenOutputAsync (DetailProductionPage.xaml.shell.cs), which opens a folder or file through the launcher and is built.
 #if false
     private static Task OpenOutputShellAsync(string path)
-        => Task.Run(() => Process.Start(new ProcessStartInfo(path) { UseShellExecute = true })!.Dispose());
+        => Task.Run(() => Process.Start(new ProcessStartInfo(path) { UseShellExecute = true })?.Dispose());
 #endif
 
     private static readonly string[] AutoListingOriginalRoles =
