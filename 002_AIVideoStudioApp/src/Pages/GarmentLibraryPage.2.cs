@@ -425,7 +425,8 @@ public sealed partial class GarmentLibraryPage : Page
                 action.Content = GroupCount(job, "generate_count") > 0 ? $"继续补齐 {GroupCount(job, "generate_count")} 件" : GroupStyleBatchResolution.ActionLabel(Text(job, "status"));
                 action.IsEnabled = GroupCount(job, "generate_count") > 0 || !GroupStyleBatchResolution.TerminalSnapshot(Text(job, "status"));
                 discard.IsEnabled = unresolved;
-                action.Click += unresolved ? new RoutedEventHandler(DiscardClick) : new RoutedEventHandler(PrimaryClick);
+                action.Click += PrimaryClick;
+                if (unresolved) discard.Click += DiscardClick;
                 _ = RunGroupStyleLifecycleAsync(async () =>
                 {
                     // The vision preparation step is started only for jobs that are still in
