@@ -38,6 +38,7 @@ public sealed partial class GarmentLibraryPage : Page
             // Confirmation state is cleared before the request, so a failure leaves the button
             // ready for a fresh two-step retry.
             row.batch.view.retryConfirmation = false;
+            retry.Tag = false;
             row.batch.view.picker.IsEnabled = true;
             cancelRetry.Visibility = Visibility.Collapsed;
 
@@ -393,7 +394,7 @@ public sealed partial class GarmentLibraryPage : Page
                 {
                     DecodePixelWidth = 120
                 };
-                entry.IsEnabled = true;
+                entry.IsEnabled = !list.picker.Items.OfType<ListViewItem>().Any(i => i != entry && Text((JsonElement)i.Tag, "name") == Text(style, "name"));
             }
             catch (OperationCanceledException)
             {
