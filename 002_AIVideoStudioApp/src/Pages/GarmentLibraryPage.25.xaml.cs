@@ -104,6 +104,7 @@ public sealed partial class GarmentLibraryPage : Page
         // Guards the primary button against a second import starting while a shop, product or
         // image load is running.
         var busy = false;
+        var loadingProducts = false;
         var rows = new List<(CheckBox Check, QianchuanProduct Product)>();
         void SetBusy(bool value)
         {
@@ -143,14 +144,15 @@ public sealed partial class GarmentLibraryPage : Page
                 if (shops.Count == 0) { status.Text = "该主账号的共享池里还没有已保存的推广商品。"; return; }
                 // Selecting the first shop raises SelectionChanged, which loads that shop's
                 // products.
-                shopPicker.SelectedIndex = 0;
                 status.Text = $"共 {shops.Count} 个店铺。";
+                shopPicker.SelectedIndex = 0;
             }
             catch (Exception error) { ShowError(error); }
-            finally { SetBusy(false); }
+            finally { if (!loadingProducts) SetBusy(false); }
         }
         async Task LoadProductsAsync(QianchuanShop shop)
         {
+            loadingProducts = true;
             SetBusy(true);
             status.Text = "正在读取「" + shop.DisplayName + "」的推广商品…";
             try
@@ -184,7 +186,7 @@ public sealed partial class GarmentLibraryPage : Page
                         : $"共 {collection.Total} 款；勾选要导入的商品。";
             }
             catch (Exception error) { ShowError(error); }
-            finally { SetBusy(false); }
+            finally { loadingProducts = false; SetBusy(false); }
         }
         reload.Click += (_, _) => _ = LoadShopsAsync();
         shopPicker.SelectionChanged += (_, _) =>
