@@ -441,9 +441,9 @@ public sealed partial class GarmentLibraryPage : Page
                     if (style.Error.Length > 0) issue.Foreground = errorBrush;
                     else issue.ClearValue(TextBlock.ForegroundProperty);
                 }
+                UpdateSelectAllState();
             }
             finally { updatingChoices = false; }
-            UpdateSelectAllState();
         }
 
         void UpdateSelectAllState()
