@@ -47,11 +47,11 @@ public sealed partial class GarmentLibraryPage : Page
 
     async void OnDeleteClick(object sender, RoutedEventArgs args)
     {
-        // Logs both ids because the deletion acts on the card selection, not on the menu's asset.
+        // Logs both ids; the deletion acts on the menu's asset, not on the card selection.
         var id = _menuAsset;
         var selectedGarment = GarmentId();
         Logger.Write($"删除当前搭配：menuAsset={id}, cardSelected={selectedGarment}");
-        await ChangeBoardTrashAsync(selectedGarment, "delete");
+        await ChangeBoardTrashAsync(id, "delete");
     }
 
 #if false // second copy: the style card's 查看搭配素材 (GroupStyleGallery, .9.xaml.cs) opens the selected board's materials
