@@ -307,10 +307,10 @@ public sealed partial class GarmentLibraryPage : Page
             // Settled boards sort by when they were first seen. Pending, retrying or
             // still-containerised cards sort by retry age plus the current epoch time, which
             // places them after settled boards. Cards without a registered key sort last with
-            // int.MaxValue.
+            // long.MaxValue.
             var orderedCards = _cards.OrderBy(card => card.Tag is string key && BoardOrder.TryGetValue(key, out var order)
-                ? !pendingKeys.Contains(key) && _galleryCardsByKey.ContainsKey(key) && !_pendingContainers.Contains(card) ? (int)(order.FirstSeen / TimeSpan.FromMilliseconds(1)) : (int)((DateTimeOffset.UtcNow - order.RetryStartedAt).TotalMilliseconds + (DateTimeOffset.UtcNow - DateTimeOffset.UnixEpoch).TotalMilliseconds)
-                : int.MaxValue).ToArray();
+                ? !pendingKeys.Contains(key) && _galleryCardsByKey.Values.Contains(card) && !_pendingContainers.Contains(card) ? (long)(order.FirstSeen / TimeSpan.FromMilliseconds(1)) : (long)((DateTimeOffset.UtcNow - order.RetryStartedAt).TotalMilliseconds + (DateTimeOffset.UtcNow - DateTimeOffset.UnixEpoch).TotalMilliseconds)
+                : long.MaxValue).ToArray();
             _cards.Clear(); _cards.AddRange(orderedCards);
             // The style grouping applies to live boards only; the trash view clears it.
             if (trash) ClearStyleGallery(); else GroupStyleGallery(assets, pendingCards);
