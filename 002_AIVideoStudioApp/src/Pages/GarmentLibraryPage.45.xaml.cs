@@ -41,12 +41,12 @@ public sealed partial class GarmentLibraryPage:Page
         foreach(var (key,box) in editors){var oldValue=look.GetProperty(key);object? value;
             // Array fields must keep 1 to 12 non-blank lines after trimming. For example, three
             // lines with one blank between them give three items.
-            if(oldValue.ValueKind==JsonValueKind.Array){var items=box.Text.Split('\n',StringSplitOptions.RemoveEmptyEntries|StringSplitOptions.TrimEntries);if(items.Length<1||items.Length>12){Message($"{names[key]}需要1至12项。",InfoBarSeverity.Warning);return;}
+            if(oldValue.ValueKind==JsonValueKind.Array){var items=box.Text.Split(new[]{'\r','\n'},StringSplitOptions.RemoveEmptyEntries|StringSplitOptions.TrimEntries);if(items.Length<1||items.Length>12){Message($"{names[key]}需要1至12项。",InfoBarSeverity.Warning);return;}
                 // Only fields whose value differs from the look are sent, so an untouched dialog
                 // produces an empty change set.
                 value=items;if(oldValue.EnumerateArray().Select(x=>x.ToString()).SequenceEqual(items))continue;}else{value=box.Text.Trim();if(string.IsNullOrWhiteSpace((string)value)){Message($"{names[key]}不能为空。",InfoBarSeverity.Warning);return;}if(oldValue.GetString()==(string)value)continue;}
             changes[key]=value;}
-        var texts2=texts.Text.Split('\n',StringSplitOptions.RemoveEmptyEntries|StringSplitOptions.TrimEntries);
+        var texts2=texts.Text.Split(new[]{'\r','\n'},StringSplitOptions.RemoveEmptyEntries|StringSplitOptions.TrimEntries);
         // Image text is limited to 4 unique lines of at most 80 characters each. An empty box
         // gives zero lines, which means no text is allowed.
         if(texts2.Length>4||texts2.Any(x=>x.Length>80)||texts2.Distinct().Count()!=texts2.Length){Message("图片文字最多4句、每句80字，且不能重复。",InfoBarSeverity.Warning);return;}
