@@ -121,9 +121,9 @@ public sealed partial class GarmentLibraryPage : Page
             var ready = requests.Where(r => r.HasMedia).ToArray();
             var failed = requests.Where(r => r.State == "FAILED").ToArray();
             var canceledCount = requests.Count(r => r.State == "CANCELED");
-            var succeededCount = requests.Count(r => r.State == "SUCCEEDED");
+            var succeededCount = requests.Count(r => r.State == "SUCCEEDED" && !r.HasMedia);
             // Requests with reviewable media count as succeeded on top of those in the SUCCEEDED
-            // state.
+            // state that have no reviewable media.
             var succeeded = ready.Length + succeededCount;
             text.Text = $"成功：{succeeded}  进行中：{active.Length}  已取消：{canceledCount}  失败：{failed.Length}\n图片可审核 {ready.Count(r => r.Kind != "VIDEO")} · 视频可审核 {ready.Count(r => r.Kind == "VIDEO")}" +
                         (active.Length > 0 ? "\n生图和视频会继续在后台任务中心推进。可以稍后回来审核；重试前请确认费用。" : "");
