@@ -125,6 +125,7 @@ public sealed partial class GarmentLibraryPage
                     var check = new CheckBox
                     {
                         IsChecked = QianchuanProductSelection.IsDefaultPrimary(title, item.Name),
+                        Tag = title,
                         Margin = new Thickness(0, 0, 0, 2)
                     };
                     // Checking one row is enough to enable the import button, so there is no need
@@ -197,6 +198,7 @@ public sealed partial class GarmentLibraryPage
                     products.Children.Add(new Border { Child = grid, Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Windows.UI.Color.FromArgb(12, 255, 255, 255)), CornerRadius = new CornerRadius(6), Padding = new Thickness(8) });
                     rows.Add((check, item));
                 }
+                dialog.IsPrimaryButtonEnabled = rows.Any(row => row.Check.IsChecked == true);
                 status.Text = rows.Count == 0 ? "没有读取到可用于服装校队的素材包。" : $"按{DetailUrlField.DisplayName}匹配到 {rows.Count} 件商品。";
             }
             catch (Exception ex)
@@ -216,7 +218,7 @@ public sealed partial class GarmentLibraryPage
             // product load while the first one runs.
             if (busy) return;
             busy = true;
-            try { await LoadShopsAsync(); }
+            try { if (await LoadShopsAsync()) await LoadProductsAsync(); }
             finally { busy = false; }
         };
         shopPicker.SelectionChanged += async (_, _) =>
@@ -244,7 +246,7 @@ public sealed partial class GarmentLibraryPage
         dialog.Resources["ContentDialogMaxWidth"] = Math.Min(700, XamlRoot.Size.Width - 32);
         WireQianchuanImportDialog(dialog, userId, reload, shopPicker, progress, products, status, client, lifetime, token ?? PreparedSupplierAssetsToken, (built, _) => preview = built);
 #if false // the rest of the second copy above
-        dialog.PrimaryButtonClick += (_, e) =>
+        dialog.PrimaryButtonClick += async (_, e) =>
         {
             var drafts = new List<QianchuanSupplierImportDraft>();
             // Ordinal de-duplication keeps a product listed twice from producing two drafts.
@@ -255,9 +257,7 @@ public sealed partial class GarmentLibraryPage
                 // detail link.
                 if (check.IsChecked != true || string.IsNullOrWhiteSpace(product.DetailUrl)) continue;
                 if (!selectedProducts.Add(product.ProductId)) continue;
-                var title = check.Content as StackPanel is { Children: [TextBlock name, TextBlock id] }
-                    ? id.Text.Split('\n', 2).LastOrDefault()?.Trim() ?? product.Name
-                    : product.Name;
+                var title = check.Tag as string ?? product.Name;
                 drafts.Add(new QianchuanSupplierImportDraft(
                     product.Name,
                     title,
@@ -271,8 +271,15 @@ public sealed partial class GarmentLibraryPage
             using var drafting = new ReservedCaptureHandoff(client);
             async Task<QianchuanSupplierImportPlan> PlanAsync() =>
                 (await PlanSupplierImportAsync(drafts, token ?? PreparedSupplierAssetsToken, drafting.FirstLaunch, lifetime.Token)).Plan;
-            var task = PlanAsync();
-            plan = task.IsCompletedSuccessfully ? task.Result : null;
+            var deferral = e.GetDeferral();
+            try { plan = await PlanAsync(); }
+            catch (Exception ex)
+            {
+                plan = null;
+                status.Text = $"导入计划生成失败：{ex.Message}";
+                e.Cancel = true;
+            }
+            finally { deferral.Complete(); }
             // The key is computed from the same drafts and token that were used for planning, so
             // the later import dialog can match it to this plan.
             if (plan is not null) planKey = QianchuanSupplierImportPlan.Key(drafts, token ?? PreparedSupplierAssetsToken);
