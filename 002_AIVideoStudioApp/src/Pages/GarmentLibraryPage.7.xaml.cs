@@ -146,7 +146,7 @@ public sealed partial class GarmentLibraryPage : Page
         // The list is rebuilt from the filter values read before the combo boxes are cleared; a
         // new garment ignores them, showing only FRONT views with no colour or the shared colour.
         // Missing or non-numeric order_index sorts last via int.MaxValue.
-        _sourceLibraryRecords = _records.Where(r => !IsSourceDeleted(r) && (string.IsNullOrEmpty(type) ? SourceView(r) == "FRONT" : SourceDisplayType(r) == type) && (string.IsNullOrEmpty(color) ? (SourceColors(Id(r)).Length == 0 || SourceColors(Id(r)).Contains("通用")) : SourceColors(Id(r)).Contains(color == "__unassigned" ? "通用" : color))).OrderBy(attr => Text(Payload(attr), "order_index") is var order && int.TryParse(order, out var attributeOrder) ? attributeOrder : int.MaxValue).ToList();
+        _sourceLibraryRecords = _records.Where(r => !IsSourceDeleted(r) && (string.IsNullOrEmpty(type) || type == "__covers" ? SourceView(r) == "FRONT" : SourceDisplayType(r) == type) && (string.IsNullOrEmpty(color) || color == "__unassigned" ? (SourceColors(Id(r)).Length == 0 || SourceColors(Id(r)).Contains("通用")) : SourceColors(Id(r)).Contains(color))).OrderBy(attr => Text(Payload(attr), "order_index") is var order && int.TryParse(order, out var attributeOrder) ? attributeOrder : int.MaxValue).ToList();
         // Clearing and refilling the combo boxes raises SelectionChanged; this flag makes
         // SourceFilterChanged ignore those events until the grid is rendered once below.
         _sourceFiltersLoading = true;
