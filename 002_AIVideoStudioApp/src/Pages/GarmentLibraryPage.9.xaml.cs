@@ -134,6 +134,7 @@ public sealed partial class GarmentLibraryPage : Page
                     TextWrapping = TextWrapping.Wrap, Style = (Style)Application.Current.Resources["CaptionStyle"] });
                 var content = new StackPanel { Spacing = 12, VerticalAlignment = VerticalAlignment.Top };
                 content.Children.Add(state.Main);
+                content.Children.Add(mainActionPanel);
                 actions.Children.Add(content);
                 mainActions.RowDefinitions.Add(new Microsoft.UI.Xaml.Controls.RowDefinition { Height = GridLength.Auto });
                 mainActions.RowDefinitions.Add(new Microsoft.UI.Xaml.Controls.RowDefinition { Height = GridLength.Auto });
