@@ -92,6 +92,7 @@ public sealed partial class GarmentLibraryPage
     }
 
 #if false // lesser copy of GenerateClientBoardsAsync (.9.cs, the client-side run the page's cards and task list show), for another shape of PendingRequest
+    readonly object _paidSubmissionGate = new();
     /// <summary>
     /// Submits styles × count boards, up to 3 at a time, for up to 8 rounds within 3 hours. Tasks
     /// that finish are removed, and the rest are tried again in the next round.
@@ -124,18 +125,25 @@ public sealed partial class GarmentLibraryPage
             var results = new ConcurrentBag<(string OldJobId, string NewJobId, string IdempotencyKey, byte[] Bytes, string Style, string Operation, string OriginalFile, string[] MaterialImageIds, bool GenerationConfirmed)>();
             await Parallel.ForEachAsync(tasks, new ParallelOptions { MaxDegreeOfParallelism = 3, CancellationToken = _lifetime.Token }, async (task, cancellationToken) =>
             {
+                // New paid submissions are spaced by StyleSubmissionInterval. Resumed jobs do not
+                // wait.
+                DateTimeOffset prepaidAt = DateTimeOffset.MinValue;
+                if (task.JobId is null)
+                    lock (_paidSubmissionGate)
+                    {
+                        prepaidAt = _nextPaidSubmissionAt > DateTimeOffset.UtcNow ? _nextPaidSubmissionAt : DateTimeOffset.UtcNow;
+                        _nextPaidSubmissionAt = prepaidAt.Add(StyleSubmissionInterval);
+                    }
+                TimeSpan paidWait = prepaidAt - DateTimeOffset.UtcNow;
+                // The wait handle signals only on page cancellation, so true means the page is
+                // closing rather than the wait finishing.
+                bool held = task.JobId is null && await _lifetime.Token.WaitHandle.WaitOneAsync(paidWait > TimeSpan.Zero ? paidWait : TimeSpan.Zero);
+                if (held) throw new OperationCanceledException(_lifetime.Token);
                 CloudGarmentClient.Presentation generated = task.JobId is null
                     ? await _client!.CreatePresentationAsync(garment, CloudGarmentClient.BoardOperationKey, task.Operation,
                         task.MaterialImageIds, task.ReferenceFiles, task.Style, false, cancellationToken)
                     : new("PENDING", task.JobId, null);
-                // New paid submissions are spaced by StyleSubmissionInterval. Resumed jobs do not
-                // wait.
-                DateTimeOffset prepaidAt = generated.Id is null ? _nextPaidSubmissionAt : DateTimeOffset.MinValue;
-                // The wait handle signals only on page cancellation, so true means the page is
-                // closing rather than the wait finishing.
-                bool held = generated.Id is null && await _lifetime.Token.WaitHandle.WaitOneAsync(prepaidAt - DateTimeOffset.UtcNow);
-                if (held) throw new OperationCanceledException(_lifetime.Token);
-                if (generated.Id is null) _nextPaidSubmissionAt = DateTimeOffset.UtcNow.Add(StyleSubmissionInterval);
+                if (generated.Id is null) throw new InvalidOperationException("搭配图提交失败，未返回任务编号。");
                 var pollDeadline = DateTimeOffset.UtcNow.AddMinutes(20);
                 int pending = 0;
                 while (DateTimeOffset.UtcNow < pollDeadline)
@@ -150,9 +158,12 @@ public sealed partial class GarmentLibraryPage
                         continue;
                     }
                     if (status.State != "SUCCEEDED" || string.IsNullOrWhiteSpace(status.ResultImageUrl))
-                        throw new InvalidOperationException(status.ErrorMessage ?? "搭配图生成失败，已退还积分。");
-                    // One failed job throws from ForEachAsync and ends the whole run. Results
-                    // already collected in this round are not applied.
+                    {
+                        Services.Logger.Write("搭配图生成失败：" + (status.ErrorMessage ?? "搭配图生成失败，已退还积分。"));
+                        return;
+                    }
+                    // A failed job is logged and left for the next round, so results collected in
+                    // this round are still applied.
                     results.Add((task.JobId ?? generated.Id!, generated.Id!, task.Idempotency, await _client.DownloadResultAsync(status.ResultImageUrl), task.Style, task.Operation, sources.Files.First(), task.MaterialImageIds, task.GenerationConfirmed));
                     return;
                 }
