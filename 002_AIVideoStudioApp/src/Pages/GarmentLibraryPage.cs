@@ -93,7 +93,7 @@ public sealed partial class GarmentLibraryPage : Page
     private void SetBasicAttributes(JsonElement data)
     {
         // Clone before the JsonDocument owned by GetAttributesAsync is disposed.
-        _basicAttributes = AttributeObject(data, "attributes").Clone();
+        _basicAttributes = AttributeObject(data, "attributes") is { ValueKind: not JsonValueKind.Undefined } attributes ? attributes.Clone() : default;
         var report = AttributeObject(data, "report");
         // The report is kept only when it is an object; any other kind stores null.
         _basicAttributeReport = report.ValueKind == JsonValueKind.Object ? report.Clone() : null;
