@@ -59,8 +59,9 @@ public sealed partial class HistoryPage : Page
                 PrimaryButtonStyle = (Microsoft.UI.Xaml.Style)Microsoft.UI.Xaml.Application.Current.Resources["PrimaryActionButtonStyle"]
             };
             dialog.Resources["ContentDialogMaxWidth"] = 880d;
-            dialog.PrimaryButtonClick += async (_, _) =>
+            dialog.PrimaryButtonClick += async (_, args) =>
             {
+                args.Cancel = true;
                 try
                 {
                     var saved = await BugReportService.ExportAsync(job.Id, AppPaths.RootDirectory);
