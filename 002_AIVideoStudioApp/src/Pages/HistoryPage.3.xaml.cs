@@ -314,14 +314,15 @@ public sealed partial class HistoryPage : Page
     {
         try
         {
-            // Prompts are blanked on every cached job before writing, so the offline cache file
-            // never holds prompt text. The jobs are the same objects held in _remote, so their
-            // prompts are cleared in memory as well.
-            foreach (var job in _cachedCloud.Values.SelectMany(jobs => jobs)) job.Prompt = "";
+            // Prompts are blanked on a copy of every cached job before writing, so the offline
+            // cache file never holds prompt text. The jobs held in _remote keep their prompts in
+            // memory.
+            var copy = JsonSerializer.Deserialize<Dictionary<string, List<CloudManagedJob>>>(JsonSerializer.Serialize(_cachedCloud)) ?? new();
+            foreach (var job in copy.Values.SelectMany(jobs => jobs)) job.Prompt = "";
             // The cache is written to a temporary file and then moved over the old one, so a
             // failed write leaves the previous cache intact.
             var temp = _cloudFile + ".tmp";
-            File.WriteAllText(temp, JsonSerializer.Serialize(_cachedCloud));
+            File.WriteAllText(temp, JsonSerializer.Serialize(copy));
             File.Move(temp, _cloudFile, true);
         }
         catch (Exception ex)
