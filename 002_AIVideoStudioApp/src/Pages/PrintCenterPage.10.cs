@@ -77,9 +77,9 @@ namespace AIVideoStudio.App.Pages
 				// First throws if the recommended blank id is not in the loaded blanks; the
 				// preview colour falls back to empty when the colour list is empty.
 				_blank=_blanks.First(b=>S(b,"id")==S(selected,"blank_id"));_colors.Clear();foreach(var color in BlankImportWorkflow.Colors(S(selected,"color")))_colors.Add(color);_previewColor=_colors.FirstOrDefault()??"";_faces.Clear();
-				// double.Parse uses the current culture, so a decimal point in width_cm or
-				// offset_cm depends on the system locale.
-				_width=double.Parse(S(selected,"width_cm"));_offset=double.Parse(S(selected,"offset_cm"));_center=0;_process=S(selected,"process");_style=default;SaveFace();Render();
+				// double.Parse uses the invariant culture, so a decimal point in width_cm or
+				// offset_cm does not depend on the system locale.
+				_width=double.Parse(S(selected,"width_cm"),System.Globalization.CultureInfo.InvariantCulture);_offset=double.Parse(S(selected,"offset_cm"),System.Globalization.CultureInfo.InvariantCulture);_center=0;_process=S(selected,"process");_style=default;SaveFace();Render();
 			}
 		}
 	}
