@@ -81,7 +81,7 @@ public sealed partial class PrintCenterPage : Page
         PointerEventHandler up=(_,_)=>{if(current?.Count==1){var editor=currentMarks!;editor.Children.Clear();PaintMask(editor,current!,brush.Value);}current=null;};
         mask.PointerPressed+=down;mask.PointerMoved+=move;mask.PointerReleased+=up;mask.PointerCaptureLost+=up;
         var clear=new Button{Content="清空标记"};clear.Click+=(_,_)=>{strokes.Clear();current=null;currentMarks=null;mask.Children.Clear();};
-        var undo=new Button{Content="撤销上一笔"};undo.Click+=(_,_)=>{if(strokes.Count==0)return;strokes.RemoveAt(strokes.Count-1);current=null;currentMarks=null;Redraw();};
+        var undo=new Button{Content="撤销上一笔"};undo.Click+=(_,_)=>{if(strokes.Count==0)return;var last=strokes[strokes.Count-1];strokes.RemoveAt(strokes.Count-1);mask.Children.Remove(last.Mark);current=null;currentMarks=null;Redraw();};
         var body=Stack(Quiet("红色标记表示需要擦除的区域；原稿保留，处理结果另存一个印花版本。"),new Microsoft.UI.Xaml.Controls.Viewbox{Child=frame,MaxHeight=360,Stretch=Stretch.Uniform},brush,tolerance,border,Row((undo,1),(clear,1)));
         var dialog=new ContentDialog{Title="透明底处理 · 局部擦除",Content=new ScrollViewer{Content=body,MaxHeight=Math.Max(240,(XamlRoot?.Size.Height??800)-230)},PrimaryButtonText="取消",SecondaryButtonText="应用处理",XamlRoot=XamlRoot,RequestedTheme=ElementTheme.Dark};
         CaptureProbeDialog(dialog,"cleanup");if(await dialog.ShowAsync()!=ContentDialogResult.Secondary)return;
