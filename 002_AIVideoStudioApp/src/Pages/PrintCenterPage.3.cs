@@ -21,6 +21,7 @@ public sealed partial class PrintCenterPage : Page
 {
     sealed partial class bkp
     {
+        private bool[]? detectEnabled;
         /// <summary>
         /// Copies calibration state onto a geometry node. The node is updated in place, so keys the
         /// state does not cover are kept.
@@ -316,9 +317,9 @@ public sealed partial class PrintCenterPage : Page
             if (selected.Length == 0) return;
             SaveCurrent();
             Control[] actions = new Control[] { upload, colors, side, tool, center, neck, left, top, right, bottom };
-            // Each control's prior enabled state is recorded, so the ones disabled before the run
-            // stay disabled afterwards.
-            bool[] wasEnabled = Array.ConvertAll(actions, c => c.IsEnabled);
+            // Each control's prior enabled state is recorded by the first of any overlapping runs,
+            // so the ones disabled before the run stay disabled afterwards.
+            bool[] wasEnabled = detectEnabled ??= Array.ConvertAll(actions, c => c.IsEnabled);
             // Each run takes a new generation, and closing the dialog also bumps it. A run that
             // sees a different number stops and leaves the UI to the newer owner.
             int generation = ++this.generation;
@@ -401,6 +402,7 @@ public sealed partial class PrintCenterPage : Page
                 if (this.generation == generation)
                 {
                     for (int i = 0; i < actions.Length; i++) actions[i].IsEnabled = wasEnabled[i];
+                    detectEnabled = null;
                 }
             }
         }
@@ -420,9 +422,10 @@ public sealed partial class PrintCenterPage : Page
         {
             _ = DetectAsync();
         }
-        internal void OnSegmentClick(object? a, RoutedEventArgs b)
+        internal async void OnSegmentClick(object? a, RoutedEventArgs b)
         {
-            _ = SegmentAsync();
+            try { await SegmentAsync(); }
+            catch (Exception ex) when (ex is not OperationCanceledException) { error.Text = ex.Message; }
         }
         internal bool IsPreview(int i)
         { return variants[i]?["color"]?.ToString() == tue._previewColor; }
