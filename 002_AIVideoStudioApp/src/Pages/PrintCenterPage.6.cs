@@ -46,10 +46,10 @@ public sealed partial class PrintCenterPage : Page
             _side = S(payload, "side"); _process = S(payload, "process"); _styleName = S(payload, "name"); _styleCode = S(payload, "code");
             _faces.Clear();
             var faces = payload.TryField("faces");
-            // Face entries use double.Parse, so a face missing width_cm, offset_cm or
-            // center_offset_cm throws instead of falling back.
+            // Face entries fall back to the style-level width and offsets when width_cm,
+            // offset_cm or center_offset_cm lacks a parseable number.
             if (faces.ValueKind == JsonValueKind.Object) foreach (var face in faces.EnumerateObject())
-                _faces[face.Name] = new(JsonSerializer.SerializeToElement(new { design_id = S(face.Value, "design_id"), design_snapshot = face.Value.TryField("design_snapshot") }), double.Parse(S(face.Value, "width_cm")), double.Parse(S(face.Value, "offset_cm")), double.Parse(S(face.Value, "center_offset_cm")), S(face.Value, "process"));
+                _faces[face.Name] = new(JsonSerializer.SerializeToElement(new { design_id = S(face.Value, "design_id"), design_snapshot = face.Value.TryField("design_snapshot") }), double.TryParse(S(face.Value, "width_cm"), out var faceWidth) ? faceWidth : _width, double.TryParse(S(face.Value, "offset_cm"), out var faceOffset) ? faceOffset : _offset, double.TryParse(S(face.Value, "center_offset_cm"), out var faceCenter) ? faceCenter : _center, S(face.Value, "process"));
             return Show(S(s, "status") == "confirmed" ? "export" : "confirm");
         }
         void RenderStyles()
