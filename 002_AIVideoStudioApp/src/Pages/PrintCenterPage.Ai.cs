@@ -161,15 +161,24 @@ public sealed partial class PrintCenterPage
                 estimated = analysisCent = exactCent;
             }
             UpdateAnalysisTokenState();
-            var alert = new ContentDialog
+            var confirm = new TaskCompletionSource<bool>();
+            var go = new Button { Content = "继续" };
+            var cancel = new Button { Content = "取消" };
+            var alert = new Flyout
             {
-                Title = "分析参考图",
-                Content = $"将按 {FormatMoney(estimated)} 执行预扣，失败或网络异常会自动退款，并释放中央积分锁。",
-                XamlRoot = XamlRoot, RequestedTheme = ElementTheme.Light, PrimaryButtonText = "继续", CloseButtonText = "取消"
+                Content = new StackPanel
+                {
+                    Spacing = 8,
+                    Children = { Label("分析参考图", 14), Quiet($"将按 {FormatMoney(estimated)} 执行预扣，失败或网络异常会自动退款，并释放中央积分锁。"), go, cancel }
+                }
             };
-            // Anything but the primary button cancels before the busy flag is set, so nothing is
+            go.Click += (_, _) => { confirm.TrySetResult(true); alert.Hide(); };
+            cancel.Click += (_, _) => alert.Hide();
+            alert.Closed += (_, _) => confirm.TrySetResult(false);
+            alert.ShowAt(analysisButton);
+            // Anything but the continue button cancels before the busy flag is set, so nothing is
             // charged.
-            if (await alert.ShowAsync() != ContentDialogResult.Primary) return;
+            if (!await confirm.Task) return;
             // The old button content is kept so the finally block can restore it after the "分析中…"
             // label.
             busy = true; analysisButton.IsEnabled = false; var old = analysisButton.Content; analysisButton.Content = "分析中…";
