@@ -91,11 +91,15 @@ public sealed partial class PrintCenterPage
                     foreach (var item in selected.Take(100)) list.Items.Add(known.TryGetValue(item,out var snapshot)?Name(snapshot):item);
                     if (selected.Count>100) list.Items.Add($"另有 {selected.Count-100} 个印花参与本次操作");
                     box.Children.Add(Scroll(list));
-                    var confirm=new ContentDialog{Title="确认移入回收站",Content=box,PrimaryButtonText="确认移入",CloseButtonText="返回",XamlRoot=XamlRoot,RequestedTheme=ElementTheme.Dark};
+                    var choice=new TaskCompletionSource<ContentDialogResult>();
+                    var accept=new Button{Content="确认移入",MinHeight=34,MinWidth=96}; var back=new Button{Content="返回",MinHeight=34,MinWidth=88};
+                    accept.Click+=(_,_)=>choice.TrySetResult(ContentDialogResult.Primary); back.Click+=(_,_)=>choice.TrySetResult(ContentDialogResult.None);
+                    box.Children.Add(new StackPanel{Orientation=Orientation.Horizontal,Spacing=8,HorizontalAlignment=HorizontalAlignment.Right,Children={accept,back}});
+                    var confirm=new Border{Child=box,HorizontalAlignment=HorizontalAlignment.Center,VerticalAlignment=VerticalAlignment.Center,RequestedTheme=ElementTheme.Dark};
                     // The parent dialog's primary button and content are blocked while the nested
-                    // confirmation shows. The finally block restores them even if ShowAsync fails.
+                    // confirmation shows. The finally block restores them even if waiting fails.
                     confirmLayer.Children.Add(confirm); confirmLayer.Visibility = Visibility.Visible; dialog.IsPrimaryButtonEnabled=false; content.IsHitTestVisible=false;
-                    try { confirmResult=await confirm.ShowAsync(); } finally { confirmLayer.Visibility = Visibility.Collapsed; confirmLayer.Children.Remove(confirm); dialog.IsPrimaryButtonEnabled=true; content.IsHitTestVisible=true; }
+                    try { confirmResult=await choice.Task; } finally { confirmLayer.Visibility = Visibility.Collapsed; confirmLayer.Children.Remove(confirm); dialog.IsPrimaryButtonEnabled=true; content.IsHitTestVisible=true; }
                 }
                 finally { confirmOpen = false; Status(false); }
                 // Anything other than the primary button, or closing the dialog meanwhile, cancels
@@ -123,6 +127,7 @@ public sealed partial class PrintCenterPage
                         // and hidden the dialog.
                         if (deletedKeys.Contains(DesignKey(_design))) break;
                     }
+                    bulk.IsEnabled=true; await Load(false); if (closed) return;
                     status.Message=$"成功移入回收站 {deletedKeys.Count} 个印花。";status.Severity=InfoBarSeverity.Success;status.IsOpen=deletedKeys.Count>0;
                 }
                 catch(InfoException explanation){if(!closed)Partial(explanation.Message);}
