@@ -50,7 +50,7 @@ public static class ShotMixDialog
         void UpdateSum()
         {
             // Each box is cast to int, so any fractional part is dropped before summing.
-            var total = (int)front.Value + (int)three.Value + (int)profile.Value + (int)back.Value;
+            var total = Pct(front) + Pct(three) + Pct(profile) + Pct(back);
             // The total is computed from the same truncated integers that are passed to Normalize
             // when the dialog is applied. The label therefore matches the values that will
             // actually be used. For example, 30+30+30+0 shows "合计 90%".
@@ -85,9 +85,9 @@ public static class ShotMixDialog
         {
             result = await dlg.ShowAsync();
         }
-        catch (Exception) when (reportError is not null)
+        catch (Exception)
         {
-            reportError("请先关闭当前弹窗，再设置镜头脚本。");
+            reportError?.Invoke("请先关闭当前弹窗，再设置镜头脚本。");
             return null;
         }
         // Cancel and other non-primary dismissals return null, the same as a failed open. The
@@ -96,7 +96,7 @@ public static class ShotMixDialog
         // The "varied" fallback covers the case where there is no selected item or the tag isn't a
         // string. It keeps the result consistent with the default index.
         var pickedHeight = (heights.SelectedItem as ComboBoxItem)?.Tag as string ?? "varied";
-        return (PhotoAngleMix.Normalize((int)front.Value, (int)three.Value, (int)profile.Value, (int)back.Value), walkBox.IsChecked == true, pickedHeight);
+        return (PhotoAngleMix.Normalize(Pct(front), Pct(three), Pct(profile), Pct(back)), walkBox.IsChecked == true, pickedHeight);
     }
 
     /// <summary>
@@ -114,6 +114,8 @@ public static class ShotMixDialog
         Width = 96,
         HorizontalAlignment = HorizontalAlignment.Right
     };
+
+    private static int Pct(NumberBox box) => double.IsNaN(box.Value) ? 0 : (int)box.Value;
 
     private static Grid Row(string label, NumberBox box)
     {
