@@ -393,6 +393,11 @@ public sealed partial class StudioPage : Page
         Storyboard.SetTargetProperty(animation, "X");
         var storyboard = new Storyboard();
         storyboard.Children.Add(animation);
+        storyboard.Completed += (_, _) =>
+        {
+            if (!_stageDragging) transform.X = to;
+            storyboard.Stop();
+        };
         storyboard.Begin();
     }
 
