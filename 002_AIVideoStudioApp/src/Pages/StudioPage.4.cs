@@ -110,14 +110,14 @@ public sealed partial class StudioPage : Page
         {
             var stored = intent;
             var lookReference = stored.LookReferences.FirstOrDefault(reference => reference.Identity);
-            if (lookReference is null)
+            if (lookReference is null || lookReference.Image < 1 || lookReference.Image > v2Targets.Length)
             {
                 v2Supported = false;
             }
             else
             {
-                // Image is 1-based, like PrimaryImage. This indexing is not range-checked the way
-                // PrimaryImage is.
+                // Image is 1-based, like PrimaryImage. Values outside 1..Length turn V2 off
+                // above.
                 v2OutfitPath = v2Targets[lookReference.Image - 1];
                 v2OutfitRoles = lookReference.SuppliedRoles.Count > 0
                     ? lookReference.SuppliedRoles : stored.SuppliedRoles;
