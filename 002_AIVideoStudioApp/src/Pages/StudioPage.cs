@@ -508,7 +508,8 @@ public sealed partial class StudioPage : Page
 
         try
         {
-            var point = TransformToVisual(null).TransformPoint(new Point(clientX / scale, clientY / scale));
+            var origin = TransformToVisual(null).TransformPoint(new Point(0d, 0d));
+            var point = new Point(clientX / scale - origin.X, clientY / scale - origin.Y);
             return point.X >= 0d && point.Y >= 0d && point.X <= ActualWidth && point.Y <= ActualHeight;
         }
         catch
