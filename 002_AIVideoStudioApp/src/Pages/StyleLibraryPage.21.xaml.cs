@@ -128,7 +128,7 @@ public sealed partial class StyleLibraryPage : Page
                 token => client.DownloadThumbnailAsync(garment, id, token),
                 ct).ConfigureAwait(false);
             var rendered = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            if (!dispatcher.TryEnqueue(() =>
+            if (!dispatcher.TryEnqueue(async () =>
             {
                 // The dispatcher may run this after the page closed, the image unloaded or the
                 // session changed; the waiter is still released so the gate slot is freed.
@@ -150,9 +150,9 @@ public sealed partial class StyleLibraryPage : Page
                         rendered.TrySetResult();
                     };
                     cover.Source = bitmap;
-                    _ = bitmap.SetSourceAsync(opened.AsRandomAccessStream());
+                    await bitmap.SetSourceAsync(opened.AsRandomAccessStream());
                 }
-                catch (InvalidOperationException) { }
+                catch (Exception) { rendered.TrySetResult(); }
             }))
             {
                 // TryEnqueue returns false once the dispatcher is shutting down; completing here
