@@ -421,7 +421,11 @@ public sealed partial class StyleLibraryPage : Page
 
         internal async void OnSourceChanged(object sender, SelectionChangedEventArgs e)
         {
-            await EnsurePublicStylesAsync();
+            try
+            {
+                await EnsurePublicStylesAsync();
+            }
+            catch (OperationCanceledException) { return; }
             // Rebuilt even when no fetch happened, so the list reflects the current _items and
             // _publicStyles.
             allPicks = Session.BuildPicks();
