@@ -303,7 +303,7 @@ public sealed partial class StyleLibraryPage : Page
                 catch (PaymentCallbackTransactionException transaction)
                 {
                     var title = transaction is DeferredPaymentCallbackException ? "正在确认回跳" : "正在确认支付回跳";
-                    ct.ThrowIfCancellationRequested(); CheckSession();
+                    try { ct.ThrowIfCancellationRequested(); CheckSession(); } catch { return; }
                     // An interrupted callback marks the accessory depot as callback-pending.
                     // Analysis also starts polling, and the request is not resubmitted.
                     dialog.Hide(); AccessoryDepot.ForStyleAsync(style.StyleId).PaymentCallbackPending();
