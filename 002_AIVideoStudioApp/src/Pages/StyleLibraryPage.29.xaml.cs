@@ -345,7 +345,7 @@ public sealed partial class StyleLibraryPage : Page
                 // are captured first so that a model change during the job does not alter the
                 // request.
                 var client = _client!;
-                if (selectedModel == null) return;
+                if (selectedModel == null || _coverGenerationRunning) return;
                 var style = current;
                 var model = selectedModel;
                 var identityPath = selectedIdentityPath;
@@ -353,6 +353,7 @@ public sealed partial class StyleLibraryPage : Page
                 // Runs off the UI thread. The result is stored by style id, so a job that finishes
                 // after the dialog has closed is still picked up when the dialog reopens, at the
                 // top of this method.
+                _coverGenerationRunning = true;
                 _ = Task.Run(async () =>
                 {
                     try
