@@ -196,8 +196,8 @@ public sealed partial class StyleLibraryPage : Page
                         // The board crop path kept for export and caching is the composite written
                         // here, not the raw BoardCropPath from the result.
                         boardCropPath = SaveChromaCompositeBoard(res.BoardCropPath, res.BoardPath);
-                        // Cached under CropPath, with null mapped to an empty key.
-                        photoCache[photo.CropPath ?? ""] = (res.BoardPath, boardCropPath, res.SourcePath, res.SourceCropPath);
+                        // Cached under the photo ID, the same key ApplySelection reads with.
+                        photoCache[CropBoardButton.PhotoId(photo)] = (res.BoardPath, boardCropPath, res.SourcePath, res.SourceCropPath);
                         UpdateFixLabel(true);
                         previewCaption.Text = "该行照的来源照片预览；点「抽取妆发」用本张重算独立色板。";
                         var match = Scorer.Match(res);
