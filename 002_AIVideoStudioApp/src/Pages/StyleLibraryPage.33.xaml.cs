@@ -278,10 +278,14 @@ public sealed partial class StyleLibraryPage : Page
                         catch (Exception) when (ownerToken.IsCancellationRequested) { }
                         catch (Exception ex) { Status.Text = ex.Message; }
                     }
-                    var reconstruction = rebuildAfterDialogCloses();
-                    // The dialog has already been hidden, so cancelling only stops the default
-                    // close handling. The rebuild task runs on its own and is not awaited.
-                    args.Cancel = true;
+                    // The selected report, metric and grade are kept so generation runs after the
+                    // dialog has closed.
+                    if (picker.SelectedItem is ComboBoxItem chosen && chosen.Tag is JsonElement chosenReport)
+                    {
+                        generationReport = chosenReport;
+                        generationMetric = (metric.SelectedItem as ComboBoxItem)?.Tag as string ?? generationMetric;
+                        generationGrade = (filter.SelectedItem as ComboBoxItem)?.Tag as string ?? generationGrade;
+                    }
                 };
 #endif
                 try
