@@ -137,6 +137,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
         _detailVersion++;
         _styles.Clear(); _trash.Clear(); _items.Clear(); _allCards.Clear();
         Cards.Clear(); _selected = null; DetailContent.Children.Clear();
+        _boards = []; _publicBoards = []; _boardsLoaded = _publicBoardsLoaded = false;
         LibraryCounts.Text = "";
         Status.Text = "账号已切换，请刷新风格库。";
     });
@@ -154,6 +155,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
         _lifetime.Dispose();
         _lifetime = new CancellationTokenSource();
         _tracking = null;
+        _boards = []; _publicBoards = []; _boardsLoaded = _publicBoardsLoaded = false;
         // Record the account before any await, so CheckSession and OnSettingsChanged compare
         // against the account this load is for.
         _session = Session;
@@ -231,6 +233,7 @@ public sealed partial class StyleLibraryPage : Microsoft.UI.Xaml.Controls.Page
             Status.Text = "";
             _lastRefresh = DateTimeOffset.UtcNow;
             StartTracking();
+            if (_tab == "boards") { _ = LoadBoardsAsync(); _ = LoadPublicBoardsAsync(); }
         }
         catch (OperationCanceledException) when (!token.IsCancellationRequested)
         {
