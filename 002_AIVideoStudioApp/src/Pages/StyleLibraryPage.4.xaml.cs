@@ -114,10 +114,7 @@ public sealed partial class StyleLibraryPage : Page
                 }
                 catch (Exception ex)
                 {
-                    // The session is checked before the error text is written. If the session has
-                    // ended, CheckSession can throw from here and the "保存失败" message is never
-                    // shown.
-                    CheckSession();
+                    // The error text is written in the dialog so the user can see it and retry.
                     message.Text = "保存失败：" + ex.Message;
                 }
                 finally { dialog.IsPrimaryButtonEnabled = dialog.IsSecondaryButtonEnabled = true; }
@@ -544,7 +541,8 @@ public sealed partial class StyleLibraryPage : Page
                     : "搭配板已放入整套搭配；请先选择模特图。";
             }
         }
-        catch (Exception ex) when (ex is not OperationCanceledException) { message.Text = "带入失败：" + ex.Message; }
+        catch (OperationCanceledException) { }
+        catch (Exception ex) { message.Text = "带入失败：" + ex.Message; }
     }
 
     private void StartClientBoardBatch(StyleLibraryStyle style, JsonElement preview,
@@ -848,10 +846,10 @@ public sealed partial class StyleLibraryPage : Page
             System.Collections.Generic.IReadOnlyList<StyleLibraryAccessory> templates = items.Where(i => i.IsTemplate).ToArray();
             System.Collections.Generic.IReadOnlyList<StyleLibraryAccessory> attachments = items.Where(i => i.IsAttachment).ToArray();
             System.Collections.Generic.IReadOnlyList<StyleLibraryAccessory> looks = items.Where(i => i.IsLook).ToArray();
-            // The constant 3 is added on top of the template, attachment and look counts. The
+            // The title and style counts are added to the template, attachment and look counts. The
             // total is compared with results.Count at the end to tell full success from partial
             // success.
-            int total = 3 + templates.Count + attachments.Count + looks.Count;
+            int total = items.Count(i => i.IsTitle) + items.Count(i => i.IsStyle) + templates.Count + attachments.Count + looks.Count;
             Status.Text = $"正在为公共搭配板生成 {total} 张搭配图…";
             List<CompanionBatchWork> companionBatch = [];
             RendererEndpoint? companionRenderer = renderer;
