@@ -86,7 +86,8 @@ public sealed partial class StyleLibraryPage : Page
             ContentDialogResult dialog2 = await resource.ShowAsync();
             if (dialog2 == ContentDialogResult.Secondary)
             {
-                await ArchiveAllByClientAsync();
+                try { await ArchiveAllByClientAsync(); }
+                catch (Exception ex) { Status.Text = "批量生成失败：" + ex.Message; }
                 return;
             }
 
@@ -480,6 +481,7 @@ public sealed partial class StyleLibraryPage : Page
                     // completed.
                     busy.Dispose();
                     boardGate.Dispose();
+                    TryDelete(Path.Combine(AppPaths.ClientBoardTemp, batchId));
                 }
             }
         }
@@ -613,16 +615,17 @@ public sealed partial class StyleLibraryPage : Page
     {
         return await Task.Run(async delegate
         {
-            // A GUID fragment makes each item's temp folder unique. The folder is deleted
-            // afterwards whether the download succeeds or fails.
+            // A GUID fragment makes each item's temp folder unique. The folder is deleted here
+            // if the download fails; otherwise it is removed with the batch folder after the run.
             string tempBase = Path.Combine(AppPaths.ClientBoardTemp, batchId, SafeFilePart(item.GarmentId + "_" + item.Color + "_" + Guid.NewGuid().ToString("N")[..10]));
             try
             {
                 return await ClientBoardTargetArrangement.DownloadAsync(string.Join("\n", item.TargetPaths), tempBase, (string p) => client.DownloadUploadAsync(p, CancellationToken.None), true);
             }
-            finally
+            catch
             {
                 TryDelete(tempBase);
+                throw;
             }
         }, CancellationToken.None);
     }
@@ -773,7 +776,7 @@ public sealed partial class StyleLibraryPage : Page
         jObject["target_model_id"] = ((purpose == 1) ? (modelId ?? "") : "");
         jObject["target_model_name"] = (((purpose == 1) && !string.IsNullOrWhiteSpace(targetName)) ? targetName! : "");
         jObject["target_height"] = height;
-        jObject["human_reference_id"] = ((purpose == 2) ? (HumanGen ?? "") : "");
+        jObject["human_reference_id"] = ((purpose == 2) ? (UploadIdOf(HumanGen) ?? "") : "");
         jObject["style_text"] = ((purpose == 0) ? (Txt0.Text ?? "") : "");
         jObject["only_this_look"] = OnlyThis.IsChecked == true;
         jObject["batch_count"] = 4L;
