@@ -337,6 +337,10 @@ public sealed partial class StyleLibraryPage
             {
                 refresh.IsEnabled = true;
             }
+            if (!closed && !ReferenceEquals(picker.SelectedItem, selected))
+            {
+                await RefreshOpenGenerationReportAsync();
+            }
         }
     }
 
