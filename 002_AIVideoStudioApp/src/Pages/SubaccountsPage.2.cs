@@ -120,7 +120,7 @@ public sealed partial class SubaccountsPage : Page
         {
             // Discards a result whose render generation has moved on, so a slow probe cannot write
             // into a row reused for another job.
-            if (observed != generation || !ReferenceEquals(label, text) || !ReferenceEquals(badge, chip)) return;
+            if (observed != _generation || !ReferenceEquals(label, text) || !ReferenceEquals(badge, chip)) return;
             var whole = (int)Math.Round(value);
             // Rounded to whole seconds; 59.6 shows "60" as "1:00", 125 shows "2:05", 42 shows
             // "42s".
