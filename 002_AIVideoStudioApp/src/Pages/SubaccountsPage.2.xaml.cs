@@ -237,7 +237,7 @@ public sealed partial class SubaccountsPage
             ToolTipService.SetToolTip(more, "素材操作");
             var menu = new MenuFlyout();
             var preview = new MenuFlyoutItem { Text = "预览素材", IsEnabled = asset.Status == "ready" };
-            preview.Click += (_, _) => ShowImage(asset.FileName, asset.LocalPath);
+            preview.Click += async (_, _) => { if (asset.Kind == "video") await OpenAsset(asset, false); else ShowImage(asset.FileName, asset.LocalPath); };
             var download = new MenuFlyoutItem { Text = "下载素材", IsEnabled = asset.Status == "ready" };
             download.Click += async (_, _) => await SaveAsync(asset);
             menu.Items.Add(preview);
