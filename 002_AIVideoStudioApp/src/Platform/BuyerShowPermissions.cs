@@ -17,7 +17,7 @@ public static class BuyerShowPermissions
 
     public static void SetCanManageAll(int accountId, int subaccountId, bool allowed)
     {
-        var map = Read();
+        var map = ReadForWrite();
         var key = Key(accountId);
         if (!map.TryGetValue(key, out var ids))
         {
@@ -58,6 +58,11 @@ public static class BuyerShowPermissions
             return [];
         }
     }
+
+    private static Dictionary<string, List<int>> ReadForWrite()
+        => File.Exists(FilePath)
+            ? JsonSerializer.Deserialize<Dictionary<string, List<int>>>(File.ReadAllText(FilePath)) ?? []
+            : [];
 
     private static void Write(Dictionary<string, List<int>> value)
     {
