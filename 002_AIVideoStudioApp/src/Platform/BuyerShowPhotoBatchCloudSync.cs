@@ -223,10 +223,13 @@ public static class BuyerShowPhotoBatchCloudSync
             if (Directory.Exists(destination)) Directory.Delete(destination, true);
             Directory.CreateDirectory(destination);
             var photos = new List<string>();
+            long total = 0;
             foreach (var name in names)
             {
                 var relative = SafeRelative(name);
                 var source = archive.GetEntry(relative) ?? throw new InvalidDataException("公共买家秀批次照片缺失：" + relative);
+                total += source.Length;
+                if (total > MaxPackBytes) throw new InvalidDataException("公共买家秀批次照片过大。");
                 // Only the file name is kept, so two manifest paths with the same file name
                 // overwrite each other.
                 var output = Path.Combine(destination, Path.GetFileName(relative));
