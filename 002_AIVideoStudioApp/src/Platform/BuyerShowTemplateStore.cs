@@ -86,12 +86,13 @@ public static class BuyerShowTemplateStore
         }
         catch
         {
-            // fall through: seed defaults
+            // an existing file that cannot be read is left untouched
+            throw;
         }
 
         var changed = false;
         var retired = LoadRetired();
-        // A missing, unreadable or empty file reseeds every built-in template that is not retired.
+        // A missing or empty file reseeds every built-in template that is not retired.
         if (templates is null || templates.Count == 0)
         {
             // 列表为空：种入未退役的系统模板。
