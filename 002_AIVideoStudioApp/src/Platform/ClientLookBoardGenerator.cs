@@ -79,6 +79,7 @@ public static class ClientLookBoardGenerator
         var styleAnalysisText = string.Join("\n", styleAnalysisFacts);
         if (stylePayload.ValueKind == JsonValueKind.Object
             && stylePayload.TryGetProperty("style_reference", out var styleReference)
+            && styleReference.ValueKind == JsonValueKind.Object
             && styleReference.TryGetProperty("lightweight_analysis", out var lightweight)
             && lightweight.ValueKind == JsonValueKind.Object
             && lightweight.TryGetProperty("analysis", out var analysis)
