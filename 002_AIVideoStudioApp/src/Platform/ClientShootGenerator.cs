@@ -218,7 +218,7 @@ public static partial class ClientShootGenerator
             [framing],
             backgroundPlatePath,
             fullBodyStylePath,
-            bodyReferencePath: null,
+            bodyReferencePath: bodyReferencePath,
             authorStyleFiles,
             headless,
             completeOutfitTarget: false,
@@ -345,7 +345,7 @@ public static partial class ClientShootGenerator
 
     internal static bool IsFaceRichReference(string path)
     {
-        try { return HeadCrop.Faces is { } faces && faces.Locate(path).Count == 0; }
+        try { return HeadCrop.Faces is { } faces && faces.Locate(path).Count > 0; }
         catch { return false; }
     }
 
