@@ -92,6 +92,8 @@ public static class FilePickerHelpers
             picker.FileTypeFilter.Add(extension);
 
         var result = await picker.PickMultipleFilesAsync();
+        if (result is null)
+            return PickedFiles.Empty;
 
         // Paths and problems are collected per file, so one unreadable file does not reject the
         // whole selection.
@@ -287,6 +289,8 @@ public static class FilePickerHelpers
 
         var paths = new List<string>();
         var problems = new List<string>();
+        if (files is null)
+            return PickedFiles.Empty;
         // Each file is probed on its own; a failed probe logs the exception and adds a message,
         // while readable files still go through.
         foreach (var file in files)
