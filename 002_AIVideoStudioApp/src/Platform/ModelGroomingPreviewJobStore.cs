@@ -104,7 +104,7 @@ public static class ModelGroomingPreviewJobStore
 
         lock (Gate)
         {
-            var all = Load();
+            var all = LoadForWrite();
             all[job.JobId] = job;
             SaveAll(all);
         }
@@ -168,7 +168,7 @@ public static class ModelGroomingPreviewJobStore
         // each other's changes.
         lock (Gate)
         {
-            var all = Load();
+            var all = LoadForWrite();
             if (!all.TryGetValue(jobId, out var job))
             {
                 return;
@@ -240,10 +240,20 @@ public static class ModelGroomingPreviewJobStore
         }
         catch
         {
-            // Any read or parse failure is treated as an empty store, so the next save will
-            // overwrite an unreadable file with only the jobs written after it.
+            // Any read or parse failure is treated as an empty store for reads; writes load
+            // through LoadForWrite, which lets the failure surface instead.
             return new Dictionary<string, ModelGroomingPreviewJob>(StringComparer.Ordinal);
         }
+    }
+
+    private static Dictionary<string, ModelGroomingPreviewJob> LoadForWrite()
+    {
+        if (!File.Exists(StateFile))
+        {
+            return new Dictionary<string, ModelGroomingPreviewJob>(StringComparer.Ordinal);
+        }
+        var loaded = JsonSerializer.Deserialize<Dictionary<string, ModelGroomingPreviewJob>>(File.ReadAllText(StateFile));
+        return loaded ?? new Dictionary<string, ModelGroomingPreviewJob>(StringComparer.Ordinal);
     }
 
     private static void SaveAll(Dictionary<string, ModelGroomingPreviewJob> all)
