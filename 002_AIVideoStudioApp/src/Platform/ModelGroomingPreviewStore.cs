@@ -41,7 +41,7 @@ public static class ModelGroomingPreviewStore
         lock (Gate)
         {
             Directory.CreateDirectory(Root);
-            var all = Load();
+            var all = LoadStrict();
             var ids = remote.Select(x => x.PreviewId).ToHashSet(StringComparer.Ordinal);
             foreach (var item in remote)
             {
@@ -112,7 +112,7 @@ public static class ModelGroomingPreviewStore
                     try { if (File.Exists(temp)) File.Delete(temp); } catch { /* ignore */ }
                 }
             }
-            var all = Load();
+            var all = LoadStrict();
             // The index is updated only if the record still exists, so a preview removed during
             // the download is not brought back.
             if (all.TryGetValue(preview.PreviewId, out var record))
@@ -202,7 +202,7 @@ public static class ModelGroomingPreviewStore
                 string.IsNullOrWhiteSpace(styleId) ? null : styleId, (styleName ?? "").Trim(),
                 target, Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(target))), (description ?? "").Trim(),
                 DateTimeOffset.UtcNow.ToUnixTimeSeconds(), remote, "image/jpeg", "PRIVATE");
-            var all = Load();
+            var all = LoadStrict();
             all[id] = record;
             SaveAll(all);
             return record;
@@ -214,7 +214,7 @@ public static class ModelGroomingPreviewStore
         if (string.IsNullOrWhiteSpace(previewId)) return;
         lock (Gate)
         {
-            var all = Load();
+            var all = LoadStrict();
             if (!all.Remove(previewId, out var item)) return;
             // The index entry is removed even when the file cannot be deleted, because the index
             // decides what is listed.
@@ -254,8 +254,12 @@ public static class ModelGroomingPreviewStore
 
     private static Dictionary<string, ModelGroomingPreview> Load()
     {
-        try
-        {
+        try { return LoadStrict(); }
+        catch { return new(StringComparer.Ordinal); }
+    }
+
+    private static Dictionary<string, ModelGroomingPreview> LoadStrict()
+    {
             // A missing index file gives an empty dictionary.
             if (!File.Exists(StateFile)) return new(StringComparer.Ordinal);
             var all = JsonSerializer.Deserialize<Dictionary<string, ModelGroomingPreview>>(File.ReadAllText(StateFile))
@@ -272,8 +276,6 @@ public static class ModelGroomingPreviewStore
                     };
             }
             return all;
-        }
-        catch { return new(StringComparer.Ordinal); }
     }
 
     private static void SaveAll(Dictionary<string, ModelGroomingPreview> all)
