@@ -10,13 +10,20 @@ public static class ModelGroomingPreviewRunner
 {
     /// <summary>
     /// Deduplicates concurrent runs per job id: a second caller gets the same task instead of
-    /// starting a second paid submit. Entries are never removed, so a job id runs at most once per
-    /// process.
+    /// starting a second paid submit. Only runs that end still resumable ("submitted" or "pending")
+    /// are removed, so a resume can run again; any other job id runs at most once per process.
     /// </summary>
     private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Task<ModelGroomingPreviewJob>> Runs = new(StringComparer.Ordinal);
 
     public static Task<ModelGroomingPreviewJob> RunAsync(ModelGroomingPreviewJob job, LibraryModel model, CloudModelLibraryClient? modelClient, Action<string>? stage = null)
-        => Runs.GetOrAdd(job.JobId, _ => RunCoreAsync(job.Clone(), model, modelClient, stage));
+    {
+        var run = Runs.GetOrAdd(job.JobId, _ => RunCoreAsync(job.Clone(), model, modelClient, stage));
+        _ = run.ContinueWith(t =>
+        {
+            if (t.IsCompletedSuccessfully && t.Result.State is "submitted" or "pending") Runs.TryRemove(new KeyValuePair<string, Task<ModelGroomingPreviewJob>>(job.JobId, t));
+        }, TaskScheduler.Default);
+        return run;
+    }
 
     private static async Task<ModelGroomingPreviewJob> RunCoreAsync(ModelGroomingPreviewJob job, LibraryModel model, CloudModelLibraryClient? modelClient, Action<string>? stage)
     {
