@@ -10,7 +10,7 @@ namespace AIVideoStudio.App.Platform;
 /// </summary>
 internal static class ModelThumbnailCache
 {
-    private const int Version = 1;
+    private const int Version = 2;
 
     /// <summary>
     /// Allows at most three thumbnails to be generated at once, so fast scrolling cannot decode
@@ -89,7 +89,7 @@ internal static class ModelThumbnailCache
         try
         {
             System.IO.Directory.CreateDirectory(Root);
-            using var thumbnail = DecodeForThumbnail(source, maxEdge);
+            using var thumbnail = Orient(DecodeForThumbnail(source, maxEdge), source);
             if (thumbnail is null || thumbnail.Width <= 0 || thumbnail.Height <= 0)
             {
                 return null;
@@ -187,16 +187,82 @@ internal static class ModelThumbnailCache
             full.Dispose();
         }
     }
+
+    private static SKBitmap? Orient(SKBitmap? bitmap, string source)
+    {
+        if (bitmap is null)
+        {
+            return null;
+        }
+        SKEncodedOrigin origin;
+        using (var codec = SKCodec.Create(source))
+        {
+            origin = codec?.EncodedOrigin ?? SKEncodedOrigin.TopLeft;
+        }
+        if (origin == SKEncodedOrigin.TopLeft)
+        {
+            return bitmap;
+        }
+        var w = bitmap.Width;
+        var h = bitmap.Height;
+        var swap = origin is SKEncodedOrigin.LeftTop or SKEncodedOrigin.RightTop
+            or SKEncodedOrigin.RightBottom or SKEncodedOrigin.LeftBottom;
+        var oriented = new SKBitmap(swap ? h : w, swap ? w : h);
+        using (var canvas = new SKCanvas(oriented))
+        {
+            switch (origin)
+            {
+                case SKEncodedOrigin.TopRight:
+                    canvas.Translate(w, 0);
+                    canvas.Scale(-1, 1);
+                    break;
+                case SKEncodedOrigin.BottomRight:
+                    canvas.Translate(w, h);
+                    canvas.RotateDegrees(180);
+                    break;
+                case SKEncodedOrigin.BottomLeft:
+                    canvas.Translate(0, h);
+                    canvas.Scale(1, -1);
+                    break;
+                case SKEncodedOrigin.LeftTop:
+                    canvas.RotateDegrees(90);
+                    canvas.Scale(1, -1);
+                    break;
+                case SKEncodedOrigin.RightTop:
+                    canvas.Translate(h, 0);
+                    canvas.RotateDegrees(90);
+                    break;
+                case SKEncodedOrigin.RightBottom:
+                    canvas.Translate(h, w);
+                    canvas.RotateDegrees(90);
+                    canvas.Scale(-1, 1);
+                    break;
+                case SKEncodedOrigin.LeftBottom:
+                    canvas.Translate(0, w);
+                    canvas.RotateDegrees(-90);
+                    break;
+            }
+            canvas.DrawBitmap(bitmap, 0, 0);
+        }
+        bitmap.Dispose();
+        return oriented;
+    }
 }
 
 internal static class ModelThumbnailUi
 {
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Microsoft.UI.Xaml.Controls.Image, string> Pending = new();
+
+    private static bool IsCurrent(Microsoft.UI.Xaml.Controls.Image image, string source) =>
+        Pending.TryGetValue(image, out var current) && current == source;
+
     public static void Load(
         Microsoft.UI.Xaml.Controls.Image image,
         string source,
         int maxEdge,
         Microsoft.UI.Dispatching.DispatcherQueue? queue)
     {
+        Pending.AddOrUpdate(image, source ?? string.Empty);
         if (string.IsNullOrWhiteSpace(source))
         {
             return;
@@ -250,10 +316,19 @@ internal static class ModelThumbnailUi
             // whatever thread resumed, since ConfigureAwait(false) was used.
             if (queue is null)
             {
-                Set(image, path, maxEdge);
+                if (IsCurrent(image, source))
+                {
+                    Set(image, path, maxEdge);
+                }
                 return;
             }
-            _ = queue.TryEnqueue(() => Set(image, path, maxEdge));
+            _ = queue.TryEnqueue(() =>
+            {
+                if (IsCurrent(image, source))
+                {
+                    Set(image, path, maxEdge);
+                }
+            });
         }
         catch
         {
