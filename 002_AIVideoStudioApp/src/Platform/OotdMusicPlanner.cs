@@ -162,7 +162,7 @@ public static class OotdMusicPlanner
             // The first cut comes no earlier than 0.6 s, and each later cut comes at least 0.8 s
             // after the previous one. A push can cascade forward through the list.
             var minimum = index == 0 ? 0.6 : cuts[index - 1] + 0.8;
-            if (cuts[index] < minimum) cuts[index] = Quantize(minimum, grid);
+            if (cuts[index] < minimum) cuts[index] = Math.Ceiling(minimum / grid - 1e-9) * grid;
         }
         var maximumLast = seconds - 0.8;
         if (cuts[^1] > maximumLast)
@@ -172,6 +172,7 @@ public static class OotdMusicPlanner
             var delta = cuts[^1] - maximumLast;
             for (var index = 0; index < cuts.Count; index++) cuts[index] -= delta;
         }
+        if (cuts[0] <= 0) throw new InvalidOperationException("音乐切点无法满足最短镜头长度，请换 BPM 或减少镜头数。");
         for (var index = 1; index < cuts.Count; index++)
         {
             if (cuts[index] <= cuts[index - 1]) throw new InvalidOperationException("音乐切点无法满足最短镜头长度，请换 BPM 或减少镜头数。");
