@@ -198,7 +198,7 @@ public static class OotdSceneGenerator
 
         // Outfit preservation returns before the main prompt is built. Its pose and action text
         // passes through RemoveProps, because the only props allowed there are the ones in the
-        // outfit reference.
+        // outfit reference, plus the phone that takes a front-phone selfie.
         if (preserveOutfit)
         {
             return BuildPreserveOutfitPrompt(
@@ -310,6 +310,8 @@ public static class OotdSceneGenerator
                 RealismLine(capture);
         }
 
+        var phoneIsCamera = capture == CaptureLook.FrontPhone && !preserveScene;
+
         return $"""
             Photorealistic candid fashion photograph for a Chinese e-commerce outfit video, vertical 3:4.
 
@@ -317,7 +319,7 @@ public static class OotdSceneGenerator
 
             OUTFIT LOCK — the subject is wearing exactly the complete outfit shown in {skuReferences}: every piece — top/outerwear, inner layer, bottom, shoes, bag and accessories — must match the reference image(s) exactly in colour, pattern scale, material, length, fit and wearing state. The reference may show the outfit worn by a model or laid out flat; either way, put exactly these pieces on the subject — do not add or omit any. Do not add, remove, replace, restyle, tuck, shorten, recolour or cover any piece; do not invent a different bottom, shoes or bag; no extra layers or accessories. Reproduce the print/pattern, fur/trim, seams, zip/hardware and brand marks exactly as shown. The outfit is final and must not be re-styled.
 
-            PROP LOCK — do not add any prop that is not visible in the outfit reference: no coffee cup, umbrella, phone, hat, extra bag or shopping bag. The bag in the reference is the only bag. The pose describes body movement only.
+            PROP LOCK — do not add any prop that is not visible in the outfit reference: no coffee cup, umbrella, {(phoneIsCamera ? "" : "phone, ")}hat, extra bag or shopping bag. The bag in the reference is the only bag. The pose describes body movement only.{(phoneIsCamera ? " The phone in the subject's own hand is the camera for this selfie, not a prop; keep it." : "")}
 
             {contextLock}
 
@@ -353,8 +355,8 @@ public static class OotdSceneGenerator
             "手机挡脸|手机遮脸|phone\\s+covering\\s+(the\\s+)?(lower\\s+)?face",
             "手抬到脸侧",
             System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-        // Selfie wording is replaced with "站定" because a selfie implies a phone, which the prop
-        // lock forbids in outfit preservation.
+        // Selfie wording is replaced with "站定" because a selfie implies a phone prop; a front-phone
+        // capture gets its phone from the camera and capture text instead.
         output = System.Text.RegularExpressions.Regex.Replace(
             output,
             @"对镜自拍|自拍|\bselfie\b",
