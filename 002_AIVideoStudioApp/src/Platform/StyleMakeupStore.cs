@@ -77,7 +77,7 @@ public static class StyleMakeupStore
                 Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(png))),
                 DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                 (description ?? "").Trim(), sourceDst);
-            var all = Load(); all[styleId] = asset; SaveAll(all);
+            var all = LoadOrThrow(); all[styleId] = asset; SaveAll(all);
             return asset;
         }
     }
@@ -87,7 +87,7 @@ public static class StyleMakeupStore
         if (string.IsNullOrWhiteSpace(styleId)) return;
         lock (Gate)
         {
-            var all = Load();
+            var all = LoadOrThrow();
             // Nothing to remove means no files are touched and the state file is not rewritten.
             if (!all.Remove(styleId, out var asset)) return;
             // Delete failures are ignored so the entry is still removed from the state file.
@@ -159,7 +159,7 @@ public static class StyleMakeupStore
                     ? local.SourceCropPath : "";
                 var asset = new StyleMakeupAsset(styleId, cloud.PhotoId, dst, cloud.Sha256,
                     cloud.UpdatedAt, cloud.Description, source);
-                var all = Load(); all[styleId] = asset; SaveAll(all);
+                var all = LoadOrThrow(); all[styleId] = asset; SaveAll(all);
                 log?.Invoke("固定妆发：已从云端同步妆发色板和描述。");
                 return asset;
             }
@@ -178,14 +178,19 @@ public static class StyleMakeupStore
     {
         try
         {
-            if (!File.Exists(StateFile))
-                return new Dictionary<string, StyleMakeupAsset>(StringComparer.Ordinal);
-            // The dictionary from JSON uses the default comparer, which is also ordinal for string
-            // keys.
-            var loaded = JsonSerializer.Deserialize<Dictionary<string, StyleMakeupAsset>>(File.ReadAllText(StateFile));
-            return loaded ?? new Dictionary<string, StyleMakeupAsset>(StringComparer.Ordinal);
+            return LoadOrThrow();
         }
         catch { return new Dictionary<string, StyleMakeupAsset>(StringComparer.Ordinal); }
+    }
+
+    private static Dictionary<string, StyleMakeupAsset> LoadOrThrow()
+    {
+        if (!File.Exists(StateFile))
+            return new Dictionary<string, StyleMakeupAsset>(StringComparer.Ordinal);
+        // The dictionary from JSON uses the default comparer, which is also ordinal for string
+        // keys.
+        var loaded = JsonSerializer.Deserialize<Dictionary<string, StyleMakeupAsset>>(File.ReadAllText(StateFile));
+        return loaded ?? new Dictionary<string, StyleMakeupAsset>(StringComparer.Ordinal);
     }
 
     private static void SaveAll(Dictionary<string, StyleMakeupAsset> all)
