@@ -90,6 +90,7 @@ public sealed partial class DigitalHumanStudioPage : Page
                 // because the edit starts from a saved library model.
                 _recoveryReady = true;
                 await ApplyEditTargetAsync(existing, epoch, ct);
+                if (IsSessionCurrent && epoch == _epoch && !ct.IsCancellationRequested) await LoadQuoteAsync();
                 return;
             }
             var job = await _client.ReadAsync(ct);
