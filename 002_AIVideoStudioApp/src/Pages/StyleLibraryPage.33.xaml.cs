@@ -186,7 +186,8 @@ public sealed partial class StyleLibraryPage : Page
                         Status.Text = $"报告分析已保存，实时状态已停止：{ex.Message}";
                     }
                     catch (Exception ex) when (!ownerToken.IsCancellationRequested) { Status.Text = ex.Message; }
-                    finally { refreshing = false; }
+                    // A run picked meanwhile was skipped by the refreshing flag, so it is fetched now.
+                    finally { refreshing = false; if (!closed && !ReferenceEquals(picker.SelectedItem, selected)) _ = RefreshOpenGenerationReportAsync(); }
                 };
                 more.Click += async (_, _) =>
                 {
