@@ -40,16 +40,16 @@ public sealed partial class PrintCenterPage : Page
             foreach (var item in A(payload, "colors")) foreach (var color in BlankImportWorkflow.Colors(item.ToString())) _colors.Add(color);
             // Width and offsets keep their previous values when the payload lacks a parseable
             // number.
-            if (double.TryParse(S(payload, "width_cm"), out var width)) _width = width;
-            if (double.TryParse(S(payload, "offset_cm"), out var offset)) _offset = offset;
-            if (double.TryParse(S(payload, "center_offset_cm"), out var center)) _center = center;
+            if (double.TryParse(S(payload, "width_cm"), System.Globalization.CultureInfo.InvariantCulture, out var width)) _width = width;
+            if (double.TryParse(S(payload, "offset_cm"), System.Globalization.CultureInfo.InvariantCulture, out var offset)) _offset = offset;
+            if (double.TryParse(S(payload, "center_offset_cm"), System.Globalization.CultureInfo.InvariantCulture, out var center)) _center = center;
             _side = S(payload, "side"); _process = S(payload, "process"); _styleName = S(payload, "name"); _styleCode = S(payload, "code");
             _faces.Clear();
             var faces = payload.TryField("faces");
             // Face entries fall back to the style-level width and offsets when width_cm,
             // offset_cm or center_offset_cm lacks a parseable number.
             if (faces.ValueKind == JsonValueKind.Object) foreach (var face in faces.EnumerateObject())
-                _faces[face.Name] = new(JsonSerializer.SerializeToElement(new { design_id = S(face.Value, "design_id"), design_snapshot = face.Value.TryField("design_snapshot") }), double.TryParse(S(face.Value, "width_cm"), out var faceWidth) ? faceWidth : _width, double.TryParse(S(face.Value, "offset_cm"), out var faceOffset) ? faceOffset : _offset, double.TryParse(S(face.Value, "center_offset_cm"), out var faceCenter) ? faceCenter : _center, S(face.Value, "process"));
+                _faces[face.Name] = new(JsonSerializer.SerializeToElement(new { design_id = S(face.Value, "design_id"), design_snapshot = face.Value.TryField("design_snapshot") }), double.TryParse(S(face.Value, "width_cm"), System.Globalization.CultureInfo.InvariantCulture, out var faceWidth) ? faceWidth : _width, double.TryParse(S(face.Value, "offset_cm"), System.Globalization.CultureInfo.InvariantCulture, out var faceOffset) ? faceOffset : _offset, double.TryParse(S(face.Value, "center_offset_cm"), System.Globalization.CultureInfo.InvariantCulture, out var faceCenter) ? faceCenter : _center, S(face.Value, "process"));
             return Show(S(s, "status") == "confirmed" ? "export" : "confirm");
         }
         void RenderStyles()
