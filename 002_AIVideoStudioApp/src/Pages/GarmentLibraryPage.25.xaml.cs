@@ -255,10 +255,10 @@ public sealed partial class GarmentLibraryPage : Page
         // rather than by display type.
         if (type.Length != 0 && !(type == "__covers" ? covers.Contains(Id(r)) : SourceDisplayType(r) == type)) return false;
         if (color.Length == 0) return true;
-        // "__unassigned" matches sources with no colour assigned; any other value must be among
-        // the source's colours.
+        // "__unassigned" matches sources with no colour assigned or the shared "通用"; any other
+        // value must be among the source's colours.
         return color == "__unassigned"
-            ? SourceColors(Id(r)).Length == 0
+            ? SourceColors(Id(r)).Length == 0 || SourceColors(Id(r)).Contains("通用")
             : SourceColors(Id(r)).Contains(color);
     }
 
