@@ -237,9 +237,9 @@ public sealed partial class PrintCenterPage : Page {
     /// </summary>
     private static string Text(JsonElement element, string key) => element.ValueKind == JsonValueKind.Object && element.TryGetProperty(key, out var value) ? value.ToString() : "";
     private static NumberBox Number(string label, double value, double min = 0, double max = 10000) => new() { Header = label, Value = value, Minimum = min, Maximum = max, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact, HorizontalAlignment = HorizontalAlignment.Stretch };
-    private static double N(JsonNode? n, double fallback = 0) => double.TryParse(n?.ToString(), out var v) ? v : fallback;
-    private static double NE(JsonElement e, string k, double fallback = 0) => double.TryParse(S(e, k), out var v) ? v : fallback;
-    private static double Num(JsonElement e) => double.TryParse(e.ToString(), out var v) ? v : 0;
+    private static double N(JsonNode? n, double fallback = 0) => double.TryParse(n?.ToString(), System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : fallback;
+    private static double NE(JsonElement e, string k, double fallback = 0) => double.TryParse(S(e, k), System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : fallback;
+    private static double Num(JsonElement e) => double.TryParse(e.ToString(), System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
     private static ComboBox Select(string label, params string[] options) { var box = new ComboBox { Header = label, HorizontalAlignment = HorizontalAlignment.Stretch }; foreach (var item in options) box.Items.Add(item); box.SelectedIndex = 0; return box; }
     /// <summary>
     /// Unlike Action, this does not set the busy flag and does not block the page, so dialog
