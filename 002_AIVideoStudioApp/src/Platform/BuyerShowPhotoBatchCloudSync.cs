@@ -17,7 +17,7 @@ public static class BuyerShowPhotoBatchCloudSync
     public static async Task<int> SyncAsync(HttpClient http, AppSettings settings,
         Action<string>? log, CancellationToken token)
     {
-        var local = BuyerShowPhotoBatchStore.Load();
+        var local = BuyerShowPhotoBatchStore.Load(throwOnError: true);
         var localNative = local.Where(batch => !batch.Remote).ToList();
         // Duplicate cached entries for one pack collapse to the first; the key falls back to Id
         // when CloudPackId is null.

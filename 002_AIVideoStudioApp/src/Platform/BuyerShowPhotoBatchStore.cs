@@ -20,7 +20,7 @@ public static class BuyerShowPhotoBatchStore
     public static string FilePath => Path.Combine(Folder, "photo-batches.json");
     public static string BatchesDirectory => Path.Combine(Folder, "batches");
 
-    public static IReadOnlyList<BuyerShowPhotoBatch> Load()
+    public static IReadOnlyList<BuyerShowPhotoBatch> Load(bool throwOnError = false)
     {
         try
         {
@@ -35,9 +35,10 @@ public static class BuyerShowPhotoBatchStore
                 .ThenBy(batch => batch.CreatedAt)
                 .ToList() ?? [];
         }
-        catch
+        catch when (!throwOnError)
         {
-            // An unreadable or malformed file yields an empty list instead of an exception.
+            // An unreadable or malformed file yields an empty list instead of an exception, unless
+            // the caller is about to save over it.
             return [];
         }
     }
