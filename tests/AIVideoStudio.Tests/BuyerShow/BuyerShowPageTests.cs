@@ -44,6 +44,21 @@ public sealed class BuyerShowPageTests : IDisposable
     }
 
     [Fact]
+    public void AnUnreadableLibraryFileIsNotReseededOverTheUsersTemplates()
+    {
+        BuyerShowTemplateStore.Save([.. BuyerShowTemplateStore.Load(), Own("自建模板")]);
+        var saved = File.ReadAllText(BuyerShowTemplateStore.FilePath);
+        // A write cut short leaves the library file truncated.
+        File.WriteAllText(BuyerShowTemplateStore.FilePath, saved[..^3]);
+        try
+        {
+            Record.Exception(() => BuyerShowTemplateStore.Load());
+            Assert.Equal(saved[..^3], File.ReadAllText(BuyerShowTemplateStore.FilePath));
+        }
+        finally { File.WriteAllText(BuyerShowTemplateStore.FilePath, saved); }
+    }
+
+    [Fact]
     public async Task ThePageSyncsAPackAnotherAccountPublished()
     {
         await using var standIn = await StandIn.StartAsync();
