@@ -186,7 +186,8 @@ public sealed partial class StyleLibraryPage : Page
                         Status.Text = $"报告分析已保存，实时状态已停止：{ex.Message}";
                     }
                     catch (Exception ex) when (!ownerToken.IsCancellationRequested) { Status.Text = ex.Message; }
-                    finally { refreshing = false; }
+                    // A run picked meanwhile was skipped by the refreshing flag, so it is fetched now.
+                    finally { refreshing = false; if (!closed && !ReferenceEquals(picker.SelectedItem, selected)) _ = RefreshOpenGenerationReportAsync(); }
                 };
                 more.Click += async (_, _) =>
                 {
@@ -278,10 +279,14 @@ public sealed partial class StyleLibraryPage : Page
                         catch (Exception) when (ownerToken.IsCancellationRequested) { }
                         catch (Exception ex) { Status.Text = ex.Message; }
                     }
-                    var reconstruction = rebuildAfterDialogCloses();
-                    // The dialog has already been hidden, so cancelling only stops the default
-                    // close handling. The rebuild task runs on its own and is not awaited.
-                    args.Cancel = true;
+                    // The selected report, metric and grade are kept so generation runs after the
+                    // dialog has closed.
+                    if (picker.SelectedItem is ComboBoxItem chosen && chosen.Tag is JsonElement chosenReport)
+                    {
+                        generationReport = chosenReport;
+                        generationMetric = (metric.SelectedItem as ComboBoxItem)?.Tag as string ?? generationMetric;
+                        generationGrade = (filter.SelectedItem as ComboBoxItem)?.Tag as string ?? generationGrade;
+                    }
                 };
 #endif
                 try

@@ -17,7 +17,7 @@ public static class BuyerShowPhotoBatchCloudSync
     public static async Task<int> SyncAsync(HttpClient http, AppSettings settings,
         Action<string>? log, CancellationToken token)
     {
-        var local = BuyerShowPhotoBatchStore.Load();
+        var local = BuyerShowPhotoBatchStore.Load(throwOnError: true);
         var localNative = local.Where(batch => !batch.Remote).ToList();
         // Duplicate cached entries for one pack collapse to the first; the key falls back to Id
         // when CloudPackId is null.
@@ -223,10 +223,13 @@ public static class BuyerShowPhotoBatchCloudSync
             if (Directory.Exists(destination)) Directory.Delete(destination, true);
             Directory.CreateDirectory(destination);
             var photos = new List<string>();
+            long total = 0;
             foreach (var name in names)
             {
                 var relative = SafeRelative(name);
                 var source = archive.GetEntry(relative) ?? throw new InvalidDataException("公共买家秀批次照片缺失：" + relative);
+                total += source.Length;
+                if (total > MaxPackBytes) throw new InvalidDataException("公共买家秀批次照片过大。");
                 // Only the file name is kept, so two manifest paths with the same file name
                 // overwrite each other.
                 var output = Path.Combine(destination, Path.GetFileName(relative));
