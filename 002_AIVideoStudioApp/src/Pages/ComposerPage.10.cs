@@ -149,7 +149,7 @@ public sealed partial class ComposerPage
         SetPass(loaded);
     }
 
-#if false // only WorkflowDialogScope's second copy of the workflow dialog uploaded through it; the dialog built is abe (ShowVideoWorkflowAsync)
+#if false // only WorkflowDialogScope's second copy of the workflow dialog uploaded through it; the dialog built is VideoWorkflowSession (ShowVideoWorkflowAsync)
     private async Task AppendWorkflowMaterial(List<object> materials, string path, string role, string? sourceId = null)
     {
         // A missing file is silently skipped, so the materials list can come back shorter than the

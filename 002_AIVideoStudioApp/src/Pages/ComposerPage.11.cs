@@ -21,7 +21,7 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Microsoft.UI.Xaml.Markup.IComponentConnector
 {
 #if false // another form of the video batch's asset import: Submit_Click (.60.xaml.cs) copies each unit's inputs itself
-    private sealed partial class abc
+    private sealed partial class VideoBatchAssetImport
     {
         internal void ImportJobAssets()
         {
@@ -34,19 +34,19 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             }
             else
             {
-                Services.JobStore.ImportAssets(record, ktd.pair.Unit.Paths, ktd.pair.VideoPath, null, ktd.ktb.limits.VideoMaxSeconds, unitAppearance, null, VideoTimestampRepairMode.None, null);
+                Services.JobStore.ImportAssets(record, unit.pair.Unit.Paths, unit.pair.VideoPath, null, unit.batch.limits.VideoMaxSeconds, unitAppearance, null, VideoTimestampRepairMode.None, null);
             }
         }
     }
 #endif
 
 #if false // the closure of the keep link in AskVideoIdentityAsync (.14.cs), which sets keepChosen and hides the dialog itself
-    private sealed class abd
+    private sealed class KeepIdentityChoice
     {
         public bool keepChosen;
         public ContentDialog dialog;
 
-        public abd()
+        public KeepIdentityChoice()
         {
         }
 
@@ -62,11 +62,11 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
     }
 #endif
 
-    private sealed partial class abe
+    private sealed partial class VideoWorkflowSession
     {
         public TaskCompletionSource returned;
 
-        public ComposerPage ktg;
+        public ComposerPage page;
 
         public TextBlock previewHint;
 
@@ -224,7 +224,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
 
         public Func<Task> cachedStep10;
 
-        public abe()
+        public VideoWorkflowSession()
         {
         }
 
@@ -246,7 +246,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
         /// </summary>
         internal void OnPreviewFailed(Windows.Media.Playback.MediaPlayer a, Windows.Media.Playback.MediaPlayerFailedEventArgs b)
         {
-            ktg.DispatcherQueue.TryEnqueue(previewFailedHandler ?? (previewFailedHandler = new Microsoft.UI.Dispatching.DispatcherQueueHandler(ShowPreviewFailure)));
+            page.DispatcherQueue.TryEnqueue(previewFailedHandler ?? (previewFailedHandler = new Microsoft.UI.Dispatching.DispatcherQueueHandler(ShowPreviewFailure)));
         }
 
         internal void ShowPreviewFailure()
@@ -307,9 +307,9 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             MediaInfo info;
             // For the page's current video, the duration already loaded into its media info is
             // used when it is positive, which avoids probing the file again.
-            if (string.Equals(path, ktg.ViewModel.Video.Path, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(path, page.ViewModel.Video.Path, StringComparison.OrdinalIgnoreCase))
             {
-                info = ktg.ViewModel.Video.Info;
+                info = page.ViewModel.Video.Info;
                 if (info != null && info.DurationSeconds > 0.0)
                 {
                     return info.DurationSeconds;
@@ -345,7 +345,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             {
                 return value;
             }
-            string path = supplements.FirstOrDefault((WorkflowMaterial x) => x.Role == "reference_video")?.LocalPath ?? ktg.ViewModel.Video.Path;
+            string path = supplements.FirstOrDefault((WorkflowMaterial x) => x.Role == "reference_video")?.LocalPath ?? page.ViewModel.Video.Path;
             double durationSeconds = GetDurationSeconds(path);
             // The derived length comes from the mode and the source duration, with 5 and 4 passed
             // as the fallback and lower values.
@@ -462,15 +462,15 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             backgroundPick.Visibility = ((SelectedMode() == "background") ? Visibility.Visible : Visibility.Collapsed);
             secondsChoice.Visibility = (flag ? Visibility.Visible : Visibility.Collapsed);
             WorkflowMaterial workflowMaterial3 = materials.FirstOrDefault((WorkflowMaterial x) => x.Role == "reference_video");
-            useCurrentImages.Visibility = ((flag && ktg.ViewModel.AllImagePaths.Any()) ? Visibility.Visible : Visibility.Collapsed);
+            useCurrentImages.Visibility = ((flag && page.ViewModel.AllImagePaths.Any()) ? Visibility.Visible : Visibility.Collapsed);
             reference.Content = "更换视频";
             // Extend previews the prefix video and other modes the reference video; without a
             // chosen material with a local file the current video file is used when it exists.
             WorkflowMaterial workflowMaterial4 = (flag ? workflowMaterial2 : workflowMaterial3);
             string text = workflowMaterial4?.LocalPath;
-            if (string.IsNullOrWhiteSpace(text) && File.Exists(ktg.ViewModel.Video.Path))
+            if (string.IsNullOrWhiteSpace(text) && File.Exists(page.ViewModel.Video.Path))
             {
-                text = ktg.ViewModel.Video.Path;
+                text = page.ViewModel.Video.Path;
             }
             double num2 = GetDurationSeconds(text);
             // Worked example for extend: a 12.3 s source plus 5 new seconds reads as 12.3 + 5 =
@@ -543,7 +543,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
                         }
                     });
                 }
-                stackPanel.Children.Add(ComposerPage.eys("背景图"));
+                stackPanel.Children.Add(ComposerPage.ThumbnailCaption("背景图"));
                 Button button = new Button
                 {
                     Content = "移除",
@@ -567,7 +567,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
                         {
                             return x.Role == "background";
                         });
-                        kuo();
+                        OnMaterialsChanged();
                     }
                 };
                 stackPanel.Children.Add(button);
@@ -576,7 +576,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             // The current person image is shown only outside extend mode, only when the video uses
             // the specified model, and only while the user has not removed it. It has no remove
             // button.
-            if (!flag && ktg.ViewModel.VideoUsesSpecifiedModel && File.Exists(ktg.ViewModel.AppearanceImage.Path) && !excludedImages.Contains(ktg.ViewModel.AppearanceImage.Path))
+            if (!flag && page.ViewModel.VideoUsesSpecifiedModel && File.Exists(page.ViewModel.AppearanceImage.Path) && !excludedImages.Contains(page.ViewModel.AppearanceImage.Path))
             {
                 Image appearanceImage = new Image
                 {
@@ -584,19 +584,19 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
                     Height = 74.0,
                     Stretch = Stretch.Uniform
                 };
-                AsyncImage.SetPath(appearanceImage, ktg.ViewModel.AppearanceImage.Path);
+                AsyncImage.SetPath(appearanceImage, page.ViewModel.AppearanceImage.Path);
                 StackPanel stackPanel2 = new StackPanel
                 {
                     Spacing = 4.0
                 };
                 stackPanel2.Children.Add(appearanceImage);
-                stackPanel2.Children.Add(ComposerPage.eys("当前人物"));
+                stackPanel2.Children.Add(ComposerPage.ThumbnailCaption("当前人物"));
                 materialThumbnails.Children.Add(stackPanel2);
             }
             // Extend lists only outfit and product pictures added in this dialog; other modes also
             // list the page's images and product images. Missing and removed files are dropped,
             // and duplicates are merged without regard to case.
-            foreach (string imagePath in (from x in (flag ? supplements.Where((WorkflowMaterial x) => x.Role == "outfit" || x.Role == "product").Select((WorkflowMaterial x) => x.LocalPath) : ktg.ViewModel.AllImagePaths.Concat<string>(ktg.ViewModel.ProductImages.Select((LocalImageItem x) => x.Path)).Concat(supplements.Where((WorkflowMaterial x) => x.Role == "outfit" || x.Role == "product").Select((WorkflowMaterial x) => x.LocalPath)))
+            foreach (string imagePath in (from x in (flag ? supplements.Where((WorkflowMaterial x) => x.Role == "outfit" || x.Role == "product").Select((WorkflowMaterial x) => x.LocalPath) : page.ViewModel.AllImagePaths.Concat<string>(page.ViewModel.ProductImages.Select((LocalImageItem x) => x.Path)).Concat(supplements.Where((WorkflowMaterial x) => x.Role == "outfit" || x.Role == "product").Select((WorkflowMaterial x) => x.LocalPath)))
                                           where x != null && File.Exists(x) && !excludedImages.Contains(x)
                                           select x).Distinct<string>(StringComparer.OrdinalIgnoreCase))
             {
@@ -623,7 +623,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
                         // dialog-added copy with the same path.
                         excludedImages.Add(imagePath);
                         supplements.RemoveAll((WorkflowMaterial x) => x.LocalPath == imagePath);
-                        kuo();
+                        OnMaterialsChanged();
                     }
                 };
                 StackPanel stackPanel3 = new StackPanel
@@ -645,7 +645,7 @@ public sealed partial class ComposerPage : Microsoft.UI.Xaml.Controls.Page, Micr
             {
                 supplements.RemoveAll((WorkflowMaterial x) => x.Role == "background");
                 materials.RemoveAll((WorkflowMaterial x) => x.Role == "background");
-                kuo();
+                OnMaterialsChanged();
             }
         }
 #endif

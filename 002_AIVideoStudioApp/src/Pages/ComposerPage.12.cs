@@ -19,7 +19,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
-    private sealed partial class abe {
+    private sealed partial class VideoWorkflowSession {
     /// <summary>
     /// The supplement is listed before preparation starts, so the preview works even if later steps
     /// fail; its LocalPath decides between local extraction and server-side extraction from a saved
@@ -297,7 +297,7 @@ public sealed partial class ComposerPage
             Services.Logger.Write("原创视频历史加载失败：" + ex.Message);
         }
     }
-#if false // second copy: abe.LoadWorkflowAsync (.43.xaml.cs) lists the ready voices with its own filter
+#if false // second copy: VideoWorkflowSession.LoadWorkflowAsync (.43.xaml.cs) lists the ready voices with its own filter
     bool VoiceChoiceReady(JsonElement x) => WorkflowText(x, "state") == "ready"
         && readyProviders.Contains(WorkflowText(x, "providerId"))
         && WorkflowText(x, "voiceId").Length > 0;

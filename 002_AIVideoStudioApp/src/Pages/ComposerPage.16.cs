@@ -19,7 +19,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class zr {
+    private sealed partial class SceneOptionsSession {
     /// <summary>
     /// Builds and shows the scene-options dialog, then after it closes optionally lets the user
     /// pick a reference video and reopens itself with the same route. The session's fields hold the dialog's
@@ -241,7 +241,7 @@ public sealed partial class ComposerPage : Page
         clearBackgroundButton.Click += OnClearBackground;
         backgroundButton.Click += OnPickBackground;
         apply.Click += OnApply;
-        analyze.Click += (_, _) => kmf();
+        analyze.Click += (_, _) => AnalyzeScenes();
         // A reused selection is shown as the only choice until a new analysis replaces the list.
         if (selected is not null)
         {
@@ -249,13 +249,13 @@ public sealed partial class ComposerPage : Page
             RenderChoices();
         }
         UpdateScene();
-        var preview = kls();
+        var preview = LoadAnalysisQuoteAsync();
         // These probes attach only when the workflow probe flag is on and the matching environment
         // variable is exactly "1".
         if (OriginalWorkflowProbeEnabled && Environment.GetEnvironmentVariable("AIVIDEO_SCENE_READONLY_PROBE") == "1")
-            dialog.Opened += klt;
+            dialog.Opened += OnReadOnlyProbeOpened;
         if (OriginalWorkflowProbeEnabled && Environment.GetEnvironmentVariable("AIVIDEO_INLINE_WORKFLOW_PROBE") == "1")
-            dialog.Opened += klu;
+            dialog.Opened += OnInlineWorkflowProbeOpened;
         try
         {
             await dialog.ShowAsync();

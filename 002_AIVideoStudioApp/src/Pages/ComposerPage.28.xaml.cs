@@ -18,7 +18,7 @@ public sealed partial class ComposerPage : Page
 {
     private sealed partial class AccessoryCloudState
     {
-        internal async Task jzg()
+        internal async Task LoadPublicAsync()
         {
             if (!publicLoaded)
             {
@@ -51,43 +51,43 @@ public sealed partial class ComposerPage : Page
             ApplyFilter();
             status.Text = publicAll.Count == 0 ? "公共搭配库里还没有可用的搭配品（公共风格需要先提取搭配品）。" : $"公共搭配库 {publicAll.Count} 件。";
         }
-        internal async Task jzh()
+        internal async Task LoadSavedReportingErrorsAsync()
         {
             try { await LoadSavedAsync(); }
             catch (OperationCanceledException) { }
             catch (Exception ex) { status.Text = "加载失败：" + ex.Message; }
         }
-        internal bool jzi(StyleLibraryItem i) => picker.SelectedIds.Contains(i.ItemId);
+        internal bool IsPicked(StyleLibraryItem i) => picker.SelectedIds.Contains(i.ItemId);
     }
 #if false // second copy: the plan editor's save and close are CaptureEditedRecommendationAsync's (ComposerPage.50.xaml.cs)
-    private sealed class xc
+    private sealed class PlanEditorState
     {
         public TaskCompletionSource<bool> completed;
         public Button save;
         public TextBox[] boxes;
         public System.Threading.CancellationToken token;
-        public TextChangedEventHandler jzn;
-        public xc()
+        public TextChangedEventHandler textChangedHandler;
+        public PlanEditorState()
         {
         }
-        internal void jzo(object a, RoutedEventArgs b) => completed.TrySetResult(true);
+        internal void OnSaveClick(object a, RoutedEventArgs b) => completed.TrySetResult(true);
         /// <summary>
         /// Closing is always blocked; the result is false and the caller closes the dialog.
         /// </summary>
-        internal void jzp(ContentDialog a, ContentDialogClosingEventArgs args) { args.Cancel = true; completed.TrySetResult(false); }
+        internal void OnClosing(ContentDialog a, ContentDialogClosingEventArgs args) { args.Cancel = true; completed.TrySetResult(false); }
         /// <summary>
         /// Save is enabled only when every box has non-blank text.
         /// </summary>
-        internal void jzq() => save.IsEnabled = boxes.All(box => !string.IsNullOrWhiteSpace(box.Text));
-        internal void jzr(object a, TextChangedEventArgs b) => jzq();
+        internal void UpdateSaveEnabled() => save.IsEnabled = boxes.All(box => !string.IsNullOrWhiteSpace(box.Text));
+        internal void OnBoxTextChanged(object a, TextChangedEventArgs b) => UpdateSaveEnabled();
         /// <summary>
         /// Cancels with the stored token so awaiting code sees an OperationCanceledException.
         /// </summary>
-        internal void jzs() => completed.TrySetCanceled(token);
+        internal void CancelEdit() => completed.TrySetCanceled(token);
     }
 #endif
 #if false // second copy: the my-voices dialog that is built is ShowMyVoicesAsync (ComposerPage.55.xaml.cs)
-    private sealed partial class xd
+    private sealed partial class MyVoicesState
     {
         public string owner;
         public ComboBox list;
@@ -116,35 +116,35 @@ public sealed partial class ComposerPage : Page
         public TextBlock status;
         public CloudVideoWorkflowClient client;
         public System.Threading.CancellationTokenSource lifetime;
-        public ComposerPage jzt;
+        public ComposerPage page;
         public string previewKey;
         public string cache;
         public string createKey;
         public TextBlock fileLabel;
         public ContentDialog dialog;
         public StackPanel panel;
-        public Func<Task> jzu;
-        public Func<Task> jzv;
-        public Func<Task> jzw;
-        public Func<Task> jzx;
-        public Func<Task> jzy;
-        public Func<Task> jzz;
-        public Func<Task> kaa;
-        public Func<Task> kab;
-        public xd()
+        public Func<Task> refreshWork;
+        public Func<Task> renameWork;
+        public Func<Task> deleteWork;
+        public Func<Task> previewWork;
+        public Func<Task> pickWork;
+        public Func<Task> prepareWork;
+        public Func<Task> saveWork;
+        public Func<Task> openWork;
+        public MyVoicesState()
         {
         }
         /// <summary>
         /// The owner string joins the subaccount and account tokens with "|"; a change to either
         /// counts as a different account.
         /// </summary>
-        internal bool kac() => owner == Services.Settings.CloudSubaccountToken + "|" + Services.Settings.CloudAccountToken;
-        internal JsonElement kad() => list.SelectedItem is ComboBoxItem { Tag: JsonElement voice } ? voice : default;
-        internal void kae()
+        internal bool IsSameAccount() => owner == Services.Settings.CloudSubaccountToken + "|" + Services.Settings.CloudAccountToken;
+        internal JsonElement SelectedVoice() => list.SelectedItem is ComboBoxItem { Tag: JsonElement voice } ? voice : default;
+        internal void UpdateControls()
         {
             // Controls are not touched after the dialog has closed.
             if (closed) return;
-            JsonElement current = kad();
+            JsonElement current = SelectedVoice();
             bool ready = ComposerPage.WorkflowText(current, "state") == "ready";
             foreach (Control c in new Control[] { list, name, refresh, pick, start, seconds }) c.IsEnabled = !busy;
             use.IsEnabled = !busy && ready;
@@ -170,7 +170,7 @@ public sealed partial class ComposerPage : Page
             string stateText = ComposerPage.WorkflowText(current, "state") switch { "ready" => "可使用", "creating" => "正在提炼", "result_unknown" => "结果待核对，请刷新", "delete_unknown" => "删除结果待核对，请刷新", "deleted" => "已删除", _ => "暂不可用" };
             state.Text = current.ValueKind == JsonValueKind.Object ? stateText + "  " + ComposerPage.WorkflowText(current, "reason") : "还没有保存音色";
         }
-        internal void kaf(string local)
+        internal void PlayLocal(string local)
         {
             // The old source is disposed only after the new one is assigned, so the player never
             // holds a disposed source.
@@ -180,61 +180,61 @@ public sealed partial class ComposerPage : Page
             (old as IDisposable)?.Dispose();
             player.Play();
         }
-        internal async Task kag(Func<Task> work)
+        internal async Task RunAsync(Func<Task> work)
         {
             // Only one operation runs at a time; clicks while busy or after close are dropped.
             if (busy || closed) return;
-            if (!kac()) { status.Text = "账号已切换，请重新打开我的音色。"; return; }
-            busy = true; kae();
+            if (!IsSameAccount()) { status.Text = "账号已切换，请重新打开我的音色。"; return; }
+            busy = true; UpdateControls();
             // The account is checked again after the work, because it can change while a request
             // is awaiting; a switch is then reported as an error instead of leaving the result
             // looking valid.
-            try { await work(); if (!kac()) throw new InvalidOperationException("账号已切换，请重新打开我的音色。"); }
+            try { await work(); if (!IsSameAccount()) throw new InvalidOperationException("账号已切换，请重新打开我的音色。"); }
             catch (OperationCanceledException) { if (!closed) status.Text = "请求未确认，请刷新列表核对结果。"; }
             catch (Exception ex) { if (!closed) status.Text = ex.Message; }
-            finally { busy = false; kae(); }
+            finally { busy = false; UpdateControls(); }
         }
-        internal bool kai(ComboBoxItem x) => ComposerPage.WorkflowText((JsonElement)x.Tag, "voiceId") == jzt.ViewModel.SelectedOwnVoiceId;
+        internal bool IsSelectedOwnVoice(ComboBoxItem x) => ComposerPage.WorkflowText((JsonElement)x.Tag, "voiceId") == page.ViewModel.SelectedOwnVoiceId;
         /// <summary>
         /// A new previewKey per selection gives each voice its own clientRequestId for paid
         /// previews, while repeated clicks on the same voice reuse the key.
         /// </summary>
-        internal void kaj(object a, SelectionChangedEventArgs b) { JsonElement c = kad(); name.Text = ComposerPage.WorkflowText(c, "label"); previewKey = Guid.NewGuid().ToString("N"); kae(); }
+        internal void OnVoiceSelectionChanged(object a, SelectionChangedEventArgs b) { JsonElement c = SelectedVoice(); name.Text = ComposerPage.WorkflowText(c, "label"); previewKey = Guid.NewGuid().ToString("N"); UpdateControls(); }
         /// <summary>
-        /// The work delegate is cached on first use, so later clicks pass the same Func to kag.
+        /// The work delegate is cached on first use, so later clicks pass the same Func to RunAsync.
         /// </summary>
-        internal async void kak(object a, RoutedEventArgs b) => await kag(jzu ??= async () =>
+        internal async void OnRefreshClick(object a, RoutedEventArgs b) => await RunAsync(refreshWork ??= async () =>
         {
-            string id = ComposerPage.WorkflowText(kad(), "id");
+            string id = ComposerPage.WorkflowText(SelectedVoice(), "id");
             // A GET on the selected voice comes before the list reload, for a non-empty id only.
             if (id.Length > 0) await client.SendAsync(HttpMethod.Get, "my-voices/" + id, null, lifetime.Token);
-            await kah(id);
+            await ReloadVoicesAsync(id);
         });
-        internal void kam(object a, RoutedEventArgs b)
+        internal void OnUseClick(object a, RoutedEventArgs b)
         {
-            if (!kac()) return;
-            var v = kad(); jzt.ViewModel.SelectOwnVoice(ComposerPage.WorkflowText(v, "voiceId"), ComposerPage.WorkflowText(v, "label"));
+            if (!IsSameAccount()) return;
+            var v = SelectedVoice(); page.ViewModel.SelectOwnVoice(ComposerPage.WorkflowText(v, "voiceId"), ComposerPage.WorkflowText(v, "label"));
             status.Text = "已选择，将用于原创设置中的人物讲解或旁白。";
         }
-        internal async void kan(object a, RoutedEventArgs b) => await kag(jzv ??= async () =>
+        internal async void OnRenameClick(object a, RoutedEventArgs b) => await RunAsync(renameWork ??= async () =>
         {
-            string id = ComposerPage.WorkflowText(kad(), "id");
+            string id = ComposerPage.WorkflowText(SelectedVoice(), "id");
             await client.SendAsync(HttpMethod.Patch, "my-voices/" + id, new { name = name.Text.Trim() }, lifetime.Token);
-            await kah(id);
+            await ReloadVoicesAsync(id);
         });
-        internal async void kap(object a, RoutedEventArgs b) => await kag(jzw ??= async () =>
+        internal async void OnDeleteClick(object a, RoutedEventArgs b) => await RunAsync(deleteWork ??= async () =>
         {
-            JsonElement v = kad(); string id = ComposerPage.WorkflowText(v, "id");
+            JsonElement v = SelectedVoice(); string id = ComposerPage.WorkflowText(v, "id");
             await client.SendAsync(HttpMethod.Delete, "my-voices/" + id, null, lifetime.Token);
             // Clears the page's choice if it pointed at the deleted voice, so a removed voice is
             // not kept for narration.
-            if (jzt.ViewModel.SelectedOwnVoiceId == ComposerPage.WorkflowText(v, "voiceId")) jzt.ViewModel.SelectOwnVoice(null, null);
-            await kah();
+            if (page.ViewModel.SelectedOwnVoiceId == ComposerPage.WorkflowText(v, "voiceId")) page.ViewModel.SelectOwnVoice(null, null);
+            await ReloadVoicesAsync();
             status.Text = "删除请求已处理；未确认的记录会保留在列表中。";
         });
-        internal async void kar(object a, RoutedEventArgs b) => await kag(jzx ??= async () =>
+        internal async void OnPreviewClick(object a, RoutedEventArgs b) => await RunAsync(previewWork ??= async () =>
         {
-            JsonElement v = kad(); string id = ComposerPage.WorkflowText(v, "id"), url = ComposerPage.WorkflowText(v, "previewUrl");
+            JsonElement v = SelectedVoice(); string id = ComposerPage.WorkflowText(v, "id"), url = ComposerPage.WorkflowText(v, "previewUrl");
             if (url.Length == 0)
             {
                 // The price shown on the button is sent back as the approved amount, so the charge
@@ -243,14 +243,14 @@ public sealed partial class ComposerPage : Page
                 url = ComposerPage.WorkflowText(v, "previewUrl");
             }
             // With no URL yet, the list is reloaded so the preview state shown matches the server.
-            if (url.Length == 0) { await kah(id); status.Text = "试听结果尚未完成，请刷新核对。"; return; }
+            if (url.Length == 0) { await ReloadVoicesAsync(id); status.Text = "试听结果尚未完成，请刷新核对。"; return; }
             var local = Path.Combine(cache, Guid.NewGuid().ToString("N") + ".mp3");
             await client.DownloadVoicePreviewAsync(url, local, lifetime.Token);
             // Playback is skipped if the dialog closed or the account switched during the
             // download.
-            if (!closed && kac()) { kaf(local); await kah(id); }
+            if (!closed && IsSameAccount()) { PlayLocal(local); await ReloadVoicesAsync(id); }
         });
-        internal async void kat(object a, RoutedEventArgs b) => await kag(jzy ??= async () =>
+        internal async void OnPickClick(object a, RoutedEventArgs b) => await RunAsync(pickWork ??= async () =>
         {
             var auto = await FilePickerHelpers.PickAudioCheckedAsync(App.MainWindowHandle);
             if (auto.Paths.Count == 0) { if (auto.Problems.Count > 0) status.Text = string.Join(" ", auto.Problems); return; }
@@ -266,17 +266,17 @@ public sealed partial class ComposerPage : Page
         /// Changing the start or length makes the prepared sample stale, so it must be extracted
         /// again before saving.
         /// </summary>
-        internal void kav(NumberBox a, NumberBoxValueChangedEventArgs b) { sample = null; kae(); }
-        internal void kaw(NumberBox a, NumberBoxValueChangedEventArgs b) { sample = null; kae(); }
-        internal async void kax(object a, RoutedEventArgs b) => await kag(jzz ??= async () =>
+        internal void OnStartChanged(NumberBox a, NumberBoxValueChangedEventArgs b) { sample = null; UpdateControls(); }
+        internal void OnSecondsChanged(NumberBox a, NumberBoxValueChangedEventArgs b) { sample = null; UpdateControls(); }
+        internal async void OnPrepareClick(object a, RoutedEventArgs b) => await RunAsync(prepareWork ??= async () =>
         {
             status.Text = "正在本地提取音轨…";
             // Extraction runs locally on the picked file from start.Value for seconds.Value
             // seconds.
             sample = await LocalVoiceSample.PrepareAsync(source, cache, start.Value, seconds.Value, lifetime.Token);
-            if (!closed) { kaf(sample.Path); status.Text = $"本地样本 {sample.DurationSeconds:0.0} 秒。确认清晰后上传并保存。"; }
+            if (!closed) { PlayLocal(sample.Path); status.Text = $"本地样本 {sample.DurationSeconds:0.0} 秒。确认清晰后上传并保存。"; }
         });
-        internal async void kaz(object a, RoutedEventArgs b) => await kag(kaa ??= async () =>
+        internal async void OnSaveClick(object a, RoutedEventArgs b) => await RunAsync(saveWork ??= async () =>
         {
             if (string.IsNullOrWhiteSpace(name.Text)) throw new InvalidOperationException("请填写音色名称。");
             JsonElement sampleResult = await client.UploadVoiceSampleAsync(sample.Path, lifetime.Token);
@@ -287,13 +287,13 @@ public sealed partial class ComposerPage : Page
             // createKey is fixed per picked file, so a retried create for the same source carries
             // the same clientRequestId.
             JsonElement created = await client.SendAsync(HttpMethod.Post, "my-voices", new { sampleId = ComposerPage.WorkflowText(sampleResult, "sampleId"), name = name.Text.Trim(), clientRequestId = createKey }, lifetime.Token);
-            await kah(ComposerPage.WorkflowText(created, "id")); sample = null; status.Text = "已提交音色提炼。就绪后可选择使用或生成试听。";
+            await ReloadVoicesAsync(ComposerPage.WorkflowText(created, "id")); sample = null; status.Text = "已提交音色提炼。就绪后可选择使用或生成试听。";
         });
-        internal async void kbb(ContentDialog a, ContentDialogOpenedEventArgs b)
+        internal async void OnDialogOpened(ContentDialog a, ContentDialogOpenedEventArgs b)
         {
-            await kag(kab ??= () => kah());
+            await RunAsync(openWork ??= () => ReloadVoicesAsync());
             if (ComposerPage.OriginalWorkflowProbeEnabled && Environment.GetEnvironmentVariable("AIVIDEO_OWN_VOICE_PROBE") == "1")
-                await jzt.CaptureOwnVoiceProbeAsync(dialog, panel);
+                await page.CaptureOwnVoiceProbeAsync(dialog, panel);
         }
     }
 #endif

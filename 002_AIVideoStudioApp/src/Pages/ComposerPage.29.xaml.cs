@@ -25,12 +25,12 @@ public sealed partial class ComposerPage : Page
 {
     sealed partial class CatalogPickerState
     {
-        internal string kdn()
+        internal string SelectedStyleTag()
         {
             return (style.SelectedItem as Microsoft.UI.Xaml.Controls.ComboBoxItem)?.Tag?.ToString() ?? "";
         }
 
-        internal void kdo()
+        internal void UpdateSelectionSummary()
         {
             RebuildSelectionKeys();
             // tasks counts the distinct colour SKUs among the selected images. For example, 5
@@ -79,32 +79,32 @@ public sealed partial class ComposerPage : Page
                 ToolTipService.SetToolTip(title, title.Content);
                 // Clicking a row focuses its SKU and expands its product before the lists are
                 // rebuilt.
-                title.Click += (_, _) => { focusedSku = sku.Key; expandedProducts.Add(CatalogText(first, "garment_id")); kdv(); kds(); };
+                title.Click += (_, _) => { focusedSku = sku.Key; expandedProducts.Add(CatalogText(first, "garment_id")); RenderProducts(); RenderAssets(); };
                 var remove = new Microsoft.UI.Xaml.Controls.Button { Content = "移除", MinWidth = 60 };
                 Microsoft.UI.Xaml.Controls.Grid.SetColumn(remove, 1);
                 remove.Click += (_, _) =>
                 {
                     // Removing a row drops every selected image of that colour SKU.
                     foreach (var key in sku.Select(CatalogSkuSelection.ImageKey).ToArray()) selectedBoards.Remove(key);
-                    kdv(); kds();
+                    RenderProducts(); RenderAssets();
                 };
                 row.Children.Add(title); row.Children.Add(remove);
                 selectedList.Children.Add(row);
             }
         }
-        internal void kdp()
+        internal void UpdateDialogTitle()
         {
             if (!session.videoSources) return;
             dialog.Title = SingleVideoModeSelected() ? "批量选择商品（多商品 → 多条视频）" : "为当前视频选择穿搭素材（单套 / 多套）";
         }
 
-        internal void kdq(object sender, Microsoft.UI.Xaml.Controls.SelectionChangedEventArgs e)
+        internal void OnModeChangedRetitle(object sender, Microsoft.UI.Xaml.Controls.SelectionChangedEventArgs e)
         {
-            kdp();
-            kdo();
+            UpdateDialogTitle();
+            UpdateSelectionSummary();
         }
 
-        internal async System.Threading.Tasks.Task kdr(Microsoft.UI.Xaml.Controls.Image image, System.Text.Json.JsonElement record, bool board)
+        internal async System.Threading.Tasks.Task LoadThumbnailAsync(Microsoft.UI.Xaml.Controls.Image image, System.Text.Json.JsonElement record, bool board)
         {
             var entered = false;
             try
@@ -142,7 +142,7 @@ public sealed partial class ComposerPage : Page
             finally { if (entered) session.previewGate.Release(); }
         }
 
-        internal void kds(bool reset = true)
+        internal void RenderAssets(bool reset = true)
         {
         // The flag stays true for the whole rebuild and is cleared before the summary refresh.
         rebuildingAssets = true;
@@ -183,12 +183,12 @@ public sealed partial class ComposerPage : Page
             var item = new Microsoft.UI.Xaml.Controls.GridViewItem { Content = panel, Tag = board }; assets.Items.Add(item); if (selectedBoards.ContainsKey(CatalogSkuSelection.ImageKey(board))) assets.SelectedItems.Add(item); shown++;
             item.Loaded += async (_, _) =>
             {
-                await kdr(image, board, true);
+                await LoadThumbnailAsync(image, board, true);
             };
         }
         moreAssets.IsEnabled = shown < displayedBoards.Count;
         moreAssets.Content = moreAssets.IsEnabled ? $"显示更多图片（{shown}/{displayedBoards.Count}）" : $"图片已全部显示（{displayedBoards.Count}张）";
-        rebuildingAssets = false; kdo();
+        rebuildingAssets = false; UpdateSelectionSummary();
         }
     }
 }

@@ -21,7 +21,7 @@ public sealed partial class ComposerPage
 {
     private sealed partial class CatalogPickerState
     {
-        internal void kdv()
+        internal void RenderProducts()
         {
             ScrollViewer scroll = ComposerPage.FindDescendantScrollViewer(products);
             // The list is rebuilt from scratch, so the scroll offset is saved and put back after
@@ -98,17 +98,17 @@ public sealed partial class ComposerPage
                     skuItem.Click += (_, _) =>
                     {
                         focusedSku = sku.Key;
-                        kdv();
-                        kds(true);
+                        RenderProducts();
+                        RenderAssets(true);
                     };
-                    skuItem.Loaded += async (_, _) => await kdr(cover, sku.Cover, true);
+                    skuItem.Loaded += async (_, _) => await LoadThumbnailAsync(cover, sku.Cover, true);
                     skuPanel.Children.Add(skuItem);
                 }
-                expander.Expanding += async (_, _) => { expandedProducts.Add(gid); await kdy(product, this.selectionEpoch); };
+                expander.Expanding += async (_, _) => { expandedProducts.Add(gid); await LoadMaterialsAsync(product, this.selectionEpoch); };
                 expander.Collapsed += (_, _) => expandedProducts.Remove(gid);
                 ListViewItem item = new() { Content = expander, Tag = product };
                 products.Items.Add(item);
-                item.Loaded += async (_, _) => await kdr(image, product, false);
+                item.Loaded += async (_, _) => await LoadThumbnailAsync(image, product, false);
             }
             if (scroll is not null)
             {
@@ -118,7 +118,7 @@ public sealed partial class ComposerPage
                 d.DispatcherQueue.TryEnqueue(() => scroll.ChangeView(null, previousOffset, null, true));
             }
         }
-        internal async System.Threading.Tasks.Task kdw(string gid)
+        internal async System.Threading.Tasks.Task LoadStylesAsync(string gid)
         {
             this.session.styleRequest?.Cancel();
             using CancellationTokenSource request = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token);
@@ -151,7 +151,7 @@ public sealed partial class ComposerPage
             }
             finally { request?.Dispose(); }
         }
-        internal async System.Threading.Tasks.Task kdx(bool reset = false, bool everyPage = false, bool loadStyles = false)
+        internal async System.Threading.Tasks.Task LoadProductsAsync(bool reset = false, bool everyPage = false, bool loadStyles = false)
         {
             if (this.loading && !reset) return;
             if (reset)
@@ -166,8 +166,8 @@ public sealed partial class ComposerPage
                 this.focusedSku = "";
                 this.offset = 0;
                 this.loaded.Clear();
-                kdv();
-                kds(true);
+                RenderProducts();
+                RenderAssets(true);
             }
             // Each load takes a new version number; a response whose number no longer matches was
             // superseded by a later reset or search, and it returns without touching the list or
@@ -175,15 +175,15 @@ public sealed partial class ComposerPage
             int epoch = ++this.version;
             this.session.request = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token); var current = this.session.request;
             current.CancelAfter(TimeSpan.FromSeconds(30));
-            string gid = SelectedGroupTag(), sid = kdn(), query = this.search.Text;
+            string gid = SelectedGroupTag(), sid = SelectedStyleTag(), query = this.search.Text;
             // A group change reloads the style list, and this load ignores the old style, because
             // that style may not exist in the new group.
-            if (loadStyles) { sid = ""; _ = kdw(gid); }
+            if (loadStyles) { sid = ""; _ = LoadStylesAsync(gid); }
             this.loading = true;
             this.loadSucceeded = false;
             this.all.IsEnabled = this.more.IsEnabled = false;
             this.retry.Visibility = Visibility.Collapsed;
-            kdo();
+            UpdateSelectionSummary();
             this.status.Text = "正在读取分组和风格搭配…";
             try
             {
@@ -212,7 +212,7 @@ public sealed partial class ComposerPage
                     hasMore = sid.Length > 0 ? result.GetProperty("has_more").GetBoolean() : rows.Length == limit;
                     this.more.Visibility = hasMore ? Visibility.Visible : Visibility.Collapsed;
                 } while (hasMore && (everyPage || (query.Length != 0 && this.loaded.Count < 30)));
-                kdv();
+                RenderProducts();
                 this.loadSucceeded = true;
                 this.status.Text = this.loaded.Count == 0 ? "当前分组没有符合条件的商品。" : $"已列出 {this.loaded.Count} 款；确认选用后才下载原图。";
             }
@@ -231,17 +231,17 @@ public sealed partial class ComposerPage
             {
                 // Only the current load re-enables the buttons and clears the loading flag; a
                 // superseded load must not unlock controls that a newer load has locked.
-                if (epoch == this.version) { this.loading = false; this.all.IsEnabled = this.more.IsEnabled = true; kdo(); }
+                if (epoch == this.version) { this.loading = false; this.all.IsEnabled = this.more.IsEnabled = true; UpdateSelectionSummary(); }
                 // The shared request field is cleared only when it still points at this source, so
                 // a newer request is never dropped.
                 if (ReferenceEquals(this.session.request, current)) this.session.request = null; current.Dispose();
             }
         }
-        internal async System.Threading.Tasks.Task kdy(JsonElement product, int epoch, CancellationToken external = default)
+        internal async System.Threading.Tasks.Task LoadMaterialsAsync(JsonElement product, int epoch, CancellationToken external = default)
         {
             string gid = ComposerPage.CatalogText(product, "garment_id"), phase = "开始";
             // Colours already cached are not fetched again; the selection view is only refreshed.
-            if (this.materialCache.ContainsKey(gid)) { kds(true); return; }
+            if (this.materialCache.ContainsKey(gid)) { RenderAssets(true); return; }
             // A second expand of the same product cancels the earlier read, so one product has at
             // most one read in flight.
             if (this.materialRequests.Remove(gid, out var previous)) previous.Cancel();
@@ -251,7 +251,7 @@ public sealed partial class ComposerPage
                 request.CancelAfter(TimeSpan.FromSeconds(30));
                 this.materialRequests[gid] = request;
                 ++this.materialLoading;
-                kdo();
+                UpdateSelectionSummary();
                 bool entered = false;
                 try
                 {
@@ -272,10 +272,10 @@ public sealed partial class ComposerPage
                     // A reset or a product selection during the read bumps the epoch; the result
                     // then belongs to a stale selection and is not cached.
                     if (epoch != this.selectionEpoch) return;
-                    this.materialCache[gid] = CatalogSkuSelection.Prepare(product, rows, materialAttributes, this.kdn().Length > 0).ToList();
+                    this.materialCache[gid] = CatalogSkuSelection.Prepare(product, rows, materialAttributes, this.SelectedStyleTag().Length > 0).ToList();
                     phase = "显示资料";
-                    kdv();
-                    kds(true);
+                    RenderProducts();
+                    RenderAssets(true);
                     this.status.Text = ComposerPage.CatalogText(product, "name") + "：请选择颜色 SKU，再勾选需要的图片。";
                 }
                 catch (OperationCanceledException)
@@ -293,12 +293,12 @@ public sealed partial class ComposerPage
                     // read for the same gid keeps its entry.
                     if (this.materialRequests.TryGetValue(gid, out var current) && ReferenceEquals(current, request)) this.materialRequests.Remove(gid);
                     --this.materialLoading;
-                    kdo();
+                    UpdateSelectionSummary();
                 }
             }
             finally { request?.Dispose(); }
         }
-        internal void kdz(object sender, SelectionChangedEventArgs args)
+        internal void OnAssetsSelectionChanged(object sender, SelectionChangedEventArgs args)
         {
             // Rebuilding the image grid raises selection changes; they are ignored so the chosen
             // boards are not erased.
@@ -319,59 +319,59 @@ public sealed partial class ComposerPage
                     this.selectedBoards[CatalogSkuSelection.ImageKey(row)] = row;
                 }
             }
-            kdo();
-            kdv();
+            UpdateSelectionSummary();
+            RenderProducts();
         }
-#if false // second copy: kdz's own lambda is the colour check that is built
-        internal bool kea(JsonElement r)
+#if false // second copy: OnAssetsSelectionChanged's own lambda is the colour check that is built
+        internal bool IsOtherSku(JsonElement r)
         {
             return CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r, "garment_id"), ComposerPage.CatalogText(r, "catalog_sku_color")) != focusedSku;
         }
 #endif
-        internal void kec(object sender, SelectionChangedEventArgs e)
+        internal void OnModeChanged(object sender, SelectionChangedEventArgs e)
         {
             CancelMaterialRequests();
             this.selectionEpoch++;
             this.selectedProducts.Clear();
             this.selectedSkus.Clear();
             this.selectedBoards.Clear();
-            kdv();
-            kds(true);
+            RenderProducts();
+            RenderAssets(true);
         }
-        internal void ked(object sender, SelectionChangedEventArgs e)
+        internal void OnCategoryChanged(object sender, SelectionChangedEventArgs e)
         {
             // Tab i matches category index i + 1; index 0 checks no tab.
             for (int i = 0; i < this.tabs.Count; i++) this.tabs[i].IsChecked = this.category.SelectedIndex == i + 1;
-            kds(true);
+            RenderAssets(true);
         }
-        internal void kee(object sender, RoutedEventArgs e)
+        internal void OnClearSelectionClick(object sender, RoutedEventArgs e)
         {
             this.selectedBoards.Clear();
             RebuildSelectionKeys();
-            kdv();
-            kds(true);
+            RenderProducts();
+            RenderAssets(true);
         }
-        internal void kef(object sender, RoutedEventArgs e)
+        internal void OnAllImagesClick(object sender, RoutedEventArgs e)
         {
             if (!this.allImages.IsEnabled) return;
             // This applies the same single-colour rule as picking an image one at a time.
             if (PrimaryModeSelected() && this.selectedBoards.Values.Any(r => CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r, "garment_id"), ComposerPage.CatalogText(r, "catalog_sku_color")) != focusedSku))
                 this.selectedBoards.Clear();
             CatalogSkuSelection.SelectCategory(this.selectedBoards, this.displayedBoards, true);
-            kds(true); kdv();
+            RenderAssets(true); RenderProducts();
         }
-        internal void keh(object sender, RoutedEventArgs e)
+        internal void OnClearImagesClick(object sender, RoutedEventArgs e)
         {
             if (!this.clearImages.IsEnabled) return;
             CatalogSkuSelection.SelectCategory(this.selectedBoards, this.displayedBoards, false);
-            kds(true); kdv();
+            RenderAssets(true); RenderProducts();
         }
-        internal async void kei(object sender, RoutedEventArgs e) => await kdx();
-        internal void kej(object sender, RoutedEventArgs e) => kds(false);
-        internal async void kek(object sender, RoutedEventArgs e) => await kdx(true, false, true);
-        internal async void kel(object sender, SelectionChangedEventArgs e) { this.session.searchRequest?.Cancel(); await kdx(true, loadStyles: true); }
-        internal async void kem(object sender, SelectionChangedEventArgs e) { if (!this.changingStyle) { this.session.searchRequest?.Cancel(); await kdx(true); } }
-        internal async void ken(object sender, TextChangedEventArgs e)
+        internal async void OnMoreClick(object sender, RoutedEventArgs e) => await LoadProductsAsync();
+        internal void OnMoreAssetsClick(object sender, RoutedEventArgs e) => RenderAssets(false);
+        internal async void OnRetryClick(object sender, RoutedEventArgs e) => await LoadProductsAsync(true, false, true);
+        internal async void OnGroupChanged(object sender, SelectionChangedEventArgs e) { this.session.searchRequest?.Cancel(); await LoadProductsAsync(true, loadStyles: true); }
+        internal async void OnStyleChanged(object sender, SelectionChangedEventArgs e) { if (!this.changingStyle) { this.session.searchRequest?.Cancel(); await LoadProductsAsync(true); } }
+        internal async void OnSearchChanged(object sender, TextChangedEventArgs e)
         {
             this.session.searchRequest?.Cancel();
             using CancellationTokenSource request = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token);
@@ -385,26 +385,26 @@ public sealed partial class ComposerPage
                 this.loading = true;
                 this.loadSucceeded = false;
                 this.all.IsEnabled = this.more.IsEnabled = false;
-                kdo();
+                UpdateSelectionSummary();
                 try
                 {
                     // Each keystroke cancels the pending delay, so only a pause of 300 ms starts a
                     // reload.
                     await Task.Delay(300, request.Token);
-                    await kdx(true);
+                    await LoadProductsAsync(true);
                 }
                 catch (OperationCanceledException) { }
                 finally { if (ReferenceEquals(this.session.searchRequest, request)) this.session.searchRequest = null; }
             }
             finally { request?.Dispose(); }
         }
-        internal async void keo(ContentDialog sender, ContentDialogOpenedEventArgs args)
+        internal async void OnDialogOpenedLoadCatalog(ContentDialog sender, ContentDialogOpenedEventArgs args)
         {
             using CancellationTokenSource groupRequest = CancellationTokenSource.CreateLinkedTokenSource(this.session.previews.Token);
             groupRequest.CancelAfter(TimeSpan.FromSeconds(30));
             // Products start loading at the same time as the group list, and they are awaited last
             // so that a group failure still lets the first page show.
-            var firstProducts = kdx(true, false, true);
+            var firstProducts = LoadProductsAsync(true, false, true);
             try
             {
                 foreach (JsonElement g in await this.client.ListAsync("garment-groups", groupRequest.Token))

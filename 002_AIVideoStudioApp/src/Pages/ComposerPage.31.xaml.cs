@@ -20,23 +20,23 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class xx
+    private sealed partial class BulkAddState
     {
-        internal void kfd(object a,RoutedEventArgs b)
+        internal void OnTypeUnchecked(object a,RoutedEventArgs b)
         {
-            kfb();
+            UpdateSummary();
         }
 
-        internal void kfe(object a,RoutedEventArgs b)
+        internal void OnSelectAllTypesClick(object a,RoutedEventArgs b)
         {
             foreach(var t in typeChecks)
             {
                 t.IsChecked=true;
             }
-            kfb();
+            UpdateSummary();
         }
 
-        internal void kff(object a,RoutedEventArgs b)
+        internal void OnSelectAllClick(object a,RoutedEventArgs b)
         {
             foreach(var c in checks)
             {
@@ -44,7 +44,7 @@ public sealed partial class ComposerPage : Page
             }
         }
 
-        internal void kfg(object a,RoutedEventArgs b)
+        internal void OnClearClick(object a,RoutedEventArgs b)
         {
             foreach(var c in checks)
             {
@@ -53,52 +53,52 @@ public sealed partial class ComposerPage : Page
         }
 
         /// <summary>
-        /// An empty match list changes nothing. The hint text and the refresh via kfb are skipped
+        /// An empty match list changes nothing. The hint text and the refresh via UpdateSummary are skipped
         /// too.
         /// </summary>
-        internal void kfh(object a,RoutedEventArgs b)
+        internal void OnAddClick(object a,RoutedEventArgs b)
         {
-            var v=kez();
-            var r=kfa();
+            var v=CheckedCategories();
+            var r=VisibleMatches();
             if(r.Count==0)
             {
                 return;
             }
-            CatalogSkuSelection.SelectCategory(ket.selectedBoards,r,true);
+            CatalogSkuSelection.SelectCategory(picker.selectedBoards,r,true);
             // The first added row becomes the focused SKU, identified by garment ID plus color.
-            ket.focusedSku=CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r[0],"garment_id"),ComposerPage.CatalogText(r[0],"catalog_sku_color"));
+            picker.focusedSku=CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r[0],"garment_id"),ComposerPage.CatalogText(r[0],"catalog_sku_color"));
             // The category filter is narrowed to the single chosen category; several choices reset
             // it to index 0. Position 0 of the filter sits ahead of bulkCategories, hence the +1.
             // For example, a choice at bulkCategories[2] gives SelectedIndex 3.
-            ket.category.SelectedIndex=v.Length==1?Array.IndexOf(bulkCategories,v[0])+1:0;
-            ket.RebuildSelectionKeys();
-            ket.kdv();
-            ket.kds(true);
+            picker.category.SelectedIndex=v.Length==1?Array.IndexOf(bulkCategories,v[0])+1:0;
+            picker.RebuildSelectionKeys();
+            picker.RenderProducts();
+            picker.RenderAssets(true);
             hint.Text=$"已添加 {r.Count} 张（{String.Join("、",v)}），可以继续勾选颜色或类别；添加完后点击关闭。";
-            kfb();
+            UpdateSummary();
         }
     }
 
-    private sealed class xy
+    private sealed class BulkColorRow
     {
         public CatalogSkuSelection.Sku sku;
 
-        public xx kfi;
+        public BulkAddState bulk;
 
-        public xy()
+        public BulkColorRow()
         {
         }
 
-        internal void kfj(object a,RoutedEventArgs b)
+        internal void OnChecked(object a,RoutedEventArgs b)
         {
-            kfi.staged.Add(sku.Key);
-            kfi.kfb();
+            bulk.staged.Add(sku.Key);
+            bulk.UpdateSummary();
         }
 
-        internal void kfk(object a,RoutedEventArgs b)
+        internal void OnUnchecked(object a,RoutedEventArgs b)
         {
-            kfi.staged.Remove(sku.Key);
-            kfi.kfb();
+            bulk.staged.Remove(sku.Key);
+            bulk.UpdateSummary();
         }
     }
 
@@ -128,95 +128,95 @@ public sealed partial class ComposerPage : Page
         }
     }
 
-    private sealed class yb
+    private sealed class CategoryTabClick
     {
         public int index;
 
         public ToggleButton tab;
 
-        public ComposerPage.CatalogPickerState kfp;
+        public ComposerPage.CatalogPickerState picker;
 
-        public yb()
+        public CategoryTabClick()
         {
         }
 
-        internal void kfq(object a,RoutedEventArgs b)
+        internal void OnClick(object a,RoutedEventArgs b)
         {
-            kfp.category.SelectedIndex=index;
+            picker.category.SelectedIndex=index;
             tab.IsChecked=true;
         }
     }
 
-#if false // second copies: the lambdas of kdo (.29), kds (.29) and kdv (.30) are the rows' handlers that are built
-    private sealed class yc
+#if false // second copies: the lambdas of UpdateSelectionSummary (.29), RenderAssets (.29) and RenderProducts (.30) are the rows' handlers that are built
+    private sealed class SelectedSkuRow
     {
         public IGrouping<string,JsonElement> sku;
 
-        public ComposerPage.CatalogPickerState kfr;
+        public ComposerPage.CatalogPickerState picker;
 
-        public yc()
+        public SelectedSkuRow()
         {
         }
 
-        internal void kfs(object a,RoutedEventArgs b)
+        internal void OnRemoveClick(object a,RoutedEventArgs b)
         {
             // The keys are copied into an array first so that selectedBoards can be modified while
             // they are removed.
             foreach(var s in sku.Select(CatalogSkuSelection.ImageKey).ToArray())
             {
-                kfr.selectedBoards.Remove(s);
+                picker.selectedBoards.Remove(s);
             }
-            kfr.kdv();
-            kfr.kds(true);
+            picker.RenderProducts();
+            picker.RenderAssets(true);
         }
     }
 
-    private sealed class yd
+    private sealed class SelectedSkuTitle
     {
         public JsonElement first;
 
-        public ComposerPage.yc kft;
+        public ComposerPage.SelectedSkuRow row;
 
-        public yd()
+        public SelectedSkuTitle()
         {
         }
 
-        internal void kfu(object a,RoutedEventArgs b)
+        internal void OnTitleClick(object a,RoutedEventArgs b)
         {
-            kft.kfr.focusedSku=kft.sku.Key;
-            kft.kfr.expandedProducts.Add(ComposerPage.CatalogText(first,"garment_id"));
-            kft.kfr.kdv();
-            kft.kfr.kds(true);
+            row.picker.focusedSku=row.sku.Key;
+            row.picker.expandedProducts.Add(ComposerPage.CatalogText(first,"garment_id"));
+            row.picker.RenderProducts();
+            row.picker.RenderAssets(true);
         }
     }
 
-    private sealed class ye
+    private sealed class AssetThumbnailLoad
     {
         public JsonElement board;
 
         public Image image;
 
-        public ComposerPage.CatalogPickerState kfv;
+        public ComposerPage.CatalogPickerState picker;
 
-        public ye()
+        public AssetThumbnailLoad()
         {
         }
 
-        internal async void kfw(object a,RoutedEventArgs b)
+        internal async void OnImageLoaded(object a,RoutedEventArgs b)
         {
-            await kfv.kdr(image,board,true);
+            await picker.LoadThumbnailAsync(image,board,true);
         }
     }
 
-    private sealed class yf
+    private sealed class ProductListScroll
     {
         public ScrollViewer scroll;
 
         public double previousOffset;
 
-        public ComposerPage.CatalogPickerState kfx;
+        public ComposerPage.CatalogPickerState picker;
 
-        public yf()
+        public ProductListScroll()
         {
         }
 
@@ -224,13 +224,13 @@ public sealed partial class ComposerPage : Page
         /// The scroll position is restored without animation, so a rebuilt list does not visibly
         /// jump.
         /// </summary>
-        internal void kfy()
+        internal void RestoreOffset()
         {
             scroll.ChangeView(null,(double?)previousOffset,null,true);
         }
     }
 
-    private sealed class yg
+    private sealed class ProductRow
     {
         public JsonElement product;
 
@@ -238,9 +238,9 @@ public sealed partial class ComposerPage : Page
 
         public Image image;
 
-        public ComposerPage.yf kfz;
+        public ComposerPage.ProductListScroll list;
 
-        public yg()
+        public ProductRow()
         {
         }
 
@@ -248,64 +248,64 @@ public sealed partial class ComposerPage : Page
         /// The expanded state is recorded before the load runs. The current selection epoch is
         /// passed along so the loader can tell when a later selection has superseded this one.
         /// </summary>
-        internal async void kga(Expander a,ExpanderExpandingEventArgs b)
+        internal async void OnExpanding(Expander a,ExpanderExpandingEventArgs b)
         {
-            kfz.kfx.expandedProducts.Add(gid);
-            await kfz.kfx.kdy(product,kfz.kfx.selectionEpoch);
+            list.picker.expandedProducts.Add(gid);
+            await list.picker.LoadMaterialsAsync(product,list.picker.selectionEpoch);
         }
 
-        internal void kgb(Expander a,ExpanderCollapsedEventArgs b)
+        internal void OnCollapsed(Expander a,ExpanderCollapsedEventArgs b)
         {
-            kfz.kfx.expandedProducts.Remove(gid);
+            list.picker.expandedProducts.Remove(gid);
         }
 
-        internal async void kgc(object a,RoutedEventArgs b)
+        internal async void OnImageLoaded(object a,RoutedEventArgs b)
         {
-            await kfz.kfx.kdr(image,product,false);
+            await list.picker.LoadThumbnailAsync(image,product,false);
         }
     }
 
-    private sealed class yh
+    private sealed class SkuRow
     {
         public CatalogSkuSelection.Sku sku;
 
-        public ComposerPage.yg kgd;
+        public ComposerPage.ProductRow productRow;
 
-        public yh()
+        public SkuRow()
         {
         }
 
-        internal bool kge(JsonElement r)
+        internal bool IsSameSku(JsonElement r)
         {
             return CatalogSkuSelection.SkuKey(ComposerPage.CatalogText(r,"garment_id"),ComposerPage.CatalogText(r,"catalog_sku_color"))==sku.Key;
         }
 
-        internal void kgf(object a,RoutedEventArgs b)
+        internal void OnSkuClick(object a,RoutedEventArgs b)
         {
-            kgd.kfz.kfx.focusedSku=sku.Key;
-            kgd.kfz.kfx.kdv();
-            kgd.kfz.kfx.kds(true);
+            productRow.list.picker.focusedSku=sku.Key;
+            productRow.list.picker.RenderProducts();
+            productRow.list.picker.RenderAssets(true);
         }
     }
 
-    private sealed class yi
+    private sealed class SkuCoverLoad
     {
         public Image colorImage;
 
-        public ComposerPage.yh kgg;
+        public ComposerPage.SkuRow skuRow;
 
-        public yi()
+        public SkuCoverLoad()
         {
         }
 
-        internal async void kgh(object a,RoutedEventArgs b)
+        internal async void OnCoverLoaded(object a,RoutedEventArgs b)
         {
-            await kgg.kgd.kfz.kfx.kdr(colorImage,kgg.sku.Cover,true);
+            await skuRow.productRow.list.picker.LoadThumbnailAsync(colorImage,skuRow.sku.Cover,true);
         }
     }
 #endif
 
-    private sealed class yj
+    private sealed class PublicStyleListLoad
     {
         public CloudStyleLibraryClient client;
 
@@ -313,11 +313,11 @@ public sealed partial class ComposerPage : Page
 
         public bool isAdmin;
 
-        public yj()
+        public PublicStyleListLoad()
         {
         }
 
-        internal async Task<List<PublicStyle>> kgi()
+        internal async Task<List<PublicStyle>> LoadAsync()
         {
             if(!isAdmin)
             {
@@ -343,7 +343,7 @@ public sealed partial class ComposerPage : Page
         }
     }
 
-    private sealed class yk
+    private sealed class StylePickerSession
     {
         public CancellationTokenSource lifetime;
 
@@ -353,11 +353,11 @@ public sealed partial class ComposerPage : Page
 
         public ContentDialog dialog;
 
-        public yk()
+        public StylePickerSession()
         {
         }
 
-        internal void kgj()
+        internal void EnsureCurrent()
         {
             // Closing the dialog cancels the lifetime source, so the cancellation check runs
             // before the account check.
@@ -371,14 +371,14 @@ public sealed partial class ComposerPage : Page
             }
         }
 
-        internal void kgk(object s,RoutedEventArgs a)
+        internal void OnCloseClick(object s,RoutedEventArgs a)
         {
             lifetime.Cancel();
             dialog?.Hide();
         }
     }
 
-    private sealed partial class yl
+    private sealed partial class StylePickerState
     {
         public bool isAdmin;
 
@@ -466,13 +466,13 @@ public sealed partial class ComposerPage : Page
 
         public Image publicCoverImage;
 
-        public ComposerPage.yk kgl;
+        public ComposerPage.StylePickerSession owner;
 
-        public Func<StyleLibraryPhoto,bool> kgm;
+        public Func<StyleLibraryPhoto,bool> publicReferencePhotoFilter;
 
-        public Func<StyleLibraryPhoto,bool> kgn;
+        public Func<StyleLibraryPhoto,bool> publicReferenceShaFilter;
 
-        public yl()
+        public StylePickerState()
         {
         }
 
@@ -481,7 +481,7 @@ public sealed partial class ComposerPage : Page
         /// single-photo style whose only photo is also a public reference photo is excluded too.
         /// Non-admins may pick any private style.
         /// </summary>
-        internal bool kgo(StyleLibraryStyle style)
+        internal bool IsSelectablePrivateStyle(StyleLibraryStyle style)
         {
             if(isAdmin)
             {
@@ -489,7 +489,7 @@ public sealed partial class ComposerPage : Page
                 {
                     if(style.Photos.Count==1)
                     {
-                        return!style.Photos.Any(kgm??=kgp);
+                        return!style.Photos.Any(publicReferencePhotoFilter??=IsPublicReferencePhoto);
                     }
                     return true;
                 }
@@ -498,7 +498,7 @@ public sealed partial class ComposerPage : Page
             return true;
         }
 
-        internal bool kgp(StyleLibraryPhoto photo)
+        internal bool IsPublicReferencePhoto(StyleLibraryPhoto photo)
         {
             return publicReferenceShas.Contains(photo.Sha256);
         }
@@ -507,7 +507,7 @@ public sealed partial class ComposerPage : Page
         /// The source private style name is shown only when the name map exists and holds the
         /// source ID. A public style otherwise has no source label.
         /// </summary>
-        internal PhotoStyleChoice kgq(PublicStyle style)
+        internal PhotoStyleChoice ToPublicChoice(PublicStyle style)
         {
             string sourceStyleName=null;
             if(privateNames!=null&&!String.IsNullOrWhiteSpace(style.SourceStyleId)&&privateNames.TryGetValue(style.SourceStyleId,out var privateName))
@@ -517,8 +517,8 @@ public sealed partial class ComposerPage : Page
             return new PhotoStyleChoice(style.PublicId,style.DisplayTitle,1,true,null,style,style.Background!=null,sourceStyleName);
         }
 
-#if false // second copy: kgo holds the admin rule these two halves split (a published source, a lone public reference photo)
-        internal bool kgr(StyleLibraryStyle style)
+#if false // second copy: IsSelectablePrivateStyle holds the admin rule these two halves split (a published source, a lone public reference photo)
+        internal bool IsPublicSource(StyleLibraryStyle style)
         {
             return publicSourceIds.Contains(style.StyleId);
         }
@@ -527,60 +527,60 @@ public sealed partial class ComposerPage : Page
         /// For a style that is not a public source, this is true only when it has exactly one photo
         /// and that photo's hash is among the public reference hashes.
         /// </summary>
-        internal bool kgs(StyleLibraryStyle style)
+        internal bool IsLonePublicReferenceStyle(StyleLibraryStyle style)
         {
             if(!publicSourceIds.Contains(style.StyleId)&&style.Photos.Count==1)
             {
-                return style.Photos.Any(kgn??=kgt);
+                return style.Photos.Any(publicReferenceShaFilter??=HasPublicReferenceSha);
             }
             return false;
         }
 
-        internal bool kgt(StyleLibraryPhoto photo)
+        internal bool HasPublicReferenceSha(StyleLibraryPhoto photo)
         {
             return publicReferenceShas.Contains(photo.Sha256);
         }
 #endif
 
-        internal void kgu(object a,DoubleTappedRoutedEventArgs b)
+        internal void OnPublicCoverDoubleTapped(object a,DoubleTappedRoutedEventArgs b)
         {
-            kgz();
+            ShowPreviewOverlayAsync();
         }
 
-        internal async void kgv(object a,RoutedEventArgs b)
+        internal async void OnViewBackgroundClick(object a,RoutedEventArgs b)
         {
             if(!String.IsNullOrWhiteSpace(selectedBackgroundPreviewPath))
             {
-                await kgz(selectedBackgroundPreviewPath);
+                await ShowPreviewOverlayAsync(selectedBackgroundPreviewPath);
             }
         }
 
         /// <summary>
-        /// The flag is also kept on this object because the dialog may not exist yet. kgx reapplies
+        /// The flag is also kept on this object because the dialog may not exist yet. UpdateApplySummary reapplies
         /// the flag to the primary button once the dialog is there.
         /// </summary>
-        internal void kgw(bool enabled)
+        internal void SetCanApplyStyle(bool enabled)
         {
             canApplyStyle=enabled;
-            if(kgl.dialog!=null)
+            if(owner.dialog!=null)
             {
-                kgl.dialog.IsPrimaryButtonEnabled=enabled;
+                owner.dialog.IsPrimaryButtonEnabled=enabled;
             }
         }
 
-        internal void kgx()
+        internal void UpdateApplySummary()
         {
             // With several backgrounds, the summary says they rotate in click order. With none or
             // one, it says one style reference is drawn at random and shared by every photo in the
             // task. Without an applicable style, it points the user to extract a background first.
             summary.Text=canApplyStyle?selectedBackgrounds.Count>1?$"将按风格拍摄台的方式拍摄；本次 {selectedBackgrounds.Count} 张背景按点选顺序逐张轮换。":"将按风格拍摄台的方式拍摄；本次随机引用一张风格参考，同一任务的所有照片共用。":"这个风格没有可拍摄背景。请先去风格库提取背景，再回来应用。";
-            if(kgl.dialog!=null)
+            if(owner.dialog!=null)
             {
-                kgl.dialog.IsPrimaryButtonEnabled=canApplyStyle;
+                owner.dialog.IsPrimaryButtonEnabled=canApplyStyle;
             }
         }
 
-        internal void kgy(string sourceName)
+        internal void ShowSourceStyleName(string sourceName)
         {
             sourceStyleText.Text=String.IsNullOrWhiteSpace(sourceName)?"":"来源私有风格："+sourceName;
             sourceStyleText.Visibility=String.IsNullOrWhiteSpace(sourceName)?Visibility.Collapsed:Visibility.Visible;
@@ -590,7 +590,7 @@ public sealed partial class ComposerPage : Page
         /// At most one preview overlay exists at a time, because previewOverlay is set before the
         /// overlay is shown. A missing root, a blank path or a path with no file does nothing.
         /// </summary>
-        internal async Task kgz(string overridePath = null)
+        internal async Task ShowPreviewOverlayAsync(string overridePath = null)
         {
             var state=new ComposerPage.PreviewActions();
             state.session=this;
@@ -620,7 +620,7 @@ public sealed partial class ComposerPage : Page
                 // The image is loaded before any overlay state is published. A cancelled or failed
                 // load returns quietly and leaves previewOverlay null, so a later preview can
                 // still open.
-                image.Source=await LocalBitmap.LoadAsync(state.path,2600,kgl.lifetime.Token);
+                image.Source=await LocalBitmap.LoadAsync(state.path,2600,owner.lifetime.Token);
             }
             catch(OperationCanceledException)
             {
@@ -716,7 +716,7 @@ public sealed partial class ComposerPage : Page
         /// <summary>
         /// Highlights only the row at selectedStyle. An out-of-range index clears every highlight.
         /// </summary>
-        internal void kha()
+        internal void HighlightSelectedStyle()
         {
             for(int i = 0;i<styleRows.Count;i++)
             {
@@ -732,7 +732,7 @@ public sealed partial class ComposerPage : Page
         /// source. Cancellation always propagates. A style with no usable cover or background and
         /// no photos yields null.
         /// </summary>
-        internal async Task<string> khb(StyleLibraryStyle style,bool fullCover,CancellationToken ct)
+        internal async Task<string> PrivateStyleImageAsync(StyleLibraryStyle style,bool fullCover,CancellationToken ct)
         {
             if(style.Cover is StyleCover cover&&!String.IsNullOrEmpty(cover.Sha256))
             {

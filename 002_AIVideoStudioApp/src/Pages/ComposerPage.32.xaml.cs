@@ -17,7 +17,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class yl
+    private sealed partial class StylePickerState
     {
         private void ShowBackgroundPickerInner(string key, string styleName, IReadOnlyList<StyleBackground> all,
             PublicStyle? publicStyle, CancellationToken ct)
@@ -93,7 +93,7 @@ public sealed partial class ComposerPage : Page
                         // The path is null until ToggleBackgroundAsync finishes loading it, so a
                         // double-tap before then does nothing.
                         if (string.IsNullOrWhiteSpace(selectedBackgroundPreviewPath)) return;
-                        _ = kgz(selectedBackgroundPreviewPath);
+                        _ = ShowPreviewOverlayAsync(selectedBackgroundPreviewPath);
                     };
                 }
                 var border = new Border
@@ -133,9 +133,9 @@ public sealed partial class ComposerPage : Page
             RefreshBackgroundSelection();
             // Shooting is allowed with no background selected only when a public style is chosen
             // and its cover background has a non-empty Sha256.
-            kgw(selectedBackgrounds.Count > 0 ||
+            SetCanApplyStyle(selectedBackgrounds.Count > 0 ||
                 publicSelected && currentPublicStyle?.Background?.Sha256 is { Length: > 0 });
-            kgx();
+            UpdateApplySummary();
             // Only the first selected background is fetched for preview. The rest are used only
             // when the task rotates through them.
             if (selectedBackgrounds.FirstOrDefault() is not { } selected) return;
@@ -264,7 +264,7 @@ public sealed partial class ComposerPage : Page
 
         private async Task<string?> ChooseStylePreviewImageAsync(StyleLibraryStyle style, CancellationToken ct)
         {
-            return await khb(style, true, ct);
+            return await PrivateStyleImageAsync(style, true, ct);
         }
 
         internal async Task<string?> LoadChoiceCoverAsync(PhotoStyleChoice choice)
@@ -273,7 +273,7 @@ public sealed partial class ComposerPage : Page
             {
                 // Cancellation propagates. Other failures fall back to the public background image
                 // and then to an empty string.
-                try { return await client.PublicCoverAsync(choice.Public!, true, kgl.lifetime.Token); }
+                try { return await client.PublicCoverAsync(choice.Public!, true, owner.lifetime.Token); }
                 catch (OperationCanceledException) { throw; }
                 catch
                 {
@@ -282,14 +282,14 @@ public sealed partial class ComposerPage : Page
                         return choice.Public!.Background == null
                             ? ""
                             : await client.PublicBackgroundAsync(
-                                choice.Public, true, kgl.lifetime.Token);
+                                choice.Public, true, owner.lifetime.Token);
                     }
                     catch (OperationCanceledException) { throw; }
                     catch { return ""; }
                 }
             }
             // An empty string means there is no cover, and RenderCoverBatchAsync skips those rows.
-            return await khb(choice.Private!, false, kgl.lifetime.Token) ?? "";
+            return await PrivateStyleImageAsync(choice.Private!, false, owner.lifetime.Token) ?? "";
         }
 
         private async Task RenderCoverBatchAsync(
@@ -303,25 +303,25 @@ public sealed partial class ComposerPage : Page
                 // The wait sits outside the try, so the finally releases only a slot that was
                 // actually acquired. A cancelled wait faults the batch task, which the caller
                 // discards.
-                await gate.WaitAsync(kgl.lifetime.Token);
+                await gate.WaitAsync(owner.lifetime.Token);
                 try
                 {
                     string cover;
                     // There are two attempts in total, with a 250 ms pause after the first failure
                     // only; the failure is logged only after both attempts fail.
                     try { cover = await LoadChoiceCoverAsync(item.choice); }
-                    catch (Exception) when (!kgl.lifetime.Token.IsCancellationRequested)
+                    catch (Exception) when (!owner.lifetime.Token.IsCancellationRequested)
                     {
-                        await Task.Delay(250, kgl.lifetime.Token);
+                        await Task.Delay(250, owner.lifetime.Token);
                         cover = await LoadChoiceCoverAsync(item.choice);
                     }
                     // Once cancelled, the page does not set any image, and the error filter also
                     // keeps load failures from being logged.
-                    if (!kgl.lifetime.Token.IsCancellationRequested && !string.IsNullOrWhiteSpace(cover))
+                    if (!owner.lifetime.Token.IsCancellationRequested && !string.IsNullOrWhiteSpace(cover))
                         item.image.Source = await LocalBitmap.LoadAsync(
-                            cover, 88, kgl.lifetime.Token);
+                            cover, 88, owner.lifetime.Token);
                 }
-                catch (Exception exception) when (!kgl.lifetime.Token.IsCancellationRequested)
+                catch (Exception exception) when (!owner.lifetime.Token.IsCancellationRequested)
                 {
                     Services.Logger.Write(
                         $"风格封面读取失败（{item.choice.Name}）：{exception.Message}");
@@ -339,7 +339,7 @@ public sealed partial class ComposerPage : Page
             try
             {
                 var background = await client.PublicBackgroundsAsync(
-                    choice.Public!, kgl.lifetime.Token);
+                    choice.Public!, owner.lifetime.Token);
                 // The label changes only when the server reports at least one background.
                 // Otherwise the "not extracted" text stays.
                 if (background.Count == 0) return;
@@ -439,7 +439,7 @@ public sealed partial class ComposerPage : Page
             }
             // Covers for the whole batch load in the background once all rows are in the list.
             if (batch.Count > 0) _ = RenderCoverBatchAsync(batch);
-            kha();
+            HighlightSelectedStyle();
             Services.Logger.Write($"风格库选图：已渲染 {rendered}/{choices.Length} 个风格。");
         }
 

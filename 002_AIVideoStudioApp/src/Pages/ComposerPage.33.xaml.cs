@@ -15,19 +15,19 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class yl
+    private sealed partial class StylePickerState
     {
         internal async Task ApplyChoiceAsync(int index)
         {
             // Each call cancels the previous selection's token, so an older ApplyChoiceAsync still
             // awaiting will see ct cancelled and stop writing to the shared controls. The new
             // source is linked to the page lifetime, so leaving the page also cancels it.
-            previews?.Cancel(); previews?.Dispose(); previews = CancellationTokenSource.CreateLinkedTokenSource(kgl.lifetime.Token);
+            previews?.Cancel(); previews?.Dispose(); previews = CancellationTokenSource.CreateLinkedTokenSource(owner.lifetime.Token);
             var ct = previews.Token;
             var choice = choices[index];
             publicSelected = choice.IsPublic;
-            picked.Clear(); kgw(false);
-            kgx();
+            picked.Clear(); SetCanApplyStyle(false);
+            UpdateApplySummary();
             styleSummaryScroll.Visibility = Visibility.Visible;
             photoGrid.Children.Clear(); photoGrid.RowDefinitions.Clear(); photoHost.ChangeView(null, 0, null);
             if (choice.IsPublic)
@@ -40,7 +40,7 @@ public sealed partial class ComposerPage : Page
                 var publicText = choice.Public?.Background;
                 bool publicHasBackground = !string.IsNullOrEmpty(publicText?.Sha256);
                 styleTitle.Text = choice.Name + " · 公共风格";
-                kgy(choice.SourceStyleName);
+                ShowSourceStyleName(choice.SourceStyleName);
                 styleSummary.Text = string.IsNullOrWhiteSpace(choice.Public?.Summary)
                     ? "公共风格展示封面；下方可选择本次拍摄背景，应用后本次随机引用一张隐藏风格参考。"
                     : choice.Public!.Summary!.Trim();
@@ -88,8 +88,8 @@ public sealed partial class ComposerPage : Page
                 }
                 // Applying is allowed when at least one background is selected or the public style
                 // carries its own background hash.
-                kgw(selectedBackgrounds.Count > 0 || publicHasBackground);
-                kgx();
+                SetCanApplyStyle(selectedBackgrounds.Count > 0 || publicHasBackground);
+                UpdateApplySummary();
                 try
                 {
                     publicCoverPath = await client.PublicCoverAsync(choice.Public!, backgroundOnly: false, ct);
@@ -146,11 +146,11 @@ public sealed partial class ComposerPage : Page
             publicInfo.Visibility = Visibility.Visible;
             if (publicInfo.Child is TextBlock privateTip) privateTip.Text = "这里展示风格封面；下方选择本次拍摄背景，纯色棚拍只显示类型标签，不放大空背景。应用后本次随机引用一张风格参考，同一任务共用。";
             styleTitle.Text = style.Name + " · 按风格拍摄";
-            kgy(null);
+            ShowSourceStyleName(null);
             styleSummary.Text = string.IsNullOrWhiteSpace(style.Summary) ? "应用后按风格分析搭配、妆发和拍摄；本次随机引用一张风格照片，同一任务共用。":style.Summary.Trim();
             ShowBackgroundPickerInner(style.StyleId, style.Name, style.Backgrounds ?? Array.Empty<StyleBackground>(), null, ct);
-            kgw(selectedBackgrounds.Count > 0);
-            kgx();
+            SetCanApplyStyle(selectedBackgrounds.Count > 0);
+            UpdateApplySummary();
             publicCoverHint.Text = string.IsNullOrEmpty(style.Cover?.Sha256) ? "未设置封面 · 显示风格首图" : "双击封面放大";
             try
             {
@@ -173,7 +173,7 @@ public sealed partial class ComposerPage : Page
         internal void SelectPhotoStyle(int index)
         {
             selectedStyle = index;
-            kha();
+            HighlightSelectedStyle();
             // Fire-and-forget call. Overlapping runs are kept apart by the per-call token that
             // ApplyChoiceAsync creates, not by awaiting here.
             _ = ApplyChoiceAsync(index);
@@ -184,7 +184,7 @@ public sealed partial class ComposerPage : Page
     private sealed class StyleButtonClick
     {
         public int index;
-        public yl session;
+        public StylePickerState session;
 
         internal void OnClick(object sender, RoutedEventArgs e) => session.SelectPhotoStyle(index);
     }
@@ -195,7 +195,7 @@ public sealed partial class ComposerPage : Page
         public TextBlock hintText;
         public Grid overlay;
         public string path;
-        public yl session;
+        public StylePickerState session;
 
         internal async Task FlashTextAsync(string message)
         {
@@ -294,7 +294,7 @@ public sealed partial class ComposerPage : Page
         public string key;
         public string styleName;
         public CancellationToken ct;
-        public yl session;
+        public StylePickerState session;
     }
 
     private sealed class BackgroundRowActions
@@ -314,20 +314,20 @@ public sealed partial class ComposerPage : Page
             if (!row.session.selectedBackgrounds.Any(item => string.Equals(item.BackgroundId, background.BackgroundId, StringComparison.Ordinal)))
                 await row.session.ToggleBackgroundAsync(row.key, row.styleName, background, row.ct);
             if (!string.IsNullOrWhiteSpace(row.session.selectedBackgroundPreviewPath))
-                await row.session.kgz(row.session.selectedBackgroundPreviewPath);
+                await row.session.ShowPreviewOverlayAsync(row.session.selectedBackgroundPreviewPath);
         }
     }
 
     private sealed class CoverThumbnailLoader
     {
         public SemaphoreSlim gate;
-        public yl session;
+        public StylePickerState session;
 
         internal async Task LoadAsync((Image image, PhotoStyleChoice choice) item)
         {
             // The shared semaphore limits how many thumbnails load at once. Waiting on it ends
             // with no retry if the page lifetime is cancelled.
-            try { await gate.WaitAsync(session.kgl.lifetime.Token); }
+            try { await gate.WaitAsync(session.owner.lifetime.Token); }
             catch (OperationCanceledException) { return; }
             try
             {
@@ -339,14 +339,14 @@ public sealed partial class ComposerPage : Page
                     try
                     {
                         var path = await session.LoadChoiceCoverAsync(item.choice);
-                        item.image.Source = await LocalBitmap.LoadAsync(path, decodeWidth: 120, session.kgl.lifetime.Token);
+                        item.image.Source = await LocalBitmap.LoadAsync(path, decodeWidth: 120, session.owner.lifetime.Token);
                         return;
                     }
                     catch (OperationCanceledException) { throw; }
                     catch (Exception exception)
                     {
                         last = exception;
-                        if (attempt == 0) await Task.Delay(250, session.kgl.lifetime.Token);
+                        if (attempt == 0) await Task.Delay(250, session.owner.lifetime.Token);
                     }
                 }
                 // The failure is logged only after both attempts fail. A success returns earlier,
@@ -390,7 +390,7 @@ public sealed partial class ComposerPage : Page
         internal void OnDialogClosed(ContentDialog sender, ContentDialogClosedEventArgs args) => previews.Cancel();
     }
 
-    private sealed partial class yy
+    private sealed partial class GarmentAssetPickerState
     {
         public string root;
         public CloudGarmentClient client;

@@ -22,7 +22,7 @@ namespace AIVideoStudio.App.Pages
 {
     public sealed partial class ComposerPage : Page
     {
-        private sealed partial class zm
+        private sealed partial class ReleaseFeatureTipState
         {
             internal async void OnHelperAction(object sender, RoutedEventArgs e)
             {
@@ -31,8 +31,8 @@ namespace AIVideoStudio.App.Pages
                 // original workflow, and otherwise only sets a status message.
                 if (!needsReferenceMode)
                 {
-                    if (accessories) kkm.OnConfigureAccessoryRemoval(target, new RoutedEventArgs());
-                    else if (kkm.OriginalWorkflowButton.IsEnabled) kkm.OnVideoWorkflow(kkm.OriginalWorkflowButton, new RoutedEventArgs());
+                    if (accessories) page.OnConfigureAccessoryRemoval(target, new RoutedEventArgs());
+                    else if (page.OriginalWorkflowButton.IsEnabled) page.OnVideoWorkflow(page.OriginalWorkflowButton, new RoutedEventArgs());
                     else App.ViewModel.StatusBar = "原创玩法适用于单条视频，请先切换到单条视频。";
                     return;
                 }
@@ -40,8 +40,8 @@ namespace AIVideoStudio.App.Pages
                 {
                     // Resets the capture index before showing the feature; failures are only
                     // logged.
-                    kkm.ViewModel.VideoCaptureIndex = 0;
-                    await kkm.ShowReleaseFeatureTipAsync(feature);
+                    page.ViewModel.VideoCaptureIndex = 0;
+                    await page.ShowReleaseFeatureTipAsync(feature);
                 }
                 catch (Exception ex)
                 {
@@ -55,13 +55,13 @@ namespace AIVideoStudio.App.Pages
         {
             public RoutedEventHandler loaded;
             public TaskCompletionSource ready;
-            public zm owner;
+            public ReleaseFeatureTipState owner;
 
             internal void OnLoaded(object a, RoutedEventArgs b)
             {
                 // Unsubscribes on first fire so the wait completes once and the handler does not
                 // keep the page referenced.
-                owner.kkm.Loaded -= loaded;
+                owner.page.Loaded -= loaded;
                 ready.TrySetResult();
             }
         }
@@ -140,7 +140,7 @@ namespace AIVideoStudio.App.Pages
         }
 #endif
 
-        private sealed partial class zr
+        private sealed partial class SceneOptionsSession
         {
             public string accountToken;
             public Border backgroundPlaceholder;
@@ -305,10 +305,10 @@ namespace AIVideoStudio.App.Pages
                     choices.Children.Add(radio);
                     Button editScene = new Button { Content = "编辑方案", HorizontalAlignment = HorizontalAlignment.Left };
                     choices.Children.Add(editScene);
-                    var sceneActions = new zs { scene = scene, klv = this };
-                    editScene.Click += sceneActions.klx;
-                    // The chosen plan is kept as a snapshot and the buttons follow it (klw).
-                    radio.Checked += sceneActions.klw;
+                    var sceneActions = new SceneChoiceActions { scene = scene, session = this };
+                    editScene.Click += sceneActions.OnEditClick;
+                    // The chosen plan is kept as a snapshot and the buttons follow it (OnChoiceChecked).
+                    radio.Checked += sceneActions.OnChoiceChecked;
                 }
                 // Re-renders the injection text for a selection that survived the rebuild, since
                 // no Checked event fires for the initial state.

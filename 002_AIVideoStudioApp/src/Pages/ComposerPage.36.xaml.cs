@@ -12,9 +12,9 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class zr
+    private sealed partial class SceneOptionsSession
     {
-        internal async System.Threading.Tasks.Task kls()
+        internal async System.Threading.Tasks.Task LoadAnalysisQuoteAsync()
         {
             try
             {
@@ -48,16 +48,16 @@ public sealed partial class ComposerPage : Page
             }
         }
 
-        internal async void klt(ContentDialog _, ContentDialogOpenedEventArgs __)
+        internal async void OnReadOnlyProbeOpened(ContentDialog _, ContentDialogOpenedEventArgs __)
         {
             await page.CaptureSceneReadOnlyProbeAsync(dialog, content);
         }
 
-        internal async void klu(ContentDialog _, ContentDialogOpenedEventArgs __)
+        internal async void OnInlineWorkflowProbeOpened(ContentDialog _, ContentDialogOpenedEventArgs __)
         {
             object originalContent = dialog.Content;
             mode.SelectedIndex = 2;
-            await kmk();
+            await OpenWorkflowAsync();
 
             // This block runs only when the probe variable is exactly "1". It records whether the
             // dialog content came back after the workflow, then closes the dialog.
@@ -78,16 +78,16 @@ public sealed partial class ComposerPage : Page
             }
         }
 
-        internal async void kmf()
+        internal async void AnalyzeScenes()
         {
             // Modes 2 and above only open the workflow, so they need neither a resolved option nor
             // a price.
             if (mode.SelectedIndex >= 2)
             {
-                await kmk();
+                await OpenWorkflowAsync();
                 return;
             }
-            // Analysis is refused until kls has set both an option and a price. A failed quote
+            // Analysis is refused until LoadAnalysisQuoteAsync has set both an option and a price. A failed quote
             // clears option, which keeps this method from running.
             if (busy || option == null || price == null) return;
             busy = true;
@@ -174,7 +174,7 @@ public sealed partial class ComposerPage : Page
             }
         }
 
-        internal async System.Threading.Tasks.Task kmk()
+        internal async System.Threading.Tasks.Task OpenWorkflowAsync()
         {
             if (busy) return;
             busy = true;
@@ -200,59 +200,59 @@ public sealed partial class ComposerPage : Page
         }
     }
 
-    private sealed class zs
+    private sealed class SceneChoiceActions
     {
         public VideoSceneEdit scene;
-        public zr klv;
+        public SceneOptionsSession session;
 
-        internal void klw(object _, RoutedEventArgs e)
+        internal void OnChoiceChecked(object _, RoutedEventArgs e)
         {
-            klv.selected = scene.Snapshot();
-            klv.injection.Text = VideoSceneEdit.Injection(klv.selected);
-            klv.UpdateScene();
+            session.selected = scene.Snapshot();
+            session.injection.Text = VideoSceneEdit.Injection(session.selected);
+            session.UpdateScene();
         }
 
-        internal async void klx(object a, RoutedEventArgs b)
+        internal async void OnEditClick(object a, RoutedEventArgs b)
         {
-            if (klv.busy) return;
-            klv.busy = true; klv.UpdateScene();
+            if (session.busy) return;
+            session.busy = true; session.UpdateScene();
             try
             {
-                var edited = await klv.page.CaptureEditedRecommendationAsync(
-                    scene.CreateRecommendationEdit(), true, klv.dialog,
-                    klv.lifetime.Token);
+                var edited = await session.page.CaptureEditedRecommendationAsync(
+                    scene.CreateRecommendationEdit(), true, session.dialog,
+                    session.lifetime.Token);
                 if (edited is null) return;
                 // Edits are accepted only if the account and materials still match the ones the
                 // choices were analysed against.
-                if (!klv.AccountMatchesSettings() || klv.SceneSignature() != klv.sourceSignature)
+                if (!session.AccountMatchesSettings() || session.SceneSignature() != session.sourceSignature)
                     throw new InvalidOperationException("账号或素材已变化，请重新分析。");
                 var updated = scene.WithRecommendationEdit(edited);
                 // The edited choice replaces the old one at the same index, so the order of the
                 // choices stays the same.
-                klv.sceneChoices[klv.sceneChoices.IndexOf(scene)] = updated;
+                session.sceneChoices[session.sceneChoices.IndexOf(scene)] = updated;
                 // The selection is refreshed only when the edited plan is the one selected, so the
                 // injection uses the last saved script.
-                if (klv.selected?.RecommendationId == scene.RecommendationId)
+                if (session.selected?.RecommendationId == scene.RecommendationId)
                 {
-                    klv.selected = updated.Snapshot();
-                    klv.injection.Text = VideoSceneEdit.Injection(klv.selected);
+                    session.selected = updated.Snapshot();
+                    session.injection.Text = VideoSceneEdit.Injection(session.selected);
                 }
-                klv.RenderChoices();
-                klv.status.Text = "方案已保存。引用后生成使用最后保存的脚本。";
+                session.RenderChoices();
+                session.status.Text = "方案已保存。引用后生成使用最后保存的脚本。";
             }
-            catch (OperationCanceledException) when (klv.lifetime.IsCancellationRequested)
+            catch (OperationCanceledException) when (session.lifetime.IsCancellationRequested)
             {
             }
             catch (Exception ex)
             {
-                klv.status.Text = ex.Message;
+                session.status.Text = ex.Message;
             }
-            finally { klv.busy = false; klv.UpdateScene(); }
+            finally { session.busy = false; session.UpdateScene(); }
         }
     }
 
 #if false // second copy: TrySubmitStyleShootV2Async (.9.xaml.cs) picks the user's companions itself, leaving out targets and plan companions
-    private sealed class zv
+    private sealed class CompanionFilter
     {
         public IReadOnlyList<string> selectedAccessoryPaths;
         public IReadOnlyList<string> targets;
@@ -262,22 +262,22 @@ public sealed partial class ComposerPage : Page
         /// <summary>
         /// Paths are matched without regard to case.
         /// </summary>
-        internal bool kmd(SelectedAccessoryImage item) => selectedAccessoryPaths.Contains(item.Path,
+        internal bool IsSelectedAccessory(SelectedAccessoryImage item) => selectedAccessoryPaths.Contains(item.Path,
             StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Both sides are expanded to full paths, so a relative path and an absolute one for the
         /// same file count as a match.
         /// </summary>
-        internal bool kme(string path) => targets.Any(target => string.Equals(
+        internal bool IsTarget(string path) => targets.Any(target => string.Equals(
             Path.GetFullPath(target), Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase));
 
         /// <summary>
         /// This is true only for a path that is not a target and is not already listed among the
         /// user or plan companions.
         /// </summary>
-        internal bool kmf(string path) =>
-            !kme(path)
+        internal bool IsNewCompanion(string path) =>
+            !IsTarget(path)
             && !userCompanions.Any(piece => string.Equals(piece.Path, path,
                     StringComparison.OrdinalIgnoreCase))
             && !plan.Companions.Any(piece => string.Equals(piece.Path, path,
@@ -285,11 +285,11 @@ public sealed partial class ComposerPage : Page
     }
 #endif
 
-    private sealed partial class zy
+    private sealed partial class TalkingReplicaDialog
     {
         public string? login;
         public string? endpoint;
-        public ComposerPage kmj;
+        public ComposerPage page;
         public System.Threading.Tasks.TaskCompletionSource returned;
         public ContentDialog dialog;
         public Grid content;
@@ -337,9 +337,9 @@ public sealed partial class ComposerPage : Page
         public Func<System.Threading.Tasks.Task> kmm;
         public Func<System.Threading.Tasks.Task> kmn;
         public Func<System.Threading.Tasks.Task> kmo;
-        public Func<ComboBoxItem, bool> kmp;
+        public Func<ComboBoxItem, bool> selectedOwnVoiceFilter;
 
-        internal bool kmq()
+        internal bool IsSameAccount()
         {
             string? signedIn = string.IsNullOrWhiteSpace(Services.Settings.CloudSubaccountToken)
                 ? Services.Settings.CloudAccountToken
@@ -350,20 +350,20 @@ public sealed partial class ComposerPage : Page
                    endpoint == (Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl);
         }
 
-        internal string kmr()
+        internal string MaterialSignature()
         {
             var payload = new
             {
-                materials = kmj.ViewModel.AllImagePaths.Concat(kmj.ViewModel.ProductImagePaths)
-                    .Append(kmj.ViewModel.Video.Path ?? "")
-                    .Append(kmj.ViewModel.AppearanceImage.Path ?? "")
+                materials = page.ViewModel.AllImagePaths.Concat(page.ViewModel.ProductImagePaths)
+                    .Append(page.ViewModel.Video.Path ?? "")
+                    .Append(page.ViewModel.AppearanceImage.Path ?? "")
                     .Select(p => new
                     {
                         path = p,
                         length = File.Exists(p) ? new FileInfo(p).Length : 0,
                         modified = File.Exists(p) ? File.GetLastWriteTimeUtc(p).Ticks : 0
                     }),
-                videoModel = kmj.ViewModel.VideoUsesSpecifiedModel
+                videoModel = page.ViewModel.VideoUsesSpecifiedModel
             };
             // This signature changes whenever any path, file length or last-write time changes, or
             // the specified-model flag flips. A missing file gives length 0 and time 0, so a file
@@ -374,14 +374,14 @@ public sealed partial class ComposerPage : Page
         }
 
 #if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
-        internal void kms(object a, RoutedEventArgs b)
+        internal void OnReturnClick(object a, RoutedEventArgs b)
         {
             // TrySetResult lets repeated clicks through without throwing once the task has
             // completed.
             returned.TrySetResult();
         }
 
-        internal void kmt(object a, RoutedEventArgs b)
+        internal void OnCloseClick(object a, RoutedEventArgs b)
         {
             dialog.Hide();
         }

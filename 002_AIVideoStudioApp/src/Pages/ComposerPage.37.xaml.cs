@@ -16,7 +16,7 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>口播配置页。</summary>
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class zy
+    private sealed partial class TalkingReplicaDialog
     {
 #if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
         internal void OnXamlRootChanged(XamlRoot sender, XamlRootChangedEventArgs args)
@@ -86,7 +86,7 @@ public sealed partial class ComposerPage : Page
         /// the signature captured on opening. With no workflow yet, only the local one is compared.
         /// </summary>
         internal bool MatchesInput()
-            => kmr() == inputSignature
+            => MaterialSignature() == inputSignature
                && (WorkflowId().Length == 0 || WorkflowText(WorkflowField(current, "constraints"), "clientInputSignature") == inputSignature);
 
         internal bool UsesOriginalAudio() => source.SelectedIndex == 0;
@@ -136,7 +136,7 @@ public sealed partial class ComposerPage : Page
             sourceHelp.Text = UsesOriginalAudio() ? "保留原视频的讲话、音乐和声音，不生成配音。" : "先解析原片讲话内容，再修改文案、选择音色并试听测时。";
             analyze.IsEnabled = available && !busy && !uncertain
                 && (WorkflowId().Length == 0 || VideoWorkflowPresentation.CanRetryAnalysis(current) || WorkflowText(current, "state") == "draft")
-                && MatchesInput() && File.Exists(kmj.ViewModel.Video.Path)
+                && MatchesInput() && File.Exists(page.ViewModel.Video.Path)
                 && WorkflowField(Quote(), "analysisCent").ValueKind == JsonValueKind.Number;
             analyze.Visibility = analyzed ? Visibility.Collapsed : Visibility.Visible;
             analyze.Content = "解析参考讲解 · " + Price("analysisCent");
@@ -252,7 +252,7 @@ public sealed partial class ComposerPage : Page
             {
                 return;
             }
-            if (!kmq())
+            if (!IsSameAccount())
             {
                 status.Text = "账号已变化，请重新打开口播设置。";
                 return;
@@ -265,7 +265,7 @@ public sealed partial class ComposerPage : Page
                 // The account is checked again after the operation because it may change while the
                 // request is awaited; throwing sends the message through the same status path as
                 // other failures.
-                if (!kmq())
+                if (!IsSameAccount())
                 {
                     throw new InvalidOperationException("账号已变化，请重新打开设置。");
                 }
@@ -297,7 +297,7 @@ public sealed partial class ComposerPage : Page
             // Throws if the session has ended and refuses to send once the signed-in account has
             // changed.
             lifetime.Token.ThrowIfCancellationRequested();
-            if (!kmq())
+            if (!IsSameAccount())
             {
                 throw new InvalidOperationException("账号已变化，请重新打开设置。");
             }

@@ -84,7 +84,7 @@ public sealed partial class ComposerPage : Page
                 .Select(p => new { path = p, size = File.Exists(p) ? new FileInfo(p).Length : 0L, modified = File.Exists(p) ? File.GetLastWriteTimeUtc(p).Ticks : 0L }),
             modelChoice = page.ViewModel.VideoUsesSpecifiedModel
         }))));
-#if false // second copy: the remake settings that are built are the workflow dialog (abe) ShowVideoWorkflowAsync opens
+#if false // second copy: the remake settings that are built are the workflow dialog (VideoWorkflowSession) ShowVideoWorkflowAsync opens
         public void OnReturn(object a, RoutedEventArgs b) => returned.TrySetResult();
         public void OnClose(object a, RoutedEventArgs b) => dialog.Hide();
         public void OnXamlRootChanged(XamlRoot sender, XamlRootChangedEventArgs args)
@@ -130,7 +130,7 @@ public sealed partial class ComposerPage : Page
     private sealed class TargetSwitch
     {
         public string target;
-        public ComposerPage.zy owner;
+        public ComposerPage.TalkingReplicaDialog owner;
         public async Task ApplyAsync()
         {
             // Pending narration edits are saved before switching target, but only when the
@@ -168,7 +168,7 @@ public sealed partial class ComposerPage : Page
     private sealed class MaterialUpload
     {
         public List<object> materials;
-        public ComposerPage.zy owner;
+        public ComposerPage.TalkingReplicaDialog owner;
         public async Task AddAsync(string path, string role, string sourceId = null)
         {
             // Missing files are skipped silently, so the materials list can be shorter than the
@@ -184,7 +184,7 @@ public sealed partial class ComposerPage : Page
     private sealed class WorkflowLoad
     {
         public string id;
-        public ComposerPage.zy owner;
+        public ComposerPage.TalkingReplicaDialog owner;
         public async Task LoadAsync()
         {
             // The id is escaped because it becomes a path segment relative to the client's base
@@ -198,7 +198,7 @@ public sealed partial class ComposerPage : Page
     {
         public string outcome;
         public bool active;
-        public ComposerPage.zy owner;
+        public ComposerPage.TalkingReplicaDialog owner;
         public async Task RunAsync()
         {
             owner.status.Text = "离线验证：正在解析原片结构…";
@@ -216,7 +216,7 @@ public sealed partial class ComposerPage : Page
 #endif
 
 #if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
-    private sealed partial class zy
+    private sealed partial class TalkingReplicaDialog
     {
         private async Task RunTalkingReplicaProbeAsync()
         {
@@ -279,7 +279,7 @@ public sealed partial class ComposerPage : Page
                         if (Environment.GetEnvironmentVariable("AIVIDEO_TALKING_MATERIALS_PROBE") == "1")
                         {
                             materialPreview.IsExpanded = true;
-                            await kmj.CaptureTalkingMaterialsProbeAsync(content, referencePreview);
+                            await page.CaptureTalkingMaterialsProbeAsync(content, referencePreview);
                         }
                         var originalState = new
                         {
@@ -334,7 +334,7 @@ public sealed partial class ComposerPage : Page
                         {
                             throw new InvalidOperationException("复刻讲解残留创作方案控件");
                         }
-                        await kmj.CaptureTalkingEditorProbeAsync(dialog, content, kog, koh);
+                        await page.CaptureTalkingEditorProbeAsync(dialog, content, EditorProbeSnapshot, EditNarrationForProbe);
                         // The editor probe edits the text, so apply must end up disabled. Stale
                         // timing must not be applied to the changed narration.
                         if (apply.IsEnabled)
@@ -353,7 +353,7 @@ public sealed partial class ComposerPage : Page
                 }
                 return;
             }
-            await RunAsync(koi);
+            await RunAsync(LoadCapabilitiesAsync);
         }
     }
 #endif

@@ -18,7 +18,7 @@ public sealed partial class ComposerPage:Page
 {
     private sealed partial class WorkflowDialogScope
     {
-#if false // second copy: the remake settings that are built are the workflow dialog (abe) ShowVideoWorkflowAsync opens
+#if false // second copy: the remake settings that are built are the workflow dialog (VideoWorkflowSession) ShowVideoWorkflowAsync opens
         internal int PriceCent(string key)
         {
             // An absent or non-integer price throws, and that message reaches the user, so no paid
@@ -371,7 +371,7 @@ public sealed partial class ComposerPage:Page
                 body,lifetime.Token);
         }
 
-#if false // second copy: the remake settings that are built are the workflow dialog (abe) ShowVideoWorkflowAsync opens
+#if false // second copy: the remake settings that are built are the workflow dialog (VideoWorkflowSession) ShowVideoWorkflowAsync opens
         internal async Task SaveNarrationAsync()
         {
             if(!CurrentWorkflowMatches())

@@ -13,7 +13,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
-    private sealed partial class zy {
+    private sealed partial class TalkingReplicaDialog {
 #if false // second copy: the talking replica dialog that is built is GenerateTalkingReplica (ComposerPage.57.xaml.cs)
     private async Task loadSelectorAsync()
     {
@@ -56,7 +56,7 @@ public sealed partial class ComposerPage
     }
     internal object state() => new { EditorEnabled = editor.IsEnabled, EditorText = editor.Text, MeasureEnabled = measure.IsEnabled, ApplyEnabled = apply.IsEnabled, Confirmed = confirm.IsChecked, Timing = timing.Text, Quote = quoteText.Text, Width = content.ActualWidth, Height = content.ActualHeight };
     internal void NarrationCorrectionTest() => editor.Text += "价格改为99元。";
-    private bool isSelectedOwnVoice(ComboBoxItem x) => WorkflowText((JsonElement)x.Tag, "voiceId") == kmj.ViewModel.SelectedOwnVoiceId;
+    private bool isSelectedOwnVoice(ComboBoxItem x) => WorkflowText((JsonElement)x.Tag, "voiceId") == page.ViewModel.SelectedOwnVoiceId;
     private async void tts_Click(object _, RoutedEventArgs __) { await searchSelectableWorkflowsAsync(); }
 #endif
     }

@@ -15,7 +15,7 @@ using Windows.Media.Transcoding;
 namespace AIVideoStudio.App.Pages;
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class abe
+    private sealed partial class VideoWorkflowSession
     {
         internal void ResetDraft()
         {

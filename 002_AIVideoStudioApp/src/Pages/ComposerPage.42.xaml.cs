@@ -19,7 +19,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class abe {
+    private sealed partial class VideoWorkflowSession {
     private async void AddProduct_Click(object sender, RoutedEventArgs e) => await RunWorkflowActionAsync(AddProductAsync);
 
     private async void AddExistingImages_Click(object sender, RoutedEventArgs e) => await RunWorkflowActionAsync(AddExistingImagesAsync);

@@ -13,7 +13,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage : Page
 {
-    private sealed partial class abe {
+    private sealed partial class VideoWorkflowSession {
     /// <summary>
     /// Refresh the editable voice list from the API gateway's capability and
     /// voice responses. A gateway failure is reported as an unavailable

@@ -6,15 +6,15 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
-    private sealed partial class abe
+    private sealed partial class VideoWorkflowSession
     {
         private async Task PrepareAnalysisAsync()
         {
-            if (kua() == "extend" && !supplements.Any(x => x.Role == "continuation_video"))
+            if (CurrentMode() == "extend" && !supplements.Any(x => x.Role == "continuation_video"))
             {
-                if (!File.Exists(ktg.ViewModel.Video.Path)) throw new InvalidOperationException("请先选择当前视频。");
-                await kuw(new WorkflowMaterial("prefix_video", null, "", null, ktg.ViewModel.Video.Path, null));
-                // kuw is expected to add a continuation_video entry for the prefix video; if it
+                if (!File.Exists(page.ViewModel.Video.Path)) throw new InvalidOperationException("请先选择当前视频。");
+                await PreparePrefixVideoAsync(new WorkflowMaterial("prefix_video", null, "", null, page.ViewModel.Video.Path, null));
+                // PreparePrefixVideoAsync is expected to add a continuation_video entry for the prefix video; if it
                 // still has not appeared, analysis stops here instead of sending an incomplete
                 // extend request.
                 if (!supplements.Any(x => x.Role == "continuation_video"))
@@ -22,7 +22,7 @@ public sealed partial class ComposerPage
             }
             // Extend mode drops reference and source videos; other modes drop continuation inputs,
             // so each mode only sends its own roles.
-            var frozen = supplements.Where(x => kua() == "extend"
+            var frozen = supplements.Where(x => CurrentMode() == "extend"
                 ? x.Role is not "reference_video" and not "source_video"
                 : x.Role is not "prefix_video" and not "end_frame" and not "continuation_video").ToList();
             var firstBackground = supplements.FirstOrDefault(x => x.Role == "background") ?? materials.FirstOrDefault(x => x.Role == "background");
@@ -30,46 +30,46 @@ public sealed partial class ComposerPage
             // one background is sent.
             frozen = frozen.Where(x => x.Role is not "background").ToList();
 
-            if (kua() != "extend")
+            if (CurrentMode() != "extend")
             {
-                if (ktg.ViewModel.VideoUsesSpecifiedModel)
-                    await AddMaterialAsync(ktg.ViewModel.AppearanceImage.Path, "identity");
-                foreach (var path in ktg.ViewModel.AllImagePaths) await AddMaterialAsync(path, "outfit");
-                foreach (var item in ktg.ViewModel.ProductImages) await AddMaterialAsync(item.Path, "product");
+                if (page.ViewModel.VideoUsesSpecifiedModel)
+                    await AddMaterialAsync(page.ViewModel.AppearanceImage.Path, "identity");
+                foreach (var path in page.ViewModel.AllImagePaths) await AddMaterialAsync(path, "outfit");
+                foreach (var item in page.ViewModel.ProductImages) await AddMaterialAsync(item.Path, "product");
             }
             else
             {
-                foreach (var path in ktg.ViewModel.AllImagePaths.Concat(ktg.ViewModel.ProductImages.Select(x => x.Path))) await AddMaterialAsync(path, "product");
+                foreach (var path in page.ViewModel.AllImagePaths.Concat(page.ViewModel.ProductImages.Select(x => x.Path))) await AddMaterialAsync(path, "product");
             }
 
-            if (kua() != "extend" && !frozen.Any(x => x.Role == "reference_video"))
-                await AddMaterialAsync(ktg.ViewModel.Video.Path, "reference_video");
-            if (kua() == "background" && firstBackground is not null) frozen.Add(firstBackground);
+            if (CurrentMode() != "extend" && !frozen.Any(x => x.Role == "reference_video"))
+                await AddMaterialAsync(page.ViewModel.Video.Path, "reference_video");
+            if (CurrentMode() == "background" && firstBackground is not null) frozen.Add(firstBackground);
 
             // Materials with the same role and URL, such as a cached re-upload, are sent once.
             frozen = frozen.GroupBy(x => (x.Role, x.Url)).Select(x => x.First()).ToList();
-            string? missing = VideoWorkflowPresentation.MissingMaterial(kua(), frozen.Select(x => x.Role));
+            string? missing = VideoWorkflowPresentation.MissingMaterial(CurrentMode(), frozen.Select(x => x.Role));
             if (missing is not null) throw new InvalidOperationException(missing);
             AnalysisOption? option = await Services.ResolveAnalysisOptionAsync(lifetime.Token);
             var response = await client.SendAsync(HttpMethod.Post, "", new
             {
-                mode = kua(),
-                materials = frozen.Select<WorkflowMaterial, object>(eyu),
-                options = new { title = ktg.ViewModel.Title, theme = theme.Text.Trim(), candidateCount = 2, goal = "automatic", targetSeconds = kua() == "background" && firstBackground is not null ? 1 : 3, audio = true, keepDuration = kua() == "extend" },
+                mode = CurrentMode(),
+                materials = frozen.Select<WorkflowMaterial, object>(MaterialReference),
+                options = new { title = page.ViewModel.Title, theme = theme.Text.Trim(), candidateCount = 2, goal = "automatic", targetSeconds = CurrentMode() == "background" && firstBackground is not null ? 1 : 3, audio = true, keepDuration = CurrentMode() == "extend" },
                 idea = theme.Text.Trim(),
                 referenceCopy = "",
                 mediaModel = OutputSeconds(),
                 analysisModel = option?.OptionId ?? "",
                 providerId = Services.Settings.ActiveProviderId,
                 resolution = Services.Settings.DefaultVideoResolution,
-                aspectRatio = ktg.ViewModel.SelectedAspectRatio ?? "9:16",
+                aspectRatio = page.ViewModel.SelectedAspectRatio ?? "9:16",
                 promptMessageId = frozen.FirstOrDefault(x => x.Role == "prefix_video")?.SourceJobId ?? "",
                 draftKey
             }, lifetime.Token);
             // A fresh draft key is made after each successful send, so the next analysis is not
             // tied to this draft.
-            kur(response, false); draftKey = Guid.NewGuid().ToString("N");
-            status.Text = $"素材已准备好。本次分析 {kui("analysisCent")}，正在准备模型建议。";
+            ApplyWorkflowReply(response, false); draftKey = Guid.NewGuid().ToString("N");
+            status.Text = $"素材已准备好。本次分析 {QuotedPrice("analysisCent")}，正在准备模型建议。";
 
             async Task AddMaterialAsync(string path, string role)
             {
@@ -84,11 +84,11 @@ public sealed partial class ComposerPage
         {
             if (role == "reference_video")
             {
-                if (string.Equals(path, ktg.ViewModel.Video.Path, StringComparison.OrdinalIgnoreCase))
-                    ktg.ViewModel.ValidateSelectedReferenceVideo();
+                if (string.Equals(path, page.ViewModel.Video.Path, StringComparison.OrdinalIgnoreCase))
+                    page.ViewModel.ValidateSelectedReferenceVideo();
                 // The small tolerance over 15 seconds lets a clip measured at 15.0000005 seconds
                 // through while anything longer is rejected before upload.
-                if (kud(path) > 15.000001) throw new InvalidOperationException("参考视频超过 15 秒，请重新选择并确认截取前 15 秒后再分析。");
+                if (VideoDurationSeconds(path) > 15.000001) throw new InvalidOperationException("参考视频超过 15 秒，请重新选择并确认截取前 15 秒后再分析。");
             }
             // The write-time ticks make the key change when the file is edited, so a modified file
             // is uploaded again under the same path.

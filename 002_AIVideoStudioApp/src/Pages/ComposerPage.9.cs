@@ -100,9 +100,9 @@ public sealed partial class ComposerPage
         /// </summary>
         internal async void ShowBulkAdd()
         {
-            var bulk = new xx
+            var bulk = new BulkAddState
             {
-                ket = this
+                picker = this
             };
             // The helper object is created before this guard, but nothing is wired up if the page
             // is busy.
@@ -282,8 +282,8 @@ public sealed partial class ComposerPage
             // stops color loading.
             bulk.bulkLifetime = CancellationTokenSource.CreateLinkedTokenSource(session.previews.Token);
             var bulkToken = bulk.bulkLifetime.Token;
-            close.Click += bulk.kew;
-            bulk.popup.Closed += bulk.kex;
+            close.Click += bulk.OnCloseClick;
+            bulk.popup.Closed += bulk.OnPopupClosed;
             bulk.popup.ShowAt(all);
             bulk.staged = [];
             bulk.checks = [];
@@ -291,16 +291,16 @@ public sealed partial class ComposerPage
             {
                 // A single shared handler instance is created lazily and attached to every type
                 // check box.
-                bulk.keu ??= bulk.kfc;
-                check.Checked += bulk.keu;
-                bulk.kev ??= bulk.kfd;
-                check.Unchecked += bulk.kev;
+                bulk.typeCheckedHandler ??= bulk.OnTypeChecked;
+                check.Checked += bulk.typeCheckedHandler;
+                bulk.typeUncheckedHandler ??= bulk.OnTypeUnchecked;
+                check.Unchecked += bulk.typeUncheckedHandler;
             }
 
-            selectAllTypes.Click += bulk.kfe;
-            selectAll.Click += bulk.kff;
-            clear.Click += bulk.kfg;
-            bulk.add.Click += bulk.kfh;
+            selectAllTypes.Click += bulk.OnSelectAllTypesClick;
+            selectAll.Click += bulk.OnSelectAllClick;
+            clear.Click += bulk.OnClearClick;
+            bulk.add.Click += bulk.OnAddClick;
 
             try
             {
@@ -310,7 +310,7 @@ public sealed partial class ComposerPage
                 var expectedVersion = version;
                 if (more.Visibility == Visibility.Visible)
                 {
-                    await kdx(false, true, false);
+                    await LoadProductsAsync(false, true, false);
                     expectedVersion++;
                 }
                 if (expectedVersion != version || loading || !loadSucceeded) return;
@@ -320,32 +320,32 @@ public sealed partial class ComposerPage
                 {
                     bulkToken.ThrowIfCancellationRequested();
                     bulk.hint.Text = $"读取颜色 {i + 1}/{colors.Length}：{CatalogText(colors[i], "name")}";
-                    await kdy(colors[i], epoch, bulkToken);
+                    await LoadMaterialsAsync(colors[i], epoch, bulkToken);
                     // A change in the selection epoch during the await means the page's selection
                     // was replaced, so the partially built list is left as is.
                     if (epoch != selectionEpoch) return;
                     foreach (var choice in CatalogSkuSelection.Choices(materialCache.GetValueOrDefault(
                         CatalogText(colors[i], "garment_id")) ?? []))
                     {
-                        var row = new xy
+                        var row = new BulkColorRow
                         {
-                            kfi = bulk,
+                            bulk = bulk,
                             sku = choice
                         };
                         var check = new CheckBox
                         {
                             Content = CatalogText(colors[i], "name") + " · " + row.sku.Color + "（" + row.sku.ImageCount + "张）"
                         };
-                        check.Checked += row.kfj;
-                        check.Unchecked += row.kfk;
-                        row.kfi.checks.Add(check);
+                        check.Checked += row.OnChecked;
+                        check.Unchecked += row.OnUnchecked;
+                        row.bulk.checks.Add(check);
                         colorStack.Children.Add(check);
                     }
                 }
                 bulk.hint.Text = "只添加勾选颜色在所选类别中的图片；已有选择保留。";
                 // Both buttons stay disabled until every color has loaded.
                 selectAll.IsEnabled = clear.IsEnabled = true;
-                bulk.kfb();
+                bulk.UpdateSummary();
             }
             catch (OperationCanceledException)
             {

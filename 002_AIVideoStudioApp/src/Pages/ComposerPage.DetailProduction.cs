@@ -216,7 +216,7 @@ public sealed partial class ComposerPage
                 // no tag, loads saved items.
                 if ((source.SelectedItem as ComboBoxItem)?.Tag as string == "public")
                 {
-                    await jzg();
+                    await LoadPublicAsync();
                     return;
                 }
                 await LoadSavedAsync();

@@ -60,12 +60,12 @@ public sealed partial class ComposerPage
         // The confirm button follows the selection; the picker's own handler only records it.
         state.gallery.SelectionChanged += (_, _) => { if (!state.filtering) state.UpdateStatus(); };
         cancel.Click += session.OnCancelClick;
-        dialog.Opened += async (_, _) => await state.jzh();
+        dialog.Opened += async (_, _) => await state.LoadSavedReportingErrorsAsync();
         try
         {
             if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
             var paths = new List<string>();
-            var picked = state.all.Concat(state.publicAll).Where(state.jzi).DistinctBy(item => item.ItemId).ToList();
+            var picked = state.all.Concat(state.publicAll).Where(state.IsPicked).DistinctBy(item => item.ItemId).ToList();
             foreach (var item in picked)
                 paths.Add(state.publicLookup.TryGetValue(item.ItemId, out var shared)
                     ? await client.PublicAccessoryPhotoAsync(shared.ReferenceKey, shared.Source, false, lifetime.Token)

@@ -6,27 +6,27 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The original-video workflow dialog (abe): the names its .41-.44 parts call for members that the
+// The original-video workflow dialog (VideoWorkflowSession): the names its .41-.44 parts call for members that the
 // other parts hold under another name, and the few that nothing holds yet.
 public sealed partial class ComposerPage
 {
-    private sealed partial class abe
+    private sealed partial class VideoWorkflowSession
     {
-        private ComposerPage studio => ktg;
-        private ComposerViewModel ViewModel => ktg.ViewModel;
+        private ComposerPage studio => page;
+        private ComposerViewModel ViewModel => page.ViewModel;
 
-        private string kua() => SelectedMode();
-        private double kud(string path) => GetDurationSeconds(path);
-        private string kui(string key) => FormatPrice(key);
+        private string CurrentMode() => SelectedMode();
+        private double VideoDurationSeconds(string path) => GetDurationSeconds(path);
+        private string QuotedPrice(string key) => FormatPrice(key);
         private string PriceText(string key) => FormatPrice(key);
-        private void kur(JsonElement value, bool preserveAudioMode) => LoadWorkflow(value, preserveAudioMode);
+        private void ApplyWorkflowReply(JsonElement value, bool preserveAudioMode) => LoadWorkflow(value, preserveAudioMode);
         private void ApplyWorkflowState(JsonElement value, bool preserveAudioMode) => LoadWorkflow(value, preserveAudioMode);
         private Task<JsonElement> WorkflowRequestAsync(string stage, object body, HttpMethod? method = null) => SendAsync(stage, body, method);
         private int WorkflowRevision() => Revision();
         private JsonElement WorkflowQuote() => CurrentQuote();
         private int? SelectedAudioPriceCent() => AudioCent();
         private void RefreshWorkflowSupplements() => RefreshMaterials();
-        private static object eyu(WorkflowMaterial material) => WorkflowMaterialIdentity(material);
+        private static object MaterialReference(WorkflowMaterial material) => WorkflowMaterialIdentity(material);
         private string DisplayText(string text) => ReplaceWireAliases(text);
         private static TextBlock WrappedText(string text) => PlainText(text);
         private static string LocalResultPath(string id, string stage) => WorkflowOutputPath(id, stage);
@@ -37,7 +37,7 @@ public sealed partial class ComposerPage
         private Task<bool> PromptReferenceVideoTrimAsync(ReferenceVideoTrimPrompt prompt) => ConfirmReferenceTrimAsync(prompt);
         private Task OpenResultAsync(string id, string stage, Uri uri) => RunAsync(() => OpenDownloadedAsync(id, stage, uri));
         private void RefreshCommands() => UpdatePrimaryCommandAvailability();
-        private Task kuw(WorkflowMaterial prefix) => PrepareVideoAsync(prefix);
+        private Task PreparePrefixVideoAsync(WorkflowMaterial prefix) => PrepareVideoAsync(prefix);
 
         // The compact talking remake speaks in the generated video itself, so its audio is native.
         private bool UsesNativeAudio() => IsCompactRemake();

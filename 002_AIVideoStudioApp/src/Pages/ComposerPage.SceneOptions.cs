@@ -4,13 +4,13 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The scene-options dialog (.16.cs) runs in its own session (zr, .35/.36.xaml.cs): one per opening,
+// The scene-options dialog (.16.cs) runs in its own session (SceneOptionsSession, .35/.36.xaml.cs): one per opening,
 // reaching the page through `page`.
 public sealed partial class ComposerPage
 {
-    private Task ShowVideoSceneOptionsAsync(string initialMode) => new zr { page = this }.ShowVideoSceneOptionsAsync(initialMode);
+    private Task ShowVideoSceneOptionsAsync(string initialMode) => new SceneOptionsSession { page = this }.ShowVideoSceneOptionsAsync(initialMode);
 
-    private sealed partial class zr
+    private sealed partial class SceneOptionsSession
     {
         private ComposerViewModel ViewModel => page.ViewModel;
         private XamlRoot? XamlRoot => page.XamlRoot;

@@ -14,7 +14,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
-    private sealed partial class xx
+    private sealed partial class BulkAddState
     {
         public Flyout popup;
         public CancellationTokenSource bulkLifetime;
@@ -25,11 +25,11 @@ public sealed partial class ComposerPage
         public List<CheckBox> checks;
         public string[] bulkCategories;
         public TextBlock hint;
-        public CatalogPickerState ket;
-        public RoutedEventHandler keu; public RoutedEventHandler kev;
+        public CatalogPickerState picker;
+        public RoutedEventHandler typeCheckedHandler; public RoutedEventHandler typeUncheckedHandler;
 
-        internal void kew(object a, RoutedEventArgs b) => popup.Hide();
-        internal void kex(object a, object b)
+        internal void OnCloseClick(object a, RoutedEventArgs b) => popup.Hide();
+        internal void OnPopupClosed(object a, object b)
         {
             // The flyout is closed by the user or by code. This stops any in-flight color reads
             // and releases the linked source.
@@ -38,17 +38,17 @@ public sealed partial class ComposerPage
         /// <summary>
         /// Blank or null check box labels are skipped, so only real category names are returned.
         /// </summary>
-        internal string[] kez() => [.. typeChecks.Where(c => c.IsChecked == true).Select(c => c.Content?.ToString() ?? "").Where(t => t.Length > 0)];
-        internal IReadOnlyList<JsonElement> kfa()
+        internal string[] CheckedCategories() => [.. typeChecks.Where(c => c.IsChecked == true).Select(c => c.Content?.ToString() ?? "").Where(t => t.Length > 0)];
+        internal IReadOnlyList<JsonElement> VisibleMatches()
         {
-            var categories = kez();
+            var categories = CheckedCategories();
             // With no category checked, nothing is visible, regardless of which colors are staged.
-            return categories.Length == 0 ? [] : CatalogSkuSelection.Visible(ket.materialCache.Values.SelectMany(r => r), staged, categories);
+            return categories.Length == 0 ? [] : CatalogSkuSelection.Visible(picker.materialCache.Values.SelectMany(r => r), staged, categories);
         }
-        internal void kfb()
+        internal void UpdateSummary()
         {
-            var categories = kez();
-            var visible = kfa();
+            var categories = CheckedCategories();
+            var visible = VisibleMatches();
             // The color count counts distinct garment and color keys among the visible images. For
             // example, 5 images spread over 2 colors reads "2 个颜色 · 5 张".
             summary.Text = staged.Count == 0 ? "尚未选择颜色" + (categories.Length > 0 ? "（将添加：" + string.Join("、", categories) + "）" : "")
@@ -58,6 +58,6 @@ public sealed partial class ComposerPage
             // the checked categories.
             add.IsEnabled = visible.Count > 0;
         }
-        internal void kfc(object a, RoutedEventArgs b) => kfb();
+        internal void OnTypeChecked(object a, RoutedEventArgs b) => UpdateSummary();
     }
 }

@@ -4,13 +4,13 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// Captured state of the release-feature tip (.35.xaml.cs zm, its tip built in .56.xaml.cs) and the
-// scene dialog's text rows (.35.xaml.cs zr).
+// Captured state of the release-feature tip (.35.xaml.cs ReleaseFeatureTipState, its tip built in .56.xaml.cs) and the
+// scene dialog's text rows (.35.xaml.cs SceneOptionsSession).
 public sealed partial class ComposerPage
 {
-    private sealed partial class zm
+    private sealed partial class ReleaseFeatureTipState
     {
-        public ComposerPage kkm = null!;
+        public ComposerPage page = null!;
         public TeachingTip tip = null!;
         public ReleaseFeature feature = null!;
         public bool accessories;
@@ -18,7 +18,7 @@ public sealed partial class ComposerPage
         public Control target = null!;
     }
 
-    private sealed partial class zr
+    private sealed partial class SceneOptionsSession
     {
         private static TextBlock SceneText(string? text) => new() { Text = text ?? "", TextWrapping = TextWrapping.Wrap };
     }

@@ -5,7 +5,7 @@ using Windows.Media.Playback;
 
 namespace AIVideoStudio.App.Pages;
 
-// The original-video workflow dialog (abe): opened from the scene options inside their dialog.
+// The original-video workflow dialog (VideoWorkflowSession): opened from the scene options inside their dialog.
 public sealed partial class ComposerPage
 {
     private async Task ShowVideoWorkflowAsync(string target, ContentDialog sharedDialog)
@@ -14,9 +14,9 @@ public sealed partial class ComposerPage
             ? Services.Settings.CloudAccountToken
             : Services.Settings.CloudSubaccountToken;
         var endpoint = Environment.GetEnvironmentVariable("AIVIDEO_CLOUD_BASE_URL") ?? Services.Settings.CloudBaseUrl;
-        var session = new abe
+        var session = new VideoWorkflowSession
         {
-            ktg = this,
+            page = this,
             token = token,
             endpoint = endpoint,
             client = new CloudVideoWorkflowClient(Services.HttpClient, endpoint, token ?? ""),
@@ -28,7 +28,7 @@ public sealed partial class ComposerPage
         await session.ShowAsync(target);
     }
 
-    private sealed partial class abe
+    private sealed partial class VideoWorkflowSession
     {
         internal async Task ShowAsync(string target)
         {
@@ -97,7 +97,7 @@ public sealed partial class ComposerPage
                          resultPreview, resultLinks, status, Row(recover, cancel, back)
                      })
                 panel.Children.Add(element);
-            workflowContent = new ScrollViewer { Content = panel, MaxHeight = Math.Max(320, (ktg.XamlRoot?.Size.Height ?? 800) - 240) };
+            workflowContent = new ScrollViewer { Content = panel, MaxHeight = Math.Max(320, (page.XamlRoot?.Size.Height ?? 800) - 240) };
             layout = new Grid();
             layout.Children.Add(workflowContent);
 

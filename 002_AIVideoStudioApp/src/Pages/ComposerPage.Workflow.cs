@@ -13,10 +13,10 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class ComposerPage
 {
-    private sealed partial class zy
+    private sealed partial class TalkingReplicaDialog
     {
-#if false // zy's probe snapshot and edit, for its handlers' copy of the talking replica; GenerateTalkingReplica (.57) is built
-        internal object kog()
+#if false // TalkingReplicaDialog's probe snapshot and edit, for its handlers' copy of the talking replica; GenerateTalkingReplica (.57) is built
+        internal object EditorProbeSnapshot()
         {
             return new
             {
@@ -29,13 +29,13 @@ public sealed partial class ComposerPage
             };
         }
 
-        internal void koh()
+        internal void EditNarrationForProbe()
         {
             editor.Text += "改为99元。";
         }
 #endif
 
-        internal async Task koi()
+        internal async Task LoadCapabilitiesAsync()
         {
             status.Text = "正在连接后台，检查口播编辑功能…"; // "Connecting to the backend and checking talking-head edit support..."
             JsonElement capabilities = await client.SendAsync(HttpMethod.Get, "capabilities",
@@ -57,7 +57,7 @@ public sealed partial class ComposerPage
             // The quote uses the same output-length rule as task creation so both requests price
             // the same number of seconds; a missing duration counts as zero.
             int outputSeconds = VideoWorkflowInputs.OutputSeconds("remake",
-                kmj.ViewModel.Video.Info?.DurationSeconds ?? 0.0, 5, 4);
+                page.ViewModel.Video.Info?.DurationSeconds ?? 0.0, 5, 4);
             initialQuote = await client.SendAsync(HttpMethod.Post, "quote",
                     new
                     {
@@ -95,34 +95,34 @@ public sealed partial class ComposerPage
 
             // The voice already chosen in the main window is preferred; otherwise the first ready
             // voice is selected, or none when the list is empty.
-            voices.SelectedItem = voices.Items.OfType<ComboBoxItem>().FirstOrDefault(koj) ??
+            voices.SelectedItem = voices.Items.OfType<ComboBoxItem>().FirstOrDefault(MatchesSelectedOwnVoice) ??
                                   voices.Items.OfType<ComboBoxItem>().FirstOrDefault();
             status.Text = ((voices.Items.Count == 0)
                 ? "暂无可用音色；原音频可直接使用。自定义音色请先在主窗口保存音色。"
                 : "已就绪，选择声音方式后解析原片。"); // "No voice available; the original audio can be used directly. For a custom voice, save one in the main window first."
             // Analysis of the source video starts right after loading, even when no voice is
             // available, because the original audio can still be used.
-            await knz();
+            await AnalyzeWithProgressAsync();
         }
 
-        internal bool koj(ComboBoxItem x)
+        internal bool MatchesSelectedOwnVoice(ComboBoxItem x)
         {
             // Every item here was built from a voice entry, so Tag always holds a JsonElement.
             return ComposerPage.WorkflowText((x.Tag as
-                JsonElement?)!.Value, "voiceId") == kmj.ViewModel.SelectedOwnVoiceId;
+                JsonElement?)!.Value, "voiceId") == page.ViewModel.SelectedOwnVoiceId;
         }
 
-        internal async void kok(object a, RoutedEventArgs b)
+        internal async void OnReloadClick(object a, RoutedEventArgs b)
         {
-            await kod();
+            await LoadAsync();
         }
 
-        internal async void kol(ContentDialog a, ContentDialogOpenedEventArgs b)
+        internal async void OnDialogOpened(ContentDialog a, ContentDialogOpenedEventArgs b)
         {
-            await kod();
+            await LoadAsync();
         }
 
-        internal async Task kns()
+        internal async Task AnalyzeSourceAsync()
         {
             MaterialUpload upload = new MaterialUpload { owner = this };
             // The main-window materials must still match what this dialog was opened with, or the
@@ -152,23 +152,23 @@ public sealed partial class ComposerPage
             status.Text = "正在准备主窗口素材…"; // "Preparing the main-window materials..."
             // Upload order is identity image first, then outfit images, product images and finally
             // the reference video.
-            if (kmj.ViewModel.VideoUsesSpecifiedModel)
+            if (page.ViewModel.VideoUsesSpecifiedModel)
             {
-                await upload.AddAsync(kmj.ViewModel.AppearanceImage.Path, "identity", null)
+                await upload.AddAsync(page.ViewModel.AppearanceImage.Path, "identity", null)
                     .ConfigureAwait(continueOnCapturedContext: true);
             }
 
-            foreach (string item in kmj.ViewModel.AllImagePaths)
+            foreach (string item in page.ViewModel.AllImagePaths)
             {
                 await upload.AddAsync(item, "outfit", null).ConfigureAwait(continueOnCapturedContext: true);
             }
 
-            foreach (string item2 in kmj.ViewModel.ProductImagePaths)
+            foreach (string item2 in page.ViewModel.ProductImagePaths)
             {
                 await upload.AddAsync(item2, "product", null).ConfigureAwait(continueOnCapturedContext: true);
             }
 
-            string path = kmj.ViewModel.Video.Path;
+            string path = page.ViewModel.Video.Path;
             double seconds = Services.VideoFrames.GetDurationSeconds(path);
             string tail = null;
             try
@@ -202,12 +202,12 @@ public sealed partial class ComposerPage
                         version = 1,
                         mode = UsesOriginalAudio() ? "original" : "custom",
                         inputSignature = inputSignature,
-                        title = kmj.ViewModel.Title
+                        title = page.ViewModel.Title
                     },
                     analysisOption = analysisOption ?? "",
                     providerId = Services.Settings.ActiveProviderId,
                     resolution = Services.Settings.DefaultVideoResolution,
-                    aspectRatio = kmj.ViewModel.SelectedAspectRatio ?? "9:16",
+                    aspectRatio = page.ViewModel.SelectedAspectRatio ?? "9:16",
                     draftKey = draftKey
                 }, lifetime.Token).ConfigureAwait(continueOnCapturedContext: true));
                 // The analysis price is read again after creating the task; if it moved, analysis
@@ -236,7 +236,7 @@ public sealed partial class ComposerPage
             }
         }
 
-        internal async Task kny()
+        internal async Task ApplyAsync()
         {
             // Applying requires a finished analysis and a ticked confirmation box.
             if (!ReadyToGenerate() || !confirm.IsChecked.GetValueOrDefault())
@@ -272,7 +272,7 @@ public sealed partial class ComposerPage
                 throw new InvalidOperationException("声音设置或解析结果已变化，请重新核对。"); // "The voice settings or analysis result changed; review them again."
             }
 
-            if (!kmq() || !MatchesInput())
+            if (!IsSameAccount() || !MatchesInput())
             {
                 throw new InvalidOperationException("账号或主窗口素材已变化，请重新打开设置。"); // "The account or the main-window material changed; open settings again."
             }
@@ -280,7 +280,7 @@ public sealed partial class ComposerPage
             // Cancellation is checked once more right before the view model is changed, so a
             // closed dialog never applies a workflow.
             lifetime.Token.ThrowIfCancellationRequested();
-            kmj.ViewModel.ApplyVideoWorkflow(current, UsesOriginalAudio() ? "original" : "native", 0, null);
+            page.ViewModel.ApplyVideoWorkflow(current, UsesOriginalAudio() ? "original" : "native", 0, null);
             dialog.Hide();
         }
     }

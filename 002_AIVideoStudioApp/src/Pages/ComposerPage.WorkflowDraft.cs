@@ -7,7 +7,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The original-video workflow dialog (abe): the draft, quote and history members its .11/.12 parts
+// The original-video workflow dialog (VideoWorkflowSession): the draft, quote and history members its .11/.12 parts
 // call, most of them the names the .41-.44 parts give the same work.
 public sealed partial class ComposerPage
 {
@@ -16,7 +16,7 @@ public sealed partial class ComposerPage
     private static readonly string[] WorkflowModeLabels = ["换背景", "参考重拍", "口播重拍", "视频续写"];
 
     // The caption under a material thumbnail.
-    private static TextBlock eys(string text) => new()
+    private static TextBlock ThumbnailCaption(string text) => new()
     {
         Text = text,
         FontSize = 11,
@@ -24,7 +24,7 @@ public sealed partial class ComposerPage
         TextTrimming = TextTrimming.CharacterEllipsis,
     };
 
-    private sealed partial class abe
+    private sealed partial class VideoWorkflowSession
     {
         private string WorkflowMode() => SelectedMode();
 
@@ -65,7 +65,7 @@ public sealed partial class ComposerPage
             RefreshMaterials();
         }
 
-        private void kuo() => UpdateChoices();
+        private void OnMaterialsChanged() => UpdateChoices();
 
         private void UpdateGenerateState()
         {

@@ -150,7 +150,7 @@ public sealed class ComposerVideoJobTests : IAsyncLifetime
         Assert.Equal([(0, "b.png", true), (1, "a.png", false)], composer.VideoSources.Select(tile => (tile.Index, tile.Name, tile.IsSelected)));
     }
 
-    /// <summary>An extend confirmed in the workflow dialog (abe's ApplySelectedRecommendationAsync) goes on the next video by its workflowId.</summary>
+    /// <summary>An extend confirmed in the workflow dialog (VideoWorkflowSession's ApplySelectedRecommendationAsync) goes on the next video by its workflowId.</summary>
     [Fact]
     public void AnExtendsConfirmedWorkflowGoesOnTheVideo()
     {
