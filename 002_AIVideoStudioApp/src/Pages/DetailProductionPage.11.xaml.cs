@@ -26,14 +26,14 @@ public sealed partial class DetailProductionPage : Page
 {
     // A second copy of the quote round (its per-product state machine and gate); PrepareQuotesAsync (DetailProductionPage.cs) quotes each product and logs a failure as this did.
 #if false
-    private sealed partial class ajm
+    private sealed partial class QuoteRoundScope
     {
-        internal partial struct ctk : IAsyncStateMachine
+        internal partial struct QuoteProductMachine : IAsyncStateMachine
         {
             void IAsyncStateMachine.MoveNext()
             {
-                int num = abmk;
-                DetailProductionPage.ajm scope = abmm;
+                int num = machineState;
+                DetailProductionPage.QuoteRoundScope scope = roundScope;
                 try
                 {
                     var proceed = true;
@@ -42,7 +42,7 @@ public sealed partial class DetailProductionPage : Page
                         scope.token.ThrowIfCancellationRequested();
                         // Before starting, skip products whose quote round is outdated or that
                         // were removed; nothing is written to them in that case.
-                        if (scope.version != scope.nip._quoteVersion || !scope.nip._products.Contains(product))
+                        if (scope.version != scope.page._quoteVersion || !scope.page._products.Contains(product))
                         {
                             proceed = false;
                         }
@@ -60,7 +60,7 @@ public sealed partial class DetailProductionPage : Page
                             // Keep the exact Input instance quoted, so later checks can compare by
                             // reference and ignore results for an input that has since been
                             // replaced.
-                            abmn = product.Input;
+                            quotedInput = product.Input;
                             product.Status.Text = product.MissingRequirements.Count > 0 ? DetailProductionPage.FormatWaitingStatus(product, "正在获取分析报价…") : product.LastOutput == null ? "正在获取分析报价…" : "成品已保留；正在刷新分析报价…";
                         }
                     }
@@ -72,23 +72,23 @@ public sealed partial class DetailProductionPage : Page
                             TaskAwaiter<DetailProductionAutomaticPreparation> awaiter;
                             if (num != 0)
                             {
-                                awaiter = DetailProductionAutomaticWorkflow.PrepareAsync(scope.nip.AnalysisService(), abmn, product.Work, scope.token, product.TemplateId).GetAwaiter();
+                                awaiter = DetailProductionAutomaticWorkflow.PrepareAsync(scope.page.AnalysisService(), quotedInput, product.Work, scope.token, product.TemplateId).GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     // State 0 marks "suspended on PrepareAsync"; resuming with num
                                     // == 0 skips the pre-checks above and goes straight to
                                     // collecting the awaiter's result.
-                                    num = (abmk = 0);
-                                    abmo = awaiter;
-                                    abml.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+                                    num = (machineState = 0);
+                                    preparationAwaiter = awaiter;
+                                    builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
                                     return;
                                 }
                             }
                             else
                             {
-                                awaiter = abmo;
-                                abmo = default(TaskAwaiter<DetailProductionAutomaticPreparation>);
-                                num = (abmk = -1);
+                                awaiter = preparationAwaiter;
+                                preparationAwaiter = default(TaskAwaiter<DetailProductionAutomaticPreparation>);
+                                num = (machineState = -1);
                             }
                             value = awaiter.GetResult();
                             // Cancellation requested while the quote was in flight wins over a
@@ -98,19 +98,19 @@ public sealed partial class DetailProductionPage : Page
                             // the product may have been removed from the list, or its Input
                             // replaced by a rescan. Any of these makes this result stale, so it is
                             // silently dropped.
-                            if (scope.version == scope.nip._quoteVersion && scope.nip._products.Contains(product) && ReferenceEquals(product.Input, abmn))
+                            if (scope.version == scope.page._quoteVersion && scope.page._products.Contains(product) && ReferenceEquals(product.Input, quotedInput))
                             {
                                 // Both the page's current account and the account recorded on the
                                 // product must still match the scope captured when the quote
                                 // began; a mismatch means the user switched accounts mid-quote, so
                                 // the result is rejected rather than attached to the wrong
                                 // account.
-                                if (!string.Equals(scope.nip.CurrentAccountScope(), scope.userScope, StringComparison.Ordinal) || !string.Equals(product.AccountScope, scope.userScope, StringComparison.Ordinal))
+                                if (!string.Equals(scope.page.CurrentAccountScope(), scope.userScope, StringComparison.Ordinal) || !string.Equals(product.AccountScope, scope.userScope, StringComparison.Ordinal))
                                     throw new InvalidOperationException("报价期间账号发生切换，请清空后重新扫描。");
                                 // The quote itself carries the account it was priced for; it must
                                 // equal the analysis service's current scope, otherwise a price
                                 // bound to another account would be shown as ready.
-                                if (!string.Equals(value.Quote.AccountScope, scope.nip.AnalysisAccountScope(), StringComparison.Ordinal))
+                                if (!string.Equals(value.Quote.AccountScope, scope.page.AnalysisAccountScope(), StringComparison.Ordinal))
                                     throw new InvalidOperationException("报价绑定账号已变化，请重新获取分析报价。");
                                 product.Preparation = value;
                                 product.QuoteError = null;
@@ -129,7 +129,7 @@ public sealed partial class DetailProductionPage : Page
                             // Failures are only reported on the product if it is still current for
                             // this round and input, so an old error cannot overwrite a newer
                             // status.
-                            if (scope.version == scope.nip._quoteVersion && scope.nip._products.Contains(product) && ReferenceEquals(product.Input, abmn))
+                            if (scope.version == scope.page._quoteVersion && scope.page._products.Contains(product) && ReferenceEquals(product.Input, quotedInput))
                             {
                                 product.QuoteError = ex.Message;
                                 product.Status.Text = "报价未就绪：" + ex.Message;
@@ -144,46 +144,46 @@ public sealed partial class DetailProductionPage : Page
                 {
                     // -2 marks the state machine finished; the held Input reference is cleared so
                     // it is not kept alive.
-                    abmk = -2;
-                    abmn = null;
-                    abml.SetException(exception);
+                    machineState = -2;
+                    quotedInput = null;
+                    builder.SetException(exception);
                     return;
                 }
-                abmk = -2;
-                abmn = null;
-                abml.SetResult();
+                machineState = -2;
+                quotedInput = null;
+                builder.SetResult();
             }
             [System.Diagnostics.DebuggerHidden]
             void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
             {
-                abml.SetStateMachine(stateMachine);
+                builder.SetStateMachine(stateMachine);
             }
         }
     }
 
-    private sealed class ajn
+    private sealed class QuoteGateScope
     {
         public SemaphoreSlim gate;
-        public DetailProductionPage.ajm nir;
-        internal async Task nis(DetailProductionPage.ProductState product)
+        public DetailProductionPage.QuoteRoundScope round;
+        internal async Task QuoteWithGateAsync(DetailProductionPage.ProductState product)
         {
             // The semaphore caps how many quotes run at once; waiting honours the round's token,
             // and the slot is released even if the quote throws.
-            await gate.WaitAsync(nir.token);
-            try { await nir.niq(product); } finally { gate.Release(); }
+            await gate.WaitAsync(round.token);
+            try { await round.QuoteProductAsync(product); } finally { gate.Release(); }
         }
     }
 #endif
 
-    private sealed class ajq
+    private sealed class CostConfirmScope
     {
-        public DetailProductionPage niw;
+        public DetailProductionPage page;
         public bool analysisOnly;
         public bool confirmed;
         public ContentDialog dialog;
-        internal bool nix(DetailProductionPage.ProductState product) => niw.IsDetailTemplateId(product.TemplateId);
+        internal bool IsDetailTemplateProduct(DetailProductionPage.ProductState product) => page.IsDetailTemplateId(product.TemplateId);
 
-        internal global::cg<string, int, int, bool, bool, bool, bool> niy(DetailProductionPage.ProductState product)
+        internal global::CostDialogRow<string, int, int, bool, bool, bool, bool> BuildCostRow(DetailProductionPage.ProductState product)
         {
             // Analysis counts as current only if facts exist, the input is complete, and the facts
             // were produced from this exact input fingerprint.
@@ -191,7 +191,7 @@ public sealed partial class DetailProductionPage : Page
             // Current facts with no preparation means a correction of a blocking analysis; such
             // products do not need selling points to be ready.
             var correctsBlockingAnalysis = hasCurrentAnalysis && product.Preparation == null;
-            var requiresSellingPoints = niw.TemplateFor(product.TemplateId).RequiresSellingPoints;
+            var requiresSellingPoints = page.TemplateFor(product.TemplateId).RequiresSellingPoints;
             // When analysisOnly is set nothing is treated as ready, so every product is charged
             // its analysis quote.
             var analysisReady = !analysisOnly && hasCurrentAnalysis && (correctsBlockingAnalysis || !requiresSellingPoints || DetailProductionPage.HasSellingPoints(product.Facts));
@@ -199,17 +199,17 @@ public sealed partial class DetailProductionPage : Page
             // exists), a fixed 100 in cents unless analysisOnly, ready flag, missing selling
             // points flag, quote failed flag, quote still pending flag. The last two are mutually
             // exclusive by QuoteError.
-            return new global::cg<string, int, int, bool, bool, bool, bool>(product.TaskName, analysisReady ? 0 : product.Preparation?.Quote.TotalCent ?? 0, analysisOnly ? 0 : 100, analysisReady,
+            return new global::CostDialogRow<string, int, int, bool, bool, bool, bool>(product.TaskName, analysisReady ? 0 : product.Preparation?.Quote.TotalCent ?? 0, analysisOnly ? 0 : 100, analysisReady,
                 !analysisOnly && hasCurrentAnalysis && !correctsBlockingAnalysis && requiresSellingPoints && !DetailProductionPage.HasSellingPoints(product.Facts),
                 !analysisReady && product.Preparation == null && !string.IsNullOrWhiteSpace(product.QuoteError),
                 !analysisReady && product.Preparation == null && string.IsNullOrWhiteSpace(product.QuoteError));
         }
-        internal void niz(object sender, RoutedEventArgs e) { confirmed = true; dialog.Hide(); }
-        internal void nja(object sender, RoutedEventArgs e) => dialog.Hide();
+        internal void OnConfirmClick(object sender, RoutedEventArgs e) { confirmed = true; dialog.Hide(); }
+        internal void OnCancelClick(object sender, RoutedEventArgs e) => dialog.Hide();
     }
 
-    // The facts dialog's closure: ShowMissingInformationAsync (DetailProductionPage.2.cs) fills its fields through njr.
-    private sealed class aka
+    // The facts dialog's closure: ShowMissingInformationAsync (DetailProductionPage.2.cs) fills its fields through CreateFieldBoxFor.
+    private sealed class FactsDialogScope
     {
         public Facts facts;
         public Dictionary<string, TextBox> textBoxes;
@@ -220,7 +220,7 @@ public sealed partial class DetailProductionPage : Page
         public Expander roleEditor;
         public ComboBox firstOverPicker;
 #endif
-        internal TextBox njq(string key, string header, string placeholder = null, double minHeight = 0)
+        internal TextBox CreateFieldBox(string key, string header, string placeholder = null, double minHeight = 0)
         {
             var value = facts.Field(key);
             // An empty category falls back to the analysis candidate, preferring the catalog's
@@ -254,16 +254,16 @@ public sealed partial class DetailProductionPage : Page
             textBoxes[key] = box;
             return box;
         }
-        internal TextBox njr((string Key, string Header) field) => njq(field.Key, field.Header);
-#if false // (the rest of aka, as above)
+        internal TextBox CreateFieldBoxFor((string Key, string Header) field) => CreateFieldBox(field.Key, field.Header);
+#if false // (the rest of FactsDialogScope, as above)
         /// <summary>
         /// Detail-type roles are affected only when detailOver is set, and the "look" role only
         /// when lookOver is set.
         /// </summary>
-        internal bool njs(DetailProductionImageRole role) => detailOver && DetailProductionPage.IsDetailRole(role.Role) || lookOver && role.Role == "look";
-        internal bool njt(DetailProductionImageRole role) => detailOver && DetailProductionPage.IsDetailRole(role.Role) || lookOver && role.Role == "look";
-        internal ComboBox nju(string id) => roleCombos.GetValueOrDefault(id);
-        internal void njv(ContentDialog sender, ContentDialogOpenedEventArgs args)
+        internal bool IsAffectedRole(DetailProductionImageRole role) => detailOver && DetailProductionPage.IsDetailRole(role.Role) || lookOver && role.Role == "look";
+        internal bool IsOverLimitRole(DetailProductionImageRole role) => detailOver && DetailProductionPage.IsDetailRole(role.Role) || lookOver && role.Role == "look";
+        internal ComboBox RoleComboFor(string id) => roleCombos.GetValueOrDefault(id);
+        internal void OnDialogOpened(ContentDialog sender, ContentDialogOpenedEventArgs args)
         {
             roleEditor.StartBringIntoView(new BringIntoViewOptions { AnimationDesired = true, VerticalAlignmentRatio = 0.15 });
             firstOverPicker.StartBringIntoView(new BringIntoViewOptions { AnimationDesired = true, VerticalAlignmentRatio = 0.3 });
@@ -274,25 +274,25 @@ public sealed partial class DetailProductionPage : Page
 
     // The main-image order dialog once more (its closure and restore button); EditMainImageOrderAsync (DetailProductionPage.16.xaml.cs) builds it, with RebuildMainOrderList.
 #if false
-    private sealed class akg
+    private sealed class MainImageOrderScope
     {
         public DetailProductionFolderInput input;
-        public DetailProductionPage nkc;
+        public DetailProductionPage page;
         public Dictionary<string, StackPanel> lists;
         public Dictionary<string, List<string>> working;
         public Dictionary<string, TextBlock> summary;
         public Dictionary<string, List<string>> automatic;
-        internal void nkd(string sizeKey, IReadOnlyList<string> paths, int index)
+        internal void ShowPreview(string sizeKey, IReadOnlyList<string> paths, int index)
         {
             // Paths are resolved against the input folder and files missing on disk are dropped,
             // so the viewer index is clamped to the shorter list. Example: 5 paths with 2 missing
             // give 3 sources, and index 4 becomes 2.
             var sources = paths.Select(path => DetailProductionMainImageSources.Absolute(input, path)).Where(File.Exists).ToArray();
             if (sources.Length == 0) return;
-            ImageViewer.ShowAsync(nkc.XamlRoot, sources, Math.Clamp(index, 0, sources.Length - 1), sizeKey + " · 主图顺序预览");
+            ImageViewer.ShowAsync(page.XamlRoot, sources, Math.Clamp(index, 0, sources.Length - 1), sizeKey + " · 主图顺序预览");
         }
-        internal string nke(string path) => DetailProductionMainImageSources.Absolute(input, path);
-        internal void nkf(string sizeKey)
+        internal string AbsolutePath(string path) => DetailProductionMainImageSources.Absolute(input, path);
+        internal void RebuildList(string sizeKey)
         {
             if (!lists.TryGetValue(sizeKey, out var panel)) return;
             // The list is fully rebuilt after every move, so each row's closures capture the
@@ -321,7 +321,7 @@ public sealed partial class DetailProductionPage : Page
                 var fileName = Path.GetFileName(items[index]);
                 ToolTipService.SetToolTip(thumbHost, "双击放大查看\n" + fileName);
                 AutomationProperties.SetName(thumbHost, $"第 {index + 1} 张主图，双击放大");
-                thumbHost.DoubleTapped += (_, args) => { args.Handled = true; nkd(sizeKey, items, currentIndex); };
+                thumbHost.DoubleTapped += (_, args) => { args.Handled = true; ShowPreview(sizeKey, items, currentIndex); };
                 var label = new TextBlock { Text = index == 0 ? $"第 {index + 1} 张 · 首图" : $"第 {index + 1} 张", FontSize = 13, FontWeight = FontWeights.SemiBold, VerticalAlignment = VerticalAlignment.Center };
                 var hint = new TextBlock { Text = "双击图片放大查看", FontSize = 11, Opacity = 0.55, VerticalAlignment = VerticalAlignment.Center };
                 var textStack = new StackPanel { Spacing = 4, VerticalAlignment = VerticalAlignment.Center };
@@ -332,14 +332,14 @@ public sealed partial class DetailProductionPage : Page
                 AutomationProperties.SetName(up, $"第 {index + 1} 张上移"); AutomationProperties.SetName(down, $"第 {index + 1} 张下移");
                 // The up button is disabled on row 0 and the down button on the last row, so these
                 // swaps stay in range.
-                up.Click += (_, __) => { (items[currentIndex - 1], items[currentIndex]) = (items[currentIndex], items[currentIndex - 1]); nkf(sizeKey); };
-                down.Click += (_, __) => { (items[currentIndex + 1], items[currentIndex]) = (items[currentIndex], items[currentIndex + 1]); nkf(sizeKey); };
+                up.Click += (_, __) => { (items[currentIndex - 1], items[currentIndex]) = (items[currentIndex], items[currentIndex - 1]); RebuildList(sizeKey); };
+                down.Click += (_, __) => { (items[currentIndex + 1], items[currentIndex]) = (items[currentIndex], items[currentIndex + 1]); RebuildList(sizeKey); };
                 grid.Children.Add(ordinal); Grid.SetColumn(thumbHost, 1); grid.Children.Add(thumbHost); Grid.SetColumn(textStack, 2); grid.Children.Add(textStack); Grid.SetColumn(up, 3); grid.Children.Add(up); Grid.SetColumn(down, 4); grid.Children.Add(down);
                 row.Child = grid; panel.Children.Add(row);
             }
             if (summary.TryGetValue(sizeKey, out var note)) note.Text = items.Count == 0 ? "没有可排序的原图" : $"{items.Count} 张 · 第 1 张为列表首图";
         }
-        internal DetailProductionMainImageOrder nkg(MainImageSize size)
+        internal DetailProductionMainImageOrder OrderFor(MainImageSize size)
         {
             var paths = working[size.Key];
             // Compared case-insensitively, so a list that differs from the automatic order only in
@@ -349,27 +349,27 @@ public sealed partial class DetailProductionPage : Page
         }
     }
 
-    private sealed class akj
+    private sealed class RestoreOrderScope
     {
         public string key;
-        public DetailProductionPage.akg nkm;
-        internal void nkn(object sender, RoutedEventArgs e)
+        public DetailProductionPage.MainImageOrderScope orderScope;
+        internal void OnRestoreClick(object sender, RoutedEventArgs e)
         {
             // Reset copies the automatic order, so later moves never mutate the stored automatic
             // list.
-            nkm.working[key] = nkm.automatic[key].ToList();
-            nkm.nkf(key);
+            orderScope.working[key] = orderScope.automatic[key].ToList();
+            orderScope.RebuildList(key);
         }
     }
 #endif
 
-    private sealed partial class akl
+    private sealed partial class MediaSettingsScope
     {
         public Image logoPreview;
         public StackPanel logoEmpty;
         public Button upload;
         public TextBlock logoNote;
-        public DetailProductionPage nko;
+        public DetailProductionPage page;
         public string temporaryLogo;
         public string logoPath;
         public double logoX;
@@ -378,7 +378,7 @@ public sealed partial class DetailProductionPage : Page
         public TextBox footerBox;
         public bool saved;
         public ContentDialog dialog;
-        internal void nkp(string path)
+        internal void ShowLogo(string path)
         {
             // A blank or missing path shows the empty state rather than failing to load an image.
             if (string.IsNullOrWhiteSpace(path) || !File.Exists(path))
@@ -402,13 +402,13 @@ public sealed partial class DetailProductionPage : Page
         }
         // A second copy of OnImportLogoClick (DetailProductionPage.12.xaml.cs), the logo upload that is built and logs a failure as this did.
 #if false
-        internal async void nkq(object sender, RoutedEventArgs e)
+        internal async void OnUploadLogoClick(object sender, RoutedEventArgs e)
         {
             try
             {
                 // The callback records the processed file as temporary so removing or resetting
                 // can delete it later.
-                await nko.UploadListingLogoAsync((path, message) => { temporaryLogo = path; nkp(path); logoNote.Text = message; });
+                await page.UploadListingLogoAsync((path, message) => { temporaryLogo = path; ShowLogo(path); logoNote.Text = message; });
             }
             catch (Exception exception)
             {
@@ -422,15 +422,15 @@ public sealed partial class DetailProductionPage : Page
         /// Removing clears the saved logo path and deletes only the temporary upload, never the
         /// saved logo file.
         /// </summary>
-        internal void nkr(object sender, RoutedEventArgs e) { logoPath = null; if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo); temporaryLogo = null; nkp(null); }
+        internal void OnRemoveLogoClick(object sender, RoutedEventArgs e) { logoPath = null; if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo); temporaryLogo = null; ShowLogo(null); }
         /// <summary>品牌设置's 恢复默认, which ShowMediaSettingsAsync (DetailProductionPage.15.xaml.cs) hooks.</summary>
-        internal void nks(object sender, RoutedEventArgs e)
+        internal void OnResetClick(object sender, RoutedEventArgs e)
         {
             // Resetting restores the centred position (0.5, 0.5), height 79 and an empty footer,
             // besides dropping any logo.
             logoPath = null; logoX = 0.5d; logoY = 0.5d; logoHeight = 79;
             if (temporaryLogo != null && File.Exists(temporaryLogo)) File.Delete(temporaryLogo);
-            temporaryLogo = null; footerBox.Text = string.Empty; nkp(null); logoNote.Text = "已恢复品牌默认；保存后使用 YEP 默认头尾。";
+            temporaryLogo = null; footerBox.Text = string.Empty; ShowLogo(null); logoNote.Text = "已恢复品牌默认；保存后使用 YEP 默认头尾。";
         }
     }
 }

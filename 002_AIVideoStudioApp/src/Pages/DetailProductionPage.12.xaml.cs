@@ -15,7 +15,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class DetailProductionPage
 {
-    private sealed partial class akl
+    private sealed partial class MediaSettingsScope
     {
         internal void OnSaveClick(object sender, RoutedEventArgs e)
         {
@@ -40,18 +40,18 @@ public sealed partial class DetailProductionPage
                     return;
                 }
 
-                var target = Path.Combine(nko.MediaSettingsDirectory, "logo-upload-" + Guid.NewGuid().ToString("N") + ".png");
+                var target = Path.Combine(page.MediaSettingsDirectory, "logo-upload-" + Guid.NewGuid().ToString("N") + ".png");
                 // The background removal runs off the UI thread. The lifetime token only stops the
                 // work from starting once the page is shutting down, and that cancellation is
                 // swallowed below.
-                await Task.Run(() => LogoTransparency.RemoveLightBackground(picked, target), nko._lifetime.Token);
+                await Task.Run(() => LogoTransparency.RemoveLightBackground(picked, target), page._lifetime.Token);
                 // The previous temporary upload is deleted only after the new file is written, so
                 // a failed import leaves the old logo in place.
                 if (temporaryLogo != null && File.Exists(temporaryLogo))
                     File.Delete(temporaryLogo);
                 temporaryLogo = target;
                 logoPath = target;
-                nkp(target);
+                ShowLogo(target);
                 logoNote.Text = "已扣透明底（免费），可在「主图设置」调整位置。";
             }
             catch (OperationCanceledException)

@@ -109,12 +109,12 @@ public sealed partial class DetailProductionPage : Page
             BorderBrush = stroke,
             Foreground = secondary
         };
-        // The dialog's closure (akl, DetailProductionPage.11/12.xaml.cs) holds the logo being edited and runs the upload,
+        // The dialog's closure (MediaSettingsScope, DetailProductionPage.11/12.xaml.cs) holds the logo being edited and runs the upload,
         // remove, save and cancel buttons; the upload clears the logo's light background as the dialog says.
-        var logo = new akl { nko = this, logoPreview = logoPreview, logoEmpty = logoEmpty, upload = upload, logoNote = logoNote, footerBox = footerBox, logoPath = logoPath, logoX = logoX, logoY = logoY, logoHeight = logoHeight };
+        var logo = new MediaSettingsScope { page = this, logoPreview = logoPreview, logoEmpty = logoEmpty, upload = upload, logoNote = logoNote, footerBox = footerBox, logoPath = logoPath, logoX = logoX, logoY = logoY, logoHeight = logoHeight };
         upload.Click += logo.OnImportLogoClick;
-        removeLogo.Click += logo.nkr;
-        // A second copy of the upload and remove handlers above (akl.OnImportLogoClick and nkr are built); it copies the file as it is.
+        removeLogo.Click += logo.OnRemoveLogoClick;
+        // A second copy of the upload and remove handlers above (MediaSettingsScope.OnImportLogoClick and OnRemoveLogoClick are built); it copies the file as it is.
 #if false
         // Each upload goes to a fresh, uniquely named temp copy. The previous temp copy is deleted
         // only after the new copy is fully written, so a failed copy keeps the last good preview.
@@ -158,8 +158,8 @@ public sealed partial class DetailProductionPage : Page
             Foreground = accent,
             FontWeight = FontWeights.SemiBold
         };
-        reset.Click += logo.nks;
-#if false // the footer-only reset; akl.nks (DetailProductionPage.11.xaml.cs), which also drops the logo and resets its position and height, is built
+        reset.Click += logo.OnResetClick;
+#if false // the footer-only reset; MediaSettingsScope.OnResetClick (DetailProductionPage.11.xaml.cs), which also drops the logo and resets its position and height, is built
         // This resets only the footer text. The logo has its own remove button.
         reset.Click += (_, _) => { footerBox.Text = ""; };
 #endif

@@ -111,11 +111,11 @@ public sealed partial class DetailProductionPage : Page
         var manual = manualSeed && fillingFacts;
         var textBoxes = new Dictionary<string, TextBox>(StringComparer.Ordinal);
         // Each box is also recorded in textBoxes, which BuildEditedFacts reads when the dialog
-        // closes. aka.njq fills it from the facts and registers it by key, so both dictionaries hold the same
+        // closes. FactsDialogScope.CreateFieldBox fills it from the facts and registers it by key, so both dictionaries hold the same
         // instance.
         var fieldBoxes = FactsTextFields.ToDictionary(
             field => field.Name,
-            new aka { facts = facts, textBoxes = textBoxes }.njr,
+            new FactsDialogScope { facts = facts, textBoxes = textBoxes }.CreateFieldBoxFor,
             StringComparer.Ordinal);
         var sizeTextBox = new TextBox
         {

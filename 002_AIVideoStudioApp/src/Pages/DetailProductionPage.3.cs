@@ -4,7 +4,7 @@ namespace AIVideoStudio.App.Pages
 {
     public sealed partial class DetailProductionPage : global::Microsoft.UI.Xaml.Controls.Page, global::Microsoft.UI.Xaml.Markup.IComponentConnector
     {
-        private partial struct amm
+        private partial struct MainImageSettingsMachine
             : global::System.Runtime.CompilerServices.IAsyncStateMachine
         {
             /// <summary>
@@ -14,14 +14,14 @@ namespace AIVideoStudio.App.Pages
             /// </summary>
             void global::System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext()
             {
-                int state = this.nwe;
-                global::AIVideoStudio.App.Pages.DetailProductionPage page = this.nwg;
+                int state = this.machineState;
+                global::AIVideoStudio.App.Pages.DetailProductionPage page = this.hostPage;
                 try
                 {
                     bool proceed = true;
                     if (state != 0)
                     {
-                        nwh = new global::AIVideoStudio.App.Pages.DetailProductionPage.MainImageSettingsEditor();
+                        editor = new global::AIVideoStudio.App.Pages.DetailProductionPage.MainImageSettingsEditor();
                         // The dialog is not built or shown while the page is busy or a quote is
                         // being prepared; the method then completes without touching the settings.
                         if (page._busy || page._quotePreparing)
@@ -34,30 +34,30 @@ namespace AIVideoStudio.App.Pages
                             // null is what gets saved later, so saving with a missing file clears
                             // the stored path rather than keeping a dead one.
                             string logoPath = global::System.IO.File.Exists(page._mediaSettings.LogoPath) ? page._mediaSettings.LogoPath : null;
-                            nwi = logoPath;
-                            this.nwh.logoX = page._mediaSettings.LogoX;
-                            this.nwh.logoY = page._mediaSettings.LogoY;
-                            this.nwh.logoHeight = page._mediaSettings.LogoHeight;
+                            existingLogoPath = logoPath;
+                            this.editor.logoX = page._mediaSettings.LogoX;
+                            this.editor.logoY = page._mediaSettings.LogoY;
+                            this.editor.logoHeight = page._mediaSettings.LogoHeight;
                             // The background is normalized before use so the canvas colour, the
                             // hex box text and the swatch highlight all start from the same value.
-                            this.nwh.mainBackground = global::AIVideoStudio.Core.Services.DetailProductionMediaSettings.NormalizeMainBackground(page._mediaSettings.MainBackground);
+                            this.editor.mainBackground = global::AIVideoStudio.Core.Services.DetailProductionMediaSettings.NormalizeMainBackground(page._mediaSettings.MainBackground);
                             // Only some of these brushes are kept. The calls with discarded
                             // results build brushes that are never used.
                             global::Microsoft.UI.Xaml.Media.SolidColorBrush primaryText = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 242, 243, 245);
                             global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 162, 167, 176);
                             var mutedText = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 113, 118, 127);
-                            this.nwh.accent = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 183, 166, 249);
+                            this.editor.accent = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 183, 166, 249);
                             global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(24, 130, 142, 165);
-                            this.nwh.cardStroke = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 67, 75, 91);
+                            this.editor.cardStroke = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 67, 75, 91);
                             global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(40, 0, 0, 0);
                             // The preview is a fixed 360 by 360 square. The logo position is
                             // stored as fractions (the presets use 0.18, 0.5 and 0.82), so this
                             // size is the scale that turns them into canvas coordinates.
-                            this.nwh.canvas = new global::Microsoft.UI.Xaml.Controls.Canvas
+                            this.editor.canvas = new global::Microsoft.UI.Xaml.Controls.Canvas
                             {
                                 Width = 360.0,
                                 Height = 360.0,
-                                Background = new global::Microsoft.UI.Xaml.Media.SolidColorBrush(global::AIVideoStudio.App.Pages.DetailProductionPage.UiColor(this.nwh.mainBackground))
+                                Background = new global::Microsoft.UI.Xaml.Media.SolidColorBrush(global::AIVideoStudio.App.Pages.DetailProductionPage.UiColor(this.editor.mainBackground))
                             };
                             string sampleImage = page.SettingsSampleImage();
                             if (sampleImage != null)
@@ -80,7 +80,7 @@ namespace AIVideoStudio.App.Pages
                                 // path; a relative sample path would throw here.
                                 bitmap.UriSource = new global::System.Uri(global::System.IO.Path.GetFullPath(sampleImage));
                                 image.Source = bitmap;
-                                this.nwh.canvas.Children.Add(image);
+                                this.editor.canvas.Children.Add(image);
                             }
                             else
                             {
@@ -108,11 +108,11 @@ namespace AIVideoStudio.App.Pages
                                     }
                                 };
                                 grid.Children.Add(border);
-                                this.nwh.canvas.Children.Add(grid);
+                                this.editor.canvas.Children.Add(grid);
                             }
                             // The logo image starts collapsed. The call below decides whether the
                             // image or the placeholder shows, based on whether a logo file exists.
-                            this.nwh.logoLayer = new global::Microsoft.UI.Xaml.Controls.Image
+                            this.editor.logoLayer = new global::Microsoft.UI.Xaml.Controls.Image
                             {
                                 Stretch = global::Microsoft.UI.Xaml.Media.Stretch.Uniform,
                                 IsHitTestVisible = false,
@@ -120,8 +120,8 @@ namespace AIVideoStudio.App.Pages
                             };
                             // The logo layer and placeholder are added after the background, so
                             // they draw on top of it.
-                            this.nwh.canvas.Children.Add(this.nwh.logoLayer);
-                            this.nwh.logoPlaceholder = new global::Microsoft.UI.Xaml.Controls.Border
+                            this.editor.canvas.Children.Add(this.editor.logoLayer);
+                            this.editor.logoPlaceholder = new global::Microsoft.UI.Xaml.Controls.Border
                             {
                                 Background = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(150, 0, 0, 0),
                                 BorderBrush = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(220, 255, 255, 255),
@@ -137,18 +137,18 @@ namespace AIVideoStudio.App.Pages
                                     VerticalAlignment = global::Microsoft.UI.Xaml.VerticalAlignment.Center
                                 }
                             };
-                            this.nwh.canvas.Children.Add(this.nwh.logoPlaceholder);
-                            this.nwh.dragging = false;
-                            this.nwh.picking = false;
+                            this.editor.canvas.Children.Add(this.editor.logoPlaceholder);
+                            this.editor.dragging = false;
+                            this.editor.picking = false;
                             // The move, release and capture-lost handlers are attached before any
                             // press handler. Capture lost is handled so that a drag or pick
                             // interrupted by the system does not leave state stuck.
-                            this.nwh.canvas.PointerMoved += nwh.OnCanvasPointerMoved;
-                            this.nwh.canvas.PointerReleased += nwh.OnCanvasPointerReleased;
-                            this.nwh.canvas.PointerCaptureLost += nwh.OnCanvasPointerCanceled;
+                            this.editor.canvas.PointerMoved += editor.OnCanvasPointerMoved;
+                            this.editor.canvas.PointerReleased += editor.OnCanvasPointerReleased;
+                            this.editor.canvas.PointerCaptureLost += editor.OnCanvasPointerCanceled;
                             // Loads the logo (or shows the placeholder) and places it at the
                             // stored position and height. A null path means no logo.
-                            this.nwh.LoadLogo(nwi);
+                            this.editor.LoadLogo(existingLogoPath);
                             // The slider range is 40 to 160 in whole steps. A stored height
                             // outside that range is clamped by the slider when its value is set.
                             var slider = new global::Microsoft.UI.Xaml.Controls.Slider
@@ -156,12 +156,12 @@ namespace AIVideoStudio.App.Pages
                                 Header = "Logo 高度",
                                 Minimum = 40.0,
                                 Maximum = 160.0,
-                                Value = this.nwh.logoHeight,
+                                Value = this.editor.logoHeight,
                                 StepFrequency = 1.0,
                                 Width = 280.0
                             };
-                            this.nwh.sizeSlider = slider;
-                            this.nwh.sizeSlider.ValueChanged += nwh.OnSizeChanged;
+                            this.editor.sizeSlider = slider;
+                            this.editor.sizeSlider.ValueChanged += editor.OnSizeChanged;
                             var positionButtons = new global::Microsoft.UI.Xaml.Controls.StackPanel
                             {
                                 Orientation = global::Microsoft.UI.Xaml.Controls.Orientation.Horizontal,
@@ -178,7 +178,7 @@ namespace AIVideoStudio.App.Pages
                             for (int i = 0; i < positionPresets.Length; i++)
                             {
                                 var presetClosure = new global::AIVideoStudio.App.Pages.DetailProductionPage.LogoPositionPreset();
-                                presetClosure.editor = nwh;
+                                presetClosure.editor = editor;
                                 var preset = positionPresets[i];
                                 presetClosure.x = preset.X;
                                 presetClosure.y = preset.Y;
@@ -194,16 +194,16 @@ namespace AIVideoStudio.App.Pages
                             }
                             // The hex box starts with the normalized background so that its first
                             // TextChanged handling sees a value that is already valid.
-                            this.nwh.hexBox = new global::Microsoft.UI.Xaml.Controls.TextBox
+                            this.editor.hexBox = new global::Microsoft.UI.Xaml.Controls.TextBox
                             {
-                                Text = this.nwh.mainBackground,
+                                Text = this.editor.mainBackground,
                                 Width = 108.0,
                                 FontSize = 12.0,
                                 Background = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 20, 23, 29),
-                                BorderBrush = this.nwh.cardStroke,
+                                BorderBrush = this.editor.cardStroke,
                                 Foreground = primaryText
                             };
-                            this.nwh.swatchButtons = new global::System.Collections.Generic.List<(global::Microsoft.UI.Xaml.Controls.Button Button, string Hex)>();
+                            this.editor.swatchButtons = new global::System.Collections.Generic.List<(global::Microsoft.UI.Xaml.Controls.Button Button, string Hex)>();
                             var swatchPanel = new global::Microsoft.UI.Xaml.Controls.StackPanel
                             {
                                 Orientation = global::Microsoft.UI.Xaml.Controls.Orientation.Horizontal,
@@ -217,7 +217,7 @@ namespace AIVideoStudio.App.Pages
                                 // A fresh closure per swatch captures that swatch's hex. Reusing
                                 // one closure would make every swatch apply the last colour.
                                 var swatchClosure = new global::AIVideoStudio.App.Pages.DetailProductionPage.BackgroundSwatch();
-                                swatchClosure.editor = nwh;
+                                swatchClosure.editor = editor;
                                 string hex = swatchColors[i];
                                 var backgroundSwatch = new global::Microsoft.UI.Xaml.Controls.Button
                                 {
@@ -239,17 +239,17 @@ namespace AIVideoStudio.App.Pages
                             // The swatch highlight is set before the TextChanged handler is
                             // attached, so setting up the initial state does not fire the
                             // text-edit path.
-                            this.nwh.UpdateSwatchSelection();
-                            this.nwh.hexBox.TextChanged += this.nwh.OnHexTextChanged;
-                            this.nwh.pickButton = new global::Microsoft.UI.Xaml.Controls.Button
+                            this.editor.UpdateSwatchSelection();
+                            this.editor.hexBox.TextChanged += this.editor.OnHexTextChanged;
+                            this.editor.pickButton = new global::Microsoft.UI.Xaml.Controls.Button
                             {
                                 Content = "吸色",
                                 Padding = new global::Microsoft.UI.Xaml.Thickness(10.0, 4.0, 10.0, 4.0),
                                 FontSize = 11.5
                             };
-                            global::AIVideoStudio.App.Pages.DetailProductionPage.ApplyButtonStyle(this.nwh.pickButton, "GlassButtonStyle");
-                            global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(this.nwh.pickButton, "点一下后在左侧预览图取色，自动填入背景颜色。");
-                            this.nwh.pickStatus = new global::Microsoft.UI.Xaml.Controls.TextBlock
+                            global::AIVideoStudio.App.Pages.DetailProductionPage.ApplyButtonStyle(this.editor.pickButton, "GlassButtonStyle");
+                            global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(this.editor.pickButton, "点一下后在左侧预览图取色，自动填入背景颜色。");
+                            this.editor.pickStatus = new global::Microsoft.UI.Xaml.Controls.TextBlock
                             {
                                 Text = "点「吸色」后在左侧预览图取色",
                                 FontSize = 11.0,
@@ -261,15 +261,15 @@ namespace AIVideoStudio.App.Pages
                                 Orientation = global::Microsoft.UI.Xaml.Controls.Orientation.Horizontal,
                                 Spacing = 8.0
                             };
-                            pickRow.Children.Add(this.nwh.pickButton);
-                            pickRow.Children.Add(this.nwh.pickStatus);
+                            pickRow.Children.Add(this.editor.pickButton);
+                            pickRow.Children.Add(this.editor.pickStatus);
                             // Sampling starts off. The canvas press handler below branches on it,
                             // choosing between picking a colour and starting a logo drag.
-                            this.nwh.sampling = false;
-                            this.nwh.pickButton.Click += this.nwh.OnPickClick;
+                            this.editor.sampling = false;
+                            this.editor.pickButton.Click += this.editor.OnPickClick;
                             // The press handler is attached only after the pick button exists,
                             // because that same handler serves both the pick and the drag paths.
-                            this.nwh.canvas.PointerPressed += this.nwh.OnCanvasPointerPressed;
+                            this.editor.canvas.PointerPressed += this.editor.OnCanvasPointerPressed;
                             var previewHeader = new global::Microsoft.UI.Xaml.Controls.Grid();
                             previewHeader.ColumnDefinitions.Add(new global::Microsoft.UI.Xaml.Controls.ColumnDefinition
                             {
@@ -297,7 +297,7 @@ namespace AIVideoStudio.App.Pages
                                 {
                                     Text = "1 : 1",
                                     FontSize = 10.0,
-                                    Foreground = this.nwh.accent
+                                    Foreground = this.editor.accent
                                 }
                             };
                             global::Microsoft.UI.Xaml.Controls.Grid.SetColumn(ratioBadge, 1);
@@ -310,10 +310,10 @@ namespace AIVideoStudio.App.Pages
                                 Height = 376.0,
                                 Padding = new global::Microsoft.UI.Xaml.Thickness(8.0),
                                 Background = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(255, 10, 12, 16),
-                                BorderBrush = this.nwh.cardStroke,
+                                BorderBrush = this.editor.cardStroke,
                                 BorderThickness = new global::Microsoft.UI.Xaml.Thickness(1.0),
                                 CornerRadius = new global::Microsoft.UI.Xaml.CornerRadius(12.0),
-                                Child = this.nwh.canvas
+                                Child = this.editor.canvas
                             };
                             var previewColumn = new global::Microsoft.UI.Xaml.Controls.StackPanel
                             {
@@ -342,7 +342,7 @@ namespace AIVideoStudio.App.Pages
                                 Spacing = 8.0
                             };
                             backgroundRow.Children.Add(swatchPanel);
-                            backgroundRow.Children.Add(this.nwh.hexBox);
+                            backgroundRow.Children.Add(this.editor.hexBox);
                             var settingsColumn = new global::Microsoft.UI.Xaml.Controls.StackPanel
                             {
                                 Spacing = 12.0,
@@ -356,7 +356,7 @@ namespace AIVideoStudio.App.Pages
                                 Foreground = primaryText
                             });
                             settingsColumn.Children.Add(positionButtons);
-                            settingsColumn.Children.Add(this.nwh.sizeSlider);
+                            settingsColumn.Children.Add(this.editor.sizeSlider);
                             settingsColumn.Children.Add(backgroundLabel);
                             settingsColumn.Children.Add(backgroundRow);
                             settingsColumn.Children.Add(pickRow);
@@ -409,10 +409,10 @@ namespace AIVideoStudio.App.Pages
                                 CornerRadius = new global::Microsoft.UI.Xaml.CornerRadius(7.0),
                                 Background = global::AIVideoStudio.App.Pages.DetailProductionPage.UiBrush(0, 0, 0, 0),
                                 BorderThickness = new global::Microsoft.UI.Xaml.Thickness(0.0),
-                                Foreground = this.nwh.accent,
+                                Foreground = this.editor.accent,
                                 FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold
                             };
-                            resetButton.Click += this.nwh.OnResetClick;
+                            resetButton.Click += this.editor.OnResetClick;
                             var footerGrid = new global::Microsoft.UI.Xaml.Controls.Grid
                             {
                                 ColumnSpacing = 10.0,
@@ -461,24 +461,24 @@ namespace AIVideoStudio.App.Pages
                             rootGrid.Children.Add(footerGrid);
                             // Saved starts false. Only the save handler sets it, so closing the
                             // dialog any other way leaves the settings untouched.
-                            this.nwh.saved = false;
+                            this.editor.saved = false;
                             // The dialog has no built-in buttons. The custom Save and Cancel
                             // buttons close it and set the saved flag themselves.
-                            this.nwh.dialog = new global::Microsoft.UI.Xaml.Controls.ContentDialog
+                            this.editor.dialog = new global::Microsoft.UI.Xaml.Controls.ContentDialog
                             {
                                 Title = "主图设置 · 免费",
                                 Content = rootGrid,
                                 RequestedTheme = global::Microsoft.UI.Xaml.ElementTheme.Dark,
                                 XamlRoot = page.XamlRoot
                             };
-                            saveButton.Click += this.nwh.OnSaveClick;
-                            cancelButton.Click += this.nwh.OnCancelClick;
+                            saveButton.Click += this.editor.OnSaveClick;
+                            cancelButton.Click += this.editor.OnCancelClick;
                             // These resources override the dialog's default background, corner
                             // radius and maximum size so the wider two-column layout fits.
-                            this.nwh.dialog.Resources["ContentDialogBackground"] = global::Microsoft.UI.Xaml.Application.Current.Resources["SurfaceSolidBrush"];
-                            this.nwh.dialog.Resources["ContentDialogCornerRadius"] = new global::Microsoft.UI.Xaml.CornerRadius(16.0);
-                            this.nwh.dialog.Resources["ContentDialogMaxWidth"] = 980.0;
-                            this.nwh.dialog.Resources["ContentDialogMaxHeight"] = 760.0;
+                            this.editor.dialog.Resources["ContentDialogBackground"] = global::Microsoft.UI.Xaml.Application.Current.Resources["SurfaceSolidBrush"];
+                            this.editor.dialog.Resources["ContentDialogCornerRadius"] = new global::Microsoft.UI.Xaml.CornerRadius(16.0);
+                            this.editor.dialog.Resources["ContentDialogMaxWidth"] = 980.0;
+                            this.editor.dialog.Resources["ContentDialogMaxHeight"] = 760.0;
                         }
                     }
                     if (proceed)
@@ -492,22 +492,22 @@ namespace AIVideoStudio.App.Pages
                                 // If ShowAsync has not finished, the state is set to 0 and the
                                 // awaiter is stored before suspending. The resume then skips
                                 // building the UI and picks up the same awaiter.
-                                awaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.nwh.dialog.ShowAsync());
+                                awaiter = global::System.WindowsRuntimeSystemExtensions.GetAwaiter(this.editor.dialog.ShowAsync());
                                 if (!awaiter.IsCompleted)
                                 {
-                                    state = (this.nwe = 0);
-                                    nwj = awaiter;
-                                    this.nwf.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+                                    state = (this.machineState = 0);
+                                    dialogAwaiter = awaiter;
+                                    this.builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
                                     return;
                                 }
                             }
                             else
                             {
-                                awaiter = this.nwj;
+                                awaiter = this.dialogAwaiter;
                                 // The stored awaiter is cleared after being taken back, so the
                                 // state machine does not hold on to the finished operation.
-                                this.nwj = default(global::System.Runtime.CompilerServices.TaskAwaiter<global::Microsoft.UI.Xaml.Controls.ContentDialogResult>);
-                                state = (this.nwe = -1);
+                                this.dialogAwaiter = default(global::System.Runtime.CompilerServices.TaskAwaiter<global::Microsoft.UI.Xaml.Controls.ContentDialogResult>);
+                                state = (this.machineState = -1);
                             }
                             // The dialog's result value is not used; only the saved flag decides
                             // whether anything is written.
@@ -518,13 +518,13 @@ namespace AIVideoStudio.App.Pages
                             page.PageStatus.Text = "已有其他弹窗打开，请先关闭后再进入主图设置。";
                             shown = false;
                         }
-                        if (shown && this.nwh.saved)
+                        if (shown && this.editor.saved)
                         {
                             // The settings take this dialog's values over the existing ones, so the
                             // footer and the switches are carried over unchanged, stamped now so
                             // the cloud copy does not win over them. They are normalized again
                             // before they are stored and saved.
-                            page._mediaSettings = (page._mediaSettings with { LogoPath = nwi, LogoX = this.nwh.logoX, LogoY = this.nwh.logoY, LogoHeight = this.nwh.logoHeight, MainBackground = this.nwh.mainBackground, UpdatedAt = global::System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), LogoSha256 = null }).Normalized();
+                            page._mediaSettings = (page._mediaSettings with { LogoPath = existingLogoPath, LogoX = this.editor.logoX, LogoY = this.editor.logoY, LogoHeight = this.editor.logoHeight, MainBackground = this.editor.mainBackground, UpdatedAt = global::System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), LogoSha256 = null }).Normalized();
                             // The file is written only after the in-memory settings are replaced,
                             // so the page and the file hold the same normalized values; the cloud
                             // copy follows, as the brand settings' save sends it.
@@ -541,36 +541,36 @@ namespace AIVideoStudio.App.Pages
                 {
                     // On failure, the same cleanup as on success runs, and the exception is passed
                     // to the task instead of being thrown here.
-                    this.nwe = -2;
-                    this.nwh = null;
-                    nwi = null;
-                    this.nwf.SetException(ex);
+                    this.machineState = -2;
+                    this.editor = null;
+                    existingLogoPath = null;
+                    this.builder.SetException(ex);
                     return;
                 }
                 // The closure state and logo path are released, so the finished state machine no
                 // longer keeps the dialog controls alive.
-                this.nwe = -2;
-                this.nwh = null;
-                nwi = null;
-                this.nwf.SetResult();
+                this.machineState = -2;
+                this.editor = null;
+                existingLogoPath = null;
+                this.builder.SetResult();
             }
             
             [global::System.Diagnostics.DebuggerHiddenAttribute]
             void global::System.Runtime.CompilerServices.IAsyncStateMachine.SetStateMachine(global::System.Runtime.CompilerServices.IAsyncStateMachine stateMachine)
             {
-                this.nwf.SetStateMachine(stateMachine);
+                this.builder.SetStateMachine(stateMachine);
             }
         }
         
         // The compiler's state machine of ResolveRoleOverflowAsync (DetailProductionPage.17.xaml.cs), the readable copy that is built; nothing starts it.
 #if false
         [global::System.Runtime.InteropServices.StructLayoutAttribute(global::System.Runtime.InteropServices.LayoutKind.Auto)]
-        private partial struct amn
+        private partial struct ResolveRoleOverflowMachine
             : global::System.Runtime.CompilerServices.IAsyncStateMachine
         {
-            public int nwk;
+            public int machineState;
             
-            public global::System.Runtime.CompilerServices.AsyncTaskMethodBuilder<global::Microsoft.UI.Xaml.Controls.ContentDialogResult> nwl;
+            public global::System.Runtime.CompilerServices.AsyncTaskMethodBuilder<global::Microsoft.UI.Xaml.Controls.ContentDialogResult> builder;
 
             public global::AIVideoStudio.Core.Services.DetailProductionFacts facts;
 
@@ -586,9 +586,9 @@ namespace AIVideoStudio.App.Pages
 
             public global::AIVideoStudio.Core.Services.DetailProductionAutomaticRecipeBuilder.DetailProductionRoleTrimResult trim;
 
-            public global::AIVideoStudio.App.Pages.DetailProductionPage nwm;
+            public global::AIVideoStudio.App.Pages.DetailProductionPage page;
             
-            private global::System.Runtime.CompilerServices.TaskAwaiter<global::Microsoft.UI.Xaml.Controls.ContentDialogResult> nwn;
+            private global::System.Runtime.CompilerServices.TaskAwaiter<global::Microsoft.UI.Xaml.Controls.ContentDialogResult> dialogAwaiter;
             
         }
 #endif

@@ -13,8 +13,8 @@ public sealed partial class DetailProductionPage
     private async Task<bool> ConfirmGenerationAsync(IReadOnlyList<ProductState> products, bool analysisOnly = false, bool standaloneBlank = false)
     {
         if (standaloneBlank) return true;
-        var scope = new ajq { niw = this, analysisOnly = analysisOnly };
-        var rows = products.Where(scope.nix).Select(scope.niy).ToArray();
+        var scope = new CostConfirmScope { page = this, analysisOnly = analysisOnly };
+        var rows = products.Where(scope.IsDetailTemplateProduct).Select(scope.BuildCostRow).ToArray();
         if (rows.Length == 0) return true;
         var analysis = rows.Sum(row => row.AnalysisCent);
         var detail = rows.Sum(row => row.DetailCent);
@@ -46,8 +46,8 @@ public sealed partial class DetailProductionPage
         ApplyButtonStyle(confirm, "PrimaryActionButtonStyle");
         content.Children.Add(new StackPanel { Orientation = Orientation.Horizontal, Spacing = 10, HorizontalAlignment = HorizontalAlignment.Right, Children = { cancel, confirm } });
         scope.dialog = new ContentDialog { Title = analysisOnly ? "确认识别商品资料" : "确认生成详情页", Content = content, RequestedTheme = ElementTheme.Dark, XamlRoot = XamlRoot };
-        confirm.Click += scope.niz;
-        cancel.Click += scope.nja;
+        confirm.Click += scope.OnConfirmClick;
+        cancel.Click += scope.OnCancelClick;
         await ShowDialogAsync(scope.dialog);
         return scope.confirmed;
     }

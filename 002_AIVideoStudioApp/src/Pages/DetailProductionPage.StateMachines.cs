@@ -9,22 +9,22 @@ namespace AIVideoStudio.App.Pages
         /// <summary>Main-image logo and background dialog (the state machine in DetailProductionPage.3.cs).</summary>
         private Task ShowMainImageLogoSettingsAsync()
         {
-            var machine = new amm { nwf = AsyncTaskMethodBuilder.Create(), nwg = this, nwe = -1 };
-            machine.nwf.Start(ref machine);
-            return machine.nwf.Task;
+            var machine = new MainImageSettingsMachine { builder = AsyncTaskMethodBuilder.Create(), hostPage = this, machineState = -1 };
+            machine.builder.Start(ref machine);
+            return machine.builder.Task;
         }
 
-        private partial struct amm
+        private partial struct MainImageSettingsMachine
         {
-            public int nwe;
-            public AsyncTaskMethodBuilder nwf;
-            public DetailProductionPage nwg;
-            private MainImageSettingsEditor nwh;
-            private string? nwi;
-            private TaskAwaiter<ContentDialogResult> nwj;
+            public int machineState;
+            public AsyncTaskMethodBuilder builder;
+            public DetailProductionPage hostPage;
+            private MainImageSettingsEditor editor;
+            private string? existingLogoPath;
+            private TaskAwaiter<ContentDialogResult> dialogAwaiter;
         }
     }
 }
 
 /// <summary>A row of the cost dialog: name, analysis and detail cents, ready, missing selling points, quote failed, quote pending.</summary>
-internal sealed record cg<T1, T2, T3, T4, T5, T6, T7>(T1 Name, T2 AnalysisCent, T3 DetailCent, T4 Ready, T5 MissingSelling, T6 Failed, T7 Pending);
+internal sealed record CostDialogRow<T1, T2, T3, T4, T5, T6, T7>(T1 Name, T2 AnalysisCent, T3 DetailCent, T4 Ready, T5 MissingSelling, T6 Failed, T7 Pending);

@@ -325,7 +325,7 @@ public sealed partial class GarmentLibraryPage
         var changes = new Dictionary<string, object?>();
         foreach (var control in content.Children.OfType<Control>().Where(c => c.Tag is string))
             changes[(string)control.Tag] = control is TextBox box ? box.Text.Trim() : ((ComboBox)control).SelectedItem;
-        var edit = new avp { qcm = this, draft = draft, index = look.GetProperty("index").GetInt32(), revision = look.GetProperty("plan_revision").GetInt32(), changes = changes };
+        var edit = new DirectorLookEdit { page = this, draft = draft, index = look.GetProperty("index").GetInt32(), revision = look.GetProperty("plan_revision").GetInt32(), changes = changes };
         await RunAsync(async () =>
         {
             await edit.SaveChangesAsync();

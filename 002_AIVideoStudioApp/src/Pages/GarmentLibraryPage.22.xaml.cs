@@ -12,40 +12,40 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class GarmentLibraryPage : Page
 {
     /// <summary>商品属性弹窗：综合识别、填入草稿和保存属性。</summary>
-    private sealed partial class aos
+    private sealed partial class AttributeDialogScope
     {
-        internal void pdy(System.Text.Json.JsonElement report)
+        internal void ShowReport(System.Text.Json.JsonElement report)
         {
             notice.Text = string.Join("\n", GarmentLibraryPage.AttributeArray(report, "warnings").Select(item => item.GetString()));
             reportPanel.Children.Clear();
             foreach (var material in GarmentLibraryPage.AttributeArray(report, "materials"))
             {
-                this.pdz(this.pde(GarmentLibraryPage.Text(material, "source_id")) + "：" + string.Join("、", GarmentLibraryPage.AttributeArray(material, "types").Select(item => item.GetString())) + "\n" + GarmentLibraryPage.Text(material, "description"));
+                this.AddReportLine(this.SourceLabel(GarmentLibraryPage.Text(material, "source_id")) + "：" + string.Join("、", GarmentLibraryPage.AttributeArray(material, "types").Select(item => item.GetString())) + "\n" + GarmentLibraryPage.Text(material, "description"));
             }
             foreach (var row in GarmentLibraryPage.AttributeArray(report, "size_table"))
             {
                 var item = GarmentLibraryPage.AttributeObject(row, "measurements");
                 // Measurements are printed with at most three decimals, e.g. 72.50 becomes
                 // "72.5cm"; a non-object measurements value yields an empty list.
-                this.pdz("尺码 " + GarmentLibraryPage.Text(row, "size") + "：" + (item.ValueKind == System.Text.Json.JsonValueKind.Object ? string.Join("；", item.EnumerateObject().Select(property => $"{property.Name} {property.Value.GetDecimal():0.###}cm")) : ""));
+                this.AddReportLine("尺码 " + GarmentLibraryPage.Text(row, "size") + "：" + (item.ValueKind == System.Text.Json.JsonValueKind.Object ? string.Join("；", item.EnumerateObject().Select(property => $"{property.Name} {property.Value.GetDecimal():0.###}cm")) : ""));
             }
             foreach (var evidence in GarmentLibraryPage.AttributeArray(report, "evidence"))
             {
-                // The source-id formatter delegate is created once and cached in pdd for later
+                // The source-id formatter delegate is created once and cached in sourceLabelSelector for later
                 // rows and calls.
-                this.pdz(GarmentLibraryPage.AttributeFieldLabel(GarmentLibraryPage.Text(evidence, "field")) + " · " + string.Join("、", GarmentLibraryPage.AttributeArray(evidence, "source_ids").Select(this.pdd ??= this.pea)) + "：" + GarmentLibraryPage.Text(evidence, "reason") + "（" + GarmentLibraryPage.AttributeConfidence(GarmentLibraryPage.Text(evidence, "confidence")) + "）");
+                this.AddReportLine(GarmentLibraryPage.AttributeFieldLabel(GarmentLibraryPage.Text(evidence, "field")) + " · " + string.Join("、", GarmentLibraryPage.AttributeArray(evidence, "source_ids").Select(this.sourceLabelSelector ??= this.SourceLabelOf)) + "：" + GarmentLibraryPage.Text(evidence, "reason") + "（" + GarmentLibraryPage.AttributeConfidence(GarmentLibraryPage.Text(evidence, "confidence")) + "）");
             }
-            this.pdz("识别依据对应当时的资料；人工修改后的属性以保存内容为准。");
+            this.AddReportLine("识别依据对应当时的资料；人工修改后的属性以保存内容为准。");
         }
-        internal void pdz(string text)
+        internal void AddReportLine(string text)
         {
             reportPanel.Children.Add(new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap, FontSize = 13 });
         }
-        internal string pea(JsonElement id)
+        internal string SourceLabelOf(JsonElement id)
         {
-            return this.pde(id.GetString());
+            return this.SourceLabel(id.GetString());
         }
-        internal async void peb(object sender, RoutedEventArgs args)
+        internal async void OnRecognizeClick(object sender, RoutedEventArgs args)
         {
             if (working)
             {
@@ -69,23 +69,23 @@ public sealed partial class GarmentLibraryPage : Page
             notice.Text = "正在综合识别，完成后请核对草稿。";
             try
             {
-                this.pdb.CheckIdentity();
+                this.page.CheckIdentity();
                 var result = await client.RecognizeAttributesAsync(garment, ids, lifetime.Token);
                 // The identity is checked again after the await because the page may have switched
                 // garment or the dialog may have closed while recognition ran; a stale result is
                 // dropped without touching the form.
-                this.pdb.CheckIdentity();
-                if (lifetime.IsCancellationRequested || this.pdb._garment != garment)
+                this.page.CheckIdentity();
+                if (lifetime.IsCancellationRequested || this.page._garment != garment)
                 {
                     return;
                 }
                 // The report is cloned so the stored draft stays valid after the response document
                 // that owns it is disposed.
                 draftReport = result.Clone();
-                this.pdy(result);
+                this.ShowReport(result);
                 apply.Visibility = Visibility.Visible;
-                this.pec(result);
-                // The warnings written by pdy are kept and appended below the fill notice instead
+                this.ApplyDraft(result);
+                // The warnings written by ShowReport are kept and appended below the fill notice instead
                 // of being overwritten.
                 notice.Text = "已自动填入识别属性，请核对品类、颜色、版型和商品描述；可修改，保存后更新商品。" + (string.IsNullOrWhiteSpace(notice.Text) ? "" : "\n" + notice.Text);
             }
@@ -106,29 +106,29 @@ public sealed partial class GarmentLibraryPage : Page
                 progress.Visibility = Visibility.Collapsed;
             }
         }
-        internal void pec(System.Text.Json.JsonElement report)
+        internal void ApplyDraft(System.Text.Json.JsonElement report)
         {
             var attributes = GarmentLibraryPage.AttributeObject(report, "attributes");
             category.Text = GarmentLibraryPage.Text(attributes, "category");
             // Colour elements are cloned so they outlive the report they came from.
             colorReferences = GarmentLibraryPage.AttributeArray(attributes, "colors").Select(color => color.Clone()).ToArray();
-            this.pdj(colorReferences);
+            this.ShowColorFields(colorReferences);
             // An empty or missing fit or length falls back to the "未填写" item.
             fit.SelectedItem = GarmentLibraryPage.Text(attributes, "fit") is { Length: > 0 } fitValue ? fitValue : "未填写";
             length.SelectedItem = GarmentLibraryPage.Text(attributes, "length") is { Length: > 0 } lengthValue ? lengthValue : "未填写";
             features.Text = GarmentLibraryPage.Text(attributes, "features");
             summary.Text = GarmentLibraryPage.Text(attributes, "summary");
         }
-        internal void ped(object sender, RoutedEventArgs args)
+        internal void OnApplyDraftClick(object sender, RoutedEventArgs args)
         {
             if (draftReport is not { } report)
             {
                 return;
             }
-            this.pec(report);
+            this.ApplyDraft(report);
             notice.Text = "已填入识别草稿，可以继续修改；点击保存才更新商品。";
         }
-        internal void pee(ContentDialog sender, ContentDialogClosingEventArgs args)
+        internal void OnDialogClosing(ContentDialog sender, ContentDialogClosingEventArgs args)
         {
             if (working)
             {
@@ -137,9 +137,9 @@ public sealed partial class GarmentLibraryPage : Page
                 lifetime.Cancel();
             }
         }
-        internal async Task<bool> pef()
+        internal async Task<bool> SaveAsync()
         {
-            if (working || this.pdb._demo)
+            if (working || this.page._demo)
             {
                 return false;
             }
@@ -167,7 +167,7 @@ public sealed partial class GarmentLibraryPage : Page
                     // this name yet, so a new row is created holding just this source.
                     if (target.box == null)
                     {
-                        this.pdh(review.Colors[0], [review.SourceId]);
+                        this.AddColorField(review.Colors[0], [review.SourceId]);
                     }
                     else
                     {
@@ -182,13 +182,13 @@ public sealed partial class GarmentLibraryPage : Page
                     notice.Text = "颜色名称不能重复。";
                     return false;
                 }
-                var attributes = new { category = category.Text.Trim(), colors = visibleColors.Select(c => new { name = c.box.Text.Trim(), sourceIds = c.sources.ToArray() }).ToArray(), fit = GarmentLibraryPage.faf(fit), length = GarmentLibraryPage.faf(length), features = features.Text.Trim(), summary = summary.Text.Trim() };
+                var attributes = new { category = category.Text.Trim(), colors = visibleColors.Select(c => new { name = c.box.Text.Trim(), sourceIds = c.sources.ToArray() }).ToArray(), fit = GarmentLibraryPage.SelectedTokenText(fit), length = GarmentLibraryPage.SelectedTokenText(length), features = features.Text.Trim(), summary = summary.Text.Trim() };
                 // Sources are kept only when a non-blank colour lists them; a colour whose box was
                 // cleared drops its sources into the discarded set.
                 var keptIds = visibleColors.SelectMany(c => c.sources).ToHashSet(StringComparer.Ordinal);
                 var discardedIds = CatalogSkuSelection.UnboundProductSourceIds(originals, keptIds);
-                this.pdb.CheckIdentity();
-                if (this.pdb._garment != garment)
+                this.page.CheckIdentity();
+                if (this.page._garment != garment)
                 {
                     throw new InvalidOperationException("商品已切换，请重新打开属性。");
                 }
@@ -215,14 +215,14 @@ public sealed partial class GarmentLibraryPage : Page
                     await client.SaveSourceReviewsAsync(garment, discarded, lifetime.Token);
                     sourcesSaved = true;
                 }
-                this.pdb.CheckIdentity();
-                if (this.pdb._garment != garment)
+                this.page.CheckIdentity();
+                if (this.page._garment != garment)
                 {
                     return false;
                 }
-                this.pdb.SetBasicAttributes(updated);
-                await this.pdb.LoadRecordsAsync();
-                this.pdb.Message(discardedIds.Count > 0 ? "商品属性已保存，旧颜色资料已清理。" : "商品属性和图片分类已保存。", InfoBarSeverity.Informational);
+                this.page.SetBasicAttributes(updated);
+                await this.page.LoadRecordsAsync();
+                this.page.Message(discardedIds.Count > 0 ? "商品属性已保存，旧颜色资料已清理。" : "商品属性和图片分类已保存。", InfoBarSeverity.Informational);
                 return true;
             }
             catch (Exception exception)
@@ -243,7 +243,7 @@ public sealed partial class GarmentLibraryPage : Page
                 dialog.IsSecondaryButtonEnabled = true;
             }
         }
-        internal async void peg(ContentDialog sender, ContentDialogButtonClickEventArgs args)
+        internal async void OnPrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
         {
             // While the picture picker is open, the primary button closes the picker instead of
             // the dialog.
@@ -259,20 +259,20 @@ public sealed partial class GarmentLibraryPage : Page
             args.Cancel = true;
             try
             {
-                args.Cancel = !await this.pef();
+                args.Cancel = !await this.SaveAsync();
             }
             finally
             {
                 deferral.Complete();
             }
         }
-        internal async void peh(object sender, RoutedEventArgs args)
+        internal async void OnSaveAndSupplementClick(object sender, RoutedEventArgs args)
         {
             if (working)
             {
                 return;
             }
-            if (await this.pef())
+            if (await this.SaveAsync())
             {
                 // The flag is set before hiding so the dialog's closing code sees that a
                 // supplement step should follow the save.
@@ -282,7 +282,7 @@ public sealed partial class GarmentLibraryPage : Page
         }
     }
 
-    private sealed partial class aou
+    private sealed partial class ColorRowScope
     {
         public HashSet<string> assigned;
         public Button pictures;
@@ -295,8 +295,8 @@ public sealed partial class GarmentLibraryPage : Page
         public TextBlock pickerTitle;
         public TextBox box;
         public StackPanel row;
-        public GarmentLibraryPage.aos pej;
-        public System.Func<JsonElement, bool> pek;
-        public System.Predicate<System.ValueTuple<TextBox, HashSet<string>>> pel;
+        public GarmentLibraryPage.AttributeDialogScope dialogScope;
+        public System.Func<JsonElement, bool> originalFilter;
+        public System.Predicate<System.ValueTuple<TextBox, HashSet<string>>> colorFieldMatch;
     }
 }

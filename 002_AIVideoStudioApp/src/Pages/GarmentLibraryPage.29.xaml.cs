@@ -11,7 +11,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage : Page
 {
-    private sealed partial class arn
+    private sealed partial class ImportDialogScope
     {
         internal void Gallery_SelectionChanged(object sender, SelectionChangedEventArgs args)
         {
@@ -42,40 +42,40 @@ public sealed partial class GarmentLibraryPage : Page
             }
             finally
             {
-                // The flag is reset before pov runs, so pov runs as a normal refresh rather than
+                // The flag is reset before UpdateBatch runs, so UpdateBatch runs as a normal refresh rather than
                 // inside the guarded block.
                 batch.Rendering = false;
-                pov();
+                UpdateBatch();
             }
         }
 
         internal void Filter_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            batch.Selected.Clear(); page = 0; poy();
+            batch.Selected.Clear(); page = 0; ShowPage();
         }
 
         internal void SelectEditable_Click(object sender, RoutedEventArgs e)
         {
-            foreach (SupplierImportBatchEntry entry in pot().Where(SupplierImportBatchEdit.CanEdit)) batch.Selected.Add(entry.Image);
-            poy();
+            foreach (SupplierImportBatchEntry entry in BatchEntries().Where(SupplierImportBatchEdit.CanEdit)) batch.Selected.Add(entry.Image);
+            ShowPage();
         }
 
         internal void ClearSelected_Click(object sender, RoutedEventArgs e)
         {
-            batch.Selected.Clear(); poy();
+            batch.Selected.Clear(); ShowPage();
         }
 
-        internal void Choice_SelectionChanged(object sender, SelectionChangedEventArgs e) => pov();
-        internal void Choice_Checked(object sender, RoutedEventArgs e) => pov();
-        internal void Choice_Unchecked(object sender, RoutedEventArgs e) => pov();
-        internal void Choice_TextChanged(object sender, TextChangedEventArgs e) => pov();
+        internal void Choice_SelectionChanged(object sender, SelectionChangedEventArgs e) => UpdateBatch();
+        internal void Choice_Checked(object sender, RoutedEventArgs e) => UpdateBatch();
+        internal void Choice_Unchecked(object sender, RoutedEventArgs e) => UpdateBatch();
+        internal void Choice_TextChanged(object sender, TextChangedEventArgs e) => UpdateBatch();
 
         internal void ApplyBatch_Click(object sender, RoutedEventArgs e)
         {
             if (busy) return;
             try
             {
-                pnz.pnv();
+                importScope.ThrowIfBoundaryChanged();
                 // Entries are rebuilt from plan.Styles, so selected images that are no longer in
                 // any style are left out.
                 SupplierImportBatchEntry[] entries = plan.Styles
@@ -92,17 +92,17 @@ public sealed partial class GarmentLibraryPage : Page
                     // stay next to data that has changed.
                     change.Entry.Style.Error = "";
                 }
-                poh();
+                SaveResults();
                 // The count is read before the selection is cleared and the view reloads, so the
                 // message reports the number of changes that were applied.
                 int changed = batch.Changes.Count;
                 batch.Selected.Clear();
                 page = 0;
-                pox(current);
-                poy();
-                pok($"已批量修改 {changed} 张图片；是否导入的勾选保持原样。可撤销本次修改。");
+                RenderStyles(current);
+                ShowPage();
+                ReportStatus($"已批量修改 {changed} 张图片；是否导入的勾选保持原样。可撤销本次修改。");
             }
-            catch (Exception ex) { pol(ex.Message); }
+            catch (Exception ex) { ReportError(ex.Message); }
         }
 
         internal void UndoBatch_Click(object sender, RoutedEventArgs e)
@@ -110,17 +110,17 @@ public sealed partial class GarmentLibraryPage : Page
             if (busy) return;
             try
             {
-                pnz.pnv();
+                importScope.ThrowIfBoundaryChanged();
                 int restored = SupplierImportBatchEdit.Restore(batch.Changes);
                 // The list is emptied after restoring, so a second undo restores nothing.
                 batch.Changes = Array.Empty<SupplierImportBatchChange>();
-                poh();
+                SaveResults();
                 page = 0;
-                pox(current);
-                poy();
-                pok($"已撤销 {restored} 张图片的批量修改；之后手动修改的字段保持原样。");
+                RenderStyles(current);
+                ShowPage();
+                ReportStatus($"已撤销 {restored} 张图片的批量修改；之后手动修改的字段保持原样。");
             }
-            catch (Exception ex) { pol(ex.Message); }
+            catch (Exception ex) { ReportError(ex.Message); }
         }
 
         internal void Styles_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -130,24 +130,24 @@ public sealed partial class GarmentLibraryPage : Page
             if (updatingChoices) return;
             current = (styles.SelectedItem as ListViewItem)?.Tag as SupplierImportStyle;
             page = 0;
-            poy();
+            ShowPage();
         }
 
         /// <summary>
-        /// The page is only moved by one here; poy is relied on to handle the value if it falls out
+        /// The page is only moved by one here; ShowPage is relied on to handle the value if it falls out
         /// of range.
         /// </summary>
-        internal void PreviousPage_Click(object sender, RoutedEventArgs e) { page--; poy(); }
-        internal void NextPage_Click(object sender, RoutedEventArgs e) { page++; poy(); }
+        internal void PreviousPage_Click(object sender, RoutedEventArgs e) { page--; ShowPage(); }
+        internal void NextPage_Click(object sender, RoutedEventArgs e) { page++; ShowPage(); }
 
         internal void Kind_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            batch.Selected.Clear(); page = 0; pox(current);
+            batch.Selected.Clear(); page = 0; RenderStyles(current);
         }
 
         internal void SearchTimer_Tick(DispatcherQueueTimer sender, object e)
         {
-            batch.Selected.Clear(); page = 0; pox(current);
+            batch.Selected.Clear(); page = 0; RenderStyles(current);
         }
 
         internal void Search_TextChanged(object sender, TextChangedEventArgs e)
@@ -161,15 +161,15 @@ public sealed partial class GarmentLibraryPage : Page
         internal void Supplier_TextChanged(object sender, TextChangedEventArgs e)
         {
             plan.Supplier = supplier.Text.Trim();
-            foreach (SupplierImportStyle style in plan.Styles) pnz.pny(style);
-            poh();
+            foreach (SupplierImportStyle style in plan.Styles) importScope.ResetExactTargetToBatchDefaults(style);
+            SaveResults();
         }
 
         internal void Prefix_TextChanged(object sender, TextChangedEventArgs e)
         {
             plan.Prefix = prefix.Text.Trim();
-            foreach (SupplierImportStyle style in plan.Styles) pnz.pny(style);
-            poh();
+            foreach (SupplierImportStyle style in plan.Styles) importScope.ResetExactTargetToBatchDefaults(style);
+            SaveResults();
         }
 
         internal void GroupPicker_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -178,34 +178,34 @@ public sealed partial class GarmentLibraryPage : Page
             // The "NEW" tag means a new group, stored as an empty GroupId. An empty id also makes
             // the group name box visible.
             plan.GroupId = selectedGroup == "NEW" ? "" : selectedGroup;
-            foreach (SupplierImportStyle style in plan.Styles) pnz.pny(style);
+            foreach (SupplierImportStyle style in plan.Styles) importScope.ResetExactTargetToBatchDefaults(style);
             groupName.Visibility = plan.GroupId.Length == 0 ? Visibility.Visible : Visibility.Collapsed;
-            poh();
+            SaveResults();
         }
 
         internal void SelectAllStyles_Click(object sender, RoutedEventArgs e)
         {
             // Completed styles are always deselected, so they cannot be selected again here.
-            foreach (SupplierImportStyle style in pos()) style.Selected = !style.Completed;
-            poh(); pon();
+            foreach (SupplierImportStyle style in FilteredStyles()) style.Selected = !style.Completed;
+            SaveResults(); UpdateResults();
         }
 
         internal void ClearStyles_Click(object sender, RoutedEventArgs e)
         {
-            foreach (SupplierImportStyle style in pos()) style.Selected = false;
-            poh(); pon();
+            foreach (SupplierImportStyle style in FilteredStyles()) style.Selected = false;
+            SaveResults(); UpdateResults();
         }
 
         internal void ToggleStyles_Click(object sender, RoutedEventArgs e)
         {
             if (busy || updatingChoices) return;
-            SupplierImportStyle[] available = pos().Where(s => !s.Completed).ToArray();
+            SupplierImportStyle[] available = FilteredStyles().Where(s => !s.Completed).ToArray();
             // If every available style is already selected, the toggle clears them all; otherwise
             // it selects them all. With no styles available, the target is true, which changes
             // nothing.
             bool targetSelected = available.Length == 0 || !available.All(s => s.Selected);
             foreach (SupplierImportStyle style in available) style.Selected = targetSelected;
-            poh(); pon();
+            SaveResults(); UpdateResults();
         }
 
         internal void StopTask_Click(object sender, RoutedEventArgs e)
@@ -215,16 +215,16 @@ public sealed partial class GarmentLibraryPage : Page
             if (!busy || stopRequested) return;
             stopRequested = true;
             stopTask.Content = "正在停止…"; stopTask.IsEnabled = false;
-            pnz.activity.Status = "正在停止，已保存的进度会保留。"; pnz.activity.Stop();
+            importScope.activity.Status = "正在停止，已保存的进度会保留。"; importScope.activity.Stop();
         }
 
         internal async void Analyze_Click(object sender, RoutedEventArgs e)
         {
-            if (pnz.offline || busy || pnz.lifetime.IsCancellationRequested) return;
-            SupplierImportActivity activity = pnz.activity;
+            if (importScope.offline || busy || importScope.lifetime.IsCancellationRequested) return;
+            SupplierImportActivity activity = importScope.activity;
             await activity.Run(async () =>
             {
-                busy = true; stopRequested = false; pon();
+                busy = true; stopRequested = false; UpdateResults();
                 try
                 {
                     // Only styles that are selected, not completed, not yet analyzed, and have at
@@ -233,7 +233,7 @@ public sealed partial class GarmentLibraryPage : Page
                     SupplierImportStyle[] analysisStyles = plan.Styles
                         .Where(s => s.Selected && !s.Completed && !s.Analyzed
                             && s.Images.Any(SupplierImportPolicy.IsAnalyzable)).ToArray();
-                    pom(new SupplierImportProgress(SupplierImportProgressPhase.Connecting,
+                    RenderProgress(new SupplierImportProgress(SupplierImportProgressPhase.Connecting,
                         "", 0, analysisStyles.Length, 0, 0, "", "正在准备 AI 分类…", false));
                     for (int styleIndex = 0; styleIndex < analysisStyles.Length; styleIndex++)
                     {
@@ -241,25 +241,25 @@ public sealed partial class GarmentLibraryPage : Page
                         try
                         {
                             await SupplierImportRunner.AnalyzeWithProgressAsync(client, style,
-                                pom, poh, pnz.lifetime.Token,
+                                RenderProgress, SaveResults, importScope.lifetime.Token,
                                 styleIndex + 1, analysisStyles.Length, plan.IsSingleProduct);
-                            pnz.pnv();
+                            importScope.ThrowIfBoundaryChanged();
                         }
                         catch (OperationCanceledException) { throw; }
-                        catch (Exception ex) { style.Error = ex.Message; poh(); }
-                        pon();
+                        catch (Exception ex) { style.Error = ex.Message; SaveResults(); }
+                        UpdateResults();
                     }
                     // The result counts every selected style that is not completed, including ones
                     // skipped as already analyzed. So incomplete counts styles still not analyzed,
                     // whether they failed or had nothing analyzable.
                     SupplierImportStyle[] attempted = plan.Styles.Where(s => s.Selected && !s.Completed).ToArray();
                     int incomplete = attempted.Count(s => !s.Analyzed);
-                    poj(incomplete <= 0
+                    UpdateStatus(incomplete <= 0
                         ? "分类完成，请核对上传清单。尺码图仅保存原始资料，不自动转写；本机成品不上传。"
                         : $"识别未全部完成：{attempted.Count(s => s.Analyzed)} 款成功，{incomplete} 款未完成。请查看左侧失败原因，重新识别所选款；尚未导入商品资料。", incomplete > 0);
                 }
-                catch (OperationCanceledException) { pok("识别已停止，已保存进度；重新选择原目录可继续。"); }
-                finally { busy = false; try { pox(current); } finally { pon(); } }
+                catch (OperationCanceledException) { ReportStatus("识别已停止，已保存进度；重新选择原目录可继续。"); }
+                finally { busy = false; try { RenderStyles(current); } finally { UpdateResults(); } }
             });
         }
 
@@ -268,8 +268,8 @@ public sealed partial class GarmentLibraryPage : Page
             // Cancel is set to true so the dialog stays open; the import runs inside the dialog
             // instead of closing it.
             args.Cancel = true;
-            if (pnz.offline || busy || pnz.lifetime.IsCancellationRequested) return;
-            await pnz.activity.Run(pqi);
+            if (importScope.offline || busy || importScope.lifetime.IsCancellationRequested) return;
+            await importScope.activity.Run(ImportSelectedAsync);
         }
 
         internal bool IsSameGroupName(JsonElement group) => Text(group, "name") == groupName.Text.Trim();
@@ -277,25 +277,25 @@ public sealed partial class GarmentLibraryPage : Page
         internal void Dialog_Opened(ContentDialog sender, ContentDialogOpenedEventArgs e)
         {
             closed = false;
-            poy();
-            pon();
+            ShowPage();
+            UpdateResults();
             // On reopen, the last progress seen is shown again, because a run can keep going in
             // the background while the dialog is closed.
-            if (latestProgress is not null) pom(latestProgress);
+            if (latestProgress is not null) RenderProgress(latestProgress);
         }
 
         internal void Dialog_Closed(ContentDialog sender, ContentDialogClosedEventArgs e)
         {
             closed = true;
-            if (busy) pnz.pnu.Message(pnz.activity.Status + " · 后台运行中，可点「批量导入」查看原窗口进度。", InfoBarSeverity.Informational);
+            if (busy) importScope.page.Message(importScope.activity.Status + " · 后台运行中，可点「批量导入」查看原窗口进度。", InfoBarSeverity.Informational);
         }
 
         internal void ResizeLayout()
         {
             // The panel width is the window width minus 120, kept between 280 and 1050. For
             // example, a window 900 wide gives a panel 780 wide.
-            panel.Width = Math.Max(280, Math.Min(1050, pnz.pnu.XamlRoot.Size.Width - 120));
-            panel.Height = Math.Max(160, Math.Min(600, pnz.pnu.XamlRoot.Size.Height - 270));
+            panel.Width = Math.Max(280, Math.Min(1050, importScope.page.XamlRoot.Size.Width - 120));
+            panel.Height = Math.Max(160, Math.Min(600, importScope.page.XamlRoot.Size.Height - 270));
             // Below 700 the layout becomes narrow: config uses 2 columns and 2 rows instead of 4
             // columns and 1 row, and the style list sits above the gallery instead of beside it.
             bool narrow = panel.Width < 700;
@@ -325,12 +325,12 @@ public sealed partial class GarmentLibraryPage : Page
             Grid.SetColumn(right, narrow ? 0 : 1);
             Grid.SetRow(right, narrow ? 1 : 0);
             body.RowSpacing = narrow ? 8 : 0;
-            if (pnz.pnu.XamlRoot.Size.Height < 700)
+            if (importScope.page.XamlRoot.Size.Height < 700)
             {
                 sourceSettings.IsExpanded = false; attributes.IsExpanded = false;
             }
-            dialog.Resources["ContentDialogMaxWidth"] = Math.Min(1150, pnz.pnu.XamlRoot.Size.Width - 32);
-            dialog.Resources["ContentDialogMaxHeight"] = Math.Max(300, pnz.pnu.XamlRoot.Size.Height - 32);
+            dialog.Resources["ContentDialogMaxWidth"] = Math.Min(1150, importScope.page.XamlRoot.Size.Width - 32);
+            dialog.Resources["ContentDialogMaxHeight"] = Math.Max(300, importScope.page.XamlRoot.Size.Height - 32);
         }
 
         internal void Panel_SizeChanged(object sender, SizeChangedEventArgs args)

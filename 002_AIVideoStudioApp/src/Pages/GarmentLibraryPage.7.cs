@@ -6,9 +6,9 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    private sealed partial class arn
+    private sealed partial class ImportDialogScope
     {
-        internal void poy()
+        internal void ShowPage()
         {
             // A closed instance does nothing, so a late event after teardown never touches the
             // controls.
@@ -22,8 +22,8 @@ public sealed partial class GarmentLibraryPage
             {
                 // A fresh detail context is made on every render. Handlers wired below capture it,
                 // so cards from an earlier render never share state with this one.
-                asf detail = new asf();
-                detail.psc = this;
+                StyleDetailScope detail = new StyleDetailScope();
+                detail.dialogScope = this;
                 // The gallery is emptied before either branch, so the empty-state message never
                 // sits beside stale cards.
                 gallery.Items.Clear();
@@ -41,7 +41,7 @@ public sealed partial class GarmentLibraryPage
                     // are off and the label shows zero styles.
                     previous.IsEnabled = next.IsEnabled = false;
                     pageLabel.Text = "0 款";
-                    pon();
+                    UpdateResults();
                     return;
                 }
                 detail.detailStyle = current;
@@ -66,13 +66,13 @@ public sealed partial class GarmentLibraryPage
                         IsChecked = acceptedConflicts.Contains(detail.conflicts.Item1),
                         IsEnabled = detail.detailEditable,
                     };
-                    conflictAccepted.Checked += detail.psd;
-                    conflictAccepted.Unchecked += detail.pse;
+                    conflictAccepted.Checked += detail.OnConflictAcceptedChecked;
+                    conflictAccepted.Unchecked += detail.OnConflictAcceptedUnchecked;
                     detail.fields.Children.Add(conflictAccepted);
                 }
                 // When a target product is fixed, style number and name editing and style
                 // regrouping are hidden. Only the save target is shown.
-                if (pnz.targetProductId == null)
+                if (importScope.targetProductId == null)
                     detail.fields.Children.Add(
                         new Microsoft.UI.Xaml.Controls.TextBlock
                         {
@@ -90,22 +90,22 @@ public sealed partial class GarmentLibraryPage
                             TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap,
                         }
                     );
-                if (pnz.targetProductId == null)
+                if (importScope.targetProductId == null)
                 {
                     // Style number and name stay editable only if the style is not completed and
-                    // also passes fbe.
-                    detail.psf("款号", detail.detailStyle.StyleNo, 100, detail.psg).IsEnabled =
-                        detail.detailEditable && fbe(detail.detailStyle);
-                    detail.psf(
+                    // also passes CanRestructureStyle.
+                    detail.AddTextField("款号", detail.detailStyle.StyleNo, 100, detail.SetStyleNo).IsEnabled =
+                        detail.detailEditable && CanRestructureStyle(detail.detailStyle);
+                    detail.AddTextField(
                         "商品名称（可留空，使用前缀和款号）",
                         detail.detailStyle.Name,
                         200,
-                        detail.psh
-                    ).IsEnabled = detail.detailEditable && fbe(detail.detailStyle);
-                    detail.psi();
+                        detail.SetName
+                    ).IsEnabled = detail.detailEditable && CanRestructureStyle(detail.detailStyle);
+                    detail.AddImportTargetChoice();
                 }
-                detail.psf("品类", detail.detailStyle.Category, 80, detail.psj);
-                detail.psf("商品表成分（按原文导入）", detail.detailStyle.Composition, 2000, detail.psk);
+                detail.AddTextField("品类", detail.detailStyle.Category, 80, detail.SetCategory);
+                detail.AddTextField("商品表成分（按原文导入）", detail.detailStyle.Composition, 2000, detail.SetComposition);
                 if (detail.detailStyle.DocumentSource.Length > 0)
                     detail.fields.Children.Add(
                         new Microsoft.UI.Xaml.Controls.TextBlock
@@ -119,26 +119,26 @@ public sealed partial class GarmentLibraryPage
                 // image nothing is shown.
                 if (detail.charts.Length > 1)
                 {
-                    var chart = new arq();
-                    chart.pqt = detail;
+                    var chart = new ChartChoiceScope();
+                    chart.detail = detail;
                     chart.chartChoice = new Microsoft.UI.Xaml.Controls.ComboBox
                     {
                         Header = "详情页使用的尺码表（其他原图保留）",
                         ItemsSource = detail.charts.Select(image => image.FileName).ToArray(),
-                        SelectedIndex = Array.FindIndex(detail.charts, detail.psl),
+                        SelectedIndex = Array.FindIndex(detail.charts, detail.IsSelectedChart),
                         IsEnabled = detail.detailEditable,
                     };
-                    chart.chartChoice.SelectionChanged += chart.pqu;
+                    chart.chartChoice.SelectionChanged += chart.OnChartChoiceChanged;
                     detail.fields.Children.Add(chart.chartChoice);
                 }
-                detail.psm("宽松程度", detail.detailStyle.Fit,
+                detail.AddChoiceField("宽松程度", detail.detailStyle.Fit,
                     ["待确认", "紧身", "修身", "合体", "宽松", "廓形"],
-                    detail.psn);
-                detail.psm("衣长 / 裤长", detail.detailStyle.Length,
+                    detail.SetFit);
+                detail.AddChoiceField("衣长 / 裤长", detail.detailStyle.Length,
                     ["待确认", "短款", "常规", "中长", "长款"],
-                    detail.pso);
-                detail.psf("关键特征", detail.detailStyle.Features, 1000, detail.psp);
-                detail.psf("尺码、成分与识别依据", detail.detailStyle.Summary, 1500, detail.psq);
+                    detail.SetLength);
+                detail.AddTextField("关键特征", detail.detailStyle.Features, 1000, detail.SetFeatures);
+                detail.AddTextField("尺码、成分与识别依据", detail.detailStyle.Summary, 1500, detail.SetSummary);
                 if (detail.detailStyle.Warnings.Count > 0)
                     detail.fields.Children.Add(
                         new Microsoft.UI.Xaml.Controls.TextBlock
@@ -148,16 +148,16 @@ public sealed partial class GarmentLibraryPage
                         }
                     );
                 // Moving or splitting images is offered only with no fixed target product and when
-                // fbe allows it for this style.
-                if (pnz.targetProductId == null && fbe(detail.detailStyle))
+                // CanRestructureStyle allows it for this style.
+                if (importScope.targetProductId == null && CanRestructureStyle(detail.detailStyle))
                 {
-                    var adjust = new ars();
-                    adjust.pqx = detail;
+                    var adjust = new StyleAdjustScope();
+                    adjust.detail = detail;
                     var split = new Microsoft.UI.Xaml.Controls.StackPanel() { Spacing = 8 };
                     adjust.destination = new Microsoft.UI.Xaml.Controls.ComboBox
                     {
                         Header = "移动勾选图片到其他款",
-                        ItemsSource = plan.Styles.Where(detail.psr).ToArray(),
+                        ItemsSource = plan.Styles.Where(detail.IsMoveTarget).ToArray(),
                         DisplayMemberPath = "StyleNo",
                         HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Stretch,
                     };
@@ -176,8 +176,8 @@ public sealed partial class GarmentLibraryPage
                     {
                         Content = "将勾选图片拆为新款",
                     };
-                    move.Click += adjust.pqy;
-                    createFromSelection.Click += adjust.pqz;
+                    move.Click += adjust.OnMoveClick;
+                    createFromSelection.Click += adjust.OnSplitClick;
                     split.Children.Add(
                         new Microsoft.UI.Xaml.Controls.TextBlock
                         {
@@ -189,7 +189,7 @@ public sealed partial class GarmentLibraryPage
                     {
                         Content = "清空本款图片勾选",
                     };
-                    clearLocalSelection.Click += detail.pss;
+                    clearLocalSelection.Click += detail.OnClearLocalSelectionClick;
                     split.Children.Add(clearLocalSelection);
                     split.Children.Add(adjust.destination);
                     split.Children.Add(move);
@@ -211,13 +211,13 @@ public sealed partial class GarmentLibraryPage
                     Content = detail.fields,
                     MaxHeight = Math.Max(100, Math.Min(260, panel.Height - 360)),
                 };
-                // Outside batch mode the gallery lists the current style's images passing poq. In
-                // batch mode it lists entries from pot, which can span styles.
+                // Outside batch mode the gallery lists the current style's images passing MatchesFilter. In
+                // batch mode it lists entries from BatchEntries, which can span styles.
                 AIVideoStudio.Core.Services.SupplierImportBatchEntry[] entries = (
                     batchToggle.IsChecked != true
-                    ? current.Images.Where(poq)
+                    ? current.Images.Where(MatchesFilter)
                     .Select(image => new AIVideoStudio.Core.Services.SupplierImportBatchEntry(current, image))
-                    : pot()
+                    : BatchEntries()
                 ).ToArray();
                 // Page index is clamped against the current entry count, so a filter or toggle
                 // change that shrinks the list never leaves it pointing past the end. Example: 33
@@ -227,8 +227,8 @@ public sealed partial class GarmentLibraryPage
                 // Pages hold 16 cards each.
                 foreach (var entry in entries.Skip(page * 16).Take(16))
                 {
-                    var item = new aru();
-                    item.pra = detail;
+                    var item = new ImageCardScope();
+                    item.detail = detail;
                     item.style = entry.Style;
                     item.image = entry.Image;
                     // Editability is taken from each card's own style, because batch mode can mix
@@ -268,7 +268,7 @@ public sealed partial class GarmentLibraryPage
                         Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform,
                     };
                     card.Children.Add(item.preview);
-                    item.preview.DoubleTapped += item.prd;
+                    item.preview.DoubleTapped += item.OnPreviewDoubleTapped;
                     item.storageLabel = new Microsoft.UI.Xaml.Controls.TextBlock
                     {
                         Text = AIVideoStudio.Core.Services.SupplierImportPolicy.Label(item.image),
@@ -282,8 +282,8 @@ public sealed partial class GarmentLibraryPage
                         IsChecked = item.image.Selected,
                         IsEnabled = itemReviewScope,
                     };
-                    item.pick.Checked += item.pre;
-                    item.pick.Unchecked += item.prf;
+                    item.pick.Checked += item.OnPickChecked;
+                    item.pick.Unchecked += item.OnPickUnchecked;
                     card.Children.Add(item.pick);
                     item.storage = new Microsoft.UI.Xaml.Controls.ComboBox
                     {
@@ -298,15 +298,15 @@ public sealed partial class GarmentLibraryPage
                         IsEnabled = itemReviewScope,
                     };
                     Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(item.storage, "文件保存位置");
-                    item.storage.SelectionChanged += item.prg;
+                    item.storage.SelectionChanged += item.OnStorageChanged;
                     card.Children.Add(item.storage);
                     // One shared handler is created once and reused for every card. Closing a
                     // dropdown re-applies a non-default filter, so an item that no longer matches
                     // drops out only after the user finishes choosing, not mid-selection.
-                    item.storage.DropDownClosed += poa ??= (sender, args) =>
+                    item.storage.DropDownClosed += storageDropDownClosed ??= (sender, args) =>
                     {
                         if (filter.SelectedIndex != 0)
-                            pox(current);
+                            RenderStyles(current);
                     };
                     item.kind = new Microsoft.UI.Xaml.Controls.ComboBox
                     {
@@ -316,14 +316,14 @@ public sealed partial class GarmentLibraryPage
                         IsEnabled = itemReviewScope,
                     };
                     Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(item.kind, "图片用途");
-                    item.kind.SelectionChanged += item.prh;
+                    item.kind.SelectionChanged += item.OnKindChanged;
                     card.Children.Add(item.kind);
-                    item.kind.DropDownClosed += pob ??= (sender, args) =>
+                    item.kind.DropDownClosed += kindDropDownClosed ??= (sender, args) =>
                     {
                         if (filter.SelectedIndex != 0)
-                            pox(current);
+                            RenderStyles(current);
                     };
-                    item.preview.Loaded += item.pri;
+                    item.preview.Loaded += item.OnPreviewLoaded;
                     item.view = new Microsoft.UI.Xaml.Controls.ComboBox
                     {
                         ItemsSource = new[] { "正面", "背面", "合集 / 多图", "待确认" },
@@ -337,7 +337,7 @@ public sealed partial class GarmentLibraryPage
                         HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Stretch,
                         IsEnabled = itemEditable && item.image.UploadedId.Length == 0,
                     };
-                    item.view.SelectionChanged += item.prk;
+                    item.view.SelectionChanged += item.OnViewChanged;
                     card.Children.Add(item.view);
                     item.color = new Microsoft.UI.Xaml.Controls.TextBox
                     {
@@ -346,7 +346,7 @@ public sealed partial class GarmentLibraryPage
                         MaxLength = 200,
                         IsEnabled = itemEditable && item.image.UploadedId.Length == 0,
                     };
-                    item.color.TextChanged += item.prl;
+                    item.color.TextChanged += item.OnColorTextChanged;
                     card.Children.Add(item.color);
                     // A review error is shown only for selected images that go to cloud storage.
                     item.reviewHint.Text =
@@ -394,13 +394,13 @@ public sealed partial class GarmentLibraryPage
                             ? "点击卡片批量选择；双击查看"
                             : "双击查看文件"
                     );
-                pon();
+                UpdateResults();
             }
             finally
             {
                 batch.Rendering = false;
-                // pov runs after every render, early return and failure included.
-                pov();
+                // UpdateBatch runs after every render, early return and failure included.
+                UpdateBatch();
             }
         }
 
@@ -409,7 +409,7 @@ public sealed partial class GarmentLibraryPage
         /// attributes and source settings are hidden while batch mode is on, and the batch editor
         /// is closed before re-rendering.
         /// </summary>
-        internal void ppc()
+        internal void ToggleBatchMode()
         {
             batch.Selected.Clear();
             page = 0;
@@ -422,15 +422,15 @@ public sealed partial class GarmentLibraryPage
             sourceSettings.Visibility = batchToggle.IsChecked == true
                 ? Microsoft.UI.Xaml.Visibility.Collapsed
                 : Microsoft.UI.Xaml.Visibility.Visible;
-            ppd(false);
-            poy();
+            ShowBatchEditor(false);
+            ShowPage();
         }
 
         /// <summary>
         /// The batch editor and the gallery with its pager are shown alternately and never
         /// together.
         /// </summary>
-        internal void ppd(bool open)
+        internal void ShowBatchEditor(bool open)
         {
             batchEditor.Visibility = open
                 ? Microsoft.UI.Xaml.Visibility.Visible
@@ -441,22 +441,22 @@ public sealed partial class GarmentLibraryPage
             pages.Visibility = open
                 ? Microsoft.UI.Xaml.Visibility.Collapsed
                 : Microsoft.UI.Xaml.Visibility.Visible;
-            pov();
+            UpdateBatch();
         }
 
-        internal void ppe(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+        internal void BatchSettings_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            ppd(batchEditor.Visibility != Microsoft.UI.Xaml.Visibility.Visible);
+            ShowBatchEditor(batchEditor.Visibility != Microsoft.UI.Xaml.Visibility.Visible);
         }
 
-        internal void ppf(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+        internal void BatchToggle_Checked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            ppc();
+            ToggleBatchMode();
         }
 
-        internal void ppg(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+        internal void BatchToggle_Unchecked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            ppc();
+            ToggleBatchMode();
         }
     }
 }

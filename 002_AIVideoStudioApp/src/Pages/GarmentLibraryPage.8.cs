@@ -13,9 +13,9 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class GarmentLibraryPage : Page
 {
     // The look editor's save (ShowDirectorLookEditorAsync, .2.xaml.cs): the look's changes on the revision they were made on.
-    private sealed partial class avp
+    private sealed partial class DirectorLookEdit
     {
-        public GarmentLibraryPage qcm = null!;
+        public GarmentLibraryPage page = null!;
         public DirectorSessionDraft draft = null!;
         public int index, revision;
         public Dictionary<string, object?> changes = [];
@@ -28,9 +28,9 @@ public sealed partial class GarmentLibraryPage : Page
                 // The edit is sent with the current revision, and revision advances only after the
                 // server echoes the same operation id; a mismatch throws before revision or ready
                 // change, so a failed save can be retried with the same revision.
-                var result = await qcm._client.EditDirectorLookAsync(draft.Garment, draft.Operation, index, revision,
-                    changes, qcm._lifetime.Token);
-                qcm.CheckIdentity();
+                var result = await page._client.EditDirectorLookAsync(draft.Garment, draft.Operation, index, revision,
+                    changes, page._lifetime.Token);
+                page.CheckIdentity();
                 if (Text(result, "operation_id") != draft.Operation)
                     throw new InvalidOperationException("方案保存结果与原任务不一致。");
                 // checked makes an int overflow throw instead of wrapping to a negative revision.
@@ -246,7 +246,7 @@ public sealed partial class GarmentLibraryPage : Page
             bool entered = false;
             try
             {
-                var state = new awa { loader = this };
+                var state = new ProductCardLoadState { loader = this };
                 // The gate is acquired inside the try so that a cancelled wait still falls into
                 // the OperationCanceledException handler; entered records whether Release is owed,
                 // because releasing a semaphore that was never entered would inflate its count.
@@ -296,7 +296,7 @@ public sealed partial class GarmentLibraryPage : Page
         }
     }
 
-    private sealed partial class awa
+    private sealed partial class ProductCardLoadState
     {
         public JsonElement[] assets;
         public string summary;

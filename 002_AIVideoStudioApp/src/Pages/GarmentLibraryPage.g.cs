@@ -15,7 +15,7 @@ namespace AIVideoStudio.App.Pages
 {
     public sealed partial class GarmentLibraryPage : Page, Microsoft.UI.Xaml.Markup.IComponentConnector
     {
-        private sealed partial class awa
+        private sealed partial class ProductCardLoadState
         {
             internal int CountAssets(string type)
             {
@@ -291,12 +291,12 @@ namespace AIVideoStudio.App.Pages
 
 #if false // a decompiled async state machine without its MoveNext; nothing uses it
         [StructLayout(LayoutKind.Auto)]
-        private partial struct axd : IAsyncStateMachine
+        private partial struct CatalogPairModeMachine : IAsyncStateMachine
         {
-            public int qid;
-            public AsyncVoidMethodBuilder qie;
-            public GarmentLibraryPage qif;
-            private TaskAwaiter qig;
+            public int machineState;
+            public AsyncVoidMethodBuilder builder;
+            public GarmentLibraryPage page;
+            private TaskAwaiter awaiter;
         }
 #endif
     }

@@ -18,17 +18,17 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class ModelLibraryPage : Page
 {
 #if false // second copy of the AI-portrait panel (six views and a head shot), whose controls no file builds; ShowPortraitStudioAsync (.4.xaml.cs) builds PortraitPanel
-    private sealed partial class bez
+    private sealed partial class PortraitPanelState
     {
         internal void Refresh()
         {
             bool current = panelSession == Session;
             bool hasResult = previewPath != null || resultPath != null;
-            openOutput.IsEnabled = current && !panelLifetime.IsCancellationRequested && !loadingResult && sir._portraitJob?.Status == "SUCCEEDED";
+            openOutput.IsEnabled = current && !panelLifetime.IsCancellationRequested && !loadingResult && page._portraitJob?.Status == "SUCCEEDED";
             openAvatar.IsEnabled = current && !panelLifetime.IsCancellationRequested && avatarPath != null;
-            bool pending = sir._portraitJob?.IsPending ?? false;
-            bool finished = sir._portraitJob != null && !pending;
-            var job = sir._portraitJob;
+            bool pending = page._portraitJob?.IsPending ?? false;
+            bool finished = page._portraitJob != null && !pending;
+            var job = page._portraitJob;
             long waited = 0;
             // Waiting time only counts for pending jobs. A missing CreatedAt (zero or less) is
             // taken as now, so waited stays 0 and the stop button is not offered on age alone.
@@ -40,7 +40,7 @@ public sealed partial class ModelLibraryPage : Page
             // Stopping the wait is offered after 600 seconds pending, or sooner once the job
             // reports an error. Example: created at 1000, now 1650, waited = 650, so the button
             // shows.
-            bool canStop = pending && (waited >= 600 || !string.IsNullOrWhiteSpace(sir._portraitJob?.Error));
+            bool canStop = pending && (waited >= 600 || !string.IsNullOrWhiteSpace(page._portraitJob?.Error));
             stopWait.Visibility = canStop ? Visibility.Visible : Visibility.Collapsed;
             stopWait.IsEnabled = current && !working && !loadingResult;
             generate.Content = finished ? "重新制作 · 再次收取50分" : "开始制作 · 50分";
@@ -56,25 +56,25 @@ public sealed partial class ModelLibraryPage : Page
             pick.IsEnabled = editable;
             pick.Content = finished && chosen == null ? "重新选择照片（用于重新制作）" : "选择一张照片";
             bool unsavedResult = current && !working && !loadingResult
-                && sir._portraitJob?.Status == "SUCCEEDED" && !sir._portraitJob.Saved;
+                && page._portraitJob?.Status == "SUCCEEDED" && !page._portraitJob.Saved;
             save.IsEnabled = unsavedResult && hasResult && !string.IsNullOrWhiteSpace(name.Text);
             // Name and gender stay editable while loading, unlike save, so the user can type
             // before the result arrives; they lock once the model is saved.
-            bool naming = current && !working && sir._portraitJob?.Saved != true;
+            bool naming = current && !working && page._portraitJob?.Saved != true;
             gender.IsEnabled = naming;
             name.IsEnabled = naming;
-            retryOutput.IsEnabled = current && !panelLifetime.IsCancellationRequested && !working && !loadingResult && sir._portraitJob?.Status == "SUCCEEDED";
+            retryOutput.IsEnabled = current && !panelLifetime.IsCancellationRequested && !working && !loadingResult && page._portraitJob?.Status == "SUCCEEDED";
             progressBox.Visibility = working || pending || loadingResult ? Visibility.Visible : Visibility.Collapsed;
-            sis();
+            UpdateProgress();
             resultRow.Visibility = hasResult ? Visibility.Visible : Visibility.Collapsed;
             placeholder.Visibility = hasResult ? Visibility.Collapsed : Visibility.Visible;
             postBar.Visibility = hasResult ? Visibility.Visible : Visibility.Collapsed;
             sourcePlaceholder.Visibility = source.Source == null ? Visibility.Visible : Visibility.Collapsed;
-            if (source.Source == null && sir._portraitJob != null)
+            if (source.Source == null && page._portraitJob != null)
             {
-                if (string.IsNullOrWhiteSpace(sir._portraitJob.SourcePath))
+                if (string.IsNullOrWhiteSpace(page._portraitJob.SourcePath))
                     sourcePlaceholderText.Text = "已保存/恢复\n原照片未保留";
-                else if (File.Exists(sir._portraitJob.SourcePath))
+                else if (File.Exists(page._portraitJob.SourcePath))
                     sourcePlaceholderText.Text = "上次照片未能载入\n请点右侧重新选择";
                 else
                     sourcePlaceholderText.Text = "原照片路径不可用\n请重新选择";
@@ -148,7 +148,7 @@ public sealed partial class ModelLibraryPage : Page
                 var picked = await FilePickerHelpers.PickImagesCheckedAsync(App.MainWindowHandle, true);
                 // The session is checked after the picker returns because the account may have
                 // changed while the dialog was open.
-                sir.CheckSession();
+                page.CheckSession();
                 if (picked.Paths.Count > 0)
                 {
                     chosen = picked.Paths[0];
@@ -196,20 +196,20 @@ public sealed partial class ModelLibraryPage : Page
             message.Text = "正在提交制作任务…";
             try
             {
-                sir.CheckSession();
+                page.CheckSession();
                 // Passes whether a job already exists so the request is treated as a remake, which
                 // the button text says is charged again.
-                var startedJob = await client.BeginAsync(chosen, mode.SelectedIndex == 1 ? "new" : "preserve", authorized.IsChecked == true, sir._portraitJob != null, sir._portraitLifetime.Token, appearance.Text);
-                sir.CheckSession();
+                var startedJob = await client.BeginAsync(chosen, mode.SelectedIndex == 1 ? "new" : "preserve", authorized.IsChecked == true, page._portraitJob != null, page._portraitLifetime.Token, appearance.Text);
+                page.CheckSession();
                 shownJob = null;
                 resultPath = null;
                 previewPath = null;
                 avatarPath = null;
-                sir.ShowPortraitState(startedJob);
+                page.ShowPortraitState(startedJob);
                 // A tracking loop is started only if none is running, so one job is never polled
                 // twice.
-                if (startedJob.IsPending && (sir._portraitTracking == null || sir._portraitTracking.IsCompleted))
-                    sir._portraitTracking = sir.TrackPortrait(client, panelSession, sir._portraitLifetime.Token);
+                if (startedJob.IsPending && (page._portraitTracking == null || page._portraitTracking.IsCompleted))
+                    page._portraitTracking = page.TrackPortrait(client, panelSession, page._portraitLifetime.Token);
             }
             catch (OperationCanceledException)
             {
@@ -240,7 +240,7 @@ public sealed partial class ModelLibraryPage : Page
         {
             // Reloads only the current succeeded job; shownJob is set first so ShowJob does not
             // start a second parallel load.
-            if (!retryOutput.IsEnabled || sir._portraitJob is not { Status: "SUCCEEDED" } job)
+            if (!retryOutput.IsEnabled || page._portraitJob is not { Status: "SUCCEEDED" } job)
                 return;
             shownJob = job.JobId;
             await LoadResultAsync(job);
@@ -262,9 +262,9 @@ public sealed partial class ModelLibraryPage : Page
                 // The head-shot viewer opens only for the session that produced it.
                 if (panelLifetime.IsCancellationRequested || panelSession != Session)
                     throw new InvalidOperationException("页面或账号已切换，请关闭后重新打开制作面板。");
-                sir.CheckSession();
+                page.CheckSession();
                 if (avatarPath is not null)
-                    _ = ImageViewer.ShowAsync(sir.XamlRoot, avatarPath!, null);
+                    _ = ImageViewer.ShowAsync(page.XamlRoot, avatarPath!, null);
             }
             catch (Exception exception)
             {
@@ -278,9 +278,9 @@ public sealed partial class ModelLibraryPage : Page
             {
                 if (panelLifetime.IsCancellationRequested || panelSession != Session)
                     throw new InvalidOperationException("页面或账号已切换，请关闭后重新打开制作面板。");
-                sir.CheckSession();
+                page.CheckSession();
                 if (avatarPath is not null)
-                    _ = ImageViewer.ShowAsync(sir.XamlRoot, avatarPath!, null);
+                    _ = ImageViewer.ShowAsync(page.XamlRoot, avatarPath!, null);
             }
             catch (Exception exception)
             {
@@ -296,7 +296,7 @@ public sealed partial class ModelLibraryPage : Page
         /// </summary>
         internal async Task LoadResultAsync(ModelPortraitJob job)
         {
-            bool Stale() => panelLifetime.IsCancellationRequested || panelSession != Session || sir._portraitJob?.JobId != job.JobId;
+            bool Stale() => panelLifetime.IsCancellationRequested || panelSession != Session || page._portraitJob?.JobId != job.JobId;
 
             // Only one load runs at a time; a second call while loading is dropped rather than
             // queued.

@@ -353,7 +353,7 @@ public sealed partial class ModelLibraryPage : Page
     /// Every async continuation checks its token and session before touching
     /// widgets, so an old request cannot bleed into a rebuilt session.
     /// </summary>
-    private sealed partial class bez
+    private sealed partial class PortraitPanelState
     {
         public CancellationTokenSource panelLifetime = default!;
         public ModelLibraryPage page = default!;

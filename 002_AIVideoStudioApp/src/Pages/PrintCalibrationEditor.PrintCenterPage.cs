@@ -7,7 +7,7 @@ namespace AIVideoStudio.App.Pages;
 
 using Core = AIVideoStudio.Core.Services;
 
-// What the print center's calibration dialog (PrintCenterPage.bkp) sets on the editor: the state,
+// What the print center's calibration dialog (PrintCenterPage.BlankCalibrationDialog) sets on the editor: the state,
 // the photo, and the AI segmentation mask shown over the photo.
 internal sealed partial class PrintCalibrationEditor
 {

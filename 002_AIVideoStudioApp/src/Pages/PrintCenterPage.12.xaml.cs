@@ -161,7 +161,7 @@ public sealed partial class PrintCenterPage : Page
         SupplierImportStyle? currentStyle = null;
         bool rendering = false;
         ContentDialog? dialog = null;
-        var console = new bls { session = session, tzl = this, sourceInfo = sourceInfo, reviewStatus = reviewStatus, imageGrid = imageGrid, styleChoices = styleChoices, phaseProgress = phaseProgress, phaseText = phaseText, stopTask = stopTask, summary = summary };
+        var console = new BlankImportConsole { session = session, page = this, sourceInfo = sourceInfo, reviewStatus = reviewStatus, imageGrid = imageGrid, styleChoices = styleChoices, phaseProgress = phaseProgress, phaseText = phaseText, stopTask = stopTask, summary = summary };
         foreach (var style in plan.Styles)
         {
             var itemGrid = new Grid { ColumnSpacing = 8, HorizontalAlignment = HorizontalAlignment.Stretch };
@@ -184,12 +184,12 @@ public sealed partial class PrintCenterPage : Page
             var selection = new StyleSelection { style = style, owner = console };
             check.Checked += selection.Checked;
             check.Unchecked += selection.Unchecked;
-            console.tzn(style);
+            console.RefreshStyleRow(style);
         }
         styleList.SelectionChanged += (_, __) =>
         {
             if (styleList.SelectedItem is not ListViewItem { Tag: SupplierImportStyle style }) return;
-            currentStyle = style; console.tzm(style);
+            currentStyle = style; console.ShowStyle(style);
         };
         // Selecting index 0 fires SelectionChanged, which sets currentStyle before either bulk
         // button can be pressed. With no styles, currentStyle stays null and the buttons do
@@ -234,8 +234,8 @@ public sealed partial class PrintCenterPage : Page
         dialog.Closed += console.DialogClosed;
 
         // An empty plan still renders, using a blank style, so the image area is never left unset.
-        console.tzm(plan.Styles.FirstOrDefault() ?? new SupplierImportStyle());
-        console.dialog = dialog; console.tzo(); console.tzp();
+        console.ShowStyle(plan.Styles.FirstOrDefault() ?? new SupplierImportStyle());
+        console.dialog = dialog; console.RefreshRows(); console.ShowPhase();
         // The timer starts only after the handlers are wired. It drives progress updates every 250
         // ms while the dialog is open.
         _blankImportTimer.Start();

@@ -15,7 +15,7 @@ public sealed partial class PrintCenterPage
     private sealed class SizeChartRow
     {
         public JsonNode row;
-        public bkp session;
+        public BlankCalibrationDialog session;
 
         /// <summary>
         /// Removes this row from the session's size chart and re-renders the whole chart so the row
@@ -56,7 +56,7 @@ public sealed partial class PrintCenterPage
     private sealed class CalibrationField
     {
         public NumberBox n;
-        public bkp session;
+        public BlankCalibrationDialog session;
 
         internal void ValueChanged(NumberBox sender, NumberBoxValueChangedEventArgs e)
         {

@@ -19,7 +19,7 @@ namespace AIVideoStudio.App.Pages;
 /// <summary>印花中心：建立 L 码胚衫并逐色逐面校准。</summary>
 public sealed partial class PrintCenterPage : Page
 {
-    sealed partial class bkp
+    sealed partial class BlankCalibrationDialog
     {
         private bool[]? detectEnabled;
         /// <summary>

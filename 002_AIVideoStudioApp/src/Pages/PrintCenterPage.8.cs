@@ -11,7 +11,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class PrintCenterPage : Page
 {
-    private sealed partial class bls
+    private sealed partial class BlankImportConsole
     {
         internal void SelectAnalyzableImages(object sender, RoutedEventArgs e)
         {
@@ -20,21 +20,21 @@ public sealed partial class PrintCenterPage : Page
             foreach (var image in currentStyle.Images)
                 image.Selected = SupplierImportPolicy.IsAnalyzable(image);
             // While rendering is true, StyleSelection ignores Checked and Unchecked, so checkboxes
-            // set by tzm do not write back into style.Selected. The finally block clears the flag
-            // even if tzm throws.
+            // set by ShowStyle do not write back into style.Selected. The finally block clears the flag
+            // even if ShowStyle throws.
             rendering = true;
-            try { tzm(currentStyle); }
+            try { ShowStyle(currentStyle); }
             finally { rendering = false; }
-            tzn(currentStyle);
+            RefreshStyleRow(currentStyle);
         }
         internal void ClearImageSelection(object sender, RoutedEventArgs e)
         {
             if (currentStyle == null) return;
             foreach (var image in currentStyle.Images) image.Selected = false;
             rendering = true;
-            try { tzm(currentStyle); }
+            try { ShowStyle(currentStyle); }
             finally { rendering = false; }
-            tzn(currentStyle);
+            RefreshStyleRow(currentStyle);
         }
         internal async Task GuardAsync(Func<Task> action)
         {
@@ -43,19 +43,19 @@ public sealed partial class PrintCenterPage : Page
             {
                 // If the dialog has already closed, the error is dropped, because its status
                 // controls are gone.
-                if (tzl._blankImportDialog == null) return;
+                if (page._blankImportDialog == null) return;
                 reviewStatus!.Text = exception.Message;
-                tzp();
+                ShowPhase();
             }
         }
         internal void TimerTick(object sender, object e)
         {
-            tzp();
+            ShowPhase();
         }
         internal void StopClicked(object sender, RoutedEventArgs e)
         {
             session.Stop();
-            tzp();
+            ShowPhase();
         }
         internal void CloseButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
         {
@@ -73,11 +73,11 @@ public sealed partial class PrintCenterPage : Page
             // it itself further down.
             args.Cancel = true;
             // Idle, or a failed or stopped run that never reached uploading, restarts the earlier
-            // step through tzq. A run that failed or stopped during upload, or one waiting in
+            // step through AnalyzeAsync. A run that failed or stopped during upload, or one waiting in
             // review, retries the save instead.
             if (session.Phase == BlankImportPhase.Idle || (session.Phase is BlankImportPhase.PrintFailed or BlankImportPhase.Stopped && session.LastRunPhase != BlankImportPhase.Uploading))
             {
-                _ = GuardAsync(tzq);
+                _ = GuardAsync(AnalyzeAsync);
                 return;
             }
             if (session.Phase is BlankImportPhase.ReviewingPrint or BlankImportPhase.PrintFailed or BlankImportPhase.Stopped)
@@ -86,9 +86,9 @@ public sealed partial class PrintCenterPage : Page
         internal void DialogClosed(ContentDialog sender, ContentDialogClosedEventArgs args)
         {
             // Setting the dialog to null tells GuardAsync and SaveAsync that the dialog is gone.
-            tzl._blankImportTimer?.Stop();
-            tzl._blankImportTimer = null;
-            tzl._blankImportDialog = null;
+            page._blankImportTimer?.Stop();
+            page._blankImportTimer = null;
+            page._blankImportDialog = null;
             // A session that is busy or still running survives the close; only an idle one is
             // disposed.
             if (session.Phase == BlankImportPhase.Idle && !session.Running)
@@ -109,7 +109,7 @@ public sealed partial class PrintCenterPage : Page
             // here stops the save before any upload begins.
             foreach (var style in styles) BlankImportWorkflow.ColorVariants(style);
             var run = session.StartAsync(BlankImportPhase.Uploading, BlankImportPhase.Completed, token => SaveBlankStylesInSessionAsync(client, styles, session, token));
-            tzp();
+            ShowPhase();
             try
             {
                 // Failures of the run are handled here and never reach GuardAsync; the status is
@@ -118,7 +118,7 @@ public sealed partial class PrintCenterPage : Page
             }
             catch
             {
-                if (tzl._blankImportDialog != null) tzp();
+                if (page._blankImportDialog != null) ShowPhase();
                 return;
             }
             // A run that ends without reaching Completed, such as a stopped one, leaves the dialog
@@ -126,12 +126,12 @@ public sealed partial class PrintCenterPage : Page
             if (session.Phase != BlankImportPhase.Completed)
                 return;
             // If the dialog closed during the upload, no notice is shown and no reload happens.
-            if (tzl._blankImportDialog == null)
+            if (page._blankImportDialog == null)
                 return;
-            tzl._notice.Message = $"已导入 {styles.Length} 款胚衫，版型和可印区位置可继续编辑。"; tzl._notice.Severity = InfoBarSeverity.Success; tzl._notice.IsOpen = true;
+            page._notice.Message = $"已导入 {styles.Length} 款胚衫，版型和可印区位置可继续编辑。"; page._notice.Severity = InfoBarSeverity.Success; page._notice.IsOpen = true;
             dialog?.Hide();
-            await tzl.Reload();
-            tzl.Render();
+            await page.Reload();
+            page.Render();
             // Shared references are cleared only if they still point to this session, so a newer
             // session is left alone.
             if (ReferenceEquals(_blankImportSession, session)) _blankImportSession = null;
@@ -143,7 +143,7 @@ public sealed partial class PrintCenterPage : Page
     {
         public SupplierImportStyle style = null!;
         public bool editable;
-        public bls owner = null!;
+        public BlankImportConsole owner = null!;
     }
     private sealed class ImageEntry
     {
@@ -152,14 +152,14 @@ public sealed partial class PrintCenterPage : Page
         internal void Select(object sender, RoutedEventArgs e)
         {
             image.Selected = true;
-            card.owner.tzm(card.style);
-            card.owner.tzo();
+            card.owner.ShowStyle(card.style);
+            card.owner.RefreshRows();
         }
         internal void Deselect(object sender, RoutedEventArgs e)
         {
             image.Selected = false;
-            card.owner.tzm(card.style);
-            card.owner.tzo();
+            card.owner.ShowStyle(card.style);
+            card.owner.RefreshRows();
         }
     }
     private sealed class ImageControls
@@ -178,7 +178,7 @@ public sealed partial class PrintCenterPage : Page
             try
             {
                 // Decoded at 240, and cancelled through the page lifetime token.
-                preview.Source = await LocalBitmap.LoadAsync(entry.image.Path, 240, entry.card.owner.tzl._life.Token);
+                preview.Source = await LocalBitmap.LoadAsync(entry.image.Path, 240, entry.card.owner.page._life.Token);
             }
             catch (OperationCanceledException) { }
             catch { }
@@ -225,36 +225,36 @@ public sealed partial class PrintCenterPage : Page
             check.IsEnabled = entry.card.editable && SupplierImportPolicy.IsAnalyzable(entry.image);
             if (!check.IsEnabled)
                 entry.image.Selected = false;
-            entry.card.owner.tzm(entry.card.style);
-            entry.card.owner.tzo();
+            entry.card.owner.ShowStyle(entry.card.style);
+            entry.card.owner.RefreshRows();
         }
         internal void ColorChanged(object sender, TextChangedEventArgs e)
         {
             entry.image.Color = color.Text.Trim();
-            entry.card.owner.tzo();
+            entry.card.owner.RefreshRows();
         }
     }
     private sealed class StyleSelection
     {
         public SupplierImportStyle style = null!;
-        public bls owner = null!;
+        public BlankImportConsole owner = null!;
         internal void Checked(object sender, RoutedEventArgs e)
         {
-            // Ignore changes raised while tzm re-renders the style.
+            // Ignore changes raised while ShowStyle re-renders the style.
             if (owner.rendering) return;
             style.Selected = true;
-            owner.tzm(style);
-            owner.tzo();
+            owner.ShowStyle(style);
+            owner.RefreshRows();
         }
         internal void Unchecked(object sender, RoutedEventArgs e)
         {
             if (owner.rendering) return;
             style.Selected = false;
-            owner.tzm(style);
-            owner.tzo();
+            owner.ShowStyle(style);
+            owner.RefreshRows();
         }
     }
-    private sealed partial class bmc
+    private sealed partial class DesignLibraryDialog
     {
         public InfoBar status = null!;
         public int modeIndex;

@@ -1,21 +1,21 @@
 using System; using System.Collections.Generic; using System.IO; using System.Text.Json; using System.Text.Json.Nodes; using System.Threading.Tasks;
 using Microsoft.UI.Xaml; using Microsoft.UI.Xaml.Controls; using AIVideoStudio.Core.Services;
 namespace AIVideoStudio.App.Pages { public sealed partial class PrintCenterPage:Page {
-    sealed partial class bkh { internal async Task SaveAndRenderAsync(){await tsh.SaveCurrentStyle();tsh.Render();}}
+    sealed partial class DevelopScope { internal async Task SaveAndRenderAsync(){await page.SaveCurrentStyle();page.Render();}}
     /// <summary>
     /// Switching to a garment with a different id resets width, offset and center to 24, 8 and 0;
     /// choosing the same garment again keeps the current placement values.
     /// </summary>
-    sealed class DesignChoice { public JsonElement design; public bkh scope; internal Task ApplyAsync(){ bool changedGarment=PrintCenterPage.S(scope.tsh._design,"id")!=PrintCenterPage.S(design,"id");scope.tsh.RememberEdit();if(changedGarment){scope.tsh._width=24;scope.tsh._offset=8;scope.tsh._center=0;}scope.tsh._design=design;scope.tsh.ChangedDevelopment();scope.tsh.SaveFace();scope.tsh.Render();return Task.CompletedTask;} }
-    sealed class PreviewColorChoice { public ComboBox preview; public bkh scope;
+    sealed class DesignChoice { public JsonElement design; public DevelopScope scope; internal Task ApplyAsync(){ bool changedGarment=PrintCenterPage.S(scope.page._design,"id")!=PrintCenterPage.S(design,"id");scope.page.RememberEdit();if(changedGarment){scope.page._width=24;scope.page._offset=8;scope.page._center=0;}scope.page._design=design;scope.page.ChangedDevelopment();scope.page.SaveFace();scope.page.Render();return Task.CompletedTask;} }
+    sealed class PreviewColorChoice { public ComboBox preview; public DevelopScope scope;
         /// <summary>
         /// Ignores out-of-range indexes, including -1 when the selection is cleared, and
         /// reselection of the active colour, so the face is saved only before a real change.
         /// </summary>
-        internal void OnPreviewChanged(object a,SelectionChangedEventArgs b){if(preview.SelectedIndex<0||preview.SelectedIndex>=scope.options.Length)return;string color=scope.options[preview.SelectedIndex].Color;if(color==scope.tsh._previewColor)return;scope.tsh.SaveFace();scope.tsh._previewColor=color;scope.tsh.Render();} }
-    sealed class ColorToggle { public string color; public PreviewColorChoice picker; internal void AddColor(object a,RoutedEventArgs b){picker.scope.tsh.RememberEdit();picker.scope.tsh._colors.Add(color);picker.scope.tsh.ChangedDevelopment();picker.scope.tsh.Render();} internal void RemoveColor(object a,RoutedEventArgs b){picker.scope.tsh.RememberEdit();picker.scope.tsh._colors.Remove(color);picker.scope.tsh.ChangedDevelopment();picker.scope.tsh.Render();} }
-    sealed class OtherFaceLoader { public PrintPlacementEditor other; public FaceDraft otherDraft; public bkh scope;
-        internal async void OnLoadOther(object a,RoutedEventArgs b){ await scope.tsh.LoadPlacement(other,scope.opposite,otherDraft?.Design??default,scope.epoch); } }
+        internal void OnPreviewChanged(object a,SelectionChangedEventArgs b){if(preview.SelectedIndex<0||preview.SelectedIndex>=scope.options.Length)return;string color=scope.options[preview.SelectedIndex].Color;if(color==scope.page._previewColor)return;scope.page.SaveFace();scope.page._previewColor=color;scope.page.Render();} }
+    sealed class ColorToggle { public string color; public PreviewColorChoice picker; internal void AddColor(object a,RoutedEventArgs b){picker.scope.page.RememberEdit();picker.scope.page._colors.Add(color);picker.scope.page.ChangedDevelopment();picker.scope.page.Render();} internal void RemoveColor(object a,RoutedEventArgs b){picker.scope.page.RememberEdit();picker.scope.page._colors.Remove(color);picker.scope.page.ChangedDevelopment();picker.scope.page.Render();} }
+    sealed class OtherFaceLoader { public PrintPlacementEditor other; public FaceDraft otherDraft; public DevelopScope scope;
+        internal async void OnLoadOther(object a,RoutedEventArgs b){ await scope.page.LoadPlacement(other,scope.opposite,otherDraft?.Design??default,scope.epoch); } }
     sealed class VisualProbe { public PrintCenterPage page; public string output; public List<object> checks;
         /// <summary>
         /// The 800 ms delay and UpdateLayout let pending layout settle before the footer position
@@ -33,7 +33,7 @@ namespace AIVideoStudio.App.Pages { public sealed partial class PrintCenterPage:
                 // Waits up to 150 × 100 ms (about 15 s) for a "<name>.continue" file in the output
                 // folder, then returns even if it never appears.
                 for(int wait=0;wait<150&&!File.Exists(Path.Combine(output,name+".continue"));wait++)await Task.Delay(100); } }
-    sealed partial class bkp {
+    sealed partial class BlankCalibrationDialog {
         public int current; public string face; public LPrintCalibrationState state; public bool switching;
         public NumberBox center,neck,left,top,right,bottom; public CheckBox lConfirmed; public TextBlock status; public Button applyButton;
         public double lLength,lChest; public JsonArray variants; public TextBox color,size,name,code,fabric,weight,sizes,supplier; public JsonObject node,geometry,calibrationDefaults; public string[] scopes; public ComboBox category; public JsonArray sizeChart;

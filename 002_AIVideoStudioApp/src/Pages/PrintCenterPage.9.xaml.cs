@@ -26,20 +26,20 @@ public sealed partial class PrintCenterPage : Page
 {
     // Second copies of CopySource and CopyScale (PrintCenterPage.2.2.cs), the closure ApplyToOtherColorsAsync builds.
 #if false
-    private sealed class bkw
+    private sealed class CalibrationCopySource
     {
         public LPrintCalibrationState source;
     }
 
-    private sealed partial class bkx
+    private sealed partial class CalibrationCopyScale
     {
         public double sx;
         public double sy;
-        public bkw twb;
+        public CalibrationCopySource copy;
     }
 #endif
 
-    private sealed partial class bkp
+    private sealed partial class BlankCalibrationDialog
     {
         private async Task ApplyToOtherColorsAsync()
         {

@@ -4,17 +4,17 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The blank import console (ShowBlankImportReviewAsync, .12.xaml.cs): its closure class bls (.8.cs)
+// The blank import console (ShowBlankImportReviewAsync, .12.xaml.cs): its closure class BlankImportConsole (.8.cs)
 // holds the session and the controls; these are its steps that render the chosen style, the rows,
 // the progress, and start the AI analysis.
 public sealed partial class PrintCenterPage
 {
     static string StyleCountText(SupplierImportStyle style) => $"{style.Images.Count(image => image.Selected)} / {style.Images.Count} 张待分析";
 
-    sealed partial class bls
+    sealed partial class BlankImportConsole
     {
         public BlankImportSession session = null!;
-        public PrintCenterPage tzl = null!;
+        public PrintCenterPage page = null!;
         public SupplierImportStyle? currentStyle;
         public bool rendering;
         public TextBlock sourceInfo = null!, reviewStatus = null!, phaseText = null!, summary = null!;
@@ -29,7 +29,7 @@ public sealed partial class PrintCenterPage
         bool Editable => !session.Running && session.Phase is BlankImportPhase.Idle or BlankImportPhase.ReviewingPrint or BlankImportPhase.PrintFailed or BlankImportPhase.Stopped;
 
         /// <summary>Shows the images of a style: preview, usage, colour and whether it is analysed and saved.</summary>
-        internal void tzm(SupplierImportStyle style)
+        internal void ShowStyle(SupplierImportStyle style)
         {
             currentStyle = style; rendering = true;
             try
@@ -56,22 +56,22 @@ public sealed partial class PrintCenterPage
         }
 
         /// <summary>Brings a style's row in the list in line with its choices.</summary>
-        internal void tzn(SupplierImportStyle style)
+        internal void RefreshStyleRow(SupplierImportStyle style)
         {
             if (!styleChoices.TryGetValue(style, out var row)) return;
             row.Check.IsChecked = style.Selected; row.Status.Text = StyleCountText(style);
         }
 
         /// <summary>Refreshes every row and the totals after a choice changed.</summary>
-        internal void tzo()
+        internal void RefreshRows()
         {
             var styles = session.Plan?.Styles ?? [];
-            foreach (var style in styles) tzn(style);
+            foreach (var style in styles) RefreshStyleRow(style);
             summary.Text = $"已选 {styles.Count(style => style.Selected)} / {styles.Count} 款 · {styles.Where(style => style.Selected).Sum(style => style.Images.Count(image => image.Selected))} 张图片";
         }
 
         /// <summary>Shows the session's phase and progress, and offers the step that comes next.</summary>
-        internal void tzp()
+        internal void ShowPhase()
         {
             var progress = session.Progress;
             phaseProgress.Visibility = stopTask.Visibility = session.Running ? Visibility.Visible : Visibility.Collapsed;
@@ -94,7 +94,7 @@ public sealed partial class PrintCenterPage
         }
 
         /// <summary>Analyses the chosen images of the chosen styles; every style needs a front image.</summary>
-        internal async Task tzq()
+        internal async Task AnalyzeAsync()
         {
             var styles = (session.Plan?.Styles ?? []).Where(style => style.Selected && style.Images.Any(image => image.Selected)).ToArray();
             if (styles.Length == 0) throw new InvalidOperationException("请至少勾选一个款式和一张图片。");
@@ -109,12 +109,12 @@ public sealed partial class PrintCenterPage
                     if (BlankImportWorkflow.Front(style) is null) throw new InvalidOperationException("款式 " + style.StyleNo + " 未识别到正面图，请选择一张图片作为正面。");
                 }
             });
-            tzp();
+            ShowPhase();
             try { await run; }
-            catch { if (tzl._blankImportDialog != null) tzp(); return; }
-            if (tzl._blankImportDialog == null) return;
-            if (currentStyle is not null) tzm(currentStyle);
-            tzo(); tzp();
+            catch { if (page._blankImportDialog != null) ShowPhase(); return; }
+            if (page._blankImportDialog == null) return;
+            if (currentStyle is not null) ShowStyle(currentStyle);
+            RefreshRows(); ShowPhase();
         }
     }
 }

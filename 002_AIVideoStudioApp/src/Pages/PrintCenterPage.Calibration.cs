@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 namespace AIVideoStudio.App.Pages;
 
 // The blank's details and print-area calibration dialog: the controls and state that the closure
-// class bkp (.3.cs, .8.xaml.cs, .9.xaml.cs) and its field handlers (.2.2.cs) work on.
+// class BlankCalibrationDialog (.3.cs, .8.xaml.cs, .9.xaml.cs) and its field handlers (.2.2.cs) work on.
 public sealed partial class PrintCenterPage
 {
     static JsonObject Obj(JsonElement? element) => JsonObject.Create(element!.Value) ?? [];
@@ -15,11 +15,11 @@ public sealed partial class PrintCenterPage
     /// <summary>Edits a blank (or, given no blank, creates one); after a save the page shows the saved revision.</summary>
     async Task EditBlank(JsonElement blank)
     {
-        var calibration = new bkp { page = this, tue = this, original = blank, existing = blank.ValueKind == JsonValueKind.Object };
+        var calibration = new BlankCalibrationDialog { page = this, tue = this, original = blank, existing = blank.ValueKind == JsonValueKind.Object };
         if (await calibration.ShowAsync() == ContentDialogResult.Secondary) { await Reload(); Render(); }
     }
 
-    sealed partial class bkp
+    sealed partial class BlankCalibrationDialog
     {
         public PrintCenterPage tue = null!;
 

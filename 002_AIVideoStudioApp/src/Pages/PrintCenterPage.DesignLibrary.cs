@@ -7,7 +7,7 @@ using System.Text.Json;
 namespace AIVideoStudio.App.Pages;
 
 // The print design library and its recycle bin (印花素材 / 回收站): the dialog whose state and
-// handlers are the closure class bmc (.8.cs, .xaml.Actions.cs).
+// handlers are the closure class DesignLibraryDialog (.8.cs, .xaml.Actions.cs).
 public sealed partial class PrintCenterPage
 {
     static Button BorderlessButton(string text) => new() { Content = text, MinHeight = 32, Padding = new(10, 4, 10, 4), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new(0) };
@@ -16,7 +16,7 @@ public sealed partial class PrintCenterPage
     {
         if (_designLibraryOpen) return;
         SaveFace();
-        var library = new bmc { owner = this, uaz = this };
+        var library = new DesignLibraryDialog { owner = this, uaz = this };
         library.Build();
         _designLibraryOpen = true;
         try { await library.dialog.ShowAsync(); } finally { _designLibraryOpen = false; }
@@ -35,7 +35,7 @@ public sealed partial class PrintCenterPage
         Render();
     }
 
-    sealed partial class bmc
+    sealed partial class DesignLibraryDialog
     {
         const int PageSize = 40, MaxBatchSize = 100;
         public PrintCenterPage uaz = null!;

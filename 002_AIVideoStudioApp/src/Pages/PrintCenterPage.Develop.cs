@@ -6,14 +6,14 @@ using System.Text.Json;
 namespace AIVideoStudio.App.Pages;
 
 // The develop screen (印花开发): its controls are the fields the layout handlers in .7.xaml.cs and the
-// closure class bkh (.8.xaml.cs) work on.
+// closure class DevelopScope (.8.xaml.cs) work on.
 public sealed partial class PrintCenterPage
 {
     long epoch; bool updating; string opposite = "back"; BlankColorOption[] options = [];
     PrintPlacementEditor editor = null!; NumberBox width = null!, offset = null!, center = null!; Slider widthSlider = null!, offsetSlider = null!;
     ComboBox zoom = null!, process = null!; TextBox name = null!, code = null!; TextBlock status = null!; Button? undoButton, redoButton;
 
-    sealed partial class bkh { public PrintCenterPage tsh = null!; public BlankColorOption[] options = []; public string opposite = ""; public long epoch; }
+    sealed partial class DevelopScope { public PrintCenterPage page = null!; public BlankColorOption[] options = []; public string opposite = ""; public long epoch; }
 
     Task ShowDevelop() => Show("develop");
 
@@ -23,7 +23,7 @@ public sealed partial class PrintCenterPage
         ResetDevelopmentHistory();
         epoch = ++_workbenchEpoch; options = ColorOptions(P(_blank)); opposite = _side == "front" ? "back" : "front";
         if (!options.Any(IsPreviewColor)) _previewColor = options.FirstOrDefault()?.Color ?? "";
-        var scope = new bkh { tsh = this, options = options, opposite = opposite, epoch = epoch };
+        var scope = new DevelopScope { page = this, options = options, opposite = opposite, epoch = epoch };
         // Left: the artwork of this face.
         var designs = Stack(Label("印花素材", 16));
         foreach (var design in _designs.Where(UsableDesign))

@@ -10,7 +10,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class PrintCenterPage
 {
-    private sealed partial class bmc
+    private sealed partial class DesignLibraryDialog
     {
         internal Task<bool> ConfirmRecycleAsync(IReadOnlyList<JsonElement> items)
         {

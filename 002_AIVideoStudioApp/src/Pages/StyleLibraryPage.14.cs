@@ -45,8 +45,8 @@ public sealed partial class StyleLibraryPage
             Dictionary<string, TextBlock> statValues = new();
             Grid statGrid = new() { ColumnSpacing = 8 };
             for (var i = 0; i < 5; i++) statGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            // The dialog's state lives in its records session (byg), which refreshes it.
-            var records = new byg { scope = new BatchRecordsScope { style = style, owner = this, client = client, ct = ct, journal = journal }, statValues = statValues, statGrid = statGrid, picker = picker };
+            // The dialog's state lives in its records session (BatchRecordsSession), which refreshes it.
+            var records = new BatchRecordsSession { scope = new BatchRecordsScope { style = style, owner = this, client = client, ct = ct, journal = journal }, statValues = statValues, statGrid = statGrid, picker = picker };
             void MetricCard(string key, string label, string hex) => records.AddStat(key, label, hex);
             Task Refresh(bool continueBatch) => records.RefreshAsync(continueBatch);
             MetricCard("succeeded", "完成", "#4CD964");

@@ -18,13 +18,13 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class StyleLibraryPage
 {
 #if false // second copy of ReportCoverLoader.LoadPreviewAsync: the page builds the one in StyleLibraryPage.ReportParts.cs
-    private sealed partial class bwg
+    private sealed partial class BatchCoverLoader
     {
         internal async Task LoadCoverAsync()
         {
             try
             {
-                await wpv.LoadBatchProductCoverAsync(item, image, placeholder, counts, ct, gate);
+                await page.LoadBatchProductCoverAsync(item, image, placeholder, counts, ct, gate);
             }
             finally
             {
@@ -69,13 +69,13 @@ public sealed partial class StyleLibraryPage
                     await Task.Delay(500, ct);
                     page.UpdateLayout();
                     Image[] images = StyleLibraryPage.FindBatchImages((DependencyObject)dialog.Content).ToArray();
-                    for (int attempt = 0; attempt < 30 && images.Any(image => !StyleLibraryPage.fhf(image)); attempt++)
+                    for (int attempt = 0; attempt < 30 && images.Any(image => !StyleLibraryPage.IsImageLoaded(image)); attempt++)
                     {
                         await Task.Delay(250, ct);
                     }
                     int count = images.Length;
                     JsonElement items = preview.GetProperty("items");
-                    if (count != items.EnumerateArray().Count(row => StyleLibraryPage.BatchText(row, "reason") != "ARCHIVED") || images.Any(image => !StyleLibraryPage.fhf(image)))
+                    if (count != items.EnumerateArray().Count(row => StyleLibraryPage.BatchText(row, "reason") != "ARCHIVED") || images.Any(image => !StyleLibraryPage.IsImageLoaded(image)))
                     {
                         throw new InvalidOperationException("Batch product thumbnails are missing");
                     }
@@ -84,9 +84,9 @@ public sealed partial class StyleLibraryPage
                     {
                         throw new InvalidOperationException("Batch fixture has no rendered eligible product choices");
                     }
-                    foreach (CheckBox vm in checks)
+                    foreach (CheckBox check in checks)
                     {
-                        vm.IsChecked = false;
+                        check.IsChecked = false;
                     }
                     if (chosen.Count != 0 || dialog.IsPrimaryButtonEnabled)
                     {
@@ -131,7 +131,7 @@ public sealed partial class StyleLibraryPage
         }
     }
 
-    private sealed partial class bwj
+    private sealed partial class CoverDialogSession
     {
         public CancellationTokenSource lifetime;
 

@@ -15,7 +15,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
-    private sealed partial class bwj
+    private sealed partial class CoverDialogSession
     {
         public async void OnUploadCoverClick(object sender, RoutedEventArgs e)
         {
@@ -40,7 +40,7 @@ public sealed partial class StyleLibraryPage : Page
             catch (Exception ex) { status.Text = "上传封面失败：" + ex.Message; }
             finally { upload.IsEnabled = true; }
         }
-#if false // second copy of bwj.MatchesCurrentStyle: the page builds the one in StyleLibraryPage.14.xaml.cs
+#if false // second copy of CoverDialogSession.MatchesCurrentStyle: the page builds the one in StyleLibraryPage.14.xaml.cs
         public bool MatchesCurrentStyle(AIVideoStudio.Core.Services.PublicStyle item)
         {
             return string.Equals(item.SourceStyleId, current.StyleId, StringComparison.Ordinal);
@@ -271,7 +271,7 @@ public sealed partial class StyleLibraryPage : Page
     }
 
 #if false // second copy of the background manager's photo list (with StyleLibraryPage.16/.18.xaml.cs): the page builds ShowBackgroundManagementAsync (StyleLibraryPage.3.xaml.cs), whose list RefreshSourcePhotos (StyleLibraryPage.17.xaml.cs) fills
-    private sealed partial class bwp
+    private sealed partial class BackgroundManagerState
     {
         public StyleLibraryPage me;
         public AIVideoStudio.Core.Services.CloudStyleLibraryClient client;

@@ -11,7 +11,7 @@ namespace AIVideoStudio.App.Pages
 {
     public sealed partial class StyleLibraryPage : Page
     {
-        private sealed partial class bwp
+        private sealed partial class BackgroundManagerState
         {
             internal StyleLibraryPhoto[] SelectedPhotos()
             {

@@ -19,7 +19,7 @@ public sealed partial class StyleLibraryPage : Page
 {
     private sealed class PhotoListState
     {
-        public bwp owner = null!;
+        public BackgroundManagerState owner = null!;
         public AIVideoStudio.Core.Services.StyleLibraryPhoto selected = null!;
         public AIVideoStudio.Core.Services.StyleBackground activeBackground = null!;
         public HashSet<string> extractedPhotoIds = null!;
@@ -28,7 +28,7 @@ public sealed partial class StyleLibraryPage : Page
         internal bool MatchesSelected(AIVideoStudio.Core.Services.StyleLibraryPhoto p) => p.PhotoId == selected.PhotoId;
         internal bool MatchesSelectedPhoto(AIVideoStudio.Core.Services.StyleLibraryPhoto p) => p.PhotoId == selected.PhotoId;
         internal bool MatchesActiveBackground(AIVideoStudio.Core.Services.StyleLibraryPhoto p) => p.PhotoId == activeBackground.PhotoId;
-        internal void ShowActiveBackground() { owner.wru(activeBackground); }
+        internal void ShowActiveBackground() { owner.OpenBackgroundAsync(activeBackground); }
     }
     private sealed class PhotoToggle
     {
@@ -41,21 +41,21 @@ public sealed partial class StyleLibraryPage : Page
             if (!scope.owner.selectedPhotoIds.Add(photo.PhotoId)) scope.owner.selectedPhotoIds.Remove(photo.PhotoId);
             // When the toggled photo is removed, the primary moves to the first remaining selected
             // photo, or null when none remain.
-            scope.owner.primaryPhotoId = scope.owner.selectedPhotoIds.Contains(photo.PhotoId) ? photo.PhotoId : scope.owner.wrm().FirstOrDefault()?.PhotoId;
+            scope.owner.primaryPhotoId = scope.owner.selectedPhotoIds.Contains(photo.PhotoId) ? photo.PhotoId : scope.owner.SelectedPhotos().FirstOrDefault()?.PhotoId;
             // Any change to the selection disarms the pending confirmation and bumps the source
             // version before redrawing.
-            scope.owner.confirmArmed = false; scope.owner.sourceVersion++; scope.owner.wrv();
+            scope.owner.confirmArmed = false; scope.owner.sourceVersion++; scope.owner.Repaint();
         }
     }
 
-    private sealed partial class bwp
+    private sealed partial class BackgroundManagerState
     {
         public async void PrepareBackgroundBatchAsync()
         {
             // Re-entry is blocked while a job runs or a batch is being prepared, so double clicks
             // cannot claim twice.
-            if (wrj._backgroundJob?.Running == true || preparing) return;
-            var photos = wrm();
+            if (me._backgroundJob?.Running == true || preparing) return;
+            var photos = SelectedPhotos();
             if (photos.Length == 0) return;
             // With a PageSize of 12 and 10 existing backgrounds, at most 2 more can be extracted;
             // Math.Max keeps this at 0 or above.
@@ -63,7 +63,7 @@ public sealed partial class StyleLibraryPage : Page
             if (photos.Length > remaining) { status.Text = $"当前已有 {current.Backgrounds?.Count ?? 0} 张背景，最多还能抽 {remaining} 张；请减少选择。"; return; }
             // The first click only arms confirmation and redraws; the batch is prepared on the
             // second click, and any selection change disarms it again.
-            if (!confirmArmed) { confirmArmed = true; wrv(); return; }
+            if (!confirmArmed) { confirmArmed = true; Repaint(); return; }
             confirmArmed = false;
             preparing = true; extractButton.IsEnabled = false; status.Text = $"正在准备 {photos.Length} 张来源照片…";
             var styleId = current.StyleId;
@@ -73,7 +73,7 @@ public sealed partial class StyleLibraryPage : Page
                 // The style is refetched before claiming, so photos extracted since the page
                 // loaded are dropped instead of being submitted again.
                 var latest = await client.GetAsync(current.StyleId, lifetime.Token);
-                wrj.CheckSession();
+                me.CheckSession();
                 if (lifetime.IsCancellationRequested) return;
                 var latestExtracted = (latest.Backgrounds ?? Array.Empty<StyleBackground>()).Select(background => background.PhotoId).ToHashSet(StringComparer.Ordinal);
                 var latestSelected = photos.Where(p => !latestExtracted.Contains(p.PhotoId)).ToArray();
@@ -81,19 +81,19 @@ public sealed partial class StyleLibraryPage : Page
                 {
                     var skippedLatest = photos.Length - latestSelected.Length;
                     current = latest;
-                    if (wrj._selected?.StyleId == latest.StyleId) wrj._selected = latest;
+                    if (me._selected?.StyleId == latest.StyleId) me._selected = latest;
                     selectedPhotoIds.RemoveWhere(latestExtracted.Contains);
                     primaryPhotoId = selectedPhotoIds.FirstOrDefault();
                     photos = latestSelected;
                     confirmArmed = false;
-                    if (photos.Length == 0) { preparing = false; wrv(); status.Text = "选择的照片已经抽取过，未提交，也未扣费。"; return; }
-                    wrv(); status.Text = $"有 {skippedLatest} 张已经抽取过，已跳过；继续准备 {photos.Length} 张…";
+                    if (photos.Length == 0) { preparing = false; Repaint(); status.Text = "选择的照片已经抽取过，未提交，也未扣费。"; return; }
+                    Repaint(); status.Text = $"有 {skippedLatest} 张已经抽取过，已跳过；继续准备 {photos.Length} 张…";
                 }
                 else current = latest;
                 // The cap is checked again against the fresh background count, because other
                 // clients may have added backgrounds since the first check.
                 remaining = Math.Max(0, PageSize - (current.Backgrounds?.Count ?? 0));
-                if (photos.Length > remaining) { preparing = false; wrv(); status.Text = $"当前已有 {current.Backgrounds?.Count ?? 0} 张背景，最多还能抽 {remaining} 张；请减少选择。"; return; }
+                if (photos.Length > remaining) { preparing = false; Repaint(); status.Text = $"当前已有 {current.Backgrounds?.Count ?? 0} 张背景，最多还能抽 {remaining} 张；请减少选择。"; return; }
                 var focus = StyleBackgroundPlatePrompt.Build();
                 PhotoEnglish.Validate(focus);
                 var claimIntents = photos.Select(photo => (photo, backgroundId: Guid.NewGuid().ToString("N"))).ToArray();
@@ -111,9 +111,9 @@ public sealed partial class StyleLibraryPage : Page
                     // This message can be replaced right away by the per-photo progress text when
                     // at least one photo was granted.
                     if (claimedElsewhere > 0) status.Text = $"有 {claimedElsewhere} 张照片已被抽取或正被其他客户端抽取，已跳过（未扣费）。";
-                    if (claimIntents.Length == 0) { preparing = false; wrv(); status.Text = "选择的照片都已被抽取或占用，未提交，也未扣费。"; return; }
+                    if (claimIntents.Length == 0) { preparing = false; Repaint(); status.Text = "选择的照片都已被抽取或占用，未提交，也未扣费。"; return; }
                 }
-                wrj.CheckSession();
+                me.CheckSession();
                 // The server now holds claims for the granted photos, so any exit from here until
                 // the job is handed over must release them or they stay reserved with no job
                 // behind them.
@@ -124,7 +124,7 @@ public sealed partial class StyleLibraryPage : Page
                     var (photo, backgroundId) = claimIntents[index];
                     status.Text = $"正在准备来源照片 {index + 1}/{claimIntents.Length}…";
                     var source = await client.PhotoAsync(styleId, photo, false, lifetime.Token);
-                    wrj.CheckSession();
+                    me.CheckSession();
                     if (lifetime.IsCancellationRequested) { await ReleaseBackgroundClaimsAsync(client, styleId, orphanClaims); return; }
                     var path = Path.Combine(AppPaths.RootDirectory, "style-backgrounds", backgroundId + ".jpg");
                     Directory.CreateDirectory(Path.GetDirectoryName(path)!);
@@ -137,7 +137,7 @@ public sealed partial class StyleLibraryPage : Page
                 // The job now owns the claims, so they are cleared before hand-off and a later
                 // exception will not release claims that belong to a running job.
                 orphanClaims.Clear();
-                wrj._backgroundJob = job; preparing = false; wrj.RunBackgroundJobAsync(job, client); wrv();
+                me._backgroundJob = job; preparing = false; me.RunBackgroundJobAsync(job, client); Repaint();
             }
             catch (OperationCanceledException)
             {
@@ -148,7 +148,7 @@ public sealed partial class StyleLibraryPage : Page
             {
                 preparing = false;
                 await ReleaseBackgroundClaimsAsync(client, styleId, orphanClaims);
-                wrv(); status.Text = "准备背景抽取失败：" + ex.Message;
+                Repaint(); status.Text = "准备背景抽取失败：" + ex.Message;
             }
         }
 
@@ -160,17 +160,17 @@ public sealed partial class StyleLibraryPage : Page
             try
             {
                 var updated = await client.DeleteBackgroundAsync(current.StyleId, background.BackgroundId, lifetime.Token);
-                wrj.CheckSession();
+                me.CheckSession();
                 current = updated;
-                var running = wrj._backgroundJob;
+                var running = me._backgroundJob;
                 // A running job for the same style gets the new snapshot so it does not write back
                 // a stale background list.
                 if (running is not null && running.StyleId == current.StyleId) running.Updated = updated;
-                wrj._selected = updated;
-                wrj.UpdateStyle(updated);
-                wrj.UpdateLibraryCounts();
-                status.Text = "背景已删除。" + wrj.PublicBackgroundSyncHint(current.StyleId);
-                wrv();
+                me._selected = updated;
+                me.UpdateStyle(updated);
+                me.UpdateLibraryCounts();
+                status.Text = "背景已删除。" + me.PublicBackgroundSyncHint(current.StyleId);
+                Repaint();
             }
             catch (OperationCanceledException) { }
             catch (Exception ex) { Services.Logger.Write("背景管理：删除背景失败：" + ex); status.Text = "删除背景失败：" + ex.Message; }
@@ -182,18 +182,18 @@ public sealed partial class StyleLibraryPage : Page
             {
                 Services.Logger.Write($"背景管理：设为当前 background={background.BackgroundId} source={background.PhotoId}");
                 var updated = await client.SetActiveBackgroundAsync(current.StyleId, background.BackgroundId, lifetime.Token);
-                wrj.CheckSession();
+                me.CheckSession();
                 current = updated;
-                var running = wrj._backgroundJob;
+                var running = me._backgroundJob;
                 // A running job for the same style receives the updated snapshot, as in the delete
                 // path.
                 if (running is not null && running.StyleId == current.StyleId) running.Updated = updated;
-                wrj._selected = updated;
-                wrj.UpdateStyle(updated);
-                wrj.UpdateLibraryCounts();
-                status.Text = "已设为当前背景。" + wrj.PublicBackgroundSyncHint(current.StyleId);
+                me._selected = updated;
+                me.UpdateStyle(updated);
+                me.UpdateLibraryCounts();
+                status.Text = "已设为当前背景。" + me.PublicBackgroundSyncHint(current.StyleId);
                 Services.Logger.Write($"背景管理：已设为当前 background={background.BackgroundId}");
-                wrv();
+                Repaint();
             }
             catch (OperationCanceledException) { }
             catch (Exception ex) { Services.Logger.Write("背景管理：切换背景失败：" + ex); status.Text = "切换背景失败：" + ex.Message; }
@@ -204,11 +204,11 @@ public sealed partial class StyleLibraryPage : Page
             try
             {
                 var path = await client.BackgroundAsync(current.StyleId, background, lifetime.Token);
-                wrj.CheckSession();
+                me.CheckSession();
                 // Cancellation is checked again after the await so no viewer opens once the page
                 // has shut down.
                 if (lifetime.IsCancellationRequested) return;
-                _ = ImageViewer.ShowAsync(wrj.XamlRoot, path!, "风格背景");
+                _ = ImageViewer.ShowAsync(me.XamlRoot, path!, "风格背景");
             }
             catch (OperationCanceledException) { }
             catch (Exception ex) { status.Text = "打开背景失败：" + ex.Message; }

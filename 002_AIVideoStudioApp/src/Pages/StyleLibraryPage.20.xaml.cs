@@ -9,7 +9,7 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class StyleLibraryPage
 {
 #if false // second copy of the full lists' apply: LoadAsync (StyleLibraryPage.7.cs) applies them through ApplyList and RenderPublic
-    private sealed partial class bxu
+    private sealed partial class LoadedListsScope
     {
         internal void ApplyLoadedLists()
         {
@@ -21,25 +21,25 @@ public sealed partial class StyleLibraryPage
             }
             // Extraction styles are removed from both the saved list and the trash before they are
             // stored; shared styles are kept as loaded.
-            wvk.wvg._styles = Enumerable.ToList<AIVideoStudio.Core.Services.StyleLibraryStyle>(Enumerable.Where<AIVideoStudio.Core.Services.StyleLibraryStyle>((System.Collections.Generic.IEnumerable<AIVideoStudio.Core.Services.StyleLibraryStyle>)styles, (AIVideoStudio.Core.Services.StyleLibraryStyle style) =>
+            loadScope.page._styles = Enumerable.ToList<AIVideoStudio.Core.Services.StyleLibraryStyle>(Enumerable.Where<AIVideoStudio.Core.Services.StyleLibraryStyle>((System.Collections.Generic.IEnumerable<AIVideoStudio.Core.Services.StyleLibraryStyle>)styles, (AIVideoStudio.Core.Services.StyleLibraryStyle style) =>
             {
                 return !StyleLibraryPage.IsExtractionStyle(style);
             }));
-            wvk.wvg._trash = Enumerable.ToList<AIVideoStudio.Core.Services.StyleLibraryStyle>(Enumerable.Where<AIVideoStudio.Core.Services.StyleLibraryStyle>((System.Collections.Generic.IEnumerable<AIVideoStudio.Core.Services.StyleLibraryStyle>)trash, (AIVideoStudio.Core.Services.StyleLibraryStyle style) =>
+            loadScope.page._trash = Enumerable.ToList<AIVideoStudio.Core.Services.StyleLibraryStyle>(Enumerable.Where<AIVideoStudio.Core.Services.StyleLibraryStyle>((System.Collections.Generic.IEnumerable<AIVideoStudio.Core.Services.StyleLibraryStyle>)trash, (AIVideoStudio.Core.Services.StyleLibraryStyle style) =>
             {
                 return !StyleLibraryPage.IsExtractionStyle(style);
             }));
-            wvk.wvg._publicStyles = publicStyles;
+            loadScope.page._publicStyles = publicStyles;
             // Counts are refreshed from the new lists before the list is redrawn.
-            wvk.wvg._tilesOnly = false;
-            wvk.wvg.UpdateLibraryCounts();
+            loadScope.page._tilesOnly = false;
+            loadScope.page.UpdateLibraryCounts();
             // The list is redrawn only when nothing is selected and the current tab shows the
             // reloaded data: the styles tab, the trash tab, or the items tab under any source
             // filter except "我的搭配品".
-            bool a = (object)wvk.wvg._selected == null;
+            bool a = (object)loadScope.page._selected == null;
             if (a)
             {
-                string b = wvk.wvg._tab;
+                string b = loadScope.page._tab;
                 bool c;
                 if (b == "styles" || b == "trash")
                 {
@@ -49,11 +49,11 @@ public sealed partial class StyleLibraryPage
                 {
                     c = false;
                 }
-                a = c || wvk.wvg._tab == "items" && wvk.wvg._itemSourceFilter != "我的搭配品";
+                a = c || loadScope.page._tab == "items" && loadScope.page._itemSourceFilter != "我的搭配品";
             }
             if (a)
             {
-                wvk.wvg.ShowList();
+                loadScope.page.ShowList();
             }
             // Logs elapsed time and the size of each list for diagnosis.
             Services.Logger.Write((string)$"风格库后台列表：{watch.ElapsedMilliseconds}ms，风格 {styles.Count} / 回收站 {trash.Count} / 公共 {publicStyles.Count}");
@@ -439,7 +439,7 @@ public sealed partial class StyleLibraryPage
 #endif
     }
 
-    private sealed partial class byg
+    private sealed partial class BatchRecordsSession
     {
         public System.Collections.Generic.Dictionary<string, Microsoft.UI.Xaml.Controls.TextBlock> statValues;
 
@@ -485,7 +485,7 @@ public sealed partial class StyleLibraryPage
 
         public AIVideoStudio.App.Pages.StyleLibraryPage.BatchRecordsScope scope;
 
-        public byg()
+        public BatchRecordsSession()
         {
         }
 

@@ -12,7 +12,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
-    private sealed partial class byg
+    private sealed partial class BatchRecordsSession
     {
         internal async Task RefreshAsync(bool continueBatch)
         {

@@ -64,8 +64,8 @@ public sealed partial class StyleLibraryPage : Page
             // cover, so that copy wins over both list and selection.
             if (_coverJobs.TryGetValue(current.StyleId, out var job) && job.Updated is { } updated)
                 current = updated;
-            // The dialog's session (bwj) holds its controls and handles its buttons.
-            var state = new bwj { page = this, client = client, lifetime = lifetime, current = current };
+            // The dialog's session (CoverDialogSession) holds its controls and handles its buttons.
+            var state = new CoverDialogSession { page = this, client = client, lifetime = lifetime, current = current };
             var managed = await client.PublicManageAsync(lifetime.Token);
             CheckSession();
             var published = managed.FirstOrDefault(state.IsCurrentSource);
@@ -202,7 +202,7 @@ public sealed partial class StyleLibraryPage : Page
             clearButton.Click += state.OnClearClick;
             publishButton.Click += state.OnPublishClick;
             unpublishButton.Click += state.OnUnpublishClick;
-#if false // second copy of the model card: bwj.ShowModel (StyleLibraryPage.14.xaml.cs)
+#if false // second copy of the model card: CoverDialogSession.ShowModel (StyleLibraryPage.14.xaml.cs)
             // Records the chosen person and refreshes the card. A null model only clears the
             // stored choice and leaves the card text as it was.
             void SetModel(LibraryModel? model, string? identityPath)
@@ -249,7 +249,7 @@ public sealed partial class StyleLibraryPage : Page
             dialog.Closed += state.OnDialogClosed;
             modelButton.Click += state.OnPickModelClick;
             modelBox.Tapped += state.OnPickModelTapped;
-#if false // second copies of the dialog's close and model picker request: bwj.OnDialogClosed, RequestModelPicker (StyleLibraryPage.15.xaml.cs)
+#if false // second copies of the dialog's close and model picker request: CoverDialogSession.OnDialogClosed, RequestModelPicker (StyleLibraryPage.15.xaml.cs)
             bool closingForPicker = false;
             bool pickModelRequested = false;
             // Hiding the dialog to open the picker also raises Closed. The flag keeps that hide
@@ -337,7 +337,7 @@ public sealed partial class StyleLibraryPage : Page
                     state.closingForPicker = false;
                 }
             }
-#if false // second copies of the cover steps: bwj.OnGenerateCoverClick, OnUploadCoverClick (StyleLibraryPage.15.xaml.cs)
+#if false // second copies of the cover steps: CoverDialogSession.OnGenerateCoverClick, OnUploadCoverClick (StyleLibraryPage.15.xaml.cs)
 
             void GenerateTargetCover()
             {

@@ -48,5 +48,5 @@ public sealed partial class StyleLibraryPage : Page
     static int fhg(CoverJobState job) => (int)Math.Max(0, (DateTimeOffset.Now - job.StartedAt).TotalSeconds);
 
     // Whether a thumbnail has finished loading into the image.
-    static bool fhf(Microsoft.UI.Xaml.Controls.Image image) => image.Source is { } source && (source is not BitmapImage bitmap || bitmap.PixelWidth > 0);
+    static bool IsImageLoaded(Microsoft.UI.Xaml.Controls.Image image) => image.Source is { } source && (source is not BitmapImage bitmap || bitmap.PixelWidth > 0);
 }

@@ -20,15 +20,15 @@ public sealed partial class StyleLibraryPage : Page
     }
 
     // The batch records dialog (ShowRecipeBatchRecordsRecoverable): its records scope and reload.
-    private sealed partial class byg
+    private sealed partial class BatchRecordsSession
     {
         private BatchRecordsScope context => scope;
 
         private Task www(bool continueBatch) => RefreshAsync(continueBatch);
     }
 
-    // The cover dialog's session (bwj): its parts name the page and their own helpers so.
-    private sealed partial class bwj
+    // The cover dialog's session (CoverDialogSession): its parts name the page and their own helpers so.
+    private sealed partial class CoverDialogSession
     {
         private StyleLibraryPage wqb => page;
         private void wqe(string path) => _ = LoadModelPreviewAsync(path);

@@ -29,7 +29,7 @@ public sealed class GarmentLibraryJobsTests : Catalog.CatalogTestSite
 
         var saved = await Client.EditDirectorLookAsync(garment, operation, 1, look.GetProperty("plan_revision").GetInt32(),
             new Dictionary<string, object?> { ["OUTFIT"] = "单件连衣裙" }, None);
-        // The editor's save (avp) takes the edit as saved only when the answer names the session it was sent to.
+        // The editor's save (DirectorLookEdit) takes the edit as saved only when the answer names the session it was sent to.
         var edited = saved.GetProperty("look");
         Assert.Equal((operation, "单件连衣裙", "2"), (Text(saved, "operation_id"), Text(edited, "OUTFIT"), Text(edited, "plan_revision")));
         await Assert.ThrowsAsync<HttpRequestException>(() => Client.EditDirectorLookAsync(garment, operation, 1, 1, new Dictionary<string, object?>(), None));

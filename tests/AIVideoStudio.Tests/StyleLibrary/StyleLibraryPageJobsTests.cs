@@ -296,7 +296,7 @@ public class StyleLibraryPageJobsTests
         var client = new CloudStyleLibraryClient(new HttpClient(), standIn.BaseUrl, token, Path.Combine(Folder, "cache", Guid.NewGuid().ToString("N")));
         var style = await AddPhotoAsync(client, (await client.CreateAsync("通勤", "利落的城市通勤", None)).StyleId, Image("photo"));
 
-        // The cover dialog's session (bwj): 上传封面, then 发布为公共风格, found again by its source style.
+        // The cover dialog's session (CoverDialogSession): 上传封面, then 发布为公共风格, found again by its source style.
         var cover = Image("cover");
         style = await client.UploadCoverAsync(style.StyleId, cover, None);
         await client.PublishAsync(style.StyleId, None);
