@@ -12,7 +12,7 @@ namespace AIVideoStudio.App.Controls;
 
 public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyChanged
 {
-#if false // second copy: AddSegmentThumbnail (.3.xaml.cs) builds the timeline's segment previews
+#if false // second copy: AddSegmentThumbnail (.TimelineEditing.cs) builds the timeline's segment previews
     /// <summary>时间线预览格的共享状态：往格里加参考图缩略图、判断当前身份图、双击打开查看器。</summary>
     private sealed class PreviewCellState
     {
@@ -71,7 +71,7 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
         public bool ContainsSubLook(LongVideoSubLook item)
             => seconds >= item.Start && seconds < item.End;
 
-#if false // second copy: AddSegmentThumbnail (.3.xaml.cs) tests the identity against the supplied images
+#if false // second copy: AddSegmentThumbnail (.TimelineEditing.cs) tests the identity against the supplied images
         public bool IsSegmentIdentityImage(string path)
             => string.Equals(path, segment.IdentityImagePath, StringComparison.OrdinalIgnoreCase);
 #endif

@@ -254,11 +254,11 @@ public sealed partial class LongVideoWorkspace : UserControl, INotifyPropertyCha
             originalSeconds = info.Seconds;
             if (info.Seconds > LongVideoLimits.MaxReferenceSeconds)
             {
-                // PrepareReferenceVideoForUseAsync (.9) asks before the trim and says when it fails; an
+                // PrepareReferenceVideoForUseAsync (.EditDialogs) asks before the trim and says when it fails; an
                 // empty path (declined or failed) makes the caller abort the pick.
                 var (prepared, cut, _) = await PrepareReferenceVideoForUseAsync(source);
                 return (prepared.Length == 0 ? null : prepared, cut, originalSeconds);
-#if false // the trim without asking; PrepareReferenceVideoForUseAsync (.9) asks first and reports a failed trim
+#if false // the trim without asking; PrepareReferenceVideoForUseAsync (.EditDialogs) asks first and reports a failed trim
                 var trimmed = await TrimReferenceVideoAsync(source);
                 // A null path signals that no trimmed file exists; the caller treats an empty
                 // source as "abort the pick", so a failed trim leaves the current reference video

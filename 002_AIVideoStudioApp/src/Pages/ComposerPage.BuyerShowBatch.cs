@@ -4,7 +4,7 @@ using AIVideoStudio.Core.Services.StyleShootV2;
 
 namespace AIVideoStudio.App.Pages;
 
-// The buyer-show batch's target role and auto styling (.2's PrepareBuyerShowBatchRecordAsync, .3.xaml.cs).
+// The buyer-show batch's target role and auto styling (.2's PrepareBuyerShowBatchRecordAsync, .ClientShootSubmit.cs).
 public sealed partial class ComposerPage
 {
     /// <summary>

@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The catalog picker's shared helpers; its state is .8.cs's CatalogDialogSession and CatalogPickerState.
+// The catalog picker's shared helpers; its state is .ReferencePreparation.cs's CatalogDialogSession and CatalogPickerState.
 public sealed partial class ComposerPage
 {
     private static string CatalogText(JsonElement element, string name) => WorkflowText(element, name);

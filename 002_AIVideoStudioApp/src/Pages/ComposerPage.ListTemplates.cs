@@ -3,7 +3,7 @@ using Microsoft.UI.Xaml.Markup;
 
 namespace AIVideoStudio.App.Pages;
 
-// The item templates of the photo, video, LIVE, product-video and batch lists that ComposerPage.17 and .19 lack.
+// The item templates of the photo, video, LIVE, product-video and batch lists that ComposerPage.17 and .TileTemplates lack.
 // An element its Connect or x:Bind part takes is named "Element" and its connection id.
 public sealed partial class ComposerPage
 {

@@ -6,7 +6,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The whole-long-video narration dialog (.6): the project it edits, its BGM pick and the helpers it calls.
+// The whole-long-video narration dialog (.NarrationDialog.cs): the project it edits, its BGM pick and the helpers it calls.
 public sealed partial class ComposerPage
 {
     private readonly WorkflowUi.ThemeResources theme = new();

@@ -3,7 +3,7 @@ using AIVideoStudio.Core.Services;
 namespace AIVideoStudio.App.Pages;
 
 // What a narration request (.Cloud.cs NarrationRequest) asks its dialog state for. The state is the
-// long-video narration dialog's closure, whose full copy is OpenLongVideoNarrationAsync (.6.cs); the
+// long-video narration dialog's closure, whose full copy is OpenLongVideoNarrationAsync (.NarrationDialog.cs); the
 // decompiled copy that created it (.GeometryResilience.cs) is left out, so these are set by whoever
 // creates the state: the confirmation (ShowConfirmation there) and the paid synthesis (SynthesizeAsync).
 public sealed partial class ComposerPage

@@ -6,7 +6,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The original-video workflow dialog (VideoWorkflowSession): the names its .41-.44 parts call for members that the
+// The original-video workflow dialog (VideoWorkflowSession): the names its .OriginalWorkflowLoad/.OriginalWorkflowInputs/.OriginalWorkflowVoices/.OriginalWorkflowMaterials.cs parts call for members that the
 // other parts hold under another name, and the few that nothing holds yet.
 public sealed partial class ComposerPage
 {

@@ -3,7 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// What the product garment picker (.34.xaml.cs) takes from the scope that opens it: the shared dialog
+// What the product garment picker (.ProductGarmentDialog.cs) takes from the scope that opens it: the shared dialog
 // and the widget the pick is for.
 public sealed partial class ComposerPage
 {

@@ -382,7 +382,7 @@ public sealed partial class ComposerPage
 
     private void OnStopVideoBatch(object sender, RoutedEventArgs e) => ViewModel.CancelVideoBatchSubmission();
 
-#if false // second copy of the video batch run: the footer's submit (VideoBatchSubmitRequested) runs Submit_Click (.60.xaml.cs)
+#if false // second copy of the video batch run: the footer's submit (VideoBatchSubmitRequested) runs Submit_Click (.VideoBatchSubmit.cs)
     private async Task SubmitVideoBatchAsync()
     {
         if (ViewModel.VideoBatchItems.Count == 0)

@@ -9,7 +9,7 @@ using Windows.Media.Playback;
 
 namespace AIVideoStudio.App.Pages;
 
-// What the talking-replica dialog (GenerateTalkingReplica, .57) reads from the page: its template, the quote it
+// What the talking-replica dialog (GenerateTalkingReplica, .TalkingReplicaDialog) reads from the page: its template, the quote it
 // confirms, the request parts built from the composer's inputs, and its audio and text helpers.
 public sealed partial class ComposerPage
 {

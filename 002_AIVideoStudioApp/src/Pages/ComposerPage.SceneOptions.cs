@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The scene-options dialog (.16.cs) runs in its own session (SceneOptionsSession, .35/.36.xaml.cs): one per opening,
+// The scene-options dialog (.SceneOptionsDialog.cs) runs in its own session (SceneOptionsSession, .SceneOptionsControls/.36.xaml.cs): one per opening,
 // reaching the page through `page`.
 public sealed partial class ComposerPage
 {

@@ -10,7 +10,7 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 
 namespace AIVideoStudio.App.Pages;
 
-// What the talking-remake dialog (OriginalWorkflowAsync, .15) reads from the page: its cloud service and
+// What the talking-remake dialog (OriginalWorkflowAsync, .TalkingRemakeDialog.cs) reads from the page: its cloud service and
 // confirmation host, the request parts built from the composer's inputs, its drafts and the renderers
 // of the plans, voices and saved rows.
 public sealed partial class ComposerPage

@@ -4,8 +4,8 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The talking settings dialog (WorkflowDialogScope): the names its .10 part gives the work the
-// .38/.39 parts hold, and the shooting-stage and base-address helpers beside it.
+// The talking settings dialog (WorkflowDialogScope): the names its .TalkingSettingsLoad.cs part gives the work the
+// .TalkingSettingsScope/.39 parts hold, and the shooting-stage and base-address helpers beside it.
 public sealed partial class ComposerPage
 {
     private static string CurrentBaseUrl() => ResolveCloudBaseUrl();

@@ -1,6 +1,6 @@
 namespace AIVideoStudio.App.Pages;
 
-// The connector and template-extension parts of the item-template bindings in ComposerPage.18.xaml.cs.
+// The connector and template-extension parts of the item-template bindings in ComposerPage.TemplateBindingUpdates.cs.
 public sealed partial class ComposerPage
 {
     private partial class ComposerPage_obj365_Bindings

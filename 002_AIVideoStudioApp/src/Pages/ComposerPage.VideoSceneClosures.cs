@@ -4,8 +4,8 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// Captured state of the release-feature tip (.35.xaml.cs ReleaseFeatureTipState, its tip built in .56.xaml.cs) and the
-// scene dialog's text rows (.35.xaml.cs SceneOptionsSession).
+// Captured state of the release-feature tip (.SceneOptionsControls.cs ReleaseFeatureTipState, its tip built in .ScriptDetails.cs) and the
+// scene dialog's text rows (.SceneOptionsControls.cs SceneOptionsSession).
 public sealed partial class ComposerPage
 {
     private sealed partial class ReleaseFeatureTipState

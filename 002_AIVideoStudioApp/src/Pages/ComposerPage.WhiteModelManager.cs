@@ -2,7 +2,7 @@ using AIVideoStudio.App.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// Page state of the white-model manager (ShowWhiteModelManagerAsync, .11.xaml.cs).
+// Page state of the white-model manager (ShowWhiteModelManagerAsync, .WhiteModelDialog.cs).
 public sealed partial class ComposerPage
 {
     /// <summary>Set while the manager rebuilds its list, so boxes ticked by the code are not read as picks.</summary>

@@ -15,7 +15,7 @@ public sealed partial class ComposerPage
 {
     private sealed partial class TalkingReplicaDialog
     {
-#if false // TalkingReplicaDialog's probe snapshot and edit, for its handlers' copy of the talking replica; GenerateTalkingReplica (.57) is built
+#if false // TalkingReplicaDialog's probe snapshot and edit, for its handlers' copy of the talking replica; GenerateTalkingReplica (.TalkingReplicaDialog) is built
         internal object EditorProbeSnapshot()
         {
             return new

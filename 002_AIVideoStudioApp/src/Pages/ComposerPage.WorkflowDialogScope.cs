@@ -3,7 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The talking settings dialog's text helper that its .39.xaml.cs part calls and none declares.
+// The talking settings dialog's text helper that its .TalkingSettingsEditor.cs part calls and none declares.
 public sealed partial class ComposerPage
 {
     private sealed partial class WorkflowDialogScope

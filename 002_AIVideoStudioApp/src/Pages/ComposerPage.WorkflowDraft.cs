@@ -7,8 +7,8 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The original-video workflow dialog (VideoWorkflowSession): the draft, quote and history members its .11/.12 parts
-// call, most of them the names the .41-.44 parts give the same work.
+// The original-video workflow dialog (VideoWorkflowSession): the draft, quote and history members its .OriginalWorkflowState/.OriginalWorkflowActions.cs parts
+// call, most of them the names the .OriginalWorkflowLoad/.OriginalWorkflowInputs/.OriginalWorkflowVoices/.OriginalWorkflowMaterials.cs parts give the same work.
 public sealed partial class ComposerPage
 {
     // The dialog's modes in the order of its mode box; labels for the saved-workflow list.

@@ -317,7 +317,7 @@ public sealed partial class ComposerPage : Page
         catch (Exception) { /* 查不到权限就不提示，别影响主流程 */ }
     }
 
-#if false // second copy: OnRemovePhotoClothing and OnRemovePhotoClothingTile (.4.cs, .12.xaml.cs; Connect 206) remove the model image
+#if false // second copy: OnRemovePhotoClothing and OnRemovePhotoClothingTile (.WorkspacePreviews.cs, .WorkspaceLayout.cs; Connect 206) remove the model image
     private void OnClearImage(object sender, RoutedEventArgs e)
     {
         RememberImageSet();

@@ -1,7 +1,7 @@
 #pragma warning disable 1591
 //------------------------------------------------------------------------------
 // The part of ComposerPage that the XAML compiler generates from ComposerPage.xaml: the named
-// elements (typed as the checked-in Connect in ComposerPage.5.cs casts them) and
+// elements (typed as the checked-in Connect in ComposerPage.Connect.cs casts them) and
 // InitializeComponent, which loads the markup and hands each element to that Connect, which fills
 // the field and hooks the handlers. Elements that only carry a handler are named ElementN after
 // their connection id. The elements of the lists' item templates are handed to Connect (and to

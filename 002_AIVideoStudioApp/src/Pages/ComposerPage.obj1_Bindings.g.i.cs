@@ -1,7 +1,7 @@
 #pragma warning disable 1591
 //------------------------------------------------------------------------------
 // The part of ComposerPage_obj1_Bindings that the XAML compiler generates beside its Update_
-// methods (ComposerPage.ComposerPage_obj1_Bindings.cs, ComposerPage.25.xaml.cs): Connect for the
+// methods (ComposerPage.ComposerPage_obj1_Bindings.cs, ComposerPage.ProductVideoBindings.cs): Connect for the
 // bound elements, the root updates that hand each bound path to its Update_ method, and the
 // listeners that repeat that when a property changes.
 //------------------------------------------------------------------------------

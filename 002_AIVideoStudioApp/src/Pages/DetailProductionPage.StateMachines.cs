@@ -6,7 +6,7 @@ namespace AIVideoStudio.App.Pages
 {
     public sealed partial class DetailProductionPage
     {
-        /// <summary>Main-image logo and background dialog (the state machine in DetailProductionPage.3.cs).</summary>
+        /// <summary>Main-image logo and background dialog (the state machine in DetailProductionPage.LogoSettingsMachine.cs).</summary>
         private Task ShowMainImageLogoSettingsAsync()
         {
             var machine = new MainImageSettingsMachine { builder = AsyncTaskMethodBuilder.Create(), hostPage = this, machineState = -1 };

@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace AIVideoStudio.App.Pages;
 
-// Pieces of the basic attributes dialog (GarmentLibraryPage.44.xaml.cs).
+// Pieces of the basic attributes dialog (GarmentLibraryPage.BasicAttributes.cs).
 public sealed partial class GarmentLibraryPage
 {
     private static Button Action(string text, Symbol? symbol = null)

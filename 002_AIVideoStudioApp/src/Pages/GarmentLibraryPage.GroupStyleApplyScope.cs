@@ -4,7 +4,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    // What applying a board's style to a product group (GarmentLibraryPage.4.cs) captures when it
+    // What applying a board's style to a product group (GarmentLibraryPage.GroupStyleSessions.cs) captures when it
     // starts: the source product and board, and the sign-in it must keep running under.
     private sealed partial class GroupStyleApplyScope
     {

@@ -6,7 +6,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    // The state RefreshGroupStyleBatchAsync (GarmentLibraryPage.20.xaml.cs) draws into.
+    // The state RefreshGroupStyleBatchAsync (GarmentLibraryPage.GroupStyleBatchRefresh.cs) draws into.
     private sealed partial class GroupStyleBatchDialog
     {
         public GroupStyleBatchesScope remote = null!;

@@ -6,8 +6,8 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    // ShowGroupStyleBatchesAsync (.5.cs) keeps its dialog state in one GroupStyleBatchDialog, which its
-    // refreshes (RefreshGroupStyleBatchAsync, .20) draw into; these members forward to it.
+    // ShowGroupStyleBatchesAsync (.GroupStyleBatches.cs) keeps its dialog state in one GroupStyleBatchDialog, which its
+    // refreshes (RefreshGroupStyleBatchAsync, .GroupStyleBatchRefresh) draw into; these members forward to it.
     private GroupStyleBatchDialog? _batchView;
     private Grid statGrid = null!;
     private ContentDialog dialog = null!;

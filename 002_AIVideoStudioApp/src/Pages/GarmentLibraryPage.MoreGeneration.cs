@@ -91,7 +91,7 @@ public sealed partial class GarmentLibraryPage
         return (ids.ToArray(), files.ToArray());
     }
 
-#if false // lesser copy of GenerateClientBoardsAsync (.9.cs, the client-side run the page's cards and task list show), for another shape of PendingRequest
+#if false // lesser copy of GenerateClientBoardsAsync (.ClientBoards.cs, the client-side run the page's cards and task list show), for another shape of PendingRequest
     readonly object _paidSubmissionGate = new();
     /// <summary>
     /// Submits styles × count boards, up to 3 at a time, for up to 8 rounds within 3 hours. Tasks
@@ -272,7 +272,7 @@ public sealed partial class GarmentLibraryPage
         {
             // This entry is used only for the confirmation dialog and is not added to _pending
             // here.
-#if false // the confirmation written for another shape of PendingRequest; ConfirmBoardAsync (.32) loads the sources and confirms
+#if false // the confirmation written for another shape of PendingRequest; ConfirmBoardAsync (.BatchConfirm) loads the sources and confirms
             var task = new PendingRequest(garment, "BOARD", AsyncGoodJobCatalog.Board.Code, "-",
                 ClientBoardJobId(styleId, sources, 0, targetScope), null, DateTimeOffset.UtcNow.ToString("O"),
                 "RUNNING", "提交中", null, null, false, styleId, null, 1, ClientBoardOperation(styleId, sources, 0, targetScope), false);
@@ -316,7 +316,7 @@ public sealed partial class GarmentLibraryPage
         {
             // The random job id makes this entry a one-off placeholder for the total confirmation,
             // not a resumable job.
-#if false // the confirmation written for another shape of PendingRequest; ConfirmStylesAsync (.32) loads the sources and confirms
+#if false // the confirmation written for another shape of PendingRequest; ConfirmStylesAsync (.BatchConfirm) loads the sources and confirms
             var task = new PendingRequest(garment, "BOARD", AsyncGoodJobCatalog.Board.Code, "-",
                 "main_" + Guid.NewGuid().ToString("N"), null, DateTimeOffset.UtcNow.ToString("O"),
                 "INQUIRING", "提交中", null, null, false, "STYLE", null, 0);

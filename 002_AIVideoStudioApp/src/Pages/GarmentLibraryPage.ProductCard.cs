@@ -6,7 +6,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class GarmentLibraryPage
 {
-    // One entry of the other-product picker; OnImageLoaded (GarmentLibraryPage.33.xaml.cs) reads its
+    // One entry of the other-product picker; OnImageLoaded (GarmentLibraryPage.CatalogPickers.cs) reads its
     // pictures when the entry is shown.
     private sealed partial class ProductCard
     {

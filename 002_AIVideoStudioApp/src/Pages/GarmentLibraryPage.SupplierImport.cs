@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The entry to the supplier import dialog (GarmentLibraryPage.27.xaml.cs).
+// The entry to the supplier import dialog (GarmentLibraryPage.ImportDialog.cs).
 public sealed partial class GarmentLibraryPage
 {
     // Files go with the product being edited when one is open, else to the cloud.

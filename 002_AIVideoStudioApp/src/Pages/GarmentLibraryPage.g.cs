@@ -39,7 +39,7 @@ namespace AIVideoStudio.App.Pages
             }
         }
 
-#if false // second copy: DownloadGroupClick (.2.cs) downloads the group's pictures through DownloadSelectedProductsAsync
+#if false // second copy: DownloadGroupClick (.GroupActions.cs) downloads the group's pictures through DownloadSelectedProductsAsync
         private sealed class GroupDownloadState
         {
             public GarmentLibraryPage page;
@@ -70,7 +70,7 @@ namespace AIVideoStudio.App.Pages
         }
 #endif
 
-#if false // second copies: RenderGroupFilter, ProductGroupPicker (.2.cs) and the group dialogs match and toggle inline
+#if false // second copies: RenderGroupFilter, ProductGroupPicker (.GroupActions.cs) and the group dialogs match and toggle inline
         private sealed class PreviousTagMatcher
         {
             public string previous;
@@ -114,7 +114,7 @@ namespace AIVideoStudio.App.Pages
         }
 #endif
 
-#if false // second copies: DeleteGroupClick and RenameGroupClick (.2.cs) delete and rename the chosen group
+#if false // second copies: DeleteGroupClick and RenameGroupClick (.GroupActions.cs) delete and rename the chosen group
         private sealed class GroupDeletion
         {
             public GarmentLibraryPage page;

@@ -12,7 +12,7 @@ public sealed partial class ModelLibraryPage
 {
     private sealed partial class PortraitPanel
     {
-#if false // second copy: the panel's 保存 button is hooked to Save_Click (.3.xaml.cs)
+#if false // second copy: the panel's 保存 button is hooked to Save_Click (.PortraitPanelControls.cs)
         internal async void SavePortrait(object sender, RoutedEventArgs e)
         {
             if (working || !save.IsEnabled) return;
@@ -116,7 +116,7 @@ public sealed partial class ModelLibraryPage
             catch (Exception ex) { message.Text = "无法打开六视图原图：" + ex.Message; }
         }
 
-#if false // second copy: a failed submit is picked up again by RecoverSubmissionAsync (.3.xaml.cs)
+#if false // second copy: a failed submit is picked up again by RecoverSubmissionAsync (.PortraitPanelControls.cs)
         internal async Task RestorePortrait()
         {
             if (page._portraitLifetime.IsCancellationRequested || panelSession != Session) return;
@@ -192,7 +192,7 @@ public sealed partial class ModelLibraryPage
         }
     }
 
-#if false // second copy of the digital human's original viewer: PreviewDigitalHumanAsync (.5.xaml.cs) builds it
+#if false // second copy of the digital human's original viewer: PreviewDigitalHumanAsync (.PreviewPickers.cs) builds it
     private sealed class PreviewState
     {
         public bool closed;

@@ -2,7 +2,7 @@
 //------------------------------------------------------------------------------
 // The part of OotdPage that the XAML compiler generates from OotdPage.xaml: the named elements and
 // InitializeComponent, which loads the markup, hooks the handlers it names and makes the bindings
-// ComposerPage.61.xaml.cs holds for the markup's one-way x:Bind uses. Elements inside item templates
+// OotdPage.PageBindings.cs holds for the markup's one-way x:Bind uses. Elements inside item templates
 // are hooked as each container is filled, as the generated connector does per template instance.
 //------------------------------------------------------------------------------
 

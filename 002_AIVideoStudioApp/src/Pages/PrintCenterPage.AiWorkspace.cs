@@ -5,7 +5,7 @@ using System.Text.Json;
 namespace AIVideoStudio.App.Pages;
 
 // The AI print workspace (AI 印花): reference images, analysis, brands, quote and generation jobs.
-// Its state is the closure class GenerateDialogState (.4.xaml.cs), its steps .5/.6/.7.xaml.cs.
+// Its state is the closure class GenerateDialogState (.GenerateDialogState.cs), its steps .GenerateDialogViews/.GenerateDialogRequests/.WorkspaceSteps.cs.
 public sealed partial class PrintCenterPage
 {
     /// <summary>Opens the workspace; the answer is the design the user chose to use, or default.</summary>

@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace AIVideoStudio.App.Pages;
 
-// The blank import console (ShowBlankImportReviewAsync, .12.xaml.cs): its closure class BlankImportConsole (.8.cs)
+// The blank import console (ShowBlankImportReviewAsync, .BlankImportReview.cs): its closure class BlankImportConsole (.BlankImportHandlers.cs)
 // holds the session and the controls; these are its steps that render the chosen style, the rows,
 // the progress, and start the AI analysis.
 public sealed partial class PrintCenterPage

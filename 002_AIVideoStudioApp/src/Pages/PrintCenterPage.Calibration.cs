@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 namespace AIVideoStudio.App.Pages;
 
 // The blank's details and print-area calibration dialog: the controls and state that the closure
-// class BlankCalibrationDialog (.3.cs, .8.xaml.cs, .9.xaml.cs) and its field handlers (.2.2.cs) work on.
+// class BlankCalibrationDialog (.CalibrationEditor.cs, .PlacementChoices.cs, .CopyAndPrecalibrate.cs) and its field handlers (.SizeChartRows.cs) work on.
 public sealed partial class PrintCenterPage
 {
     static JsonObject Obj(JsonElement? element) => JsonObject.Create(element!.Value) ?? [];

@@ -7,7 +7,7 @@ using System.Text.Json;
 namespace AIVideoStudio.App.Pages;
 
 // The print design library and its recycle bin (印花素材 / 回收站): the dialog whose state and
-// handlers are the closure class DesignLibraryDialog (.8.cs, .xaml.Actions.cs).
+// handlers are the closure class DesignLibraryDialog (.BlankImportHandlers.cs, .xaml.Actions.cs).
 public sealed partial class PrintCenterPage
 {
     static Button BorderlessButton(string text) => new() { Content = text, MinHeight = 32, Padding = new(10, 4, 10, 4), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new(0) };

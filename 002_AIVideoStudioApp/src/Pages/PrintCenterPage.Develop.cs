@@ -5,8 +5,8 @@ using System.Text.Json;
 
 namespace AIVideoStudio.App.Pages;
 
-// The develop screen (印花开发): its controls are the fields the layout handlers in .7.xaml.cs and the
-// closure class DevelopScope (.8.xaml.cs) work on.
+// The develop screen (印花开发): its controls are the fields the layout handlers in .WorkspaceSteps.cs and the
+// closure class DevelopScope (.PlacementChoices.cs) work on.
 public sealed partial class PrintCenterPage
 {
     long epoch; bool updating; string opposite = "back"; BlankColorOption[] options = [];

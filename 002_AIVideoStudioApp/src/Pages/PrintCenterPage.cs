@@ -99,7 +99,7 @@ public sealed partial class PrintCenterPage : Page
  /// 200 gives 400, and an infinite height is treated as 200.
  /// </summary>
  Image Photo(string id,double height=200,int? decodeWidth=null){var image=new Image{Height=height,Stretch=Stretch.Uniform,HorizontalAlignment=HorizontalAlignment.Stretch};if(id.Length>0)_=LoadThumbAsync(id,image,decodeWidth??Math.Clamp((int)Math.Ceiling((double.IsFinite(height)?height:200)*2),160,640));return image;}
- // A second copy of the image loader; LoadThumbAsync (PrintCenterPage.12.xaml.cs) is the one that is built.
+ // A second copy of the image loader; LoadThumbAsync (PrintCenterPage.BlankImportReview.cs) is the one that is built.
 #if false
  /// <summary>
  /// Loads are capped at four at a time by _imageLoads. An id already in _images is reused. The

@@ -2,7 +2,7 @@
 //------------------------------------------------------------------------------
 // The part of StudioPage that the XAML compiler generates from StudioPage.xaml: the named elements and
 // InitializeComponent, which loads the markup, hooks the handlers it names and sets the lists' one-time
-// sources and item templates (StudioPage.5.xaml.cs, StudioPage.axaml.cs) and places the style and material lists
+// sources and item templates (StudioPage.ItemTemplates.cs, StudioPage.axaml.cs) and places the style and material lists
 // and shot settings that StudioPage.axaml.cs builds. Buttons inside item templates
 // are hooked as each container is filled, as the generated connector does per template instance.
 //------------------------------------------------------------------------------

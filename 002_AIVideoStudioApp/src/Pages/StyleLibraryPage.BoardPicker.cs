@@ -22,7 +22,7 @@ public sealed partial class StyleLibraryPage
         finally { _dialogOpen = false; }
     }
 
-    // The board picker's steps (StyleLibraryPage.23/24.xaml.cs) name the page, the session and the
+    // The board picker's steps (StyleLibraryPage.BoardPickerActions/.BoardEditor.cs) name the page, the session and the
     // picker's own helpers as below.
     sealed partial class PickerState
     {

@@ -7,8 +7,8 @@ using Microsoft.UI.Xaml.Media.Imaging;
 
 namespace AIVideoStudio.App.Pages;
 
-// The fixed makeup dialog of a style (固定妆发), built on its scope in StyleLibraryPage.13.xaml.cs,
-// which holds the dialog's state and handlers; the readable copy in StyleLibraryPage.30.xaml.cs
+// The fixed makeup dialog of a style (固定妆发), built on its scope in StyleLibraryPage.GroomingScopes.cs,
+// which holds the dialog's state and handlers; the readable copy in StyleLibraryPage.MakeupFixEarlier.cs
 // lost its handlers and stays out of the build.
 public sealed partial class StyleLibraryPage : Page
 {

@@ -39,7 +39,7 @@ public sealed partial class StyleLibraryPage
         }
     }
 
-#if false // second copies of the report's handlers: StartMatchBatch (StyleLibraryPage.33.xaml.cs) hooks its refresh, more, sort, metric, filter, show-more and run picker itself
+#if false // second copies of the report's handlers: StartMatchBatch (StyleLibraryPage.MatchBatch.cs) hooks its refresh, more, sort, metric, filter, show-more and run picker itself
     private async void Refresh_Click(object sender, RoutedEventArgs e)
     {
         await RefreshOpenGenerationReportAsync();

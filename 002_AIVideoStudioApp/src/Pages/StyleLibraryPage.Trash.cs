@@ -6,7 +6,7 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class StyleLibraryPage : Page
 {
     // The card's delete/restore button: a listed style moves to the trash once confirmed, a
-    // trashed one comes back (ConfirmDeleteSelectedAsync, StyleLibraryPage.26.xaml.cs).
+    // trashed one comes back (ConfirmDeleteSelectedAsync, StyleLibraryPage.ProbeAndConfirms.cs).
     Task ChangeTrash(StyleLibraryStyle style) => ConfirmDeleteSelectedAsync(style);
 
     // The plain detail view points at a photo by its 1-based number; without one the detail is

@@ -8,7 +8,7 @@ namespace AIVideoStudio.App.Pages;
 
 public sealed partial class StyleLibraryPage : Page
 {
-#if false // second copy of the public accessory view: a public accessory card's 查看 opens PublicAccessoryDialog (StyleLibraryPage.4.xaml.cs)
+#if false // second copy of the public accessory view: a public accessory card's 查看 opens PublicAccessoryDialog (StyleLibraryPage.BoardActions.cs)
     async Task ShowPublicAccessoryAsync(StyleLibraryItem item, PublicStyle owner)
     {
         // This check does not look at _busy, so the preview can open while other work runs; only a

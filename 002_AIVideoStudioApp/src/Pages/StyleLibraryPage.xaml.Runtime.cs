@@ -18,7 +18,7 @@ public sealed partial class StyleLibraryPage : Page
 
         internal async void EditSummaryRequested() => await page.EditSummary(style);
 
-#if false // second copies: the large picture loads through OriginalPathAsync and 提取风格 (StyleLibraryPage.2.cs) submits through ExtractAsync (StyleLibraryPage.28.xaml.cs)
+#if false // second copies: the large picture loads through OriginalPathAsync and 提取风格 (StyleLibraryPage.DetailView.cs) submits through ExtractAsync (StyleLibraryPage.ExtractDialog.cs)
         internal Task<string> LoadOriginalUrl() => client.PhotoAsync(style.StyleId, photo, false, ct);
 
         internal async void ExtractFiveWithFlag() => await page.ExtractDialog(true, 5);

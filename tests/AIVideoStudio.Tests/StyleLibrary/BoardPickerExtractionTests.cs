@@ -5,7 +5,7 @@ namespace AIVideoStudio.Tests.StyleLibrary;
 
 public class BoardPickerExtractionTests
 {
-    // The board picker's extraction (StyleLibraryPage.23.xaml.cs): a temporary style gets the outfit
+    // The board picker's extraction (StyleLibraryPage.BoardPickerActions.cs): a temporary style gets the outfit
     // photo under the picker's own id, its paid extraction runs, and the items found are kept.
     [Fact]
     public async Task ExtractedItemsOfTheUploadedPhotoAreKeptAmongTheAccessories()
