@@ -7,7 +7,7 @@ namespace AIVideoStudio.App.Pages;
 public sealed partial class ModelLibraryPage
 {
     // The AI-portrait panel's state: ShowPortraitStudioAsync builds its controls and fills it; its
-    // parts name the page owner, sid and page.
+    // parts name the page owner and page.
     private sealed partial class PortraitPanel
     {
         public ModelLibraryPage owner = null!;
@@ -26,7 +26,6 @@ public sealed partial class ModelLibraryPage
         public StackPanel details = null!;
         public ProgressRing progress = null!;
 
-        private ModelLibraryPage sid => owner;
         private ModelLibraryPage page => owner;
 
         private void Busy() => UpdateControls();

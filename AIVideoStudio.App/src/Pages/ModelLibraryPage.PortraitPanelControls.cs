@@ -25,8 +25,8 @@ public sealed partial class ModelLibraryPage : Page
             // switched-account notice.
             bool current = panelSession == Session;
             openOutput.IsEnabled = current && !panelLifetime.IsCancellationRequested && resultPath != null;
-            bool pending = sid._portraitJob?.IsPending ?? false;
-            bool finished = sid._portraitJob != null && !pending;
+            bool pending = owner._portraitJob?.IsPending ?? false;
+            bool finished = owner._portraitJob != null && !pending;
             // Once a job has finished, generating again submits a new paid job, which the button
             // text spells out.
             generate.Content = finished ? "重新制作 · 再次收取50分" : "开始制作 · 50分";
@@ -42,15 +42,15 @@ public sealed partial class ModelLibraryPage : Page
             // Save needs a succeeded, unsaved job, a loaded local photo and a non-blank name; an
             // already saved job cannot be saved twice.
             save.IsEnabled = current && !working
-                && sid._portraitJob?.Status == "SUCCEEDED" && !sid._portraitJob.Saved && resultPath != null
+                && owner._portraitJob?.Status == "SUCCEEDED" && !owner._portraitJob.Saved && resultPath != null
                 && !string.IsNullOrWhiteSpace(name.Text);
             // Name and gender stay editable before any job exists and until the job is saved, then
             // lock.
-            bool naming = current && !working && (sid._portraitJob == null || !sid._portraitJob.Saved);
+            bool naming = current && !working && (owner._portraitJob == null || !owner._portraitJob.Saved);
             gender.IsEnabled = naming;
             name.IsEnabled = naming;
             retryOutput.IsEnabled = current && !panelLifetime.IsCancellationRequested && !working && !loadingResult
-                && sid._portraitJob?.Status == "SUCCEEDED";
+                && owner._portraitJob?.Status == "SUCCEEDED";
             progress.IsActive = working || pending || loadingResult;
             avatarOutput.Visibility = avatarPath == null ? Visibility.Collapsed : Visibility.Visible;
             if (avatarPath != null)
@@ -72,7 +72,7 @@ public sealed partial class ModelLibraryPage : Page
             // replaced this one; every await below is followed by this check so a late photo
             // cannot land in a newer panel.
             bool Stale() => panelLifetime.IsCancellationRequested || panelSession != Session
-                || sid._portraitJob?.JobId != job.JobId;
+                || owner._portraitJob?.JobId != job.JobId;
 
             // A second call while a load is running is dropped, so only one photo download per
             // panel is ever in flight.
@@ -179,7 +179,7 @@ public sealed partial class ModelLibraryPage : Page
             // Guards against a click that arrives after UpdateControls has disabled the button.
             if (!retryOutput.IsEnabled)
                 return;
-            var job = sid._portraitJob;
+            var job = owner._portraitJob;
             if (job == null || job.Status != "SUCCEEDED")
                 return;
             // Marking the job as shown first stops a ShowJob during the reload from starting a
@@ -199,7 +199,7 @@ public sealed partial class ModelLibraryPage : Page
                 PickedFiles picked = await FilePickerHelpers.PickImagesCheckedAsync(App.MainWindowHandle, true);
                 // CheckSession runs after the picker returns because the account may have switched
                 // while the dialog was open.
-                sid.CheckSession();
+                owner.CheckSession();
                 if (picked.Paths.Count > 0)
                 {
                     chosen = picked.Paths[0];
@@ -254,22 +254,22 @@ public sealed partial class ModelLibraryPage : Page
             message.Text = "正在提交制作任务…";
             try
             {
-                sid.CheckSession();
+                owner.CheckSession();
                 ModelPortraitJob job = await client.BeginAsync(
                     chosen,
                     mode.SelectedIndex == 1 ? "new" : "preserve",
                     authorized.IsChecked == true,
-                    sid._portraitJob != null,
+                    owner._portraitJob != null,
                     panelLifetime.Token,
                     appearance.Text);
-                sid.CheckSession();
+                owner.CheckSession();
                 // Reset so the new job's result loads even if its id matches the one shown before.
                 shownJob = null;
-                sid.ShowPortraitState(job);
+                owner.ShowPortraitState(job);
                 // Only one tracking task runs at a time; a new one starts only when none exists or
                 // the last has completed.
-                if (job.IsPending && (sid._portraitTracking == null || sid._portraitTracking.IsCompleted))
-                    sid._portraitTracking = sid.TrackPortrait(client, panelSession, sid._portraitLifetime.Token);
+                if (job.IsPending && (owner._portraitTracking == null || owner._portraitTracking.IsCompleted))
+                    owner._portraitTracking = owner.TrackPortrait(client, panelSession, owner._portraitLifetime.Token);
             }
             catch (OperationCanceledException)
             {
@@ -294,18 +294,18 @@ public sealed partial class ModelLibraryPage : Page
         {
             // Uses the page-level portrait lifetime, not the panel's, so recovery still runs when
             // the panel token has been cancelled.
-            if (sid._portraitLifetime.IsCancellationRequested || panelSession != Session)
+            if (owner._portraitLifetime.IsCancellationRequested || panelSession != Session)
                 return;
             try
             {
-                ModelPortraitJob? job = await client.ReadAsync(sid._portraitLifetime.Token);
+                ModelPortraitJob? job = await client.ReadAsync(owner._portraitLifetime.Token);
                 // Only a still-pending job is picked up; a null, finished or failed job, or a
                 // session change during the read, leaves the panel as it is.
                 if (job?.IsPending != true || panelSession != Session)
                     return;
-                sid.ShowPortraitState(job);
-                if (sid._portraitTracking == null || sid._portraitTracking.IsCompleted)
-                    sid._portraitTracking = sid.TrackPortrait(client, panelSession, sid._portraitLifetime.Token);
+                owner.ShowPortraitState(job);
+                if (owner._portraitTracking == null || owner._portraitTracking.IsCompleted)
+                    owner._portraitTracking = owner.TrackPortrait(client, panelSession, owner._portraitLifetime.Token);
             }
             catch (Exception ex)
             {
@@ -324,15 +324,15 @@ public sealed partial class ModelLibraryPage : Page
             message.Text = "正在保存模特…";
             try
             {
-                sid.CheckSession();
+                owner.CheckSession();
                 ModelPortraitJob job = await client.SaveAsync(
                     library, name.Text, gender.SelectedIndex == 1 ? "MALE" : "FEMALE", panelLifetime.Token);
-                sid.CheckSession();
-                sid.ShowPortraitState(job);
+                owner.CheckSession();
+                owner.ShowPortraitState(job);
                 // Switching the source to index 2 (我的模特) shows the saved model once the refresh
                 // finishes.
-                sid.LibrarySource.SelectedIndex = 2;
-                await sid.RefreshSafe();
+                owner.LibrarySource.SelectedIndex = 2;
+                await owner.RefreshSafe();
                 message.Text = "模特已保存到我的模特，可在新建任务中选用。";
             }
             catch (Exception ex)

@@ -12,12 +12,11 @@ public sealed partial class PrintCenterPage
     Task<JsonElement> ShowAiWorkspaceAsync()
     {
         if (!_canDevelop) throw new InvalidOperationException("印花开发仅限VIP客户。");
-        return new GenerateDialogState { page = this, tqf = this, legacy = !_canPrintBrands || !_canReferenceAnalysis }.ShowAsync();
+        return new GenerateDialogState { page = this, legacy = !_canPrintBrands || !_canReferenceAnalysis }.ShowAsync();
     }
 
     sealed partial class GenerateDialogState
     {
-        public PrintCenterPage tqf = null!;
         readonly List<JsonElement> shownJobs = [];
 
         void Sync() { UpdatePrice(); UpdateButtons(); }

@@ -15,13 +15,12 @@ public sealed partial class PrintCenterPage
     /// <summary>Edits a blank (or, given no blank, creates one); after a save the page shows the saved revision.</summary>
     async Task EditBlank(JsonElement blank)
     {
-        var calibration = new BlankCalibrationDialog { page = this, tue = this, original = blank, existing = blank.ValueKind == JsonValueKind.Object };
+        var calibration = new BlankCalibrationDialog { page = this, original = blank, existing = blank.ValueKind == JsonValueKind.Object };
         if (await calibration.ShowAsync() == ContentDialogResult.Secondary) { await Reload(); Render(); }
     }
 
     sealed partial class BlankCalibrationDialog
     {
-        public PrintCenterPage tue = null!;
 
         internal Task<ContentDialogResult> ShowAsync()
         {

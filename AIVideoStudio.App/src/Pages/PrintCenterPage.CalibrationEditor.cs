@@ -164,9 +164,9 @@ public sealed partial class PrintCenterPage : Page
             switching = loading = true; editor.Clear();
             try
             {
-                using HttpResponseMessage response = await tue._client.GetAsync($"files/{fileId}/content", tue._life.Token);
-                tue.Check();
-                byte[] b = await response.Content.ReadAsByteArrayAsync(tue._life.Token);
+                using HttpResponseMessage response = await page._client.GetAsync($"files/{fileId}/content", page._life.Token);
+                page.Check();
+                byte[] b = await response.Content.ReadAsByteArrayAsync(page._life.Token);
                 // The dialog can close during the download, so there is nothing left to update.
                 if (closed) return;
                 using InMemoryRandomAccessStream stream = new(); await stream.WriteAsync(b.AsBuffer()); stream.Seek(0);
@@ -214,7 +214,7 @@ public sealed partial class PrintCenterPage : Page
                 tile.Children.Add(PrintCenterPage.Label(entry?["color"]?.ToString() ?? "新颜色", 14));
                 // The tile thumbnail prefers the front photo and falls back to the back.
                 string preview = entry?["front"]?["file_id"]?.ToString() ?? entry?["back"]?["file_id"]?.ToString() ?? "";
-                if (preview.Length > 0) tile.Children.Add(tue.Photo(preview, 52));
+                if (preview.Length > 0) tile.Children.Add(page.Photo(preview, 52));
                 tile.Children.Add(PrintCenterPage.Label("正 " + PrintCenterPage.StatusText("front", entry) + " / 背 " + PrintCenterPage.StatusText("back", entry), 11));
                 colors.Items.Add(tile);
             }
@@ -268,8 +268,8 @@ public sealed partial class PrintCenterPage : Page
                 // captured above.
                 upload.IsEnabled = false; colors.IsEnabled = side.IsEnabled = false;
                 SaveCurrent();
-                JsonElement blank = await PrintCenterPage.UploadBlankImageAsync(tue._client, file, tue._life.Token);
-                tue.Check(); if (closed) return;
+                JsonElement blank = await PrintCenterPage.UploadBlankImageAsync(page._client, file, page._life.Token);
+                page.Check(); if (closed) return;
                 // The face is replaced by a bare unapproved node, and its cached state is removed
                 // so the next load builds calibration for the new file.
                 variants[current]![face] = new JsonObject { ["file_id"] = PrintCenterPage.S(blank, "id"), ["approved"] = false };
@@ -326,7 +326,7 @@ public sealed partial class PrintCenterPage : Page
             foreach (Control c in actions) c.IsEnabled = false;
             try
             {
-                PrintOpsModels.ArtworkBankState? banks = await PrintAiCore.LoadBanksAsync(tue._client, tue._life.Token);
+                PrintOpsModels.ArtworkBankState? banks = await PrintAiCore.LoadBanksAsync(page._client, page._life.Token);
                 for (int i = 0; i < selected.Length; i++)
                 {
                     if (closed || generation != this.generation) return;
@@ -343,9 +343,9 @@ public sealed partial class PrintCenterPage : Page
                         // their image and stored geometry.
                         if (!states.TryGetValue($"{index}/{faceName}", out LPrintCalibrationState? calibration) || calibration.AssetHash != fileId)
                         {
-                            using HttpResponseMessage imageResponse = await tue._client.GetAsync($"files/{fileId}/content", tue._life.Token);
-                            tue.Check();
-                            byte[] image = await imageResponse.Content.ReadAsByteArrayAsync(tue._life.Token);
+                            using HttpResponseMessage imageResponse = await page._client.GetAsync($"files/{fileId}/content", page._life.Token);
+                            page.Check();
+                            byte[] image = await imageResponse.Content.ReadAsByteArrayAsync(page._life.Token);
                             if (closed || generation != this.generation) return;
                             using InMemoryRandomAccessStream stream = new();
                             await stream.WriteAsync(image.AsBuffer());
@@ -357,10 +357,10 @@ public sealed partial class PrintCenterPage : Page
                             states[$"{index}/{faceName}"] = calibration;
                         }
                         PrintArtworkPreset? preset = PrintAiCore.PresetFor(banks, fileId);
-                        PrintAiProfile? profile = await PrintAiCore.LoadProfileAsync(tue._client, preset, tue._life.Token);
+                        PrintAiProfile? profile = await PrintAiCore.LoadProfileAsync(page._client, preset, page._life.Token);
                         // A size hint is sent only when a single colour is processed. With several
                         // colours, the typed size belongs to the selected one only.
-                        PrintAiResult result = await PrintAiCore.DetectAsync(tue._client, fileId, selected.Length > 1 ? null : size.Text.Trim(), preset, profile, tue._life.Token);
+                        PrintAiResult result = await PrintAiCore.DetectAsync(page._client, fileId, selected.Length > 1 ? null : size.Text.Trim(), preset, profile, page._life.Token);
                         if (closed || generation != this.generation) return;
                         JsonObject candidateJson = result.CandidateJson is null ? new JsonObject() : PrintCenterPage.Obj(result.CandidateJson);
                         // When a body box is returned, the reported image size must still be able
@@ -409,13 +409,13 @@ public sealed partial class PrintCenterPage : Page
         internal async Task SegmentAsync()
         {
             if (state is null) throw new InvalidOperationException("请先等待原图读取完成。");
-            var response = await PrintPhotoCore.SegmentAsync(tue._client,
+            var response = await PrintPhotoCore.SegmentAsync(page._client,
                 PrintPhotoCore.DecodeAnchors(state.Width, state.Height, state.Value.Left, state.Value.Top, state.Value.Right, state.Value.Bottom),
-                "portrait", tue._life.Token);
+                "portrait", page._life.Token);
             JsonElement root = response.Root;
             // The mask is requested at the state's full pixel size so it lines up with the
             // displayed image.
-            byte[] b = await PrintAiCore.FixedMaskPngAsync(tue._client, state.Width, state.Height, PrintPhotoCore.Decode(root.GetProperty("mask_png_base64").GetString() ?? ""), tue._life.Token);
+            byte[] b = await PrintAiCore.FixedMaskPngAsync(page._client, state.Width, state.Height, PrintPhotoCore.Decode(root.GetProperty("mask_png_base64").GetString() ?? ""), page._life.Token);
             editor.SetMask(b);
         }
         internal void OnDetectClick(object? a, RoutedEventArgs b)
@@ -428,7 +428,7 @@ public sealed partial class PrintCenterPage : Page
             catch (Exception ex) when (ex is not OperationCanceledException) { error.Text = ex.Message; }
         }
         internal bool IsPreview(int i)
-        { return variants[i]?["color"]?.ToString() == tue._previewColor; }
+        { return variants[i]?["color"]?.ToString() == page._previewColor; }
         internal async void OnDialogOpened(ContentDialog sender, ContentDialogOpenedEventArgs args)
         {
             await LoadImageAsync();
@@ -481,9 +481,9 @@ public sealed partial class PrintCenterPage : Page
                 node["print_reference_size"] = "L";
                 // An existing blank sends its revision back with the update.
                 if (existing) node["revision"] = int.Parse(PrintCenterPage.S(original, "revision"));
-                JsonElement saved = await tue.Api(existing ? "blanks/l-size/" + PrintCenterPage.S(original, "id") : "blanks/l-size", node, existing ? HttpMethod.Put : HttpMethod.Post);
+                JsonElement saved = await page.Api(existing ? "blanks/l-size/" + PrintCenterPage.S(original, "id") : "blanks/l-size", node, existing ? HttpMethod.Put : HttpMethod.Post);
                 // On success, the server's response is stored as the current blank.
-                tue._blank = saved;
+                page._blank = saved;
                 args.Cancel = false;
             }
             catch (Exception ex) { error.Text = ex.Message; }

@@ -84,7 +84,7 @@ public sealed partial class PrintCenterPage : Page
                 {
                     try
                     {
-                        byte[] bytes = await tue._client.FileAsync(fileId, tue._life.Token);
+                        byte[] bytes = await page._client.FileAsync(fileId, page._life.Token);
                         using (SKCodec codec = SKCodec.Create(new SKMemoryStream(bytes)))
                         {
                             if (codec == null)
@@ -214,8 +214,8 @@ public sealed partial class PrintCenterPage : Page
             {
                 try
                 {
-                    JsonElement result = await tue._client.SendAsync("calibration/analyze", HttpMethod.Post, new { images }, tue._life.Token);
-                    tue.Check();
+                    JsonElement result = await page._client.SendAsync("calibration/analyze", HttpMethod.Post, new { images }, page._life.Token);
+                    page.Check();
                     // The dialog may close while the request is pending; after that no variant or
                     // UI field is touched.
                     if (closed)

@@ -16,7 +16,7 @@ public sealed partial class PrintCenterPage
     {
         if (_designLibraryOpen) return;
         SaveFace();
-        var library = new DesignLibraryDialog { owner = this, uaz = this };
+        var library = new DesignLibraryDialog { owner = this };
         library.Build();
         _designLibraryOpen = true;
         try { await library.dialog.ShowAsync(); } finally { _designLibraryOpen = false; }
@@ -38,7 +38,6 @@ public sealed partial class PrintCenterPage
     sealed partial class DesignLibraryDialog
     {
         const int PageSize = 40, MaxBatchSize = 100;
-        public PrintCenterPage uaz = null!;
         int _total;
 
         internal void Build()

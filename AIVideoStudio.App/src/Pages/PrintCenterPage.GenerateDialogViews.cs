@@ -51,7 +51,7 @@ public sealed partial class PrintCenterPage : Page
         internal void RenderBrands()
         {
             brandsPanel.Children.Clear();
-            if (!tqf._canPrintBrands)
+            if (!page._canPrintBrands)
             {
                 brandHint.Text = "当前后台尚未启用品牌库。";
                 Sync();
@@ -77,7 +77,7 @@ public sealed partial class PrintCenterPage : Page
             {
                 string id = S(b, "id");
                 var label = Row(
-                    (tqf.Photo(S(b, "logo_file_id"), 28), -1.0),
+                    (page.Photo(S(b, "logo_file_id"), 28), -1.0),
                     (Stack(Label(S(b, "name"), 13), Quiet(S(b, "brand_text"), 10)), 1.0));
                 var check = new CheckBox
                 {
@@ -124,7 +124,7 @@ public sealed partial class PrintCenterPage : Page
         /// A job counts as finished only when it is the pending job and has reached a terminal
         /// status; pending and running jobs do not match.
         /// </summary>
-        internal bool IsPendingJobFinished(JsonElement j) => S(j, "id") == tqf._pendingJob && S(j, "status") is "succeeded" or "failed";
+        internal bool IsPendingJobFinished(JsonElement j) => S(j, "id") == page._pendingJob && S(j, "status") is "succeeded" or "failed";
 #endif
         internal void OnInstructionChanged(object a, Microsoft.UI.Xaml.Controls.TextChangedEventArgs b) => Sync();
         internal void RenderPrintJobs(JsonElement[] jobs)
@@ -157,7 +157,7 @@ public sealed partial class PrintCenterPage : Page
                 stateText.TextTrimming = Microsoft.UI.Xaml.TextTrimming.CharacterEllipsis;
                 body.Children.Add(stateText);
                 FrameworkElement thumb = resultId.Length > 0
-                    ? tqf.Photo(resultId, 52)
+                    ? page.Photo(resultId, 52)
                     : new Microsoft.UI.Xaml.Controls.Border { Width = 52, Height = 52, Background = Ink(28, 28, 32), CornerRadius = new Microsoft.UI.Xaml.CornerRadius(6) };
                 var open = new Button { Content = trashed ? "已移入回收站" : (status == "succeeded" ? "使用" : "查看"), MinHeight = 30, FontSize = 12 };
                 // The button is active only for a succeeded, non-trashed job whose result carries
@@ -193,10 +193,10 @@ public sealed partial class PrintCenterPage : Page
                 {
                     try
                     {
-                        var uploaded = await tqf._client.UploadAsync(path, tqf._life.Token);
+                        var uploaded = await page._client.UploadAsync(path, page._life.Token);
                         // Check runs after every upload so a closed page stops the loop instead of
                         // adding ids to a dead view.
-                        tqf.Check();
+                        page.Check();
                         string id = S(uploaded, "id");
                         // An id already in the list is not added again, so re-uploading the same
                         // image does not duplicate a reference.
@@ -230,8 +230,8 @@ public sealed partial class PrintCenterPage : Page
 #endif
         internal void SizeContent()
         {
-            double windowWidth = tqf.XamlRoot?.Size.Width ?? 1200;
-            double windowHeight = tqf.XamlRoot?.Size.Height ?? 800;
+            double windowWidth = page.XamlRoot?.Size.Width ?? 1200;
+            double windowHeight = page.XamlRoot?.Size.Height ?? 800;
             // Content is kept between 280 and 1040 wide with 64 pixels of margin; a missing
             // XamlRoot falls back to a 1200 by 800 window, giving 1040 by 630.
             content.Width = Math.Max(280, Math.Min(1040, windowWidth - 64));
@@ -243,14 +243,14 @@ public sealed partial class PrintCenterPage : Page
             // The dialog's max width adds the same 64 pixels back so the sized content is not
             // clipped by the dialog's default limit.
             dialog.Resources["ContentDialogMaxWidth"] = content.Width + 64;
-            dialog.Resources["ContentDialogMaxHeight"] = Math.Max(320, (tqf.XamlRoot?.Size.Height ?? 800) - 40);
+            dialog.Resources["ContentDialogMaxHeight"] = Math.Max(320, (page.XamlRoot?.Size.Height ?? 800) - 40);
         }
         internal void OnXamlRootChanged(Microsoft.UI.Xaml.XamlRoot sender, Microsoft.UI.Xaml.XamlRootChangedEventArgs args) => SizeDialog();
         internal void OnDialogClosed(Microsoft.UI.Xaml.Controls.ContentDialog a, Microsoft.UI.Xaml.Controls.ContentDialogClosedEventArgs b)
         {
             // Unsubscribing from XamlRoot changes stops resize callbacks reaching a dialog that
             // has already closed.
-            tqf.XamlRoot.Changed -= new Windows.Foundation.TypedEventHandler<Microsoft.UI.Xaml.XamlRoot, Microsoft.UI.Xaml.XamlRootChangedEventArgs>(OnXamlRootChanged);
+            page.XamlRoot.Changed -= new Windows.Foundation.TypedEventHandler<Microsoft.UI.Xaml.XamlRoot, Microsoft.UI.Xaml.XamlRootChangedEventArgs>(OnXamlRootChanged);
             closed = true;
         }
     }

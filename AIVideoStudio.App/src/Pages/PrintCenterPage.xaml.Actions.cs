@@ -25,7 +25,7 @@ public sealed partial class PrintCenterPage
             var preview = items.Count <= 1 ? "" : string.Join("、", names.Take(3).Select(n => $"「{n}」")) + (names.Length > 3 ? $" 等 {names.Length} 个" : "");
             // Collects ids referenced by the current edit: every face's design plus the main
             // design. Blank ids are dropped so a design with no id never counts as in use.
-            var draftIds = uaz._faces.Values.Select(x => S(x.Design, "id")).Append(S(uaz._design, "id")).Where(x => x.Length > 0).ToHashSet(StringComparer.Ordinal);
+            var draftIds = owner._faces.Values.Select(x => S(x.Design, "id")).Append(S(owner._design, "id")).Where(x => x.Length > 0).ToHashSet(StringComparer.Ordinal);
             var inUse = items.Count(x => draftIds.Contains(S(x, "id")));
             var title = Label("移入回收站？", 19);
             title.FontWeight = FontWeights.SemiBold;
@@ -89,7 +89,7 @@ public sealed partial class PrintCenterPage
             var artworkId = S(prompt, "file_id");
             // The image size is kept between 140 and 460. A root 500 high gives 280.
             var size = Math.Max(140, Math.Min(460, root.Height - 220));
-            var image = uaz.Photo(artworkId, size);
+            var image = owner.Photo(artworkId, size);
             image.Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform;
             image.HorizontalAlignment = HorizontalAlignment.Center;
             var imageWell = new Border { Background = Ink(22, 22, 26), BorderBrush = Line, BorderThickness = new Thickness(1),
@@ -105,7 +105,7 @@ public sealed partial class PrintCenterPage
             var useDesign = new Button { Content = "使用此印花", MinHeight = 36, MinWidth = 128 };
             if (Application.Current.Resources.TryGetValue("PrimaryActionButtonStyle", out var primaryObject) &&
                 primaryObject is Style primaryStyle) useDesign.Style = primaryStyle;
-            useDesign.IsEnabled = uaz._canDevelop;
+            useDesign.IsEnabled = owner._canDevelop;
             var preview = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right, Children = { close, useDesign } };
             close.Click += (_, _) => ClosePreview();
             // The button is disabled for the duration of the action so repeated clicks cannot
@@ -121,7 +121,7 @@ public sealed partial class PrintCenterPage
                     ClosePreview();
                     await UseDesignInProjectionAsync(design);
                 }
-                finally { useDesign.IsEnabled = uaz._canDevelop; }
+                finally { useDesign.IsEnabled = owner._canDevelop; }
             };
             var stack = new StackPanel { Spacing = 12 };
             stack.Children.Add(title);
@@ -173,7 +173,7 @@ public sealed partial class PrintCenterPage
             rowChecks.Clear();
             rowCards.Clear();
             // The same in-use set that ConfirmRecycleAsync builds, used here to tag rows.
-            var inUse = uaz._faces.Values.Select(x => S(x.Design, "id")).Append(S(uaz._design, "id")).Where(x => x.Length > 0).ToHashSet(StringComparer.Ordinal);
+            var inUse = owner._faces.Values.Select(x => S(x.Design, "id")).Append(S(owner._design, "id")).Where(x => x.Length > 0).ToHashSet(StringComparer.Ordinal);
             foreach (var design in pageItems)
             {
                 var id = S(design, "id");
@@ -197,18 +197,18 @@ public sealed partial class PrintCenterPage
                 if (modeIndex == 1)
                 {
                     var restore = BorderlessButton("恢复");
-                    restore.Foreground = Accent; restore.IsEnabled = uaz._canDevelop;
+                    restore.Foreground = Accent; restore.IsEnabled = owner._canDevelop;
                     restore.Click += async (_, _) => await ActOnAsync(new[] { id }, true);
                     actions.Children.Add(restore);
                 }
                 else
                 {
                     var use = BorderlessButton("选用");
-                    use.Foreground = Accent; use.IsEnabled = uaz._canDevelop;
+                    use.Foreground = Accent; use.IsEnabled = owner._canDevelop;
                     use.Click += async (_, _) => await UseDesignInProjectionAsync(design);
                     var trash = BorderlessButton("移入回收站");
                     trash.Foreground = Ink(238, 126, 126); trash.Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent); trash.BorderThickness = new Thickness(0);
-                    trash.IsEnabled = uaz._canDevelop;
+                    trash.IsEnabled = owner._canDevelop;
                     ToolTipService.SetToolTip(trash, "移入回收站，可随时恢复");
                     // Recycling a single row asks for confirmation with just that design, so the
                     // in-use warning is still computed for it.

@@ -560,32 +560,32 @@ public sealed partial class StyleLibraryPage
         {
             // A new group choice goes back to the first page before reloading.
             page = 0;
-            await www(false);
+            await RefreshAsync(false);
         }
 
         internal async void OnPreviousPage(object a, Microsoft.UI.Xaml.RoutedEventArgs b)
         {
             // Paging back stops at page 0; paging forward is not capped here.
             page = Math.Max(0, page - 1);
-            await www(false);
+            await RefreshAsync(false);
         }
 
         internal async void OnNextPage(object a, Microsoft.UI.Xaml.RoutedEventArgs b)
         {
             int num = page;
             page = num + 1;
-            await www(false);
+            await RefreshAsync(false);
         }
 
         internal async void OnContinueBatch(object a, Microsoft.UI.Xaml.RoutedEventArgs b)
         {
             // Only this path passes true to www; the picker, paging and timer reload with false.
-            await www(true);
+            await RefreshAsync(true);
         }
 
         internal async void OnTimerTick(object a, object b)
         {
-            await www(false);
+            await RefreshAsync(false);
         }
     }
 }

@@ -24,7 +24,7 @@ public sealed partial class StyleLibraryPage : Page
             {
                 PickedFiles picked = await FilePickerHelpers.PickImagesCheckedAsync(App.MainWindowHandle, true);
                 lifetime.Token.ThrowIfCancellationRequested();
-                wqb.CheckSession();
+                page.CheckSession();
                 if (picked.Paths.Count == 0)
                 {
                     status.Text = picked.Problems.FirstOrDefault() ?? "没有选择封面图片。";
@@ -55,7 +55,7 @@ public sealed partial class StyleLibraryPage : Page
             }
             lifetime.Cancel();
             elapsedTimer.Stop();
-            wqb.CoverJobChanged -= wqm;
+            page.CoverJobChanged -= RefreshJob;
         }
         public void RequestModelPicker()
         {
@@ -70,7 +70,7 @@ public sealed partial class StyleLibraryPage : Page
         {
             try
             {
-                if (wqb._coverJobs.TryGetValue(current.StyleId, out CoverJobState existing) && existing.Running)
+                if (page._coverJobs.TryGetValue(current.StyleId, out CoverJobState existing) && existing.Running)
                 {
                     status.Text = "这个风格的封面正在生成，请等它完成。";
                     return;
@@ -95,8 +95,8 @@ public sealed partial class StyleLibraryPage : Page
                 }
                 string identityReference = selectedIdentityPath;
                 if (string.IsNullOrWhiteSpace(identityReference) || !File.Exists(identityReference))
-                    identityReference = await wqb.ResolvePublicIdentityAsync(model, lifetime.Token);
-                wqb.CheckSession();
+                    identityReference = await page.ResolvePublicIdentityAsync(model, lifetime.Token);
+                page.CheckSession();
                 if (identityReference is null)
                 {
                     status.Text = "读取公用模特失败，请重试或换一位模特。";
@@ -107,7 +107,7 @@ public sealed partial class StyleLibraryPage : Page
                     photo,
                     false,
                     lifetime.Token);
-                wqb.CheckSession();
+                page.CheckSession();
                 string upper = AIVideoStudio.Core.Services.HeadCrop.OutfitOnly(
                     generated, AIVideoStudio.Core.Services.HeadCrop.DirectoryFor(generated),
                     message => Services.Logger.Write(message), null, 0.12) ?? generated;
@@ -117,9 +117,9 @@ public sealed partial class StyleLibraryPage : Page
                     Guid.NewGuid().ToString("N") + ".png");
                 Directory.CreateDirectory(Path.GetDirectoryName(cover)!);
                 CoverJobState job = new(current, model, identityReference, upper, cover);
-                wqb._coverJobs[current.StyleId] = job;
-                wqm();
-                _ = wqb.RunCoverGenerationAsync(job, client);
+                page._coverJobs[current.StyleId] = job;
+                RefreshJob();
+                _ = page.RunCoverGenerationAsync(job, client);
             }
             catch (OperationCanceledException) { }
             catch (Exception ex)
@@ -129,7 +129,7 @@ public sealed partial class StyleLibraryPage : Page
             }
             finally
             {
-                wqj();
+                RefreshButtons();
             }
         }
         public async void OnUnpublishClick(object sender, RoutedEventArgs e)
@@ -139,11 +139,11 @@ public sealed partial class StyleLibraryPage : Page
             {
                 await client.UnpublishAsync(current.StyleId, lifetime.Token);
                 published = null;
-                wqb._publicStyles.RemoveAll(MatchesCurrentStyle);
-                wqb.UpdateLibraryCounts();
-                wqj();
+                page._publicStyles.RemoveAll(MatchesCurrentStyle);
+                page.UpdateLibraryCounts();
+                RefreshButtons();
                 status.Text = "已取消发布；客户工作台不再显示这个风格。";
-                wqg(
+                ShowNotice(
                     InfoBarSeverity.Success,
                     "已取消发布",
                     "客户工作台不再显示这个风格。");
@@ -152,7 +152,7 @@ public sealed partial class StyleLibraryPage : Page
             catch (Exception ex)
             {
                 status.Text = "取消发布失败：" + ex.Message;
-                wqg(InfoBarSeverity.Error, "取消发布失败", ex.Message);
+                ShowNotice(InfoBarSeverity.Error, "取消发布失败", ex.Message);
             }
             finally
             {
@@ -163,12 +163,12 @@ public sealed partial class StyleLibraryPage : Page
             AIVideoStudio.Core.Services.StyleLibraryStyle updated,
             string message)
         {
-            wqb.CheckSession();
+            page.CheckSession();
             current = updated;
-            wqb.UpdateStyle(updated);
-            wqb._selected = updated;
-            await wqk();
-            wqj();
+            page.UpdateStyle(updated);
+            page._selected = updated;
+            await LoadCoverPreviewAsync();
+            RefreshButtons();
             status.Text = message;
         }
         public async Task LoadModelPreviewAsync(string path)
@@ -176,7 +176,7 @@ public sealed partial class StyleLibraryPage : Page
             try
             {
                 BitmapImage image = await LocalBitmap.LoadAsync(path, 160, lifetime.Token);
-                wqb.CheckSession();
+                page.CheckSession();
                 modelImage.Source = image;
             }
             catch (OperationCanceledException) { }
@@ -191,7 +191,7 @@ public sealed partial class StyleLibraryPage : Page
             {
                 string url = current.Cover is null ? null :
                     await client.CoverThumbnailAsync(current.StyleId, current.Cover, lifetime.Token);
-                wqb.CheckSession();
+                page.CheckSession();
                 BitmapImage bitmap = url is null ? null :
                     await LocalBitmap.LoadAsync(url, 440, lifetime.Token);
                 preview.Source = bitmap;

@@ -210,7 +210,7 @@ public sealed partial class StyleLibraryPage
             {
                 if (!string.IsNullOrWhiteSpace(identityPath) && File.Exists(identityPath))
                 {
-                    wqe(identityPath);
+                    _ = LoadModelPreviewAsync(identityPath);
                 }
                 else if (modelClient != null)
                 {
@@ -303,7 +303,7 @@ public sealed partial class StyleLibraryPage
                         ShowModel(job.Model, job.IdentityPath);
                     }
                     RefreshButtons();
-                    wqk();
+                    LoadCoverPreviewAsync();
                     progressText.Text = "封面已生成并保存。";
                 }
                 else
@@ -324,7 +324,7 @@ public sealed partial class StyleLibraryPage
             {
                 clearButton.IsEnabled = false;
                 StyleLibraryStyle updated = await client.ClearCoverAsync(current.StyleId, lifetime.Token);
-                await wql(updated, "");
+                await ApplyUpdatedStyleAsync(updated, "");
             }
             catch (OperationCanceledException)
             {

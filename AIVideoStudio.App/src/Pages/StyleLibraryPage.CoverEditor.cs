@@ -196,7 +196,7 @@ public sealed partial class StyleLibraryPage : Page
             elapsedTimer.Tick += state.OnElapsedTick;
             // Unsubscribed in Closed. Without that, the page event would keep this dialog's
             // controls alive and keep updating them after close.
-            CoverJobChanged += state.wqm;
+            CoverJobChanged += state.RefreshJob;
             upload.Click += state.OnUploadCoverClick;
             generate.Click += state.OnGenerateCoverClick;
             clearButton.Click += state.OnClearClick;

@@ -19,23 +19,9 @@ public sealed partial class StyleLibraryPage : Page
         private bool openingOriginal;
     }
 
-    // The batch records dialog (ShowRecipeBatchRecordsRecoverable): its records scope and reload.
+    // The batch records dialog (ShowRecipeBatchRecordsRecoverable): its records scope.
     private sealed partial class BatchRecordsSession
     {
         private BatchRecordsScope context => scope;
-
-        private Task www(bool continueBatch) => RefreshAsync(continueBatch);
-    }
-
-    // The cover dialog's session (CoverDialogSession): its parts name the page and their own helpers so.
-    private sealed partial class CoverDialogSession
-    {
-        private StyleLibraryPage wqb => page;
-        private void wqe(string path) => _ = LoadModelPreviewAsync(path);
-        private void wqg(InfoBarSeverity severity, string title, string message) => ShowNotice(severity, title, message);
-        private void wqj() => RefreshButtons();
-        private Task wqk() => LoadCoverPreviewAsync();
-        private Task wql(StyleLibraryStyle updated, string message) => ApplyUpdatedStyleAsync(updated, message);
-        internal void wqm() => RefreshJob();
     }
 }
