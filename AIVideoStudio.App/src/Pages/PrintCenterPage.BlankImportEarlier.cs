@@ -193,11 +193,11 @@ clearSelected.Click += (_,_) => { if(plan==null)return; foreach(var style in pla
             {
                 try
                 {
-                    var chz = PrintService.MultiComboBoxValue("销售渠道", "留空时，尚未开始的商品吊牌将跳过 Amazon / AliExpress / Otto 渠道。", new[]{"Amazon"}, PrintService.ParseSalesChannels("Amazon,AliExpress,Otto"), PrintService.SalesChannelOptions);
+                    var channels = PrintService.MultiComboBoxValue("销售渠道", "留空时，尚未开始的商品吊牌将跳过 Amazon / AliExpress / Otto 渠道。", new[]{"Amazon"}, PrintService.ParseSalesChannels("Amazon,AliExpress,Otto"), PrintService.SalesChannelOptions);
                     // The import is started without waiting and the page moves on; the completion
                     // callback shows a standalone dialog if this one is gone, or writes to the
                     // source text while it is still open.
-                    _ = Start(() => AIVideoStudio.Core.Services.BlankImportSession.Shared.BeginImportAsync(chz.ToArray(), async ct =>
+                    _ = Start(() => AIVideoStudio.Core.Services.BlankImportSession.Shared.BeginImportAsync(channels.ToArray(), async ct =>
                     {
                         try { await ImportSelectedAsync(); return "批量导入完成，请进入“无模特图处理”确认剩余渠道并开始 VTON。"; }
                         catch(Exception error) { return "批量导入失败："+error.Message; }
@@ -213,8 +213,8 @@ clearSelected.Click += (_,_) => { if(plan==null)return; foreach(var style in pla
             {
                 try
                 {
-                    var chz = PrintService.MultiComboBoxValue("选项", "重试导入", new[]{"Amazon,AliExpress,Otto"}, PrintService.ParseSalesChannels("Amazon,AliExpress,Otto"), PrintService.SalesChannelOptions);
-                    _ = Start(() => AIVideoStudio.Core.Services.BlankImportSession.Shared.BeginImportAsync(chz.ToArray(), async ct =>
+                    var channels = PrintService.MultiComboBoxValue("选项", "重试导入", new[]{"Amazon,AliExpress,Otto"}, PrintService.ParseSalesChannels("Amazon,AliExpress,Otto"), PrintService.SalesChannelOptions);
+                    _ = Start(() => AIVideoStudio.Core.Services.BlankImportSession.Shared.BeginImportAsync(channels.ToArray(), async ct =>
                     {
                         try { await ImportSelectedAsync(); return "导入完成，请进入“无模特图处理”确认剩余渠道并开始 VTON。"; }
                         catch(Exception error) { return "导入失败："+error.Message; }

@@ -287,7 +287,7 @@ public sealed partial class StyleLibraryPage
                 {
                     ShowModel(job.Model, job.IdentityPath);
                 }
-                progressText.Text = $"{job.Status}（已用 {StyleLibraryPage.fhg(job)} 秒；关闭本窗口不会中断）";
+                progressText.Text = $"{job.Status}（已用 {StyleLibraryPage.CoverJobElapsedSeconds(job)} 秒；关闭本窗口不会中断）";
             }
             else
             {

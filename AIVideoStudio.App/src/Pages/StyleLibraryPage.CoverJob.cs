@@ -45,7 +45,7 @@ public sealed partial class StyleLibraryPage : Page
     }
 
     // Whole seconds the cover job has been running.
-    static int fhg(CoverJobState job) => (int)Math.Max(0, (DateTimeOffset.Now - job.StartedAt).TotalSeconds);
+    static int CoverJobElapsedSeconds(CoverJobState job) => (int)Math.Max(0, (DateTimeOffset.Now - job.StartedAt).TotalSeconds);
 
     // Whether a thumbnail has finished loading into the image.
     static bool IsImageLoaded(Microsoft.UI.Xaml.Controls.Image image) => image.Source is { } source && (source is not BitmapImage bitmap || bitmap.PixelWidth > 0);

@@ -35,10 +35,6 @@ public sealed partial class StyleLibraryPage
         public ContentDialog dialog = null!;
         public DispatcherTimer timer = null!;
 
-        StyleLibraryPage wtb => page;
-        Task wtl(bool resume) => RefreshAsync(resume);
-        bool wtd() => IsActive();
-        void wtf() => UpdateActions();
         void LoadSample(JsonElement item, Image image, TextBlock note, Button enlarge, int version) => _ = LoadSampleImageAsync(item, version, image, note, enlarge);
         void ShowPreview(string path) { if (IsActive()) _ = ImageViewer.ShowAsync(page.XamlRoot, path, null); }
 

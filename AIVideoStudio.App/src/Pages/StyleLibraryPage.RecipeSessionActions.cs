@@ -13,7 +13,7 @@ public sealed partial class StyleLibraryPage : Page
     {
         internal void ReuseRecipeClicked(object sender, RoutedEventArgs e)
         {
-            if (submitting | armed | stopArmed | loading || !wtd())
+            if (submitting | armed | stopArmed | loading || !IsActive())
             {
                 return;
             }
@@ -23,7 +23,7 @@ public sealed partial class StyleLibraryPage : Page
                 // The batch snapshot must deserialize to a full request; a null result is treated
                 // as a failure and reported in the message.
                 var request = JsonSerializer.Deserialize<StylingBatchRequest>(current) ?? throw new InvalidOperationException("批次未返回完整配方。");
-                wtb.SaveRecipeDefaults(request);
+                page.SaveRecipeDefaults(request);
                 reuse = true;
                 dialog.Hide();
             }
@@ -35,19 +35,19 @@ public sealed partial class StyleLibraryPage : Page
 
         internal async void RefreshClicked(object sender, RoutedEventArgs e)
         {
-            await wtl(true);
+            await RefreshAsync(true);
         }
 
         internal async void TimerTick(object sender, object e)
         {
-            await wtl(false);
+            await RefreshAsync(false);
         }
 
         internal void RetryClicked(object sender, RoutedEventArgs e)
         {
             // Retry needs a verified snapshot, no armed confirmation and CanRetry on the current
             // batch.
-            if (!snapshotVerified | loading | submitting | armed | stopArmed || !StylingBatchWorkbench.From(current).CanRetry || !wtd())
+            if (!snapshotVerified | loading | submitting | armed | stopArmed || !StylingBatchWorkbench.From(current).CanRetry || !IsActive())
             {
                 return;
             }
@@ -81,7 +81,7 @@ public sealed partial class StyleLibraryPage : Page
                 return;
             }
 
-            if (!wtd())
+            if (!IsActive())
             {
                 return;
             }
@@ -103,7 +103,7 @@ public sealed partial class StyleLibraryPage : Page
                 message.Text = StylingBatchReview.IsFullWorkflow(current)
                     ? $"未提交的 {pending} 张将停止，已生成图片保留。已提交规划沿原请求结算，停止后不再接图片生成；已提交图片继续原任务查询。"
                     : $"未提交的 {pending} 张将停止。已生成图片保留，已提交任务继续完成。";
-                wtf();
+                UpdateActions();
                 return;
             }
 
@@ -115,7 +115,7 @@ public sealed partial class StyleLibraryPage : Page
             try
             {
                 await client.StopRecipeBatchAsync(batch, ct);
-                wtb.CheckSession();
+                page.CheckSession();
                 message.Text = StylingBatchReview.IsFullWorkflow(current)
                     ? "已停止后续规划和出图。已生成图片保留，已提交规划继续原请求结算且不接生图，已提交图片继续查询。"
                     : "已停止未提交的图片。已生成图片保留，已提交任务继续完成。";
@@ -143,7 +143,7 @@ public sealed partial class StyleLibraryPage : Page
 
             // Reloads the batch afterward because the server result is only known after a fresh
             // snapshot.
-            await wtl(false);
+            await RefreshAsync(false);
         }
 
         internal async void ApproveClicked(object sender, RoutedEventArgs e)
@@ -155,7 +155,7 @@ public sealed partial class StyleLibraryPage : Page
                 return;
             }
 
-            if (!wtd())
+            if (!IsActive())
             {
                 return;
             }
@@ -175,7 +175,7 @@ public sealed partial class StyleLibraryPage : Page
                 message.Text = StylingBatchReview.IsFullWorkflow(current)
                     ? "你已看到全部指定样图。确认后只提交待放行余量的规划与图片，样图不重复收费。"
                     : "你已看到全部指定样图。确认后只提交待放行余量，样图不重复收费。";
-                wtf();
+                UpdateActions();
                 return;
             }
 
@@ -187,7 +187,7 @@ public sealed partial class StyleLibraryPage : Page
                 // The sample fingerprint is sent with the approval, tying it to the samples the
                 // user saw.
                 await client.ApproveRecipeBatchAsync(batch, BatchText(current, "sample_fingerprint"), ct);
-                wtb.CheckSession();
+                page.CheckSession();
                 message.Text = "已批准余量，请继续查看原批次进度。";
             }
             catch (OperationCanceledException)
@@ -206,7 +206,7 @@ public sealed partial class StyleLibraryPage : Page
                 refresh.IsEnabled = true;
             }
 
-            await wtl(false);
+            await RefreshAsync(false);
         }
 
         /// <summary>
@@ -229,9 +229,9 @@ public sealed partial class StyleLibraryPage : Page
                 }
 
                 var path = await wte(item);
-                wtb.CheckSession();
+                page.CheckSession();
                 var bitmap = await LocalBitmap.LoadAsync(path, 180, imageToken);
-                wtb.CheckSession();
+                page.CheckSession();
                 // Checked again after the awaits, so a stale bitmap never overwrites a newer
                 // version's image.
                 if (closed || !resultVersions.TryGetValue(id, out latest) || version != latest)
@@ -274,9 +274,9 @@ public sealed partial class StyleLibraryPage : Page
             try
             {
                 var path = await wte(item);
-                wtb.CheckSession();
+                page.CheckSession();
                 var bitmap = await LocalBitmap.LoadAsync(path, 640, imageToken);
-                wtb.CheckSession();
+                page.CheckSession();
                 if (closed || !sampleVersions.TryGetValue(id, out var latest) || latest != version)
                 {
                     return;
@@ -290,7 +290,7 @@ public sealed partial class StyleLibraryPage : Page
                 imageFailed = failedSamples.Count > 0;
                 note.Visibility = Visibility.Collapsed;
                 enlarge.IsEnabled = true;
-                wtf();
+                UpdateActions();
                 // handledEventsToo is true so the double-tap still reaches the preview even if the
                 // button marks the event handled.
                 enlarge.AddHandler(UIElement.DoubleTappedEvent, new DoubleTappedEventHandler((_, _) => ShowPreview(path)), true);
@@ -308,7 +308,7 @@ public sealed partial class StyleLibraryPage : Page
                     failedSamples.Add(id);
                     imageFailed = true;
                     note.Text = "样图读取失败：" + ex.Message + "。请刷新重试。";
-                    wtf();
+                    UpdateActions();
                 }
             }
         }
