@@ -44,9 +44,9 @@ public partial class ComposerPage
             }
             // Only the confirm callback starts the paid synthesis, with the quoted cent amount.
             // The price shown is cents divided by 100, so 250 displays as ¥2.50.
-            dialog.jxh(
+            dialog.confirm(
                 $"整条口播一次合成（高自然度 Qwen Plus），按 Qwen 配音按次计费：¥{cent / 100m:0.00}。" + " 合成后按最终成片时长裁剪；分段改动后需要重新生成。继续？",
-                () => dialog.jxm(text, voiceId, label, speechSpeed, cent));
+                () => dialog.synthesize(text, voiceId, label, speechSpeed, cent));
         }
     }
 

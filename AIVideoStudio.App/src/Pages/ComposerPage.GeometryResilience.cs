@@ -86,7 +86,7 @@ public partial class ComposerPage
             string message = script.Text.Trim().Length > 0
                 ? "生成新文案会覆盖编辑器里的内容，并按后台分析线路计费。继续？"
                 : "会调用一次分析模型，按原片口播节奏写文案，并按后台分析线路计费。继续？";
-            jxh(message, jxk);
+            confirm(message, jxk);
         }
 
         internal async void OnLoadVoicesClick(object sender, RoutedEventArgs e)

@@ -14,8 +14,8 @@ public sealed partial class ComposerPage
         public CloudVideoWorkflowClient client = null!;
         public CancellationTokenSource lifetime = null!;
         /// <summary>Shows a confirmation; the action runs once the user confirms.</summary>
-        public Action<string, Func<Task>> jxh = null!;
+        public Action<string, Func<Task>> confirm = null!;
         /// <summary>Synthesizes the text in the voice (its label shown) at the speed, for the quoted cents.</summary>
-        public Func<string, string, string, double, int, Task> jxm = null!;
+        public Func<string, string, string, double, int, Task> synthesize = null!;
     }
 }
