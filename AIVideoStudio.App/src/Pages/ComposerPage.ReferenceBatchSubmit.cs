@@ -27,15 +27,15 @@ public sealed partial class ComposerPage
         ViewModel.SubmitError = "";
         ViewModel.SubmitNotice = "";
         Services.Logger.Write($"参考图批量提交：点击开始生成 · {CrashDiagnostics.Memory()}");
-        var submission = new ReferenceBatchSubmission
-        {
-            account = Services.Settings.CloudAccountToken ?? "",
-            baseUrl = ReferenceBatchBaseUrl(),
-            page = this,
-            referenceBatchV2 = true
-        };
         try
         {
+            var submission = new ReferenceBatchSubmission
+            {
+                account = Services.Settings.CloudAccountToken ?? "",
+                baseUrl = ReferenceBatchBaseUrl(),
+                page = this,
+                referenceBatchV2 = true
+            };
             var selections = ViewModel.PhotoBatchItems.Where(item => item.IsSelected && !item.Submitted).ToArray();
             var units = selections.Select(item => new PhotoBatchUnit(
                 item.Name, item.Unit.Paths.ToArray(), item.Unit.CatalogSource, item.Unit.LookBoard)).ToList();
