@@ -846,12 +846,14 @@ public sealed partial class LongVideoWorkspaceViewModel : INotifyPropertyChanged
 
         var oldRanges = SegmentRangesSnapshot();
         var result = new List<LongVideoSegmentItem>();
+        var merges = new List<(LongVideoSegmentItem First, LongVideoSegmentItem Second)>();
+        var previousEnd = 0.0;
         foreach (var segment in Segments)
         {
             var last = result.LastOrDefault();
             if (last is not null && string.Equals(last.Look, segment.Look, StringComparison.OrdinalIgnoreCase))
             {
-                if (Math.Abs(segment.Start - last.End) > 0.05)
+                if (Math.Abs(segment.Start - previousEnd) > 0.05)
                 {
                     error = $"「{segment.Look}」中间有已删除的间隔，不能合并这两段。";
                     return false;
@@ -861,14 +863,15 @@ public sealed partial class LongVideoWorkspaceViewModel : INotifyPropertyChanged
                     error = $"合并「{segment.Look}」后会超过单段 {15:0.#} 秒，不能合并。";
                     return false;
                 }
-                // MergeInto widens 'last' in place, so the next segment of the run is checked
-                // against the already merged range.
-                MergeInto(last, segment);
+                // The run's first segment is widened (MergeInto) only after every run has passed,
+                // so the next segment of the run is checked against the previous segment's end.
+                merges.Add((last, segment));
             }
             else
             {
                 result.Add(segment);
             }
+            previousEnd = segment.End;
         }
 
         if (result.Count == Segments.Count)
@@ -877,6 +880,10 @@ public sealed partial class LongVideoWorkspaceViewModel : INotifyPropertyChanged
             return false;
         }
 
+        foreach (var (first, second) in merges)
+        {
+            MergeInto(first, second);
+        }
         Segments.Clear();
         for (var i = 0; i < result.Count; i++)
         {

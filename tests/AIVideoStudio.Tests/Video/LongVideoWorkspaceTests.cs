@@ -102,4 +102,23 @@ public sealed class LongVideoWorkspaceTests : IDisposable
         Assert.Contains("单段最长 15 秒", error);
         Assert.Equal(14d, project.Segments[1].End);
     }
+
+    /// <summary>
+    /// 合并同 look 相邻段 refused for a later look's run (over 15 s) leaves the earlier look's run as it was,
+    /// so the dialog still shows the segments as they were and no two ranges overlap.
+    /// </summary>
+    [Fact]
+    public void ARefusedMergeLeavesTheSegmentsAsTheyWere()
+    {
+        var project = new LongVideoWorkspaceViewModel();
+        project.AddImages([Pictures.Png(_folder, "look.png", SKColors.Gray)]);
+        project.ApplyPlan(LongVideoIntentPlan.Parse(
+            """{"images":[{"image":1,"role":"complete_look","look":"A"}],"segments":[{"start":0,"end":4,"look":"A"},{"start":4,"end":9,"look":"A"},{"start":9,"end":17,"look":"B"},{"start":17,"end":25,"look":"B"}]}"""),
+            analysisDirectory: Path.Combine(_folder, "refused"));
+
+        Assert.False(project.MergeSameLookSegments(out var error));
+        Assert.Contains("超过单段", error);
+        Assert.Equal([(1, 0d, 4d, "A"), (2, 4d, 9d, "A"), (3, 9d, 17d, "B"), (4, 17d, 25d, "B")],
+            project.Segments.Select(segment => (segment.Index, segment.Start, segment.End, segment.Look)));
+    }
 }
