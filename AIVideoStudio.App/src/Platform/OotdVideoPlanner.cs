@@ -697,10 +697,10 @@ public static class OotdVideoPlanner
                 return "";
             }
             JsonObject? video = look["video_plan"] as JsonObject;
-            string format = video is null ? "F02" : Text(video, "format_id");
+            string format = FormatIdFor(recipe, lookIndex);
             if (format == "F13") return "near";
             if (format is not "F02" and not "F03" and not "F04") return "";
-            string scene = video is null ? "" : Text(video, "scene_id");
+            string scene = (recipe["fixed_scene"]?.GetValue<bool>() ?? false) ? "S00" : video is null ? "" : Text(video, "scene_id");
             string choreo = PickChoreography(format, lookIndex, scene, Text(look, "persona"), Text(look, "pose"))?.Id ?? "";
             bool near = choreo.EndsWith("-close", StringComparison.Ordinal) || choreo.EndsWith("-selfie", StringComparison.Ordinal);
             return near ? "near" : "";
@@ -1286,8 +1286,8 @@ public static class OotdVideoPlanner
             {
                 JsonObject? itemPlan = item["video_plan"] as JsonObject;
                 itemFormat = itemPlan is null ? "F02" : Text(itemPlan, "format_id");
-                if (string.IsNullOrWhiteSpace(itemFormat) || !FormatShotPlans.ContainsKey(itemFormat)) itemFormat = "F02";
-                itemScene = itemPlan is null ? "" : Text(itemPlan, "scene_id");
+                if (string.IsNullOrWhiteSpace(itemFormat) || !FormatShotPlans.ContainsKey(itemFormat) || (itemFormat == "F13" && seconds != 10)) itemFormat = "F02";
+                itemScene = (recipe["fixed_scene"]?.GetValue<bool>() ?? false) ? "S00" : itemPlan is null ? "" : Text(itemPlan, "scene_id");
                 itemPose = Text(item, "pose");
                 itemChoreo = seconds == 10 ? PickChoreography(itemFormat, index, itemScene, Text(item, "persona"), itemPose)?.Id ?? "" : "";
             }

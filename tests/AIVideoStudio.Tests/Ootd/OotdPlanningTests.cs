@@ -87,4 +87,20 @@ public sealed class OotdPlanningTests(OotdSite site) : IClassFixture<OotdSite>, 
         Assert.Contains("【声音】BGM 100-120 BPM", prompt);
         Assert.DoesNotContain("BGM 110 BPM", prompt);
     }
+
+    [Fact]
+    public void TheFirstFrameKindResolvesSceneAndFormatAsTheVideoPromptDoes()
+    {
+        // A fixed scene films in S00 and a blank format falls back to F02, as BuildPromptAsync does;
+        // with this pose both pick a selfie/close opening, so the first frame is near.
+        var fixedScene = JsonNode.Parse("""
+            {"fixed_scene":true,"looks":[{"persona":"通勤","pose":"正面站定","video_plan":{"format_id":"F02","scene_id":"S02"}}]}
+            """)!.AsObject();
+        var blankFormat = JsonNode.Parse("""
+            {"looks":[{"persona":"通勤","pose":"正面站定","video_plan":{"format_id":"","scene_id":"S01"}}]}
+            """)!.AsObject();
+
+        Assert.Equal("near", OotdVideoPlanner.FirstFrameKind(fixedScene, 1, 10));
+        Assert.Equal("near", OotdVideoPlanner.FirstFrameKind(blankFormat, 1, 10));
+    }
 }
