@@ -64,7 +64,7 @@ public static class ModelGroomingStore
             var normalizedStyle = string.IsNullOrWhiteSpace(styleId) ? null : styleId.Trim();
             var normalizedDescription = (description ?? "").Trim();
             var hash = Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(boardPath)));
-            var all = Load();
+            var all = Load(throwOnError: true);
             // 同模特 + 同造型 + 同内容已存在 → 视为同一份，更新而非新增，避免反复保存生成重复条目。
             ModelGroomingAsset? existing = null;
             if (!string.IsNullOrWhiteSpace(assetId)) all.TryGetValue(assetId, out existing);
@@ -120,7 +120,7 @@ public static class ModelGroomingStore
         if (string.IsNullOrWhiteSpace(assetId)) return;
         lock (Gate)
         {
-            var all = Load();
+            var all = Load(throwOnError: true);
             if (!all.Remove(assetId, out var asset)) return;
             // File deletion failures are ignored, and the entry is removed from the state
             // regardless.
@@ -134,7 +134,7 @@ public static class ModelGroomingStore
     {
         lock (Gate)
         {
-            var all = Load();
+            var all = Load(throwOnError: true);
             // An assetId that is not one of this model's entries leaves the model with no default.
             foreach (var key in all.Where(pair => pair.Value.ModelId == modelId).Select(pair => pair.Key).ToArray())
                 all[key] = all[key] with { IsDefault = pairIsDefault(key, assetId) };
@@ -152,7 +152,7 @@ public static class ModelGroomingStore
         lock (Gate)
         {
             Directory.CreateDirectory(Root);
-            var existing = Load();
+            var existing = Load(throwOnError: true);
             var remoteIds = remote.Select(x => x.AssetId).ToHashSet(StringComparer.Ordinal);
             foreach (var item in remote)
             {
@@ -286,13 +286,13 @@ public static class ModelGroomingStore
         catch { return false; }
     }
 
-    private static Dictionary<string, ModelGroomingAsset> Load()
+    private static Dictionary<string, ModelGroomingAsset> Load(bool throwOnError = false)
     {
         try
         {
             if (!File.Exists(StateFile)) return new(StringComparer.Ordinal);
-            // An unreadable or corrupt state file is treated as an empty store, so the next save
-            // replaces it.
+            // An unreadable or corrupt state file is treated as an empty store for reading; callers
+            // about to save over it load with throwOnError, so they fail instead of wiping it.
             var loaded = JsonSerializer.Deserialize<Dictionary<string, ModelGroomingAsset>>(File.ReadAllText(StateFile)) ?? new(StringComparer.Ordinal);
             foreach (var key in loaded.Keys.ToArray())
             {
@@ -303,7 +303,7 @@ public static class ModelGroomingStore
             }
             return loaded;
         }
-        catch { return new(StringComparer.Ordinal); }
+        catch when (!throwOnError) { return new(StringComparer.Ordinal); }
     }
 
     private static void SaveAll(Dictionary<string, ModelGroomingAsset> all)

@@ -101,4 +101,16 @@ public sealed class ModelLibraryTests : IDisposable
         var path = await ModelGroomingPreviewStore.EnsureImageAsync(client, named, look);
         Assert.Equal(await File.ReadAllBytesAsync(image), await File.ReadAllBytesAsync(path!));
     }
+
+    [Fact]
+    public void AGroomingSaveWhileTheStateFileIsLockedFailsAndKeepsTheSavedAssets()
+    {
+        var kept = ModelGroomingStore.Save("m4", "s4", "通勤", Png(_folder, "b4.png", SKColors.Orange), "低马尾", null, true);
+        var state = Path.Combine(AppPaths.RootDirectory, "model-cache", "model-grooming", "model-grooming.json");
+
+        using (new FileStream(state, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            Assert.ThrowsAny<IOException>(() => ModelGroomingStore.Save("m4", "s5", "度假", Png(_folder, "b5.png", SKColors.Pink), "编发", null, false));
+
+        Assert.Equal(kept.AssetId, Assert.Single(ModelGroomingStore.List("m4")).AssetId);
+    }
 }
