@@ -501,6 +501,9 @@ public sealed partial class ComposerPage : Page
                 loadedAudio = speechFingerprint();
                 quoteText.Text = "";
                 timing.Text = $"预计口播时长约 {seconds:0.#} 秒，字符数 {result.RootElement.GetProperty("char_count").GetInt32()}。";
+                var resultState = VideoWorkflowRecommendationState.Read(result.RootElement);
+                speechResultToken = resultState.SpeechResultToken;
+                speechAssetToken = resultState.SpeechToken;
                 DownloadSpeechPreviewSilently();
                 saveDraft("口播音频测算完成");
             }
@@ -535,8 +538,8 @@ public sealed partial class ComposerPage : Page
                 editSelected.IsEnabled = choiceRadios.Count > 0;
                 measure.IsEnabled = true;
                 var measuredCurrentScript = loadedAudio == speechFingerprint();
-                UpdateApplyButton();
                 listen.Visibility = measuredCurrentScript ? Visibility.Visible : Visibility.Collapsed;
+                UpdateApplyButton();
                 measure.Content = measuredCurrentScript ? "重新试听并测时" : "试听并测时";
             }
         };
@@ -783,10 +786,19 @@ public sealed partial class ComposerPage : Page
                     : await service.TakeReferenceVideoOptionsIfChangedAsync(
                         ToImages(ViewModel.Persons), ToImages(ViewModel.Images),
                         ViewModel.WorkflowThemeInput, analysisOption);
-                if (initialQuote.ValueKind == JsonValueKind.Undefined)
+                if (generation is null && initialQuote.ValueKind == JsonValueKind.Undefined)
+                {
+                    if (!await Host.ConfirmCreditSpendAsync(
+                            "加载复刻方案",
+                            $"将使用本次视频的参考素材，实时加载候选方案。\n\n方案服务说明还会额外产生 {WorkflowEstimates.FormatCost(WorkflowEstimates.CopywritingCandidates)}。\n\n预计消耗视频分析额度 {WorkflowEstimates.FormatCost(WorkflowEstimates.Cents(WorkflowEstimates.Analysis))}，操作仅会产生这一次费用。\n\n生成后请逐条核对方案、触发句、收口句和公式。"))
+                    {
+                        analyze.IsEnabled = true;
+                        return;
+                    }
                     generation = await service.TakeReferenceVideoOptionsAsync(
                         ToImages(ViewModel.Persons), ToImages(ViewModel.Images),
                         ViewModel.WorkflowThemeInput);
+                }
                 else if (generation is null)
                 {
                     analysisProgress.Stop();
@@ -824,6 +836,7 @@ public sealed partial class ComposerPage : Page
                     confirm.Visibility = Visibility.Collapsed;
                     status.Text = "已重新加载分析方案。";
                 }
+                available = initialQuote.ValueKind == JsonValueKind.Object;
                 var voiceResult = refresh ? await client.VoicesAsync(refresh: refresh) : await client.VoicesAsync();
                 var voiceData = voiceResult.RootElement.GetProperty("data");
                 var speech = current.TryGetProperty("speech", out var localSpeech) ? localSpeech :
@@ -1000,8 +1013,8 @@ public sealed partial class ComposerPage : Page
                 voices.IsEnabled = true;
                 measure.IsEnabled = true;
                 var measuredCurrentScript = loadedAudio == speechFingerprint();
-                UpdateApplyButton();
                 listen.Visibility = measuredCurrentScript ? Visibility.Visible : Visibility.Collapsed;
+                UpdateApplyButton();
                 measure.Content = measuredCurrentScript ? "重新试听并测时" : "试听并测时";
                 audioLock.Release();
             }
@@ -1021,6 +1034,7 @@ public sealed partial class ComposerPage : Page
             else
             {
                 confirm.Visibility = Visibility.Visible;
+                confirm.IsEnabled = available && !rendering && !busy;
                 confirmationKey = confirmationSignature();
                 apply.IsEnabled = available && !rendering && !busy && confirm.IsChecked == true;
                 apply.Content = available ? "确认引用到视频" : "请重新加载后确认";
