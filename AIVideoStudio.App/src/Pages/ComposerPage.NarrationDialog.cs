@@ -151,6 +151,7 @@ public sealed partial class ComposerPage : Page
         bool bgmVolumeReady = false;
         string audioText = project.NarrationText;
         string? audioVoiceId = project.NarrationVoiceId;
+        double audioSpeed = project.NarrationSpeechSpeed;
         string linesJson = project.NarrationLinesJson;
         // Only one operation runs at a time. A click while busy, after close or after cancellation
         // is silently ignored. Errors are shown in the status line only while the dialog is open,
@@ -374,6 +375,7 @@ public sealed partial class ComposerPage : Page
                 voiceId, label, wav, duration, "已生成");
             audioText = text;
             audioVoiceId = voiceId;
+            audioSpeed = speechSpeed;
             localAudio = wav;
             status.Text = $"配音已生成：约 {duration:0.0} 秒。点「播放配音」试听，关闭窗口后回工作区点「合成成片」。";
             UpdateNarrationControls();
@@ -590,38 +592,34 @@ public sealed partial class ComposerPage : Page
                         : "暂无口播";
                 ShowConfirmation(
                     $"这条 BGM 长度为 {bgmDuration}，当前口播长度为 {narrationDuration}。号角会延长口播或视频去适配 BGM；若选择「保留完整 BGM」，极长 BGM 也会按最终成片的 10 倍上限限制。确认使用这条 BGM 吗？",
-                    () => InvokeOnUiThreadAsync(() =>
+                    () => InvokeOnUiThreadAsync(async () =>
                     {
-                        // The confirmed work is started through RunAsync without awaiting it. The
-                        // confirmation callback therefore returns at once, and RunAsync's busy
-                        // flag still guards the work.
-                        _ = RunAsync(async () =>
+                        // The confirmed work runs inside the RunAsync that the confirm button
+                        // already started, so its busy flag guards the work and its errors are
+                        // shown in the status line.
+                        double o_libraryVolume = Math.Clamp(bgmVolume.Value, 0, 1);
+                        // Cloud library BGM is stored by reference with no local conversion.
+                        if (IsCloudBgmPath(bgm))
                         {
-                            double o_libraryVolume = Math.Clamp(bgmVolume.Value, 0, 1);
-                            // Cloud library BGM is stored by reference with no local conversion.
-                            if (IsCloudBgmPath(bgm))
-                            {
-                                project.SetCloudBgm(bgm, "创作者音乐库", o_libraryVolume);
-                                bgmStatus.Text = "BGM 已就绪（创作者音乐库）。";
-                            }
-                            else
-                            {
-                                // Local files are converted into the project's backup BGM folder
-                                // when one exists. Otherwise a fresh folder is used, so earlier
-                                // conversions are not overwritten.
-                                string o_bgmRoot = project.BackupRoot is { Length: > 0 } backupRoot
-                                    ? Path.Combine(backupRoot, "BGM")
-                                    : Path.Combine(AppPaths.PrepareBgmDirectory, Guid.NewGuid().ToString("N"));
-                                Directory.CreateDirectory(o_bgmRoot);
-                                string wav = await ConvertBgmToWavAsync(
-                                    bgm,
-                                    Path.Combine(o_bgmRoot, "bgm-" + Guid.NewGuid().ToString("N") + ".wav"));
-                                project.SetBgm(wav, o_libraryVolume, "声音助手 BGM");
-                                bgmStatus.Text = "BGM 已就绪。";
-                            }
-                            UpdateNarrationControls();
-                        });
-                        return Task.CompletedTask;
+                            project.SetCloudBgm(bgm, "创作者音乐库", o_libraryVolume);
+                            bgmStatus.Text = "BGM 已就绪（创作者音乐库）。";
+                        }
+                        else
+                        {
+                            // Local files are converted into the project's backup BGM folder
+                            // when one exists. Otherwise a fresh folder is used, so earlier
+                            // conversions are not overwritten.
+                            string o_bgmRoot = project.BackupRoot is { Length: > 0 } backupRoot
+                                ? Path.Combine(backupRoot, "BGM")
+                                : Path.Combine(AppPaths.PrepareBgmDirectory, Guid.NewGuid().ToString("N"));
+                            Directory.CreateDirectory(o_bgmRoot);
+                            string wav = await ConvertBgmToWavAsync(
+                                bgm,
+                                Path.Combine(o_bgmRoot, "bgm-" + Guid.NewGuid().ToString("N") + ".wav"));
+                            project.SetBgm(wav, o_libraryVolume, "声音助手 BGM");
+                            bgmStatus.Text = "BGM 已就绪。";
+                        }
+                        UpdateNarrationControls();
                     }));
                 return;
             }
@@ -737,9 +735,9 @@ public sealed partial class ComposerPage : Page
         };
         synth.Click += async (_, _) =>
         {
-            // An unchanged text and voice with an existing local file just replays it, so a click
-            // does not synthesize again.
-            if (script.Text.Trim() == audioText && voices.SelectedItem is ComboBoxItem selected && selected.Tag is string selectedVoice && selectedVoice == audioVoiceId && File.Exists(localAudio))
+            // An unchanged text, voice and speed with an existing local file just replays it, so a
+            // click does not synthesize again.
+            if (script.Text.Trim() == audioText && voices.SelectedItem is ComboBoxItem selected && selected.Tag is string selectedVoice && selectedVoice == audioVoiceId && Math.Clamp(speed.Value, 0.5, 1.5) == audioSpeed && File.Exists(localAudio))
             {
                 player.Source = Windows.Media.Core.MediaSource.CreateFromUri(
                     new Uri(localAudio));

@@ -193,7 +193,7 @@ public sealed partial class ComposerPage : Page
             var hasVoice = TryStringProperty(content, "voiceId", out var outVoice) && string.Equals(outVoice, project.NarrationVoiceId, StringComparison.Ordinal);
             var hasText = TryStringProperty(content, "text", out var outText) && string.Equals(outText, project.NarrationText.Trim(), StringComparison.Ordinal);
             var hasScript = TryStringProperty(content, "script", out var outScript) && string.Equals(outScript, project.NarrationText.Trim(), StringComparison.Ordinal);
-            var hasModel = string.Equals(outScript ?? outText ?? content, "qwen3-tts-vd-2026-01-26", StringComparison.Ordinal);
+            var hasModel = TryStringProperty(content, "model", out var outModel) && string.Equals(outModel, "qwen3-tts-vd-2026-01-26", StringComparison.Ordinal);
             if (!(hasVoice && (hasText || hasScript) && hasModel && openaiTts?.Length > 0 && ffmpegMux?.Length > 0)) return false;
             project.NarrationText = project.NarrationText.Trim(); project.NarrationAudioPath = ""; project.NarrationModel = "qwen3-tts-vd-2026-01-26"; project.NarrationLinesJson = null;
             project.NarrationDurationSeconds = 0; project.NarrationStatus = NarrationStatus.Completed; project.NarrationError = null; project.NarrationContentHash = PhotoToVideoPage.ComputeNarrationContentHash(project);
@@ -207,7 +207,7 @@ public sealed partial class ComposerPage : Page
             var directory = Path.Combine(FileStorage.ProjectsDirectory, project.Id, "outputs", "narration");
             Directory.CreateDirectory(directory);
             var target = Path.Combine(directory, $"narration_{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}{Path.GetExtension(sourcePath)}");
-            WriteSensitiveFile(target, speech);
+            File.Copy(sourcePath, target, overwrite: true);
             WriteSensitiveFile(target + ".selectedVoiceId", selectedVoice!.Id);
             WriteSensitiveFile(target + ".textSha256", newHash);
             WriteSensitiveFile(target + ".model", "qwen3-tts-vd-2026-01-26");
