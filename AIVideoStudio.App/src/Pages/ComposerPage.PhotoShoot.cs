@@ -32,10 +32,10 @@ public sealed partial class ComposerPage : Page
         ViewModel.SubmitNotice = "";
         Logger.Write("批量拍照提交：点击开始生成 · " + CrashDiagnostics.Memory());
         var account = Settings.CloudAccountToken;
-        var baseUrl = CloudEndpointConfiguration.RequireConfiguredBaseUrl(Settings.CloudBaseUrl);
         JobRecord[]? preparingJobs = null;
         try
         {
+        var baseUrl = CloudEndpointConfiguration.RequireConfiguredBaseUrl(Settings.CloudBaseUrl);
         PhotoBatchSelection[] selectedPhotoUnits = ViewModel.PhotoBatchItems
             .Where(item => item.IsSelected && !item.Submitted)
             .ToArray();

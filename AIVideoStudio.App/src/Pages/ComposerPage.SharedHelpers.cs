@@ -54,18 +54,20 @@ public sealed partial class ComposerPage : Page
         finally { Services.Runner.JobUpdated -= Consider; }
         return found;
 
-        // Runs once per job: the first record seen for a pending Id removes it, even if its input
-        // does not resolve yet, so a later update for that job is ignored.
+        // Removes a pending Id once its input resolves or, without an anchor, once the job has
+        // finished; a record of a job still running leaves it pending for a later update.
         void Consider(JobRecord record)
         {
-            if (!pending.Remove(record.JobId)) return;
+            if (!pending.Contains(record.JobId)) return;
             // Only the last attempt's input counts, and it must resolve as an asset reference to
             // be usable as an anchor.
             if (record.Attempts.LastOrDefault() is not { Input: { } input } || !AssetReferenceResolver.TryResolve(input))
             {
-                if (pending.Count == 0) completion.TrySetResult();
+                if (record.Status is (JobStatus.Succeeded or JobStatus.Failed or JobStatus.Cancelled)
+                    && pending.Remove(record.JobId) && pending.Count == 0) completion.TrySetResult();
                 return;
             }
+            if (!pending.Remove(record.JobId)) return;
             var displayName = AIVideoStudio.Shared.TaskDisplayName.Compose(
                 jobsById[record.JobId].Unit.Name, ComposerPage.ReplicationDisplayName);
             // Keys are qualified by job Id so two replicate jobs with the same profile name still
