@@ -132,6 +132,12 @@ public sealed partial class StyleLibraryPage : Page
 
         Repaint();
 
+        // Closing the manager's dialog (or another view hiding it) cancels this viewer, which
+        // ends the wait below; reopening the manager starts a new viewer. The handler is removed
+        // in finally, before the token source is disposed.
+        var viewerDialog = _backgroundDialog;
+        void CloseViewer(ContentDialog sender, ContentDialogClosedEventArgs args) => viewerCancellation.Cancel();
+        if (viewerDialog is not null) viewerDialog.Closed += CloseViewer;
         // The handler is added after the first paint and removed in finally, so a job that keeps
         // running after the viewer closes stops repainting this page.
         BackgroundJobChanged += Repaint;
@@ -152,6 +158,7 @@ public sealed partial class StyleLibraryPage : Page
         finally
         {
             BackgroundJobChanged -= Repaint;
+            if (viewerDialog is not null) viewerDialog.Closed -= CloseViewer;
             if (state.Updated is not null && !_lifetime.IsCancellationRequested)
                 ShowStyleDetail(state.Updated);
         }

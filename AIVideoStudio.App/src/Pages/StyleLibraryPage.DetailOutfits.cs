@@ -141,6 +141,8 @@ public sealed partial class StyleLibraryPage : Page
             // Two columns need at least 500 pixels of grid width; below that the layout falls back
             // to one column.
             var columns = grid.ActualWidth >= 500 ? 2 : 1;
+            // The rows are rebuilt below for the visible cards only.
+            grid.RowDefinitions.Clear();
             for (var i = 0; i < _generatedCards.Count; i++)
             {
                 var card = _generatedCards[i];
@@ -148,7 +150,6 @@ public sealed partial class StyleLibraryPage : Page
                 // to 3, with one column cards 0 and 1; the rest stay collapsed with no image.
                 var visible = i < columns * 2;
                 try { grid.Children.Remove(card.Root); } catch { }
-                grid.RowDefinitions.Remove(grid.RowDefinitions.LastOrDefault());
                 if (!visible)
                 {
                     card.Root.Visibility = Visibility.Collapsed;
@@ -554,11 +555,12 @@ public sealed partial class StyleLibraryPage : Page
         var button = Dialog("提取风格描述", new StackPanel { Spacing = 12, Children = { note, images, depth } }, "开始提取");
         button.SecondaryButtonText = "清空重新构建";
         var reset = false;
-        // A confirmed reset is remembered and sent with the extract request; without it the AI
-        // action still needs its own confirmation.
-        button.SecondaryButtonClick += async (_, _) => reset = await ConfirmReset("清空风格描述", "只会重建基础描述，照片和 Hero 会保留。旧版本不会被删除。", this);
+        // The secondary button closes the dialog; its reset is confirmed once the dialog has
+        // closed. A confirmed reset is sent with the extract request; without it the AI action
+        // still needs its own confirmation.
         var result = await button.ShowAsync();
-        if (result != ContentDialogResult.Primary || _selected is not { } style) return;
+        if (result == ContentDialogResult.Secondary) reset = await ConfirmReset("清空风格描述", "只会重建基础描述，照片和 Hero 会保留。旧版本不会被删除。", this);
+        if (result != ContentDialogResult.Primary && !reset || _selected is not { } style) return;
         if (!reset && !await AppDialog.ConfirmAsync(XamlRoot, "提交风格分析任务", "\u63d0\u4ea4\u4ee5\u4e0b\u53c2\u8003\u56fe\u7528\u4e8e\u63d0\u53d6\u98ce\u683c\u63cf\u8ff0\u3002\u6d41\u7a0b\u53ea\u589e\u52a0\u98ce\u683c\u7248\u672c\uff0c\u4e0d\u76f4\u63a5\u521b\u5efa\u89c6\u9891\u4efb\u52a1\u3002\u8fdb\u5165\u7ebf\u4e0a AI \u670d\u52a1\u540e\u5b8c\u6210\u6216\u5931\u8d25\u8ba1\u4e00\u9879\u7edf\u8ba1\u4efb\u52a1\u3002", "提交")) return;
         await SafeAction(async () =>
         {
