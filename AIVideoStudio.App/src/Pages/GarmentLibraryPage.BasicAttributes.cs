@@ -204,8 +204,9 @@ public sealed partial class GarmentLibraryPage
         async void Save(object? sender, ContentDialogButtonClickEventArgs args)
         {
             // Ignored while a recognize or save is running, or once the page is shutting down, so
-            // requests never overlap on the shared working flag.
-            if (working || _lifetime.IsCancellationRequested) return;
+            // requests never overlap on the shared working flag. While one is running the dialog
+            // stays open, so the edits are not lost.
+            if (working || _lifetime.IsCancellationRequested) { args.Cancel = working; return; }
             var deferral = args.GetDeferral();
             working = true; notice.Text = "保存中…"; progress.Visibility = Visibility.Visible; progress.IsActive = true;
             try

@@ -214,8 +214,10 @@ public sealed partial class GarmentLibraryPage
             prepare.Click += async (_, _) => await PrepareScheme(draft, schemeId, lookId);
             actions.Children.Add(prepare); panel.Children.Add(actions);
             panel.Children.Add(new Expander { Header="查看风格与搭配依据", Content=detailRows, HorizontalAlignment=HorizontalAlignment.Stretch, IsExpanded=featured});
-            var review = new Expander { Header = "评分与审查", HorizontalAlignment = HorizontalAlignment.Stretch, Content = new TextBlock { Text = "审查者：" + Text(look, "score_provider") + "; 生图模型：" + Text(look, "model") + "; 风格：" + Text(look, "style_id") + "; 风格覆盖度：" + Text(look, "style_coverage") + "; 总分：" + Text(look, "quality_score"), TextWrapping = TextWrapping.Wrap, Opacity = .75 } };
-            review.Expanding += async (_, _) => await ShowLookFeedbackAsync(lookId);
+            // The scan is shown inside this expander: the list is already in a dialog, and a second one cannot open over it.
+            var feedback = new TextBlock { TextWrapping = TextWrapping.Wrap, Opacity = .75 };
+            var review = new Expander { Header = "评分与审查", HorizontalAlignment = HorizontalAlignment.Stretch, Content = new StackPanel { Spacing = 6, Children = { new TextBlock { Text = "审查者：" + Text(look, "score_provider") + "; 生图模型：" + Text(look, "model") + "; 风格：" + Text(look, "style_id") + "; 风格覆盖度：" + Text(look, "style_coverage") + "; 总分：" + Text(look, "quality_score"), TextWrapping = TextWrapping.Wrap, Opacity = .75 }, feedback } } };
+            review.Expanding += async (_, _) => await ShowLookFeedbackAsync(lookId, feedback);
             panel.Children.Add(review);
             list.Items.Add(panel);
         }
@@ -333,7 +335,7 @@ public sealed partial class GarmentLibraryPage
         }, true);
     }
 
-    private async Task ShowLookFeedbackAsync(string lookId)
+    private async Task ShowLookFeedbackAsync(string lookId, TextBlock feedback)
     {
         if (_demo || _garment is null || _client is null) return;
         await RunAsync(async () =>
@@ -383,7 +385,7 @@ public sealed partial class GarmentLibraryPage
                 foreach (var option in options.EnumerateArray())
                     text.AppendLine($"{Text(option, "index")}. {Text(option, "value")}");
             }
-            await new ContentDialog { XamlRoot = XamlRoot, Title = "评分与优化机会扫描", CloseButtonText = "知道了", Content = new ScrollViewer { Content = new TextBlock { Text = text.ToString(), TextWrapping = TextWrapping.Wrap } } }.ShowAsync();
+            feedback.Text = text.ToString().Trim();
         }, true);
     }
 

@@ -93,7 +93,6 @@ public sealed partial class GarmentLibraryPage
         await RefreshAsync(true);
         var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(4) };
         timer.Tick += async (_, _) => await RefreshAsync(true);
-        timer.Start();
         dialog = ProductDialog("分组生成记录", new ScrollViewer { Content = panel, MaxHeight = 600 }, "继续生成（0）");
         dialog.PrimaryButtonText = "关闭";
         dialog.IsSecondaryButtonEnabled = false;
@@ -113,6 +112,8 @@ public sealed partial class GarmentLibraryPage
         originalToken.ThrowIfCancellationRequested();
         try
         {
+            // Started inside the try so the finally below always stops it.
+            timer.Start();
             while (await dialog.ShowAsync() == ContentDialogResult.Secondary)
             {
                 // Setting closed and stopping the timer keeps background refreshes from touching
