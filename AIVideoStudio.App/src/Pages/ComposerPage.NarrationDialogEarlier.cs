@@ -105,6 +105,7 @@ public sealed partial class ComposerPage : Page
             bgmActions.Visibility = Visibility.Visible;
             pickBgm.Visibility = Visibility.Visible;
             bgmVolume.Visibility = Visibility.Visible;
+            play.Visibility = playerElement.Visibility = File.Exists(project.NarrationAudioPath ?? "") ? Visibility.Visible : Visibility.Collapsed;
             separateBgm.IsEnabled = !busy && project.HasNarration;
             pickBgm.IsEnabled = !busy && project.HasNarration;
             clearBgm.IsEnabled = !busy && (project.HasBackgroundMusic || project.BgmStatus != BgmStatus.None || project.BgmDurationSeconds.HasValue || !string.IsNullOrWhiteSpace(project.BgmVocalRemovalModel));
@@ -283,6 +284,7 @@ public sealed partial class ComposerPage : Page
         bgmVolume.ValueChanged += async (_, _) =>
         {
             if (!bgmVolumeReady) return;
+            project.SetBgm(project.BgmPath, Math.Clamp(bgmVolume.Value, 0, 1), project.BgmStatus);
             await Task.Delay(250);
             pending = new PendingConfirmation("bgm-volume", "BGM 音量变更会使当前独立混流预览过期，需要重新生成混流视频。");
             confirmText.Text = pending.Prompt; confirmPanel.DataContext = pending; StateChanged();
