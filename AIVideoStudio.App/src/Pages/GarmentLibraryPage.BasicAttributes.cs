@@ -49,16 +49,14 @@ public sealed partial class GarmentLibraryPage
             remove.Click += (_, _) => { colorFields.RemoveAll(c => ReferenceEquals(c.Name, name)); colorPanel.Children.Remove(row); if (colorFields.Count == 0) AddColor(default); };
             // 没有图片预览时保留原来的编辑框与删除按钮，可视化选择器只增强桥面板。
             FrameworkElement editor = name;
-            // showPicturePicker is still null while the first rows are built at dialog setup, so
-            // those rows use the plain TextBox. Only colours added after the picker is assigned
-            // get the visual reference editor.
+            // The starting rows are built only once showPicturePicker is assigned below, so every
+            // row of this dialog gets the visual reference editor; a null picker keeps the plain TextBox.
             if (showPicturePicker != null)
             {
                 editor = AttributePicture.ReferenceEditor(_records, name, colorReferences, showPicturePicker, closePicturePicker);
             }
             Grid.SetColumn(editor, 0); Grid.SetColumn(remove, 1); row.Children.Add(editor); row.Children.Add(remove); colorPanel.Children.Add(row);
         }
-        foreach (var value in colorReferences) AddColor(value); if (colorFields.Count == 0) AddColor(default);
         var add = Action("添加颜色", Symbol.Add); add.Click += (_, _) => AddColor(default); fields.Children.Add(add);
         var fit = TokenComboBox("宽松程度（尺码表自动判断，可修改）", "fit", ["未填写", "待确认", "紧身", "修身", "合体", "宽松", "廓形"]);
         var length = TokenComboBox("衣长 / 裤长（尺码表自动判断，可修改）", "length", ["未填写", "待确认", "短款", "常规", "中长", "长款"]);
@@ -135,9 +133,8 @@ public sealed partial class GarmentLibraryPage
                 // ignored.
                 var color = colorFields.FirstOrDefault(c => ReferenceEquals(c.Name, owner));
                 if (color.SourceIds == null || !GarmentSourceReview.CanUseAsReference(record)) return;
-                // Removing and then adding the id keeps the set free of duplicates. Earlier ids
-                // for the same colour stay in the set, and the save step later picks one of them.
-                var id = Text(record, "id"); color.SourceIds.Remove(id); color.SourceIds.Add(id); closePicturePicker?.Invoke(); callback();
+                // The pick replaces the colour's earlier ids, so the save step keeps this picture.
+                var id = Text(record, "id"); color.SourceIds.Clear(); color.SourceIds.Add(id); closePicturePicker?.Invoke(); callback();
             }
             var overlay = new StackPanel { Spacing = 12, MaxWidth = 600, HorizontalAlignment = HorizontalAlignment.Stretch };
             overlay.Children.Add(new TextBlock { Text="选择颜色参考图", FontWeight=Microsoft.UI.Text.FontWeights.SemiBold });
@@ -147,6 +144,7 @@ public sealed partial class GarmentLibraryPage
             pickerHost.Child = new ScrollViewer { Content=overlay, MaxHeight = Math.Clamp((XamlRoot?.Size.Height ?? 760) - 230, 200, 620), VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
             fields.Visibility = Visibility.Collapsed; pickerHost.Visibility = Visibility.Visible;
         };
+        foreach (var value in colorReferences) AddColor(value); if (colorFields.Count == 0) AddColor(default);
         dialog.PrimaryButtonClick += (_, _) => closePicturePicker?.Invoke();
         var sub=new SolidColorBrush(Windows.UI.Color.FromArgb(255,183,166,249)); foreach(var key in new[]{"TextControlBorderBrushFocused","ComboBoxBorderBrushFocused","AccentFillColorDefaultBrush","AccentFillColorSecondaryBrush","CheckBoxCheckBackgroundFillChecked","CheckBoxCheckBackgroundStrokeChecked"}) dialog.Resources[key]=sub; dialog.Resources["ContentDialogMaxWidth"]=Math.Min(720, XamlRoot.Size.Width-32);
         // Page shutdown can fire this callback off the UI thread, so closing the picker is queued

@@ -235,9 +235,10 @@ public sealed partial class GarmentLibraryPage
         var panel = new StackPanel { Spacing = 8 };
         // Roles may come as an object keyed by role name or as an array of entries. Array entries
         // without a role get a 1-based fallback name, so the third unnamed entry becomes "角色 3".
-        var entries = roles.ValueKind != JsonValueKind.Object
+        // Missing, null or any other value lists no roles.
+        var entries = roles.ValueKind == JsonValueKind.Array
             ? roles.EnumerateArray().Select((v, i) => { var role = Text(v, "role"); return (Name: role is { Length: > 0 } ? role : $"角色 {i + 1}", Value: v); })
-            : roles.EnumerateObject().Select(p => (Name: p.Name, Value: p.Value));
+            : roles.ValueKind == JsonValueKind.Object ? roles.EnumerateObject().Select(p => (Name: p.Name, Value: p.Value)) : [];
         foreach (var (name, value) in entries)
             panel.Children.Add(new Expander { Header = labels.GetValueOrDefault(name, name), HorizontalAlignment = HorizontalAlignment.Stretch, Content = new TextBlock { Text = ReadableLookValue(value), TextWrapping = TextWrapping.Wrap, MaxWidth = 450 } });
         return new Expander { Header = "查看原始十角色规划与审查", Content = panel, HorizontalAlignment = HorizontalAlignment.Stretch };
