@@ -146,9 +146,9 @@ public sealed partial class StyleLibraryPage : Page
             for (var i = 0; i < _generatedCards.Count; i++)
             {
                 var card = _generatedCards[i];
-                // Only the first two rows are shown and loaded: with two columns that is cards 0
-                // to 3, with one column cards 0 and 1; the rest stay collapsed with no image.
-                var visible = i < columns * 2;
+                // Every loaded card is shown and loads its image, so each load more adds its page
+                // below the cards already shown.
+                var visible = true;
                 try { grid.Children.Remove(card.Root); } catch { }
                 if (!visible)
                 {
@@ -246,7 +246,7 @@ public sealed partial class StyleLibraryPage : Page
     private void SetVisible(GeneratedOutfitCard card, bool visible, StyleGeneratedOutfitsClient client, int version, CancellationToken ct)
     {
         card.Visible = visible;
-        // Hiding a card cancels its download and frees the bitmap, so only the first rows keep
+        // Hiding a card cancels its download and frees the bitmap, so only shown cards keep
         // images in memory.
         if (!visible)
         {

@@ -120,6 +120,8 @@ public sealed partial class StyleLibraryPage : Page
                             try
                             {
                                 UpdateStyle(await client.RemovePhotoAsync(current.StyleId, id, _lifetime.Token));
+                                // The prompt is replaced, so the next remove button asks again.
+                                message.Text = "已移除。";
                                 // The button bookkeeping is updated only while the dialog is still
                                 // loaded; after it closes, the updated style is still applied.
                                 if (dialog.IsLoaded)
@@ -286,8 +288,9 @@ public sealed partial class StyleLibraryPage : Page
                 // mutated is set, later saves are not retried through this path.
                 if (args.Result != ContentDialogResult.Primary || string.IsNullOrWhiteSpace(name.Text) || current is null || mutated) return;
                 if ((!removed.Any() && chosen.Count == 0) || current.Photos.Count(p => !removed.Contains(p.PhotoId)) + chosen.Count == 0) return;
-                // Closing is cancelled while the async save runs. Success sets args.Cancel back to
-                // false.
+                // Closing is cancelled while the async save runs, under a deferral so that success
+                // can set args.Cancel back to false after the awaits.
+                var deferral = args.GetDeferral();
                 args.Cancel = true; saving = true; dialog.PrimaryButtonText = "保存中"; dialog.IsPrimaryButtonEnabled = false; dialog.CloseButtonText = null;
                 try
                 {
@@ -305,7 +308,6 @@ public sealed partial class StyleLibraryPage : Page
                             removeButtons.Remove(button);
                             photoRemoveButtons.Remove(pendingRemoval);
                         }
-                        removed.Remove(pendingRemoval);
                         // remaining was captured before this loop, so an empty list means every
                         // photo was removed. The dialog stays open to show that the change cannot
                         // be undone.
@@ -317,7 +319,7 @@ public sealed partial class StyleLibraryPage : Page
                     }
                     // A consistency check that every locally removed photo is confirmed on the
                     // service and that the counts match the existing photos minus those remaining.
-                    if (!removed.SetEquals(removedOnServer) || removed.Count != current.Photos.Count - remaining.Count)
+                    if (!removed.IsSubsetOf(removedOnServer) || removed.Count != current.Photos.Count - remaining.Count)
                     {
                         message.Text = "照片移除状态未能完成；请刷新后重试。";
                         return;
@@ -377,6 +379,9 @@ public sealed partial class StyleLibraryPage : Page
                 finally
                 {
                     saving = false;
+                    // A dialog kept open gets its buttons back for another save or a close.
+                    if (args.Cancel) { dialog.PrimaryButtonText = "保存风格"; dialog.IsPrimaryButtonEnabled = true; dialog.CloseButtonText = "取消"; }
+                    deferral.Complete();
                 }
             };
             dialog.PrimaryButtonClick += async (_, args) =>
