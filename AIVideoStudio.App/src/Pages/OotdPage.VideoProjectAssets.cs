@@ -192,7 +192,7 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
             Status("没有待续查的视频；已生成成功的视频会直接显示。");
             return;
         }
-        // 按上次生成成功的参数续查（同一 TaskId/UsageId 就是这个时长/档位）。
+        // 按上次生成成功的参数续查（同一 TaskId/UsageId 就是这个时长/档位）；每张卡用它自己的，这里只作缺省和记录标题。
         var seconds = resumable[0].VideoSeconds > 0 ? resumable[0].VideoSeconds : SelectedDuration;
         var tier = string.IsNullOrWhiteSpace(resumable[0].VideoTier)
             ? ((ResolutionBox?.SelectedIndex ?? 0) == 1 ? "1080P" : "720P")
@@ -239,10 +239,13 @@ public sealed partial class OotdPage : Page, System.ComponentModel.INotifyProper
                     await gate.WaitAsync(cancellation.Token);
                     try
                     {
-                        var track = ResolveMusicTrack(card, seconds);
-                        var output = Path.Combine(Path.GetDirectoryName(card.Path)!, $"look-{card.Number}-{seconds}s-{DateTime.Now:HHmmss}.mp4");
-                        var path = await OotdVideoGenerator.ResumeAsync(card.VideoTaskId, card.VideoUsageId, card.VideoJobId, seconds, tier, output, LogVideoResume, cancellation.Token,
-                            musicPath: track?.FilePath, musicStartSeconds: track is null ? 0 : OotdMusicPlanner.StartFor(track, seconds));
+                        // Each card is fetched at the duration and tier its own task was made at.
+                        var cardSeconds = card.VideoSeconds > 0 ? card.VideoSeconds : seconds;
+                        var cardTier = string.IsNullOrWhiteSpace(card.VideoTier) ? tier : card.VideoTier;
+                        var track = ResolveMusicTrack(card, cardSeconds);
+                        var output = Path.Combine(Path.GetDirectoryName(card.Path)!, $"look-{card.Number}-{cardSeconds}s-{DateTime.Now:HHmmss}.mp4");
+                        var path = await OotdVideoGenerator.ResumeAsync(card.VideoTaskId, card.VideoUsageId, card.VideoJobId, cardSeconds, cardTier, output, LogVideoResume, cancellation.Token,
+                            musicPath: track?.FilePath, musicStartSeconds: track is null ? 0 : OotdMusicPlanner.StartFor(track, cardSeconds));
                         item.ApplyVideo(path, Interlocked.Increment(ref completed));
                     }
                     catch (OperationCanceledException) { item.MarkCanceled(); throw; }

@@ -85,7 +85,7 @@ public static partial class OotdVideoGenerator
 
             (Dictionary<string, object> body, string? appliedOverride) CreateAttempt(string? overridePrompt) => OotdVideoRequestFactory.Create(
                     new OotdVideoRequestInput(preferredLineId, overridePrompt, seconds, null, new OotdVideoReferenceMedia(
-                        OotdVideoReferenceMedia.WebUrlKind, requestPrompt, urls, CatalogSlots: 2, FirstFrameSlots: identityPath is null ? 0 : 2)));
+                        OotdVideoReferenceMedia.WebUrlKind, requestPrompt, urls, CatalogSlots: 2, FirstFrameSlots: string.IsNullOrWhiteSpace(firstFramePath) ? 0 : 2)));
             Dictionary<string, object> body;
             string? appliedPromptOverride;
             (body, appliedPromptOverride) = CreateAttempt(null);
@@ -135,7 +135,7 @@ public static partial class OotdVideoGenerator
                                 + (submitAttempt + 1) + " 次提交）。");
                     (body, appliedPromptOverride) = CreateAttempt(SeedancePromptSafety.SafeFirstAttempt(prompt, seconds));
                 }
-                catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested) { throw; }
+                catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested) { throw; }
                 catch (Exception ex) { lastError = ex; break; }
             }
 
@@ -163,7 +163,7 @@ public static partial class OotdVideoGenerator
         {
             // The charge is voided before the error is logged or rethrown. VoidQuietlyAsync never
             // throws, so the original exception is the one the caller sees.
-            await VoidQuietlyAsync(billing, usageId, cancellationToken).ConfigureAwait(false);
+            await VoidQuietlyAsync(billing, usageId, CancellationToken.None).ConfigureAwait(false);
             log?.Invoke("视频失败，已撤销预扣（cloud=" + usageId + "）：" + ex.Message);
             // An OotdRenderFailure is rethrown as is, so its mapped release reason is not replaced
             // by the generic mapping.
@@ -206,7 +206,7 @@ public static partial class OotdVideoGenerator
             if (new FileInfo(uploadPath).Length > MaxCloudImageBytes)
             {
                 Directory.CreateDirectory(cleanupDir);
-                var r = ImageCompressor.CompressIfNeeded(uploadPath, Path.Combine(cleanupDir, "reference-fit"), log, maxFileBytes: 60_000_000, maxLongSideOverride: 2440);
+                var r = ImageCompressor.CompressIfNeeded(uploadPath, Path.Combine(cleanupDir, "reference-fit"), log, maxFileBytes: MaxCloudImageBytes, maxLongSideOverride: 2440);
                 log?.Invoke("视频：参考图 " + Path.GetFileName(path) + " 超过云端 12 MB 上限，上传前已压缩到 "
                     + (r.ResultBytes / 1024.0 / 1024.0).ToString("F1") + " MB。");
                 uploadPath = r.Path;
