@@ -426,7 +426,7 @@ public sealed partial class PrintCenterPage
                 {
                     // After every attempt, a disabled brand feature locks the brand panel again.
                     if (!_brandsEnabled) { brandsPanel.IsEnabled = false; brandHint.Text = "后台暂未开启品牌变形"; }
-                    generateButton.IsEnabled = !_brandsEnabled || !_referenceAnalysisEnabled || RestoredInFlightItem.Length > 0 || !_printEnabled;
+                    generateButton.IsEnabled = _brandsEnabled && _referenceAnalysisEnabled && RestoredInFlightItem.Length == 0 && _printEnabled;
                     // The workbench stays locked while a restored in-flight item exists.
                     SetWorkbenchLocked(RestoredInFlightItem.Length > 0);
                 }
