@@ -96,7 +96,8 @@ public sealed partial class OotdPage
             card.VideoBilled = billed;
             item.ApplyVideo(path, Interlocked.Increment(ref run.CompletedCount));
         }
-        catch (OperationCanceledException)
+        // The generator hands a cancel on as a failure whose cause is the cancel.
+        catch (Exception ex) when (ex is OperationCanceledException || ex is AIVideoStudio.Core.Services.OotdRenderFailure { InnerException: OperationCanceledException })
         {
             item.MarkCanceled();
         }
